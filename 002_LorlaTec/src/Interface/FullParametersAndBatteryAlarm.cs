@@ -1,0 +1,14 @@
+using System.Windows;
+
+namespace LorlaTec.Interface
+{
+    /// <summary>
+    /// Declares no members, so an instance carries no parameters.
+    /// </summary>
+    public class FullParametersAndBatteryAlarm
+    {
+        public FullParametersAndBatteryAlarm()
+        {
+        }
+    }
+}

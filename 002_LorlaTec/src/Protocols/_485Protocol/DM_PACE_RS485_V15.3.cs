@@ -1,0 +1,635 @@
+using LorlaTec.Abstract;
+using LorlaTec.Enums;
+using LorlaTec.Interface;
+using LorlaTec.Model;
+using LorlaTec.Model.Setting;
+using LorlaTec.Service;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnitsNet;
+using UnitsNet.Units;
+
+namespace LorlaTec.Protocols._485Protocol
+{
+    public partial class DM_PACE_RS485_V15 : RS485Protocal
+    {
+        #region 参数配置设置
+        public override void SetParamSetting()
+        {
+            var Task = BootStrapper.Resolve<TaskManager>();
+
+            // The progress counter starts at 0/15, matching the fifteen packets enqueued below.
+            BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Writing")}(0/15)";
+
+            // Packets are queued in this order, and replies are matched to requests through each
+            // SendPack's Cmd.
+            var packs = SetSingleOverChargeParameters(BmsInstance);
+            Task.Transfer_Enqueue(packs);
+            var packs1 = SetSingleOverDisChargeParameters(BmsInstance);
+            Task.Transfer_Enqueue(packs1);
+            var packs2 = SetTotalOverChargeParameters(BmsInstance);
+            Task.Transfer_Enqueue(packs2);
+            var packs3 = SetTotalOverDisChargeParameters(BmsInstance);
+            Task.Transfer_Enqueue(packs3);
+            var packs4 = SetChargeOverCurrentParameters(BmsInstance);
+            Task.Transfer_Enqueue(packs4);
+            var packs5 = SetDisChargeOverCurrent1Parameters(BmsInstance);
+            Task.Transfer_Enqueue(packs5);
+            var packs6 = SetDisChargeOverCurrent2Parameters(BmsInstance);
+            Task.Transfer_Enqueue(packs6);
+            var packs7 = SetFullParametersAndBatteryAlarm(BmsInstance);
+            Task.Transfer_Enqueue(packs7);
+            var packs8 = SetBatteryHighTemperatureParameters(BmsInstance);
+            Task.Transfer_Enqueue(packs8);
+            var packs9 = SetBatteryLowTemperatureParameters(BmsInstance);
+            Task.Transfer_Enqueue(packs9);
+            var packs10 = SetShortCircuitDelayParameters(BmsInstance);
+            Task.Transfer_Enqueue(packs10);//短路保护
+            var packs11 = SetEqualizationParameters(BmsInstance);
+            Task.Transfer_Enqueue(packs11);//均衡
+            var packs12 = SetSingleHibernateParameter(BmsInstance);
+            Task.Transfer_Enqueue(packs12);//单体休眠参数
+            var packs13 = SetMOSFETHighTemperatureParameters(BmsInstance);
+            Task.Transfer_Enqueue(packs13);//MOSFET高温
+            var packs14 = SetAmbientTemperatureParameters(BmsInstance);
+            Task.Transfer_Enqueue(packs14);//环境高温
+        }
+        #endregion
+
+        #region 参数读取
+        public override void GetParamSetting()
+        {
+            var Task = BootStrapper.Resolve<TaskManager>();
+
+            BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(0/15)";
+
+            var task00 = ReadSingleOverChargeParameters(BmsInstance.Adr);
+            Task.Transfer_Enqueue(task00);
+            var task01 = ReadSingleOverDisChargeParameters(BmsInstance.Adr);
+            Task.Transfer_Enqueue(task01);
+            // The total-over-discharge read is queued before total-over-charge here, which is the
+            // reverse of the write order.
+            var task02 = ReadTotalOverDisChargeParameters(BmsInstance.Adr);
+            Task.Transfer_Enqueue(task02);
+            var task03 = ReadTotalOverChargeParameters(BmsInstance.Adr);
+            Task.Transfer_Enqueue(task03);
+            var task04 = ReadChargeOverCurrentParameters(BmsInstance.Adr);
+            Task.Transfer_Enqueue(task04);
+            var task05 = ReadDisChargeOverCurrent1Parameters(BmsInstance.Adr);
+            Task.Transfer_Enqueue(task05);
+            var task06 = ReadDisChargeOverCurrent2Parameters(BmsInstance.Adr);
+            Task.Transfer_Enqueue(task06);
+            var task07 = ReadFullParametersAndBatteryAlarm(BmsInstance.Adr);
+            Task.Transfer_Enqueue(task07);
+            var task08 = ReadBatteryHighTemperatureParameters(BmsInstance.Adr);
+            Task.Transfer_Enqueue(task08);
+            var task09 = ReadBatteryLowTemperatureParameters(BmsInstance.Adr);
+            Task.Transfer_Enqueue(task09);
+            var task10 = ReadShortCircuitDelayParameters(BmsInstance.Adr);
+            Task.Transfer_Enqueue(task10);//短路保护
+            var task11 = GetEqualizationParameters(BmsInstance.Adr);
+            Task.Transfer_Enqueue(task11);//均衡
+            var task12 = ReadSingleHibernateParameter(BmsInstance.Adr);
+            Task.Transfer_Enqueue(task12);//单体休眠参数
+            var task13 = ReadMOSFETHighTemperatureParameters(BmsInstance.Adr);
+            Task.Transfer_Enqueue(task13);//MOSFET高温
+            var task14 = ReadAmbientTemperatureParameters(BmsInstance.Adr);
+            Task.Transfer_Enqueue(task14);//环境高温
+        }
+        #endregion
+
+        #region 获取所有单节序列号
+        public override SendPack GetProtocolSerials(byte adr)
+        {
+            SendPack pack = new SendPack();
+            byte Cmd = 0x00;
+            // An empty payload makes a bare request carrying only the address and the command
+            // byte.
+            var temp = GenCommand(new byte[0], adr, Cmd);
+            pack.Command = temp;
+            pack.Cmd = Cmd;
+            return pack;
+        }
+        #endregion
+
+        #region 获取所有名称
+        public override SendPack GetProtocolNames(LanguageTypeEnum language, ProtocolTypeEnum protocolType, byte adr, int start, int end)
+        {
+            SendPack pack = new SendPack();
+            // Command 0x00 with an empty payload, so language, protocolType, start and end have no
+            // effect on the frame.
+            byte Cmd = 0x00;
+            var temp = GenCommand(new byte[0], adr, Cmd);
+            pack.Command = temp;
+            pack.Cmd = Cmd;
+            return pack;
+
+        }
+        #endregion
+
+        #region 专有参数设置--- 595，不兼容
+        public override SendPack GetSpecialPara(byte adr)
+        {
+            throw new NotImplementedException();
+        }
+        #endregion
+
+        #region 获取被动均衡状态
+        public override SendPack GetSoldershtsStatus(byte adr)
+        {
+            throw new NotImplementedException();
+        }
+        #endregion
+
+        #region 设置被动均衡状态
+        public override SendPack SetSoldershtsStatus(BMS bms)
+        {
+            throw new NotImplementedException();
+        }
+        #endregion
+
+        #region 校准参数的获取,------595，不兼容
+        public override SendPack GetCalibrationParameters(byte adr)
+        {
+            throw new NotImplementedException();
+        }
+        #endregion
+
+        #region 校准采样，进入校准工步----595，不兼容
+        public override SendPack SetCalibrationParameters(BMS bms)
+        {
+            throw new NotImplementedException();
+        }
+        #endregion
+
+        #region 低压下电参数设置  --- 595，不兼容
+        public override SendPack SetLowBatteryCutOffParameters(BMS bms)
+        {
+            throw new NotImplementedException();
+        }
+        public override SendPack GetLowBatteryCutOffParameters(byte adr)
+        {
+            throw new NotImplementedException();
+        }
+
+        #endregion
+
+        #region 高压下电参数
+        public override SendPack SetHighBatteryCutOffParameters(BMS bms)
+        {
+            throw new NotImplementedException();
+        }
+        public override SendPack GetHighBatteryCutOffParameters(byte adr)
+        {
+            throw new NotImplementedException();
+        }
+
+        #endregion
+
+        #region IP参数设置
+        public override SendPack SetIPParameter(BMS Instance)
+        {
+            SendPack pack = new SendPack();
+            // The BValue flag chooses which command pair is used, 0xFA/0xFB or 0xF0/0xF1.
+            // GetIPParameter must pick from the same flag or the read would not match the write.
+            byte Cmd = (byte)(Instance.SystemCfgs[8].Configs[0].BValue ? 0xFA : 0xF0);
+            string cloudkey1 = Instance.SystemCfgs[8].Configs[1].SetStrValue;
+            string cloudkey2 = Instance.SystemCfgs[8].Configs[2].SetStrValue;
+            //阿里云秘钥 最大40字节
+            if (cloudkey1.Length < 40)
+            {
+                cloudkey1 = cloudkey1.PadRight(40, '\0');//长度不足补零
+            }
+            //产品标识 最大6字节
+            if (cloudkey2.Length < 6)
+            {
+                cloudkey2 = cloudkey2.PadRight(6, '\0');//长度不足补零
+            }
+            // ASCII encoding turns each non-ASCII character into '?', one byte per char, so byte
+            // count always equals character count.
+            byte[] keyprodect = System.Text.Encoding.ASCII.GetBytes(cloudkey2);
+            byte[] cloudkeys = System.Text.Encoding.ASCII.GetBytes(cloudkey1);
+            List<byte> list = new List<byte>();
+            // The key goes first and the product id second, even though they were encoded in the
+            // opposite order.
+            list.AddRange(cloudkeys);
+            list.AddRange(keyprodect);
+            var temp = GenCommand(list.ToArray(), Instance.Adr, Cmd);
+            pack.Command = temp;
+            pack.Cmd = Cmd;
+            return pack;
+        }
+        public override SendPack GetIPParameter(byte adr)
+        {
+            SendPack pack = new SendPack();
+            byte Cmd = (byte)(BmsInstance.SystemCfgs[8].Configs[0].BValue ? 0xFB : 0xF1);
+            var temp = GenCommand(new byte[0], adr, Cmd);
+            pack.Command = temp;
+            pack.Cmd = Cmd;
+            return pack;
+        }
+        #endregion
+
+        #region 设置上传通道的发送间隔
+        public override SendPack SetSendIntervalOfBoard(BMS Instance)
+        {
+            SendPack pack = new SendPack();
+            byte Cmd = 0xF6;
+            byte[] bytes = new byte[6];
+            // Three 16-bit intervals are written big-endian, high byte first; each SetValue is
+            // truncated to int, and bits above 16 are dropped, so 70000 is sent as 4464.
+            bytes[0] = (byte)((int)Instance.SystemCfgs[9].Configs[0].SetValue >> 8);
+            bytes[1] = (byte)(int)Instance.SystemCfgs[9].Configs[0].SetValue;
+            bytes[2] = (byte)((int)Instance.SystemCfgs[9].Configs[1].SetValue >> 8);
+            bytes[3] = (byte)(int)Instance.SystemCfgs[9].Configs[1].SetValue;
+            bytes[4] = (byte)((int)Instance.SystemCfgs[9].Configs[2].SetValue >> 8);
+            bytes[5] = (byte)(int)Instance.SystemCfgs[9].Configs[2].SetValue;
+            var temp = GenCommand(bytes, Instance.Adr, Cmd);
+            pack.Command = temp;
+            pack.Cmd = Cmd;
+            return pack;
+        }
+        public override SendPack GetSendIntervalOfBoard(byte adr)
+        {
+            SendPack pack = new SendPack();
+            byte Cmd = 0xF7;
+            var temp = GenCommand(new byte[0], adr, Cmd);
+            pack.Command = temp;
+            pack.Cmd = Cmd;
+            return pack;
+        }
+        #endregion
+
+        #region 获取骑行卫星数
+        public override SendPack GetSatelliteNumOfBoard(byte adr)
+        {
+            SendPack pack = new SendPack();
+            byte Cmd = 0xF5;
+            var temp = GenCommand(new byte[0], adr, Cmd);
+            pack.Command = temp;
+            pack.Cmd = Cmd;
+            return pack;
+        }
+
+        #endregion
+
+        #region 设置里程
+        public override SendPack SetMileage(BMS Instance)
+        {
+            SendPack pack = new SendPack();
+            byte Cmd = 0xF8;
+            byte[] bytes = new byte[2];
+            // Mileage is a single big-endian 16-bit value; the same truncation applies as for the
+            // intervals.
+            bytes[0] = (byte)((int)Instance.SystemCfgs[11].Configs[0].SetValue >> 8);
+            bytes[1] = (byte)(int)Instance.SystemCfgs[11].Configs[0].SetValue;
+            var temp = GenCommand(bytes, Instance.Adr, Cmd);
+            pack.Command = temp;
+            pack.Cmd = Cmd;
+            return pack;
+        }
+        public override SendPack GetMileage(byte adr)
+        {
+            SendPack pack = new SendPack();
+            byte Cmd = 0xF9;
+            var temp = GenCommand(new byte[0], adr, Cmd);
+            pack.Command = temp;
+            pack.Cmd = Cmd;
+            return pack;
+        }
+        #endregion
+
+        #region 设置云端秘钥
+        public override SendPack SetCloudKey(BMS Instance)
+        {
+            SendPack pack = new SendPack();
+            byte Cmd = 0xFC;
+            //产品密钥
+            List<byte> Keys = new List<byte> { 0x02 };
+            string cloudkey1 = Instance.SystemCfgs[12].Configs[0].SetStrValue;
+            string cloudkey2 = Instance.SystemCfgs[12].Configs[1].SetStrValue;
+
+            //DeviceId 最大10字节
+            if (cloudkey1.Length < 10)
+            {
+                cloudkey1 = cloudkey1.PadRight(10, '\0');//长度不足补零
+            }
+            //DeviceSecret 最大32字节
+            if (cloudkey2.Length < 32)
+            {
+                cloudkey2 = cloudkey2.PadRight(32, '\0');//长度不足补零
+            }
+            Keys.AddRange(System.Text.Encoding.ASCII.GetBytes(cloudkey1));
+            Keys.AddRange(System.Text.Encoding.ASCII.GetBytes(cloudkey2));
+
+            var temp = GenCommand(Keys.ToArray(), Instance.Adr, Cmd);
+            pack.Command = temp;
+            pack.Cmd = Cmd;
+            return pack;
+        }
+        public override SendPack GetCloudKey(byte adr)
+        {
+            SendPack pack = new SendPack();
+            byte Cmd = 0xFC;
+            byte[] bytes = new byte[] { 0x01 };
+            var temp = GenCommand(bytes, adr, Cmd);
+            pack.Command = temp;
+            pack.Cmd = Cmd;
+            return pack;
+        }
+        #endregion
+
+        public override SendPack GetCalibrateSmallCurrent(byte adr)
+        {
+            SendPack pack = new SendPack();
+            byte Cmd = 0xFF;//自校准
+            // Payload 0x04 selects the small-current self-calibration sub-command of 0xFF.
+            byte[] bytes = new byte[] { 0x04 };
+            var temp = GenCommand(bytes, adr, Cmd);
+            pack.Command = temp;
+            pack.Cmd = Cmd;
+            return pack;
+        }
+
+        #region 弃用
+        public override int Connect(int canindex, int baudrate)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override int ModbusPolling()
+        {
+            throw new NotImplementedException();
+        }
+
+        public override int CANPolling(uint id)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override void AnalyseData(CAN_OBJ rPack)
+        {
+            throw new NotImplementedException();
+        }
+
+        #endregion
+
+        #region 获取当前Pack中板子软件版本
+
+        public override SendPack GetPaceSoftwareVersionInformation(byte adr)
+        {
+            return null;
+        }
+        #endregion
+
+        #region 充电MOS管控制
+        public override CANPack CANChargingMOSFETControl(bool mosctrl, byte adr)
+        {
+            throw new NotImplementedException();
+        }
+        #endregion
+        #region 放电MOS管控制
+        public override CANPack CANDisChargingMOSFETControl(bool mosctrl, byte adr)
+        {
+            throw new NotImplementedException();
+        }
+
+        #endregion
+        public override SendPack GetMCUInfo(byte adr)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Decodes one analog reply into per-pack data. Returns null when isDM is false, when the
+        /// 0xFF form reports more than 32 packs, or when any read runs past the buffer (the catch
+        /// turns the IndexOutOfRange into null). Bytes 0 and 1 are header; decoding starts at byte
+        /// 2.
+        /// </summary>
+        public PACKAnalog PACKAnalog(byte[] bytes, bool _isFF, byte adr, int infoLen, bool isDM, bool isTN)
+        {
+            PACKAnalog pack = new PACKAnalog();
+            if (!isDM)
+            {
+                return null;
+            }
+            pack.pkCount = 1;
+            if (_isFF)
+            {
+                // In the 0xFF form byte 1 is the pack count; a count of 0 is raised to 1 so the
+                // array below is never empty and the division by pkCount never divides by zero.
+                pack.pkCount = bytes[1];
+                if (pack.pkCount < 1)
+                    pack.pkCount = 1;
+                if (pack.pkCount > 32)
+                    return null;
+            }
+            else
+            {
+                pack.pkCount = 1;
+                byte num1 = bytes[1];
+            }
+
+            pack.packs = new PACKData.PACKAnalogData[pack.pkCount];
+            // Throws before the try block if the reply is shorter than 2 bytes, so a null return
+            // does not cover that case.
+            byte[] res = new byte[bytes.Length - 2];
+            Array.Copy(bytes, 2, res, 0, res.Length);
+            // pksize is computed but the loop walks one running offset, so packs are read back to
+            // back with no per-pack alignment to pksize.
+            int pksize = res.Length / pack.pkCount;
+            int offset = 0;
+            for (int _p = 0; _p < pack.pkCount; _p++)
+            {
+                // Without the 0xFF form pkCount is 1, so p is 0 either way; the mapping only
+                // matters when several packs are present.
+                int p = _isFF ? _p : 0;
+                // With infoLen of 4 or less nothing is decoded and every packs[p] stays null, yet
+                // the pack object is still returned.
+                if (infoLen > 4)
+                {
+                    try
+                    {
+                        int num = res[offset++];
+                        pack.packs[p] = new PACKData.PACKAnalogData();
+                        pack.packs[p].BatteryNum = num;
+                        pack.packs[p].SingleBatteryVoltages = new double[num];
+
+                        for (int i = 0; i < num; i++)
+                        {
+                            // Each two-byte field is big-endian. The two offset++ reads run left
+                            // to right in C#, so the high byte comes first: 0x0C, 0xE4 gives 3300
+                            // mV.
+                            ushort value = (ushort)((res[offset++] << 8) + res[offset++]);//单位 mV
+                            pack.packs[p].SingleBatteryVoltages[i] = value;
+                        }
+
+                        int num1 = res[offset++];
+                        pack.packs[p].TemperatureNum = num1;
+                        pack.packs[p].Temperatures = new ushort[num1];
+
+                        for (int i = 0; i < num1; i++)
+                        {
+                            ushort value = (ushort)((res[offset++] << 8) + res[offset++]);
+                            pack.packs[p].Temperatures[i] = value;
+                        }
+
+                        // Current is signed: casting to short makes 0xFF38 read as -200 mA, and
+                        // the sign shows the direction. Reading it as ushort would turn discharge
+                        // into a large positive value.
+                        short num3 = (short)((res[offset++] << 8) + res[offset++]);//单位mA
+                        pack.packs[p].PackCurrent = num3;
+
+                        ushort num4 = (ushort)((res[offset++] << 8) + res[offset++]);
+                        pack.packs[p].PackAllVoltage = num4;
+
+                        // Capacities arrive in 10 mAh steps; a raw 0x1388 (5000) becomes 50000
+                        // mAh. The product goes into an int because 65535 * 10 does not fit in a
+                        // ushort.
+                        int num5 = (ushort)((res[offset++] << 8) + res[offset++]);
+                        num5 = num5 * 10;//单位10mAh
+                        pack.packs[p].PackRemainingCapacity = num5;
+
+                        // This SOC byte is read only to advance the offset; the SOC stored below
+                        // comes from the later byte num8.
+                        int soc = res[offset++];
+
+                        int num6 = (ushort)((res[offset++] << 8) + res[offset++]);
+                        num6 = num6 * 10;//单位10mAh
+                        pack.packs[p].PackFullyCapacity = num6;
+
+                        ushort num7 = (ushort)((res[offset++] << 8) + res[offset++]);
+                        pack.packs[p].Cycles = num7;
+
+                        // A double is kept here so that num6 / designNum below is floating-point
+                        // division rather than integer division.
+                        double designNum = (res[offset++] << 8) + res[offset++];
+                        designNum = designNum * 10;//单位10mAh
+                        pack.packs[p].PackDesignCapacity = designNum;
+
+                        byte num8 = res[offset++];
+                        // SOC is clamped to 100 so an out-of-range byte never shows above full.
+                        if (num8 > 100)
+                        {
+                            num8 = 100;
+                        }
+                        ushort num9 = (ushort)num8;
+                        pack.packs[p].SOC = num9;
+
+                        double soh = 0;
+
+                        // With a design capacity of 0, SOH stays 0 rather than dividing by zero.
+                        if (designNum != 0)
+                        {
+                            // Example: a full capacity of 48000 mAh against a design of 50000 mAh
+                            // gives 96.
+                            soh = num6 / designNum * 100;
+
+                            // Below 10 cycles SOH is forced to 100, whatever the capacity ratio
+                            // says.
+                            if (num7 < 10)
+                            {
+                                soh = 100;
+                            }
+                            // The result is clamped to 0..100, so a full capacity above design
+                            // still shows as 100.
+                            if (soh < 0)
+                                soh = 0;
+                            if (soh > 100)
+                                soh = 100;
+                        }
+
+                        ushort num10 = (ushort)Math.Round(soh, 0);
+                        pack.packs[p].SOH = num10;
+                        // The fault byte is read only to keep the offset aligned with the fields
+                        // that follow.
+                        int fault = res[offset++];
+
+                        // The TN layout adds optional trailing fields. Each is decoded only if
+                        // enough bytes remain, so a shorter reply keeps the fields already read
+                        // instead of failing. Field order matters because every check depends on
+                        // the offset left by the one before.
+                        if (isTN)
+                        {
+                            // res.Count() >= offset + 1 is the same test as offset < res.Length;
+                            // the two-byte fields below need offset + 2.
+                            if (res.Count() >= offset + 1)
+                            {
+                                byte num11 = res[offset++];
+                                if (num11 > 100)
+                                {
+                                    num11 = 100;
+                                }
+                                ushort num12 = (ushort)num11;
+                                pack.packs[p].TNSOC = num12;//国标SOC
+                            }
+                            if (res.Count() >= offset + 1)
+                            {
+                                byte num11 = res[offset++];
+                                if (num11 > 100)
+                                {
+                                    num11 = 100;
+                                }
+                                ushort num12 = (ushort)num11;
+                                pack.packs[p].RealSOC = num12;
+                            }
+
+                            if (res.Count() >= offset + 2)
+                            {
+                                int num13 = (ushort)((res[offset++] << 8) + res[offset++]);
+                                num13 = num13 * 10;
+                                pack.packs[p].RealRemainCapacity = num13;
+
+                            }
+                            if (res.Count() >= offset + 2)
+                            {
+                                int num13 = (ushort)((res[offset++] << 8) + res[offset++]);
+                                num13 = num13 * 10;
+                                pack.packs[p].RealFullyCapacity = num13;
+                            }
+
+                            if (res.Count() >= offset + 1)
+                            {
+                                byte num13 = res[offset++];
+                                if (num13 > 100)
+                                {
+                                    num13 = 100;
+                                }
+                                ushort num14 = (ushort)num13;
+                                pack.packs[p].CaliSOC = num14;//校准后SOC
+                            }
+                            if (res.Count() >= offset + 2)
+                            {
+                                int num13 = (ushort)((res[offset++] << 8) + res[offset++]);
+                                num13 = num13 * 10;
+                                pack.packs[p].CaliRemainCapacity = num13;
+                            }
+                            if (res.Count() >= offset + 2)
+                            {
+                                int num13 = (ushort)((res[offset++] << 8) + res[offset++]);
+                                num13 = num13 * 10;
+                                pack.packs[p].CaliFullyCapacity = num13;
+
+                            }
+
+                        }
+                        else
+                        {
+                            // The non-TN layout requires this signed load current; a reply that
+                            // ends before it makes the whole decode return null through the catch.
+                            short num15 = (short)((res[offset++] << 8) + res[offset++]);
+                            pack.packs[p].LoadCurrent = num15;
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        return null;
+                    }
+                }
+            }
+            return pack;
+        }
+
+    }
+}
