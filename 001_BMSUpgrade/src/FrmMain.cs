@@ -10,7 +10,7 @@ using System.Threading; //引入线程所在命名空间
 using System.IO; //引入I/O所在命名空间
 using System.IO.Ports;
 using System.Drawing;
-using EnumObjs;
+using static BMS_Upgrade.EnumObjs;
 
 namespace BMS_Upgrade
 {
