@@ -1,5 +1,3 @@
-using HandyControl.Controls;
-using HandyControl.Data;
 using LorlaTec.Abstract;
 using LorlaTec.Interface.PACKData;
 using LorlaTec.Model;

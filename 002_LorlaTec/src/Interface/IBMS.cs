@@ -1,4 +1,3 @@
-using HandyControl.Controls;
 using Newtonsoft.Json.Linq;
 using LorlaTec.Enums;
 using LorlaTec.Model;

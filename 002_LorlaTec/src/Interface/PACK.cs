@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.IO.Ports;
-using LorlaTec.Utils.Common;
-using LorlaTec.LogInfo;
 using LorlaTec.Model;
 
 

@@ -4,8 +4,6 @@ using Autofac;
 using LorlaTec.Enums;
 using LorlaTec.Model;
 using System.Windows;
-using LorlaTec.ViewModels;
-using HandyControl.Tools.Extension;
 using System.Reflection.Emit;
 using System.Windows.Controls;
 

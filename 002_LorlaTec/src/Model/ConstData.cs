@@ -1,4 +1,3 @@
-using LorlaTec.Extensions;
 using System.ComponentModel;
 
 namespace LorlaTec.Model

@@ -1,8 +1,6 @@
-using ModbusLibrary.ExtendMethod;
 using LorlaTec.Abstract;
 using LorlaTec.Interface;
 using LorlaTec.Interface.PACKData;
-using LorlaTec.Solution.MellaFen;
 using System;
 
 namespace LorlaTec.Protocals;

@@ -2,13 +2,8 @@ namespace LorlaTec.Protocals
 {
     using Autofac;
     using LorlaTec.Abstract;
-    using LorlaTec.Attributes;
-    using LorlaTec.Configuration;
-    using LorlaTec.Core;
-    using LorlaTec.Extensions.ProtocalPlugins;
     using LorlaTec.Interface;
     using LorlaTec.Interface.PACKData;
-    using LorlaTec.Interface.PyrolysisData;
     using System;
     using System.Windows.Controls;
     using UnitsNet;

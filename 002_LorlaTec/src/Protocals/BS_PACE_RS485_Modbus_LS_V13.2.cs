@@ -1,6 +1,5 @@
 using LorlaTec.Abstract;
 using LorlaTec.Common;
-using LorlaTec.DataParing;
 using LorlaTec.Interface;
 using LorlaTec.Interface.PACKData;
 using System;

@@ -1,9 +1,7 @@
 using GalaSoft.MvvmLight.Command;
 using LorlaTec.Abstract;
-using LorlaTec.Exting;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.BMSHardware;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 using System.Collections.ObjectModel;

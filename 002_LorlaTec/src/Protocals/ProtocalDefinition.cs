@@ -1,7 +1,5 @@
-using LorlaTec.Extensions;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
-using LorlaTec.UserControls;
 using System.ComponentModel;
 
 namespace LorlaTec.Protocals

@@ -1,14 +1,12 @@
 using Newtonsoft.Json;
 using LorlaTec.Abstract;
 using LorlaTec.Interface;
-using LorlaTec.Interface.MonitorData;
-using LorlaTec.Interface.PACKControl;
 using LorlaTec.Interface.PACKData;
 using System;
 
 namespace LorlaTec.Protocols
 {
-    public class BS_PACE_RS485_LS_V13 : RS485Protocal
+    public partial class BS_PACE_RS485_LS_V13 : RS485Protocal
     {
         /// <summary>
         /// Decodes one reply into per-pack analog data. When _isFF, bytes[1] holds the pack count

@@ -23,7 +23,7 @@ namespace LorlaTec.Protocols
     /// keys on the reply's command byte. Multi-byte fields are big-endian: the high byte comes
     /// first and is shifted left 8.
     /// </summary>
-    public class BS_PACE_RS485_LS_V13 : RS485Protocal
+    public partial class BS_PACE_RS485_LS_V13 : RS485Protocal
     {
         /// <summary>
         /// A reply is ignored whenever Bytes is null. Read cases index into Bytes without checking

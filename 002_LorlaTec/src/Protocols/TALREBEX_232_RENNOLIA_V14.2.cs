@@ -3,12 +3,8 @@ using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.CustomExceptions;
-using LorlaTec.Model.Packs;
 using LorlaTec.Model.Setting;
-using LorlaTec.Model.StatusData;
 using LorlaTec.Service;
-using LorlaTec.Views;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 

@@ -15,8 +15,7 @@ using LorlaTec.ViewModel.Monitoring;
 using LorlaTec.Model.Setting;
 using Task = System.Threading.Tasks.Task;
 using System.Threading;
-using static LorlaTec.Interface.PACKData;
-using LorlaTec.Properties;
+using LorlaTec.Interface.PACKData;
 using System.Collections.Generic;
 using LorlaTec.Model.Monitoring;
 
@@ -25,7 +24,7 @@ namespace LorlaTec.Protocols
     /// <summary>
     /// PACE V1.3协议
     /// </summary>
-    public class TALREBEX_232_RENNOLIA_V14 : RS232Protocal
+    public partial class TALREBEX_232_RENNOLIA_V14 : RS232Protocal
     {
         /// <summary>
         /// Every reply command is handled by its own branch. A null payload is ignored in almost

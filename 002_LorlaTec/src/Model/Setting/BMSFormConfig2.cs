@@ -1,7 +1,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
-using LorlaTec.Common.Enums;
 using LorlaTec.Service;
 using System;
 using System.Windows;

@@ -1,4 +1,3 @@
-using LorlaTec.Common.Enums;
 using LorlaTec.Model.Monitoring;
 using System;
 using System.Collections.ObjectModel;

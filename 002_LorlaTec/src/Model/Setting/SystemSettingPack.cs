@@ -1,7 +1,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using LorlaTec.Common;
-using LorlaTec.Common.Enums;
 using LorlaTec.Service;
 using System;
 using System.Collections.ObjectModel;

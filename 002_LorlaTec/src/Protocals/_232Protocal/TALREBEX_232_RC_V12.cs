@@ -1,7 +1,5 @@
 using LorlaTec.Abstract;
 using LorlaTec.Common;
-using LorlaTec.Config;
-using LorlaTec.Fomulars;
 
 namespace LorlaTec.Protocals._232Protocal
 {

@@ -1,5 +1,4 @@
 using LorlaTec.Abstract;
-using LorlaTec.Extensions;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
@@ -7,7 +6,6 @@ using LorlaTec.Service;
 using System.Collections.Generic;
 using System.Linq;
 using static LorlaTec.Model.ResourceManager;
-using StringResources = LorlaTec.Properties.Resources;
 
 namespace LorlaTec.Protocals._232Protocal
 {

@@ -7,7 +7,6 @@ using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.View.Window;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

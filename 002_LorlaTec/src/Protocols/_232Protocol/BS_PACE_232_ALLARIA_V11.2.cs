@@ -10,7 +10,7 @@ using System.Windows;
 
 namespace LorlaTec.Protocols._232Protocol
 {
-    public class BS_PACE_232_ALLARIA_V11 : Abstract.RS232Protocal
+    public partial class BS_PACE_232_ALLARIA_V11 : Abstract.RS232Protocal
     {
         /// <summary>
         /// Builds the settings groups in a fixed order: 0 voltage calibration, 1 current

@@ -1,10 +1,8 @@
 using LorlaTec.Abstract;
 using LorlaTec.Common;
-using LorlaTec.Dao;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
-using LorlaTec.Protocols._232Protocol.Base;
 using LorlaTec.Service;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;

@@ -7,7 +7,6 @@ using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
 using LorlaTec.Service;
 using LorlaTec.ViewModel.Monitoring;
-using LorlaTec.ViewModel.Setting;
 using System;
 using System.Collections.ObjectModel;
 using System.IO.Ports;
@@ -16,7 +15,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using static LorlaTec.Interface.PACKData;
+using LorlaTec.Interface.PACKData;
 
 namespace LorlaTec.Protocols._232Protocol
 {

@@ -16,7 +16,6 @@ using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
 using LorlaTec.Service;
 using LorlaTec.ViewModel.Monitoring;
-using static LorlaTec.Model.RS232;
 
 namespace LorlaTec.Protocols._232Protocol
 {

@@ -1,16 +1,12 @@
 using GalaSoft.MvvmLight.Messaging;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
-using LorlaTec.Controls.Dialog;
-using LorlaTec.Controls.DynamicDataTable.Converter;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
 using LorlaTec.Service;
-using LorlaTec.Utils;
 using LorlaTec.View;
 using LorlaTec.View.Monitoring;
-using LorlaTec.View.Settings;
 using LorlaTec.ViewModel;
 using LorlaTec.ViewModel.Monitoring;
 using System;
@@ -28,7 +24,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// decoded values into BmsInstance and the settings tables. Replies whose Bytes is null are
     /// ignored by every branch. Most branches call GlobalMaster.RestoreStatus before decoding.
     /// </summary>
-    public class BS_PACE_232_BK_V10 : RS232Protocal
+    public partial class BS_PACE_232_BK_V10 : RS232Protocal
     {
         /// <summary>
         /// Numeric fields are read big-endian, high byte first. For example, bytes 0x0C 0xE4 give

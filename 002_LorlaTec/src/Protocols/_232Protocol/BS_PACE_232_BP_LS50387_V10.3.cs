@@ -5,7 +5,6 @@ using LorlaTec.Model;
 using System.Collections.ObjectModel;
 using Autofac;
 using GalaSoft.MvvmLight.Command;
-using HandyControl.Controls;
 using System.Threading;
 using System.Threading.Tasks;
 using Panuon.UI.Silver;

@@ -1,8 +1,6 @@
 using LorlaTec.Enums;
-using LorlaTec.Function;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.Base;
 using LorlaTec.Model.Setting;
 using LorlaTec.ViewModel;
 using System;

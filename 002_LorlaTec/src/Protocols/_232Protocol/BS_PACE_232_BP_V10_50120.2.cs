@@ -5,8 +5,6 @@ using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.Utility.Setting;
-using LanguageManager = LorlaTec.Utility.Setting.LanguageManager;
 using ResourceManager = LorlaTec.Model.ResourceManager;
 
 namespace LorlaTec.Protocols._232Protocol

@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Command;
 using LorlaTec.Service;
-using HandyControl.Controls;
 
 namespace LorlaTec.Protocols._232Protocol
 {

@@ -26,7 +26,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// success or error indicators. Each command code is handled on its own, and any code not
     /// listed falls through to a generic acknowledgement.
     /// </summary>
-    public class BS_PACE_232_BP_V11 : RS232Protocal
+    public partial class BS_PACE_232_BP_V11 : RS232Protocal
     {
         /// <summary>
         /// Dispatches on the response command byte. Almost every branch first requires a non-null

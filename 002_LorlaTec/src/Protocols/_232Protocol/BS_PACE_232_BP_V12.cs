@@ -18,7 +18,7 @@ using System.Threading.Tasks;
 
 namespace LorlaTec.Protocols._232Protocol
 {
-	public class BS_PACE_232_BP_V12 : RS232Protocal
+	public partial class BS_PACE_232_BP_V12 : RS232Protocal
 	{
 		/// <summary>
 		/// Decodes one reply by its command byte and copies the values into the shared BmsInstance

@@ -4,7 +4,6 @@ using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using static LorlaTec.Common.ModbusMaster;
 
 namespace LorlaTec.Protocols._232Protocol
 {

@@ -9,12 +9,9 @@ using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;
-using LorlaTec.Model.SignalR;
 using GalaSoft.MvvmLight.Threading;
 using LorlaTec.Abstract;
-using LorlaTec.Model.Enums;
 using LorlaTec.Service;
-using LorlaTec.ViewModel.BQB;
 using LorlaTec.ViewModel.Monitoring;
 
 namespace LorlaTec.Protocols._232Protocol

@@ -4,7 +4,6 @@ using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.Entity;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 using System.Threading.Tasks;

@@ -19,7 +19,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// <summary>
     /// LV220BPV15
     /// </summary>
-    public class BS_PACE_232_BP_V15 : RS232Protocal
+    public partial class BS_PACE_232_BP_V15 : RS232Protocal
     {
         /// <summary>
         /// 解析数据

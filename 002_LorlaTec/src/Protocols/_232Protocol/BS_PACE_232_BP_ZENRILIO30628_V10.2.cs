@@ -2,22 +2,13 @@ using System.Collections.ObjectModel;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;
-using LorlaTec.IO;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
-using LorlaTec.Model.Setting.Wrapper;
-using LorlaTec.Modules.ViewModel;
 using LorlaTec.Service;
-using LorlaTec.Util;
 using GalaSoft.MvvmLight.Command;
 using System.Threading.Tasks;
-using LorlaTec.Model.AlarmModel;
-using HandyControl.Controls;
 using Newtonsoft.Json;
-using HandyControl.Data;
-using LorlaTec.Common.Enums;
 using System.Windows;
-using LorlaTec.WaveForm;
 
 namespace LorlaTec.Protocols._232Protocol
 {

@@ -1,10 +1,8 @@
 using System;
 using LorlaTec.Abstract;
 using LorlaTec.Enums;
-using LorlaTec.Helpers;
 using LorlaTec.Interface;
 using LorlaTec.Model.Setting;
-using LorlaTec.Device;
 using LorlaTec.Model;
 using LorlaTec.Service;
 

@@ -16,7 +16,7 @@ using System.Threading.Tasks;
 
 namespace LorlaTec.Protocols._232Protocol
 {
-    public class BS_PACE_232_BP_ZENRILIO30628_V10 : RS232Protocal
+    public partial class BS_PACE_232_BP_ZENRILIO30628_V10 : RS232Protocal
     {
         public override void AnalyseData(RecivePack _rpack)
         {

@@ -12,7 +12,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using LorlaTec.Protocols;
 using LorlaTec.Interface;
-using HandyControl.Data;
 using GalaSoft.MvvmLight.Threading;
 using GalaSoft.MvvmLight.Messaging;
 

@@ -17,7 +17,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// <summary>
     /// 485和232协议完全一致，只是用不同的串口来区分
     /// </summary>
-    public class BS_PACE_232_GALNETIX_V10 : RS232Protocal
+    public partial class BS_PACE_232_GALNETIX_V10 : RS232Protocal
     {
         /// <summary>
         /// Builds all fifteen write packets from the values held in BmsInstance and queues them one

@@ -1,6 +1,5 @@
 using LorlaTec.Abstract;
 using LorlaTec.Common;
-using LorlaTec.Enum;
 using LorlaTec.Interface;
 using LorlaTec.Messages;
 using LorlaTec.Model;
@@ -10,8 +9,6 @@ using LorlaTec.Service;
 using LorlaTec.ViewModel.Monitoring;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
-using HandyControl.Tools;
-using HandyControl.Tools.Extension;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -1,25 +1,18 @@
 using System;
 using log4net;
-using HandyControl.Controls;
-using HandyControl.Data;
-using HandyControl.Tools;
-using HandyControl.Tools.Extension;
-using Config = LorlaTec.Helps.BmsConfig;
 using LorlaTec.Abstract;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Interface;
 using LorlaTec.Enums;
-using LorlaTec.Helps;
 using LorlaTec.Service;
 
 using static LorlaTec.Model.ResourceManager;
-using static LorlaTec.BitConverterHelp;
 using static System.BitConverter;
 
 namespace LorlaTec.Protocols._232Protocol
 {
-	public class BS_PACE_232_LL_V10 : RS232Protocal
+	public partial class BS_PACE_232_LL_V10 : RS232Protocal
 	{
 		/// <summary>
 		/// Enqueues fifteen write packs built from the current BmsInstance values; the progress

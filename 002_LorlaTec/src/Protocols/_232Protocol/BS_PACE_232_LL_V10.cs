@@ -4,7 +4,6 @@ using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Protocols.ProtocolModel;
 using LorlaTec.Service;
 using System;
 using System.Collections.ObjectModel;

@@ -13,7 +13,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using static LorlaTec.Model.Monitoring;
 
 namespace LorlaTec.Protocols._232Protocol
 {

@@ -1,7 +1,5 @@
-using HandyControl.Controls;
 using LorlaTec.Abstract;
 using LorlaTec.Enums;
-using LorlaTec.Helpers;
 using LorlaTec.Interface;
 using LorlaTec.Interface.PACKData;
 using LorlaTec.Model;

@@ -3,12 +3,9 @@ using LorlaTec.Enums;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
-using LorlaTec.Protocols.Helper;
 using LorlaTec.Service;
 using System;
 using System.Linq;
-using static LorlaTec.Service.RawDataCombinedList;
-using static LorlaTec.Watch.LogRecord;
 
 namespace LorlaTec.Protocols._232Protocol
 {

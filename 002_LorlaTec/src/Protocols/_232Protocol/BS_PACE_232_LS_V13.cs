@@ -4,7 +4,6 @@ using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.Interfaces;
 using LorlaTec.Service;
 using LorlaTec.ViewModel.Monitoring;
 using System;

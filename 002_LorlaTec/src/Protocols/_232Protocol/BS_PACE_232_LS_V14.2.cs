@@ -4,7 +4,6 @@ using LorlaTec.Enums;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
-using LorlaTec.Properties;
 using LorlaTec.Service;
 using System;
 using System.Linq;

@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
-using HandyControl.Controls;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;

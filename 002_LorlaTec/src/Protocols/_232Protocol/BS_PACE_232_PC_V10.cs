@@ -9,18 +9,17 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using static LorlaTec.Model.Setting.ProtocolSetting;
 using static LorlaTec.Common.GlobalMaster;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using static LorlaTec.Interface.PACKData;
+using LorlaTec.Interface.PACKData;
 
 namespace LorlaTec.Protocols._232Protocol
 {
     /// <summary>
     /// BM100标准版-PC板协议V1.0
     /// </summary>
-    public class BS_PACE_232_PC_V10 : Abstract.RS232Protocal
+    public partial class BS_PACE_232_PC_V10 : Abstract.RS232Protocal
     {
 
         /// <summary>

@@ -4,7 +4,6 @@ using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
 using LorlaTec.ViewModel.Monitoring;
-using LorlaTec.ViewModel.PublicStaticManager;
 using System;
 using System.Linq;
 using System.Text;
@@ -17,7 +16,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// and the decoded values are written straight into the shared BmsInstance state that the views
     /// bind to.
     /// </summary>
-    public class BS_PACE_232_WL_V10 : RS232Protocal
+    public partial class BS_PACE_232_WL_V10 : RS232Protocal
     {
         /// <summary>
         /// Dispatches on _rpack.cmd. A null Bytes payload is ignored by every branch except 0xA1,

@@ -3,7 +3,7 @@ using LorlaTec.Interface;
 using LorlaTec.Model;
 using System;
 using System.Linq;
-using static LorlaTec.Interface.PACKData;
+using LorlaTec.Interface.PACKData;
 
 namespace LorlaTec.Protocols._232Protocol
 {

@@ -20,7 +20,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// by position in SystemCfgs, so adding, removing or reordering any sysPack.Add or Configs.Add
     /// call moves every index after it.
     /// </summary>
-    public class HS001_PC_232_BP_UN_DATA_V31 : RS232Protocal
+    public partial class HS001_PC_232_BP_UN_DATA_V31 : RS232Protocal
     {
         /// <summary>
         /// 生成 系统设置集合

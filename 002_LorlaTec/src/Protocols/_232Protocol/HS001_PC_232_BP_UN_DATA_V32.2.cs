@@ -3,7 +3,6 @@ namespace LorlaTec.Protocols._232Protocol
     using LorlaTec;
     using LorlaTec.Abstract;
     using LorlaTec.Common;
-    using LorlaTec.Event;
     using LorlaTec.Interface;
     using LorlaTec.Model;
     using LorlaTec.Model.Setting;

@@ -19,7 +19,7 @@ using System.Windows.Media.Animation;
 
 namespace LorlaTec.Protocols._232Protocol
 {
-    public class HS001_PC_232_BP_UN_DATA_V33 : RS232Protocal
+    public partial class HS001_PC_232_BP_UN_DATA_V33 : RS232Protocal
     {
         public override void AnalyseData(RecivePack _rpack)
         {

@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Threading;
-using JsonAnalysis;
 using Panuon.UI.Silver;
 using LorlaTec.Abstract;
 using LorlaTec.Common;

@@ -16,9 +16,6 @@ using System.Threading;
 using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;
 using LorlaTec.ViewModel.Monitoring;
-using LorlaTec.Model.GBVersion01;
-using LorlaTec.Tools.Helper;
-using LorlaTec.LanguageHelper;
 using LorlaTec.Abstract;
 
 namespace LorlaTec.Protocols._232Protocol

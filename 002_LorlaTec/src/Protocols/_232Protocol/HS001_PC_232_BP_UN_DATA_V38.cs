@@ -1,13 +1,11 @@
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
-using HandyControl.Controls;
 using Panuon.UI.Silver;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
-using LorlaTec.Protocols.Models;
 using LorlaTec.Service;
 using LorlaTec.ViewModel.Monitoring;
 using System;
@@ -24,7 +22,7 @@ namespace LorlaTec.Protocols._232Protocol
 	/// Parses replies from the battery board over the serial link and copies the decoded values
 	/// into the shared BMS view state, one case per reply command code.
 	/// </summary>
-	public class HS001_PC_232_BP_UN_DATA_V38 : RS232Protocal
+	public partial class HS001_PC_232_BP_UN_DATA_V38 : RS232Protocal
 	{
 		/// <summary>
 		/// Each case first checks that Bytes is not null. Most cases then call

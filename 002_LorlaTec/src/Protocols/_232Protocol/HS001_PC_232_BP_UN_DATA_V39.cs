@@ -12,7 +12,6 @@ using LorlaTec.Model;
 using LorlaTec.Common;
 using LorlaTec.ViewModel.Monitoring;
 using LorlaTec.Abstract;
-using LorlaTec.Ulitity;
 using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;
 
@@ -21,7 +20,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// <summary>
     /// HS001_PC_232_BP_UN_DATA_V39 	UN(2021.07.20) 防爆版
     /// </summary>
-    public class HS001_PC_232_BP_UN_DATA_V39 : RS232Protocal
+    public partial class HS001_PC_232_BP_UN_DATA_V39 : RS232Protocal
     {
 
         /// <summary>

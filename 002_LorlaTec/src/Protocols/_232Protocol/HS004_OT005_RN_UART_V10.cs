@@ -13,7 +13,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
-using LorlaTec.Model.AlarmViewer;
 using System.IO.Ports;
 using System.Threading;
 using LorlaTec.Model.Setting;

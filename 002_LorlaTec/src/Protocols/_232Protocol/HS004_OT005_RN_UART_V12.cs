@@ -10,8 +10,6 @@ using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 using LorlaTec.ViewModel;
 using LorlaTec.ViewModel.Monitoring;
-using LorlaTec.Windows;
-using LorlaTec.Windows.ChildrenWindow;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -20,7 +18,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using static LorlaTec.Interface.PACKData;
+using LorlaTec.Interface.PACKData;
 
 namespace LorlaTec.Protocols._232Protocol
 {

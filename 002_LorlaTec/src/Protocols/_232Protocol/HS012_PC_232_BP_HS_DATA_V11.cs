@@ -16,7 +16,6 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
-using static LorlaTec.Model.Monitoring.LogSeriesObservable;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using System.Collections.Concurrent;
@@ -30,7 +29,7 @@ using static LorlaTec.Model.LogData;
 namespace LorlaTec.Protocols._232Protocol
 {
     // 定义HS012_PC_232_BP_HS_DATA_V11类，继承自RS232Protocal抽象类
-    public class HS012_PC_232_BP_HS_DATA_V11 : RS232Protocal
+    public partial class HS012_PC_232_BP_HS_DATA_V11 : RS232Protocal
     {
         // 重写AnalyseData方法，用于分析接收到的数据包
         public override void AnalyseData(RecivePack _rpack)

@@ -16,7 +16,7 @@ namespace LorlaTec.Protocols._232Protocol
    /// by their position in the list this class builds, so the order in which packs and configs are
    /// added is part of the contract.
    /// </summary>
-   public class HS013_PC_232_BP_HC_DATA_V11 : RS232Protocal
+   public partial class HS013_PC_232_BP_HC_DATA_V11 : RS232Protocal
     {
         /// <summary>
         /// Returns a new collection on every call. The final order is: voltage, current, cell

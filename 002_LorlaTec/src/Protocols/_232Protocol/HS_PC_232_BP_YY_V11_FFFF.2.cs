@@ -5,7 +5,6 @@ using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Abstract;
 using LorlaTec.Service;
-using LorlaTec.Utils;
 using System.Linq;
 
 namespace LorlaTec.Protocols._232Protocol

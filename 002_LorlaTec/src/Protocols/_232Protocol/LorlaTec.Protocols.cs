@@ -4,8 +4,6 @@ using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
-using LorlaTec.Model.VO;
-using LorlaTec.Protocols.RS485Protocol;
 using LorlaTec.Service;
 using System;
 using System.Collections.ObjectModel;
@@ -24,7 +22,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// module SN, 10 Bluetooth name, 11 SSID. Inserting or reordering a pack or config shifts these
     /// indexes and makes handlers read or write the wrong field.
     /// </summary>
-    public class TALREBEX_232_PL_V10 : RS232Protocal
+    public partial class TALREBEX_232_PL_V10 : RS232Protocal
     {
         /// <summary>
         /// Doubles single quotes so a value can sit inside a quoted SQL literal. For example,

@@ -22,7 +22,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// Protocol handler for one board family over the RS232 link. Each reply is dispatched on its
     /// command byte and decoded into the shared BmsInstance state that the views bind to.
     /// </summary>
-    public class OT008_LS_UART_HS001_V10 : RS232Protocal
+    public partial class OT008_LS_UART_HS001_V10 : RS232Protocal
     {
         /// <summary>
         /// 协议解析函数

@@ -18,7 +18,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// <summary>
     /// Setting groups and their serial commands for this board protocol.
     /// </summary>
-    public class OT009_XH_UART_HS001_V10 : RS232Protocal
+    public partial class OT009_XH_UART_HS001_V10 : RS232Protocal
     {
         /// <summary>
         /// Builds the setting groups in a fixed order: voltage, current, address, startup current,

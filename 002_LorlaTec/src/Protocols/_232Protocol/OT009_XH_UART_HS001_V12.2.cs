@@ -19,7 +19,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// Write, Calibration, Reset or Connect commands stop polling, enqueue one frame and then
     /// resume polling.
     /// </summary>
-    public class OT009_XH_UART_HS001_V12 : RS232Protocal
+    public partial class OT009_XH_UART_HS001_V12 : RS232Protocal
     {
         /// <summary>
         /// Builds every page, visible and hidden, in a fixed order. Code elsewhere reads entries

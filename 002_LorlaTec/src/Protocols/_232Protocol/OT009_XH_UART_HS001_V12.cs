@@ -23,7 +23,6 @@ using System.Windows.Documents;
 using System.Security.Policy;
 using LorlaTec.Views.Monitoring;
 using LorlaTec.Model.Setting.Answer;
-using static LorlaTec.Interface.PACKData;
 
 namespace LorlaTec.Protocols._232Protocol
 {

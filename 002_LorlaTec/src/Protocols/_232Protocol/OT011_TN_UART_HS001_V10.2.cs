@@ -1,24 +1,14 @@
 using LorlaTec.Abstract;
 using LorlaTec.Common;
-using LorlaTec.Extended;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 using GalaSoft.MvvmLight.Command;
-using LorlaTec.Model.Dialog;
-using LorlaTec.UserCtrl;
 using LorlaTec.ViewModel;
-using MessageBox = HandyControl.Controls.MessageBox;
-using HandyControl.Data;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Forms;
-using DataFormat = LorlaTec.Extended.DataFormat;
-using MessageBoxIcon = HandyControl.Data.MessageBoxIcon;
-using MessageBoxButton = HandyControl.Data.MessageBoxButton;
-using LorlaTec.Model.Event;
-using LorlaTec.Model.Data;
 
 namespace LorlaTec.Protocols._232Protocol
 {

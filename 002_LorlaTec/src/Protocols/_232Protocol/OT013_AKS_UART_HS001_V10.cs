@@ -1,6 +1,5 @@
 using LorlaTec.Abstract;
 using LorlaTec.Common;
-using LorlaTec.Config;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;

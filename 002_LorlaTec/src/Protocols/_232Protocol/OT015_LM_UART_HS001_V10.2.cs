@@ -16,12 +16,9 @@ using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.View.Windows;
 using Panuon.UI.Silver;
 using Aspose.Cells;
-using HandyControl;
 using System.Data.SQLite;
-using LorlaTec.Protocols._485and232Protocol;
 
 namespace LorlaTec.Protocols._232Protocol
 {

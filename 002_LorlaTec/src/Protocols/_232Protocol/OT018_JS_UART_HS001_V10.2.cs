@@ -2,7 +2,6 @@ using GalaSoft.MvvmLight.Command;
 using LorlaTec.Abstract;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using LorlaTec.Util;
 using LorlaTec.Model;
 using LorlaTec.Common;
 using LorlaTec.Model.Setting;

@@ -1,6 +1,5 @@
 using LorlaTec.Abstract;
 using LorlaTec.Enums;
-using LorlaTec.Extensions;
 using LorlaTec.Interface;
 using LorlaTec.Service;
 using System.Collections.Generic;

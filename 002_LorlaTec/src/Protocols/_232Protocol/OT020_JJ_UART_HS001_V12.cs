@@ -7,14 +7,9 @@ using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
-using LorlaTec.Model.Parameter;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.Service.SingnalR;
-using LorlaTec.Service.Windows;
 using LorlaTec.ViewModel.Monitoring;
-using LorlaTec.ViewModel.SettingViewModel.ShipmentViewModel;
-using LorlaTec.Views.SettingPages.ShipmentCfg;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -23,7 +18,7 @@ using System.Runtime.Remoting.Contexts;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
-using static LorlaTec.Interface.PACKData;
+using LorlaTec.Interface.PACKData;
 
 namespace LorlaTec.Protocols._232Protocol
 {

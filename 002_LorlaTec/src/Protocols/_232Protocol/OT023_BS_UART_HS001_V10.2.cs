@@ -5,14 +5,12 @@ using System.Text;
 using System.Windows;
 using LorlaTec.Abstract;
 using LorlaTec.Enums;
-using LorlaTec.Helpers;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 using LorlaTec.ViewModel;
 
-using static LorlaTec.Global.Utils.HandlingMathClass;
 using Config = LorlaTec.Model.Config;
 
 namespace LorlaTec.Protocols._232Protocol
@@ -20,7 +18,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// <summary>
     /// OT023_BS_UART_HS001_V10 协议
     /// </summary>
-    public class OT023_BS_UART_HS001_V10 : RS232Protocal
+    public partial class OT023_BS_UART_HS001_V10 : RS232Protocal
     {
 
         /*

@@ -7,7 +7,6 @@ using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 using LorlaTec.Common;
 using LorlaTec.Abstract;
-using LorlaTec.HSDBManager;
 using LorlaTec.Protocols;
 using GalaSoft.MvvmLight.Command;
 using LorlaTec.Interface;

@@ -17,7 +17,6 @@ using System.Collections.ObjectModel;
 using System.Threading;
 using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;
-using LorlaTec.Service.Update;
 
 namespace LorlaTec.Protocols._232Protocol
 {

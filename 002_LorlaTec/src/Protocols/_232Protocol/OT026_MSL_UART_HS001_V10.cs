@@ -3,7 +3,6 @@ using GalaSoft.MvvmLight.Threading;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;
-using LorlaTec.MC.Export;
 using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;

@@ -1,5 +1,4 @@
 using LorlaTec.Abstract;
-using LorlaTec.Infrastructure.Extensions;
 using LorlaTec.Interface;
 using System;
 using System.Linq;

@@ -3,7 +3,6 @@ using LorlaTec.Enums;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
-using LorlaTec.Protocols._232Protocol.CommandService;
 using LorlaTec.Service;
 using System.Collections.Generic;
 using System.Linq;

@@ -12,16 +12,13 @@ using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;
-using LorlaTec.Model.Setting.BoardInfos;
 using LorlaTec.Service;
 using LorlaTec.ViewModel.Monitoring;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using Panuon.UI.Silver;
-using static LorlaTec.Common.HexOperater;
 using static LorlaTec.Common.GlobalMaster;
-using LorlaTec.Common.Recorder;
 using AlarmEnum = LorlaTec.Interface.PACKData.AlarmEnum;
 
 namespace LorlaTec.Protocols._232Protocol
@@ -30,7 +27,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// This handles replies on the RS232 link. Each case keys on the reply's command byte and
     /// updates BmsInstance, and most cases also reset the selected pack's TaskManager counters.
     /// </summary>
-    public class OT037_GN_UART_HS001_V10 : RS232Protocal
+    public partial class OT037_GN_UART_HS001_V10 : RS232Protocal
     {
         /// <summary>
         /// In every case a reply with null Bytes is ignored without touching any state. Cases that

@@ -16,8 +16,6 @@ using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using Panuon.UI.Silver;
 using System.Threading.Tasks;
-using static LorlaTec.Model.Monitoring.MonitoringState;
-using static LorlaTec.Interface.PACKData;
 
 namespace LorlaTec.Protocols._232Protocol
 {

@@ -1,10 +1,8 @@
 using GalaSoft.MvvmLight.Threading;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
-using LorlaTec.Exceptions;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.LVEncSetting;
 using LorlaTec.Model.Setting;
 using System;
 using System.Collections.ObjectModel;

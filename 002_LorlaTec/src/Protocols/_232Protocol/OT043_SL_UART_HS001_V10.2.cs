@@ -10,7 +10,6 @@ using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
-using LorlaTec.Operations;
 using LorlaTec.Service;
 
 namespace LorlaTec.Protocols._232Protocol

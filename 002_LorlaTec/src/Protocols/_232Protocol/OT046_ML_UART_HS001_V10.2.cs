@@ -4,7 +4,7 @@ using LorlaTec.Interface;
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using static LorlaTec.Interface.PACKData;
+using LorlaTec.Interface.PACKData;
 
 namespace LorlaTec.Protocols._232Protocol
 {

@@ -17,8 +17,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using static LorlaTec.Interface.PACKData;
-using static LorlaTec.Model.BCUInstance;
+using LorlaTec.Interface.PACKData;
 
 namespace LorlaTec.Protocols._232Protocol
 {
@@ -26,7 +25,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// Parses the replies of this board's RS232 protocol and copies the decoded values into the
     /// shared BmsInstance model. Every reply arrives through AnalyseData, one frame at a time.
     /// </summary>
-    public class OT046_ML_UART_HS001_V10 : RS232Protocal
+    public partial class OT046_ML_UART_HS001_V10 : RS232Protocal
     {
 
         /// <summary>

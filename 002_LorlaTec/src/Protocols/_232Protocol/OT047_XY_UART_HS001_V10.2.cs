@@ -1,5 +1,4 @@
 using LorlaTec.Abstract;
-using LorlaTec.Enumerate;
 using LorlaTec.Interface;
 using LorlaTec.Protocols._485Protocol;
 using System;

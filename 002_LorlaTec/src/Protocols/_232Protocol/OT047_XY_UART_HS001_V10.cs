@@ -19,8 +19,6 @@ using LorlaTec.Model.Monitoring;
 using LorlaTec.Interface;
 using LorlaTec.Service;
 using LorlaTec.View;
-using LorlaTec.Model.Penetration;
-using LorlaTec.ViewModel.Penetration;
 using System.Collections.ObjectModel;
 using UnitsNet;
 using LorlaTec.Model.Setting;

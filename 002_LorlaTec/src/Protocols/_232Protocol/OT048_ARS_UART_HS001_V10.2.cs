@@ -17,7 +17,7 @@ using ResMgr = LorlaTec.Model.ResourceManager;
 
 namespace LorlaTec.Protocols._232Protocol
 {
-    public class OT048_ARS_UART_HS001_V10 : RS232Protocal
+    public partial class OT048_ARS_UART_HS001_V10 : RS232Protocal
     {
         #region "generate setting board"
 

@@ -20,7 +20,6 @@ using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.HttpAPI.ReqModel;
 using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;

@@ -9,15 +9,9 @@ using GalaSoft.MvvmLight.Command;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;
-using LorlaTec.Logger;
 using LorlaTec.Model;
-using LorlaTec.Model.PACKCmd;
-using LorlaTec.Model.RackModel;
 using LorlaTec.Model.Setting;
-using LorlaTec.Properties;
 using LorlaTec.Service;
-using LorlaTec.Utility;
-using LorlaTec.Utility.Cryptography;
 
 #endregion
 

@@ -3,10 +3,8 @@ using LorlaTec.Common;
 using LorlaTec.Enums;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.General;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.ViewModels;
 using System.Linq;
 using System.Windows;
 

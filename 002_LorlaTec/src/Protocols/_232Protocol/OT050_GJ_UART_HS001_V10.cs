@@ -17,7 +17,7 @@ using System.Threading.Tasks;
 
 namespace LorlaTec.Protocols._232Protocol
 {
-    public class OT050_GJ_UART_HS001_V10 : RS232Protocal
+    public partial class OT050_GJ_UART_HS001_V10 : RS232Protocal
     {
 
         /// <summary>

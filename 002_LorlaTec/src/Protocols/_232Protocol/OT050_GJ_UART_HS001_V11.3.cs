@@ -4,10 +4,8 @@ using log4net;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Enums;
-using LorlaTec.Extensions;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.Notification;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 

@@ -4,7 +4,6 @@ using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.Utilities;
 using System.Collections.Generic;
 
 using System.Linq;

@@ -21,7 +21,7 @@ using LorlaTec.Abstract;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using Panuon.UI.Silver;
-using static LorlaTec.Interface.PACKData;
+using LorlaTec.Interface.PACKData;
 
 namespace LorlaTec.Protocols._232Protocol
 {

@@ -23,7 +23,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// through bms.SystemCfgs[pack].Configs[item], so inserting, removing or reordering any Add
     /// call shifts those indices.
     /// </summary>
-    public class OT055_GX_UART_HS001_V10 : RS232Protocal
+    public partial class OT055_GX_UART_HS001_V10 : RS232Protocal
     {
 
 

@@ -7,7 +7,6 @@ using Panuon.UI.Silver;
 using System.Collections.ObjectModel;
 
 using LorlaTec.Model;
-using LorlaTec.Model.Alarm;
 using LorlaTec.Service;
 using LorlaTec.Common;
 using LorlaTec.Abstract;

@@ -9,8 +9,6 @@ using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.UC.Message;
-using LorlaTec.UC.PopupWindow;
 using LorlaTec.ViewModel.Monitoring;
 using System;
 using System.Collections.Generic;

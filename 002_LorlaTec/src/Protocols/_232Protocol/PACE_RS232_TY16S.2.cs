@@ -1,5 +1,4 @@
 using LorlaTec.Abstract;
-using LorlaTec.UICommand;
 using System.Linq.Expressions;
 using LorlaTec.Common;
 using GalaSoft.MvvmLight.Command;

@@ -1,6 +1,5 @@
 using LorlaTec.Abstract;
 using LorlaTec.Enums;
-using LorlaTec.Helpers;
 using System.Windows;
 using LorlaTec.Service;
 using LorlaTec.Model;
@@ -8,7 +7,6 @@ using LorlaTec.Interface;
 using LorlaTec.Model.Setting;
 using UnitsNet;
 using UnitsNet.Units;
-using LorlaTec.Enums.Protocal.PACE_RS232_TY16S_40373_Enums;
 
 namespace LorlaTec.Protocols._232Protocol
 {

@@ -1,14 +1,10 @@
 using LorlaTec.Abstract;
-using LorlaTec.Encrypt;
 using LorlaTec.Enums;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 using LorlaTec.ViewModel;
-using LorlaTec.ViewModel.DebugPageVM;
-using static LorlaTec.Tools.StringUtils;
-using static LorlaTec.Tools.ProtocolUtil;
 
 namespace LorlaTec.Protocols._232Protocol
 {

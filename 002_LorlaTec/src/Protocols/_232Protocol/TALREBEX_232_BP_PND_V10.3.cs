@@ -1,14 +1,12 @@
 using Panuon.UI.Silver;
-using LorlaTec.Analysis;
 using LorlaTec.Enums;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Protocols.CANProtocols.MBS;
 using LorlaTec.Service;
 using LorlaTec.ViewModel;
 using System;
 using System.Windows;
-using static LorlaTec.Model.Setting;
+using LorlaTec.Model.Setting;
 
 namespace LorlaTec.Protocols._232Protocol
 {

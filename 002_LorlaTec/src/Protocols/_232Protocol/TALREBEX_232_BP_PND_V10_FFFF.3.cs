@@ -1,12 +1,9 @@
-using HandyControl.Tools.Extension;
 using LorlaTec.Abstract;
 using LorlaTec.Enums;
-using LorlaTec.Extensions;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;

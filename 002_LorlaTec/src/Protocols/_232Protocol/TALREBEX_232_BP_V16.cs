@@ -12,8 +12,6 @@ using GalaSoft.MvvmLight.Messaging;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
-using LorlaTec.CANAnalyses;
-using static LorlaTec.Common.ValueConvertModule;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 using LorlaTec.Common;

@@ -3,7 +3,6 @@ using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.Protocol;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 using System.Collections.ObjectModel;

@@ -1,6 +1,5 @@
 using LorlaTec.Abstract;
 using LorlaTec.Common;
-using LorlaTec.Data.Database;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;

@@ -1,4 +1,3 @@
-using HandyControl.Controls;
 using LorlaTec.Abstract;
 using LorlaTec.Enums;
 using LorlaTec.Interface;

@@ -7,7 +7,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using static LorlaTec.Common.EnumHelper;
 using LorlaTec.Interface;
 using Panuon.UI.Silver;
 using LorlaTec.Model.Monitoring;
@@ -22,7 +21,7 @@ using LorlaTec.ViewModel;
 
 namespace LorlaTec.Protocols._232Protocol
 {
-    public class TALREBEX_232_BP_V22 : RS232Protocal
+    public partial class TALREBEX_232_BP_V22 : RS232Protocal
     {
         public override void AnalyseData(RecivePack _rpack)
         {

@@ -5,14 +5,11 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using log4net;
 using LorlaTec.Abstract;
-using LorlaTec.DefaultData;
 using LorlaTec.Enums;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.Switcher;
-using LorlaTec.Utils;
 
 namespace LorlaTec.Protocols._232Protocol
 {

@@ -5,8 +5,6 @@ using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
-using LorlaTec.Model.PackData.Monitoring;
-using LorlaTec.Model.PackData.Setting;
 using LorlaTec.Model.Setting;
 using LorlaTec.Protocols._232Protocol;
 using LorlaTec.Service;
@@ -17,7 +15,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using static LorlaTec.Interface.PACKData;
+using LorlaTec.Interface.PACKData;
 
 namespace LorlaTec.Protocols._232Protocol
 {

@@ -2,13 +2,10 @@ using System;
 using System.Windows;using System.Collections.Generic;using System.Linq;using System.Text;
 using LorlaTec.Abstract;
 using LorlaTec.Enums;
-using LorlaTec.Extension;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.Tools;
-using LorlaTec.Tools.WifiTools;
 
 namespace LorlaTec.Protocols._232Protocol
 {

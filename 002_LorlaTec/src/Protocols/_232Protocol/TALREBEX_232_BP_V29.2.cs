@@ -2,7 +2,6 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Threading;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
-using LorlaTec.Communication;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
@@ -16,7 +15,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using UnitsNet;
-using Abt = LorlaTec.Model.Setting.AbnormalTxtDescription;
 
 namespace LorlaTec.Protocols._232Protocol
 {

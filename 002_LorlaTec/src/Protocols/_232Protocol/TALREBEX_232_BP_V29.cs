@@ -4,7 +4,6 @@ using Panuon.UI.Silver;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;
-using LorlaTec.Logger;
 using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;

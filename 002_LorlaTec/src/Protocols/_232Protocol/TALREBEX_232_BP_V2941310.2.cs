@@ -13,7 +13,6 @@ using GalaSoft.MvvmLight.Threading;
 using Panuon.UI.Silver;
 using System.ComponentModel;
 using System.Threading;
-using LorlaTec.Events;
 using System.Windows.Threading;
 using System.Windows;
 

@@ -1,13 +1,11 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Threading;
-using HandyControl.Interactivity;
 using Panuon.UI.Silver;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.Pulse;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 using System;
@@ -15,7 +13,6 @@ using System.IO.Ports;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using static LorlaTec.Common.HexUtil;
 using TextBox = System.Windows.Controls.TextBox;
 
 namespace LorlaTec.Protocols._232Protocol
@@ -23,7 +20,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// <summary>
     /// Pace 帧格式V29_41518
     /// </summary>
-    public class TALREBEX_232_BP_V29_41518 : RS232Protocal
+    public partial class TALREBEX_232_BP_V29_41518 : RS232Protocal
     {
         public override System.Collections.ObjectModel.ObservableCollection<SystemSettingPack> GenSystemSettingPack()
         {

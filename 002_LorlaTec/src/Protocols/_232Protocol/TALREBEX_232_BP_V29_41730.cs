@@ -14,7 +14,6 @@ using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
 using System.Threading;
 using Panuon.UI.Silver;
-using LorlaTec.Model.ModelBase;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 

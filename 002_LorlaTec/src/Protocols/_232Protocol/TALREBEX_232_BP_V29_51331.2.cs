@@ -1,5 +1,4 @@
 using GalaSoft.MvvmLight.Threading;
-using HandyControl.Controls;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;
@@ -17,7 +16,6 @@ using Panuon.UI.Silver;
 using GalaSoft.MvvmLight.Command;
 using System.IO.Ports;
 using System.Windows.Media.Animation;
-using LorlaTec.EEPROM;
 
 namespace LorlaTec.Protocols._232Protocol
 {
@@ -25,7 +23,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// Protocol variant that builds the system-setting page: every pack and config below, with the
     /// read, write, calibrate and reset commands each one fires over the serial link.
     /// </summary>
-    public class TALREBEX_232_BP_V29_51331 : RS232Protocal
+    public partial class TALREBEX_232_BP_V29_51331 : RS232Protocal
     {
         /// <summary>
         /// Doubles each single quote so a value can sit inside a single-quoted SQL literal without

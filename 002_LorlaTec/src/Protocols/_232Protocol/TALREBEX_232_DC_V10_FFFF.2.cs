@@ -1,17 +1,13 @@
 using Aspose.Cells;
 using GalaSoft.MvvmLight.Command;
-using HandyControl.Tools.Extension;
 using log4net;
 using Newtonsoft.Json;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.BatInfo;
-using LorlaTec.Model.Chart;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.Service.CommunicationProtocol;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 
@@ -21,7 +17,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// Protocol class that builds the settings screen for this device. Its commands go out over the
     /// serial link with polling paused.
     /// </summary>
-    public class TALREBEX_232_DC_V10_FFFF : RS232Protocal
+    public partial class TALREBEX_232_DC_V10_FFFF : RS232Protocal
     {
         /// <summary>
         /// Builds every settings group in a fixed order. The order matters: the command handlers

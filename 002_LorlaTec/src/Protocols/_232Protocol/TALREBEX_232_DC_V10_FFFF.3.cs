@@ -4,9 +4,6 @@ using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.Service.Batteryservice;
-using LorlaTec.Service.Functionservice;
-using LorlaTec.Tools;
 using System.Linq;
 using System.Windows;
 

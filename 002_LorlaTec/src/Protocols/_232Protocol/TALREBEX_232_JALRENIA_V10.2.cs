@@ -14,11 +14,10 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using LorlaTec.Abstract;
-using LorlaTec.Model.StatusColor;
 
 namespace LorlaTec.Protocols._232Protocol
 {
-    public class TALREBEX_232_JALRENIA_V10 : RS232Protocal
+    public partial class TALREBEX_232_JALRENIA_V10 : RS232Protocal
     {
         /// <summary>
         /// Doubles single quotes so values can sit inside SQL string literals. Null becomes an

@@ -18,7 +18,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// This protocol builds the settings page for the RS232 link. Each pack groups entries, and
     /// each entry's command sends one frame through the TaskManager queue.
     /// </summary>
-    public class TALREBEX_232_PL_V11 : RS232Protocal
+    public partial class TALREBEX_232_PL_V11 : RS232Protocal
     {
         /// <summary>
         /// 系统配置页面命令

@@ -8,8 +8,6 @@ using LorlaTec.Service;
 using LorlaTec.ViewModel.Monitoring;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
-using HandyControl.Controls;
-using HandyControl.Data;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -26,7 +24,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// Interprets the replies of the 232 protocol by command byte and pushes the results into
     /// BmsInstance and the UI status flags.
     /// </summary>
-    public class TALREBEX_232_PL_V11 : RS232Protocal
+    public partial class TALREBEX_232_PL_V11 : RS232Protocal
     {
         /// <summary>
         /// Most branches return early on a null payload without calling RestoreStatus. Index math

@@ -1,15 +1,12 @@
-using LorlaTec.ViewProvider;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using LorlaTec.Abstract;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Interface;
-using LorlaTec.Model.Events;
 using LorlaTec.Common;
 using System.Windows.Controls;
 using System.Collections.Concurrent;
-using LorlaTec.Model.Alarm;
 using LorlaTec.Service;
 using Panuon.UI.Silver;
 using LorlaTec.View;
@@ -20,7 +17,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// <summary>
     /// 232通讯协议
     /// </summary>
-    public class TALREBEX_232_PND_V11 : RS232Protocal
+    public partial class TALREBEX_232_PND_V11 : RS232Protocal
     {
         /// <summary>
         /// Builds the setting groups in a fixed order, and the handlers below look values up by

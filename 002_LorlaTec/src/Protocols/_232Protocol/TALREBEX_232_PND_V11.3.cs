@@ -2,11 +2,8 @@ using LorlaTec.Interface;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static LorlaTec.Model.Const.VariableConst;
-using static LorlaTec.Utils.AlgorithmFactory;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
-using LorlaTec.Model.Const;
 using LorlaTec.Service;
 
 namespace LorlaTec.Protocols._232Protocol

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace LorlaTec.Protocols._232Protocol
 {
-    public class TALREBEX_232_PND_V12 : Abstract.RS232Protocal
+    public partial class TALREBEX_232_PND_V12 : Abstract.RS232Protocal
     {
         /// <summary>
         /// Builds the settings page for this protocol as groups of entries, each with its own read,

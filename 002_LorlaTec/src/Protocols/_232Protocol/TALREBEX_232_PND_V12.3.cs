@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using LorlaTec.Abstract;
 using LorlaTec.Enums;
-using LorlaTec.Extensions;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;

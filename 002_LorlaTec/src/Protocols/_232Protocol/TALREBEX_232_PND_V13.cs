@@ -12,7 +12,6 @@ using LorlaTec.Model.Monitoring;
 using LorlaTec.Interface;
 using Panuon.UI.Silver;
 using GalaSoft.MvvmLight.Threading;
-using LorlaTec.Model.System;
 using LorlaTec.Resources.Language;
 using LorlaTec.Service;
 using LorlaTec.ViewModel.Monitoring;
@@ -22,7 +21,6 @@ using PF = LorlaTec.Model.ResourceManager;
 using LorlaTec.Abstract;
 using LorlaTec.Manager;
 using LorlaTec.Help;
-using HandyControl.Tools;
 using LorlaTec.Model.Parameter;
 using LorlaTec.Model.Public;
 using System.Windows;
@@ -32,7 +30,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// Reply decoder for the RS232 link of this pack variant; each command byte maps to one branch
     /// of AnalyseData.
     /// </summary>
-    public class TALREBEX_232_PND_V13 : RS232Protocal
+    public partial class TALREBEX_232_PND_V13 : RS232Protocal
     {
         /// <summary>
         /// Decodes one reply and updates the shared monitoring or settings state, dispatching on

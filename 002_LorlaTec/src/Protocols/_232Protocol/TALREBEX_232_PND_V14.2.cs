@@ -15,7 +15,6 @@ using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 using LorlaTec.View;
-using LorlaTec.View.MainWindows;
 
 namespace LorlaTec.Protocols._232Protocol
 {

@@ -2,15 +2,12 @@ using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.Collections;
-using LorlaTec.Model.EventArgs;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 using GalaSoft.MvvmLight.Command;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Threading;
-using XForward;
 
 namespace LorlaTec.Protocols._232Protocol
 {

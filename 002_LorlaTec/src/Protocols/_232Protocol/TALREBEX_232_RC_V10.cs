@@ -2,7 +2,6 @@ namespace LorlaTec.Protocols._232Protocol
 {
     using GalaSoft.MvvmLight.Messaging;
     using GalaSoft.MvvmLight.Threading;
-    using HandyControl.Data;
     using LorlaTec.Abstract;
     using LorlaTec.Common;
     using LorlaTec.Interface;
@@ -11,7 +10,6 @@ namespace LorlaTec.Protocols._232Protocol
     using LorlaTec.Model.Setting;
     using LorlaTec.Protocols;
     using LorlaTec.Service;
-    using LorlaTec.View.Dialog;
     using LorlaTec.ViewModel.Monitoring;
     using System;
     using System.Collections.Generic;

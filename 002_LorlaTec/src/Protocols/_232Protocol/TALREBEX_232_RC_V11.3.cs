@@ -1,7 +1,5 @@
 using LorlaTec.Interface;
 using LorlaTec.Abstract;
-using LorlaTec.myCommon;
-using LorlaTec.MyHelper;
 
 namespace LorlaTec.Protocols._232Protocol
 {

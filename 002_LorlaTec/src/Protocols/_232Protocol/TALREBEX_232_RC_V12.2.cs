@@ -4,12 +4,10 @@ using log4net;
 using Newtonsoft.Json;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
-using LorlaTec.Enum;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.Views.Windows;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
@@ -27,7 +25,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// not change. Adding, removing or reordering a pack shifts the indexes used in the Reset,
     /// cycle-count, module-info, cloud-key, name, SSID and network actions.
     /// </summary>
-    public class TALREBEX_232_RC_V12 : RS232Protocal
+    public partial class TALREBEX_232_RC_V12 : RS232Protocal
     {
         #region --override--
         //重写初始化命令

@@ -7,8 +7,6 @@ using System.Windows.Threading;
 using UnitsNet;
 using UnitsNet.Units;
 using LorlaTec.Interface;
-using LorlaTec.Manager.Log4net;
-using LorlaTec.Tool.PublicTools;
 using Newtonsoft.Json;
 
 namespace LorlaTec.Protocols._232Protocol

@@ -12,7 +12,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using LorlaTec.Model.Protocol;
 using Panuon.UI.Silver;
 using GalaSoft.MvvmLight.Messaging;
 using LorlaTec.Model.Setting;

@@ -5,7 +5,6 @@ using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.Service.EventArg;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 

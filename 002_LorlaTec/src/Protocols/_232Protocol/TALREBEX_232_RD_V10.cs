@@ -14,7 +14,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using static LorlaTec.Interface.PACKData;
 
 namespace LorlaTec.Protocols._232Protocol
 {

@@ -1,15 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.NetworkInformation;
-using HandyControl.Controls;
 using LorlaTec.Abstract;
 using LorlaTec.Enums;
-using LorlaTec.Helper;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.ViewModels;
 
 namespace LorlaTec.Protocols._232Protocol
 {

@@ -14,7 +14,7 @@ using GalaSoft.MvvmLight.Threading;
 using GalaSoft.MvvmLight;
 using LorlaTec.Model.Setting;
 using LorlaTec.Abstract;
-using static LorlaTec.Interface.PACKData;
+using LorlaTec.Interface.PACKData;
 using Panuon.UI.Silver;
 using LorlaTec.Service;
 using System.Windows;

@@ -24,7 +24,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// removing or reordering a pack or a config shifts these positions, so every hard-coded index
     /// has to be updated with it.
     /// </summary>
-    public class TALREBEX_232_RENNOLIA_V13 : RS232Protocal
+    public partial class TALREBEX_232_RENNOLIA_V13 : RS232Protocal
     {
         public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
         {

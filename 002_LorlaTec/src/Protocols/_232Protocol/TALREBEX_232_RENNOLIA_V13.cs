@@ -4,7 +4,6 @@ using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
-using LorlaTec.Controls;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;

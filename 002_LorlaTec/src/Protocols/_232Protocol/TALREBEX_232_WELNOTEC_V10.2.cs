@@ -2,8 +2,6 @@ using System.IO.Ports;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using System.Windows;
-using HandyControl.Themes;
-using HandyControl.Tools;
 using LorlaTec;
 using LorlaTec.Abstract;
 using LorlaTec.Common;

@@ -2,15 +2,10 @@ using System.Collections.ObjectModel;
 
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
-using LorlaTec.Model.UniModel.SystemModel;
 using LorlaTec.Service;
 using LorlaTec.Common;
-using LorlaTec.Common.Utils;
-using LorlaTec.Common.Communication;
-using LorlaTec.Common.CRC;
 using LorlaTec.Interface;
 using LorlaTec.Abstract;
-using LorlaTec.Pages.Main;
 using GalaSoft.MvvmLight.Command;
 using System.Threading.Tasks;
 

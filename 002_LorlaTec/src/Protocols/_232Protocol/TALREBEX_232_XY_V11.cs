@@ -32,7 +32,7 @@ namespace LorlaTec.Protocols._232Protocol
 	/// <summary>
 	/// PACE_232_XY_V11
 	/// </summary>
-	public class TALREBEX_232_XY_V11 : RS232Protocal
+	public partial class TALREBEX_232_XY_V11 : RS232Protocal
 	{
 		/// <summary>
 		/// 解析接收数据

@@ -3,7 +3,6 @@ using GalaSoft.MvvmLight.Threading;
 using log4net;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
-using LorlaTec.Enum;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
@@ -20,7 +19,7 @@ namespace LorlaTec.Protocols._232Protocol
     /// <summary>
     /// Protocol class for the RS232 link that builds the settings pages shown for this device.
     /// </summary>
-    public class TALREBEX_232_YW_V10 : RS232Protocal
+    public partial class TALREBEX_232_YW_V10 : RS232Protocal
     {
         #region 抽象方法实现
         /// <summary>

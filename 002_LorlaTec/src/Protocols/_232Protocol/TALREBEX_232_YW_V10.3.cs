@@ -6,9 +6,7 @@ using LorlaTec.Enums;
 using LorlaTec.Model;
 using LorlaTec.Abstract;
 using LorlaTec.Interface;
-using static LorlaTec.Service.BitConverter;
 using LorlaTec.Service;
-using static LorlaTec.Service.DataConvert;
 using LorlaTec.Model.Setting;
 
 namespace LorlaTec.Protocols._232Protocol

@@ -8,7 +8,6 @@ using LorlaTec.Abstract;
 using LorlaTec.Model.Setting;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using LorlaTec.Util;
 
 namespace LorlaTec.Protocols._232Protocol
 {

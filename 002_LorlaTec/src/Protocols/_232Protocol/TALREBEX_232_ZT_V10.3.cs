@@ -1,12 +1,10 @@
 using LorlaTec.Abstract;
-using LorlaTec.Command;
 using LorlaTec.Converter;
 using LorlaTec.Enums;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.Utility;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -2,10 +2,8 @@ using LorlaTec.Abstract;
 using LorlaTec.Enums;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.CommandPack;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.Utilities;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -2,7 +2,6 @@ using System.Linq;
 using LorlaTec.Abstract;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.MessageEventArgs;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 

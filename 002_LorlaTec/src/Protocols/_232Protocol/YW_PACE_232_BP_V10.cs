@@ -3,7 +3,6 @@ using GalaSoft.MvvmLight.Threading;
 using Panuon.UI.Silver;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
-using LorlaTec.Enum;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;

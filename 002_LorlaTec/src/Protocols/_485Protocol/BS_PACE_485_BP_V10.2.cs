@@ -7,17 +7,13 @@ using System.Threading.Tasks;
 using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
-using HandyControl.Tools.Extension;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.CUV;
-using LorlaTec.Model.CUV.CUVInfo;
 using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.Views.Windows;
 using static LorlaTec.Model.ResourceManager;
 
 namespace LorlaTec.Protocols._485Protocol

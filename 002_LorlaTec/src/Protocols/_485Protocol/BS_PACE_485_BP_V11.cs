@@ -1,7 +1,6 @@
 using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Model;
-using LorlaTec.Tools;
 using System;
 
 namespace LorlaTec.Protocols._485Protocol

@@ -4,10 +4,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
-using LorlaTec.CustomControl.ControlBox;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.ChartModel;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 

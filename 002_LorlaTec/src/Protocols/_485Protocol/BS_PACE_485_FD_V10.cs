@@ -21,7 +21,7 @@ namespace LorlaTec.Protocols._485Protocol
     /// <summary>
     /// BS-PACE-485-FD V1.0.0
     /// </summary>
-    public class BS_PACE_485_FD_V10: Abstract.RS485Protocal
+    public partial class BS_PACE_485_FD_V10: Abstract.RS485Protocal
     {
         /// <summary>
         /// Decodes one reply frame by its command byte and pushes the results into BmsInstance and

@@ -1,5 +1,4 @@
 using LorlaTec.Abstract;
-using LorlaTec.Helper;
 using LorlaTec.Interface;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;

@@ -1,14 +1,11 @@
 using GalaSoft.MvvmLight.Command;
 using log4net;
 using LorlaTec.Abstract;
-using LorlaTec.Abstract.SendPackExtend;
 using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.UserControls.EQ;
-using LorlaTec.ViewModels.MainTools;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 

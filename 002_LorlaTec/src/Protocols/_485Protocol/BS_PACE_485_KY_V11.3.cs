@@ -1,22 +1,16 @@
 using Microsoft.CSharp.RuntimeBinder;
 using LorlaTec.Abstract;
-using LorlaTec.Config;
-using LorlaTec.CustomEventArgs;
 using LorlaTec.Enums;
-using LorlaTec.Helper;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.Utils;
-using LorlaTec.Wrapper.CheckedItem;
-using LorlaTec.Wrapper.ConfigItem;
 using System;
 using System.Runtime.CompilerServices;
 
 namespace LorlaTec.Protocols._485Protocol
 {
-	public class BS_PACE_485_KY_V11 : RS485Protocal
+	public partial class BS_PACE_485_KY_V11 : RS485Protocal
 	{
 		/// <summary>
 		/// Queues fifteen write commands in a fixed order. The "(0/15)" status text counts these

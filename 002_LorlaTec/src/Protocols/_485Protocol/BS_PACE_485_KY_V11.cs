@@ -22,7 +22,7 @@ namespace LorlaTec.Protocols._485Protocol
     /// global configs and the monitoring view models. Each case handles one command code; an
     /// unknown code falls through to the default acknowledgement handling at the end.
     /// </summary>
-    public class BS_PACE_485_KY_V11 : RS485Protocal
+    public partial class BS_PACE_485_KY_V11 : RS485Protocal
     {
         /// <summary>
         /// Replies with null Bytes are ignored in every case, so nothing is updated and

@@ -1,8 +1,6 @@
 using GalaSoft.MvvmLight.Command;
-using HandyControl.Data;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
-using LorlaTec.Enum;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;

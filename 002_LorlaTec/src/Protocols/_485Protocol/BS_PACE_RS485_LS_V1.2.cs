@@ -8,7 +8,6 @@ using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.Events;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 using System;

@@ -7,10 +7,7 @@ using System.Collections.ObjectModel;
 using LorlaTec.Abstract;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.Pictures;
 using LorlaTec.Model.Setting;
-using LorlaTec.Model.Table;
-using LorlaTec.Model.Voltage;
 using LorlaTec.Service;
 using LorlaTec.Common;
 
@@ -24,7 +21,6 @@ using System.Xml.Schema;
 using System.Windows.Controls;
 using static LorlaTec.Abstract.CommunicationLink;
 using System.Runtime.Versioning;
-using LorlaTec.Model.SysTemXml;
 using System.Security.Cryptography;
 
 using Panuon.UI.Silver;

@@ -21,7 +21,7 @@ namespace LorlaTec.Protocols._485Protocol
     /// <summary>
     /// PACE_RS485 协议
     /// </summary>
-    public class BS_PACE_RS485_LS_V11 : RS485Protocal
+    public partial class BS_PACE_RS485_LS_V11 : RS485Protocal
     {
         public override void AnalyseData(RecivePack _rpack)
         {

@@ -17,7 +17,7 @@ using System.Threading.Tasks;
 
 namespace LorlaTec.Protocols._485Protocol
 {
-    public class BS_PACE_RS485_LS_V13_40373 : RS485Protocal
+    public partial class BS_PACE_RS485_LS_V13_40373 : RS485Protocal
     {
         /// <summary>
         /// 解析数据包

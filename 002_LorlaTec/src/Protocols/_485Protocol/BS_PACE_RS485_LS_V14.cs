@@ -7,7 +7,6 @@ using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 using LorlaTec.ViewModel.Monitoring;
-using LorlaTec.Views.Message;
 using Panuon.UI.Silver;
 using System;
 using System.Collections.ObjectModel;

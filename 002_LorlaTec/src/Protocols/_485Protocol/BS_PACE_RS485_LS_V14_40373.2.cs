@@ -1,7 +1,6 @@
 using LorlaTec.Abstract;
 using LorlaTec.Interface;
 using LorlaTec.Interface.PACKData;
-using LorlaTec.Units;
 using System;
 
 namespace LorlaTec.Protocols._485Protocol

@@ -14,7 +14,6 @@ using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
-using LorlaTec.Model.Projects;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 using LorlaTec.ViewModel.Monitoring;

@@ -6,8 +6,6 @@ namespace LorlaTec.Protocols._485Protocol
     using LorlaTec.Interface;
     using LorlaTec.Model.Setting;
     using LorlaTec.Service;
-    using LorlaTec.Service.CmdService;
-    using LorlaTec.Util;
     using System;
     using System.Collections.Concurrent;
     using System.Collections.Generic;

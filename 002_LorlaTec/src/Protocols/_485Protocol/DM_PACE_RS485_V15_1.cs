@@ -23,7 +23,7 @@ namespace LorlaTec.Protocols._485Protocol
     /// shared BmsInstance model. The reply's cmd byte selects the handler, so each case must match
     /// the layout that command returns.
     /// </summary>
-    public class DM_PACE_RS485_V15_1 : RS485Protocal
+    public partial class DM_PACE_RS485_V15_1 : RS485Protocal
     {
         /// <summary>
         /// Called once per received reply. Almost every branch first checks that Bytes is not null

@@ -1,6 +1,5 @@
 using LorlaTec.Abstract;
 using LorlaTec.Enums;
-using LorlaTec.Helper;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;

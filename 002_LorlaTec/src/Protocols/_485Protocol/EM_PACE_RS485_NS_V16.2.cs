@@ -6,14 +6,10 @@ using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.Commands;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.Model.Commands.PACE;
 using GalaSoft.MvvmLight.Command;
-using LorlaTec.Model.Commands.DraleMex;
 using System.Xml.Serialization;
-using LorlaTec.Model.Commands.TST;
 using UnitsNet;
 
 namespace LorlaTec.Protocols._485Protocol

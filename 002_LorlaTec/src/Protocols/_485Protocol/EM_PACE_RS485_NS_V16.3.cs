@@ -10,12 +10,9 @@ using LorlaTec.Model.Setting;
 using LorlaTec.Abstract;
 using System.Text;
 using System.Windows;
-using LorlaTec.Extensions;
 using LorlaTec.Enums;
 using System.Timers;
-using LorlaTec.Tools;
 using UnitsNet;
-using LorlaTec.Model.DataLogger;
 using System.Data;
 
 namespace LorlaTec.Protocols._485Protocol

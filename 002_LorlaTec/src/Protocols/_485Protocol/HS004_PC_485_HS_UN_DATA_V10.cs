@@ -15,7 +15,6 @@ using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 using LorlaTec.ViewModel.Monitoring;
-using LorlaTec.Views.Monitoring;
 using LorlaTec.Abstract;
 
 using System.Runtime;

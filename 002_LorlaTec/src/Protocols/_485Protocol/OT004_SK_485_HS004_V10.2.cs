@@ -1,11 +1,8 @@
-using HandyControl.Tools.Extension;
 using LorlaTec.Abstract;
 using LorlaTec.Enums;
-using LorlaTec.Extensions;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
-using LorlaTec.Modules;
 using LorlaTec.Service;
 
 namespace LorlaTec.Protocols._485Protocol

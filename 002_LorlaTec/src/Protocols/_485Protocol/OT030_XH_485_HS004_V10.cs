@@ -8,7 +8,6 @@ using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 using LorlaTec.ViewModel.Monitoring;
-using LorlaTec.ViewModel.RcmsMonitoring;
 using Panuon.UI.Silver.Core;
 using System;
 using System.Collections.ObjectModel;

@@ -3,7 +3,6 @@
 using System;
 using LorlaTec.Abstract;
 using LorlaTec.Enums;
-using LorlaTec.Extensions;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;

@@ -1,11 +1,9 @@
 using LorlaTec.Abstract;
 using LorlaTec.Enums;
-using LorlaTec.Extensions;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.Utils;
 namespace LorlaTec.Protocols._485Protocol
 {
     public partial class PACE_RS485_V10_40771 : RS485Protocal

@@ -2,12 +2,9 @@ using GalaSoft.MvvmLight.Command;
 using Newtonsoft.Json;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
-using LorlaTec.Exception;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
-using LorlaTec.ProtocolServices;
-using LorlaTec.ProtocolServices._485ProtocolService;
 using LorlaTec.Service;
 using System.Collections.ObjectModel;
 using System.IO.Ports;
@@ -19,7 +16,7 @@ using static LorlaTec.Common.GlobalMaster;
 
 namespace LorlaTec.Protocols._485Protocol
 {
-    public class TALREBEX_485_BP_V10 : RS485Protocal
+    public partial class TALREBEX_485_BP_V10 : RS485Protocal
     {
         #region ÒÇ ±í ÅÌ Â¼ È¡ Êý ¾Ý
 

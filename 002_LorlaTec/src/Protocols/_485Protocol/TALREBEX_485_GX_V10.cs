@@ -1,7 +1,6 @@
 using Autofac;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
-using HandyControl.Interactivity;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;

@@ -1,9 +1,7 @@
 namespace LorlaTec.Protocols._485Protocol
 {
     using LorlaTec.Abstract;
-    using LorlaTec.Mathematics;
     using LorlaTec.Model;
-    using LorlaTec.Utils;
     using System;
     using System.Windows;
 

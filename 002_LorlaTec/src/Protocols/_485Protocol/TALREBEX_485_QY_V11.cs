@@ -16,9 +16,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using static LorlaTec.Common.GlobalMaster;
-using static LorlaTec.Interface.EnumCollection;
-using static LorlaTec.Interface.RS485Protocol;
-using SC = LorlaTec.Model.SerialConnection;
 
 namespace LorlaTec.Protocols._485Protocol
 {

@@ -1,10 +1,7 @@
 namespace LorlaTec.Protocols._485Protocol
 {
     using LorlaTec.Abstract;
-    using LorlaTec.Control;
-    using LorlaTec.EventArg;
     using LorlaTec.Model;
-    using LorlaTec.Utilitys;
     using System;
 
     public partial class TALREBEX_485_QY_V12 : RS485Protocal

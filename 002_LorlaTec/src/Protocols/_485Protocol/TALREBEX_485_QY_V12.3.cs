@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using LorlaTec.Abstract;
 using LorlaTec.Model;
-using LorlaTec.Model.BMSSettings;
 using LorlaTec.Model.Setting;
 using LorlaTec.Common;
 using GalaSoft.MvvmLight.Command;
@@ -12,7 +11,7 @@ using Panuon.UI.Silver.Core;
 
 namespace LorlaTec.Protocols._485Protocol
 {
-    public class TALREBEX_485_QY_V12 : RS485Protocal
+    public partial class TALREBEX_485_QY_V12 : RS485Protocal
     {
         /// <summary>
         /// Builds the settings page for this protocol. Each SystemSettingPack is one titled group

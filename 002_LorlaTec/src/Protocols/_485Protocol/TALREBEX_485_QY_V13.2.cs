@@ -1,8 +1,6 @@
 using System;
 using LorlaTec.Abstract;
-using LorlaTec.Log;
 using LorlaTec.Model;
-using LorlaTec.PBModbus;
 
 namespace LorlaTec.Protocols._485Protocol
 {

@@ -1,5 +1,4 @@
 using LorlaTec.Enums;
-using LorlaTec.Helper;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
@@ -13,7 +12,7 @@ namespace LorlaTec.Protocols._485Protocol
     /**
      * HS-PACE 项目一通信协议
      */
-    public class TALREBEX_485_QY_V13 : RS485Protocal
+    public partial class TALREBEX_485_QY_V13 : RS485Protocal
     {
         #region 设置参数
         /// <summary>

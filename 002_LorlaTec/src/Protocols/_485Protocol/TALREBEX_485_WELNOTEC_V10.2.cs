@@ -13,7 +13,7 @@ namespace LorlaTec.Protocols._485Protocol {
     /// Protocol for this board on the RS-485 link: supplies the settings pages that the UI renders
     /// and whose buttons queue frames to the board.
     /// </summary>
-    public class TALREBEX_485_WELNOTEC_V10 : RS485Protocal {
+    public partial class TALREBEX_485_WELNOTEC_V10 : RS485Protocal {
         /// <summary>
         /// Builds the pages in a fixed order. Handlers elsewhere in this method reach values as
         /// bMS.SystemCfgs[page].Configs[row] (page 1 is current calibration, page 6 is cycle count,

@@ -5,7 +5,6 @@ using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.PackData;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 

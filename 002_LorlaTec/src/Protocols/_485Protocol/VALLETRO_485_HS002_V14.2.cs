@@ -1,5 +1,4 @@
 using LorlaTec.Abstract;
-using LorlaTec.Models;
 using System;
 using System.Windows;
 

@@ -1,8 +1,5 @@
 using GalaSoft.MvvmLight.Command;
 using LorlaTec.Abstract;
-using LorlaTec.Common.Tool.BytesExtension;
-using LorlaTec.Common.Tool.DateTimeExtension;
-using LorlaTec.Common.Tool.StringExtension;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
@@ -15,7 +12,6 @@ using UnitsNet;
 using static LorlaTec.Common.GlobalMaster;
 using LorlaTec.Service;
 using LorlaTec.Common;
-using LorlaTec.Common.Tool;
 
 namespace LorlaTec.Protocols._485Protocol
 {

@@ -8,7 +8,6 @@ using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.View.Extension;
 using LorlaTec.ViewModel.Monitoring;
 using System;
 using System.Collections.Generic;

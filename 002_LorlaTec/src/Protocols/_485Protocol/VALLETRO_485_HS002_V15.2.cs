@@ -1,11 +1,7 @@
 using Autofac;
 using LorlaTec.Abstract;
-using LorlaTec.BLL;
 using LorlaTec.Enums;
-using LorlaTec.Events;
 using LorlaTec.Model;
-using LorlaTec.Model.HostMonitor;
-using LorlaTec.Utils;
 using System;
 using System.IO.Ports;
 using UnitsNet;

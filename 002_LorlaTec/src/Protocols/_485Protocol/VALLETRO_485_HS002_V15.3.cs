@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 
 namespace LorlaTec.Protocols._485Protocol
 {
-    public class VALLETRO_485_HS002_V15 : RS485Protocal
+    public partial class VALLETRO_485_HS002_V15 : RS485Protocal
     {
         /// <summary>
         /// Builds every settings page in a fixed order, and the commands below find values by

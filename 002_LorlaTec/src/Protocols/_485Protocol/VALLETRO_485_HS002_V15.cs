@@ -22,7 +22,7 @@ namespace LorlaTec.Protocols._485Protocol
     /// <summary>
     /// VALLETRO_485_HS002_V15协议
     /// </summary>
-    public class VALLETRO_485_HS002_V15 : RS485Protocal
+    public partial class VALLETRO_485_HS002_V15 : RS485Protocal
     {
         /// <summary>
         /// 解析接收到的数据包

@@ -1,7 +1,5 @@
 using LorlaTec.Abstract;
-using LorlaTec.Core;
 using LorlaTec.Model;
-using LorlaTec.Utils;
 using System;
 using System.IO.Ports;
 

@@ -1,13 +1,10 @@
 using GalaSoft.MvvmLight.Messaging;
 using Newtonsoft.Json;
 using LorlaTec.Abstract;
-using LorlaTec.Extension;
 using LorlaTec.Interface;
-using LorlaTec.Message;
 using LorlaTec.Model;
 using LorlaTec.Enums;
 using LorlaTec.Service;
-using LorlaTec.Util;
 using System.Collections.Generic;
 using System.Linq;
 using Setting = LorlaTec.Model.Setting;

@@ -1,7 +1,6 @@
 using Autofac;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Threading;
-using HandyControl.Controls;
 using log4net.Plugin;
 using Newtonsoft.Json.Linq;
 using Panuon.UI.Silver;
@@ -20,7 +19,6 @@ using System.Security.AccessControl;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using static LorlaTec.Interface.PACKData;
 using MessageBoxIcon = Panuon.UI.Silver.MessageBoxIcon;
 
 namespace LorlaTec.Protocols._485Protocol
