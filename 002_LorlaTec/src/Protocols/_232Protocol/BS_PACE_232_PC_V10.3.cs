@@ -1,4 +1,3 @@
-using LorlaTec.Constants;
 using LorlaTec.Enums;
 using LorlaTec.Extension;
 using LorlaTec.Interface;
