@@ -25,7 +25,7 @@ namespace LorlaTec.Abstract
         }
 
 
-        public byte[] GenCommand(byte[] data, byte adr, byte cmd)
+        public override byte[] GenCommand(byte[] data, byte adr, byte cmd)
         {
             string infolength = "0000";
             string infostring = "";

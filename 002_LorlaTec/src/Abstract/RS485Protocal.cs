@@ -38,7 +38,7 @@ namespace LorlaTec.Abstract
             }
             return resultBytes;
         }
-        public byte[] GenCommand(byte[] data, byte adr, byte cmd)
+        public override byte[] GenCommand(byte[] data, byte adr, byte cmd)
         {
             // Null or empty data keeps "0000" and sends no info text.
             string infolength = "0000";

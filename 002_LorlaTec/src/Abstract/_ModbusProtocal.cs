@@ -56,7 +56,7 @@ namespace LorlaTec.Abstract
         /// <param name="cmd">厂家用</param>
         /// <param name="adr">协议地址编码</param>
         /// <returns>发送命令数组</returns>
-        public byte[] GenCommand(byte[] data, byte adr, byte cmd)
+        public override byte[] GenCommand(byte[] data, byte adr, byte cmd)
         {
             string infolength = "0000";
             string infostring = "";

@@ -1,6 +1,7 @@
 using GalaSoft.MvvmLight;
 using System;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Linq;
 
 namespace LorlaTec.Model.Monitoring
@@ -8,13 +9,20 @@ namespace LorlaTec.Model.Monitoring
     /// <summary>
     /// 监控数据
     /// </summary>
-    public class BMSMonitoringData : ObservableObject
+    public class BMSMonitoringData : ObservableObject, INotifyPropertyChanging
     {
         /// <summary>
         /// bms模块
         /// </summary>
         public BMSMonitoringData()
         {
+        }
+
+        public event PropertyChangingEventHandler PropertyChanging;
+
+        protected void RaisePropertyChanging(string propertyName)
+        {
+            PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
         }
 
         #region 数值
