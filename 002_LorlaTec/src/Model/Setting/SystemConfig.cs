@@ -193,6 +193,10 @@ namespace LorlaTec.Model.Setting
             SetValue = setValue;
         }
 
+        public SystemConfig(string title, BMS bms) : this(title, 0, bms)
+        {
+        }
+
         public SystemConfig(string name, string title, double setValue = 0):this(title, setValue)
         {
             Name = name;
