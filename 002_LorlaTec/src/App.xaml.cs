@@ -9,7 +9,7 @@ namespace LorlaTec
 {
     /// <summary>
     /// Builds the container, loads the language dictionary of the saved language
-    /// (Language/EN_US.xaml or Language/ZH_CN.xaml, named after LanguageTypeEnum) and opens the main window.
+    /// (Assets/Languages/EN_US.xaml or ZH_CN.xaml, named after LanguageTypeEnum) and opens the main window.
     /// </summary>
     public partial class App : Application
     {
@@ -19,7 +19,7 @@ namespace LorlaTec
             DispatcherHelper.Initialize();
             BootStrapper.Start();
             var language = (LanguageTypeEnum)BootStrapper.Resolve<ConfigManager>().SysConfig.Language;
-            ResourceManager.Current.LanguageSource = new Uri($"/LorlaTec;component/Language/{language}.xaml", UriKind.Relative);
+            ResourceManager.Current.LanguageSource = new Uri($"pack://application:,,,/LorlaTec;component/src/Assets/Languages/{language}.xaml", UriKind.Absolute);
             MainWindow = new MainWindow();
             MainWindow.Show();
         }

@@ -41,12 +41,14 @@ namespace LorlaTec.Common
         }
 
         /// <summary>
-        /// The texts of the keys in the current language, joined: ("Charge", "CommlockEnable") gives
-        /// the charge text followed by the enable text.
+        /// The texts of the keys in the current language, joined into one label: ("Charge",
+        /// "CommlockEnable") gives the charge text followed by the enable text, with a space between
+        /// English words and none between Chinese ones.
         /// </summary>
         public static string GetStringResourceByKey(params object[] keys)
         {
-            return string.Concat(keys.Select(key => ResourceManager.Current.GetStringResourceByKey(key?.ToString())));
+            string separator = (LanguageTypeEnum)BootStrapper.Resolve<ConfigManager>().SysConfig.Language == LanguageTypeEnum.EN_US ? " " : string.Empty;
+            return string.Join(separator, keys.Select(key => ResourceManager.Current.GetStringResourceByKey(key?.ToString())));
         }
 
         /// <summary>
