@@ -1,7 +1,9 @@
 using LorlaTec.Abstract;
 using LorlaTec.Common;
+using GalaSoft.MvvmLight.Threading;
 using LorlaTec.Enums;
 using LorlaTec.Interface;
+using LorlaTec.Model.Monitoring;
 using LorlaTec.Service;
 using LorlaTec.ViewModel.Monitoring;
 using System;
@@ -93,6 +95,7 @@ namespace LorlaTec.Model
         private SerialPort port;
         private SendPack inFlight;
         private volatile bool pollBusy;
+        private volatile bool inFlightIsPoll;
         private volatile bool running = true;
         private Thread sender;
         private Thread poller;
@@ -211,8 +214,8 @@ namespace LorlaTec.Model
         /// <summary>
         /// Stops polling so that a command does not interleave with poll traffic. Returns false when the
         /// pause could not be had.
-        /// sync, enforce, isWriteLock: also wait (up to ReplyTimeout plus one second) until the polling
-        /// step in progress has ended and every queued frame has been answered; false if it has not.
+        /// sync, enforce, isWriteLock: also wait until the polling step in progress has ended and its
+        /// requests have been answered or timed out; false if that takes longer than PollRequestsTimeout.
         /// isInterrupted, force: drop the poll requests still queued and the wait for a reply, so the
         /// pause takes at once.
         /// checkLinkState: false when the port is not open.
@@ -231,7 +234,15 @@ namespace LorlaTec.Model
             }
             if (sync || enforce || isWriteLock)
             {
-                return WaitIdle(ReplyTimeout + 1000);
+                DateTime end = DateTime.Now.AddMilliseconds(ReplyTimeout * 6);
+                while (pollBusy || !pollRequests.IsEmpty || inFlightIsPoll)
+                {
+                    if (DateTime.Now > end)
+                    {
+                        return false;
+                    }
+                    Thread.Sleep(10);
+                }
             }
             return true;
         }
@@ -269,7 +280,7 @@ namespace LorlaTec.Model
             var kept = new List<SendPack>();
             while (queue.TryDequeue(out SendPack pack))
             {
-                if (!pack.IsPolling && !pollRequests.ContainsKey(pack))
+                if (!pollRequests.ContainsKey(pack))
                 {
                     kept.Add(pack);
                 }
@@ -309,11 +320,11 @@ namespace LorlaTec.Model
         }
 
         /// <summary>
-        /// Asks the pack how many packs it leads, until that is known (IsInitPack).
+        /// Asks the pack how many packs it leads while the pack list is not built (BMS.IsInitPacks).
         /// </summary>
         public void CheckPACKNUM()
         {
-            if (!IsInitPack)
+            if (!Bms.IsInitPacks)
             {
                 EnqueuePoll(Link.GetPACKNum(Bms.Adr));
             }
@@ -375,6 +386,50 @@ namespace LorlaTec.Model
         }
 
         /// <summary>
+        /// Adds a row for the pack addressed now to BMS.SinglePackDatas, the parallel monitoring list:
+        /// the time, the pack number, its monitoring values and its warning, protection and fault texts.
+        /// </summary>
+        public void ParallerMonitoring()
+        {
+            BMS bms = Bms;
+            int pack = bms.SelectPack;
+            if (pack < 1 || pack > bms.MonitoringData.Length || bms.MonitoringData[pack - 1] == null)
+            {
+                return;
+            }
+            BMSMonitoringData data = bms.MonitoringData[pack - 1];
+            var row = new SinglePackData
+            {
+                PackNo = pack,
+                DataTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
+                Current = data.SelectCurrent,
+                TotalVoltage = data.AllVoltage,
+                RemainingCapacity = data.RemainingCapacity,
+                FullCapacity = data.FullCapacity,
+                SOC = data.SelectSOC,
+                SingleMaxVoltage = data.MaxSingleBatteryVoltage,
+                SingleMinVoltage = data.MinSingleBatteryVoltage,
+                Cycles = data.Cycles,
+                WarnningMsg = bms.WarnningState[pack - 1],
+                ProtectMsg = bms.ProtectionState[pack - 1],
+                ErrMsg = bms.MalfunctionState[pack - 1]
+            };
+            foreach (SingleBatteryVoltage cell in data.SingleBatteries.ToList())
+            {
+                row.SingleBMSVoltages.Add(cell.Voltage);
+            }
+            foreach (TemperatureInfo temperature in data.Temperatures.ToList())
+            {
+                row.Temperatures.Add(temperature.Temperature);
+            }
+            DispatcherHelper.CheckBeginInvokeOnUI(() =>
+            {
+                row.Index = bms.SinglePackDatas.Count + 1;
+                bms.SinglePackDatas.Add(row);
+            });
+        }
+
+        /// <summary>
         /// The polling step used when the link has no heartbeat of its own: when polling all packs
         /// (BMS.IsPolling) the next pack of BMS.PACKS in turn is addressed, then its data is requested.
         /// </summary>
@@ -406,12 +461,14 @@ namespace LorlaTec.Model
                     Thread.Sleep(50);
                     continue;
                 }
+                bool standardStep = false;
                 pollBusy = true;
                 try
                 {
                     if (Link.Heartbeat() == null)
                     {
                         PollStep();
+                        standardStep = true;
                     }
                 }
                 catch (Exception e)
@@ -423,6 +480,10 @@ namespace LorlaTec.Model
                     pollBusy = false;
                 }
                 WaitIdle(ReplyTimeout * 8);
+                if (standardStep && PollingControl && Bms.ParallerMonitoringEnable && Bms.IsRun == RunStatusEnum.RUNNING)
+                {
+                    ParallerMonitoring();
+                }
                 if (communication[SelectedPack] >= BreakLimit && IsOpen)
                 {
                     Bms.IsRun = RunStatusEnum.BREAK;
@@ -440,7 +501,7 @@ namespace LorlaTec.Model
                     queued.WaitOne(100);
                     continue;
                 }
-                pollRequests.TryRemove(pack, out _);
+                inFlightIsPoll = pollRequests.TryRemove(pack, out _);
                 if (!IsOpen)
                 {
                     continue;
@@ -458,6 +519,7 @@ namespace LorlaTec.Model
                 {
                     waitingForResponse = false;
                     inFlight = null;
+                    inFlightIsPoll = false;
                 }
             }
         }
