@@ -32,5 +32,23 @@ namespace LorlaTec.Common
                 return command.ExecuteNonQuery();
             }
         }
+
+        /// <summary>
+        /// Runs one query, binding the parameters as ExecuteNonQuery does, and returns its rows.
+        /// </summary>
+        public static System.Data.DataTable ExecuteDataTable(string sql, params object[] parameters)
+        {
+            using (var connection = new SQLiteConnection(ConnectionString))
+            using (var command = new SQLiteCommand(sql, connection))
+            {
+                foreach (object value in parameters)
+                {
+                    command.Parameters.Add(new SQLiteParameter { Value = value });
+                }
+                var table = new System.Data.DataTable();
+                new SQLiteDataAdapter(command).Fill(table);
+                return table;
+            }
+        }
     }
 }
