@@ -134,14 +134,9 @@ namespace LorlaTec.ViewModel
                 RecordsGrid.Columns.Clear();
                 foreach (HeaderBindingInfo header in headers)
                 {
-                    RecordsGrid.Columns.Add(new DataGridTextColumn { Header = HeaderText(header), Binding = new Binding(header.Binding) });
+                    RecordsGrid.Columns.Add(new DataGridTextColumn { Header = header.Header, Binding = new Binding(header.Binding) });
                 }
             });
-        }
-
-        internal static string HeaderText(HeaderBindingInfo header)
-        {
-            return header.IsKey ? GlobalMaster.GetStringResourceByKey(header.HeaderKeys) : string.Concat(header.HeaderKeys);
         }
 
         private void ScrollLast()
@@ -225,12 +220,14 @@ namespace LorlaTec.ViewModel
                 }
                 foreach (SinglePackData pack in BmsInstance.BoardData)
                 {
+                    // The link fills the columns after the record number.
                     System.Data.DataRow row = table.NewRow();
-                    int index = 0;
+                    row[0] = pack.Index;
+                    int index = 1;
                     Link.FillSaveRecordData(row, ref index, pack);
                     table.Rows.Add(row);
                 }
-                SaveExcel(path, headers.Select(HeaderText).ToArray(), table);
+                SaveExcel(path, headers.Select(h => h.Header).ToArray(), table);
                 Notice.Show(ResourceManager.Current.GetStringResourceByKey("SaveRecordNotice5"), ResourceManager.Current.GetStringResourceByKey("SaveRecord"), 3, MessageBoxIcon.Success);
             }
             catch (Exception)
