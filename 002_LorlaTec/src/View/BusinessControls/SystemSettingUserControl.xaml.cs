@@ -1,5 +1,6 @@
 using GalaSoft.MvvmLight.Messaging;
 using LorlaTec.Model.Setting;
+using LorlaTec.ViewModel;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -27,6 +28,15 @@ namespace LorlaTec.View.BusinessControls
         {
             get => (ObservableCollection<SystemSettingPack>)GetValue(SystemConfigArrayProperty);
             set => SetValue(SystemConfigArrayProperty, value);
+        }
+
+        /// <summary>
+        /// The password goes to BMS.Password, which hands it on under "PwdChange"; MainViewModel then
+        /// switches the role.
+        /// </summary>
+        private void Password_OnPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            ((MainViewModel)DataContext).BmsInstance.Password = ((PasswordBox)sender).Password;
         }
 
         /// <summary>
