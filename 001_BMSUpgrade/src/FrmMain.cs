@@ -284,14 +284,12 @@ namespace BMS_Upgrade
             tblSelect.Visible = false;
             // Name without directory and extension, upper-cased. Example: fw\gabc1234567x.bin
             // gives GABC1234567X.
-            int p1 = path.LastIndexOf("\\");
-            int p2 = path.LastIndexOf('.');
-            var fileName = path.Substring((p1 + 1), (p2 - p1 - 1)).ToUpper(); //没有扩展名的文件名
+            var fileName = Path.GetFileNameWithoutExtension(path).ToUpper(); //没有扩展名的文件名
             Bin_FileName = fileName;
             #region 文件名判断
             // At least 11 characters are needed: the type letter plus characters 1-10, which go
-            // into the jump frames.
-            if (fileName.Length < 11)
+            // into the jump frames. HAS needs 12: its request carries the first 12.
+            if (fileName.Length < (fileName.StartsWith("HAS") ? 12 : 11))
             {
                 this.txtPath.Text = "";
                 string msg = IsEnglish ? "BIN filename length should not be less than 10" : "文件名长度不能小10个字符";

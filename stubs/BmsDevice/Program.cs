@@ -76,12 +76,15 @@ namespace BmsDevice
             }) { IsBackground = true }.Start();
 
             var buffer = new List<byte>();
+            var dropped = new List<byte>();
             while (!chunks.IsCompleted)
             {
                 if (!chunks.TryTake(out byte[] chunk, 50))
                 {
-                    if (buffer.Count > 0) Log("dropped", buffer.ToArray());
+                    dropped.AddRange(buffer);
                     buffer.Clear();
+                    if (dropped.Count > 0) Log("dropped", dropped.ToArray());
+                    dropped.Clear();
                     continue;
                 }
                 buffer.AddRange(chunk);
@@ -92,9 +95,12 @@ namespace BmsDevice
                     if (s == Scan.Incomplete) break;
                     if (s == Scan.Invalid)
                     {
+                        dropped.Add(buffer[0]);
                         buffer.RemoveAt(0);
                         continue;
                     }
+                    if (dropped.Count > 0) Log("dropped", dropped.ToArray());
+                    dropped.Clear();
                     byte[] frame = b.Take(length).ToArray();
                     buffer.RemoveRange(0, length);
                     Log("<-", frame);
@@ -274,6 +280,7 @@ namespace BmsDevice
                     else if (this.has && Crc16(this.image, this.image.Length) != this.expectedCrc) rtn = 1;
                     if (rtn == 0)
                     {
+                        if (this.has) this.upgrades++;
                         File.WriteAllBytes(this.imagePath, this.image);
                         Console.Error.WriteLine("image saved: " + this.image.Length + " bytes to " + this.imagePath);
                     }
@@ -300,7 +307,7 @@ namespace BmsDevice
                         if (this.packStatus[i] == 3 && (this.packProgress[i] += 50) >= 100)
                         {
                             this.packStatus[i] = 7;
-                            this.packVersion[i] = string.Format("V1.{0:D2}", ++this.upgrades % 100);
+                            this.packVersion[i] = string.Format("V1.{0:D2}", this.upgrades % 100);
                         }
                         progress.AddRange(new[] { (byte)(i + 1), this.packStatus[i], (byte)Math.Min(100, this.packProgress[i]) });
                     }
