@@ -10,6 +10,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -104,7 +105,17 @@ namespace BmsDevice
                     byte[] frame = b.Take(length).ToArray();
                     buffer.RemoveRange(0, length);
                     Log("<-", frame);
-                    byte[] reply = Answer(frame);
+                    byte[] reply;
+                    try
+                    {
+                        reply = Answer(frame);
+                    }
+                    catch (Exception e)
+                    {
+                        // A frame whose check is good but whose fields make no sense gets no answer.
+                        Console.Error.WriteLine("unreadable: " + e.Message);
+                        continue;
+                    }
                     if (reply == null) continue;
                     Log("->", reply);
                     this.output.Write(reply, 0, reply.Length);
@@ -367,9 +378,12 @@ namespace BmsDevice
             return -sum & 0xFFFF;
         }
 
+        /// <summary>
+        /// The value of count ASCII hex digits, or -1 if they are not hex digits.
+        /// </summary>
         private static int Hex(byte[] b, int start, int count)
         {
-            return Convert.ToInt32(Encoding.ASCII.GetString(b, start, count), 16);
+            return int.TryParse(Encoding.ASCII.GetString(b, start, count), NumberStyles.HexNumber, null, out int v) ? v : -1;
         }
     }
 }
