@@ -12,6 +12,10 @@ namespace LorlaTec.Model.Setting
     public enum ProtocolTypeEnum
     {
         CAN,
-        _485
+        _485,
+
+        // The protocol classes' names for the CAN list: the GetProtocolNames branch that reads
+        // CANProtocolList and sends list type 0, the branch other classes take for CAN.
+        _CAN = CAN, CANBUS = CAN, CANProtocal = CAN, CAN_V2P0 = CAN, Classical = CAN, RS232 = CAN, _232 = CAN
     }
 }
