@@ -10,30 +10,12 @@ namespace LorlaTec.Interface.PACKData
         /// </summary>
         OtherErr=0xF0,
 
-        /// <summary>
-        /// 协议类用的其他名称，值按名称取（代码未给出）：表示正常、无告警的等于 Nomal，
-        /// Low 等于 LowerLimit，Unkonow（未知）等于 OtherErr。
-        /// </summary>
-        Normal = Nomal,
-        normal = Nomal,
-        NORMAL = Nomal,
-        Noraml = Nomal,
-        NORM = Nomal,
-        NomalAlarm = Nomal,
-        NoAlarm = Nomal,
-        None = Nomal,
-        NONE = Nomal,
-        Null = Nomal,
-        NULL = Nomal,
-        OK = Nomal,
-        OkEnum = Nomal,
-        正常 = Nomal,
-        无 = Nomal,
-        无异常 = Nomal,
-        无告警 = Nomal,
-        不报警 = Nomal,
-        T_0_无预警 = Nomal,
-        Low = LowerLimit,
-        Unkonow = OtherErr
+        // The protocol classes' names for "no alarm": each is the alarm a cell or temperature
+        // without a saved one starts with, where other classes put Nomal. Low and Unkonow too:
+        // PACE_RS232_TY16S_40373 puts 0 where PACE_RS232_TY16S puts Low, and the RENNOLIA
+        // classes put NULL or T_0_无预警 where TALREBEX_232_RENNOLIA_V10 puts Unkonow.
+        Normal = Nomal, normal = Nomal, NORMAL = Nomal, Noraml = Nomal, NomalAlarm = Nomal, NORM = Nomal, 正常 = Nomal,
+        None = Nomal, NONE = Nomal, Null = Nomal, NULL = Nomal, 无 = Nomal, NoAlarm = Nomal, 无异常 = Nomal,
+        无告警 = Nomal, 不报警 = Nomal, T_0_无预警 = Nomal, OK = Nomal, OkEnum = Nomal, Low = Nomal, Unkonow = Nomal
     }
 }
