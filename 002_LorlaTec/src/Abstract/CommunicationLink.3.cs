@@ -250,11 +250,29 @@ namespace LorlaTec.Abstract
 
         #region 保存记录
         /// <summary>
-        /// 保存记录表的列：基本列，再单体电压、温度列；顺序与 FillSaveRecordData 写入顺序一致。
+        /// 保存记录表的列：基本列、单体电压列、温度列；顺序与 FillSaveRecordData 写入顺序一致。
         /// </summary>
         public virtual ObservableCollection<HeaderBindingInfo> SelectSaveRecordTitle()
         {
-            var headers = new ObservableCollection<HeaderBindingInfo>
+            return new ObservableCollection<HeaderBindingInfo>(HeaderLeftData().Concat(HeaderSingleBatterData()).Concat(HeaderTemperatureData()));
+        }
+
+        /// <summary>
+        /// 一行保存记录，列同 SelectSaveRecordTitle；index 从序号列之后开始。
+        /// </summary>
+        public virtual void FillSaveRecordData(DataRow dr, ref int index, SinglePackData pack)
+        {
+            DataTableLeftData(dr, ref index, pack);
+            DataTableSingleBatterData(dr, ref index, pack);
+            DataTableTemperatureData(dr, ref index, pack);
+        }
+
+        /// <summary>
+        /// 基本列：序号、时间、地址、电流、总压、容量、SOC、单体最高最低与压差、告警、保护、故障。
+        /// </summary>
+        public IEnumerable<HeaderBindingInfo> HeaderLeftData()
+        {
+            return new[]
             {
                 new HeaderBindingInfo("Index", "No", true),
                 new HeaderBindingInfo("DataTime", nameof(DateTime), true),
@@ -264,17 +282,19 @@ namespace LorlaTec.Abstract
                 new HeaderBindingInfo("RemainingCapacity", "RemainingCapacity", true),
                 new HeaderBindingInfo("FullCapacity", "FullCapacity", true),
                 new HeaderBindingInfo("SOC", "SOC(%)", false),
+                new HeaderBindingInfo("SingleMaxVoltage", "SingleMaxVoltage", true),
+                new HeaderBindingInfo("SingleMinVoltage", "SingleMinVoltage", true),
+                new HeaderBindingInfo("SingleVoltageDiff", "VoltageDifference", true),
                 new HeaderBindingInfo("WarnningMsg", "WarnningMsg", true),
                 new HeaderBindingInfo("ProtectMsg", "ProtectMsg", true),
                 new HeaderBindingInfo("ErrMsg", "ErrMsg", true),
             };
-            return new ObservableCollection<HeaderBindingInfo>(headers.Concat(HeaderSingleBatterData()).Concat(HeaderTemperatureData()));
         }
 
         /// <summary>
-        /// 一行保存记录，列同 SelectSaveRecordTitle（序号列由表自己填）。
+        /// 基本列的值（序号列除外）。
         /// </summary>
-        public virtual void FillSaveRecordData(DataRow dr, ref int index, SinglePackData pack)
+        public void DataTableLeftData(DataRow dr, ref int index, SinglePackData pack)
         {
             dr[index++] = pack.DataTime;
             dr[index++] = pack.PackNo;
@@ -283,20 +303,21 @@ namespace LorlaTec.Abstract
             dr[index++] = pack.RemainingCapacity;
             dr[index++] = pack.FullCapacity;
             dr[index++] = pack.SOC;
+            dr[index++] = pack.SingleMaxVoltage;
+            dr[index++] = pack.SingleMinVoltage;
+            dr[index++] = pack.SingleMaxVoltage - pack.SingleMinVoltage;
             dr[index++] = pack.WarnningMsg;
             dr[index++] = pack.ProtectMsg;
             dr[index++] = pack.ErrMsg;
-            DataTableSingleBatterData(dr, ref index, pack);
-            DataTableTemperatureData(dr, ref index, pack);
         }
 
         /// <summary>
-        /// 单体电压列，按当前 PACK 的电芯数：Cell1、Cell2…
+        /// 单体电压列，按当前 PACK 的电芯数：电压1(mV)、电压2(mV)…
         /// </summary>
         public IEnumerable<HeaderBindingInfo> HeaderSingleBatterData()
         {
             int count = BmsInstance.CurrentMonitoringData?.SingleBatteries.Count ?? 0;
-            return Enumerable.Range(1, count).Select(i => new HeaderBindingInfo($"SingleBMSVoltages[{i - 1}]", new[] { "Cell", i.ToString() }, true));
+            return Enumerable.Range(1, count).Select(i => new HeaderBindingInfo($"SingleBMSVoltages[{i - 1}]", new[] { "Voltage", $"{i}(mV)" }, true));
         }
 
         /// <summary>
@@ -305,7 +326,7 @@ namespace LorlaTec.Abstract
         public IEnumerable<HeaderBindingInfo> HeaderTemperatureData()
         {
             var temperatures = BmsInstance.CurrentMonitoringData?.Temperatures ?? new ObservableCollection<TemperatureInfo>();
-            return temperatures.Select((t, i) => new HeaderBindingInfo($"Temperatures[{i}]", t.Title, false));
+            return temperatures.Select((t, i) => new HeaderBindingInfo($"Temperatures[{i}]", $"{t.Title}(℃)", false));
         }
 
         /// <summary>

@@ -14,14 +14,14 @@ namespace LorlaTec.Model
         public HeaderBindingInfo(string binding, string[] headers, bool isKey)
         {
             Binding = binding;
-            Headers = headers;
+            HeaderKeys = headers;
             IsKey = isKey;
         }
 
         /// <summary>DataGrid 列绑定的属性名</summary>
         public string Binding { get; }
 
-        public string[] Headers { get; }
+        public string[] HeaderKeys { get; }
 
         public bool IsKey { get; }
 
@@ -32,7 +32,7 @@ namespace LorlaTec.Model
         {
             get
             {
-                return string.Concat(Headers.Select(h =>
+                return string.Concat(HeaderKeys.Select(h =>
                 {
                     string text = IsKey ? ResourceManager.Current.GetStringResourceByKey(h) : h;
                     return string.IsNullOrEmpty(text) ? h : text;
