@@ -4,7 +4,6 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using Panuon.UI.Silver;
-using LorlaTec.Model.DM;
 using LorlaTec.Model.DMParameter;
 using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;
@@ -30,7 +29,6 @@ using UnitsNet.Units;
 using LorlaTec.Abstract;
 using LorlaTec.Enums;
 using static LorlaTec.Abstract.CommunicationLink;
-using LorlaTec.UserControls;
 
 namespace LorlaTec.Model
 {
