@@ -1,3 +1,4 @@
+using LorlaTec.Service;
 using LorlaTec.ViewModel;
 using System.Windows;
 
@@ -12,7 +13,7 @@ namespace LorlaTec
         public MainWindow()
         {
             InitializeComponent();
-            var main = (MainViewModel)DataContext;
+            var main = BootStrapper.Resolve<MainViewModel>();
             Loaded += (sender, e) => main.LoadedCommand.Execute(null);
             Closing += (sender, e) => main.Closed.Execute(null);
         }

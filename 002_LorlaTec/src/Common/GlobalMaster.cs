@@ -110,8 +110,7 @@ namespace LorlaTec.Common
         /// </summary>
         public static byte[] GenCommand(byte[] data, byte adr, int cmd)
         {
-            dynamic link = BootStrapper.Resolve<CommunicationLink>(BootStrapper.Resolve<ConfigManager>().SelectedProtocolName);
-            return link.GenCommand(data, adr, (byte)cmd);
+            return BootStrapper.Resolve<CommunicationLink>(BootStrapper.Resolve<ConfigManager>().SelectedProtocolName).GenCommand(data, adr, (byte)cmd);
         }
 
         /// <summary>

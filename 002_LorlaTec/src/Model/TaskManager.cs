@@ -106,11 +106,18 @@ namespace LorlaTec.Model
 
         /// <summary>
         /// Opens the port for the selected link, hands it to the link (its _SerialPort, which
-        /// CheckConnect looks at) and starts polling.
+        /// CheckConnect looks at) and starts polling. False when the port cannot be opened or no protocol
+        /// class of that name is in the build.
         /// </summary>
         public bool Open(string portName, int baudRate)
         {
             Close();
+            string protocolName = BootStrapper.Resolve<ConfigManager>().SelectedProtocolName;
+            if (!BootStrapper.IsRegistered<CommunicationLink>(protocolName))
+            {
+                Log("没有协议:" + protocolName);
+                return false;
+            }
             try
             {
                 port = new SerialPort(portName, baudRate, Parity.None, 8, StopBits.One)

@@ -54,7 +54,13 @@ namespace LorlaTec.Service
                 foreach (Type viewModel in types.Where(t => t.IsClass && !t.IsAbstract && t.Namespace != null
                     && t.Namespace.StartsWith("LorlaTec.ViewModel") && typeof(GalaSoft.MvvmLight.ViewModelBase).IsAssignableFrom(t)))
                 {
-                    builder.RegisterType(viewModel).SingleInstance();
+                    // A view model that has a parameterless constructor is made through it, as a view would make
+                    // it (MainViewModel's cleans the old logs); the others get their services from the container.
+                    var registration = builder.RegisterType(viewModel).SingleInstance();
+                    if (viewModel.GetConstructor(Type.EmptyTypes) != null)
+                    {
+                        registration.UsingConstructor(Type.EmptyTypes);
+                    }
                 }
                 RegisterLinks(builder, types);
                 container = builder.Build();
@@ -77,7 +83,7 @@ namespace LorlaTec.Service
             {
                 // Protocols/ is built before the older Protocals/ copies, so a name in both keeps the newer class.
                 string key = Normalize(link.Name);
-                if (!byNormalName.ContainsKey(key) || link.Namespace.StartsWith("LorlaTec.Protocols"))
+                if (!byNormalName.ContainsKey(key) || (link.Namespace ?? string.Empty).StartsWith("LorlaTec.Protocols"))
                 {
                     byNormalName[key] = link;
                 }
