@@ -336,7 +336,7 @@ namespace LorlaTec.Abstract
 
         #region 按命令码发送（C_0xXXH）
         /// <summary>
-        /// 命令码即方法名里的码，数据为 data：null 为空，byte[] 原样，数值取一个字节。
+        /// 命令码即方法名里的码，数据为 data：null（或不给）为空，byte[] 原样，数值取一个字节。
         /// </summary>
         protected SendPack GenCodeCommand(byte cmd, object data)
         {
@@ -363,25 +363,25 @@ namespace LorlaTec.Abstract
         }
 
         /// <summary>0xFF 命令，data 为子命令，作为首个数据字节</summary>
-        public virtual object C_0xFFH(object data) { return GenCodeCommand(0xFF, data); }
-        public virtual object C_0xF0H(object data) { return GenCodeCommand(0xF0, data); }
-        public virtual object C_0xF1H(object data) { return GenCodeCommand(0xF1, data); }
-        public virtual object C_0xF2H(object data) { return GenCodeCommand(0xF2, data); }
-        public virtual object C_0xF3H(object data) { return GenCodeCommand(0xF3, data); }
-        public virtual object C_0xF4H(object data) { return GenCodeCommand(0xF4, data); }
-        public virtual object C_0xF5H(object data) { return GenCodeCommand(0xF5, data); }
-        public virtual object C_0xFAH(object data) { return GenCodeCommand(0xFA, data); }
-        public virtual object C_0xFBH(object data) { return GenCodeCommand(0xFB, data); }
-        public virtual object C_0x6CH(object data) { return GenCodeCommand(0x6C, data); }
-        public virtual object C_0x6DH(object data) { return GenCodeCommand(0x6D, data); }
-        public virtual object C_0x6EH(object data) { return GenCodeCommand(0x6E, data); }
-        public virtual object C_0x6FH(object data) { return GenCodeCommand(0x6F, data); }
-        public virtual object C_0x70H(object data) { return GenCodeCommand(0x70, data); }
-        public virtual object C_0x71H(object data) { return GenCodeCommand(0x71, data); }
-        public virtual object C_0x72H(object data) { return GenCodeCommand(0x72, data); }
+        public virtual dynamic C_0xFFH(dynamic data = null) { return GenCodeCommand(0xFF, (object)data); }
+        public virtual dynamic C_0xF0H(dynamic data = null) { return GenCodeCommand(0xF0, (object)data); }
+        public virtual dynamic C_0xF1H(dynamic data = null) { return GenCodeCommand(0xF1, (object)data); }
+        public virtual dynamic C_0xF2H(dynamic data = null) { return GenCodeCommand(0xF2, (object)data); }
+        public virtual dynamic C_0xF3H(dynamic data = null) { return GenCodeCommand(0xF3, (object)data); }
+        public virtual dynamic C_0xF4H(dynamic data = null) { return GenCodeCommand(0xF4, (object)data); }
+        public virtual dynamic C_0xF5H(dynamic data = null) { return GenCodeCommand(0xF5, (object)data); }
+        public virtual dynamic C_0xFAH(dynamic data = null) { return GenCodeCommand(0xFA, (object)data); }
+        public virtual dynamic C_0xFBH(dynamic data = null) { return GenCodeCommand(0xFB, (object)data); }
+        public virtual dynamic C_0x6CH(dynamic data = null) { return GenCodeCommand(0x6C, (object)data); }
+        public virtual dynamic C_0x6DH(dynamic data = null) { return GenCodeCommand(0x6D, (object)data); }
+        public virtual dynamic C_0x6EH(dynamic data = null) { return GenCodeCommand(0x6E, (object)data); }
+        public virtual dynamic C_0x6FH(dynamic data = null) { return GenCodeCommand(0x6F, (object)data); }
+        public virtual dynamic C_0x70H(dynamic data = null) { return GenCodeCommand(0x70, (object)data); }
+        public virtual dynamic C_0x71H(dynamic data = null) { return GenCodeCommand(0x71, (object)data); }
+        public virtual dynamic C_0x72H(dynamic data = null) { return GenCodeCommand(0x72, (object)data); }
 
         /// <summary>0x68 命令，MainViewModel 再交给 CheckConnect2TransferEnqueue</summary>
-        public virtual object C_0x68H(int data)
+        public virtual dynamic C_0x68H(int data)
         {
             return GenCodeCommand(0x68, data);
         }
