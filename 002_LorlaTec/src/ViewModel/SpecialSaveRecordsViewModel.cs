@@ -27,17 +27,19 @@ namespace LorlaTec.ViewModel
         private readonly ConfigManager configManager;
 
         /// <summary>
-        /// Columns of SingleSpecialPackData: property and the language key of its title.
+        /// Columns of SingleSpecialPackData: the property and the language key of its title, then the
+        /// ten event bytes.
         /// </summary>
-        private static readonly string[][] Columns =
+        private static readonly HeaderBindingInfo[] Columns = new[]
         {
-            new[] { "Index", "No" }, new[] { "DataTime", "DateTime" }, new[] { "Current", "Current" },
-            new[] { "TotalVoltage", "TotalVoltage" }, new[] { "RemainingCapacity", "RemainingCapacity" },
-            new[] { "FullCapacity", "FullCapacity" }, new[] { "SingleMaxVoltage", "SingleMaxVoltage" },
-            new[] { "SingleMinVoltage", "SingleMinVoltage" }, new[] { "SingleMaxTemp", "SingleMaxTemp" },
-            new[] { "SingleMinTemp", "SingleMinTemp" }, new[] { "MOSTemp", "MOSTemperatureHeader" },
-            new[] { "EnvTemp", "ENVTemperatureHeader" }, new[] { "EventType", "EventType" }
-        };
+            new HeaderBindingInfo("Index", "No", true), new HeaderBindingInfo("DataTime", "DateTime", true),
+            new HeaderBindingInfo("Current", "Current", true), new HeaderBindingInfo("TotalVoltage", "TotalVoltage", true),
+            new HeaderBindingInfo("RemainingCapacity", "RemainingCapacity", true), new HeaderBindingInfo("FullCapacity", "FullCapacity", true),
+            new HeaderBindingInfo("SingleMaxVoltage", "SingleMaxVoltage", true), new HeaderBindingInfo("SingleMinVoltage", "SingleMinVoltage", true),
+            new HeaderBindingInfo("SingleMaxTemp", "SingleMaxTemp", true), new HeaderBindingInfo("SingleMinTemp", "SingleMinTemp", true),
+            new HeaderBindingInfo("MOSTemp", "MOSTemperatureHeader", true), new HeaderBindingInfo("EnvTemp", "ENVTemperatureHeader", true),
+            new HeaderBindingInfo("EventType", "EventType", true)
+        }.Concat(Enumerable.Range(1, 10).Select(i => new HeaderBindingInfo("Event" + i, "Event" + i, false))).ToArray();
 
         public SpecialSaveRecordsViewModel(DataGrid dataGrid, BMS bms, TaskManager taskManager, ConfigManager configManager)
         {
@@ -124,13 +126,9 @@ namespace LorlaTec.ViewModel
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
                 dataGrid.Columns.Clear();
-                foreach (string[] column in Columns)
+                foreach (HeaderBindingInfo column in Columns)
                 {
-                    dataGrid.Columns.Add(new DataGridTextColumn { Header = ResourceManager.Current.GetStringResourceByKey(column[1]), Binding = new Binding(column[0]) });
-                }
-                for (int i = 1; i <= 10; i++)
-                {
-                    dataGrid.Columns.Add(new DataGridTextColumn { Header = "Event" + i, Binding = new Binding("Event" + i) });
+                    dataGrid.Columns.Add(new DataGridTextColumn { Header = column.Header, Binding = new Binding(column.Binding) });
                 }
             });
         }
@@ -158,13 +156,13 @@ namespace LorlaTec.ViewModel
             try
             {
                 var table = new System.Data.DataTable();
-                var properties = dataGrid.Columns.Select(c => typeof(SingleSpecialPackData).GetProperty(((Binding)((DataGridTextColumn)c).Binding).Path.Path)).ToList();
+                var properties = Columns.Select(c => typeof(SingleSpecialPackData).GetProperty(c.Binding)).ToList();
                 properties.ForEach(p => table.Columns.Add());
                 foreach (SingleSpecialPackData record in BmsInstance.SpecialBoardData)
                 {
                     table.Rows.Add(properties.Select(p => p.GetValue(record)).ToArray());
                 }
-                SaveRecordsViewModel.SaveExcel(path, dataGrid.Columns.Select(c => c.Header?.ToString()).ToArray(), table);
+                SaveRecordsViewModel.SaveExcel(path, Columns.Select(c => c.Header).ToArray(), table);
                 Notice.Show(ResourceManager.Current.GetStringResourceByKey("SaveRecordNotice5"), ResourceManager.Current.GetStringResourceByKey("特殊存储信息"), 3, MessageBoxIcon.Success);
             }
             catch (Exception)
