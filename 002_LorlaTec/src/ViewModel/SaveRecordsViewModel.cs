@@ -3,7 +3,6 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using LorlaTec.Abstract;
-using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Service;
@@ -93,7 +92,7 @@ namespace LorlaTec.ViewModel
                     continue;
                 }
                 SendPack pack = Link.ReadHistoryRecord(BmsInstance.Adr, no++);
-                if (pack == null || pack.Cmd == 0 || !SendAndWait(taskManager, pack))
+                if (pack.Cmd == 0 || !SendAndWait(taskManager, pack))
                 {
                     break;
                 }
@@ -119,7 +118,8 @@ namespace LorlaTec.ViewModel
         }
 
         /// <summary>
-        /// Builds the grid's columns from the selected protocol's record layout, once per reading.
+        /// Builds the grid's columns from the selected protocol's record layout; the protocols ask for
+        /// it until the flag is set, which clearing the list resets.
         /// </summary>
         private void GenColumn(DynamicBMSTEM counts)
         {

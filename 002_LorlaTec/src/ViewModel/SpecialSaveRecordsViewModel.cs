@@ -70,6 +70,7 @@ namespace LorlaTec.ViewModel
             if (SaveRecordsViewModel.Confirm("SaveRecordNotice4"))
             {
                 BmsInstance.SpecialBoardData.Clear();
+                BmsInstance.isGenedSpecialSaveRecordsCloumn = false;
             }
         });
 
@@ -111,7 +112,7 @@ namespace LorlaTec.ViewModel
                     continue;
                 }
                 SendPack pack = Link.ReadSpecialHistoryRecord(BmsInstance.Adr, no++);
-                if (pack == null || pack.Cmd == 0 || !SaveRecordsViewModel.SendAndWait(taskManager, pack))
+                if (pack.Cmd == 0 || !SaveRecordsViewModel.SendAndWait(taskManager, pack))
                 {
                     break;
                 }
