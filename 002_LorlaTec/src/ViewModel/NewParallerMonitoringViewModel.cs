@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Collections.ObjectModel;
 using System.Windows;
 using GalaSoft.MvvmLight;
@@ -23,7 +24,7 @@ namespace LorlaTec.ViewModel
         /// BMS实例
         /// </summary>
         private BMS bmsInstance;
-        private readonly DataGrid _dataGrid;
+        private DataGrid _dataGrid;
         /// <summary>
         /// 并机通讯地址集合
         /// </summary>
@@ -86,6 +87,16 @@ namespace LorlaTec.ViewModel
                 selectAdr = value;
                 RaisePropertyChanged("SelectAdr");
             }
+        }
+
+        /// <summary>
+        /// The list the columns are built in and scrolled; ParallerMonitoringUserControl hands over
+        /// its grid.
+        /// </summary>
+        public DataGrid DataGrid
+        {
+            get { return _dataGrid; }
+            set { _dataGrid = value; }
         }
 
         public NewParallerMonitoringViewModel(BMS bms)
@@ -500,6 +511,12 @@ namespace LorlaTec.ViewModel
 
         private void AddDataGrid(string strBinding, string header, bool isKey = true)
         {
+            // With isKey the header is a language key, looked up now; otherwise it is shown as given.
+            _dataGrid.Columns.Add(new DataGridTextColumn
+            {
+                Header = isKey ? ResourceManager.Current.GetStringResourceByKey(header) : header,
+                Binding = new Binding(strBinding)
+            });
         }
     }
 }
