@@ -1,7 +1,6 @@
 using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;
-using LorlaTec.Messages;
 using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;

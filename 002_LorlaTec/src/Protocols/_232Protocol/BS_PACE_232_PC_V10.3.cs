@@ -1,20 +1,11 @@
 using LorlaTec.Enums;
-using LorlaTec.Extension;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using log4net;
 using System.Windows.Threading;
 using LorlaTec.Abstract;
-using LorlaTec.Model.ALMRow;
-using LorlaTec.Model.ALM.BCS_MS;
-using LorlaTec.CompareData;
 using LorlaTec.Service;
-using LorlaTec.Repertory;
 using Panuon.UI.Silver;
-using LorlaTec.Language;
-using LorlaTec.Ioc;
-using LorlaTec.Model.BalanceStrategy;
-using LorlaTec.Exceptions;
 
 namespace LorlaTec.Protocols._232Protocol
 {
