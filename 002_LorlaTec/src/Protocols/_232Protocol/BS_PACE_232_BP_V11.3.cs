@@ -1,6 +1,7 @@
 using LorlaTec.Abstract;
 using LorlaTec.Enums;
 using LorlaTec.Interface;
+using LorlaTec.Interface.PACKData;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;

@@ -5,6 +5,7 @@ using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
+using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 using LorlaTec.ViewModel.Monitoring;

@@ -87,7 +87,7 @@ namespace LorlaTec.Protocols._232Protocol
                 case 0x42:
                     if (_rpack.Bytes != null)
                     {
-                        PACKAnalog packAnalog = this.PACKAnalogs(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
+                        PACKAnalog packAnalog = new PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
                         if (packAnalog != null && packAnalog.packs[0] != null)
                         {
                             double sumvol = 0;

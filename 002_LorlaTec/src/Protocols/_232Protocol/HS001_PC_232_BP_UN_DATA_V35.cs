@@ -1413,13 +1413,13 @@ namespace LorlaTec.Protocols._232Protocol
                         // then a count byte followed by that many RS485 numbers. Items are
                         // appended to the existing lists.
                         int CNumber = data[index++];
-                        BmsInstance.CANProtocolNumber = CNumber;
+                        BmsInstance.CANProtocolNumber = (byte)CNumber;
                         for (int i = 0; i < CNumber; i++)
                         {
                             BmsInstance.CANProtocolList.Add(new ProtocolItem(data[index++]));
                         }
                         int RNumber = data[index++];
-                        BmsInstance.RS485ProtocolNumber = RNumber;
+                        BmsInstance.RS485ProtocolNumber = (byte)RNumber;
                         for (int i = 0; i < RNumber; i++)
                         {
                             BmsInstance.RS485ProtocolList.Add(new ProtocolItem(data[index++]));

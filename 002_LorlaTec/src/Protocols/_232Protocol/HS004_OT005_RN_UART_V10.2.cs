@@ -1041,5 +1041,29 @@ namespace LorlaTec.Protocols._232Protocol
             // current, 6 is cycle, 8 to 12 are the module groups.
             return datas;
         }
+
+        /// <summary>
+        /// Reads the lock protection parameters: the 0x5D reply fills SystemCfgs[13], the group built above.
+        /// </summary>
+        public SendPack GetSystemLockData(byte adr)
+        {
+            return GenSendPack(0x5D, adr);
+        }
+
+        /// <summary>
+        /// Writing the lock protection parameters: the code gives no command for it, so no frame is built.
+        /// </summary>
+        public SendPack SetSystemLockData(BMS bms)
+        {
+            return NoFrame();
+        }
+
+        /// <summary>
+        /// Unlocking: the code gives no command for it, so no frame is built.
+        /// </summary>
+        public SendPack SetSystemUnlock(BMS bms)
+        {
+            return NoFrame();
+        }
     }
 }

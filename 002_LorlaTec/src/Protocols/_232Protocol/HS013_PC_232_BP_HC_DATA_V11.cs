@@ -76,7 +76,7 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         // 解析
-                        PACKAnalog analogData = PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
+                        PACKAnalog analogData = new PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
                         if (analogData != null && analogData.packs[0] != null)
                         {
                             double verifyVol = 0;
@@ -143,10 +143,9 @@ namespace LorlaTec.Protocols._232Protocol
                                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(
                                                 new Model.Monitoring.SingleBatteryVoltage(
                                                     Index: i + 1,
-                                                    Volatge: analogData.packs[0].SingleBatteryVoltages[i],
-                                                    Alarm: analogData.packs[0].BatteryNum <= alarms.Count() ? alarms[i] : 0,
-                                                    IsBalanced: analogData.packs[0].BatteryNum <= balance.Count() ? balance[i] : false,
-                                                    IsOverVoltage:   false));
+                                                    voltage: analogData.packs[0].SingleBatteryVoltages[i],
+                                                    alarm: analogData.packs[0].BatteryNum <= alarms.Count() ? alarms[i] : 0,
+                                                    isBalanced: analogData.packs[0].BatteryNum <= balance.Count() ? balance[i] : false));
                                         }
                                     }
                                     else
@@ -157,7 +156,7 @@ namespace LorlaTec.Protocols._232Protocol
                                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(
                                                 new Model.Monitoring.SingleBatteryVoltage(
                                                     Index: i + 1,
-                                                    Volatge: analogData.packs[0].SingleBatteryVoltages[i]));
+                                                    voltage: analogData.packs[0].SingleBatteryVoltages[i]));
                                         }
                                     }
                                 });
