@@ -47,7 +47,7 @@ namespace LorlaTec.Protocols._232Protocol
 						{
 							// The second argument is true only when the first PACKCOMMAND byte is
 							// 0xFF. InfoLen is passed so the parser can size the fields.
-							PACKAnalog pACKAnalog = new PACKAnalog(_rpack.Bytes, (int)_rpack.PACKCOMMAND[0]== 0xFF, (int)_rpack.adr, _rpack.InfoLen);
+							PACKAnalog pACKAnalog = new PACKAnalog(_rpack.Bytes, (int)_rpack.PACKCOMMAND[0]== 0xFF, _rpack.adr, _rpack.InfoLen);
 							// Only the first pack in the reply is used. num2 stays 0 throughout,
 							// so packs[0] and packs[num2] below refer to the same entry.
 							int num2 = 0;
@@ -213,7 +213,7 @@ namespace LorlaTec.Protocols._232Protocol
 						{
 							try
 							{
-								PACKAlarms pACKAlarms = new PACKAlarms(_rpack.Bytes, (int)_rpack.adr, _rpack.InfoLen);
+								PACKAlarms pACKAlarms = new PACKAlarms(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
 								int num = 0;
 								// The null check covers the packs entry only. Any exception from
 								// parsing or indexing is handled by the catch below, which logs

@@ -86,7 +86,7 @@ public partial class BS_PACE_232_GALNETIX_V10 : RS232Protocal
 			}
 			// A null result or an empty first pack entry counts as a length error and increments
 			// errIndex.
-			PACKAnalog analog = PACKAnalog(IsRouse: true, _rpack.Bytes, _rpack.adr, _rpack.InfoLen);
+			PACKAnalog analog = PACKAnalog(isBS: true, _rpack.Bytes, _rpack.adr, _rpack.InfoLen);
 			if (analog != null && analog.packs[0] != null)
 			{
 				double cellSum = 0.0;

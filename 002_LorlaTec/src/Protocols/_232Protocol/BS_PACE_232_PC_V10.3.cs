@@ -11,6 +11,16 @@ namespace LorlaTec.Protocols._232Protocol
 {
     public partial class BS_PACE_232_PC_V10 : RS232Protocal
     {
+        /// <summary>
+        /// Command codes of the frames below; AnalyseData reads their replies under case 0x00 (protocol
+        /// name) and case 0xC6 (PACE software version).
+        /// </summary>
+        public enum PACKET_TYPE : byte
+        {
+            PROTOCOL_NO = 0x00,
+            PACE_SOFTWARE_VERSION_INFORMATION = 0xC6,
+        }
+
         #region 设置参数
         /// <summary>
         /// 设置参数 

@@ -18,6 +18,16 @@ namespace LorlaTec.Protocols._232Protocol
 	/// <summary>The hs001 pc 232 bp un data v 30.</summary>
 	public partial class HS001_PC_232_BP_UN_DATA_V30 : RS232Protocal
 	{
+		/// <summary>
+		/// Codes of the B35 module frames wrapped by GenB35CMD, as the other HS001 versions write them.
+		/// </summary>
+		public enum B35CmdNames
+		{
+			Connect = 0x0F03,
+			BlueToothName = 0x0F04,
+			SSID = 0x0F05,
+		}
+
 		/// <summary>设置项目配置</summary>
 		public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
 		{

@@ -21,6 +21,15 @@ namespace LorlaTec.Protocols._232Protocol
     /// </summary>
     public partial class HS001_PC_232_BP_UN_DATA_V38:RS232Protocal
     {
+        /// <summary>
+        /// Codes of the B35 module frames wrapped by GenB35CMD, as the other HS001 versions write them.
+        /// </summary>
+        public enum B35Cmd
+        {
+            Connect_Network = 0x0F03,
+            Write_WIFIName = 0x0F04,
+            Write_WIFISSID = 0x0F05,
+        }
 
         /// <summary>
         /// 获取Bms系统设置集合

@@ -284,7 +284,7 @@ public partial class HS_PC_232_BP_YY_V11 : RS232Protocal
 			}
 			try
 			{
-				PACKAlarms packAlarms = new PACKAlarms(_rpack.Bytes, isLowVoltage: false, _rpack.adr, _rpack.InfoLen);
+				PACKAlarms packAlarms = new PACKAlarms(_rpack.Bytes, _isFF: false, _rpack.adr, _rpack.InfoLen);
 				int packIndex = 0;
 				// A missing pack is logged and counted as an error. An index or parse failure
 				// instead ends up in the catch below, with the same effect.

@@ -101,7 +101,7 @@ namespace LorlaTec.Protocols._232Protocol
 								{
 									if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Count > 0)
 									{
-										Model.Monitoring.MonitoringData temps = BmsInstance.MonitoringData[BmsInstance.SelectPack - 1];
+										Model.Monitoring.BMSMonitoringData temps = BmsInstance.MonitoringData[BmsInstance.SelectPack - 1];
 										System.Collections.ObjectModel.ObservableCollection<Interface.PACKData.AlarmEnum> temp1 = (new System.Collections.ObjectModel.ObservableCollection<Interface.PACKData.AlarmEnum>());
 										System.Collections.ObjectModel.ObservableCollection<bool> temp2 = (new System.Collections.ObjectModel.ObservableCollection<bool>());
 										foreach (Model.Monitoring.SingleBatteryVoltage item in temps.SingleBatteries)
@@ -148,7 +148,7 @@ namespace LorlaTec.Protocols._232Protocol
 								{
 									if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Count > 0)
 									{
-										Model.Monitoring.MonitoringData temps = BmsInstance.MonitoringData[BmsInstance.SelectPack - 1];
+										Model.Monitoring.BMSMonitoringData temps = BmsInstance.MonitoringData[BmsInstance.SelectPack - 1];
 
 										ObservableCollection<Interface.PACKData.AlarmEnum> temp1 = new ObservableCollection<Interface.PACKData.AlarmEnum>();
 										foreach (Model.Monitoring.TemperatureInfo item in temps.Temperatures)
