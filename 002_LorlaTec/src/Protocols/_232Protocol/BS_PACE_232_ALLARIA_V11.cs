@@ -27,6 +27,60 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class BS_PACE_232_ALLARIA_V11 : RS232Protocal
     {
         /// <summary>
+        /// Command codes of the replies AnalyseData handles. Its handlers match those of BS_PACE_232_ALLARIA_V1 one
+        /// for one (same order, same bodies, same "(n/15)" steps of the parameter transfer): the values are the
+        /// codes V1 gives them.
+        /// </summary>
+        public enum CmdEnum : byte
+        {
+            Model = 0x00,
+            PACKNum = 0x90,
+            AnalogInfomation = 0x42,
+            AlarmInformation = 0x44,
+            PACKVersion = 0xC1,
+            PACKMSG = 0xC2,
+            PackRecord = 0xA1,
+            TiminganRead = 0xB1,
+            WriteBMSFormConfig1 = 0xD0,
+            ReadBMSFormConfig1 = 0xD1,
+            WriteBMSFormConfig2 = 0xD2,
+            ReadBMSFormConfig2 = 0xD3,
+            WriteBMSFormConfig3 = 0xD4,
+            ReadBMSFormConfig3 = 0xD5,
+            WriteBMSFormConfig4 = 0xD6,
+            ReadBMSFormConfig4 = 0xD7,
+            WriteBMSFormConfig5 = 0xD8,
+            ReadBMSFormConfig5 = 0xD9,
+            WriteBMSFormConfig6 = 0xDA,
+            ReadBMSFormConfig6 = 0xDB,
+            WriteBMSFormConfig7 = 0xDC,
+            ReadBMSFormConfig7 = 0xDD,
+            WriteBMSFormConfig8 = 0xDE,
+            ReadBMSFormConfig8 = 0xDF,
+            WriteBMSFormConfig12 = 0xE2,
+            ReadBMSFormConfig12 = 0xE3,
+            WriteBMSFormConfig9 = 0xE4,
+            ReadBMSFormConfig9 = 0xE5,
+            WriteBMSFormConfig13 = 0xA8,
+            ReadBMSFormConfig13 = 0xA0,
+            WriteBMSFormConfig10 = 0xB5,
+            ReadBMSFormConfig10 = 0xB6,
+            WriteBMSFormConfig11 = 0xAE,
+            ReadBMSFormConfig11 = 0xAF,
+            WriteBMSFormConfig14 = 0xE0,
+            ReadBMSFormConfig14 = 0xE1,
+            WriteBMSFormConfig15 = 0xE6,
+            ReadBMSFormConfig15 = 0xE7,
+            ReadSystemConfig1 = 0xA6,
+            ReadSystemConfig2 = 0xED,
+            Initing = 0xCE,
+            ReadBMSFormConfig16 = 0xCF,
+            ReadBMSFormConfig17 = 0xEB,
+            ReadBMSFormConfig18 = 0xEC,
+            SaveSystemSetting = 0xFF,
+        }
+
+        /// <summary>
         /// Handles one decoded reply frame. It updates shared BmsInstance state and UI flags
         /// according to the command byte. Most cases do nothing when the payload is null, and
         /// GlobalMaster.RestoreStatus is called once a reply is accepted.

@@ -24,6 +24,19 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class BS_PACE_232_BP_LS50387_V10 : RS232Protocal
     {
         /// <summary>
+        /// Positions in BMS.FormCfg2 of the temperature groups, as BS_PACE_232_BP_V10 and BS_PACE_232_LS_V10 fill
+        /// them from the same replies (0xDD, 0xDF, 0xE1, 0xE9).
+        /// </summary>
+        public enum FormCfg2
+        {
+            ChargeLowTemp = 0,
+            DisChangeLowTemp = 1,
+            ChargeHighTemp = 2,
+            DisChangeHighTemp = 3,
+            BMSHighTemp = 4,
+        }
+
+        /// <summary>
         /// Handles one decoded reply, dispatching on its command byte. Each branch ignores a reply
         /// whose Bytes is null, and most call GlobalMaster.RestoreStatus before touching any view
         /// state.

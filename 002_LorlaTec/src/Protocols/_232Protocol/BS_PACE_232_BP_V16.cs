@@ -22,10 +22,41 @@ namespace LorlaTec.Protocols._232Protocol
     public class BS_PACE_232_BP_V16 : BS_PACE_232_BP_V15
     {
         /// <summary>
+        /// Positions in BmsCfgs/SystemCfgs that the frames below read and write, as BS_PACE_232_BP_V15 fills them
+        /// with the same replies.
+        /// </summary>
+        public enum ConfigEnum
+        {
+            过流告警参数 = 0,
+            单体欠压告警参数 = 1,
+            放电过流1告警参数 = 2,
+            单体过压告警参数 = 3,
+            电流采样Value = 3,
+            温度拆分设置Value = 5,
+        }
+
+        /// <summary>
+        /// Positions of the items inside those packs, as BS_PACE_232_BP_V15 fills them.
+        /// </summary>
+        public enum CfgkeyEnum
+        {
+            值 = 0,
+            延时 = 1,
+            恢复 = 2,
+            电流 = 3,
+            电流延时 = 4,
+            输出控制 = 5,
+            冷 = 0,
+            热 = 1,
+            限热 = 2,
+            电流参数 = 0,
+        }
+
+        /// <summary>
         /// Registers this instance in the BMS protocol list once; the Contains check keeps a
         /// repeated construction against the same BMS from adding a duplicate entry.
         /// </summary>
-        public BS_PACE_232_BP_V16(BMS bms) : base(bms)
+        public BS_PACE_232_BP_V16(BMS bms)
         {
             ProtocolSerial = 14;
             ProtocolVersion = 22;

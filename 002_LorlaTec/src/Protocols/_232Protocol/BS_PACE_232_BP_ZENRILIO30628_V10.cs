@@ -18,6 +18,57 @@ namespace LorlaTec.Protocols._232Protocol
 {
     public partial class BS_PACE_232_BP_ZENRILIO30628_V10 : RS232Protocal
     {
+        /// <summary>
+        /// Command codes of the replies AnalyseData handles: the standard PACE requests of CommunicationLink.
+        /// The handlers match those the other BS_PACE_232 versions give these codes (same order, same bodies,
+        /// same "(n/15)" steps of the parameter transfer).
+        /// </summary>
+        public enum CMD : byte
+        {
+            TextData = 0x00,
+            PacksNumbers = 0x90,
+            MonitoringData = 0x42,
+            WarnningStatu = 0x44,
+            RequestSoftwareVersion = 0xC1,
+            RequestSoftwareBMSVersion = 0xC2,
+            QueryRecord = 0xA1,
+            QueryTime = 0xB1,
+            BalanceConfig = 0xD0,
+            RequestBalanceConfig = 0xD1,
+            BalanceConfig1 = 0xD2,
+            RequestBalanceConfig1 = 0xD3,
+            BalanceConfig2 = 0xD4,
+            RequestBalanceConfig2 = 0xD5,
+            BalanceConfig3 = 0xD6,
+            RequestBalanceConfig3 = 0xD7,
+            BalanceConfig4 = 0xD8,
+            RequestBalanceConfig4 = 0xD9,
+            BalanceConfig5 = 0xDA,
+            RequestBalanceConfig5 = 0xDB,
+            FormConfig = 0xDC,
+            RequestFormConfig = 0xDD,
+            FormConfig1 = 0xDE,
+            RequestFormConfig1 = 0xDF,
+            FormConfig2 = 0xE2,
+            RequestRequestFormConfig2 = 0xE3,
+            FormConfig3 = 0xE4,
+            RequestFormConfig3 = 0xE5,
+            FormConfigInput = 0xA8,
+            RequestFormConfigInput = 0xA0,
+            RequestFormConfigOutput = 0xB5,
+            FormConfigOutput = 0xB6,
+            SOCConfig = 0xAE,
+            RequestSOCConfig = 0xAF,
+            BMSConfig = 0xE0,
+            RequestBMSConfig = 0xE1,
+            RequestAllowableInputOutputCurrent = 0xE6,
+            RequestBMSConfig1 = 0xE7,
+            RequestNTCConfig = 0xA6,
+            RequestReportingCurrent = 0xED,
+            RequestProtocolSetting = 0xEB,
+            UpgradeProtocol = 0xFF,
+        }
+
         public override void AnalyseData(RecivePack _rpack)
         {
             switch (_rpack.cmd)

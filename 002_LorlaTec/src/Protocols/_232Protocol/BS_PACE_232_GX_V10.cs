@@ -21,6 +21,57 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class BS_PACE_232_GX_V10 : RS232Protocal
     {
         /// <summary>
+        /// Command codes of the replies AnalyseData handles: the standard PACE requests of CommunicationLink.
+        /// The handlers match those the other BS_PACE_232 versions give these codes (same order, same bodies,
+        /// same "(n/15)" steps of the parameter transfer).
+        /// </summary>
+        public enum Command : byte
+        {
+            主机信息 = 0x00,
+            获取PACK数量 = 0x90,
+            模拟量 = 0x42,
+            报警保护状态 = 0x44,
+            获取BMS软件版本 = 0xC1,
+            主机与PACK信息 = 0xC2,
+            BMS保护板历史数据 = 0xA1,
+            Timezone获取 = 0xB1,
+            设置充电单体电压 = 0xD0,
+            读取充电单体电压 = 0xD1,
+            设置充电均衡压差 = 0xD2,
+            读取充电均衡压差 = 0xD3,
+            设置充电压差 = 0xD4,
+            读取充电压差 = 0xD5,
+            设置充电总压 = 0xD6,
+            读取充电总压 = 0xD7,
+            设置充电均衡温度 = 0xD8,
+            读取充电均衡温度 = 0xD9,
+            设置放电单体电压 = 0xDA,
+            读取放电单体电压 = 0xDB,
+            设置放电充电温度 = 0xDC,
+            读取放电充电温度 = 0xDD,
+            设置放电放电温度 = 0xDE,
+            读取放电放电温度 = 0xDF,
+            设置功率板放电均衡温度 = 0xE2,
+            读取功率板放电均衡温度 = 0xE3,
+            设置功率板均衡断开延时 = 0xE4,
+            读取功率板均衡断开延时 = 0xE5,
+            设置放电充电电流 = 0xA8,
+            读取放电充电电流 = 0xA0,
+            设置功率板放电充电断开电流 = 0xB5,
+            读取功率板放电充电断开电流 = 0xB6,
+            设置功率板放电充电电流 = 0xAE,
+            读取功率板放电充电电流 = 0xAF,
+            设置MOS温度 = 0xE0,
+            读取MOS温度 = 0xE1,
+            设置环境温度 = 0xE6,
+            读取环境温度 = 0xE7,
+            读取单体 = 0xA6,
+            读取温感 = 0xED,
+            读取CAN通信协议和产品类型 = 0xEB,
+            恢复出厂设置 = 0xFF,
+        }
+
+        /// <summary>
         /// 解析数据
         /// </summary>
         /// <param name="_rpack"></param>
@@ -610,7 +661,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // temperature counts. Later records are assumed to have the same
                                 // counts.
                                 if (!BmsInstance.isGenedSaveRecordsCloumn)
-                                    Messenger.Default.Send(new DynamicBMSTEM(_SingleCount: pack_data.SingleBMSVoltages.Count(), _TemperatureCount: pack_data.Temperatures.Count()), "GenBoardColumn");
+                                    Messenger.Default.Send(new DynamicBMSTEM(pack_data.SingleBMSVoltages.Count(), pack_data.Temperatures.Count()), "GenBoardColumn");
 
                                 // The record is added on the UI thread because BoardData is bound
                                 // to the history grid. The grid is then told to scroll to the last

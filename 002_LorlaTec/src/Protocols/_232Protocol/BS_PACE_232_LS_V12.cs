@@ -18,6 +18,25 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class BS_PACE_232_LS_V12 : RS232Protocal
     {
         /// <summary>
+        /// Positions in BMS.FormCfg1, FormCfg2 and SystemCfgs that the handlers fill, as BS_PACE_232_LS_V11, V13 and
+        /// BS_PACE_232_LS_V10 fill them with the same replies.
+        /// </summary>
+        public enum ControlEnum
+        {
+            V1Continued = 0,
+            V1Discontinued = 1,
+            TempRichedContinued = 2,
+            CharTemperatureHighDischarge = 0,
+            CharTemperatureHighContinued = 1,
+            EnvTempHighDischarge = 2,
+            EnvTempHighContinued = 3,
+            TempLowCharge = 4,
+            EnvTempLowCharge = 5,
+            CharTemperatureLowCharge = 6,
+            PackRatedInfo = 5,
+        }
+
+        /// <summary>
         /// Dispatches one decoded reply by command code. Every branch does nothing when Bytes is
         /// null. Most branches call RestoreStatus before parsing, so the busy state is cleared even
         /// if parsing throws later.

@@ -19,6 +19,57 @@ namespace LorlaTec.Protocols._232Protocol
 {
     public partial class BS_PACE_232_XH_V10 : RS232Protocal
     {
+        /// <summary>
+        /// Command codes of the replies AnalyseData handles: the standard PACE requests of CommunicationLink.
+        /// The handlers match those the other BS_PACE_232 versions give these codes (same order, same bodies,
+        /// same "(n/15)" steps of the parameter transfer).
+        /// </summary>
+        public static class Constants
+        {
+            public const byte GET_PROTOCAL_VER = 0x00;
+            public const byte GET_SLAVE_NUM = 0x90;
+            public const byte SIMULATION_QUANTITY = 0x42;
+            public const byte ALARM_STATUS = 0x44;
+            public const byte SOFTWARE_VERSION = 0xC1;
+            public const byte HARDWARE = 0xC2;
+            public const byte READ_BOARD_RECORDS = 0xA1;
+            public const byte READ_TIME = 0xB1;
+            public const byte SAVE_SYSTEM_PROTECT = 0xD0;
+            public const byte READ_SYSTEM_PROTECT = 0xD1;
+            public const byte SAVE_CELLTEMP_PROTECT = 0xD2;
+            public const byte READ_CELLTEMP_PROTECT = 0xD3;
+            public const byte SAVE_SOCSOH_PROTECT = 0xD4;
+            public const byte READ_SOCSOH_PROTECT = 0xD5;
+            public const byte SAVE_VOLTAGE_PROTECT = 0xD6;
+            public const byte READ_VOLTAGE_PROTECT = 0xD7;
+            public const byte SAVE_AVG = 0xD8;
+            public const byte READ_AVG = 0xD9;
+            public const byte SAVE_VOCCOC = 0xDA;
+            public const byte READ_VOCCOC = 0xDB;
+            public const byte SAVE_ENVTEMP_PROTECT = 0xDC;
+            public const byte READ_ENVTEMP_PROTECT = 0xDD;
+            public const byte SAVE_MOSTEMP_PROTECT = 0xDE;
+            public const byte READ_MOSTEMP_PROTECT = 0xDF;
+            public const byte SAVE_BALCUR = 0xE2;
+            public const byte READ_BALCUR = 0xE3;
+            public const byte SAVE_BALSTART = 0xE4;
+            public const byte READ_BALSTART = 0xE5;
+            public const byte SAVE_DOCV = 0xA8;
+            public const byte READ_DOCV = 0xA0;
+            public const byte SAVE_DOV = 0xB5;
+            public const byte READ_DOV = 0xB6;
+            public const byte SAVE_DUCV = 0xAE;
+            public const byte READ_DUCV = 0xAF;
+            public const byte SAVE_ENVDIFF_PROTECT = 0xE0;
+            public const byte READ_ENVDIFF_PROTECT = 0xE1;
+            public const byte SAVE_BOARDTEMP_PROTECT = 0xE6;
+            public const byte READ_BOARDTEMP_PROTECT = 0xE7;
+            public const byte READ_SYSTEM_PROTECT_PARAM = 0xA6;
+            public const byte READ_OPT_MAX_CHGCURRENT = 0xED;
+            public const byte READ_PROTOCOL = 0xEB;
+            public const byte READ_OTHERINT_BOARD_PROTECT = 0xFF;
+        }
+
 
         /// <summary>
         /// Dispatches one decoded reply by its command code and pushes the parsed values into

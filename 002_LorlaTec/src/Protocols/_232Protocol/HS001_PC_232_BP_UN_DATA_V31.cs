@@ -21,6 +21,68 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class HS001_PC_232_BP_UN_DATA_V31 : RS232Protocal
     {
         /// <summary>
+        /// Command codes of the replies AnalyseData handles. The handlers match those of
+        /// HS001_PC_232_BP_UN_DATA_V31_41814 one for one (same order, same bodies, same "(n/15)" steps of the
+        /// parameter transfer): the values are the codes that version gives them.
+        /// </summary>
+        public static class SendCMD
+        {
+            public const byte 复位 = 0x63;
+            public const byte 获取简版协议 = 0x00;
+            public const byte 获取保存的数据记录 = 0x90;
+            public const byte 获取实时模拟量 = 0x42;
+            public const byte 获取告警信息 = 0x44;
+            public const byte 获取软件版本 = 0xC1;
+            public const byte 获取软硬件版本信息 = 0xC6;
+            public const byte 获取BMS信息 = 0xC2;
+            public const byte 获取存储数据 = 0xA1;
+            public const byte 读取BMS的实时时间 = 0xB1;
+            public const byte 设置常规保护告警参数_1 = 0xD0;
+            public const byte 读取常规保护告警参数_1 = 0xD1;
+            public const byte 设置常规保护告警参数_2 = 0xD2;
+            public const byte 读取常规保护告警参数_2 = 0xD3;
+            public const byte 设置常规保护告警参数_4 = 0xD4;
+            public const byte 读取常规保护告警参数_4 = 0xD5;
+            public const byte 设置常规保护告警参数_3 = 0xD6;
+            public const byte 读取常规保护告警参数_3 = 0xD7;
+            public const byte 设置常规保护告警参数_5 = 0xD8;
+            public const byte 读取常规保护告警参数_5 = 0xD9;
+            public const byte 设置核心告警参数_6 = 0xDA;
+            public const byte 读取核心告警参数_6 = 0xDB;
+            public const byte 设置常规保护告警参数_9 = 0xDC;
+            public const byte 读取常规保护告警参数_9 = 0xDD;
+            public const byte 设置常规保护告警参数_10 = 0xDE;
+            public const byte 读取常规保护告警参数_10 = 0xDF;
+            public const byte 设置核心告警参数_12 = 0xE2;
+            public const byte 读取核心告警参数_12 = 0xE3;
+            public const byte 设置保护告警参数一体机1219 = 0xE4;
+            public const byte 读取保护告警参数一体机1219 = 0xE5;
+            public const byte 设置绝缘电阻保护1219 = 0xA8;
+            public const byte 读取绝缘电阻保护1219 = 0xA0;
+            public const byte 设置SOC保护1219 = 0xB5;
+            public const byte 读取SOC保护1219 = 0xB6;
+            public const byte 设置SOH保护1219 = 0xAE;
+            public const byte 读取SOH保护1219 = 0xAF;
+            public const byte 设置常规保护告警参数_13 = 0xE0;
+            public const byte 读取常规保护告警参数_13 = 0xE1;
+            public const byte 设置常规保护告警参数_14 = 0xE6;
+            public const byte 读取常规保护告警参数_14 = 0xE7;
+            public const byte 读取系统参数上下限 = 0xA6;
+            public const byte 建盛设置BMS的时钟 = 0xED;
+            public const byte 读取CAN_485协议和模式 = 0xEB;
+            public const byte 建盛读取固件升级的提示信息 = 0xF2;
+            public const byte 读取CAN_232_485的协议映射关系 = 0x60;
+            public const byte 读取协议名 = 0x61;
+            public const byte 读取CAN_RS232_485的当前协议 = 0x62;
+            public const byte 蓝牙当前设备的MAC和环境信号强度 = 0x64;
+            public const byte 蓝牙当前IPM地址 = 0x66;
+            public const byte 读取主机当前版本蓝牙和WIFI的信号强度 = 0x67;
+            public const byte 蓝牙模式获取主板信息 = 0x80;
+            public const byte 电池包运输模式 = 0x6B;
+            public const byte 获取模组信息 = 0xFF;
+        }
+
+        /// <summary>
         /// Decodes one reply by its command and writes the result into BmsInstance. A reply that is
         /// decoded and accepted ends with GlobalMaster.RestoreStatus(). A reply rejected as
         /// malformed is logged when logging is on, increments TaskManager.errIndex and returns

@@ -75,7 +75,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			systemSettingPack.Configs.Add(systemConfig);
 			SystemConfig systemConfig2 = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_TotalVoltage"), 0.0, BmsInstance);
 			systemConfig2.IsTextBox = true;
@@ -98,7 +98,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			systemSettingPack.Configs.Add(systemConfig2);
 			observableCollection.Add(systemSettingPack);
 			SystemSettingPack systemSettingPack2 = new SystemSettingPack(BmsInstance);
@@ -124,7 +124,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			sysConfigSetting.CanReset = true;
 			sysConfigSetting.Reset = new RelayCommand(delegate
 			{
@@ -149,7 +149,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			systemSettingPack2.Configs.Add(sysConfigSetting);
 			SystemConfig systemConfig3 = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_ZeroCurrent"), 0.0, BmsInstance);
 			systemConfig3.IsTextBox = true;
@@ -172,7 +172,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			systemSettingPack2.Configs.Add(systemConfig3);
 			SystemConfig sysConfigSetting2 = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_DisChargeCurrent"), 0.0, BmsInstance);
 			sysConfigSetting2.CanCalibration = true;
@@ -195,7 +195,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			sysConfigSetting2.CanReset = true;
 			sysConfigSetting2.Reset = new RelayCommand(delegate
 			{
@@ -219,7 +219,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			systemSettingPack2.Configs.Add(sysConfigSetting2);
 			observableCollection.Add(systemSettingPack2);
 			SystemSettingPack systemSettingPack3 = new SystemSettingPack(BmsInstance);
@@ -245,7 +245,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			systemSettingPack3.Configs.Add(systemConfig4);
 			observableCollection.Add(systemSettingPack3);
 			SystemSettingPack systemSettingPack4 = new SystemSettingPack(BmsInstance);
@@ -272,7 +272,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			systemConfig5.CanRead = true;
 			systemConfig5.Read = new RelayCommand(delegate
 			{
@@ -292,7 +292,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			systemSettingPack4.Configs.Add(systemConfig5);
 			// This row is keyed by string and read back through GlobalMaster, unlike the other
 			// rows, which are reached by position in BmsInstance.SystemCfgs.
@@ -318,7 +318,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			systemConfig6.CanRead = true;
 			systemConfig6.Read = new RelayCommand(delegate
 			{
@@ -331,7 +331,7 @@ namespace LorlaTec.Protocols._232Protocol
 						DefaultStatus = true;
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			systemSettingPack4.Configs.Add(systemConfig6);
 			observableCollection.Add(systemSettingPack4);
 			SystemSettingPack systemSettingPack5 = new SystemSettingPack(BmsInstance);
@@ -358,7 +358,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			systemSettingPack5.Configs.Add(systemConfig7);
 			observableCollection.Add(systemSettingPack5);
 			SystemSettingPack systemSettingPack6 = new SystemSettingPack(BmsInstance);
@@ -394,7 +394,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			systemSettingPack6.Read = new RelayCommand(delegate
 			{
 				BMS instance = BootStrapper.Resolve<BMS>();
@@ -413,7 +413,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			observableCollection.Add(systemSettingPack6);
 			SystemSettingPack systemSettingPack7 = new SystemSettingPack(BmsInstance);
 			systemSettingPack7.Title = ResourceManager.Current.GetStringResourceByKey("SysConfig_Circle");
@@ -445,7 +445,7 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 				}
-			}, canExecute: false);
+			}, false);
 			systemSettingPack7.Configs.Add(systemConfig11);
 			observableCollection.Add(systemSettingPack7);
 			SystemSettingPack systemSettingPack8 = new SystemSettingPack(BmsInstance);
@@ -472,7 +472,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			systemSettingPack8.Configs.Add(systemConfig12);
 			SystemConfig systemConfig13 = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_PACE_ProductInfo"), 0.0, BmsInstance);
 			systemConfig13.IsText = true;
@@ -497,7 +497,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			systemSettingPack8.Configs.Add(systemConfig13);
 			observableCollection.Add(systemSettingPack8);
 			ConfigManager instance5 = BootStrapper.Resolve<ConfigManager>();
@@ -554,7 +554,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			// This command stores the shown module data in the local SQLite database and sends
 			// nothing to the device. It creates the table on first use, then inserts one row
 			// stamped with the local time.
@@ -596,7 +596,7 @@ namespace LorlaTec.Protocols._232Protocol
 				{
 					Notice.Show(ResourceManager.Current.GetStringResourceByKey("Fault"), ResourceManager.Current.GetStringResourceByKey("WriteParameter"), 3.0, MessageBoxIcon.Error);
 				}
-			}, canExecute: false);
+			}, false);
 			observableCollection.Add(systemSettingPack9);
 			SystemSettingPack systemSettingPack10 = new SystemSettingPack(BmsInstance);
 			systemSettingPack10.IsHide = true;
@@ -624,7 +624,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			systemSettingPack10.HasWrite = true;
 			systemSettingPack10.Write = new RelayCommand(delegate
 			{
@@ -655,7 +655,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			observableCollection.Add(systemSettingPack10);
 			SystemSettingPack systemSettingPack11 = new SystemSettingPack(BmsInstance);
 			systemSettingPack11.IsHide = true;
@@ -722,7 +722,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			observableCollection.Add(systemSettingPack11);
 			SystemSettingPack systemSettingPack12 = new SystemSettingPack(BmsInstance);
 			systemSettingPack12.IsHide = true;
@@ -774,7 +774,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			observableCollection.Add(systemSettingPack12);
 			SystemSettingPack systemSettingPack13 = new SystemSettingPack(BmsInstance);
 			systemSettingPack13.IsHide = true;
@@ -842,7 +842,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			observableCollection.Add(systemSettingPack13);
 			SystemSettingPack systemSettingPack14 = new SystemSettingPack(BmsInstance);
 			// The balancing group is the only trailing group left visible. Its rows are reached as
@@ -882,7 +882,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			systemConfig28.CanRead = true;
 			systemConfig28.Read = new RelayCommand(delegate
 			{
@@ -907,7 +907,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 					});
 				}
-			}, canExecute: false);
+			}, false);
 			systemSettingPack14.Configs.Add(systemConfig28);
 			observableCollection.Add(systemSettingPack14);
 			return observableCollection;

@@ -26,6 +26,68 @@ namespace LorlaTec.Protocols._232Protocol
     // 定义HS012_PC_232_BP_HS_DATA_V11类，继承自RS232Protocal抽象类
     public partial class HS012_PC_232_BP_HS_DATA_V11 : RS232Protocal
     {
+        /// <summary>
+        /// Command codes of the replies AnalyseData handles. The handlers match those of HS012_PC_232_BP_HS_DATA_V10
+        /// one for one (same order, same bodies, same "(n/15)" steps of the parameter transfer): the values are the
+        /// codes V1.0 gives them.
+        /// </summary>
+        public static class PackCommandEnum
+        {
+            public const byte PackRestart = 0x63;
+            public const byte OldProtocol = 0x00;
+            public const byte PackRealTime = 0x90;
+            public const byte PackSingleAlgin = 0x42;
+            public const byte PackAlarm = 0x44;
+            public const byte BoardVBInformation = 0xC1;
+            public const byte BoardSVInformation = 0xC6;
+            public const byte ReceiveBMSInformation = 0xC2;
+            public const byte BoardRecords = 0xA1;
+            public const byte BoardTime = 0xB1;
+            public const byte ReadStandardset1 = 0xD0;
+            public const byte ReadStandardget1 = 0xD1;
+            public const byte ReadStandardset2 = 0xD2;
+            public const byte ReadStandardget2 = 0xD3;
+            public const byte ReadStandardset4 = 0xD4;
+            public const byte ReadStandardget4 = 0xD5;
+            public const byte ReadStandardset3 = 0xD6;
+            public const byte ReadStandardget3 = 0xD7;
+            public const byte ReadStandardset5 = 0xD8;
+            public const byte ReadStandardget5 = 0xD9;
+            public const byte ReadStandardset6 = 0xDA;
+            public const byte ReadStandardget6 = 0xDB;
+            public const byte ReadStandardset9 = 0xDC;
+            public const byte ReadStandardget9 = 0xDD;
+            public const byte ReadStandardset10 = 0xDE;
+            public const byte ReadStandardget10 = 0xDF;
+            public const byte ReadStandardset11 = 0xE2;
+            public const byte ReadStandardget7 = 0xE3;
+            public const byte ReadStandardset8 = 0xE4;
+            public const byte ReadStandardget8 = 0xE5;
+            public const byte ReadStandardset13 = 0xA8;
+            public const byte ReadStandardget13 = 0xA0;
+            public const byte ReadStandardset12 = 0xB5;
+            public const byte ReadStandardget12 = 0xB6;
+            public const byte ReadStandardset7 = 0xAE;
+            public const byte ReadStandardget14 = 0xAF;
+            public const byte ReadStandardset14 = 0xE0;
+            public const byte ReadStandardget15 = 0xE1;
+            public const byte ReadStandardget16 = 0xE6;
+            public const byte ReadStandardset15 = 0xE7;
+            public const byte ReadBaseconfigurationinformation = 0xA6;
+            public const byte ReadThermalManagementConfiguration = 0xED;
+            public const byte ReadConnectFourComCodes = 0xEB;
+            public const byte ReadPACKRentalExpirationDate = 0xF2;
+            public const byte ReadConncentCommunicationAgreement = 0x60;
+            public const byte ReadConcentCommunicationProtocolName = 0x61;
+            public const byte ReadConnectionModePAndCCan = 0x62;
+            public const byte ReadingSIM800CSoftwareVer = 0x64;
+            public const byte ReadingMicrocontrollerSoftwareVer = 0x66;
+            public const byte ReadParametersBTWIFI = 0x67;
+            public const byte Reading8051FrequencyType = 0x80;
+            public const byte ReadingTheCurrentBTConnectionStatus = 0x6B;
+            public const byte WrongInstruction = 0xFF;
+        }
+
         // 重写AnalyseData方法，用于分析接收到的数据包
         public override void AnalyseData(RecivePack _rpack)
         {

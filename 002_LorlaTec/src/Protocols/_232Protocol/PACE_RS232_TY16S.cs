@@ -19,6 +19,56 @@ namespace LorlaTec.Protocols._232Protocol
     /// </summary>
     public partial class PACE_RS232_TY16S : RS232Protocal
     {
+        /// <summary>
+        /// Command codes of the replies AnalyseData handles; each name carries its code.
+        /// </summary>
+        public enum Commands : byte
+        {
+            Command_0x00 = 0x00,
+            Command_0x90 = 0x90,
+            Command_0x42 = 0x42,
+            Command_0x44 = 0x44,
+            Command_0xC1 = 0xC1,
+            Command_0xC2 = 0xC2,
+            Command_0xC6 = 0xC6,
+            Command_0xA1 = 0xA1,
+            Command_0xB1 = 0xB1,
+            Command_0xD0 = 0xD0,
+            Command_0xD1 = 0xD1,
+            Command_0xD2 = 0xD2,
+            Command_0xD3 = 0xD3,
+            Command_0xD4 = 0xD4,
+            Command_0xD5 = 0xD5,
+            Command_0xD6 = 0xD6,
+            Command_0xD7 = 0xD7,
+            Command_0xD8 = 0xD8,
+            Command_0xD9 = 0xD9,
+            Command_0xDA = 0xDA,
+            Command_0xDB = 0xDB,
+            Command_0xDC = 0xDC,
+            Command_0xDD = 0xDD,
+            Command_0xDE = 0xDE,
+            Command_0xDF = 0xDF,
+            Command_0xE2 = 0xE2,
+            Command_0xE3 = 0xE3,
+            Command_0xE4 = 0xE4,
+            Command_0xE5 = 0xE5,
+            Command_0xA8 = 0xA8,
+            Command_0xA0 = 0xA0,
+            Command_0xB5 = 0xB5,
+            Command_0xB6 = 0xB6,
+            Command_0xAE = 0xAE,
+            Command_0xAF = 0xAF,
+            Command_0xE0 = 0xE0,
+            Command_0xE1 = 0xE1,
+            Command_0xE6 = 0xE6,
+            Command_0xE7 = 0xE7,
+            Command_0xA6 = 0xA6,
+            Command_0xED = 0xED,
+            Command_0xEB = 0xEB,
+            Command_0xFF = 0xFF,
+        }
+
         
         /// <summary>
         /// Dispatches one decoded reply by command byte and copies its payload into the shared
