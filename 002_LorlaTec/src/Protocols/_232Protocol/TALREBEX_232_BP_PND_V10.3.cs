@@ -6,6 +6,7 @@ using LorlaTec.Service;
 using LorlaTec.ViewModel;
 using System;
 using System.Windows;
+using LorlaTec.Abstract;
 using LorlaTec.Model.Setting;
 
 namespace LorlaTec.Protocols._232Protocol

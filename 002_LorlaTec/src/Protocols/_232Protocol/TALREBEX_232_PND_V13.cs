@@ -12,17 +12,11 @@ using LorlaTec.Model.Monitoring;
 using LorlaTec.Interface;
 using Panuon.UI.Silver;
 using GalaSoft.MvvmLight.Threading;
-using LorlaTec.Resources.Language;
 using LorlaTec.Service;
 using LorlaTec.ViewModel.Monitoring;
 using LorlaTec.Model.Setting;
-using MessageBox = Panuon.UI.Silver.MessageBox;
 using PF = LorlaTec.Model.ResourceManager;
 using LorlaTec.Abstract;
-using LorlaTec.Manager;
-using LorlaTec.Help;
-using LorlaTec.Model.Parameter;
-using LorlaTec.Model.Public;
 using System.Windows;
 namespace LorlaTec.Protocols._232Protocol
 {

@@ -6,7 +6,6 @@ using LorlaTec;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Converter;
-using LorlaTec.Helpers;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Protocols._232Protocol;

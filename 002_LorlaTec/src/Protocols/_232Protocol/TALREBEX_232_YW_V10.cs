@@ -2,7 +2,6 @@ using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.Configure;
 using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;
 using GalaSoft.MvvmLight.Messaging;
