@@ -201,15 +201,15 @@ namespace LorlaTec.Protocols._232Protocol
                                                 // Raw temperatures are in tenths of a kelvin with an
                                                 // offset of 2730, so 2980 becomes (2980 - 2730) ×
                                                 // 0.1 = 25.0 °C, rounded to one decimal.
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo($"{ResourceManager.Current.GetStringResourceByKey("TemperatureHeader")}{i + 1}", ((analog.packs[packindex].Temperatures[i] - 2730) * 0.1).Round(1), (PACKData.AlarmEnum)(i < alarms.Count() ? alarms[i] : 0)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo($"{ResourceManager.Current.GetStringResourceByKey("TemperatureHeader")}{i + 1}", Math.Round((analog.packs[packindex].Temperatures[i] - 2730) * 0.1, 1), (PACKData.AlarmEnum)(i < alarms.Count() ? alarms[i] : 0)));
                                             }
                                             else if (i == analog.packs[packindex].TemperatureNum - 2)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), ((analog.packs[packindex].Temperatures[i] - 2730) * 0.1).Round(1), (PACKData.AlarmEnum)(i < alarms.Count() ? alarms[i] : 0)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((analog.packs[packindex].Temperatures[i] - 2730) * 0.1, 1), (PACKData.AlarmEnum)(i < alarms.Count() ? alarms[i] : 0)));
                                             }
                                             else if (i == analog.packs[packindex].TemperatureNum - 1)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), ((analog.packs[packindex].Temperatures[i] - 2730) * 0.1).Round(1), (PACKData.AlarmEnum)(i < alarms.Count() ? alarms[i] : 0)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((analog.packs[packindex].Temperatures[i] - 2730) * 0.1, 1), (PACKData.AlarmEnum)(i < alarms.Count() ? alarms[i] : 0)));
                                             }
                                         }
                                     }
@@ -220,15 +220,15 @@ namespace LorlaTec.Protocols._232Protocol
                                         {
                                             if (i < analog.packs[packindex].TemperatureNum - 2)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo($"{ResourceManager.Current.GetStringResourceByKey("TemperatureHeader")}{i + 1}", ((analog.packs[packindex].Temperatures[i] - 2730) * 0.1).Round(1)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo($"{ResourceManager.Current.GetStringResourceByKey("TemperatureHeader")}{i + 1}", Math.Round((analog.packs[packindex].Temperatures[i] - 2730) * 0.1, 1)));
                                             }
                                             else if (i == analog.packs[packindex].TemperatureNum - 2)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), ((analog.packs[packindex].Temperatures[i] - 2730) * 0.1).Round(1)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((analog.packs[packindex].Temperatures[i] - 2730) * 0.1, 1)));
                                             }
                                             else if (i == analog.packs[packindex].TemperatureNum - 1)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), ((analog.packs[packindex].Temperatures[i] - 2730) * 0.1).Round(1)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((analog.packs[packindex].Temperatures[i] - 2730) * 0.1, 1)));
                                             }
                                         }
                                     }
@@ -611,11 +611,11 @@ namespace LorlaTec.Protocols._232Protocol
                         // The voltage thresholds are stored in thousandths, so 3650 shows as
                         // "3.650". The delay byte is scaled by 100, so 30 becomes 3000.
                         UInt16 nValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[0].SetWarnningValue((nValue / 1000.0).Round(3).ToString("F3"));
+                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(nValue / 1000.0, 3).ToString("F3"));
                         UInt16 PValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[0].SetProtectValue((PValue / 1000.0).Round(3).ToString("F3"));
+                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(PValue / 1000.0, 3).ToString("F3"));
                         UInt16 PRValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue((PRValue / 1000.0).Round(3).ToString("F3"));
+                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(PRValue / 1000.0, 3).ToString("F3"));
                         byte byValue = data[i++];
                         BmsInstance.FormCfg1[0].SetProtectionDelayValue((byValue * 100).ToString());
                     }
@@ -658,11 +658,11 @@ namespace LorlaTec.Protocols._232Protocol
                         int i = 0;
                         BmsInstance.FormCfg1[1].IsEnable = data[i++] != 0;
                         UInt16 nValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[1].SetWarnningValue((nValue / 1000.0).Round(3).ToString("F3"));
+                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(nValue / 1000.0, 3).ToString("F3"));
                         UInt16 PValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[1].SetProtectValue((PValue / 1000.0).Round(3).ToString("F3"));
+                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(PValue / 1000.0, 3).ToString("F3"));
                         UInt16 PRValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue((PRValue / 1000.0).Round(3).ToString("F3"));
+                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(PRValue / 1000.0, 3).ToString("F3"));
                         byte byValue = data[i++];
                         BmsInstance.FormCfg1[1].SetProtectionDelayValue((byValue * 100).ToString());
                     }
@@ -705,10 +705,10 @@ namespace LorlaTec.Protocols._232Protocol
                         int i = 0;
                         BmsInstance.FormCfg1[2].IsEnable = data[i++] != 0;
                         UInt16 nValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[2].SetWarnningValue((nValue / 1000.0).Round(3).ToString("F3")); UInt16 PValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[2].SetProtectValue((PValue / 1000.0).Round(3).ToString("F3"));
+                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(nValue / 1000.0, 3).ToString("F3")); UInt16 PValue = (UInt16)((data[i++] << 8) + data[i++]);
+                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(PValue / 1000.0, 3).ToString("F3"));
                         UInt16 PRValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue((PRValue / 1000.0).Round(3).ToString("F3"));
+                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(PRValue / 1000.0, 3).ToString("F3"));
                         byte byValue = data[i++];
                         BmsInstance.FormCfg1[2].SetProtectionDelayValue((byValue * 100).ToString());
                     }
@@ -751,11 +751,11 @@ namespace LorlaTec.Protocols._232Protocol
                         int i = 0;
                         BmsInstance.FormCfg1[3].IsEnable = data[i++] != 0;
                         UInt16 nValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[3].SetWarnningValue((nValue / 1000.0).Round(3).ToString("F3"));
+                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(nValue / 1000.0, 3).ToString("F3"));
                         UInt16 PValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[3].SetProtectValue((PValue / 1000.0).Round(3).ToString("F3"));
+                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(PValue / 1000.0, 3).ToString("F3"));
                         UInt16 PRValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue((PRValue / 1000.0).Round(3).ToString("F3"));
+                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(PRValue / 1000.0, 3).ToString("F3"));
                         byte byValue = data[i++];
                         BmsInstance.FormCfg1[3].SetProtectionDelayValue((byValue * 100).ToString());
                     }
@@ -897,20 +897,20 @@ namespace LorlaTec.Protocols._232Protocol
                         UInt16 nValue = (UInt16)((data[i++] << 8) + data[i++]);
                         // Temperature thresholds are in tenths of a kelvin with 273 subtracted,
                         // not 273.15. For example, 2981 gives 298.1 - 273 = "25.10".
-                        BmsInstance.FormCfg2[0].SetWarnningValue(((nValue / 10.0).Round(2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(nValue / 10.0, 2) - 273).ToString("F2"));
                         UInt16 PValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[0].SetProtectValue(((PValue / 10.0).Round(2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(PValue / 10.0, 2) - 273).ToString("F2"));
                         UInt16 PRValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue(((PRValue / 10.0).Round(2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(PRValue / 10.0, 2) - 273).ToString("F2"));
                         // One reply carries two threshold sets. The second set has no enable byte
                         // of its own and copies the enable flag of the first.
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
                         UInt16 nValue2 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[2].SetWarnningValue(((nValue2 / 10.0).Round(2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(nValue2 / 10.0, 2) - 273).ToString("F2"));
                         UInt16 PValue2 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[2].SetProtectValue(((PValue2 / 10.0).Round(2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(PValue2 / 10.0, 2) - 273).ToString("F2"));
                         UInt16 PRValue2 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue(((PRValue2 / 10.0).Round(2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(PRValue2 / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xDE:
@@ -951,19 +951,19 @@ namespace LorlaTec.Protocols._232Protocol
                         int i = 0;
                         BmsInstance.FormCfg2[1].IsEnable = data[i++] != 0;
                         UInt16 nValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[1].SetWarnningValue(((nValue / 10.0).Round(2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(nValue / 10.0, 2) - 273).ToString("F2"));
                         UInt16 PValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[1].SetProtectValue(((PValue / 10.0).Round(2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(PValue / 10.0, 2) - 273).ToString("F2"));
                         UInt16 PRValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue(((PRValue / 10.0).Round(2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(PRValue / 10.0, 2) - 273).ToString("F2"));
                         // The same pairing applies here: entry 3 follows entry 1's enable flag.
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
                         UInt16 nValue2 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[3].SetWarnningValue(((nValue2 / 10.0).Round(2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(nValue2 / 10.0, 2) - 273).ToString("F2"));
                         UInt16 PValue2 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[3].SetProtectValue(((PValue2 / 10.0).Round(2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(PValue2 / 10.0, 2) - 273).ToString("F2"));
                         UInt16 PRValue2 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue(((PRValue2 / 10.0).Round(2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(PRValue2 / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xE2:
@@ -1219,11 +1219,11 @@ namespace LorlaTec.Protocols._232Protocol
                         int i = 0;
                         BmsInstance.FormCfg2[4].IsEnable = data[i++] != 0;
                         UInt16 nValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[4].SetWarnningValue(((nValue / 10.0).Round(2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(nValue / 10.0, 2) - 273).ToString("F2"));
                         UInt16 PValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[4].SetProtectValue(((PValue / 10.0).Round(2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(PValue / 10.0, 2) - 273).ToString("F2"));
                         UInt16 PRValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue(((PRValue / 10.0).Round(2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(PRValue / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xE6:
@@ -1268,20 +1268,20 @@ namespace LorlaTec.Protocols._232Protocol
                         int i = 0;
                         BmsInstance.FormCfg2[6].IsEnable = data[i++] != 0;
                         UInt16 nValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[6].SetWarnningValue(((nValue / 10.0).Round(2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(nValue / 10.0, 2) - 273).ToString("F2"));
                         UInt16 PValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[6].SetProtectValue(((PValue / 10.0).Round(2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(PValue / 10.0, 2) - 273).ToString("F2"));
                         UInt16 PRValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue(((PRValue / 10.0).Round(2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(PRValue / 10.0, 2) - 273).ToString("F2"));
                         // Entry 5 takes its enable flag from entry 6, which is read first in this
                         // reply.
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
                         UInt16 nValue2 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[5].SetWarnningValue(((nValue2 / 10.0).Round(2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(nValue2 / 10.0, 2) - 273).ToString("F2"));
                         UInt16 PValue2 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[5].SetProtectValue(((PValue2 / 10.0).Round(2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(PValue2 / 10.0, 2) - 273).ToString("F2"));
                         UInt16 PRValue2 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue(((PRValue2 / 10.0).Round(2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(PRValue2 / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xA6:

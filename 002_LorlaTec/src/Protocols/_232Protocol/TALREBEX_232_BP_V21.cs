@@ -1650,5 +1650,65 @@ namespace LorlaTec.Protocols._232Protocol
             }
         }
         #endregion
+
+        /// <summary>
+        /// Command codes of the replies AnalyseData decodes; each value is the one its case's region names.
+        /// </summary>
+        public enum HSCMDDefine : byte
+        {
+            MasterID = 0x63,
+            Protocol = 0x00,
+            PackAdr = 0x90,
+            Analog = 0x42,
+            Alarm = 0x44,
+            SVersion = 0xC1,
+            PACEVersion = 0xC6,
+            FactoryInfo = 0xC2,
+            BoardRecords = 0xA1,
+            CheckTime = 0xB1,
+            AlarmFormSwitch1 = 0xD0,
+            AlarmForm1_ReadEnable = 0xD1,
+            AlarmFormSwitch2 = 0xD2,
+            AlarmForm2_ReadEnable = 0xD3,
+            AlarmFormSwitch3 = 0xD4,
+            AlarmForm3_ReadEnable = 0xD5,
+            AlarmFormSwitch4 = 0xD6,
+            AlarmForm4_ReadEnable = 0xD7,
+            AlarmFormSwitch5 = 0xD8,
+            AlarmForm5_ReadEnable = 0xD9,
+            AlarmFormSwitch6 = 0xDA,
+            AlarmForm6_ReadEnable = 0xDB,
+            AlarmFormSwitch9 = 0xDC,
+            AlarmForm9_ReadEnable = 0xDD,
+            AlarmFormSwitch10 = 0xDE,
+            AlarmForm10_ReadEnable = 0xDF,
+            AlarmFormSwitch11 = 0xE2,
+            AlarmForm11_ReadEnable = 0xE3,
+            AlarmFormSwitch12 = 0xE4,
+            AlarmForm12_ReadEnable = 0xE5,
+            AlarmFormSwitch14 = 0xA8,
+            AlarmForm13_ReadEnable = 0xA0,
+            AlarmFormSwitch16 = 0xB5,
+            AlarmForm16_ReadEnable = 0xB6,
+            AlarmFormSwitch15 = 0xAE,
+            AlarmForm15_ReadEnable = 0xAF,
+            AlarmFormSwitch17 = 0xE0,
+            AlarmForm17_ReadEnable = 0xE1,
+            AlarmFormSwitch18 = 0xE6,
+            AlarmForm18_ReadEnable = 0xE7,
+            CFG_ReadEqual = 0xA6,
+            CFG_ReadSysDelay = 0xED,
+            Com = 0xEB,
+            CommandExchangeMode_GetList = 0x60,
+            CommandExchangeMode_GetName = 0x61,
+            CommandExchangeMode_GetCurrent = 0x62
+        }
+
+        /// <summary>
+        /// Variants built on this protocol hand over the BMS they serve; BmsInstance resolves that same instance.
+        /// </summary>
+        public TALREBEX_232_BP_V21(BMS bms)
+        {
+        }
     }
 }

@@ -1718,4 +1718,55 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                 break;
         }
     }
+
+    /// <summary>
+    /// Command codes of the replies AnalyseData decodes. They are those of the other V2.1 variants, whose cases
+    /// decode the same replies and report the same "(n/15)" setting steps.
+    /// </summary>
+    public enum BMSCommand : byte
+    {
+        ResetBMS = 0x63,
+        ProtocolEdition = 0x00,
+        Packs = 0x90,
+        Analog = 0x42,
+        Alarm = 0x44,
+        Model = 0xC1,
+        SoftwareVersion = 0xC6,
+        BMSNamePincode = 0xC2,
+        RecordedData = 0xA1,
+        SystemTime = 0xB1,
+        Cells = 0xD0,
+        ReadProtection10X = 0xD1,
+        ReadProtection11X = 0xD3,
+        ReadProtection13X = 0xD4,
+        ReadProtection15X = 0xD5,
+        ReadProtection12X = 0xD6,
+        ReadProtection14X = 0xD7,
+        ReadVoltege10X = 0xD8,
+        ReadVoltege11X = 0xD9,
+        ReadVoltege13X = 0xDA,
+        ReadVoltege15X = 0xDB,
+        ReadVoltege17X = 0xDC,
+        ReadVoltege16X = 0xDD,
+        ReadVoltege18X = 0xDE,
+        ReadVoltege19X = 0xDF,
+        ReadVoltege18X2 = 0xE2,
+        ReadVoltege19X2 = 0xE3,
+        ReadVoltege19X1 = 0xE4,
+        ReadVoltege19X3 = 0xE5,
+        ReadVoltege24X = 0xA8,
+        ReadVoltege22X = 0xA0,
+        ReadVoltege23X = 0xB5,
+        ReadVoltege22X2 = 0xB6,
+        ReadVoltege21X = 0xAE,
+        ReadVoltege21X2 = 0xAF,
+        ReadSystemConfig4X = 0xE0,
+        ReadSystemConfig9X = 0xE1,
+        ReadSystemConfig7X = 0xE6,
+        ReadSystemConfig5X = 0xE7,
+        ReadSystemConfig3X = 0xA6,
+        ProtocolList = 0x60,
+        ProtocolSingle = 0x61,
+        ProtocolCurrent = 0x62
+    }
 }

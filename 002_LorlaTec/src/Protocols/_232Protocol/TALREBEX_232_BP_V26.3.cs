@@ -106,7 +106,7 @@ namespace LorlaTec.Protocols._232Protocol
 			int cmd = 96;
 			byte[] packCommand = this.GenCommand(new byte[0], adr, (byte)cmd);
 			sendPack.Command = packCommand;
-			sendPack.Cmd = cmd;
+			sendPack.Cmd = (byte)cmd;
 			return sendPack;
 		}
 
@@ -139,7 +139,7 @@ namespace LorlaTec.Protocols._232Protocol
 				}
 				byte[] packCommand = this.GenCommand(data, adr, (byte)cmd);
 				sendPack.Command = packCommand;
-				sendPack.Cmd = cmd;
+				sendPack.Cmd = (byte)cmd;
 				sendPack.PackCommand = data;
 			}
 			else
@@ -161,7 +161,7 @@ namespace LorlaTec.Protocols._232Protocol
 					}
 					byte[] packCommand2 = this.GenCommand(data2, adr, (byte)cmd);
 					sendPack.Command = packCommand2;
-					sendPack.Cmd = cmd;
+					sendPack.Cmd = (byte)cmd;
 					sendPack.PackCommand = data2;
 				}
 			}
@@ -177,7 +177,7 @@ namespace LorlaTec.Protocols._232Protocol
 			int cmd = 100;
 			byte[] packCommand = this.GenCommand(new byte[0], adr, (byte)cmd);
 			sendPack.Command = packCommand;
-			sendPack.Cmd = cmd;
+			sendPack.Cmd = (byte)cmd;
 			return sendPack;
 		}
 
@@ -191,7 +191,7 @@ namespace LorlaTec.Protocols._232Protocol
 			int cmd = 198;
 			byte[] packCommand = this.GenCommand(new byte[0], adr, (byte)cmd);
 			sendPack.Command = packCommand;
-			sendPack.Cmd = cmd;
+			sendPack.Cmd = (byte)cmd;
 			sendPack.IsPolling = true;
 			return sendPack;
 		}

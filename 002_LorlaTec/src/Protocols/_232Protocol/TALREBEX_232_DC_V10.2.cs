@@ -554,5 +554,16 @@ namespace LorlaTec.Protocols._232Protocol
             systemSettingPacks.Add(ADRPack);
             return systemSettingPacks;
         }
+
+        /// <summary>
+        /// Positions in SystemCfgs of the groups GenSystemSettingPack adds (current group second, cycle group seventh,
+        /// address group ninth).
+        /// </summary>
+        public enum SystemConfigType
+        {
+            Current = 1,
+            RecycleNumberSetting = 6,
+            ADRSetting = 8
+        }
     }
 }

@@ -2055,5 +2055,15 @@ namespace LorlaTec.Protocols._232Protocol
         {
             return bytes != null && index >= 0 && count >= 0 && index + count <= bytes.Length;
         }
+
+        /// <summary>
+        /// Return codes (RTN) of a reply: 0 is success; 9 is the failed toggle that the 0x63 reply of the other PND
+        /// versions reports.
+        /// </summary>
+        public enum CurrentRetCode : byte
+        {
+            success = 0x00,
+            UnknownErr = 0x09
+        }
     }
 }

@@ -259,5 +259,18 @@ namespace LorlaTec.Protocols._232Protocol
             return retpack;
         }
 
+        /// <summary>
+        /// Command codes of the requests built here: 0x60/0x61 as the protocol list and name replies AnalyseData
+        /// decodes, 0xF0/0xF1 as the last write/read of the settings (the 0xF1 reply holds the BmsCfgs[4] values
+        /// SetMileage sends), 0xC6 as the version reply.
+        /// </summary>
+        public static class CommandEnum
+        {
+            public const byte READ_CAN_ALL_PROTOCOL = 0x60;
+            public const byte READ_PROTOCOL = 0x61;
+            public const byte SET_MILEAGE = 0xF0;
+            public const byte GET_MILEAGE = 0xF1;
+            public const byte PACE_SOFTWARE_VERSION_INFORMATION = 0xC6;
+        }
     }
 }

@@ -1796,5 +1796,58 @@ namespace LorlaTec.Protocols._232Protocol
             }
         }
 
+        /// <summary>
+        /// Command codes of the replies AnalyseData decodes, as the other RENNOLIA versions decode the same replies
+        /// (the "(n/15)" setting steps in the same order).
+        /// </summary>
+        private const byte PC_UpdateCMD = 0x63;
+        private const byte RequestOldVersion = 0x00;
+        private const byte RT_ReadPackInfo = 0x90;
+        private const byte RT_ReadAnalog = 0x42;
+        private const byte RT_ReadProtectStatus = 0x44;
+        private const byte RT_ReadVersions = 0xC1;
+        private const byte RT_ReadInfos = 0xC2;
+        private const byte RT_ReadPCBVersionsInfos = 0xC6;
+        private const byte RT_ReadBoardRecords = 0xA1;
+        private const byte RT_ReadLocalTime = 0xB1;
+        private const byte RT_ReadProtect1 = 0xD0;
+        private const byte RT_ReadProtect1_1 = 0xD1;
+        private const byte RT_ReadProtect2 = 0xD2;
+        private const byte RT_ReadProtect2_1 = 0xD3;
+        private const byte RT_ReadProtect3 = 0xD4;
+        private const byte RT_ReadProtect3_1 = 0xD5;
+        private const byte RT_ReadProtect2_2 = 0xD6;
+        private const byte RT_ReadProtect2_3 = 0xD7;
+        private const byte RT_ReadProtect4 = 0xD8;
+        private const byte RT_ReadProtect4_1 = 0xD9;
+        private const byte RT_ReadProtect5 = 0xDA;
+        private const byte RT_ReadProtect5_1 = 0xDB;
+        private const byte RT_ReadProtect6 = 0xDC;
+        private const byte RT_ReadProtect6_1 = 0xDD;
+        private const byte RT_ReadProtect6_2 = 0xDE;
+        private const byte RT_ReadProtect6_3 = 0xDF;
+        private const byte RT_ReadProtect7 = 0xE2;
+        private const byte RT_ReadProtect7_1 = 0xE3;
+        private const byte RT_ReadProtect8 = 0xE4;
+        private const byte RT_ReadProtect8_1 = 0xE5;
+        private const byte RT_ReadProtect9 = 0xA8;
+        private const byte RT_ReadProtect9_1 = 0xA0;
+        private const byte RT_ReadProtect10 = 0xB5;
+        private const byte RT_ReadProtect10_1 = 0xB6;
+        private const byte RT_ReadProtect11 = 0xAE;
+        private const byte RT_ReadProtect11_1 = 0xAF;
+        private const byte RT_ReadProtect12 = 0xE0;
+        private const byte RT_ReadProtect12_1 = 0xE1;
+        private const byte RT_ReadProtect13 = 0xE6;
+        private const byte RT_ReadProtect13_1 = 0xE7;
+        private const byte RT_ReadSystemTime = 0xA6;
+        private const byte RT_ReadSystemCurrentCal = 0xED;
+        private const byte RT_ReadSystemCANProtocol = 0xEB;
+        private const byte RT_AllProtocol = 0x60;
+        private const byte RT_ProtocolName = 0x61;
+        private const byte RT_ReadSystemConfigProtocol = 0x62;
+        private const byte RT_ReadSystemInductance = 0x7B;
+        private const byte RT_ReadSystemInstruction = 0x80;
+        private const byte RT_WriteToFactory = 0xFF;
     }
 }

@@ -651,6 +651,16 @@ namespace LorlaTec.Protocols._232Protocol
             return SystemSettingPacks;
         }
 
+        /// <summary>
+        /// Positions in SystemCfgs of the groups GenSystemSettingPack adds: pack2 (current) is second, pack7 (cycles)
+        /// seventh and pack11 (SOC thresholds) ninth; AnalyseData fills SystemCfgs[8] with the two SOC thresholds.
+        /// </summary>
+        public enum ConfigMap
+        {
+            电流设置 = 1,
+            循环次数Table = 6,
+            SOC阈值Table = 8
+        }
     }
 
 }

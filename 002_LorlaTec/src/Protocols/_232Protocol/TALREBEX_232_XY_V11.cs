@@ -8,6 +8,7 @@ using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
+using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 
 using System;

@@ -1716,5 +1716,38 @@ namespace LorlaTec.Protocols._232Protocol
                     break;
             }
         }
+
+        /// <summary>
+        /// Command codes of the replies AnalyseData decodes, as its regions name them; the threshold pairs run from
+        /// 0xD0 to 0xDF and 0xE2 to 0xE5, 0xA0 + 21/22 are 0xB5/0xB6. RecordData, ReadSystemConfig and WriteRecCapacity
+        /// decode what 0xA1, 0xA6 and 0xED carry in the other versions.
+        /// </summary>
+        public enum BatteryCommand
+        {
+            ToggleCmd = 0x63,
+            OldProtocol = 0x00,
+            StackCount = 0x90,
+            RealTimeData = 0x42,
+            SystemAlarm = 0x44,
+            BMSSoftVersion = 0xC1,
+            AllVersion = 0xC6,
+            SystemCode = 0xC2,
+            RecordData = 0xA1,
+            Time = 0xB1,
+            WriteWarningCfg_ContrlVoltage = 0xD0,
+            WriteWarningCfg_Temperature = 0xE2,
+            WriteWarningCfg_AutoClearTime = 0xA8,
+            WriteWarningCfg_AddressSpeed = 0xA0,
+            WriteWarningCfg_BAT = 0xAE,
+            WriteWarningCfg_LCD = 0xE0,
+            WriteWarningCfg_fans = 0xE6,
+            ReadSystemConfig = 0xA6,
+            WriteRecCapacity = 0xED,
+            ReadOrSetProtocolNumber = 0xEB,
+            ReadProtocolList = 0x60,
+            ReadProtocolString = 0x61,
+            ReadProtocolSetting = 0x62,
+            CommonResponse = 0xFF
+        }
     }
 }
