@@ -1796,10 +1796,8 @@ namespace LorlaTec.Protocols._232Protocol
             }
         }
 
-        /// <summary>
-        /// Command codes of the replies AnalyseData decodes, as the other RENNOLIA versions decode the same replies
-        /// (the "(n/15)" setting steps in the same order).
-        /// </summary>
+        // Command codes of the replies AnalyseData decodes, as the other RENNOLIA versions decode the same replies
+        // (the "(n/15)" setting steps in the same order).
         private const byte PC_UpdateCMD = 0x63;
         private const byte RequestOldVersion = 0x00;
         private const byte RT_ReadPackInfo = 0x90;
