@@ -1,3 +1,5 @@
+using LorlaTec.Service;
+using LorlaTec.ViewModel;
 using System.Windows.Controls;
 
 namespace LorlaTec.View.BusinessControls
@@ -10,6 +12,8 @@ namespace LorlaTec.View.BusinessControls
         public ParallerMonitoringUserControl()
         {
             InitializeComponent();
+            // NewParallerMonitoringViewModel builds this grid's columns ("GenColumn") and scrolls it.
+            BootStrapper.Resolve<NewParallerMonitoringViewModel>().DataGrid = ParallerDataGrid;
         }
     }
 }
