@@ -15,14 +15,11 @@ using LorlaTec.Model.Setting;
 using LorlaTec.ViewModel.Monitoring;
 using LorlaTec.Interface;
 using Panuon.UI.Silver;
-using LorlaTec.Common.Communication;
 using System.Windows;
 using Autofac;
 using System.Threading;
 using System.Windows.Documents;
 using System.Security.Policy;
-using LorlaTec.Views.Monitoring;
-using LorlaTec.Model.Setting.Answer;
 
 namespace LorlaTec.Protocols._232Protocol
 {

@@ -3,7 +3,6 @@ using LorlaTec.Abstract;
 using LorlaTec.Enums;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.Config;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 using System.Collections.Generic;

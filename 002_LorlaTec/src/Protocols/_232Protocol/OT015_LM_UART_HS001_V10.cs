@@ -5,7 +5,6 @@ using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;
-using LorlaTec.Protocols.Tools;
 using LorlaTec.Service;
 using System;
 using System.Collections.Generic;

@@ -11,7 +11,6 @@ using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 using LorlaTec.ViewModel;
 
-using Config = LorlaTec.Model.Config;
 
 namespace LorlaTec.Protocols._232Protocol
 {

@@ -7,8 +7,6 @@ using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
-using LorlaTec.UC;
-using LorlaTec.View.ContentPage.Monitor;
 using LorlaTec.ViewModel;
 using LorlaTec.ViewModel.Monitoring;
 using System;

@@ -13,7 +13,6 @@ using LorlaTec.Abstract;
 using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
-using LorlaTec.Model.AlarmMsg;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 using LorlaTec.ViewModel;

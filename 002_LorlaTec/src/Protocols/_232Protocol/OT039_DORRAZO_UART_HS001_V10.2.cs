@@ -14,7 +14,6 @@ using System.Data;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using Calibration = LorlaTec.Common.Calibration;
 using ControlCategory = LorlaTec.Interface.ControlCategory;
 
 namespace LorlaTec.Protocols._232Protocol

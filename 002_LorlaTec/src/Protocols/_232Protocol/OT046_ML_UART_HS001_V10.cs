@@ -7,7 +7,6 @@ using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;
-using LorlaTec.Protocols._485Protocol;
 using LorlaTec.Service;
 using LorlaTec.ViewModel.Monitoring;
 using System;

@@ -1,6 +1,5 @@
 using LorlaTec.Abstract;
 using LorlaTec.Interface;
-using LorlaTec.Protocols._485Protocol;
 using System;
 using System.Linq;
 
