@@ -356,7 +356,7 @@ namespace LorlaTec.Protocols._232Protocol
                             SinglePack.SingleVoltageDiff = SinglePack.SingleMaxVoltage - SinglePack.SingleMinVoltage;
                             SinglePack.ErrMsg = GetFaultStr(ControlStates, 0);
                             SinglePack.ProtectMsg = GetProtectStr(EqualisationStates1, EqualisationStates2, Cmd, null);
-                            SinglePack.SystemStatusMsg = GetSystemInfoStr(Cmd);
+                            SinglePack.SystemStatusMsg = GetStatusStr(Cmd);
                             SinglePack.WarnningMsg = GetAlarmStr(ErrorState, ChkOfFState3);
                             if (!BmsInstance.isGenedSaveRecordsCloumn)
                             {

@@ -19,6 +19,13 @@ namespace LorlaTec.Protocols._232Protocol
 {
     public class OT020_JJ_UART_HS001_V10 : RS232Protocal
     {
+        /// <summary>
+        /// V11 and V12 build on this class with the BMS; BmsInstance itself is taken from the container.
+        /// </summary>
+        public OT020_JJ_UART_HS001_V10(BMS bms)
+        {
+        }
+
         public override void AnalyseData(RecivePack _rpack)
         {
             byte _cmd = _rpack.cmd;
@@ -81,7 +88,7 @@ namespace LorlaTec.Protocols._232Protocol
 
                         if (_rpack.Bytes != null)
                         {
-                            PACKAnalog _analog = this.PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
+                            PACKAnalog _analog = new PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
                             if (_analog != null && _analog.packs[0] != null)
                             {
                                 double sum = 0;

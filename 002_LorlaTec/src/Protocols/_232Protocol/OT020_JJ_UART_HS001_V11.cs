@@ -45,6 +45,26 @@ namespace LorlaTec.Protocols._232Protocol
         }
         #endregion
 
+        /// <summary>
+        /// Commands of the replies; the same as the literals V10 and V12 switch on.
+        /// </summary>
+        private enum CommandEnum : byte
+        {
+            ReadAnalog = 0x42,
+            ReadAlarm = 0x44,
+            ReadSoftwareVersion = 0xC1,
+            ReadMachineInfo = 0xC2,
+            ReadHardwareVersion = 0xC6,
+        }
+
+        /// <summary>
+        /// Mode byte of a protocol-name request (PACKCOMMAND[1]): 1 selects the RS485 list, as in V10.
+        /// </summary>
+        private enum ProtocolMode : byte
+        {
+            RS485 = 0x01,
+        }
+
         #region 将收到的数据进行分析
 
         /// <summary>

@@ -297,7 +297,7 @@ namespace LorlaTec.Protocols._232Protocol
                             BmsInstance.CurrentProtectionState = BmsInstance.ProtectionState[BmsInstance.SelectPack - 1];
                             BmsInstance.CurrentWarnningState = BmsInstance.WarnningState[BmsInstance.SelectPack - 1];
                             // The last entry of AlarmStates equal to 1 means the pack is locked.
-                            BmsInstance.PackStates.LockStateLock = alarms.packs[0].AlarmStates[alarms.packs[0].AlarmStates.Count - 1] == 1;
+                            BmsInstance.PackStates.LockStateLock = alarms.packs[0].AlarmStates[alarms.packs[0].AlarmStates.Count() - 1] == 1;
                             // The 0x99_0809 system setting is seeded from control bit 0x08 only on
                             // the first alarm reply after DefaultStatus is set. A set bit gives
                             // false. Later replies do not overwrite what the user has chosen.

@@ -885,5 +885,11 @@ namespace LorlaTec.Protocols._232Protocol
             // on.
             return systemSettingPacks;
         }
+
+        /// <summary>0x99 control command, data as its first byte (0x30: reset)</summary>
+        public object C_0x99H(int data)
+        {
+            return GenCodeCommand(0x99, data);
+        }
     }
 }

@@ -1851,7 +1851,7 @@ namespace LorlaTec.Protocols._232Protocol
                         // an RS485 count, then the RS485 serials. For example, [2, 1, 5, 1, 3]
                         // gives CAN serials 1 and 5 and RS485 serial 3.
                         int countType = rData[index++];
-                        BmsInstance.CANProtocolNumber = countType;
+                        BmsInstance.CANProtocolNumber = (byte)countType;
                         for (int i = 0; i < countType; i++)
                         {
                             // Items are appended; neither list is cleared in this handler, so
@@ -1860,7 +1860,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
 
                         int countType2 = rData[index++];
-                        BmsInstance.RS485ProtocolNumber = countType2;
+                        BmsInstance.RS485ProtocolNumber = (byte)countType2;
                         for (int i = 0; i < countType2; i++)
                         {
                             BmsInstance.RS485ProtocolList.Add(new ProtocolItem(rData[index++]));

@@ -26,6 +26,12 @@ namespace LorlaTec.Protocols._232Protocol
     /// </summary>
     public partial class OT046_ML_UART_HS001_V10 : RS232Protocal
     {
+        /// <summary>
+        /// OT046_ML_UART_HS001_V10_51646 builds on this class with the BMS; BmsInstance itself is taken from the container.
+        /// </summary>
+        public OT046_ML_UART_HS001_V10(BMS bms)
+        {
+        }
 
         /// <summary>
         /// Dispatches on the reply command byte. Most branches first check that Bytes is non-null,

@@ -31,6 +31,76 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT047_XY_UART_HS001_V10 : RS232Protocal
     {
         /// <summary>
+        /// Commands of the replies, as the case comments give them. The table sits inside the class so that
+        /// it wins over System.Data.CommandType; BINDInfor, BarcodeInfor and WiFiSignalStrength carry the
+        /// codes the sibling protocols switch on for the same replies (0x64, 0x66, 0x67).
+        /// </summary>
+        private enum CommandType : byte
+        {
+            DialInfoWrite = 0x63,
+            ProtocolVersion = 0x00,
+            GetPackNum = 0x90,
+            Analog = 0x42,
+            Alarm = 0x44,
+            HardWareAndSoftWareVersion = 0xC1,
+            PACEVersion = 0xC6,
+            ManufacturerInfo = 0xC2,
+            BoardRecording = 0xA1,
+            SystemTime = 0xB1,
+            WriteProtectParameter1 = 0xD0,
+            ReadProtectParameter1 = 0xD1,
+            WriteProtectParameter2 = 0xD2,
+            ReadProtectParameter2 = 0xD3,
+            WriteProtectParameter4 = 0xD4,
+            ReadProtectParameter4 = 0xD5,
+            WriteProtectParameter3 = 0xD6,
+            ReadProtectParameter3 = 0xD7,
+            WriteProtectionParameter0A = 0xD8,
+            ReadProtectionParameter0A = 0xD9,
+            WriteProtectionParameter08 = 0xDA,
+            ReadProtectionParameter08 = 0xDB,
+            WriteProtectionParameter0D = 0xDC,
+            ReadProtectionParameter0D = 0xDD,
+            WriteProtectionParameter0B = 0xDE,
+            ReadProtectionParameter0B = 0xDF,
+            WriteProtectionParameter12 = 0xE2,
+            ReadProtectionParameter12 = 0xE3,
+            WriteProtectionParameter13 = 0xE4,
+            ReadProtectionParameter13 = 0xE5,
+            WriteProtectionParameter10 = 0xA8,
+            ReadProtectionParameter10 = 0xA0,
+            WriteProtectionParameter11 = 0xB5,
+            ReadProtectionParameter11 = 0xB6,
+            WriteProtectionParameter09 = 0xAE,
+            ReadProtectionParameter09 = 0xAF,
+            WriteProtectionParameter0E = 0xE0,
+            ReadProtectionParameter0E = 0xE1,
+            WriteProtectionParameter0F = 0xE6,
+            ReadProtectionParameter0F = 0xE7,
+            ReadSystemDefaultParameters = 0xA6,
+            ReadProductInformation = 0xED,
+            Protocol_toggle = 0xEB,
+            GetNumberOfProtocols = 0x60,
+            GetProtocolOptions = 0x61,
+            GetCurrentProtocol = 0x62,
+            BINDInfor = 0x64,
+            BarcodeInfor = 0x66,
+            WiFiSignalStrength = 0x67,
+            DeviceMonitoring = 0x68,
+            XcModuleInfo = 0x69,
+            MCUInfo = 0x80,
+            ResetRegisterValue = 0xFF,
+            BoardCelecting = 0xF0,
+        }
+
+        /// <summary>
+        /// V11 builds on this class with the BMS; BmsInstance itself is taken from the container.
+        /// </summary>
+        public OT047_XY_UART_HS001_V10(BMS bms)
+        {
+        }
+
+        /// <summary>
         /// 解析收到的BMS数据
         /// </summary>
         /// <param name="_rpack"></param>

@@ -23,6 +23,13 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT049_SB_UART_HS001_V10 : RS232Protocal
     {
         /// <summary>
+        /// V11 builds on this class with the BMS; BmsInstance itself is taken from the container.
+        /// </summary>
+        public OT049_SB_UART_HS001_V10(BMS bms)
+        {
+        }
+
+        /// <summary>
         /// 解析收到的通信数据
         /// </summary>
         public override void AnalyseData(RecivePack _rpack)

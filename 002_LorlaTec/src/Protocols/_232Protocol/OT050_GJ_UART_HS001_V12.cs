@@ -23,6 +23,14 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT050_GJ_UART_HS001_V12 : RS232Protocal
     {
         /// <summary>
+        /// State of a pack's request slot in TaskManager.communication: NONE (0) when nothing waits for a reply.
+        /// </summary>
+        private enum CommunicationType : byte
+        {
+            NONE = 0,
+        }
+
+        /// <summary>
         /// Dispatches one decoded reply by its command byte. Nearly every branch calls
         /// GlobalMaster.RestoreStatus once the reply is accepted. Replies rejected for bad data
         /// return early without calling it and only bump TaskManager.errIndex.

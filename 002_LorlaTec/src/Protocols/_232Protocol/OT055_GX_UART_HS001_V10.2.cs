@@ -25,6 +25,16 @@ namespace LorlaTec.Protocols._232Protocol
     /// </summary>
     public partial class OT055_GX_UART_HS001_V10 : RS232Protocal
     {
+        /// <summary>
+        /// Module sub-commands wrapped by GenB35CMD; the codes the sibling protocols send for the same settings.
+        /// </summary>
+        private enum B35CMD
+        {
+            ConnectWIFI = 0x0F03,
+            BlueToothName = 0x0F04,
+            SSID = 0x0F05,
+        }
+
 
 
         /// <summary>

@@ -582,13 +582,13 @@ namespace LorlaTec.Protocols._232Protocol {
                 // Any other value shows the fault notice.
                 if (res > 0)
                 {
-                    _ = Notice.Show(ResourceManager.Current.GetStringResourceByKey("WriteParameterSuccessful"),
+                    Notice.Show(ResourceManager.Current.GetStringResourceByKey("WriteParameterSuccessful"),
                        ResourceManager.Current.GetStringResourceByKey("WriteParameter"),
                            3, MessageBoxIcon.Success);
                 }
                 else
                 {
-                    _ = Notice.Show(ResourceManager.Current.GetStringResourceByKey("Fault"),
+                    Notice.Show(ResourceManager.Current.GetStringResourceByKey("Fault"),
                        ResourceManager.Current.GetStringResourceByKey("WriteParameter"),
                            3, MessageBoxIcon.Error);
                 }
@@ -665,7 +665,7 @@ namespace LorlaTec.Protocols._232Protocol {
                             // worker thread.
                             DispatcherHelper.CheckBeginInvokeOnUI(delegate
                             {
-                                _ = Notice.Show(ResourceManager.Current.GetStringResourceByKey("LengthErr"),
+                                Notice.Show(ResourceManager.Current.GetStringResourceByKey("LengthErr"),
                                                   ResourceManager.Current.GetStringResourceByKey("写入参数"),
                                                       3, MessageBoxIcon.Error);
                             });
@@ -708,7 +708,7 @@ namespace LorlaTec.Protocols._232Protocol {
                         if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(delegate {
-                                _ = Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("BlueToothName"),
+                                Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("BlueToothName"),
                                                     ResourceManager.Current.GetStringResourceByKey("读取参数"),
                                                         3, MessageBoxIcon.Error);
                             });
@@ -771,7 +771,7 @@ namespace LorlaTec.Protocols._232Protocol {
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(delegate
                             {
-                                _ = Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("SSID"),
+                                Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("SSID"),
                                                     ResourceManager.Current.GetStringResourceByKey("读取参数"),
                                                         3, MessageBoxIcon.Error);
                             });
@@ -828,7 +828,7 @@ namespace LorlaTec.Protocols._232Protocol {
                         if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(delegate {
-                                _ = Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "ssid",
+                                Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "ssid",
                                                     "Connect Network",
                                                         3, MessageBoxIcon.Error);
                             });
@@ -837,7 +837,7 @@ namespace LorlaTec.Protocols._232Protocol {
                         if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(delegate {
-                                _ = Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "password",
+                                Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "password",
                                                     "Connect Network",
                                                         3, MessageBoxIcon.Error);
                             });
