@@ -26,6 +26,90 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT009_XH_UART_HS001_V12 : Abstract.RS232Protocal
     {
         /// <summary>
+        /// Commands of the replies, as the case comments give them.
+        /// </summary>
+        private static class CmdConsts
+        {
+            public const byte SET_PACK_COMMAND = 0x63;
+            public const byte READ_OLD_PROTOCOL = 0x00;
+            public const byte READ_PACK_COUNT = 0x90;
+            public const byte READ_PACK_ANOLOG_INFO = 0x42;
+            public const byte READ_PACK_ALARM_INFO = 0x44;
+            public const byte READ_SOFTWARE_VERSION = 0xC1;
+            public const byte READ_SOFTWARE_VERSION2 = 0xC6;
+            public const byte READ_VERSION_INFORMATION = 0xC2;
+            public const byte READ_BOARD_RECORDS = 0xA1;
+            public const byte READ_TIME = 0xB1;
+            public const byte WRITE_SPACE = 0xD0;
+            public const byte READ_SPACE = 0xD1;
+            public const byte WRITE_SPALCE_6 = 0xE2;
+            public const byte READ_SPALCE_6 = 0xE3;
+            public const byte WRITE_SPALCE_7 = 0xE4;
+            public const byte READ_SPALCE_7 = 0xE5;
+            public const byte WRITE_SPALCE_8 = 0xA8;
+            public const byte READ_SPALCE_8 = 0xA0;
+            public const byte WRITE_SPALCE_9 = 0xB5;
+            public const byte READ_SPALCE_9 = 0xB6;
+            public const byte WRITE_SPALCE_A = 0xAE;
+            public const byte READ_SPALCE_A = 0xAF;
+            public const byte WRITE_SPALCE_B = 0xE0;
+            public const byte READ_SPALCE_B = 0xE1;
+            public const byte WRITE_SPALCE_C = 0xE6;
+            public const byte READ_SPALCE_C = 0xE7;
+            public const byte READ_SPALCE_D = 0xA6;
+            public const byte FREQ_OP = 0x80;
+            public const byte FREQ_OP2 = 0xFF;
+        }
+
+        /// <summary>
+        /// Language keys of the texts this protocol shows, each named as its key.
+        /// </summary>
+        private static class LocalizationConsts
+        {
+            public const string abnormal = nameof(abnormal);
+            public const string BlueToothName = nameof(BlueToothName);
+            public const string Connecting = nameof(Connecting);
+            public const string DistributionNetwork = nameof(DistributionNetwork);
+            public const string DM_No = nameof(DM_No);
+            public const string DM_None = nameof(DM_None);
+            public const string DM_Normal = nameof(DM_Normal);
+            public const string DM_Restarting = nameof(DM_Restarting);
+            public const string DM_Successful = nameof(DM_Successful);
+            public const string DM_Valid = nameof(DM_Valid);
+            public const string DM_Yes = nameof(DM_Yes);
+            public const string Execute = nameof(Execute);
+            public const string ExecutionFailed = nameof(ExecutionFailed);
+            public const string ExecutionSuccess = nameof(ExecutionSuccess);
+            public const string external = nameof(external);
+            public const string HasErr = nameof(HasErr);
+            public const string normal = nameof(normal);
+            public const string Offline = nameof(Offline);
+            public const string Online = nameof(Online);
+            public const string Reading = nameof(Reading);
+            public const string ReadParameterSuccessful = nameof(ReadParameterSuccessful);
+            public const string SoftwareSetting = nameof(SoftwareSetting);
+            public const string SSID = nameof(SSID);
+            public const string Unbound = nameof(Unbound);
+            public const string Writing = nameof(Writing);
+            public const string YouNeedToDial = nameof(YouNeedToDial);
+        }
+
+        /// <summary>
+        /// Index in SystemCfgs of the pages GenSystemSettingPack builds, in the order it adds them; each name is
+        /// used by the commands of its own page.
+        /// </summary>
+        private enum SystemSetType
+        {
+            电流设置 = 1,
+            循环次数 = 6,
+            系统版本 = 8,
+            B35信息 = 9,
+            BlueName查询 = 10,
+            ssid查询 = 11,
+            连接wifi = 12,
+        }
+
+        /// <summary>
         /// Dispatches one decoded reply from the board by its command byte. Each branch updates the
         /// shared BmsInstance model and usually calls GlobalMaster.RestoreStatus. Most branches
         /// skip the reply when _rpack.Bytes is null. Status notices are flag pulses run on a
@@ -491,7 +575,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // The four bytes are reversed so BitConverter, on a little-endian
                                 // host, reads the big-endian signed 32-bit value. For example, FF
                                 // FF FC 18 gives -1000, which becomes -10.0.
-                                double tmp1 = BitConverter.ToInt32([numq[index + 3], numq[index + 2], numq[index + 1], numq[index]]);
+                                double tmp1 = BitConverter.ToInt32([numq[index + 3], numq[index + 2], numq[index + 1], numq[index]], 0);
                                 rtmp.Current = tmp1 / 100;
                                 index += 4;
                                 rtmp.TotalVoltage = (double)((numq[index++] << 8) + numq[index++]) / 1000;

@@ -25,6 +25,32 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT009_XH_UART_HS001_V13 : RS232Protocal
     {
         /// <summary>
+        /// Index in BmsCfgs / SystemCfgs of the pages the replies fill: the pages V12 and the sibling protocols
+        /// fill from the same replies (0xD9 page 0, 0xAF page 1, 0xDB/0xE3/0xE5 page 2, 0xA0/0xB6 page 3;
+        /// 0xED page 3, 0xA6 page 5, 0x64 page 8, 0x66 page 9, 0x67 pages 10 and 11).
+        /// </summary>
+        private static class SysBmsCfg
+        {
+            public enum PACKFormConfigType
+            {
+                Charing = 0,
+                Feeding = 1,
+                Balance1 = 2,
+                Load = 3,
+            }
+
+            public enum SystemConfigType
+            {
+                Soc = 3,
+                AH = 5,
+                NetworkStatus = 8,
+                DmAddress = 9,
+                BlueToothName = 10,
+                WIFIName = 11,
+            }
+        }
+
+        /// <summary>
         /// Handles one decoded reply, chosen by its command byte. Each branch writes its results
         /// into BmsInstance. Most branches call GlobalMaster.RestoreStatus once the payload is
         /// non-null. A null Bytes payload is ignored by every branch except 0x63, 0xA1 and 0x68.

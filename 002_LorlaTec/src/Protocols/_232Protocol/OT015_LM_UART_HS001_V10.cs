@@ -20,6 +20,66 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT015_LM_UART_HS001_V10 : Abstract.RS232Protocal
     {
         /// <summary>
+        /// Commands of the replies: the codes OT039_DORRAZO_UART_HS001_V10 switches on for the same replies
+        /// (its cases come in the same order and read and write the same entries).
+        /// </summary>
+        private enum UARTCMD : byte
+        {
+            SWITCH_PROTOCOL = 0x63,
+            QUERY_PROTOCOL = 0x00,
+            QUERY_PACK_NUMBER = 0x90,
+            QUERY_PACK_ANALOGDATA = 0x42,
+            QUERY_PACK_ALARMANDSTATUS = 0x44,
+            QUERY_PACK_SOFTWAREVERSION = 0xC1,
+            GET_MCU_INFO = 0xC6,
+            GET_BMS_INFO = 0xC2,
+            GET_RECORD = 0xA1,
+            GET_SYSTEMTIME = 0xB1,
+            SET_VOLTAGE_THRESHOLDS = 0xD0,
+            GET_VOLTAGE_THRESHOLDS = 0xD1,
+            SET_SINGLE_VOLTAGE_THRESHOLDS = 0xD2,
+            GET_SINGLE_VOLTAGE_THRESHOLDS = 0xD3,
+            SET_BALANCED_THRESHOLDS = 0xD4,
+            GET_BALANCED_THRESHOLDS = 0xD5,
+            SET_PRECHARGE_THRESHOLDS = 0xD6,
+            GET_PRECHARGE_THRESHOLDS = 0xD7,
+            SET_CHARGE_CURRENT_THRESHOLDS = 0xD8,
+            GET_CHARGE_CURRENT_THRESHOLDS = 0xD9,
+            SET_DISCHARGE_CURRENT_THRESHOLDS = 0xDA,
+            GET_DISCHARGE_CURRENT_THRESHOLDS = 0xDB,
+            SET_SHORT_CIRCUIT_THRESHOLDS = 0xDC,
+            GET_SHORT_CIRCUIT_THRESHOLDS = 0xDD,
+            SET_OVER_TEMPERATURE_THRESHOLDS = 0xDE,
+            GET_OVER_TEMPERATURE_THRESHOLDS = 0xDF,
+            SET_TIMING_THRESHOLDS = 0xE2,
+            GET_TIMING_THRESHOLDS = 0xE3,
+            SET_CURRENT_CORRECTIONS_COEFFICIENT = 0xE4,
+            GET_CURRENT_CORRECTIONS_COEFFICIENT = 0xE5,
+            SET_SOC_THRESHOLDS = 0xA8,
+            GET_SOC_THRESHOLDS = 0xA0,
+            SET_CAPACITY_CORRECTIONS = 0xB5,
+            GET_CAPACITY_CORRECTIONS = 0xB6,
+            SET_VOLTAGE_DIFFERENCE_THRESHOLDS = 0xAE,
+            GET_VOLTAGE_DIFFERENCE_THRESHOLDS = 0xAF,
+            SET_CHARGE_TEMPERATURE_THRESHOLDS = 0xE0,
+            GET_CHARGE_TEMPERATURE_THRESHOLDS = 0xE1,
+            SET_DISCHARGE_TEMPERATURE_THRESHOLDS = 0xE6,
+            GET_DISCHARGE_TEMPERATURE_THRESHOLDS = 0xE7,
+            GET_CLIENT_CONNECT_SET = 0xA6,
+            GET_MODULE_FULLCHARGE = 0xED,
+            GET_CLIENT_STATUS = 0xEB,
+            GET_SUP_COMMUNICATION_PROTOCOL = 0x60,
+            GET_CAN_232_PROTOCOL_NAME = 0x61,
+            GET_CURRENT_PROTOCOL_NAME = 0x62,
+            GET_MODULE_INFO = 0x64,
+            GET_MODULE_SOFTWAREVERSION = 0x66,
+            GET_MODULE_WIFI_STATUS = 0x67,
+            DESLAVE_RESET = 0x80,
+            COMMON_SUCCESS = 0xFF,
+            SLEEP_WAIT_TIME = 0xF1,
+        }
+
+        /// <summary>
         /// Dispatches one decoded reply from the board by its command byte and copies the payload
         /// into the shared view state. Every branch first checks that Bytes is not null, so a reply
         /// with no payload array is ignored except where noted. Most branches call

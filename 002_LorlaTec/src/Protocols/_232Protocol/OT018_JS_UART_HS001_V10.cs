@@ -29,6 +29,61 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT018_JS_UART_HS001_V10 : RS232Protocal
     {
         /// <summary>
+        /// Commands of the replies: the codes OT019_YL_UART_HS001_V10 switches on for the same replies (the same
+        /// handlers, in the same order, reading and writing the same entries and showing the same n/15 steps).
+        /// </summary>
+        private enum PACKCommand : byte
+        {
+            CUSTORM = 0x63,
+            BMS_COM_GET_PROTOCOLINFO = 0x00,
+            BMS_COM_GET_CAN_INFO = 0x90,
+            BMS_COM_GET_ANALOG = 0x42,
+            BMS_COM_GET_ALARM_INFO = 0x44,
+            BMS_COM_GET_MODE2_INFO = 0xC1,
+            BMS_COM_GET_DOC1_INFO = 0xC6,
+            BMS_COM_GET_DOC2_INFO = 0xC2,
+            BMS_COM_GET_BOARD_RECORD = 0xA1,
+            BMS_COM_GET_BMS_TIME = 0xB1,
+            BMS_COM_SET_PARAM1 = 0xD0,
+            BMS_COM_GET_PARAM1 = 0xD1,
+            BMS_COM_PARAM2 = 0xD2,
+            BMS_COM_GET_PARAM2 = 0xD3,
+            BMS_COM_GET_PARAM3 = 0xD4,
+            BMS_COM_GET_PARAM4 = 0xD5,
+            BMS_COM_GET_PARAM5 = 0xD6,
+            BMS_COM_GET_PARAM6 = 0xD7,
+            BMS_COM_PARAM7 = 0xD8,
+            BMS_COM_GET_PARAM7 = 0xD9,
+            BMS_COM_PARAM9 = 0xDC,
+            BMS_COM_GET_PARAM9 = 0xDD,
+            BMS_COM_PARAM10 = 0xDE,
+            BMS_COM_GET_PARAM10 = 0xDF,
+            BMS_COM_GET_PARAM0A = 0xDA,
+            BMS_COM_GET_PARAM0B = 0xDB,
+            BMS_COM_GET_PARAM0D = 0xE2,
+            BMS_COM_GET_PARAM0E = 0xE3,
+            BMS_COM_GET_PARAM13 = 0xE4,
+            BMS_COM_SET_PARAM13 = 0xE5,
+            BMS_COM_GET_PARAM12 = 0xA8,
+            BMS_COM_SET_PARAM12 = 0xA0,
+            BMS_COM_GET_PARAM11 = 0xB5,
+            BMS_COM_SET_PARAM11 = 0xB6,
+            BMS_COM_GET_PARAM0C = 0xAE,
+            BMS_COM_SET_PARAM10 = 0xAF,
+            BMS_COM_GET_PARAM14 = 0xE0,
+            BMS_COM_GET_PARAM15 = 0xE1,
+            BMS_COM_PARAM16 = 0xE6,
+            BMS_COM_GET_PARAM16 = 0xE7,
+            BMS_COM_GET_PARAM1A = 0xA6,
+            BMS_COM_SET_PARAM1D = 0xED,
+            BMS_COM_GET_PROTOCOL = 0xEB,
+            BMS_COM_GET_LIST = 0x60,
+            BMS_COM_GET_NAME = 0x61,
+            BMS_COM_GET_NOWCAN = 0x62,
+            BMS_COM_FACTORY_RESET = 0xFF,
+        }
+
+        /// <summary>
         /// BMS收到垃圾数据,条件为电压存在0.8-1.2倍范围上下浮动
         /// </summary>
         public override void AnalyseData(RecivePack _rpack)

@@ -21,6 +21,18 @@ namespace LorlaTec.Protocols._232Protocol
 {
     public partial class OT033_YY_UART_HS001_V10 : RS232Protocal
     {
+        /// <summary>
+        /// The setting entries the 0x89, 0x8B and 0x8D replies fill, found by their names (page key + entry key).
+        /// </summary>
+        private SystemConfig InverterSettingRequestCHGVoltage => GlobalMaster.GetSystemConfig(nameof(InverterSettingRequestCHGVoltage));
+        private SystemConfig InverterSettingRequestDSGVoltage => GlobalMaster.GetSystemConfig(nameof(InverterSettingRequestDSGVoltage));
+        private SystemConfig CalibrationValueCalibrationValueVoltageDown => GlobalMaster.GetSystemConfig(nameof(CalibrationValueCalibrationValueVoltageDown));
+        private SystemConfig CalibrationValueCalibrationValueSOCDown => GlobalMaster.GetSystemConfig(nameof(CalibrationValueCalibrationValueSOCDown));
+        private SystemConfig CalibrationValueCalibrationSettingValueSOCDown => GlobalMaster.GetSystemConfig(nameof(CalibrationValueCalibrationSettingValueSOCDown));
+        private SystemConfig CalibrationValueCalibrationValueVoltageUp => GlobalMaster.GetSystemConfig(nameof(CalibrationValueCalibrationValueVoltageUp));
+        private SystemConfig CalibrationValueCalibrationValueSOCUp => GlobalMaster.GetSystemConfig(nameof(CalibrationValueCalibrationValueSOCUp));
+        private SystemConfig SysConfig_SoldershtsSysConfig_Soldershts => GlobalMaster.GetSystemConfig(nameof(SysConfig_SoldershtsSysConfig_Soldershts));
+
         public override void AnalyseData(RecivePack _rpack)
         {
             byte cmd = _rpack.cmd;

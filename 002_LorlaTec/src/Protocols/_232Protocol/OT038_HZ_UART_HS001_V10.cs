@@ -24,6 +24,70 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT038_HZ_UART_HS001_V10 : RS232Protocal
     {
         /// <summary>
+        /// Commands of the replies: the codes the case comments give (0xD1, 0xD3 ... 0xA6), the others those
+        /// OT019_YL_UART_HS001_V10 switches on for the same handlers, which come in the same order.
+        /// </summary>
+        private enum HSUPCMD : byte
+        {
+            Exit = 0x63,
+            读取软件版本信息 = 0x00,
+            读取电池包数量 = 0x90,
+            读取模拟量 = 0x42,
+            读取电池告警信息 = 0x44,
+            读取固件版本信息 = 0xC1,
+            读取硬件版本信息 = 0xC6,
+            读取产品信息 = 0xC2,
+            读取板端记录 = 0xA1,
+            写BMS时间 = 0xB1,
+            系统配置写入 = 0xD0,
+            系统配置读取 = 0xD1,
+            过压配置写入2 = 0xD2,
+            过压配置读取2 = 0xD3,
+            放电欠压写入1 = 0xD4,
+            放电欠压读取1 = 0xD5,
+            充电欠压写入1 = 0xD6,
+            电池基本状态及电压保护读取3 = 0xD7,
+            电池基本状态及电压保护写入4 = 0xD8,
+            电池基本状态及电压保护读取4 = 0xD9,
+            充放电模式写入4 = 0xDA,
+            充放电模式读取4 = 0xDB,
+            开机保温灌温配置写入2 = 0xDC,
+            开机保温灌温配置读取2 = 0xDD,
+            充电高温附加写入2 = 0xDE,
+            充电高温附加读取2 = 0xDF,
+            均衡与ACIN配置写入2 = 0xE2,
+            均衡与Acin配置读取 = 0xE3,
+            复月模式写入2 = 0xE4,
+            复月模式读取2 = 0xE5,
+            MCU配置写入2 = 0xA8,
+            MCU配置读取2 = 0xA0,
+            MCU配置写入1 = 0xB5,
+            MCU配置读取1 = 0xB6,
+            温度配置写入1 = 0xAE,
+            温度配置读取1 = 0xAF,
+            Dcdc配置写入 = 0xE0,
+            Dcdc配置读取 = 0xE1,
+            采样值读取 = 0xE6,
+            环温读取 = 0xE7,
+            Pack电量补写 = 0xA6,
+            读取wifi全配置 = 0x64,
+            读取wifi型号 = 0x66,
+            读取蓝牙信号强度 = 0x67,
+            读取MCU时钟频率及运行时间 = 0x80,
+            读产品包全部升级使能状态 = 0xFF,
+        }
+
+        /// <summary>
+        /// Module sub-commands wrapped by GenB35CMD; the codes the sibling protocols send for the same settings.
+        /// </summary>
+        private enum B35BleCmd
+        {
+            ConnectWiFi = 0x0F03,
+            SetBleName = 0x0F04,
+            ConnectSSID = 0x0F05,
+        }
+
+        /// <summary>
         /// 解析
         /// </summary>
         /// <param name="_rpack">处理过的数据数据包</param>
