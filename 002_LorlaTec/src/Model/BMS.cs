@@ -36,6 +36,32 @@ namespace LorlaTec.Model
 {
     public class BMS : ObservableObject
     {
+        /// <summary>
+        /// Index in BmsCfgs of the parameter pages OT029_XH_UART_HS001_V10 builds (GenSettingPack, in its order;
+        /// 0xAF fills page 1 and 0xA0/0xB6 page 3, as in the sibling HS001 protocols).
+        /// </summary>
+        public enum SettingPack
+        {
+            ChargeOverCurrent = 0,
+            BalanceSetting = 1,
+            DisChargeOverCurrent = 2,
+            Others = 3,
+        }
+
+        /// <summary>
+        /// Index in SystemCfgs of the setting pages the HS001 protocols build, as the same replies fill them
+        /// (0xED page 3, 0xA6 page 5, 0x64 page 8, 0x66 page 9, 0x67 pages 10 and 11).
+        /// </summary>
+        public enum SettingType
+        {
+            Hydrothermal = 3,
+            SystemControl = 5,
+            InternetOfThings = 8,
+            FirmwareUpgrade = 9,
+            Bluetooth = 10,
+            WIFI = 11,
+        }
+
         public BMS()
         {
 
