@@ -131,7 +131,7 @@ namespace LorlaTec.Protocols
                 var request = new byte[num + 3];
 
                 var CANProtocolList = new List<ProtocolItem>();
-                CANProtocolList = BmsInstance.CANProtocolList;
+                CANProtocolList = BmsInstance.CANProtocolList.ToList();
                 // The loop below indexes num entries, so start + num must not run past the end of
                 // CANProtocolList. Take returns fewer items when it does.
                 CANProtocolList = CANProtocolList.Skip(start).Take(num).ToList();
@@ -158,7 +158,7 @@ namespace LorlaTec.Protocols
                 var request = new byte[num + 3];
 
                 var RS485ProtocolList = new List<ProtocolItem>();
-                RS485ProtocolList = BmsInstance.RS485ProtocolList;
+                RS485ProtocolList = BmsInstance.RS485ProtocolList.ToList();
                 // The same bound applies here: start + num must fit within RS485ProtocolList.
                 RS485ProtocolList = RS485ProtocolList.Skip(start).Take(num).ToList();
                 request[0] = (byte)((language == LanguageTypeEnum.ZH_CN) ? 0 : 1);

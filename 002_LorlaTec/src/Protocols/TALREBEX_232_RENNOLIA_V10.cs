@@ -4,7 +4,6 @@ using GalaSoft.MvvmLight.Threading;
 using Microsoft.Win32;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
-using LorlaTec.DATA;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
@@ -251,11 +250,11 @@ namespace LorlaTec.Protocols
           // The payload holds a CAN count, that many one-byte serials, an RS485 count, then that
           // many serials. Items are added to the existing lists.
           byte length1 = bytes1[index1++];
-          BmsInstance.CANProtocolNumber = (int) length1;
+          BmsInstance.CANProtocolNumber = length1;
           for (int index2 = 0; index2 < (int) length1; ++index2)
             BmsInstance.CANProtocolList.Add(new ProtocolItem(bytes1[index1++]));
           byte length2 = bytes1[index1++];
-          BmsInstance.RS485ProtocolNumber = (int) length2;
+          BmsInstance.RS485ProtocolNumber = length2;
           for (int index3 = 0; index3 < (int) length2; ++index3)
             BmsInstance.RS485ProtocolList.Add(new ProtocolItem(bytes1[index1++]));
           break;
@@ -360,21 +359,21 @@ namespace LorlaTec.Protocols
           byte[] bytes4 = _rpack.Bytes;
           int index8 = 0;
           int num5 = (int) bytes4[index8++];
-          SystemCfg systemCfg1 = BmsInstance.SystemCfgs[8];
+          SystemSettingPack systemCfg1 = BmsInstance.SystemCfgs[8];
           // Values are 16-bit big-endian, high byte first: 0x01, 0xF4 gives 500. The first byte
           // was read into num5 and is not applied.
           int num6 = ((int) bytes4[index8++] << 8) + (int) bytes4[index8++];
           systemCfg1.Configs[0].SetValue = (double) num6;
-          SystemCfg systemCfg2 = BmsInstance.SystemCfgs[8];
+          SystemSettingPack systemCfg2 = BmsInstance.SystemCfgs[8];
           int num7 = ((int) bytes4[index8++] << 8) + (int) bytes4[index8++];
           systemCfg2.Configs[1].SetValue = (double) num7;
-          SystemCfg systemCfg3 = BmsInstance.SystemCfgs[8];
+          SystemSettingPack systemCfg3 = BmsInstance.SystemCfgs[8];
           int num8 = ((int) bytes4[index8++] << 8) + (int) bytes4[index8++];
           systemCfg3.Configs[2].SetValue = (double) num8;
-          SystemCfg systemCfg4 = BmsInstance.SystemCfgs[8];
+          SystemSettingPack systemCfg4 = BmsInstance.SystemCfgs[8];
           int num9 = ((int) bytes4[index8++] << 8) + (int) bytes4[index8++];
           systemCfg4.Configs[3].SetValue = (double) num9;
-          SystemCfg systemCfg5 = BmsInstance.SystemCfgs[8];
+          SystemSettingPack systemCfg5 = BmsInstance.SystemCfgs[8];
           int num10 = ((int) bytes4[index8++] << 8) + (int) bytes4[index8++];
           systemCfg5.Configs[4].SetValue = (double) num10;
           break;

@@ -308,7 +308,7 @@ namespace LorlaTec.Protocols
                             return;
                         // Reading asks for the current-limit parameters of the pack chosen in
                         // SelectPack, cast to int.
-                        var senPack = communicationLink.ReadCurrentLimitParameters((int)bms.SelectPack);
+                        var senPack = communicationLink.ReadCurrentLimitParameters((byte)bms.SelectPack);
                         taskManager.Transfer_Enqueue(senPack);
                         taskManager.ContinuePolling();
                     });
@@ -453,7 +453,7 @@ namespace LorlaTec.Protocols
                             return;
 
                         // Reads the capacity info for the selected pack.
-                        var senPack = communicationLink.GetPACKCapacityInfo((int)bms.SelectPack);
+                        var senPack = communicationLink.GetPACKCapacityInfo((byte)bms.SelectPack);
                         taskManager.Transfer_Enqueue(senPack);
                         taskManager.ContinuePolling();
                     });
@@ -600,7 +600,7 @@ namespace LorlaTec.Protocols
 
                         // A single GetSpecialPara request for the selected pack fills all five
                         // temperature bands.
-                        var senPack = communicationLink.GetSpecialPara((int)bms.SelectPack);
+                        var senPack = communicationLink.GetSpecialPara((byte)bms.SelectPack);
                         taskManager.Transfer_Enqueue(senPack);
                         taskManager.ContinuePolling();
                     });

@@ -1,9 +1,24 @@
 using LorlaTec.Abstract;
+using LorlaTec.Model;
 
 namespace LorlaTec.Protocols._485Protocol
 {
     public partial class BS_PACE_485_BP_V10 : RS485Protocal
     {
+        /// <summary>
+        /// Protocol 25 (0x19), version 1.0; V11 to V14 build on this class and set their own version.
+        /// </summary>
+        public BS_PACE_485_BP_V10(BMS bms)
+        {
+            ProtocolSerial = 25;
+            ProtocolVersion = 16;
+            CustomSerial = 0;
+            if (!BmsInstance.Protocols.Contains(this))
+            {
+                BmsInstance.Protocols.Add(this);
+            }
+        }
+
         /// <summary>
         /// Turns readings, pages, status flags and settings screens on or off for packs using this
         /// protocol version. Each flag is assigned on every call, so nothing set by another

@@ -60,7 +60,7 @@ namespace LorlaTec.Protocols._485Protocol {
                     break;
                 case 0x42:
                     if (_rpack.Bytes != null) {
-                        var data = new PACKAnalog(true, _rpack.Bytes, _rpack.PACKCOMMAND[0] == 0xff, _rpack.adr, _rpack.InfoLen);
+                        var data = PACKAnalog(true, _rpack.Bytes, _rpack.PACKCOMMAND[0] == 0xff, _rpack.adr, _rpack.InfoLen);
                         if (data?.packs[0] != null) {
                             var c_totalVol = 0d;
                             foreach (var vol in data.packs[0].SingleBatteryVoltages) {

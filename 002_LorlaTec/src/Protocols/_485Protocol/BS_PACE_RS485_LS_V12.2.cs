@@ -4,13 +4,10 @@ using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
-using LorlaTec.Model.SystemCharging;
 using LorlaTec.Service;
-using LorlaTec.ViewModel.SystemCharging;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Threading;
 using Panuon.UI.Silver;
-using LorlaTec.Views.Messages;
 using System.Xml.Serialization.Advanced;
 
 namespace LorlaTec.Protocols._485Protocol

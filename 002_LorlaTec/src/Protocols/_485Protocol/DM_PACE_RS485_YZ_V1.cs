@@ -94,7 +94,7 @@ namespace LorlaTec.Protocols._485Protocol
                                 BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = (double)analog.packs[0].PackCurrent / 100;
                                 BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOH = (double)analog.packs[0].SOH;
                                 BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOC = (double)analog.packs[0].SOC;
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Cycles = (double)analog.packs[0].Cycles;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Cycles = analog.packs[0].Cycles;
                                 BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].RemainingCapacity = (double)analog.packs[0].PackRemainingCapacity;
                                 BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].FullCapacity = (double)analog.packs[0].PackFullyCapacity;
                                 // The cell list is rebuilt on the UI thread because

@@ -21,6 +21,13 @@ namespace LorlaTec.Protocols._485Protocol
     public partial class HS004_PC_485_MS_UN_DATA_V10 : RS485Protocal
     {
         /// <summary>
+        /// OT030_XH_485_HS004_V10 builds on this protocol with the BMS it serves.
+        /// </summary>
+        public HS004_PC_485_MS_UN_DATA_V10(BMS bms)
+        {
+        }
+
+        /// <summary>
         /// 数据解析
         /// </summary>
         public override void AnalyseData(RecivePack _rpack)

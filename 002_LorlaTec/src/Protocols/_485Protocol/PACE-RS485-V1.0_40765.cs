@@ -12,7 +12,7 @@ using LorlaTec.Service;
 
 namespace LorlaTec.Protocols._485Protocol
 {
-    public partial class PACE_RS485_V10_40765 : RS485Protocal
+    public partial class PACE_RS485_V10 : RS485Protocal
     {
         #region 设置参数  +void SetParamSetting()
 

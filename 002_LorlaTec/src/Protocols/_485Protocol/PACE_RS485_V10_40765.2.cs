@@ -9,7 +9,7 @@ using System.Collections.ObjectModel;
 
 namespace LorlaTec.Protocols._485Protocol
 {
-    public partial class PACE_RS485_V10_40765 : RS485Protocal
+    public partial class PACE_RS485_V10 : RS485Protocal
     {
         #region SystemConfigs
 

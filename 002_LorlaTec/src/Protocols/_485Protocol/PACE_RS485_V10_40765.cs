@@ -20,8 +20,14 @@ using LorlaTec.ViewModel.Monitoring;
 
 namespace LorlaTec.Protocols._485Protocol
 {
-    public partial class PACE_RS485_V10_40765 : RS485Protocal
+    public partial class PACE_RS485_V10 : RS485Protocal
     {
+        /// <summary>
+        /// OT032_XH_485_HS004_V10 builds on this protocol with the BMS it serves.
+        /// </summary>
+        public PACE_RS485_V10(BMS bms)
+        {
+        }
 
         #region 已验证
         /// <summary>

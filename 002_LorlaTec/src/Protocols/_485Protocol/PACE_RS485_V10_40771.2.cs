@@ -257,7 +257,7 @@ public partial class PACE_RS485_V10_40771 : RS485Protocal
         limitCurrentSetting.Title = ResourceManager.Current.GetStringResourceByKey("SysConfig_StartUpCurrentSetting");
         var startupCurrent = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_StartUpCurrent"), 0.0, BmsInstance);
         // Start-up current choices are bounded by 1.0 and 350.0 with a step of 1.0.
-        startupCurrent.SetItemSource<double>(1.0, 1.0, 350.0);
+        startupCurrent.SetItemSource(1.0, 1.0, 350.0);
         startupCurrent.CanWrite = true;
         startupCurrent.IsTextBox = true;
         startupCurrent.Write = new RelayCommand(() =>
@@ -301,7 +301,7 @@ public partial class PACE_RS485_V10_40771 : RS485Protocal
         });
         //0x99_0809
         var limitGear = new SystemConfig("0x99_0809", GlobalMaster.GetStringResourceByKey("SysConfig_LimitGear"), 0.0);
-        limitGear.SetItemSource<double>(5.0, 1.0, 100.0);
+        limitGear.SetItemSource(5.0, 1.0, 100.0);
         limitGear.IsCheckBox = true;
         limitGear.CanWrite = true;
         limitGear.Write = new RelayCommand(() =>
@@ -349,7 +349,7 @@ public partial class PACE_RS485_V10_40771 : RS485Protocal
         // Shown as a combo box, so the value is picked from the 75 to 96 item source (step 1)
         // rather than typed.
         intmtChargeLimit.IsComboBox = true;
-        intmtChargeLimit.SetItemSource<double>(75, 1, 96);
+        intmtChargeLimit.SetItemSource(75, 1, 96);
         intmtChargeLimit.CanWrite = true;
         intmtChargeLimit.Write = new(() =>
         {
@@ -438,7 +438,7 @@ public partial class PACE_RS485_V10_40771 : RS485Protocal
         SystemSettingPack recursiveNumSetting = new(BmsInstance);
         recursiveNumSetting.Title = ResourceManager.Current.GetStringResourceByKey("SysConfig_Circle");
         var circleNum = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_CircleTimes"), 0, BmsInstance);
-        circleNum.SetItemSource<double>(0, 1, ushort.MaxValue);
+        circleNum.SetItemSource(0, 1, ushort.MaxValue);
         circleNum.IsTextBox = true;
         circleNum.CanWrite = true;
         circleNum.Write = new(() =>

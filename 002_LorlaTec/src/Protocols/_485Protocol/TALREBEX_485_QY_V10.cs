@@ -1457,7 +1457,7 @@ namespace LorlaTec.Protocols._485Protocol
                         // lists are not cleared here.
                         for (int i = 0; i < canNumber && _mOffset < hex.Length; i++)
                         {
-                            BmsInstance.CANProtocolList.Add(new ProtocolItem(Convert.ToInt32(hex[_mOffset++])));
+                            BmsInstance.CANProtocolList.Add(new ProtocolItem(Convert.ToByte(hex[_mOffset++])));
                         }
                         //485个数
                         if (_mOffset >= hex.Length)
@@ -1466,7 +1466,7 @@ namespace LorlaTec.Protocols._485Protocol
                         BmsInstance.RS485ProtocolNumber = num485;
                         for (int i = 0; i < num485 && _mOffset < hex.Length; i++)
                         {
-                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(Convert.ToInt32(hex[_mOffset++])));
+                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(Convert.ToByte(hex[_mOffset++])));
                         }
                     }
                     break;

@@ -1616,9 +1616,9 @@ namespace LorlaTec.Protocols._485Protocol
                             // All three capacities are 32-bit values multiplied by 10.
                             BmsInstance.SummaryData.SystemRemainCapacity = carpp * 10;
                             int carpp2 = (buffer[dex++] << 24) + (buffer[dex++] << 16) + (buffer[dex++] << 8) + buffer[dex++];
-                            BmsInstance.SummaryData.SystemFullyCapacity = ((double)carpp2 * 10.0);
+                            BmsInstance.SummaryData.SystemFullyCapacity = (int)((double)carpp2 * 10.0);
                             int intValue2 = (buffer[dex++] << 24) + (buffer[dex++] << 16) + (buffer[dex++] << 8) + buffer[dex++];
-                            BmsInstance.SummaryData.SystemDesignCapacity = ((double)intValue2 * 10.0);
+                            BmsInstance.SummaryData.SystemDesignCapacity = (int)((double)intValue2 * 10.0);
                             short shotValue;
                             // Requested currents are signed and divided by 10. Requested voltages
                             // are unsigned and multiplied by 100.
@@ -1626,12 +1626,12 @@ namespace LorlaTec.Protocols._485Protocol
                             BmsInstance.SummaryData.RequestCHGCurrent = (((double)shotValue) / 10.0);
 
                             uintValue = (UInt16)((buffer[dex++] << 8) + buffer[dex++]);
-                            BmsInstance.SummaryData.RequestCHGVoltage = ((double)uintValue * 100.0);
+                            BmsInstance.SummaryData.RequestCHGVoltage = (int)((double)uintValue * 100.0);
 
                             shotValue = (short)((buffer[dex++] << 8) + buffer[dex++]);
                             BmsInstance.SummaryData.RequestDSGCurrent = (((double)shotValue) / 10.0);
                             uintValue = (UInt16)((buffer[dex++] << 8) + buffer[dex++]);
-                            BmsInstance.SummaryData.RequestDSGVoltage = (double)uintValue * 100.0;
+                            BmsInstance.SummaryData.RequestDSGVoltage = (int)((double)uintValue * 100.0);
 
                             BmsInstance.SummaryData.InscByte = GetChargeCMDStr(buffer[dex++], buffer[dex++]);
                             value = (Byte)buffer[dex++];

@@ -99,7 +99,7 @@ namespace LorlaTec.Protocols._485Protocol
                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = packs.packs[0].PackCurrent / 100.0;
                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOH = packs.packs[0].SOH / 1.0;
                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOC = packs.packs[0].SOC / 1.0;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Cycles = packs.packs[0].Cycles / 1.0;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Cycles = packs.packs[0].Cycles;
                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].RemainingCapacity = packs.packs[0].PackRemainingCapacity / 1.0;
                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].FullCapacity = packs.packs[0].PackFullyCapacity / 1.0;
                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentVoltage = packs.packs[0].IndependentVoltage / 1000.0;

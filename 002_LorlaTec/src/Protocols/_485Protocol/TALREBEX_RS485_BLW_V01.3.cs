@@ -1,5 +1,3 @@
-using NModbus;
-using NModbus.Device;
 using LorlaTec.Abstract;
 using LorlaTec.Converter;
 using LorlaTec.Enums;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Command;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
-using LorlaTec.Common.Interface;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
