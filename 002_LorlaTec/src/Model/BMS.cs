@@ -1824,6 +1824,32 @@ namespace LorlaTec.Model
             }
         }
 
+        /// <summary>
+        /// Positions in SystemCfgs of the RS485 LS protocols' current-calibration and cycle-count packs.
+        /// </summary>
+        public enum SystemCfgIndex
+        {
+            Current = 1,
+            Loop = 6,
+        }
+
+        /// <summary>
+        /// Positions of the charge and discharge current in the current-calibration pack.
+        /// </summary>
+        public enum CurrentConfigIndex
+        {
+            Charge = 0,
+            DisCharge = 2,
+        }
+
+        /// <summary>
+        /// Position of the cycle count in the cycle-count pack.
+        /// </summary>
+        public enum LoopCfgIndex
+        {
+            Loop = 0,
+        }
+
         private ObservableCollection<SystemSettingPack> systemCfgs = new ObservableCollection<SystemSettingPack>();
         public ObservableCollection<SystemSettingPack> SystemCfgs
         {

@@ -1964,4 +1964,61 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
             }
         }
     }
+
+    /// <summary>
+    /// Reply command codes. They are the codes TALREBEX_232_BP_V27 handles the same replies under, in the same
+    /// order; 0x60, 0x61 and 0xC6 are also the codes this class's own requests send.
+    /// </summary>
+    private static class ProtocolEnums
+    {
+        public enum PACECOMMAND : byte
+        {
+            PROTOCOLCFG = 0x60,
+            PROTOCOLNAMECFG = 0x61,
+            D5SG = 0x62,
+            SOFTRESET = 0x63,
+            ANALOG = 0x42,
+            ALARMINFO_A1_BQ = 0x44,
+            PINGQUERY = 0x90,
+            POWERGROUPGET10 = 0xA0,
+            READBOARDRECORDS = 0xA1,
+            Q6SETGET = 0xA6,
+            POWERGROUPSET10 = 0xA8,
+            POWERGROUPSET9 = 0xAE,
+            POWERGROUPGET9 = 0xAF,
+            READBOARDSTARTTIME = 0xB1,
+            POWERGROUPSET11 = 0xB5,
+            POWERGROUPGET11 = 0xB6,
+            SOFT_VERSION = 0xC1,
+            BMSMANUFACTUREINFO = 0xC2,
+            BOARD_VERSION = 0xC6,
+            POWERGROUPSET = 0xD0,
+            POWERGROUPGET = 0xD1,
+            POWERGROUPSET2 = 0xD2,
+            POWERGROUPGET2 = 0xD3,
+            POWERGROUPSET4 = 0xD4,
+            POWERGROUPGET4 = 0xD5,
+            POWERGROUPSET3 = 0xD6,
+            POWERGROUPGET3 = 0xD7,
+            POWERGROUPSET5 = 0xD8,
+            POWERGROUPGET5 = 0xD9,
+            POWERGROUPSET6 = 0xDA,
+            POWERGROUPGET6 = 0xDB,
+            POWERGROUPSET7 = 0xDC,
+            POWERGROUPGET7 = 0xDD,
+            POWERGROUPSET8 = 0xDE,
+            POWERGROUPGET8 = 0xDF,
+            POWERGROUPSET12 = 0xE0,
+            POWERGROUPGET12 = 0xE1,
+            POWERGROUPSET14 = 0xE2,
+            POWERGROUPGET14 = 0xE3,
+            POWERGROUPSET15 = 0xE4,
+            POWERGROUPGET15 = 0xE5,
+            Q5SETGET = 0xE6,
+            Q4SETGET2 = 0xE7,
+            D2SG2 = 0xEB,
+            D2SG = 0xED,
+            LOCKCHARGE = 0xFF,
+        }
+    }
 }

@@ -1478,5 +1478,56 @@ namespace LorlaTec.Protocols._485Protocol
                     #endregion
             }
         }
+
+        /// <summary>
+        /// Reply command codes: the codes BS_PACE_485_BP_V10 handles the same replies under, in the same order;
+        /// 0xC6 is the code CommunicationLink sends for the PACE software version.
+        /// </summary>
+        private enum RS485Command : byte
+        {
+            PACKInfo = 0x00,
+            AnalogInformation = 0x42,
+            AlarmInformation = 0x44,
+            PackNumber = 0x90,
+            ReadComfirmation_ChargeCurrent = 0xA0,
+            RealTimeDataStorage = 0xA1,
+            CurrentLimitEnrollmentID = 0xA6,
+            ConfigurationParameters_ReadChargeCurrent = 0xA8,
+            ConfigurationParameters_ReadChargeOvercurrent = 0xAE,
+            ReadComfirmation_ChargeOvercurrent = 0xAF,
+            Read = 0xB1,
+            ConfigurationParameters_ReadDischargeOvercurrentAndShortCircuitCurrent = 0xB5,
+            ReadComfirmation_DischargeOvercurrentAndShortCircuitCurrent = 0xB6,
+            PaceProductProtocolSoftWareVersion = 0xC1,
+            PaceProductProtocolHardwareVersion = 0xC2,
+            PaceProductCommunicationProtocolSoftwareVersion = 0xC6,
+            ConfigurationParameters_ReadCell_OverVoltage = 0xD0,
+            ReadComfirmation = 0xD1,
+            ConfigurationParameters_ReadCell_UnderVoltage = 0xD2,
+            ReadComfirmation_Cell_UnderVoltage = 0xD3,
+            ConfigurationParameters_ReadChargingCurrent = 0xD4,
+            ConfigurationParameters_ReadSOCProtectValue = 0xD5,
+            ConfigurationParameters_ReadAmbientTemperatureValue = 0xD6,
+            ReadComfirm_AmbientTemperatureValue = 0xD7,
+            ConfigurationParameters_ReadPackVoltage_OverVoltage = 0xD8,
+            ReadComfirmation_PackVoltage_OverVoltage = 0xD9,
+            ConfigurationParameters_ReadPackVoltage_UnderVoltage = 0xDA,
+            ConfigurationParameters_ReadComfirmation_PackVoltage_UnderVoltage = 0xDB,
+            ConfigurationParameters_StandbyLEDDelyTimeYn = 0xDC,
+            ReadStandbyLEDDelyTimeYn = 0xDD,
+            ReadStandbyLEDDelyTimeChargingNot = 0xDE,
+            ReadStandbyLEDDelyTimeChargingNotComfirmation = 0xDF,
+            ConfigurationParameters_ReadMOSAndEnvironmentOvertemperatureProtection = 0xE0,
+            ReadComfirmation_MOSAndEnvironmentOvertemperatureProtection = 0xE1,
+            ConfigurationParameters_ReadDischargeOvercurrent = 0xE2,
+            ReadComfirmation_DischargeOvercurrent = 0xE3,
+            ConfigurationParameters_ReadDischargeCurrent = 0xE4,
+            ReadComfirmation_OutputTime = 0xE5,
+            ReadMosEnvtemperatureHyst_Success = 0xE6,
+            ConfigurationParameters_ReadMOSAndEnvironmentTemperatureRecoveryValue = 0xE7,
+            TemporaryCommunicationID = 0xED,
+            ShelfNetworkSetting = 0xF3,
+            OtherFunctions = 0xFF,
+        }
     }
 }

@@ -36,10 +36,7 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
-                {
-                    configManager.SelectedProtocolName
-                });
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -71,10 +68,7 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
-                {
-                    configManager.SelectedProtocolName
-                });
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -101,10 +95,7 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
-                {
-                    configManager.SelectedProtocolName
-                });
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -127,10 +118,7 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
-                {
-                    configManager.SelectedProtocolName
-                });
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -160,10 +148,7 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
-                {
-                    configManager.SelectedProtocolName
-                });
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -189,10 +174,7 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
-                {
-                    configManager.SelectedProtocolName
-                });
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -213,10 +195,7 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
-                {
-                    configManager.SelectedProtocolName
-                });
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -248,10 +227,7 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
-                {
-                    configManager.SelectedProtocolName
-                });
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -283,10 +259,7 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
-                {
-                    configManager.SelectedProtocolName
-                });
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -307,10 +280,7 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
-                {
-                    configManager.SelectedProtocolName
-                });
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -388,10 +358,7 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
-                {
-                    configManager.SelectedProtocolName
-                });
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -429,10 +396,7 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
-                {
-                    configManager.SelectedProtocolName
-                });
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -452,10 +416,7 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
-                {
-                    configManager.SelectedProtocolName
-                });
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -491,10 +452,7 @@ namespace LorlaTec.Protocols._485Protocol
                 {
                     ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                     TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                    CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
-                    {
-                        configManager.SelectedProtocolName
-                    });
+                    CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
                     if (bms.IsConnect)
                     {
                         System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -525,10 +483,7 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
-                {
-                    configManager.SelectedProtocolName
-                });
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -554,10 +509,7 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
-                {
-                    configManager.SelectedProtocolName
-                });
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -595,7 +547,7 @@ namespace LorlaTec.Protocols._485Protocol
                         // Address write and read use base protocol helpers rather than the
                         // CommunicationLink. The write takes the whole bms, so the new address
                         // entered in this config is taken from the bms state.
-                        Interface.SendPack cmd = base.SetAddress(bms);
+                        Interface.SendPack cmd = SetAddress(bms);
                         taskManager.Transfer_Enqueue(cmd);
                         taskManager.ContinuePolling(true);
                     });
@@ -615,7 +567,7 @@ namespace LorlaTec.Protocols._485Protocol
                         }
                         // The read is sent to the address currently held in bms.Adr, so it must
                         // match the device's present address to get a reply.
-                        Interface.SendPack cmd = base.GetAddress(bms.Adr);
+                        Interface.SendPack cmd = GetAddress(bms.Adr);
                         taskManager.Transfer_Enqueue(cmd);
                         taskManager.ContinuePolling(true);
                     });

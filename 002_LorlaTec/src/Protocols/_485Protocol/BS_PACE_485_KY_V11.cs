@@ -1474,5 +1474,58 @@ namespace LorlaTec.Protocols._485Protocol
                     break;
             }
         }
+
+        /// <summary>
+        /// Reply command codes: the codes BS_PACE_485_KY_V10 handles the same replies under, in the same order;
+        /// 0xFB is the heating reply (the code the Read of the heating page sends, C_0xFBH), 0xFF the
+        /// 0xFF-command reply every RS485 protocol checks against the same 25-byte answer.
+        /// </summary>
+        private enum RS485Command : byte
+        {
+            Details = 0,
+            Battery_pack_data = 66,
+            alarm_information = 68,
+            HandOperation_ReadPack_SetPart_Write = 113,
+            Querying_the_number_of_battery_packs = 144,
+            Box_Charge_Read_180 = 160,
+            Board_Records = 161,
+            Box_Temperature_Read_549 = 166,
+            Box_Charge_Write_180 = 168,
+            Box_Charge_Write_160 = 174,
+            Box_Charge_Read_160 = 175,
+            Board_Clock = 177,
+            Box_Charge_Write_181 = 181,
+            Box_Charge_Read_181 = 182,
+            Software_Version = 193,
+            BMS_Product_Info = 194,
+            Box_Information_Settings_Reading = 208,
+            Box_Information_Settings_Read = 209,
+            Box_Information_Settings_Write_265 = 210,
+            Box_Information_Settings_Read_265 = 211,
+            Box_Over_Voltage_Write_350 = 212,
+            Box_Over_Voltage_Read_350 = 213,
+            Box_Signal_Difference_Protection_Write_450 = 214,
+            Box_Signal_Difference_Protection_Read_450 = 215,
+            Box_OverCurrentPackAll_Write_275 = 216,
+            Box_OverCurrentPackAll_Read_275 = 217,
+            Box_OverCurrentPackAll_Write_276 = 218,
+            Box_OverCurrentPackAll_Read_276 = 219,
+            Box_Temperature_Write_546 = 220,
+            Box_Temperature_Read_546 = 221,
+            Box_Temperature_Write_547 = 222,
+            Box_Temperature_Read_547 = 223,
+            Box_Temperature_Write_548 = 224,
+            Box_Temperature_Read_548 = 225,
+            Box_OverCurrentPackAll_Write_277 = 226,
+            Box_OverCurrentPackAll_Read_277 = 227,
+            Box_OverCurrentPackAll_Write_278 = 228,
+            Box_OverCurrentPackAll_Read_278 = 229,
+            Box_Temperature_Write_550 = 230,
+            Box_Temperature_Read_550 = 231,
+            Box_PCB_PACK_PwdConfig_Read_235 = 235,
+            Box_TemperatureDifference_Read_237 = 237,
+            Box_Heater_Read_Write_251 = 0xFB,
+            HandOperation_ReadPack_SetPart_Read = 0xFF,
+        }
     }
 }

@@ -865,5 +865,14 @@ namespace LorlaTec.Protocols._485Protocol
         }
 
         #endregion
+
+        /// <summary>
+        /// Request codes of this protocol's own frames: 0xF2 writes the special (network) parameters, as in
+        /// BS_PACE_RS485_LS_V11.
+        /// </summary>
+        private enum BusinessCommand : byte
+        {
+            SpecialParameters = 0xF2,
+        }
     }
 }
