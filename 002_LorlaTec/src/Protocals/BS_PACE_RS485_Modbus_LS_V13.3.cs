@@ -3,7 +3,11 @@ using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
+using LorlaTec.Enums;
+using LorlaTec.ViewModel.Monitoring;
+using System;
 using System.Collections.ObjectModel;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace LorlaTec.Protocals
@@ -792,6 +796,23 @@ namespace LorlaTec.Protocals
             // The returned collection is new on every call, so each call builds fresh commands and
             // configs.
             return packs;
+        }
+
+        /// <summary>
+        /// Waits sleepTime ms after a command, then marks the selected pack as answering (its communication
+        /// and timeout counters zeroed, the BMS running, the send time now), so the wait does not count as
+        /// a lost link; as MainViewModel does between its commands.
+        /// </summary>
+        private void TakeRunStatus(int sleepTime = 0)
+        {
+            Thread.Sleep(sleepTime);
+            var taskManager = BootStrapper.Resolve<TaskManager>();
+            var selectPack = BootStrapper.Resolve<SerialConnectViewModel>().SelectPack;
+            taskManager.communication[selectPack] = 0;
+            taskManager.TimeOutTimes[selectPack] = 0;
+            taskManager.Analysed = true;
+            BmsInstance.IsRun = RunStatusEnum.RUNNING;
+            taskManager.lastSendTime = DateTime.Now;
         }
     }
 }

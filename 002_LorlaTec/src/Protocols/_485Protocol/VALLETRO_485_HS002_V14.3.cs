@@ -946,6 +946,21 @@ namespace LorlaTec.Protocols._485Protocol
             return ret;
         }
 
+
+        /// <summary>
+        /// The language keys this page names (the dictionaries hold them under these names).
+        /// </summary>
+        private enum StringResourceKeys
+        {
+            Close,
+            IsEnable,
+            MO_Heating,
+            Open,
+            SysConfig_HighTemperature,
+            SysConfig_HighTemperatureProtect,
+            SysConfig_LimitGear,
+            TemperatureHeader,
+        }
     }
 
 }

@@ -793,5 +793,51 @@ namespace LorlaTec.Protocols._485Protocol
             // every call.
             return syscfgs;
         }
+
+        /// <summary>
+        /// The language keys this page names, each the key of the same name in the dictionaries (as VALLETRO_485_HS002_V15 writes them).
+        /// </summary>
+        private static class SystemConfigAndHardware
+        {
+            public const string Close = "Close";
+            public const string HeatingSwitch = "HeatingSwitch";
+            public const string HeatingTime = "HeatingTime";
+            public const string IsEnable = "IsEnable";
+            public const string MO_Heating = "MO_Heating";
+            public const string Open = "Open";
+            public const string SysConfig_BMS_ProductInfo = "SysConfig_BMS_ProductInfo";
+            public const string SysConfig_BaseVoltage = "SysConfig_BaseVoltage";
+            public const string SysConfig_Battery_NUM_Setting = "SysConfig_Battery_NUM_Setting";
+            public const string SysConfig_CHG_Cut_Off_SOC = "SysConfig_CHG_Cut_Off_SOC";
+            public const string SysConfig_CHG_Cut_Off_Voltage = "SysConfig_CHG_Cut_Off_Voltage";
+            public const string SysConfig_ChargeCurrent = "SysConfig_ChargeCurrent";
+            public const string SysConfig_Circle = "SysConfig_Circle";
+            public const string SysConfig_CircleTimes = "SysConfig_CircleTimes";
+            public const string SysConfig_Current = "SysConfig_Current";
+            public const string SysConfig_DSG_Cut_Off_SOC = "SysConfig_DSG_Cut_Off_SOC";
+            public const string SysConfig_DSG_Cut_Off_Voltage = "SysConfig_DSG_Cut_Off_Voltage";
+            public const string SysConfig_DesignCapacity = "SysConfig_DesignCapacity";
+            public const string SysConfig_DisChargeCurrent = "SysConfig_DisChargeCurrent";
+            public const string SysConfig_Electricity = "SysConfig_Electricity";
+            public const string SysConfig_FullyCapacity = "SysConfig_FullyCapacity";
+            public const string SysConfig_HighTemperature = "SysConfig_HighTemperature";
+            public const string SysConfig_HighTemperatureProtect = "SysConfig_HighTemperatureProtect";
+            public const string SysConfig_HighTemperatureWarning = "SysConfig_HighTemperatureWarning";
+            public const string SysConfig_IntermitentChargeLimit = "SysConfig_IntermitentChargeLimit";
+            public const string SysConfig_IntermitentChargeSetting = "SysConfig_IntermitentChargeSetting";
+            public const string SysConfig_LimitGear = "SysConfig_LimitGear";
+            public const string SysConfig_PACE_ProductInfo = "SysConfig_PACE_ProductInfo";
+            public const string SysConfig_ProductInfo = "SysConfig_ProductInfo";
+            public const string SysConfig_RecordNum = "SysConfig_RecordNum";
+            public const string SysConfig_RemainingCapacity = "SysConfig_RemainingCapacity";
+            public const string SysConfig_StartUpCurrent = "SysConfig_StartUpCurrent";
+            public const string SysConfig_StartUpCurrentSetting = "SysConfig_StartUpCurrentSetting";
+            public const string SysConfig_TemporarySetting = "SysConfig_TemporarySetting";
+            public const string SysConfig_TotalVoltage = "SysConfig_TotalVoltage";
+            public const string SysConfig_Voltage = "SysConfig_Voltage";
+            public const string SysConfig_ZeroCurrent = "SysConfig_ZeroCurrent";
+            public const string TemperatureHeader = "TemperatureHeader";
+            public const string TemporarySwitch = "TemporarySwitch";
+        }
     }
 }
