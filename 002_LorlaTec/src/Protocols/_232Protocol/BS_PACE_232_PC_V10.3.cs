@@ -1,25 +1,26 @@
 using LorlaTec.Enums;
-using LorlaTec.Extension;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using log4net;
 using System.Windows.Threading;
 using LorlaTec.Abstract;
-using LorlaTec.Model.ALMRow;
-using LorlaTec.Model.ALM.BCS_MS;
-using LorlaTec.CompareData;
 using LorlaTec.Service;
-using LorlaTec.Repertory;
 using Panuon.UI.Silver;
-using LorlaTec.Language;
-using LorlaTec.Ioc;
-using LorlaTec.Model.BalanceStrategy;
-using LorlaTec.Exceptions;
 
 namespace LorlaTec.Protocols._232Protocol
 {
     public partial class BS_PACE_232_PC_V10 : RS232Protocal
     {
+        /// <summary>
+        /// Command codes of the frames below; AnalyseData reads their replies under case 0x00 (protocol
+        /// name) and case 0xC6 (PACE software version).
+        /// </summary>
+        public enum PACKET_TYPE : byte
+        {
+            PROTOCOL_NO = 0x00,
+            PACE_SOFTWARE_VERSION_INFORMATION = 0xC6,
+        }
+
         #region 设置参数
         /// <summary>
         /// 设置参数 

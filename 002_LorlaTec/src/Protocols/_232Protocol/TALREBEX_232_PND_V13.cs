@@ -12,17 +12,11 @@ using LorlaTec.Model.Monitoring;
 using LorlaTec.Interface;
 using Panuon.UI.Silver;
 using GalaSoft.MvvmLight.Threading;
-using LorlaTec.Resources.Language;
 using LorlaTec.Service;
 using LorlaTec.ViewModel.Monitoring;
 using LorlaTec.Model.Setting;
-using MessageBox = Panuon.UI.Silver.MessageBox;
 using PF = LorlaTec.Model.ResourceManager;
 using LorlaTec.Abstract;
-using LorlaTec.Manager;
-using LorlaTec.Help;
-using LorlaTec.Model.Parameter;
-using LorlaTec.Model.Public;
 using System.Windows;
 namespace LorlaTec.Protocols._232Protocol
 {
@@ -2060,6 +2054,16 @@ namespace LorlaTec.Protocols._232Protocol
         private static bool HasBytes(byte[] bytes, int index, int count)
         {
             return bytes != null && index >= 0 && count >= 0 && index + count <= bytes.Length;
+        }
+
+        /// <summary>
+        /// Return codes (RTN) of a reply: 0 is success; 9 is the failed toggle that the 0x63 reply of the other PND
+        /// versions reports.
+        /// </summary>
+        public enum CurrentRetCode : byte
+        {
+            success = 0x00,
+            UnknownErr = 0x09
         }
     }
 }
