@@ -72,7 +72,7 @@ namespace LorlaTec.Service
         /// <summary>
         /// A protocol enum member names the class whose name matches it once punctuation is dropped: the
         /// member itself, the member with its version's ".0" restored (TALREBEX_232_CP_V1 names
-        /// TALREBEX_232_CP_V10), or its Description text.
+        /// TALREBEX_232_CP_V10, TALREBEX_232_BP_KX_V1FFFF names TALREBEX_232_BP_KX_V10_FFFF), or its Description text.
         /// </summary>
         private static void RegisterLinks(ContainerBuilder builder, Type[] types)
         {
@@ -94,7 +94,7 @@ namespace LorlaTec.Service
                 foreach (FieldInfo member in protocolEnum.GetFields(BindingFlags.Public | BindingFlags.Static))
                 {
                     string description = member.GetCustomAttribute<DescriptionAttribute>()?.Description;
-                    Type link = new[] { Normalize(member.Name), Normalize(member.Name) + "0", Normalize(description) }
+                    Type link = new[] { Normalize(member.Name), Regex.Replace(Normalize(member.Name), "(V[0-9]+)([A-Z]*)$", "${1}0$2"), Normalize(description) }
                         .Where(byNormalName.ContainsKey).Select(k => byNormalName[k]).FirstOrDefault();
                     if (link == null)
                     {

@@ -10,7 +10,7 @@ using LorlaTec.Service;
 
 namespace LorlaTec.Protocols._485Protocol
 {
-    public partial class TALREBEX_RS485_BLW_V01: RS485Protocal
+    public partial class TALREBEX_RS485_BP_BLW_V01: RS485Protocal
     {
         /// <summary>
         /// Builds the settings screen for this board as a list of groups. The order of result.Add

@@ -17,7 +17,7 @@ namespace LorlaTec.Protocols._485Protocol
     /// <summary>
     /// PACE BLW协议版本 V01
     /// </summary>
-    public partial class TALREBEX_RS485_BLW_V01 : RS485Protocal
+    public partial class TALREBEX_RS485_BP_BLW_V01 : RS485Protocal
     {
         public override void SetParamSetting()
         {

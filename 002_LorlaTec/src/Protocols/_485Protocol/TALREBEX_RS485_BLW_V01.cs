@@ -15,7 +15,7 @@ using System.Threading.Tasks;
 
 namespace LorlaTec.Protocols._485Protocol
 {
-    public partial class TALREBEX_RS485_BLW_V01 : RS485Protocal
+    public partial class TALREBEX_RS485_BP_BLW_V01 : RS485Protocal
     {
         
         /// <summary>
