@@ -22,6 +22,12 @@ namespace LorlaTec.Protocols._232Protocol
     /// </summary>
     public partial class HS001_PC_232_BP_UN_DATA_V39 : RS232Protocal
     {
+        /// <summary>
+        /// Variants built on this protocol (OT029_XH_UART_HS001_V10) hand over the BMS they serve; BmsInstance resolves that same instance.
+        /// </summary>
+        public HS001_PC_232_BP_UN_DATA_V39(BMS bms)
+        {
+        }
 
         /// <summary>
         /// 分析数据

@@ -4,13 +4,10 @@ using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
-using LorlaTec.Model.SystemCharging;
 using LorlaTec.Service;
-using LorlaTec.ViewModel.SystemCharging;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Threading;
 using Panuon.UI.Silver;
-using LorlaTec.Views.Messages;
 using System.Xml.Serialization.Advanced;
 
 namespace LorlaTec.Protocols._485Protocol
@@ -868,5 +865,14 @@ namespace LorlaTec.Protocols._485Protocol
         }
 
         #endregion
+
+        /// <summary>
+        /// Request codes of this protocol's own frames: 0xF2 writes the special (network) parameters, as in
+        /// BS_PACE_RS485_LS_V11.
+        /// </summary>
+        private enum BusinessCommand : byte
+        {
+            SpecialParameters = 0xF2,
+        }
     }
 }
