@@ -33,7 +33,7 @@ namespace LorlaTec.ViewModel
 
         public RelayCommand RefreshCommand => new RelayCommand(Refresh);
 
-        public RelayCommand Export2ExcelCommand => new RelayCommand(() => ModelTestInfoRecordsViewModel.ExportTable(Records, "MesHistory"));
+        public RelayCommand Export2ExcelCommand => new RelayCommand(() => SaveRecordsViewModel.ExportTable("MesHistory", Records.Rows.Count > 0, () => Records));
 
         /// <summary>
         /// Columns: the time, the four identity fields, then one per reading, named by their keys.

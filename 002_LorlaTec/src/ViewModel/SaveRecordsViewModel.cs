@@ -200,23 +200,12 @@ namespace LorlaTec.ViewModel
         /// </summary>
         private void Export2Excel()
         {
-            if (!BmsInstance.BoardData.Any())
+            ExportTable("SaveRecord", BmsInstance.BoardData.Any(), () =>
             {
-                Notice.Show(ResourceManager.Current.GetStringResourceByKey("SaveRecordNotice7"), ResourceManager.Current.GetStringResourceByKey("SaveRecord"), 3, MessageBoxIcon.Error);
-                return;
-            }
-            string path = AskExcelPath();
-            if (path == null)
-            {
-                return;
-            }
-            try
-            {
-                var headers = Link.SelectSaveRecordTitle();
                 var table = new System.Data.DataTable();
-                foreach (HeaderBindingInfo header in headers)
+                foreach (HeaderBindingInfo header in Link.SelectSaveRecordTitle())
                 {
-                    table.Columns.Add();
+                    table.Columns.Add().Caption = header.Header;
                 }
                 foreach (SinglePackData pack in BmsInstance.BoardData)
                 {
@@ -227,20 +216,23 @@ namespace LorlaTec.ViewModel
                     Link.FillSaveRecordData(row, ref index, pack);
                     table.Rows.Add(row);
                 }
-                SaveExcel(path, headers.Select(h => h.Header).ToArray(), table);
-                Notice.Show(ResourceManager.Current.GetStringResourceByKey("SaveRecordNotice5"), ResourceManager.Current.GetStringResourceByKey("SaveRecord"), 3, MessageBoxIcon.Success);
-            }
-            catch (Exception)
-            {
-                Notice.Show(ResourceManager.Current.GetStringResourceByKey("SaveRecordNotice6"), ResourceManager.Current.GetStringResourceByKey("SaveRecord"), 3, MessageBoxIcon.Error);
-            }
+                return table;
+            });
         }
 
         /// <summary>
-        /// The save dialog of the program's exports; null when cancelled.
+        /// The program's export of a list: an empty list is refused; otherwise the user picks the
+        /// file, and the table built then is written to it, the column captions in row 0 and the rows
+        /// below them. titleKey names the page in the notices.
         /// </summary>
-        internal static string AskExcelPath()
+        internal static void ExportTable(string titleKey, bool hasRows, Func<System.Data.DataTable> build)
         {
+            string title = ResourceManager.Current.GetStringResourceByKey(titleKey);
+            if (!hasRows)
+            {
+                Notice.Show(ResourceManager.Current.GetStringResourceByKey("SaveRecordNotice7"), title, 3, MessageBoxIcon.Error);
+                return;
+            }
             var sfd = new SaveFileDialog
             {
                 Title = ResourceManager.Current.GetStringResourceByKey("ExportPath"),
@@ -250,29 +242,34 @@ namespace LorlaTec.ViewModel
                 Filter = "Excel File|*.xlsx",
                 FileName = DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss") + ".xlsx"
             };
-            return sfd.ShowDialog() == true ? sfd.FileName : null;
-        }
-
-        /// <summary>
-        /// Writes the titles in row 0 and the table's rows below them.
-        /// </summary>
-        internal static void SaveExcel(string path, string[] titles, System.Data.DataTable table)
-        {
-            var workbook = new Aspose.Cells.Workbook();
-            Aspose.Cells.Cells cells = workbook.Worksheets[0].Cells;
-            for (int c = 0; c < titles.Length; c++)
+            if (sfd.ShowDialog() != true)
             {
-                cells[0, c].PutValue(titles[c]);
+                return;
             }
-            for (int r = 0; r < table.Rows.Count; r++)
+            try
             {
+                System.Data.DataTable table = build();
+                var workbook = new Aspose.Cells.Workbook();
+                Aspose.Cells.Cells cells = workbook.Worksheets[0].Cells;
                 for (int c = 0; c < table.Columns.Count; c++)
                 {
-                    object value = table.Rows[r][c];
-                    cells[r + 1, c].PutValue(value == DBNull.Value ? null : value);
+                    cells[0, c].PutValue(table.Columns[c].Caption);
                 }
+                for (int r = 0; r < table.Rows.Count; r++)
+                {
+                    for (int c = 0; c < table.Columns.Count; c++)
+                    {
+                        object value = table.Rows[r][c];
+                        cells[r + 1, c].PutValue(value == DBNull.Value ? null : value);
+                    }
+                }
+                workbook.Save(sfd.FileName);
+                Notice.Show(ResourceManager.Current.GetStringResourceByKey("SaveRecordNotice5"), title, 3, MessageBoxIcon.Success);
             }
-            workbook.Save(path);
+            catch (Exception)
+            {
+                Notice.Show(ResourceManager.Current.GetStringResourceByKey("SaveRecordNotice6"), title, 3, MessageBoxIcon.Error);
+            }
         }
     }
 }

@@ -6,8 +6,6 @@ using LorlaTec.Abstract;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Service;
-using Panuon.UI.Silver;
-using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -144,32 +142,20 @@ namespace LorlaTec.ViewModel
 
         private void Export2Excel()
         {
-            if (!BmsInstance.SpecialBoardData.Any())
-            {
-                Notice.Show(ResourceManager.Current.GetStringResourceByKey("SaveRecordNotice7"), ResourceManager.Current.GetStringResourceByKey("特殊存储信息"), 3, MessageBoxIcon.Error);
-                return;
-            }
-            string path = SaveRecordsViewModel.AskExcelPath();
-            if (path == null)
-            {
-                return;
-            }
-            try
+            SaveRecordsViewModel.ExportTable("特殊存储信息", BmsInstance.SpecialBoardData.Any(), () =>
             {
                 var table = new System.Data.DataTable();
                 var properties = Columns.Select(c => typeof(SingleSpecialPackData).GetProperty(c.Binding)).ToList();
-                properties.ForEach(p => table.Columns.Add());
+                foreach (HeaderBindingInfo column in Columns)
+                {
+                    table.Columns.Add().Caption = column.Header;
+                }
                 foreach (SingleSpecialPackData record in BmsInstance.SpecialBoardData)
                 {
                     table.Rows.Add(properties.Select(p => p.GetValue(record)).ToArray());
                 }
-                SaveRecordsViewModel.SaveExcel(path, Columns.Select(c => c.Header).ToArray(), table);
-                Notice.Show(ResourceManager.Current.GetStringResourceByKey("SaveRecordNotice5"), ResourceManager.Current.GetStringResourceByKey("特殊存储信息"), 3, MessageBoxIcon.Success);
-            }
-            catch (Exception)
-            {
-                Notice.Show(ResourceManager.Current.GetStringResourceByKey("SaveRecordNotice6"), ResourceManager.Current.GetStringResourceByKey("特殊存储信息"), 3, MessageBoxIcon.Error);
-            }
+                return table;
+            });
         }
     }
 }
