@@ -47,23 +47,11 @@ namespace Aspose.Cells
         }
 
         /// <summary>
-        /// Text, number, boolean or date of the cell; null for an empty cell. A number of any .NET
-        /// type is stored as an Excel number, any other object as its text.
+        /// Writes text, a number, a boolean or a date to the cell; null empties it. A number of any
+        /// .NET type is stored as an Excel number, any other object as its text.
         /// </summary>
         public object Value
         {
-            get
-            {
-                XLCellValue value = _cell.Value;
-                switch (value.Type)
-                {
-                    case XLDataType.Blank: return null;
-                    case XLDataType.Boolean: return value.GetBoolean();
-                    case XLDataType.Number: return value.GetNumber();
-                    case XLDataType.DateTime: return value.GetDateTime();
-                    default: return value.ToString();
-                }
-            }
             set
             {
                 switch (value)
@@ -101,22 +89,11 @@ namespace Aspose.Cells
         public void SetStyle(Style style)
         {
             IXLStyle target = _cell.Style;
-            target.Alignment.Horizontal = ToClosedXml(style.HorizontalAlignment);
+            target.Alignment.Horizontal = style.HorizontalAlignment == TextAlignmentType.Center ? XLAlignmentHorizontalValues.Center : XLAlignmentHorizontalValues.General;
             target.Font.FontSize = style.Font.Size;
             if (!style.BackgroundColor.IsEmpty)
             {
                 target.Fill.BackgroundColor = XLColor.FromColor(style.BackgroundColor);
-            }
-        }
-
-        private static XLAlignmentHorizontalValues ToClosedXml(TextAlignmentType alignment)
-        {
-            switch (alignment)
-            {
-                case TextAlignmentType.Left: return XLAlignmentHorizontalValues.Left;
-                case TextAlignmentType.Center: return XLAlignmentHorizontalValues.Center;
-                case TextAlignmentType.Right: return XLAlignmentHorizontalValues.Right;
-                default: return XLAlignmentHorizontalValues.General;
             }
         }
     }

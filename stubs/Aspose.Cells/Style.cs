@@ -7,9 +7,7 @@ namespace Aspose.Cells
     public enum TextAlignmentType
     {
         General,
-        Left,
-        Center,
-        Right
+        Center
     }
 
     public class Font

@@ -8,11 +8,6 @@ namespace Modbus.Data
         /// Holding registers 0 to 65535, indexed by the address carried in the request.
         /// </summary>
         public ushort[] HoldingRegisters { get; } = new ushort[65536];
-
-        /// <summary>
-        /// Guards the registers between the listener and other threads.
-        /// </summary>
-        public object SyncRoot { get; } = new object();
     }
 
     public static class DataStoreFactory
