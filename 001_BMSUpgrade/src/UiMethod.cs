@@ -155,20 +155,13 @@ namespace BMS_Upgrade
         }
 
         /// <summary>
-        /// Modbus CRC-16 (reflected polynomial 0xA001, initial value 0xFFFF) of the first len bytes.
+        /// Modbus CRC-16 of the first len bytes, as STMEntity_HAS computes it for HAS files.
         /// </summary>
         public static ushort CRC16_Calc(byte[] data, ushort len)
         {
-            ushort crc = 0xffff;
-            for (int i = 0; i < len; i++)
-            {
-                crc ^= data[i];
-                for (int bit = 0; bit < 8; bit++)
-                {
-                    crc = (crc & 1) != 0 ? (ushort)((crc >> 1) ^ 0xa001) : (ushort)(crc >> 1);
-                }
-            }
-            return crc;
+            byte[] part = new byte[len];
+            Array.Copy(data, part, len);
+            return new STMEntity_HAS().GetBin_CRC16_Calc(part);
         }
 
         /// <summary>
