@@ -516,8 +516,9 @@ namespace BMS_Upgrade
                 #region  线程逻辑
                 #region 进度初始化
 
-                // Forces HAS framing for reply parsing. UpdateType_File stays HAS afterwards until
-                // another file is imported.
+                // Forces HAS framing for reply parsing while Check runs; the imported file's type
+                // is put back when it ends.
+                UpdateType fileType = this.UpdateType_File;
                 this.UpdateType_File = UpdateType.HAS;
                 this.RequestType = RequestType.None;
                 msg = IsEnglish ? "Query the parallel upgrade data after waiting for 16 seconds.." : "等待20s后查询并机升级数据。";
@@ -569,6 +570,7 @@ namespace BMS_Upgrade
                             msg = IsEnglish ? "Upgrade Failure: Check Slave Failure." : "查询从机信息失败。";
                             this.My_UiMethod.SetListBoxAdd(this.lstbxMsg, msg);
                             this.My_UiMethod.MessageBox(this, msg);
+                            this.UpdateType_File = fileType;
                             return;
                         }
                         if (!this.Analysis(ref msg)) //只要返回成功退出循环
@@ -587,6 +589,7 @@ namespace BMS_Upgrade
                                 msg = (IsEnglish ? "Response error when check slave command.\r\n" : "升级失败：发送 查询从机 时响应错误。\r\n") + msg;
                                 this.My_UiMethod.SetListBoxAdd(this.lstbxMsg, msg);
                                 this.My_UiMethod.MessageBox(this, msg);
+                                this.UpdateType_File = fileType;
                                 return;
                             }
                         }
@@ -679,6 +682,7 @@ namespace BMS_Upgrade
                     }
                     Thread.Sleep(2 * 1000);
                 }
+                this.UpdateType_File = fileType;
                 this.RuningType = RuningType.Exit;
 
                 #endregion

@@ -77,6 +77,9 @@ namespace BMSUpgrade.Tests
             });
         }
 
+        /// <summary>
+        /// Check talks HAS framing; the file imported before it keeps its own type for Upgrade.
+        /// </summary>
         [Fact]
         public void Check_fills_the_pack_grid_from_the_pack_queries()
         {
@@ -84,6 +87,8 @@ namespace BMSUpgrade.Tests
             {
                 using (var bench = new Bench())
                 {
+                    bench.WriteFile("PABC1234567.bin", 300);
+                    bench.Drop("PABC1234567.bin");
                     bench.Click("btnOpen");
                     bench.PumpUntil(() => bench.Get<RuningType>("RuningType") == RuningType.Exit, 60);
 
@@ -92,6 +97,7 @@ namespace BMSUpgrade.Tests
                     Assert.Equal(new[] { "1", "SN0000000001", "V1.00", "Upgrade completed" }, Row(rows[0]));
                     Assert.Equal(new[] { "2", "SN0000000002", "V1.00", "Upgrade completed" }, Row(rows[1]));
                     Assert.Empty(bench.Messages);
+                    Assert.Equal(UpdateType.P, bench.Get<UpdateType>("UpdateType_File"));
                 }
             });
         }
