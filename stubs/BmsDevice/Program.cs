@@ -41,15 +41,12 @@ namespace BmsDevice
         {
             if (args.Length < 1 || args[0].StartsWith("-"))
             {
-                Console.Error.WriteLine("usage: BmsDevice IMAGE_FILE [--bin-error] [--packs N]");
+                Console.Error.WriteLine("usage: BmsDevice IMAGE_FILE [--bin-error]");
                 Console.Error.WriteLine("  --bin-error  answer jumps and upgrade frames with return code 09 (BIN file error)");
-                Console.Error.WriteLine("  --packs N    number of HAS packs in parallel (default 2)");
                 return 2;
             }
-            int packs = 2;
-            int p = Array.IndexOf(args, "--packs");
-            if (p > 0 && p + 1 < args.Length) packs = int.Parse(args[p + 1]);
-            var device = new Program(args[0], args.Contains("--bin-error"), packs, Console.OpenStandardOutput());
+            // Two HAS packs in parallel.
+            var device = new Program(args[0], args.Contains("--bin-error"), 2, Console.OpenStandardOutput());
             device.Run(Console.OpenStandardInput());
             return 0;
         }

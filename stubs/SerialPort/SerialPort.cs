@@ -56,10 +56,11 @@ namespace System.IO.Ports
         private int fd = -1;
         private Thread reader;
         private readonly List<byte> received = new List<byte>();
+        // What DataReceived carries: characters arrived. Its constructor is internal.
+        private static readonly SerialDataReceivedEventArgs CharsReceived = (SerialDataReceivedEventArgs)Activator.CreateInstance(
+            typeof(SerialDataReceivedEventArgs), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { SerialData.Chars }, null);
 
         public event SerialDataReceivedEventHandler DataReceived;
-
-        public SerialPort() { }
 
         public SerialPort(IContainer container)
         {
@@ -235,9 +236,7 @@ namespace System.IO.Ports
                     this.received.AddRange(chunk.Take((int)n));
                     Monitor.PulseAll(this.received);
                 }
-                var args = (SerialDataReceivedEventArgs)Activator.CreateInstance(typeof(SerialDataReceivedEventArgs),
-                    BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { SerialData.Chars }, null);
-                this.DataReceived?.Invoke(this, args);
+                this.DataReceived?.Invoke(this, CharsReceived);
             }
         }
 
