@@ -143,14 +143,14 @@ namespace LorlaTec.Abstract
         public virtual SendPack SetPACKCapacityInfo(BMS bms)
         {
             var configs = bms.SystemCfgs[5].Configs;
-            return GenSendPack(0xA7, bms.Adr, Word(configs[0].SetValue / 10)
-                .Concat(Word(configs[1].SetValue / 10)).Concat(Word(configs[2].SetValue / 10)).ToArray());
+            return GenSendPack(0xA7, bms.Adr, GlobalMaster.Int2ByteArray(configs[0].SetValue / 10)
+                .Concat(GlobalMaster.Int2ByteArray(configs[1].SetValue / 10)).Concat(GlobalMaster.Int2ByteArray(configs[2].SetValue / 10)).ToArray());
         }
 
         /// <summary>写启动电流 0xED：SystemCfgs[3].Configs[0]，两字节</summary>
         public virtual SendPack SetCurrentLimitParameters(BMS bms)
         {
-            return GenSendPack(0xED, bms.Adr, Word(bms.SystemCfgs[3].Configs[0].SetValue));
+            return GenSendPack(0xED, bms.Adr, GlobalMaster.Int2ByteArray(bms.SystemCfgs[3].Configs[0].SetValue));
         }
 
         /// <summary>读启动电流 0xED</summary>
@@ -196,13 +196,13 @@ namespace LorlaTec.Abstract
         /// <summary>读历史记录 0xA1，记录号两字节；空应答表示读完</summary>
         public virtual SendPack ReadHistoryRecord(byte adr, int No)
         {
-            return GenSendPack(0xA1, adr, Word(No));
+            return GenSendPack(0xA1, adr, GlobalMaster.Int2ByteArray(No));
         }
 
         /// <summary>读单板特殊记录 0xFD，记录号两字节</summary>
         public virtual SendPack ReadSpecialHistoryRecord(byte adr, int No)
         {
-            return GenSendPack(0xFD, adr, Word(No));
+            return GenSendPack(0xFD, adr, GlobalMaster.Int2ByteArray(No));
         }
 
         public virtual SendPack ClearHistoryRecord(byte adr)
@@ -411,14 +411,5 @@ namespace LorlaTec.Abstract
         {
         }
         #endregion
-
-        /// <summary>
-        /// 两字节，高位在前；小数截去。
-        /// </summary>
-        protected static byte[] Word(double value)
-        {
-            int v = (int)value;
-            return new byte[] { (byte)(v >> 8), (byte)v };
-        }
     }
 }

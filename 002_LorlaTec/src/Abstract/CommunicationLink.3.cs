@@ -1,3 +1,4 @@
+using LorlaTec.Common;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
@@ -27,21 +28,10 @@ namespace LorlaTec.Abstract
         /// <summary>总压过充 0xD6：FormCfg1[3]</summary>
         public virtual SendPack SetTotalOverChargeParameters(BMS bms) { return GenSendPack(0xD6, bms.Adr, VoltageGroup(bms.FormCfg1[3])); }
 
-        /// <summary>充电过流 0xD8：使能、告警、保护各两字节，延时除以 100 一字节（BmsCfgs[0]）</summary>
-        public virtual SendPack SetChargeOverCurrentParameters(BMS bms)
-        {
-            var pack = bms.BmsCfgs[0];
-            return GenSendPack(0xD8, bms.Adr, new[] { Enable(pack.IsEnable) }.Concat(Word(pack.Configs[0].DoubleValue))
-                .Concat(Word(pack.Configs[1].DoubleValue)).Concat(new[] { (byte)(pack.Configs[2].DoubleValue / 100) }).ToArray());
-        }
-
-        /// <summary>放电过流1 0xDA：同 0xD8，电流为放电方向（负值）（BmsCfgs[2] 的 0、1、2 项）</summary>
-        public virtual SendPack SetDisChargeOverCurrent1Parameters(BMS bms)
-        {
-            var pack = bms.BmsCfgs[2];
-            return GenSendPack(0xDA, bms.Adr, new[] { Enable(pack.IsEnable) }.Concat(Word(-pack.Configs[0].DoubleValue))
-                .Concat(Word(-pack.Configs[1].DoubleValue)).Concat(new[] { (byte)(pack.Configs[2].DoubleValue / 100) }).ToArray());
-        }
+        /// <summary>充电过流 0xD8：BmsCfgs[0]</summary>
+        public virtual SendPack SetChargeOverCurrentParameters(BMS bms) { return GenSendPack(0xD8, bms.Adr, CurrentGroup(bms.BmsCfgs[0], 1)); }
+        /// <summary>放电过流1 0xDA：BmsCfgs[2] 的 0、1、2 项，电流为放电方向（负值）</summary>
+        public virtual SendPack SetDisChargeOverCurrent1Parameters(BMS bms) { return GenSendPack(0xDA, bms.Adr, CurrentGroup(bms.BmsCfgs[2], -1)); }
 
         /// <summary>电池高温 0xDC：充电、放电两组温度（FormCfg2[0]、[2]），一个使能字节</summary>
         public virtual SendPack SetBatteryHighTemperatureParameters(BMS bms) { return GenSendPack(0xDC, bms.Adr, TemperatureGroups(bms.FormCfg2[0], bms.FormCfg2[2])); }
@@ -54,7 +44,7 @@ namespace LorlaTec.Abstract
         public virtual SendPack SetDisChargeOverCurrent2Parameters(BMS bms)
         {
             var configs = bms.BmsCfgs[2].Configs;
-            return GenSendPack(0xE2, bms.Adr, Word(-configs[3].DoubleValue).Concat(new[] { (byte)(configs[4].DoubleValue / 25) }).ToArray());
+            return GenSendPack(0xE2, bms.Adr, GlobalMaster.Int2ByteArray(-configs[3].DoubleValue).Concat(new[] { (byte)(configs[4].DoubleValue / 25) }).ToArray());
         }
 
         /// <summary>短路延时 0xE4：延时除以 25 一字节（BmsCfgs[2] 的 5 项）</summary>
@@ -70,14 +60,14 @@ namespace LorlaTec.Abstract
         public virtual SendPack SetSingleHibernateParameter(BMS bms)
         {
             var configs = bms.BmsCfgs[3].Configs;
-            return GenSendPack(0xA8, bms.Adr, Word(configs[2].DoubleValue * 1000).Concat(Word(configs[3].DoubleValue)).ToArray());
+            return GenSendPack(0xA8, bms.Adr, GlobalMaster.Int2ByteArray(configs[2].DoubleValue * 1000).Concat(GlobalMaster.Int2ByteArray(configs[3].DoubleValue)).ToArray());
         }
 
         /// <summary>满充与电池告警 0xAE：电压乘 1000 两字节、电流两字节、告警一字节（BmsCfgs[1]）</summary>
         public virtual SendPack SetFullParametersAndBatteryAlarm(BMS bms)
         {
             var configs = bms.BmsCfgs[1].Configs;
-            return GenSendPack(0xAE, bms.Adr, Word(configs[0].DoubleValue * 1000).Concat(Word(configs[1].DoubleValue))
+            return GenSendPack(0xAE, bms.Adr, GlobalMaster.Int2ByteArray(configs[0].DoubleValue * 1000).Concat(GlobalMaster.Int2ByteArray(configs[1].DoubleValue))
                 .Concat(new[] { (byte)configs[2].DoubleValue }).ToArray());
         }
 
@@ -85,7 +75,7 @@ namespace LorlaTec.Abstract
         public virtual SendPack SetEqualizationParameters(BMS bms)
         {
             var configs = bms.BmsCfgs[3].Configs;
-            return GenSendPack(0xB5, bms.Adr, Word(configs[0].DoubleValue * 1000).Concat(Word(configs[1].DoubleValue)).ToArray());
+            return GenSendPack(0xB5, bms.Adr, GlobalMaster.Int2ByteArray(configs[0].DoubleValue * 1000).Concat(GlobalMaster.Int2ByteArray(configs[1].DoubleValue)).ToArray());
         }
         #endregion
 
@@ -165,9 +155,18 @@ namespace LorlaTec.Abstract
         /// </summary>
         private static byte[] VoltageGroup(BMSFormConfig1 cfg)
         {
-            return new[] { Enable(cfg.IsEnable) }.Concat(Word(Number(cfg.WarnningValue) * 1000))
-                .Concat(Word(Number(cfg.ProtectValue) * 1000)).Concat(Word(Number(cfg.ProtectionRecoveryValue) * 1000))
+            return new[] { Enable(cfg.IsEnable) }.Concat(GlobalMaster.Int2ByteArray(Number(cfg.WarnningValue) * 1000))
+                .Concat(GlobalMaster.Int2ByteArray(Number(cfg.ProtectValue) * 1000)).Concat(GlobalMaster.Int2ByteArray(Number(cfg.ProtectionRecoveryValue) * 1000))
                 .Concat(new[] { (byte)(Number(cfg.ProtectionDelayValue) / 100) }).ToArray();
+        }
+
+        /// <summary>
+        /// 电流组：使能，告警、保护（乘 sign）各两字节，延时除以 100 一字节。
+        /// </summary>
+        private static byte[] CurrentGroup(BMSSettingPack pack, int sign)
+        {
+            return new[] { Enable(pack.IsEnable) }.Concat(GlobalMaster.Int2ByteArray(sign * pack.Configs[0].DoubleValue))
+                .Concat(GlobalMaster.Int2ByteArray(sign * pack.Configs[1].DoubleValue)).Concat(new[] { (byte)(pack.Configs[2].DoubleValue / 100) }).ToArray();
         }
 
         /// <summary>
@@ -178,9 +177,9 @@ namespace LorlaTec.Abstract
             IEnumerable<byte> data = new[] { Enable(cfgs[0].IsEnable) };
             foreach (var cfg in cfgs)
             {
-                data = data.Concat(Word(Math.Round((Number(cfg.WarnningValue) + 273) * 10)))
-                    .Concat(Word(Math.Round((Number(cfg.ProtectValue) + 273) * 10)))
-                    .Concat(Word(Math.Round((Number(cfg.ProtectionRecoveryValue) + 273) * 10)));
+                data = data.Concat(GlobalMaster.Int2ByteArray(Math.Round((Number(cfg.WarnningValue) + 273) * 10)))
+                    .Concat(GlobalMaster.Int2ByteArray(Math.Round((Number(cfg.ProtectValue) + 273) * 10)))
+                    .Concat(GlobalMaster.Int2ByteArray(Math.Round((Number(cfg.ProtectionRecoveryValue) + 273) * 10)));
             }
             return data.ToArray();
         }

@@ -39,15 +39,10 @@ namespace LorlaTec.Abstract
 
         public CommunicationLinkType LinkType { get; set; }
 
-        private CommunicationLinkType? _connectType;
         /// <summary>
-        /// 连接方式，未设置时同 LinkType（Modbus 链路设为 Modbus）。
+        /// 连接方式（Modbus 链路设为 Modbus）。
         /// </summary>
-        public CommunicationLinkType ConnectType
-        {
-            get => _connectType ?? LinkType;
-            set => _connectType = value;
-        }
+        public CommunicationLinkType ConnectType { get; set; }
 
         /// <summary>协议序号</summary>
         public int ProtocolSerial { get; set; }
