@@ -140,12 +140,7 @@ namespace LorlaTec.Common
         /// </summary>
         public static double ByteArray2Double(byte[] bytes)
         {
-            uint value = 0;
-            foreach (byte b in bytes)
-            {
-                value = (value << 8) | b;
-            }
-            return value;
+            return (uint)ByteArray2Int(bytes);
         }
 
         /// <summary>

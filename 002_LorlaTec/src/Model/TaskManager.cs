@@ -33,12 +33,12 @@ namespace LorlaTec.Model
         /// <summary>
         /// Pause between two polling cycles.
         /// </summary>
-        public int PollInterval = 200;
+        private const int PollInterval = 200;
 
         /// <summary>
         /// After this many requests without a usable reply the link counts as broken.
         /// </summary>
-        public int BreakLimit = 5;
+        private const int BreakLimit = 5;
 
         /// <summary>
         /// Per pack (indexed by SerialConnectViewModel.SelectPack): requests sent since the last usable
@@ -222,7 +222,7 @@ namespace LorlaTec.Model
         /// Stops polling so that a command does not interleave with poll traffic. Returns false when the
         /// pause could not be had.
         /// sync, enforce, isWriteLock: also wait until the polling step in progress has ended and its
-        /// requests have been answered or timed out; false if that takes longer than PollRequestsTimeout.
+        /// requests have been answered or timed out; false if that takes longer than six ReplyTimeouts.
         /// isInterrupted, force: drop the poll requests still queued and the wait for a reply, so the
         /// pause takes at once.
         /// checkLinkState: false when the port is not open.
@@ -241,15 +241,7 @@ namespace LorlaTec.Model
             }
             if (sync || enforce || isWriteLock)
             {
-                DateTime end = DateTime.Now.AddMilliseconds(ReplyTimeout * 6);
-                while (pollBusy || !pollRequests.IsEmpty || inFlightIsPoll)
-                {
-                    if (DateTime.Now > end)
-                    {
-                        return false;
-                    }
-                    Thread.Sleep(10);
-                }
+                return WaitWhile(() => pollBusy || !pollRequests.IsEmpty || inFlightIsPoll, ReplyTimeout * 6);
             }
             return true;
         }
@@ -268,10 +260,13 @@ namespace LorlaTec.Model
             PollingControl = true;
         }
 
-        private bool WaitIdle(int milliseconds)
+        /// <summary>
+        /// Waits while busy holds; false when it still holds after the given time.
+        /// </summary>
+        private static bool WaitWhile(Func<bool> busy, int milliseconds)
         {
             DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
-            while (pollBusy || IsRun)
+            while (busy())
             {
                 if (DateTime.Now > end)
                 {
@@ -486,7 +481,7 @@ namespace LorlaTec.Model
                 {
                     pollBusy = false;
                 }
-                WaitIdle(ReplyTimeout * 8);
+                WaitWhile(() => IsRun, ReplyTimeout * 8);
                 if (standardStep && PollingControl && Bms.ParallerMonitoringEnable && Bms.IsRun == RunStatusEnum.RUNNING)
                 {
                     ParallerMonitoring();
@@ -624,7 +619,7 @@ namespace LorlaTec.Model
         /// The checksum rule of the link's kind: RS485Protocal and _ModbusProtocal have their own,
         /// every other link uses RS232Protocal's.
         /// </summary>
-        public Func<byte[], bool> CheckFrame = RS232Protocal.ChkResponseData;
+        private Func<byte[], bool> CheckFrame = RS232Protocal.ChkResponseData;
 
         private bool ChecksumHolds(byte[] frame)
         {
