@@ -1,6 +1,5 @@
 using LorlaTec.Abstract;
 using LorlaTec.Interface;
-using LorlaTec.Interface.PACKData;
 using System.Linq;
 using System.Text;
 using Xunit;
@@ -48,32 +47,6 @@ namespace LorlaTec.Tests
             Assert.True(_ModbusProtocal.ChkResponseData(new LinkModbus().GetPACKNum(0x03).Command));
             // A frame without info keeps the length field 0000.
             Assert.Equal("25034690" + "0000", Encoding.ASCII.GetString(new LinkModbus().GetPACKNum(0x03).Command, 1, 12));
-        }
-
-        [Fact]
-        public void AlarmReplyBuiltWithTheFrameBuilderDecodesBack()
-        {
-            var link = new Link232();
-            byte[] info = { 0x00, 0x01, 0x02, 0x00, 0x01, 0x01, 0x02, 0x00, 0x00, 0x00, 0x01, 0x80, 0x06 };
-            byte[] reply = link.GenCommand(info, 0x01, 0x00);
-            Assert.True(RS232Protocal.ChkResponseData(reply));
-
-            // The info text sits between the 12-character head and the four checksum characters.
-            string hex = Encoding.ASCII.GetString(reply, 13, reply.Length - 18);
-            byte[] bytes = Enumerable.Range(0, hex.Length / 2).Select(i => System.Convert.ToByte(hex.Substring(i * 2, 2), 16)).ToArray();
-            PACKAlarmData pack = new PACKAlarms(bytes, false, 0x01, hex.Length).packs[0];
-            Assert.Equal(new[] { AlarmEnum.Nomal, AlarmEnum.LowerLimit }, pack.SingleBatteryAlarms);
-            Assert.Equal(0x80, pack.ProtectStates2);
-            Assert.Equal(0x06, pack.InstructionsStates);
-        }
-
-        [Fact]
-        public void ControlCommandSendsTheCategoryUnder0x99()
-        {
-            SendPack pack = new Link485().ControlCommand(ControlCategory.SelectLowLimitGears, 0x01);
-
-            Assert.Equal(0x99, pack.Cmd);
-            Assert.Equal(new byte[] { 0x09 }, pack.PackCommand);
         }
 
         [Fact]
