@@ -222,7 +222,8 @@ namespace LorlaTec.Model
         /// Stops polling so that a command does not interleave with poll traffic. Returns false when the
         /// pause could not be had.
         /// sync, enforce, isWriteLock: also wait until the polling step in progress has ended and its
-        /// requests have been answered or timed out; false if that takes longer than six ReplyTimeouts.
+        /// requests have been answered or timed out; false if that takes longer than six ReplyTimeouts,
+        /// and polling goes on as before (the callers give up and do not resume it).
         /// isInterrupted, force: drop the poll requests still queued and the wait for a reply, so the
         /// pause takes at once.
         /// checkLinkState: false when the port is not open.
@@ -233,15 +234,17 @@ namespace LorlaTec.Model
             {
                 return false;
             }
+            bool wasPolling = PollingControl;
             PollingControl = false;
             if (isInterrupted || force)
             {
                 DropPollRequests();
                 waitingForResponse = false;
             }
-            if (sync || enforce || isWriteLock)
+            if ((sync || enforce || isWriteLock) && !WaitWhile(() => pollBusy || !pollRequests.IsEmpty || inFlightIsPoll, ReplyTimeout * 6))
             {
-                return WaitWhile(() => pollBusy || !pollRequests.IsEmpty || inFlightIsPoll, ReplyTimeout * 6);
+                PollingControl = wasPolling;
+                return false;
             }
             return true;
         }
