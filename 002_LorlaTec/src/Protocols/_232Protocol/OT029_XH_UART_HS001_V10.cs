@@ -202,7 +202,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Parse failure shows up as a null result. It is logged only when logging
                         // is enabled and is always counted in errIndex.
-                        var result = new PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
+                        var result = PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
                         if (result != null && result.packs[0] != null)
                         {
                             double b_t = 0;
