@@ -548,7 +548,7 @@ namespace LorlaTec.Protocols._485Protocol
                         // The read frame comes from this protocol class, while the write at the
                         // matching step below comes from the communication link. Neither frame
                         // builder takes the BMS or its address.
-                        var cmd = (SendPack)C_0xFBH(null);
+                        var cmd = C_0xFBH();
                         taskManager.Transfer_Enqueue(cmd);
                         taskManager.ContinuePolling(true);
                     });
@@ -565,7 +565,7 @@ namespace LorlaTec.Protocols._485Protocol
                     Task.Factory.StartNew(() =>
                     {
                         if (!taskManager.StopPolling(true)) return;
-                        var cmd = (SendPack)commlink.C_0xFAH(null);
+                        var cmd = commlink.C_0xFAH();
                         taskManager.Transfer_Enqueue(cmd);
                         taskManager.ContinuePolling(true);
                     });
