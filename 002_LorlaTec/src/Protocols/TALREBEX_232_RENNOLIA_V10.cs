@@ -20,6 +20,7 @@ using System.Threading.Tasks;
 using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
+using SystemCfg = LorlaTec.Model.Setting.SystemSettingPack;
 
 #nullable disable
 namespace LorlaTec.Protocols
@@ -359,21 +360,21 @@ namespace LorlaTec.Protocols
           byte[] bytes4 = _rpack.Bytes;
           int index8 = 0;
           int num5 = (int) bytes4[index8++];
-          SystemSettingPack systemCfg1 = BmsInstance.SystemCfgs[8];
+          SystemCfg systemCfg1 = BmsInstance.SystemCfgs[8];
           // Values are 16-bit big-endian, high byte first: 0x01, 0xF4 gives 500. The first byte
           // was read into num5 and is not applied.
           int num6 = ((int) bytes4[index8++] << 8) + (int) bytes4[index8++];
           systemCfg1.Configs[0].SetValue = (double) num6;
-          SystemSettingPack systemCfg2 = BmsInstance.SystemCfgs[8];
+          SystemCfg systemCfg2 = BmsInstance.SystemCfgs[8];
           int num7 = ((int) bytes4[index8++] << 8) + (int) bytes4[index8++];
           systemCfg2.Configs[1].SetValue = (double) num7;
-          SystemSettingPack systemCfg3 = BmsInstance.SystemCfgs[8];
+          SystemCfg systemCfg3 = BmsInstance.SystemCfgs[8];
           int num8 = ((int) bytes4[index8++] << 8) + (int) bytes4[index8++];
           systemCfg3.Configs[2].SetValue = (double) num8;
-          SystemSettingPack systemCfg4 = BmsInstance.SystemCfgs[8];
+          SystemCfg systemCfg4 = BmsInstance.SystemCfgs[8];
           int num9 = ((int) bytes4[index8++] << 8) + (int) bytes4[index8++];
           systemCfg4.Configs[3].SetValue = (double) num9;
-          SystemSettingPack systemCfg5 = BmsInstance.SystemCfgs[8];
+          SystemCfg systemCfg5 = BmsInstance.SystemCfgs[8];
           int num10 = ((int) bytes4[index8++] << 8) + (int) bytes4[index8++];
           systemCfg5.Configs[4].SetValue = (double) num10;
           break;

@@ -17,6 +17,10 @@ namespace LorlaTec.Protocols._232Protocol
     using System.Text;
     using System.Threading;
     using System.Threading.Tasks;
+    using BmsConfigF0 = LorlaTec.Model.Setting.BMSSettingPack;
+    using BmsConfigF = LorlaTec.Model.Monitoring.BMSConfig;
+    using SystemConfigF0 = LorlaTec.Model.Setting.SystemSettingPack;
+    using SystemConfigF = LorlaTec.Model.Setting.SystemConfig;
 
     public partial class HS001_PC_232_BP_UN_DATA_V35_51845 : RS232Protocal
     {
@@ -786,13 +790,13 @@ namespace LorlaTec.Protocols._232Protocol
                         base.BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
                         byte[] buffer = _rpack.Bytes;
                         int index = 0;
-                        base.BmsInstance.BmsCfgs.First<BMSSettingPack>().IsEnable = buffer[index++] != 0;
+                        base.BmsInstance.BmsCfgs.First<BmsConfigF0>().IsEnable = buffer[index++] != 0;
                         ushort firstValue = (ushort)((buffer[index++] << 8) + buffer[index++]);
-                        base.BmsInstance.BmsCfgs.First<BMSSettingPack>().Configs.First<BMSConfig>().SetValue(firstValue);
+                        base.BmsInstance.BmsCfgs.First<BmsConfigF0>().Configs.First<BmsConfigF>().SetValue(firstValue);
                         ushort secondValue = (ushort)((buffer[index++] << 8) + buffer[index++]);
-                        base.BmsInstance.BmsCfgs.First<BMSSettingPack>().Configs.ElementAt<BMSConfig>(1).SetValue(secondValue);
+                        base.BmsInstance.BmsCfgs.First<BmsConfigF0>().Configs.ElementAt<BmsConfigF>(1).SetValue(secondValue);
                         byte delay = buffer[index++];
-                        base.BmsInstance.BmsCfgs.First<BMSSettingPack>().Configs.ElementAt<BMSConfig>(2).SetValue(delay * 100);
+                        base.BmsInstance.BmsCfgs.First<BmsConfigF0>().Configs.ElementAt<BmsConfigF>(2).SetValue(delay * 100);
                     }
                     return;
 
@@ -831,15 +835,15 @@ namespace LorlaTec.Protocols._232Protocol
                         base.BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
                         byte[] buffer = _rpack.Bytes;
                         int index = 0;
-                        base.BmsInstance.BmsCfgs.ElementAt<BMSSettingPack>(2).IsEnable = buffer[index++] != 0;
+                        base.BmsInstance.BmsCfgs.ElementAt<BmsConfigF0>(2).IsEnable = buffer[index++] != 0;
                         // Signed values are read and stored as magnitudes, so a raw -1000 and
                         // +1000 store the same value.
                         short firstValue = (short)((buffer[index++] << 8) + buffer[index++]);
-                        base.BmsInstance.BmsCfgs.ElementAt<BMSSettingPack>(2).Configs.First<BMSConfig>().SetValue(Math.Abs(firstValue));
+                        base.BmsInstance.BmsCfgs.ElementAt<BmsConfigF0>(2).Configs.First<BmsConfigF>().SetValue(Math.Abs(firstValue));
                         short secondValue = (short)((buffer[index++] << 8) + buffer[index++]);
-                        base.BmsInstance.BmsCfgs.ElementAt<BMSSettingPack>(2).Configs.ElementAt<BMSConfig>(1).SetValue(Math.Abs(secondValue));
+                        base.BmsInstance.BmsCfgs.ElementAt<BmsConfigF0>(2).Configs.ElementAt<BmsConfigF>(1).SetValue(Math.Abs(secondValue));
                         byte delay = buffer[index++];
-                        base.BmsInstance.BmsCfgs.ElementAt<BMSSettingPack>(2).Configs.ElementAt<BMSConfig>(2).SetValue(delay * 100);
+                        base.BmsInstance.BmsCfgs.ElementAt<BmsConfigF0>(2).Configs.ElementAt<BmsConfigF>(2).SetValue(delay * 100);
                     }
                     return;
 
@@ -987,10 +991,10 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] buffer = _rpack.Bytes;
                         int index = 0;
                         short value = (short)((buffer[index++] << 8) + buffer[index++]);
-                        base.BmsInstance.BmsCfgs.ElementAt<BMSSettingPack>(2).Configs.ElementAt<BMSConfig>(3).SetValue(Math.Abs(value));
+                        base.BmsInstance.BmsCfgs.ElementAt<BmsConfigF0>(2).Configs.ElementAt<BmsConfigF>(3).SetValue(Math.Abs(value));
                         byte step = buffer[index++];
                         // The step byte is scaled by 25. A raw 4 gives 100.
-                        base.BmsInstance.BmsCfgs.ElementAt<BMSSettingPack>(2).Configs.ElementAt<BMSConfig>(4).SetValue(step * 25);
+                        base.BmsInstance.BmsCfgs.ElementAt<BmsConfigF0>(2).Configs.ElementAt<BmsConfigF>(4).SetValue(step * 25);
                     }
                     return;
 
@@ -1030,7 +1034,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] buffer = _rpack.Bytes;
                         int index = 0;
                         byte step = buffer[index];
-                        base.BmsInstance.BmsCfgs.ElementAt<BMSSettingPack>(2).Configs.ElementAt<BMSConfig>(5).SetValue(step * 25);
+                        base.BmsInstance.BmsCfgs.ElementAt<BmsConfigF0>(2).Configs.ElementAt<BmsConfigF>(5).SetValue(step * 25);
                     }
                     return;
 
@@ -1071,9 +1075,9 @@ namespace LorlaTec.Protocols._232Protocol
                         int index = 0;
                         ushort firstValue = (ushort)((buffer[index++] << 8) + buffer[index++]);
                         // The first value is divided by 1000 and the second value is stored raw.
-                        base.BmsInstance.BmsCfgs.ElementAt<BMSSettingPack>(3).Configs.ElementAt<BMSConfig>(2).SetValue((double)(((double)firstValue) / 1000.0));
+                        base.BmsInstance.BmsCfgs.ElementAt<BmsConfigF0>(3).Configs.ElementAt<BmsConfigF>(2).SetValue((double)(((double)firstValue) / 1000.0));
                         ushort secondValue = (ushort)((buffer[index++] << 8) + buffer[index++]);
-                        base.BmsInstance.BmsCfgs.ElementAt<BMSSettingPack>(3).Configs.ElementAt<BMSConfig>(3).SetValue(secondValue);
+                        base.BmsInstance.BmsCfgs.ElementAt<BmsConfigF0>(3).Configs.ElementAt<BmsConfigF>(3).SetValue(secondValue);
                     }
                     return;
 
@@ -1113,9 +1117,9 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] buffer = _rpack.Bytes;
                         int index = 0;
                         ushort firstValue = (ushort)((buffer[index++] << 8) + buffer[index++]);
-                        base.BmsInstance.BmsCfgs.ElementAt<BMSSettingPack>(3).Configs.First<BMSConfig>().SetValue((double)(((double)firstValue) / 1000.0));
+                        base.BmsInstance.BmsCfgs.ElementAt<BmsConfigF0>(3).Configs.First<BmsConfigF>().SetValue((double)(((double)firstValue) / 1000.0));
                         ushort secondValue = (ushort)((buffer[index++] << 8) + buffer[index++]);
-                        base.BmsInstance.BmsCfgs.ElementAt<BMSSettingPack>(3).Configs.ElementAt<BMSConfig>(1).SetValue(secondValue);
+                        base.BmsInstance.BmsCfgs.ElementAt<BmsConfigF0>(3).Configs.ElementAt<BmsConfigF>(1).SetValue(secondValue);
                     }
                     return;
 
@@ -1155,11 +1159,11 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] buffer = _rpack.Bytes;
                         int index = 0;
                         ushort firstValue = (ushort)((buffer[index++] << 8) + buffer[index++]);
-                        base.BmsInstance.BmsCfgs.ElementAt<BMSSettingPack>(1).Configs.First<BMSConfig>().SetValue((double)(((double)firstValue) / 1000.0));
+                        base.BmsInstance.BmsCfgs.ElementAt<BmsConfigF0>(1).Configs.First<BmsConfigF>().SetValue((double)(((double)firstValue) / 1000.0));
                         ushort secondValue = (ushort)((buffer[index++] << 8) + buffer[index++]);
-                        base.BmsInstance.BmsCfgs.ElementAt<BMSSettingPack>(1).Configs.ElementAt<BMSConfig>(1).SetValue(secondValue);
+                        base.BmsInstance.BmsCfgs.ElementAt<BmsConfigF0>(1).Configs.ElementAt<BmsConfigF>(1).SetValue(secondValue);
                         byte thirdValue = buffer[index++];
-                        base.BmsInstance.BmsCfgs.ElementAt<BMSSettingPack>(1).Configs.ElementAt<BMSConfig>(2).SetValue(thirdValue);
+                        base.BmsInstance.BmsCfgs.ElementAt<BmsConfigF0>(1).Configs.ElementAt<BmsConfigF>(2).SetValue(thirdValue);
                     }
                     return;
 
@@ -1269,11 +1273,11 @@ namespace LorlaTec.Protocols._232Protocol
                         int index = 0;
                         ushort firstValue = (ushort)((buffer[index++] << 8) + buffer[index++]);
                         // These values are stored in units of 10.
-                        base.BmsInstance.SystemCfgs.ElementAt<SystemSettingPack>(5).Configs.First<SystemConfig>().SetValue = firstValue * 10;
+                        base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(5).Configs.First<SystemConfigF>().SetValue = firstValue * 10;
                         ushort secondValue = (ushort)((buffer[index++] << 8) + buffer[index++]);
-                        base.BmsInstance.SystemCfgs.ElementAt<SystemSettingPack>(5).Configs.ElementAt<SystemConfig>(1).SetValue = secondValue * 10;
+                        base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(5).Configs.ElementAt<SystemConfigF>(1).SetValue = secondValue * 10;
                         ushort thirdValue = (ushort)((buffer[index++] << 8) + buffer[index++]);
-                        base.BmsInstance.SystemCfgs.ElementAt<SystemSettingPack>(5).Configs.ElementAt<SystemConfig>(2).SetValue = thirdValue * 10;
+                        base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(5).Configs.ElementAt<SystemConfigF>(2).SetValue = thirdValue * 10;
                         Task.Factory.StartNew(delegate
                         {
                             base.BmsInstance.ShowSuccess = true;
@@ -1290,7 +1294,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] buffer = _rpack.Bytes;
                         int index = 0;
                         ushort value = (ushort)((buffer[index++] << 8) + buffer[index++]);
-                        base.BmsInstance.SystemCfgs.ElementAt<SystemSettingPack>(3).Configs.First<SystemConfig>().SetValue = value;
+                        base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(3).Configs.First<SystemConfigF>().SetValue = value;
                         Task.Factory.StartNew(delegate
                         {
                             base.BmsInstance.ShowSuccess = true;
@@ -1523,7 +1527,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 statusText = "Unknown";
                                 break;
                         }
-                        base.BmsInstance.SystemCfgs.ElementAt<SystemSettingPack>(8).Configs.ElementAt(0).SetStrValue = statusText;
+                        base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(8).Configs.ElementAt(0).SetStrValue = statusText;
                         // The fields after the status are a 6-byte MAC shown as 12 hex digits,
                         // then length-prefixed ASCII strings and one number. Any shortfall shows
                         // the frame error and keeps the fields already written.
@@ -1535,7 +1539,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] macBytes = new byte[6];
                         Array.Copy(_rpack.Bytes, statusIndex, macBytes, 0, 6);
                         string mac = BitConverter.ToString(macBytes).Replace("-", "");
-                        base.BmsInstance.SystemCfgs.ElementAt<SystemSettingPack>(8).Configs.ElementAt(1).SetStrValue = mac;
+                        base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(8).Configs.ElementAt(1).SetStrValue = mac;
                         statusIndex += 6;
                         string text2;
                         if (!TryReadAsciiField(statusBytes, ref statusIndex, out text2))
@@ -1543,35 +1547,35 @@ namespace LorlaTec.Protocols._232Protocol
                             this.ShowFrameError();
                             break;
                         }
-                        base.BmsInstance.SystemCfgs.ElementAt<SystemSettingPack>(8).Configs.ElementAt(2).SetStrValue = text2;
+                        base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(8).Configs.ElementAt(2).SetStrValue = text2;
                         string text3;
                         if (!TryReadAsciiField(statusBytes, ref statusIndex, out text3))
                         {
                             this.ShowFrameError();
                             break;
                         }
-                        base.BmsInstance.SystemCfgs.ElementAt<SystemSettingPack>(8).Configs.ElementAt(3).SetStrValue = text3;
+                        base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(8).Configs.ElementAt(3).SetStrValue = text3;
                         if (!HasFrameBytes(statusBytes, statusIndex, 1))
                         {
                             this.ShowFrameError();
                             break;
                         }
                         byte value4 = statusBytes[statusIndex++];
-                        base.BmsInstance.SystemCfgs.ElementAt<SystemSettingPack>(8).Configs.ElementAt(4).SetStrValue = value4.ToString();
+                        base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(8).Configs.ElementAt(4).SetStrValue = value4.ToString();
                         string text5;
                         if (!TryReadAsciiField(statusBytes, ref statusIndex, out text5))
                         {
                             this.ShowFrameError();
                             break;
                         }
-                        base.BmsInstance.SystemCfgs.ElementAt<SystemSettingPack>(8).Configs.ElementAt(5).SetStrValue = text5;
+                        base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(8).Configs.ElementAt(5).SetStrValue = text5;
                         string text6;
                         if (!TryReadAsciiField(statusBytes, ref statusIndex, out text6))
                         {
                             this.ShowFrameError();
                             break;
                         }
-                        base.BmsInstance.SystemCfgs.ElementAt<SystemSettingPack>(8).Configs.ElementAt(6).SetStrValue = text6;
+                        base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(8).Configs.ElementAt(6).SetStrValue = text6;
                         Task.Factory.StartNew(delegate
                         {
                             base.BmsInstance.ShowSuccess = true;
@@ -1630,7 +1634,7 @@ namespace LorlaTec.Protocols._232Protocol
                             this.ShowFrameError();
                             break;
                         }
-                        base.BmsInstance.SystemCfgs.ElementAt<SystemSettingPack>(9).Configs.First<SystemConfig>().SetStrValue = nameText;
+                        base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(9).Configs.First<SystemConfigF>().SetStrValue = nameText;
                         Task.Factory.StartNew(delegate
                         {
                             base.BmsInstance.ShowSuccess = true;
@@ -1693,7 +1697,7 @@ namespace LorlaTec.Protocols._232Protocol
                             case 0xf04:
                                 if (signalBytes[8] <= 0)
                                 {
-                                    base.BmsInstance.SystemCfgs.ElementAt<SystemSettingPack>(10).Configs.ElementAt(1).SetStrValue = ResourceManager.Current.GetStringResourceByKey("BlueToothName") + ResourceManager.Current.GetStringResourceByKey("HasErr");
+                                    base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(10).Configs.ElementAt(1).SetStrValue = ResourceManager.Current.GetStringResourceByKey("BlueToothName") + ResourceManager.Current.GetStringResourceByKey("HasErr");
                                     Task.Factory.StartNew(delegate
                                     {
                                         base.BmsInstance.ShowErr = true;
@@ -1704,7 +1708,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 }
                                 // Byte 8 is shown as the magnitude. A raw 65 is shown as "65
                                 // dbm*(-1)".
-                                base.BmsInstance.SystemCfgs.ElementAt<SystemSettingPack>(10).Configs.ElementAt(1).SetStrValue = signalBytes[8] + " dbm*(-1)";
+                                base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(10).Configs.ElementAt(1).SetStrValue = signalBytes[8] + " dbm*(-1)";
                                 Task.Factory.StartNew(delegate
                                 {
                                     base.BmsInstance.ShowSuccess = true;
@@ -1716,7 +1720,7 @@ namespace LorlaTec.Protocols._232Protocol
                             case 0xf05:
                                 if (signalBytes[8] <= 0)
                                 {
-                                    base.BmsInstance.SystemCfgs.ElementAt<SystemSettingPack>(11).Configs.ElementAt(1).SetStrValue = ResourceManager.Current.GetStringResourceByKey("SSID") + ResourceManager.Current.GetStringResourceByKey("HasErr");
+                                    base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(11).Configs.ElementAt(1).SetStrValue = ResourceManager.Current.GetStringResourceByKey("SSID") + ResourceManager.Current.GetStringResourceByKey("HasErr");
                                     Task.Factory.StartNew(delegate
                                     {
                                         base.BmsInstance.ShowErr = true;
@@ -1725,7 +1729,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     });
                                     break;
                                 }
-                                base.BmsInstance.SystemCfgs.ElementAt<SystemSettingPack>(11).Configs.ElementAt(1).SetStrValue = signalBytes[8] + " dbm*(-1)";
+                                base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(11).Configs.ElementAt(1).SetStrValue = signalBytes[8] + " dbm*(-1)";
                                 Task.Factory.StartNew(delegate
                                 {
                                     base.BmsInstance.ShowSuccess = true;
