@@ -307,7 +307,7 @@ namespace LorlaTec.Protocols
                         if (!taskManager.StopPolling())
                             return;
                         // Reading asks for the current-limit parameters of the pack chosen in
-                        // SelectPack, cast to int.
+                        // SelectPack, cast to byte.
                         var senPack = communicationLink.ReadCurrentLimitParameters((byte)bms.SelectPack);
                         taskManager.Transfer_Enqueue(senPack);
                         taskManager.ContinuePolling();
