@@ -1,4 +1,5 @@
 using LorlaTec.Abstract;
+using LorlaTec.Helper;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Service;

@@ -1,6 +1,8 @@
+using ModbusLibrary.ExtendMethod;
 using LorlaTec.Abstract;
 using LorlaTec.Interface;
 using LorlaTec.Interface.PACKData;
+using LorlaTec.Solution.MellaFen;
 using System;
 
 namespace LorlaTec.Protocals;

@@ -2,8 +2,13 @@ namespace LorlaTec.Protocals
 {
     using Autofac;
     using LorlaTec.Abstract;
+    using LorlaTec.Attributes;
+    using LorlaTec.Configuration;
+    using LorlaTec.Core;
+    using LorlaTec.Extensions.ProtocalPlugins;
     using LorlaTec.Interface;
     using LorlaTec.Interface.PACKData;
+    using LorlaTec.Interface.PyrolysisData;
     using System;
     using System.Windows.Controls;
     using UnitsNet;

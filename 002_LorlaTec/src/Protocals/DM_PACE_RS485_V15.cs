@@ -1,7 +1,9 @@
 using GalaSoft.MvvmLight.Command;
 using LorlaTec.Abstract;
+using LorlaTec.Exting;
 using LorlaTec.Interface;
 using LorlaTec.Model;
+using LorlaTec.Model.BMSHardware;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 using System.Collections.ObjectModel;

@@ -1,5 +1,7 @@
+using LorlaTec.Extensions;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
+using LorlaTec.UserControls;
 using System.ComponentModel;
 
 namespace LorlaTec.Protocals

@@ -1,5 +1,7 @@
 using LorlaTec.Abstract;
 using LorlaTec.Common;
+using LorlaTec.Config;
+using LorlaTec.Fomulars;
 
 namespace LorlaTec.Protocals._232Protocal
 {
