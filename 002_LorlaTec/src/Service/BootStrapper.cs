@@ -139,6 +139,14 @@ namespace LorlaTec.Service
             return Container.ResolveNamed<T>(name);
         }
 
+        /// <summary>
+        /// The name passed as the one item of an array, as BS_PACE_485_KY_V10 writes it.
+        /// </summary>
+        public static T Resolve<T>(object[] name)
+        {
+            return Resolve<T>((string)name[0]);
+        }
+
         public static bool IsRegistered<T>(string name)
         {
             return !string.IsNullOrEmpty(name) && Container.IsRegisteredWithName<T>(name);

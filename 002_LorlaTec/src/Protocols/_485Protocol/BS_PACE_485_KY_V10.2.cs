@@ -36,7 +36,10 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
+                {
+                    configManager.SelectedProtocolName
+                });
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -68,7 +71,10 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
+                {
+                    configManager.SelectedProtocolName
+                });
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -95,7 +101,10 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
+                {
+                    configManager.SelectedProtocolName
+                });
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -118,7 +127,10 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
+                {
+                    configManager.SelectedProtocolName
+                });
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -148,7 +160,10 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
+                {
+                    configManager.SelectedProtocolName
+                });
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -174,7 +189,10 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
+                {
+                    configManager.SelectedProtocolName
+                });
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -195,7 +213,10 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
+                {
+                    configManager.SelectedProtocolName
+                });
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -227,7 +248,10 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
+                {
+                    configManager.SelectedProtocolName
+                });
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -259,7 +283,10 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
+                {
+                    configManager.SelectedProtocolName
+                });
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -280,7 +307,10 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
+                {
+                    configManager.SelectedProtocolName
+                });
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -358,7 +388,10 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
+                {
+                    configManager.SelectedProtocolName
+                });
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -396,7 +429,10 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
+                {
+                    configManager.SelectedProtocolName
+                });
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -416,7 +452,10 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
+                {
+                    configManager.SelectedProtocolName
+                });
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -452,7 +491,10 @@ namespace LorlaTec.Protocols._485Protocol
                 {
                     ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                     TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                    CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
+                    CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
+                    {
+                        configManager.SelectedProtocolName
+                    });
                     if (bms.IsConnect)
                     {
                         System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -483,7 +525,10 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
+                {
+                    configManager.SelectedProtocolName
+                });
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
@@ -509,7 +554,10 @@ namespace LorlaTec.Protocols._485Protocol
                 BMS bms = Service.BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = Service.BootStrapper.Resolve<ConfigManager>();
                 TaskManager taskManager = Service.BootStrapper.Resolve<TaskManager>();
-                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(configManager.SelectedProtocolName);
+                CommunicationLink communicationLink = Service.BootStrapper.Resolve<CommunicationLink>(new object[]
+                {
+                    configManager.SelectedProtocolName
+                });
                 if (bms.IsConnect)
                 {
                     System.Threading.Tasks.Task.Factory.StartNew(delegate ()
