@@ -139,6 +139,39 @@ namespace LorlaTec.Abstract
             }
         }
 
+        /// <summary>
+        /// 参数设置页的电压行（FormCfg1），上面的帧与各协议的读应答按此位置取值：0 单体过充、1 单体过放、2 总压过放、3 总压过充。
+        /// CheckMethod 为 MainViewModel.CheckParameter 写入前的检查：过充行保护值须高于恢复值，过放行（true）须低于恢复值。
+        /// </summary>
+        public virtual ObservableCollection<BMSFormConfig1> GenFormConfig1()
+        {
+            return new ObservableCollection<BMSFormConfig1>
+            {
+                new BMSFormConfig1 { Title = ResourceText("DT_OVERCHARGE_GUARD") },
+                new BMSFormConfig1 { Title = ResourceText("DT_OVERDISCHARGE_GUARD"), CheckMethod = true },
+                new BMSFormConfig1 { Title = ResourceText("ZT_OVERDISCHARGE_GUARD"), CheckMethod = true },
+                new BMSFormConfig1 { Title = ResourceText("ZT_OVERCHARGE_GUARD") }
+            };
+        }
+
+        /// <summary>
+        /// 温度行（FormCfg2）：0 充电高温、1 充电低温、2 放电高温、3 放电低温、4 MOS 高温、5 环境低温、6 环境高温。
+        /// 同一帧的两组只写第一组的使能，故两行的使能互相跟随（CheckLink）；低温行（CheckMethod true）保护值须低于恢复值。
+        /// </summary>
+        public virtual ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return new ObservableCollection<BMSFormConfig2>
+            {
+                new BMSFormConfig2 { Title = ResourceText("CELL_CHARGE_HIGH_TEMP_GUARD"), CheckLink = 2 },
+                new BMSFormConfig2 { Title = ResourceText("CELL_CHARGE_LOW_TEMP_GUARD"), CheckLink = 3, CheckMethod = true },
+                new BMSFormConfig2 { Title = ResourceText("CELL_DISCHARGE_HIGH_TEMP_GUARD"), CheckLink = 0 },
+                new BMSFormConfig2 { Title = ResourceText("CELL_DISCHARGE_LOW_TEMP_GUARD"), CheckLink = 1, CheckMethod = true },
+                new BMSFormConfig2 { Title = ResourceText("MOS_HIGH_TEMP_GUARD") },
+                new BMSFormConfig2 { Title = ResourceText("ENVIR_LOW_TEMP_GUARD"), CheckLink = 6, CheckMethod = true },
+                new BMSFormConfig2 { Title = ResourceText("ENVIR_HIGH_TEMP_GUARD"), CheckLink = 5 }
+            };
+        }
+
         private static byte Enable(bool isEnable)
         {
             return (byte)(isEnable ? 0x01 : 0x00);

@@ -98,6 +98,8 @@ namespace LorlaTec.Model
             }
             CommunicationLink link = BootStrapper.Resolve<CommunicationLink>(SelectedProtocolName);
             BMS bms = BootStrapper.Resolve<BMS>();
+            bms.FormCfg1 = link.GenFormConfig1();
+            bms.FormCfg2 = link.GenFormConfig2();
             bms.BmsCfgs = link.GenSettingPack();
             bms.SystemCfgs = link.GenSystemSettingPack();
         }
