@@ -64,7 +64,7 @@ namespace LorlaTec.Abstract
         /// <summary>
         /// 防盗挑战应答中的随机字符，随 0xFF 的 0xEC/0xED 子命令一起发回。
         /// </summary>
-        public IEnumerable<byte> RandomChar { get; set; } = new byte[0];
+        public byte[] RandomChar { get; set; } = new byte[0];
 
         /// <summary>通讯防盗</summary>
         public int CommunicationAntiTheftThreshold { get; set; }

@@ -163,12 +163,11 @@ namespace LorlaTec.Common
         }
 
         /// <summary>
-        /// Answers a pack's anti-theft challenge. The code does not say how the answer is computed, so
-        /// none is given: the result is empty and the pack stays locked (README).
+        /// Answers a pack's 6-byte anti-theft challenge with the 6 bytes of the protocols' own Jiami.
         /// </summary>
         public static IEnumerable<byte> Jiami(byte[] challenge)
         {
-            return Enumerable.Empty<byte>();
+            return Protocols._232Protocol.BS_PACE_232_XH_V10.Jiami(challenge);
         }
 
         /// <summary>

@@ -6,7 +6,7 @@ using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 
-namespace LorlaTec.Protocals
+namespace LorlaTec.Protocols._232Protocol
 {
     public partial class BS_PACE_232_XH_V10 : RS232Protocal
     {
@@ -235,13 +235,13 @@ namespace LorlaTec.Protocals
             byte cmd = 255;
             // The payload is the 0xEC sub-command byte followed by every byte of RandomChar. An
             // empty RandomChar sends the sub-command alone.
-            byte[] com = new byte[BMSInstance.RandomChar.Length + 1];
+            byte[] com = new byte[RandomChar.Length + 1];
             com[0] = 0xEC;
-            Array.Copy(BMSInstance.RandomChar, 0, com, 1, BMSInstance.RandomChar.Length);
+            Array.Copy(RandomChar, 0, com, 1, RandomChar.Length);
             byte[] command = GenCommand(com, adr, cmd);
             // RandomChar is emptied once it has been packed. Any following EC or ED request
             // carries no extra bytes unless RandomChar is filled again first.
-            BMSInstance.RandomChar = new byte[0];
+            RandomChar = new byte[0];
             sendPack.Command = command;
             sendPack.Cmd = cmd;
             return sendPack;
@@ -252,9 +252,9 @@ namespace LorlaTec.Protocals
             byte cmd = 255;
             // ED copies RandomChar the same way as EC, but leaves it in place, so repeated ED
             // packets resend the same bytes.
-            byte[] com = new byte[BMSInstance.RandomChar.Length + 1];
+            byte[] com = new byte[RandomChar.Length + 1];
             com[0] = 0xED;
-            Array.Copy(BMSInstance.RandomChar, 0, com, 1, BMSInstance.RandomChar.Length);
+            Array.Copy(RandomChar, 0, com, 1, RandomChar.Length);
             byte[] command = GenCommand(com, adr, cmd);
             sendPack.Command = command;
             sendPack.Cmd = cmd;
@@ -264,11 +264,11 @@ namespace LorlaTec.Protocals
         {
             SendPack m_Pack = new SendPack();
             byte CMD_VarIstruzione = 255;//0xFF.共通指令
-            // CommunicationThreshold is sent high byte first. For example, 1000 becomes 0x03,
+            // CommunicationAntiTheftThreshold is sent high byte first. For example, 1000 becomes 0x03,
             // 0xE8. Only the low 16 bits are transmitted.
-            byte[] bdata = { 0xEE, (byte)((int)BMSInstance.CommunicationThreshold >> 8), (byte)(BMSInstance.CommunicationThreshold) };
-            // The address comes from the bms argument, while the threshold is read from
-            // BMSInstance.
+            byte[] bdata = { 0xEE, (byte)((int)CommunicationAntiTheftThreshold >> 8), (byte)(CommunicationAntiTheftThreshold) };
+            // The address comes from the bms argument, while the threshold is the one the last
+            // 0xEF reply gave.
             byte[] command = GenCommand(bdata, bms.Adr, CMD_VarIstruzione);
             m_Pack.Command = command;
             m_Pack.Cmd = CMD_VarIstruzione;
@@ -287,7 +287,7 @@ namespace LorlaTec.Protocals
         /// Turns the first six bytes of mingma into six output bytes. It returns null when fewer
         /// than six bytes are given, and any bytes past index 5 are ignored.
         /// </summary>
-        static List<byte> Jiami(byte[] mingma)
+        internal static List<byte> Jiami(byte[] mingma)
         {
             if (mingma.Length < 6)
             {

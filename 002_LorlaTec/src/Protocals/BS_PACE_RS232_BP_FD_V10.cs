@@ -1,168 +1,18 @@
 using LorlaTec.Abstract;
-using LorlaTec.Helper;
 using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Service;
 using System;
 using System.Collections.Generic;
 
-namespace LorlaTec.Protocals
+namespace LorlaTec.Protocols._232Protocol
 {
     /// <summary>
     /// V1.0 RS232协议
     /// </summary>
     public partial class BS_PACE_RS232_BP_FD_V10 : RS232Protocal
     {
-        #region Set
-        /// <summary>
-        /// Fifteen write packets are queued in this fixed order. The progress text starts at 0/15
-        /// to match that count.
-        /// </summary>
-        public override void SetParamSetting()
-        {
-            TaskManager manager = BootStrapper.Resolve<TaskManager>();
-            // The status is reset before anything is queued, so progress counting starts from
-            // zero.
-            BMSInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Writing") + $"(0/15)";
-            var Apack1 = SetSingleOverChargeParameters(BMSInstance);
-            manager.Transfer_Enqueue(Apack1);
-
-            var Apack2 = SetSingleOverDisChargeParameters(BMSInstance);
-            manager.Transfer_Enqueue(Apack2);
-
-            var Apack3 = SetTotalOverChargeParameters(BMSInstance);
-            manager.Transfer_Enqueue(Apack3);
-
-            var Apack4 = SetTotalOverDisChargeParameters(BMSInstance);
-            manager.Transfer_Enqueue(Apack4);
-
-            var Apack6 = SetChargeOverCurrentParameters(BMSInstance);
-            manager.Transfer_Enqueue(Apack6);
-
-            var Apack8 = SetDisChargeOverCurrent1Parameters(BMSInstance);
-            manager.Transfer_Enqueue(Apack8);
-
-            var Apack9 = SetDisChargeOverCurrent2Parameters(BMSInstance);
-            manager.Transfer_Enqueue(Apack9);
-
-            var Apack10 = SetFullParametersAndBatteryAlarm(BMSInstance);
-            manager.Transfer_Enqueue(Apack10);
-
-            var Apack12 = SetBatteryHighTemperatureParameters(BMSInstance);
-            manager.Transfer_Enqueue(Apack12);
-
-            var Apack13 = SetBatteryLowTemperatureParameters(BMSInstance);
-            manager.Transfer_Enqueue(Apack13);
-
-            var Apack16 = SetShortCircuitDelayParameters(BMSInstance);
-            manager.Transfer_Enqueue(Apack16);
-
-            var Apack17 = SetEqualizationParameters(BMSInstance);
-            manager.Transfer_Enqueue(Apack17);
-
-            var Apack18 = SetSingleHibernateParameter(BMSInstance);
-            manager.Transfer_Enqueue(Apack18);
-
-            var Apack19 = SetMOSFETHighTemperatureParameters(BMSInstance);
-            manager.Transfer_Enqueue(Apack19);
-
-            var Apack20 = SetAmbientTemperatureParameters(BMSInstance);
-            manager.Transfer_Enqueue(Apack20);
-        }
-        #endregion
-
         #region Get
-        /// <summary>
-        /// Fifteen read packets are queued for the board at BMSInstance.Adr. The progress text
-        /// starts at 0/15 to match.
-        /// </summary>
-        public override void GetParamSetting()
-        {
-            TaskManager manager = BootStrapper.Resolve<TaskManager>();
-            BMSInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + $"(0/15)";
-            var Apack1 = ReadSingleOverChargeParameters(BMSInstance.Adr);
-            manager.Transfer_Enqueue(Apack1);
-
-            var Apack2 = ReadSingleOverDisChargeParameters(BMSInstance.Adr);
-            manager.Transfer_Enqueue(Apack2);
-
-            var Apack3 = ReadTotalOverDisChargeParameters(BMSInstance.Adr);
-            manager.Transfer_Enqueue(Apack3);
-
-            var Apack4 = ReadTotalOverChargeParameters(BMSInstance.Adr);
-            manager.Transfer_Enqueue(Apack4);
-
-            var Apack6 = ReadChargeOverCurrentParameters(BMSInstance.Adr);
-            manager.Transfer_Enqueue(Apack6);
-
-            var Apack8 = ReadDisChargeOverCurrent1Parameters(BMSInstance.Adr);
-            manager.Transfer_Enqueue(Apack8);
-
-            var Apack9 = ReadDisChargeOverCurrent2Parameters(BMSInstance.Adr);
-            manager.Transfer_Enqueue(Apack9);
-
-            var Apack10 = ReadFullParametersAndBatteryAlarm(BMSInstance.Adr);
-            manager.Transfer_Enqueue(Apack10);
-
-            var Apack12 = ReadBatteryHighTemperatureParameters(BMSInstance.Adr);
-            manager.Transfer_Enqueue(Apack12);
-
-            var Apack13 = ReadBatteryLowTemperatureParameters(BMSInstance.Adr);
-            manager.Transfer_Enqueue(Apack13);
-
-            var Apack16 = ReadShortCircuitDelayParameters(BMSInstance.Adr);
-            manager.Transfer_Enqueue(Apack16);
-
-            var Apack17 = GetEqualizationParameters(BMSInstance.Adr);
-            manager.Transfer_Enqueue(Apack17);
-
-            var Apack18 = ReadSingleHibernateParameter(BMSInstance.Adr);
-            manager.Transfer_Enqueue(Apack18);
-
-            var Apack19 = ReadMOSFETHighTemperatureParameters(BMSInstance.Adr);
-            manager.Transfer_Enqueue(Apack19);
-
-            var Apack20 = ReadAmbientTemperatureParameters(BMSInstance.Adr);
-            manager.Transfer_Enqueue(Apack20);
-        }
-
-        /// <summary>
-        /// 获取当前保护板序列号
-        /// </summary>
-        /// <param name="adr"></param>
-        /// <returns></returns>
-        public override SendPack GetProtocolSerials(byte adr)
-        {
-            // This sends command 0x00 with an empty payload.
-            SendPack sendPack = new SendPack();
-            byte cmd = 0x00;
-            var cmds = GenCommand(new byte[] { }, adr, cmd);
-            sendPack.Command = cmds;
-            sendPack.Cmd = cmd;
-            return sendPack;
-        }
-
-        /// <summary>
-        /// 获取协议标题名称
-        /// </summary>
-        /// <param name="language"></param>
-        /// <param name="protocolType"></param>
-        /// <param name="adr"></param>
-        /// <param name="start"></param>
-        /// <param name="end"></param>
-        /// <returns></returns>
-        public override SendPack GetProtocolNames(LanguageTypeEnum language, ProtocolTypeEnum protocolType, byte adr, int start, int end)
-        {
-            // The language, protocol type and range arguments are not used. The packet is the same
-            // empty command 0x00 that GetProtocolSerials builds.
-            SendPack sendPack = new SendPack();
-            byte cmd = 0x00;
-            var cmds = GenCommand(new byte[] { }, adr, cmd);
-            sendPack.Command = cmds;
-            sendPack.Cmd = cmd;
-            return sendPack;
-        }
-
         public override SendPack GetSatelliteNumOfBoard(byte adr)
         {
             return GetTestMode_EF(adr);
@@ -226,15 +76,15 @@ namespace LorlaTec.Protocals
         {
             SendPack sendPack = new SendPack();
             byte cmd = 0xFF;
-            // The payload is 0xEC followed by every byte of BMSInstance.RandomChar. If RandomChar
+            // The payload is 0xEC followed by every byte of RandomChar. If RandomChar
             // is empty, only 0xEC is sent.
-            var _cmd = new byte[BMSInstance.RandomChar.Length + 1];
+            var _cmd = new byte[RandomChar.Length + 1];
             _cmd[0] = 0xEC;
-            Array.Copy(BMSInstance.RandomChar, 0, _cmd, 1, BMSInstance.RandomChar.Length);
+            Array.Copy(RandomChar, 0, _cmd, 1, RandomChar.Length);
             var cmds = base.GenCommand(_cmd, adr, cmd);
             // RandomChar is cleared once it has been copied into the command. A later EC request
             // sends only 0xEC unless RandomChar is filled again first.
-            BMSInstance.RandomChar = new byte[0];
+            RandomChar = new byte[0];
             sendPack.Command = cmds;
             sendPack.Cmd = cmd;
             return sendPack;
@@ -246,9 +96,9 @@ namespace LorlaTec.Protocals
             byte cmd = 0xFF;
             // RandomChar is copied the same way as for EC, but it is not cleared here, so the same
             // bytes are reused on the next call.
-            var _cmd = new byte[BMSInstance.RandomChar.Length + 1];
+            var _cmd = new byte[RandomChar.Length + 1];
             _cmd[0] = 0xEd;
-            Array.Copy(BMSInstance.RandomChar, 0, _cmd, 1, BMSInstance.RandomChar.Length);
+            Array.Copy(RandomChar, 0, _cmd, 1, RandomChar.Length);
             var cmds = base.GenCommand(_cmd, adr, cmd);
             sendPack.Command = cmds;
             sendPack.Cmd = cmd;
@@ -259,10 +109,9 @@ namespace LorlaTec.Protocals
         {
             SendPack sendPack = new SendPack();
             byte cmd = 0xFF;
-            // CommunicationThreshold is written high byte first and truncated to 16 bits. For
-            // example, 0x1234 is sent as 0x12, 0x34. The value is read from BMSInstance, while the
-            // address comes from the bms argument.
-            byte[] buff = new byte[] { 0xEE, (byte)(BMSInstance.CommunicationThreshold >> 8), (byte)(BMSInstance.CommunicationThreshold)};
+            // CommunicationAntiTheftThreshold is written high byte first and truncated to 16 bits.
+            // For example, 0x1234 is sent as 0x12, 0x34. The address comes from the bms argument.
+            byte[] buff = new byte[] { 0xEE, (byte)((int)CommunicationAntiTheftThreshold >> 8), (byte)(CommunicationAntiTheftThreshold)};
             var cmds = base.GenCommand(buff, bms.Adr, cmd);
             sendPack.Command = cmds;
             sendPack.Cmd = cmd;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace LorlaTec.Protocals
+namespace LorlaTec.Protocols._232Protocol
 {
     /// <summary>
     /// bms 协议
@@ -330,16 +330,16 @@ namespace LorlaTec.Protocals
 
             // The payload is the sub-code 0xEC followed by the current RandomChar bytes. If
             // RandomChar is empty, only the sub-code is sent.
-            byte[] param = new byte[BMSInstance.RandomChar.Length + 1];
+            byte[] param = new byte[RandomChar.Length + 1];
 
             param[0] = 0xec;
 
-            Array.Copy(BMSInstance.RandomChar, 0, param, 1, BMSInstance.RandomChar.Length);
+            Array.Copy(RandomChar, 0, param, 1, RandomChar.Length);
 
             byte[] command = GenCommand(param, adr, cmd);
 
             //清除密钥
-            BMSInstance.RandomChar = new byte[0];
+            RandomChar = new byte[0];
 
             pack.Command = command;
             pack.Cmd = cmd;
@@ -360,11 +360,11 @@ namespace LorlaTec.Protocals
 
             // Unlike the 0xEC request, this one leaves RandomChar in place, so repeated calls
             // resend the same bytes.
-            byte[] param = new byte[BMSInstance.RandomChar.Length + 1];
+            byte[] param = new byte[RandomChar.Length + 1];
 
             param[0] = 0xed;
 
-            Array.Copy(BMSInstance.RandomChar, 0, param, 1, BMSInstance.RandomChar.Length);
+            Array.Copy(RandomChar, 0, param, 1, RandomChar.Length);
 
             byte[] command = GenCommand(param, adr, cmd);
 
@@ -386,10 +386,10 @@ namespace LorlaTec.Protocals
             byte cmd = 0xff;
 
             // Only the low 16 bits of the threshold are sent, high byte first. For example, 0x1234
-            // is sent as 0x12, 0x34. The value comes from BMSInstance, while the address comes
-            // from the bms argument.
+            // is sent as 0x12, 0x34. The value is the one the last 0xEF reply gave, while the
+            // address comes from the bms argument.
             byte[] param = new byte[]{ 0xee,
-                (byte)(BMSInstance.CommunicationThreshold>>8),(byte)(BMSInstance.CommunicationThreshold >>0)};
+                (byte)(CommunicationAntiTheftThreshold>>8),(byte)(CommunicationAntiTheftThreshold >>0)};
 
             byte[] command = GenCommand(param, bms.Adr, cmd);
 
