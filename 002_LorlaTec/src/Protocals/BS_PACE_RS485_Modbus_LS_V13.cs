@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using LorlaTec.Abstract;
 using System.IO.Ports;
+using LorlaTec.Model.Monitoring;
 using LorlaTec.ViewModel.Monitoring;
 using LorlaTec.Service;
 using GalaSoft.MvvmLight.Messaging;
@@ -24,8 +25,7 @@ namespace LorlaTec.Protocals
         {
             // Dispatches on the reply's command code. Nearly every branch clears the selected
             // pack's timeout and communication counters and sets Analysed, so the task loop treats
-            // the request as answered. Branches that skip this, such as 0x42, leave the request
-            // looking unanswered to the task loop.
+            // the request as answered.
             switch (_rpack.cmd)
             {
                 // Command 0 reports the pack count in the first byte. It reads Bytes[0] without
@@ -54,9 +54,75 @@ namespace LorlaTec.Protocals
                         BootStrapper.Resolve<TaskManager>().IsModbusAnd485 = false;
                     }
                     break;
-                // Command 0x42 is accepted but does nothing. Analysed and the counters are not
-                // reset for it.
+                // 0x42 as BS_PACE_RS485_LS_V13 reads it, through SumPackAnalog: a reply whose cell
+                // voltages do not sum to 80%–120% of the pack voltage is dropped; cell and sensor
+                // alarms (from 0x44) are carried over by position.
                 case 0x42:
+                    if (_rpack.Bytes != null)
+                    {
+                        var analog = SumPackAnalog(_rpack.Bytes, _rpack.PACKCOMMAND[0] == 0xFF, _rpack.InfoLen);
+                        var data = analog?.packs[0];
+                        if (data == null || data.SingleBatteryVoltages.Sum() < data.PackAllVoltage * 0.8 || data.SingleBatteryVoltages.Sum() > data.PackAllVoltage * 1.2)
+                        {
+                            if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log == true)
+                            {
+                                LogHelper.WriteLog("解析42命令失败,丢弃");
+                            }
+                            BootStrapper.Resolve<TaskManager>().errIndex++;
+                            break;
+                        }
+                        BMSInstance.CurrentAdr = _rpack.adr;
+                        var monitoring = BMSInstance.MonitoringData[BMSInstance.SelectPack - 1];
+                        monitoring.AllVoltage = data.PackAllVoltage / 1000d;
+                        monitoring.SelectCurrent = data.PackCurrent / 100d;
+                        monitoring.Cycles = data.Cycles;
+                        monitoring.SelectSOH = data.SOH;
+                        monitoring.SelectSOC = data.SOC;
+                        monitoring.RemainingCapacity = data.PackRemainingCapacity;
+                        monitoring.FullCapacity = data.PackFullyCapacity;
+                        monitoring.TotalDischargeCapacity = data.TotalDischargeCapacity * 0.001;
+                        monitoring.TotalDischargeElectronic = data.TotalDischargeElectronic * 0.001;
+                        monitoring.TotalChargeCapacity = data.TotalChargeCapacity * 0.001;
+                        monitoring.TotalChargeElectronic = data.TotalChargeElectronic * 0.001;
+                        if (data.BatteryNum > 0)
+                        {
+                            DispatcherHelper.CheckBeginInvokeOnUI(() =>
+                            {
+                                var cells = monitoring.SingleBatteries.ToList();
+                                monitoring.SingleBatteries.Clear();
+                                for (int i = 0; i < data.BatteryNum; i++)
+                                {
+                                    bool kept = data.BatteryNum <= cells.Count;
+                                    monitoring.SingleBatteries.Add(new SingleBatteryVoltage(i + 1, data.SingleBatteryVoltages[i], kept ? cells[i].Alarm : 0, kept && cells[i].IsBalanced));
+                                }
+                            });
+                            monitoring.MaxSingleBatteryVoltage = data.SingleBatteryVoltages.Max();
+                            monitoring.MinSingleBatteryVoltage = data.SingleBatteryVoltages.Min();
+                            monitoring.MaxSingleIndex = Array.IndexOf(data.SingleBatteryVoltages, monitoring.MaxSingleBatteryVoltage) + 1;
+                            monitoring.MinSingleIndex = Array.IndexOf(data.SingleBatteryVoltages, monitoring.MinSingleBatteryVoltage) + 1;
+                            monitoring.VoltageDifference = monitoring.MaxSingleBatteryVoltage - monitoring.MinSingleBatteryVoltage;
+                        }
+                        if (data.TemperatureNum > 0)
+                        {
+                            // Cell sensors, then MOS and ambient (the last two), then the average of the first four.
+                            DispatcherHelper.CheckBeginInvokeOnUI(() =>
+                            {
+                                var sensors = monitoring.Temperatures.ToList();
+                                monitoring.Temperatures.Clear();
+                                for (int i = 0; i < data.TemperatureNum; i++)
+                                {
+                                    double temperature = Math.Round((data.Temperatures[i] - 2730) * 0.1, 1);
+                                    if (i < data.TemperatureNum - 2)
+                                        monitoring.Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1).ToString(), temperature, i < sensors.Count ? sensors[i].Alarm : 0));
+                                    else
+                                        monitoring.Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey(i == data.TemperatureNum - 2 ? "MOSTemperatureHeader" : "ENVTemperatureHeader"), temperature));
+                                }
+                                monitoring.Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("AverageCellTemp"), Math.Round((data.Temperatures.Take(4).Select(x => (int)x).Average() - 2730) * 0.1, 1)));
+                            });
+                        }
+                        BMSInstance.CurrentMonitoringData = monitoring;
+                        GlobalMaster.RestoreStatus();
+                    }
                     break;
                 case 0x44:
                     if (_rpack.Bytes != null)
