@@ -292,6 +292,14 @@ namespace LorlaTec.Abstract
         }
 
         /// <summary>
+        /// 单个 PACK 的模拟量（0x42）。
+        /// </summary>
+        protected PACKAnalog PACKAnalog(byte[] bytes, byte adr, int infoLen)
+        {
+            return new PACKAnalog(bytes, adr, infoLen);
+        }
+
+        /// <summary>
         /// "192.168.1.10" 转为 4 个字节；格式不对时返回 null。
         /// </summary>
         public byte[] IsIPAddress(string ip)

@@ -22,6 +22,13 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class BS_PACE_232_BP_V15 : RS232Protocal
     {
         /// <summary>
+        /// BS_PACE_232_BP_V16 builds on this class with the BMS; BmsInstance itself is taken from the container.
+        /// </summary>
+        public BS_PACE_232_BP_V15(BMS bms)
+        {
+        }
+
+        /// <summary>
         /// 解析数据
         /// </summary>
         public override void AnalyseData(RecivePack _rpack)

@@ -56,7 +56,7 @@ namespace LorlaTec.Protocols._232Protocol
         /// Registers this instance in the BMS protocol list once; the Contains check keeps a
         /// repeated construction against the same BMS from adding a duplicate entry.
         /// </summary>
-        public BS_PACE_232_BP_V16(BMS bms)
+        public BS_PACE_232_BP_V16(BMS bms) : base(bms)
         {
             ProtocolSerial = 14;
             ProtocolVersion = 22;

@@ -19,6 +19,13 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class BS_PACE_232_BP_ZENRILIO30628_V10 : RS232Protocal
     {
         /// <summary>
+        /// BS_PACE_232_BP_ZENRILIO30628_V11 builds on this class with the BMS; BmsInstance itself is taken from the container.
+        /// </summary>
+        public BS_PACE_232_BP_ZENRILIO30628_V10(BMS bms)
+        {
+        }
+
+        /// <summary>
         /// Command codes of the replies AnalyseData handles: the standard PACE requests of CommunicationLink.
         /// The handlers match those the other BS_PACE_232 versions give these codes (same order, same bodies,
         /// same "(n/15)" steps of the parameter transfer).

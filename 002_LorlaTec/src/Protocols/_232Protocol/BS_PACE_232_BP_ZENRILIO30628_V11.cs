@@ -34,7 +34,7 @@ namespace LorlaTec.Protocols._232Protocol
         /// 构造函数
         /// </summary>
         /// <param name="bms"></param>
-        public BS_PACE_232_BP_ZENRILIO30628_V11(BMS bms)
+        public BS_PACE_232_BP_ZENRILIO30628_V11(BMS bms) : base(bms)
         {
             // Serial 43 and version 17 identify this protocol among those registered on the BMS.
             // The Contains check prevents a duplicate entry when the constructor runs again for

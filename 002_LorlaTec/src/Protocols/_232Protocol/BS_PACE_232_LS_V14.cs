@@ -20,6 +20,13 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class BS_PACE_232_LS_V14 : RS232Protocal
     {
         /// <summary>
+        /// BS_PACE_232_LS_V15 builds on this class with the BMS; BmsInstance itself is taken from the container.
+        /// </summary>
+        public BS_PACE_232_LS_V14(BMS bms)
+        {
+        }
+
+        /// <summary>
         /// Dispatches one decoded reply by its command byte. Each branch checks that the payload is
         /// non-null and long enough before indexing it. A branch that finds too few bytes breaks
         /// out and leaves the earlier screen values as they were.

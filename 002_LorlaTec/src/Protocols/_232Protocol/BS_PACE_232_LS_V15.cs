@@ -25,7 +25,7 @@ namespace LorlaTec.Protocols._232Protocol
         /// The instance registers itself in the BMS protocol list only if it is not already there,
         /// so constructing it again adds no duplicate.
         /// </summary>
-        public BS_PACE_232_LS_V15(BMS bms)
+        public BS_PACE_232_LS_V15(BMS bms) : base(bms)
         {
             ProtocolSerial = 16;
             ProtocolVersion = 21;

@@ -1016,14 +1016,5 @@ namespace LorlaTec.Protocols._232Protocol
             }
             return sysConfigPacks;
         }
-
-        /// <summary>
-        /// Decodes the 0x42 reply of one pack; OT027 and OT029, built on this protocol, read it the same way.
-        /// A reply that does not fit leaves packs[0] null.
-        /// </summary>
-        public PACKAnalog PACKAnalog(byte[] bytes, byte adr, int infoLen)
-        {
-            return new PACKAnalog(bytes, adr, infoLen);
-        }
     }
 }

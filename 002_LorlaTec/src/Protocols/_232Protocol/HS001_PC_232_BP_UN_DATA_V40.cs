@@ -78,7 +78,7 @@ namespace LorlaTec.Protocols._232Protocol
                 case 0x42://BMS遥测
                     if (_rpack.Bytes != null)
                     {
-                        PACKAnalog packanalog = new PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
+                        PACKAnalog packanalog = this.PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
                         if (packanalog != null && packanalog.packs[0] != null)
                         {
                             sum = 0;

@@ -71,7 +71,7 @@ namespace LorlaTec.Protocols._232Protocol
                 case 0x42://单体模拟量
                     if (_rpack.Bytes != null)
                     {
-                        PACKAnalog data = new PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
+                        PACKAnalog data = PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
                         if (data != null && data.packs[0] != null)
                         {
                             singleSum = 0;

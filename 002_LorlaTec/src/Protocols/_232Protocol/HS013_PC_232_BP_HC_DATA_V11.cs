@@ -76,7 +76,7 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         // 解析
-                        PACKAnalog analogData = new PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
+                        PACKAnalog analogData = PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
                         if (analogData != null && analogData.packs[0] != null)
                         {
                             double verifyVol = 0;

@@ -83,7 +83,7 @@ namespace LorlaTec.Protocols._232Protocol
                         // PACKAnalog decodes the 0x42 payload using the frame address and info
                         // length. Only packs[0] is read, and it is written into the slot for the
                         // currently selected pack.
-                        var analog = new PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
+                        var analog = PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
                         if (analog != null && analog.packs[0] != null)
                         {
                             double allCellVoltage = 0;

@@ -120,7 +120,7 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             // Decodes the pack analog frame. A null result or a null first pack is
                             // logged as a length error.
-                            var analog = new PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
+                            var analog = PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
                             if (analog != null && analog.packs[0] != null)
                             {
                                 double sum = 0;

@@ -88,7 +88,7 @@ namespace LorlaTec.Protocols._232Protocol
 
                         if (_rpack.Bytes != null)
                         {
-                            PACKAnalog _analog = new PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
+                            PACKAnalog _analog = this.PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
                             if (_analog != null && _analog.packs[0] != null)
                             {
                                 double sum = 0;

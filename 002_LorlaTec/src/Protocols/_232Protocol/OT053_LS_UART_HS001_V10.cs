@@ -92,7 +92,7 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         
-                        var analogpacks = new PACKAnalog(_rpack.Bytes,_rpack.adr,_rpack.InfoLen);
+                        var analogpacks = PACKAnalog(_rpack.Bytes,_rpack.adr,_rpack.InfoLen);
                         // PACKAnalog may return null or an empty first pack for a bad frame; both
                         // cases take the error branch below.
                         if(analogpacks != null && analogpacks.packs[0] != null) 

@@ -90,7 +90,7 @@ namespace LorlaTec.Protocols._232Protocol
                 case 0x42: //模拟量
                     {
                         if (_rpack.Bytes == null) return;
-                        var packAnalog = new PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
+                        var packAnalog = PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
                         if (packAnalog == null || packAnalog.packs[0] == null)
                         {
                             if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log == true)

@@ -73,7 +73,7 @@ namespace LorlaTec.Protocols._485Protocol
                         {
                             // PACKAnalog returns null or an empty first pack for a bad length.
                             // That case is logged when logging is on and counted in errIndex.
-                            var data = new PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
+                            var data = PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
 
                             if (data != null && data.packs != null && data.packs[0] != null)
                             {
