@@ -64,7 +64,7 @@ namespace LorlaTec.Abstract
         /// <summary>
         /// 防盗挑战应答中的随机字符，随 0xFF 的 0xEC/0xED 子命令一起发回。
         /// </summary>
-        public IEnumerable<byte> RandomChar { get; set; } = new byte[0];
+        public byte[] RandomChar { get; set; } = new byte[0];
 
         /// <summary>通讯防盗</summary>
         public int CommunicationAntiTheftThreshold { get; set; }
@@ -289,6 +289,14 @@ namespace LorlaTec.Abstract
         public PACKAnalog NowPackAnalog(byte[] bytes, bool isFF, byte adr, int infoLen)
         {
             return new PACKAnalog(bytes, isFF, adr, infoLen);
+        }
+
+        /// <summary>
+        /// 单个 PACK 的模拟量（0x42）。
+        /// </summary>
+        protected PACKAnalog PACKAnalog(byte[] bytes, byte adr, int infoLen)
+        {
+            return new PACKAnalog(bytes, adr, infoLen);
         }
 
         /// <summary>
