@@ -41,6 +41,14 @@ namespace LorlaTec.Interface
             Parse(bytes, _isFF, infoLen, 32, 2);
         }
 
+        /// <summary>
+        /// DM 板的告警应答（DM_PACE_RS485_V15、DM_PACE_RS485_V15_1、EM_PACE_RS485_NS_V16 传 left: true）：按上面的格式解析。
+        /// 模块参数 DMPara 和 20 串均衡块 BalanceStatus_20S 的字节格式代码中没有给出，不解析，保持 null。
+        /// </summary>
+        public PACKAlarms(byte[] bytes, bool _isFF, byte adr, int infoLen, bool left) : this(bytes, _isFF, adr, infoLen)
+        {
+        }
+
         private void Parse(byte[] bytes, bool isFF, int infoLen, int maxCells, int equalisationBytes)
         {
             pkCount = 1;

@@ -391,6 +391,23 @@ namespace LorlaTec.Model
         }
 
         /// <summary>
+        /// Summary of the packs (0x43): the link's 0x43 request, which the classes that build one name
+        /// GetMileage ("no frame" in the others).
+        /// </summary>
+        public void StartGetSummaryData()
+        {
+            EnqueuePoll(Link.GetMileage(Bms.Adr));
+        }
+
+        /// <summary>
+        /// Clears the summary of the packs (OT027_LS_UART_HS001_V10 does so when it does not ask for it).
+        /// </summary>
+        public void InitSummaryData()
+        {
+            Bms.SummaryData = new SummaryData();
+        }
+
+        /// <summary>
         /// Adds a row for the pack addressed now to BMS.SinglePackDatas, the parallel monitoring list:
         /// the time, the pack number, its monitoring values and its warning, protection and fault texts.
         /// </summary>

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace LorlaTec.Interface.PACKData
 {
     /// <summary>
@@ -74,5 +76,9 @@ namespace LorlaTec.Interface.PACKData
         public byte ActiveEqualisationStates4;
         /// <summary>故障状态3</summary>
         public byte ErrStates3;
+        /// <summary>DM 模块参数（GPS、SIM、网络、信号、升级状态），格式未给出，PACKAlarms 不解析，为 null</summary>
+        public DMParameter DMPara;
+        /// <summary>20 串均衡状态，每节一个，格式未给出，PACKAlarms 不解析，为 null</summary>
+        public List<bool?> BalanceStatus_20S;
     }
 }

@@ -2936,7 +2936,7 @@ namespace LorlaTec.Protocols._232Protocol
         {
             if (BmsInstance.IsPolling && TaskManager.currntIndex < BmsInstance.PACKS.Count)
             {
-                BootStrapper.Resolve<SerialConnectViewModel>().SelectPack = int.Parse(BmsInstance.PACKS[TaskManager.currntIndex]) - 1;
+                BootStrapper.Resolve<SerialConnectViewModel>().SelectPack = (byte)(int.Parse(BmsInstance.PACKS[TaskManager.currntIndex]) - 1);
                 // The index wraps to 0 after the last pack, so each call moves to the next pack.
                 if (TaskManager.currntIndex == BmsInstance.PACKS.Count - 1)
                 {
@@ -3124,5 +3124,31 @@ namespace LorlaTec.Protocols._232Protocol
         public SystemConfig ChargeTerminalVoltageDownCurrentFourthGearMaximumSingleBatteryVoltagesUpperBound { get { return GlobalMaster.GetSystemConfig($"{ChargeTerminalVoltageDownCurrent}{FourthGear}{Maximum}{SingleBatteryVoltages}{UpperBound}"); } }
         public SystemConfig ChargeTerminalVoltageDownCurrentFifthGearFullyCalibrationSingleBatteryVoltages { get { return GlobalMaster.GetSystemConfig($"{ChargeTerminalVoltageDownCurrent}{FifthGear}{Fully}{Calibration}{SingleBatteryVoltages}"); } }
         #endregion
+
+        #region 键名
+        /// <summary>
+        /// The language keys joined into the setting keys and titles above. Like
+        /// ChargeTerminalVoltageDownCurrent, each holds its own name: the replies build the same keys
+        /// with nameof.
+        /// </summary>
+        public string VoltageDiff = "VoltageDiff", fault = "fault", Detection = "Detection", Enabled = "Enabled", DisEnabled = "DisEnabled",
+            Zoom = "Zoom", Coefficient = "Coefficient", ChargeCurrent = "ChargeCurrent", DisChargeCurrent = "DisChargeCurrent", Magnification = "Magnification",
+            Charge = "Charge", Terminal = "Terminal", Voltage = "Voltage", DownCurrent = "DownCurrent", FirstGear = "FirstGear", SecondGear = "SecondGear",
+            ThirdGear = "ThirdGear", FourthGear = "FourthGear", FifthGear = "FifthGear", Maximum = "Maximum", SingleBatteryVoltages = "SingleBatteryVoltages",
+            LowerBound = "LowerBound", UpperBound = "UpperBound", Fully = "Fully", Calibration = "Calibration", CompensationPassword = "CompensationPassword",
+            Password = "Password", SetPwd = "SetPwd", Yes = "Yes", RequestCHGVoltage = "RequestCHGVoltage", RequestCHGCurrent = "RequestCHGCurrent",
+            RequestDSGVoltage = "RequestDSGVoltage", RequestDSGCurrent = "RequestDSGCurrent";
+        #endregion
+
+        /// <summary>
+        /// The task manager whose polling Heartbeat drives.
+        /// </summary>
+        private TaskManager TaskManager => BootStrapper.Resolve<TaskManager>();
+
+        /// <summary>
+        /// Extra pause at the end of Heartbeat. The code gives it no value, so it adds none; TaskManager
+        /// pauses between polling cycles itself.
+        /// </summary>
+        public double TimerDelay;
     }
 }

@@ -1878,5 +1878,80 @@ namespace LorlaTec.Protocols._232Protocol
                     break;
             }
         }
+
+        /// <summary>
+        /// Reply codes: the reply is handed over with the code of its request. Each is the code
+        /// YW_PACE_232_BP_V10 handles the same reply under (same fields, same step of the 15-step
+        /// read/write); 0x60/0x61/0x62 as the regions above say; 0x64, 0x66, 0x80 and 0xFF as this
+        /// class's own requests and its siblings' handlers (HS001_PC_232_BP_UN_DATA_V32,
+        /// BS_PACE_232_LS_V12) give them. NewReadCmd is used with and without ProtocolStart, so
+        /// ProtocolStart is 0.
+        /// </summary>
+        private const int ProtocolStart = 0;
+
+        private enum READCMD
+        {
+            GetOldProtocol = 0x00,
+            ReadPackData = 0x42,
+            ReadStateAlarmInfo = 0x44,
+            IntialPackAmount = 0x90,
+            MonitorProtocolVersion = 0xC1,
+            PackProGrammerInfo = 0xC2,
+            PackProtocolVersion = 0xC6,
+        }
+
+        private enum NewMonCmd
+        {
+            NewReadBoardHistoryData = 0xA1,
+            NewReadBoardTime = 0xB1,
+        }
+
+        private enum NewSetCmd
+        {
+            SetValue4_2 = 0xD0,
+            SetValue4_3 = 0xD2,
+            SetValue4_6 = 0xD4,
+            SetValue4_7 = 0xD6,
+            SetValue4_4 = 0xD8,
+            SetValue4_8 = 0xDA,
+            SetValue4_A = 0xDC,
+            SetValue4_B = 0xDE,
+            SetValue4_E0 = 0xE0,
+            SetValue4_13 = 0xE2,
+            SetValue4_B3 = 0xE4,
+            SetValue4_E7 = 0xE6,
+            SetValue4_A8 = 0xA8,
+            SetValue4_A4 = 0xAE,
+            SetValue4_A5 = 0xB5,
+        }
+
+        private enum NewReadCmd
+        {
+            ReadValue4_2 = 0xD1,
+            ReadValue4_3 = 0xD3,
+            ReadValue4_6 = 0xD5,
+            ReadValue4_7 = 0xD7,
+            ReadValue4_4 = 0xD9,
+            ReadValue4_8 = 0xDB,
+            ReadValue4_A = 0xDD,
+            ReadValue4_B = 0xDF,
+            ReadValue4_E0 = 0xE1,
+            ReadValue4_13 = 0xE3,
+            ReadValue4_B3 = 0xE5,
+            ReadValue4_E7 = 0xE7,
+            ReadValue4_A8 = 0xA0,
+            ReadValue4_A4 = 0xAF,
+            ReadValue4_A5 = 0xB6,
+            ReadSOCPramater = 0xA6,
+            ReadSOHPramater = 0xED,
+            ReadEnergyProtocol = 0xEB,
+            ReadBMSAllProtocol = 0x60,
+            ReadBMSAllProtocolName = 0x61,
+            ReadBMSCurrentProtocolName = 0x62,
+            RemoteConnectStateRead = 0x64,
+            RemoteConnectModeRead = 0x66,
+            MCUFreqClockTypeRead = 0x80,
+            InsulationSelfCheckState = 0xFF,
+        }
     }
 }

@@ -402,6 +402,15 @@ namespace LorlaTec.Protocols._485Protocol
         }
 
         /// <summary>
+        /// The 20S balance block's flags, one per cell, as BalanceStatus_20S holds them
+        /// (DM_PACE_RS485_V15_1 and EM_PACE_RS485_NS_V16 read that block the same way).
+        /// </summary>
+        private bool?[] BalancedStatus2ArrayBig(bool?[] states)
+        {
+            return states;
+        }
+
+        /// <summary>
         /// Decodes one analog reply into per-pack data. Returns null when isDM is false, when the
         /// 0xFF form reports more than 32 packs, or when any read runs past the buffer (the catch
         /// turns the IndexOutOfRange into null). Bytes 0 and 1 are header; decoding starts at byte

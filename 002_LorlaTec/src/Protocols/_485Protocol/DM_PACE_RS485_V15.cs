@@ -84,7 +84,7 @@ namespace LorlaTec.Protocols._485Protocol
                         // The analog reply.
                         if (_rpack.Bytes != null)
                         {
-                            var packAnalogs = PACKAnalog(_rpack.Bytes, _rpack.PACKCOMMAND[0] == 0xFF, _rpack.adr, _rpack.InfoLen, left: true, BmsInstance.IsTN);
+                            var packAnalogs = PACKAnalog(_rpack.Bytes, _rpack.PACKCOMMAND[0] == 0xFF, _rpack.adr, _rpack.InfoLen, isDM: true, BmsInstance.IsTN);
                             // A missing pack 0 counts as a length error; it is discarded and
                             // counted in errIndex.
                             if (packAnalogs != null && packAnalogs.packs[0] != null)

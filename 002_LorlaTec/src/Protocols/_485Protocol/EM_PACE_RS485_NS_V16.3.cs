@@ -5,6 +5,7 @@ using System;
 using System.IO.Ports;
 using LorlaTec.Model;
 using LorlaTec.Interface;
+using LorlaTec.Interface.PACKData;
 using LorlaTec.Service;
 using LorlaTec.Model.Setting;
 using LorlaTec.Abstract;
