@@ -353,6 +353,14 @@ namespace LorlaTec.Model
         }
 
         /// <summary>
+        /// Clears the summary of the packs (OT027_LS_UART_HS001_V10 does so when it does not ask for it).
+        /// </summary>
+        public void InitSummaryData()
+        {
+            Bms.SummaryData = new SummaryData();
+        }
+
+        /// <summary>
         /// The pack addressed in a poll request: 0xFF when the pack list is not known yet (every pack
         /// answers), otherwise the selected pack's address.
         /// </summary>
@@ -397,14 +405,6 @@ namespace LorlaTec.Model
         public void StartGetSummaryData()
         {
             EnqueuePoll(Link.GetMileage(Bms.Adr));
-        }
-
-        /// <summary>
-        /// Clears the summary of the packs (OT027_LS_UART_HS001_V10 does so when it does not ask for it).
-        /// </summary>
-        public void InitSummaryData()
-        {
-            Bms.SummaryData = new SummaryData();
         }
 
         /// <summary>
