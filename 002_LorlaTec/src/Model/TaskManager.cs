@@ -353,6 +353,14 @@ namespace LorlaTec.Model
         }
 
         /// <summary>
+        /// Clears the summary of the packs (OT027_LS_UART_HS001_V10 does so when it does not ask for it).
+        /// </summary>
+        public void InitSummaryData()
+        {
+            Bms.SummaryData = new SummaryData();
+        }
+
+        /// <summary>
         /// The pack addressed in a poll request: 0xFF when the pack list is not known yet (every pack
         /// answers), otherwise the selected pack's address.
         /// </summary>
@@ -388,6 +396,15 @@ namespace LorlaTec.Model
         public void StartGetData4()
         {
             EnqueuePoll(Link.GetPACKCapacityInfo(Bms.Adr));
+        }
+
+        /// <summary>
+        /// Summary of the packs (0x43): the link's 0x43 request, which the classes that build one name
+        /// GetMileage ("no frame" in the others).
+        /// </summary>
+        public void StartGetSummaryData()
+        {
+            EnqueuePoll(Link.GetMileage(Bms.Adr));
         }
 
         /// <summary>
