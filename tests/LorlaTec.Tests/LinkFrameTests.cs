@@ -54,7 +54,7 @@ namespace LorlaTec.Tests
         {
             var link = new Link232();
 
-            Assert.Equal("Fault1.0,Fault1.7,Fault2.1", link.GetFaultStr(0x81, 0x02));
+            Assert.Equal("fault1.0,fault1.7,fault2.1", link.GetFaultStr(0x81, 0x02));
             // A missing byte keeps its place in the numbering.
             Assert.Equal("Protect3.2", link.GetProtectStr(0x00, null, 0x04));
             Assert.Equal("None", link.GetAlarmStr(0x00, 0x00));

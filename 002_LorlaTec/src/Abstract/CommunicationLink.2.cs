@@ -55,6 +55,14 @@ namespace LorlaTec.Abstract
         {
             return GenSendPack(0x90, adr);
         }
+
+        /// <summary>
+        /// 读全部 PACK 的汇总数据（汇总页）：由解析汇总应答的协议组帧，默认不组
+        /// </summary>
+        public virtual SendPack GetSummaryData(byte adr)
+        {
+            return NoFrame();
+        }
         #endregion
 
         #region 控制

@@ -112,10 +112,22 @@ namespace LorlaTec.Abstract
 
         /// <summary>
         /// 进入监控时的显示：标准 0x44 应答里的开关状态显示，其余隐藏；协议类在此之后再打开自己用到的。
+        /// 页面先回到 BMS 初始的样子，再按本链路自己的成员打开，所以换协议后不留前一个协议的页面：
+        /// 组汇总请求（GetSummaryData）的链路显示它填的汇总页（0x43 汇总页，0x60 BS 汇总页），
+        /// 组协议号请求（GetProtocolSerials）的链路显示逆变器协议；电压、温度参数表（FormCfg1、FormCfg2）
+        /// 每个链路都在参数读写（GetParamSetting、SetParamSetting）里收发。
         /// </summary>
         public virtual void InitMonitoringData()
         {
-            PACKStates states = BmsInstance.PackStates;
+            BMS bms = BmsInstance;
+            bms.ShowSpecialHistory = bms.ShowSignalTest = bms.SystemLock_Enable = bms.ShowTest = false;
+            bms.ShowEncryption = bms.ShowMesPage = bms.ShowModbusSysSettingPage = false;
+            byte summary = GetSummaryData(bms.Adr).Cmd;
+            bms.ShowSummaryPage = summary == 0x43;
+            bms.ShowBSSummaryPage = summary == 0x60;
+            bms.ShowProtocolSetting = GetProtocolSerials(bms.Adr).Cmd != 0;
+            bms.ShowParaSetting2Page = true;
+            PACKStates states = bms.PackStates;
             states.ShowACin = states.ShowChargeMOSState = states.ShowDisChargeMOSState = true;
             states.ShowfullyCharge = states.Showheater = states.ShowLimit = true;
             states.ShownomalChargeCurrent = states.ShownomalDisChargeCurrent = true;
@@ -123,6 +135,7 @@ namespace LorlaTec.Abstract
             states.ShowSoldershts = states.ShowStaticBalance = states.ShowCommCHG = states.ShowVolDiffCHG = false;
             states.ShowCommLock = states.ShowWeakCurrent = states.ShowFireEx = states.ShowheaterSwitch = false;
             states.ShowForcedSleep = states.ShowGyroscopeLock = states.ShowPassiveEnableLimitCurrent1 = false;
+            states.ShowEnableIdleSleep = states.ShowNoInputSourceAlarm = states.ShowReset = false;
             DefaultStatus = true;
         }
 
@@ -190,7 +203,7 @@ namespace LorlaTec.Abstract
         /// </summary>
         public string GetFaultStr(params int?[] states)
         {
-            return StatesStr("Fault", states);
+            return StatesStr("fault", states);
         }
 
         /// <summary>

@@ -103,8 +103,8 @@ namespace LorlaTec.Model
         }
 
         /// <summary>
-        /// Shows the selected protocol's pages: its setting pages, then whatever the link itself
-        /// refreshes (pages shown, monitoring entries).
+        /// Shows the selected protocol's pages: the pages and pack states it shows (InitMonitoringData),
+        /// its setting pages, then whatever the link itself refreshes (monitoring entries).
         /// </summary>
         public void RefreshInterfaceControls()
         {
@@ -112,8 +112,26 @@ namespace LorlaTec.Model
             {
                 return;
             }
+            BootStrapper.Resolve<CommunicationLink>(SelectedProtocolName).InitMonitoringData();
             UpdateSettingParameters();
             BootStrapper.Resolve<CommunicationLink>(SelectedProtocolName).RefreshInterfaceControls();
+        }
+
+        /// <summary>
+        /// Sets the setting of that property name to the value typed in the configuration file tab,
+        /// converted to the property's type. A password is stored as StrEncrypt.Encrypt gives it, the
+        /// form the role switch compares the typed password with; an empty one stays empty (no
+        /// password, no role).
+        /// </summary>
+        public void SetSetting(string name, object value)
+        {
+            var property = SysConfig.GetType().GetProperty(name);
+            object converted = Convert.ChangeType(value, property.PropertyType);
+            if (name.EndsWith("Password") && !string.IsNullOrEmpty((string)converted))
+            {
+                converted = StrEncrypt.Encrypt((string)converted);
+            }
+            property.SetValue(SysConfig, converted);
         }
     }
 }

@@ -391,6 +391,14 @@ namespace LorlaTec.Model
         }
 
         /// <summary>
+        /// Summary of all packs (the link's GetSummaryData), for the summary pages.
+        /// </summary>
+        public void StartGetSummaryData()
+        {
+            EnqueuePoll(Link.GetSummaryData(Bms.Adr));
+        }
+
+        /// <summary>
         /// Adds a row for the pack addressed now to BMS.SinglePackDatas, the parallel monitoring list:
         /// the time, the pack number, its monitoring values and its warning, protection and fault texts.
         /// </summary>
@@ -449,6 +457,10 @@ namespace LorlaTec.Model
                 currntIndex = (currntIndex + 1) % bms.PACKS.Count;
                 InitData();
                 InitTask();
+            }
+            if ((bms.ShowSummaryPage || bms.ShowBSSummaryPage) && bms.Adr <= 1)
+            {
+                StartGetSummaryData();
             }
             CheckPACKNUM();
             StartGetData1();

@@ -19,6 +19,15 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class BS_PACE_232_ARS_V10 : RS232Protocal
     {
         /// <summary>
+        /// The summary of all packs is the 0x60 reply AnalyseData reads into SummaryData (the BS
+        /// summary page); the request carries no data, as the 0x43 summary request.
+        /// </summary>
+        public override SendPack GetSummaryData(byte adr)
+        {
+            return GenSendPack(0x60, adr);
+        }
+
+        /// <summary>
         /// This method handles one parsed reply and updates the shared BmsInstance state based on
         /// the command code. Most branches first check that a payload is present. Fields are read
         /// at fixed offsets, in big-endian order.

@@ -11,6 +11,7 @@ namespace LorlaTec.Protocols._232Protocol
         /// </summary>
         public override void InitMonitoringData()
         {
+            base.InitMonitoringData();
             // Marks the session as an RS-232 link for the shared instance, matching the
             // RS232Protocal base class.
             BmsInstance.Is232Link = true;

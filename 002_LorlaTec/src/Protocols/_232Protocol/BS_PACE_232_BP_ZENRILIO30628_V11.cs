@@ -54,6 +54,7 @@ namespace LorlaTec.Protocols._232Protocol
         /// </summary>
         public override void InitMonitoringData()
         {
+            base.InitMonitoringData();
             // This protocol runs over the 232 link with the fixed address 1. Commands built here
             // always use that address.
             BmsInstance.Is232Link = true;

@@ -22,6 +22,15 @@ namespace LorlaTec.Protocols._232Protocol;
 public partial class HS001_PC_232_BP_UN_DATA_V32 : RS232Protocal
 {
 	/// <summary>
+	/// The summary of all packs is the 0x43 reply AnalyseData reads into SummaryData (case 67); the
+	/// request carries no data, as the 485 protocols that decode the same reply send it.
+	/// </summary>
+	public override SendPack GetSummaryData(byte adr)
+	{
+		return GenSendPack(0x43, adr);
+	}
+
+	/// <summary>
 	/// Decodes one board reply by its command byte and writes the results into BmsInstance. Most
 	/// branches drop a reply whose Bytes is null. Most also call GlobalMaster.RestoreStatus, and
 	/// the branch reading pack count and the wireless and MCU branches update the TaskManager

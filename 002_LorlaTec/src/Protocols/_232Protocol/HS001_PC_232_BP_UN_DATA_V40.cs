@@ -21,6 +21,16 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class HS001_PC_232_BP_UN_DATA_V40 : LorlaTec.Abstract.RS232Protocal
     {
         /// <summary>
+        /// AnalyseData reads the board's special records (0xFD) into SpecialBoardData: the special
+        /// record page shows.
+        /// </summary>
+        public override void InitMonitoringData()
+        {
+            base.InitMonitoringData();
+            BmsInstance.ShowSpecialHistory = true;
+        }
+
+        /// <summary>
         /// 重写解析方法
         /// </summary>
         /// <param name="_rpack">数据包</param>

@@ -26,6 +26,7 @@ namespace LorlaTec.Protocols._485Protocol
         /// </summary>
         public override void InitMonitoringData()
         {
+            base.InitMonitoringData();
             // These two are link and mode switches rather than display flags, and both are cleared
             // for this protocol.
             BmsInstance.Is232Link = false;

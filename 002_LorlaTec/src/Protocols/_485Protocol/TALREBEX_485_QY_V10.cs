@@ -23,6 +23,15 @@ namespace LorlaTec.Protocols._485Protocol
     public partial class TALREBEX_485_QY_V10 : RS485Protocal
     {
         /// <summary>
+        /// The summary of all packs is the 0x43 reply AnalyseData reads into SummaryData; the request
+        /// carries no data, as TALREBEX_485_QY_V11 sends it.
+        /// </summary>
+        public override SendPack GetSummaryData(byte adr)
+        {
+            return GenSendPack(0x43, adr);
+        }
+
+        /// <summary>
         /// Dispatches one decoded reply by its command byte and updates the shared monitoring
         /// state. It runs on the caller's thread, so only the work wrapped in CheckBeginInvokeOnUI
         /// touches bound collections on the UI thread. Every other assignment happens immediately

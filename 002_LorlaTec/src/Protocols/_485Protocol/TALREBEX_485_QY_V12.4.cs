@@ -191,6 +191,15 @@ namespace LorlaTec.Protocols._485Protocol
         }
 
         /// <summary>
+        /// The summary of all packs is the 0x43 reply AnalyseData reads into SummaryData, asked with
+        /// this protocol's 0x43 request.
+        /// </summary>
+        public override SendPack GetSummaryData(byte adr)
+        {
+            return GetMileage(adr);
+        }
+
+        /// <summary>
         /// Requests the software version with command 0xC6; the pack is flagged as polling, unlike
         /// the other requests here.
         /// </summary>

@@ -301,6 +301,15 @@ namespace LorlaTec.Protocols._485Protocol
             ppack.Cmd = cmd;
             return ppack;
         }
+
+        /// <summary>
+        /// The summary of all packs is the 0x43 reply AnalyseData reads into SummaryData, asked with
+        /// this protocol's 0x43 request.
+        /// </summary>
+        public override SendPack GetSummaryData(byte adr)
+        {
+            return GetMileage(adr);
+        }
         #endregion
 
         #region 获取软件版本信息

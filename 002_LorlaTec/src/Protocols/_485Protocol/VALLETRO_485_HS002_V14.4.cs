@@ -261,6 +261,15 @@ namespace LorlaTec.Protocols._485Protocol
             return sendPack;
         }
 
+        /// <summary>
+        /// The summary of all packs is the 0x43 reply AnalyseData reads into SummaryData, asked with
+        /// this protocol's 0x43 request.
+        /// </summary>
+        public override SendPack GetSummaryData(byte adr)
+        {
+            return GetMileage(adr);
+        }
+
         public override SendPack GetPaceSoftwareVersionInformation(byte adr)
         {
             SendPack sendPack = new SendPack();

@@ -282,6 +282,15 @@ namespace LorlaTec.Protocols._485Protocol
         }
 
         /// <summary>
+        /// The summary of all packs is the 0x43 reply AnalyseData reads into SummaryData, asked with
+        /// this protocol's 0x43 request.
+        /// </summary>
+        public override SendPack GetSummaryData(byte adr)
+        {
+            return GetMileage(adr);
+        }
+
+        /// <summary>
         /// 读485协议通讯时参数
         /// </summary>
         /// <param name="adr"></param>

@@ -32,23 +32,22 @@ namespace LorlaTec.View.BusinessControls
         }
 
         /// <summary>
-        /// Sets each changed value, converted to its property's type, and saves the settings file. A
-        /// value that does not convert stops the write and is named in the message.
+        /// Sets each changed value (ConfigManager.SetSetting: converted to its property's type, a
+        /// password encrypted) and saves the settings file. A value that does not convert stops the
+        /// write and is named in the message.
         /// </summary>
         private void Write_OnClick(object sender, RoutedEventArgs e)
         {
             ConfigGrid.CommitEdit(DataGridEditingUnit.Row, true);
-            object sysConfig = ConfigManager.SysConfig;
             foreach (CommunicationConfigPropertyChange change in ConfigGrid.Items)
             {
                 if (Equals(change.NewValue, change.OldValue))
                 {
                     continue;
                 }
-                var property = sysConfig.GetType().GetProperty(change.Title);
                 try
                 {
-                    property.SetValue(sysConfig, Convert.ChangeType(change.NewValue, property.PropertyType));
+                    ConfigManager.SetSetting(change.Title, (object)change.NewValue);
                 }
                 catch (Exception)
                 {
