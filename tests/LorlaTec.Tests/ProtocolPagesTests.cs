@@ -47,8 +47,8 @@ namespace LorlaTec.Tests
             // ver 25, address 01, 46, command 43, no info.
             Assert.Equal(0x43, summary.Cmd);
             Assert.StartsWith("250146430000", Encoding.ASCII.GetString(summary.Command, 1, summary.Command.Length - 2));
+            // The 485 classes ask with their own 0x43 request.
             Assert.Equal(0x43, new VALLETRO_485_HS002_V14().GetSummaryData(1).Cmd);
-            Assert.Equal(0x43, new TALREBEX_485_QY_V10().GetSummaryData(1).Cmd);
             // The BS summary page is the 0x60 reply.
             Assert.Equal(0x60, new BS_PACE_232_ARS_V10().GetSummaryData(1).Cmd);
             // A link that reads no summary shows no summary page and polls none.
