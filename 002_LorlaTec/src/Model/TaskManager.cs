@@ -399,12 +399,11 @@ namespace LorlaTec.Model
         }
 
         /// <summary>
-        /// Summary of the packs (0x43): the link's 0x43 request, which the classes that build one name
-        /// GetMileage ("no frame" in the others).
+        /// Summary of all packs (the link's GetSummaryData), for the summary pages.
         /// </summary>
         public void StartGetSummaryData()
         {
-            EnqueuePoll(Link.GetMileage(Bms.Adr));
+            EnqueuePoll(Link.GetSummaryData(Bms.Adr));
         }
 
         /// <summary>
@@ -466,6 +465,10 @@ namespace LorlaTec.Model
                 currntIndex = (currntIndex + 1) % bms.PACKS.Count;
                 InitData();
                 InitTask();
+            }
+            if ((bms.ShowSummaryPage || bms.ShowBSSummaryPage) && bms.Adr <= 1)
+            {
+                StartGetSummaryData();
             }
             CheckPACKNUM();
             StartGetData1();
