@@ -44,7 +44,7 @@ namespace LorlaTec.Abstract
         private SystemConfig Config(string key, Func<CommunicationLink, BMS, SendPack> calibration = null,
             Func<CommunicationLink, BMS, SendPack> write = null, Func<CommunicationLink, BMS, SendPack> read = null)
         {
-            SystemConfig config = new SystemConfig(ResourceManager.Current.GetStringResourceByKey(key), 0d, BmsInstance) { IsTextBox = true };
+            SystemConfig config = new SystemConfig(key, ResourceManager.Current.GetStringResourceByKey(key)) { IsTextBox = true };
             if (calibration != null)
             {
                 config.CanCalibration = true;
@@ -63,11 +63,15 @@ namespace LorlaTec.Abstract
             return config;
         }
 
+        /// <summary>
+        /// 一页：各行的名称为页键加行键（如 SysConfig_ElectricitySysConfig_DesignCapacity），GlobalMaster.GetSystemConfig 按此找到。
+        /// </summary>
         private SystemSettingPack Pack(string key, params SystemConfig[] configs)
         {
             SystemSettingPack pack = new SystemSettingPack(BmsInstance) { Title = ResourceManager.Current.GetStringResourceByKey(key) };
             foreach (var config in configs)
             {
+                config.Name = key + config.Name;
                 pack.Configs.Add(config);
             }
             return pack;
@@ -117,7 +121,9 @@ namespace LorlaTec.Abstract
                     DefaultStatus = true;
                 }
             });
-            packs.Add(Pack("SysConfig_StartUpCurrentSetting", startUp, limitGear));
+            var startUpPack = Pack("SysConfig_StartUpCurrentSetting", startUp);
+            startUpPack.Configs.Add(limitGear);
+            packs.Add(startUpPack);
 
             //4. 间歇充电
             var release = Config("SysConfig_IntermitentChargeLimit", write: (l, b) => l.SetCapacityReleasePercentage(b));

@@ -794,8 +794,8 @@ namespace LorlaTec.Protocals
 
 
             // The returned collection is new on every call, so each call builds fresh commands and
-            // configs.
-            return packs;
+            // configs. The Ethernet pages follow, as the 0xF3 reply fills SystemCfgs[8] and [9].
+            return WithEthernetPages(packs);
         }
 
         /// <summary>

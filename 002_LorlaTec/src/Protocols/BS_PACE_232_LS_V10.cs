@@ -24,6 +24,14 @@ namespace LorlaTec.Protocols
     public partial class BS_PACE_232_LS_V10 : RS232Protocal
     {
         /// <summary>
+        /// 参数页：告警恢复帧 0xE8/0xE9 的充电、放电过流告警恢复值（BmsCfgs[0] 的 3 项、[2] 的 6 项），均衡参数 0xB6 的第三个值（[3] 的 4 项），告警恢复帧末尾的 4 个值（BmsCfgs[4]）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithRecoveryTail(WithCurrentWarningRecovery(base.GenSettingPack()), 4);
+        }
+
+        /// <summary>
         /// Dispatches one decoded reply by its command byte. Every branch first checks that Bytes
         /// is not null, so a reply without payload falls through with no effect. Most branches call
         /// GlobalMaster.RestoreStatus to close the current exchange. Rejected 0x42 and 0x44 frames

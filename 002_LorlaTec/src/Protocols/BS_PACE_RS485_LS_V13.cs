@@ -26,6 +26,14 @@ namespace LorlaTec.Protocols
     public partial class BS_PACE_RS485_LS_V13 : RS485Protocal
     {
         /// <summary>
+        /// 系统设定页：以太网服务端、客户端两页（SystemCfgs[8]、[9]，应答 0xF3 填）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            return WithEthernetPages(base.GenSystemSettingPack());
+        }
+
+        /// <summary>
         /// A reply is ignored whenever Bytes is null. Read cases index into Bytes without checking
         /// its length. A short reply therefore throws out of this method, except in 0x44 and 0xA1,
         /// which catch their own exceptions.

@@ -27,6 +27,17 @@ namespace LorlaTec.Protocols
 {
   public partial class TALREBEX_232_RENNOLIA_V10 : RS232Protocal
   {
+      /// <summary>
+      /// 系统设定页：应答 0x7B 的五个分温度段循环次数（SystemCfgs[8]，行同 TALREBEX_232_RENNOLIA_V11）。
+      /// </summary>
+      public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+      {
+          var packs = base.GenSystemSettingPack();
+          packs.Add(SystemPage(Text("SysConfig_Circle"), new[] { "-20℃-0℃", "0℃-15℃", "15℃-35℃", "35℃-50℃", "50℃-60℃" }
+              .Select(band => SystemRow("SysConfig_Circle" + band, band + Text("SysConfig_CircleTimes"))).ToArray()));
+          return packs;
+      }
+
     public override void AnalyseData(Interface.RecivePack _rpack)
     {
       switch (_rpack.cmd)

@@ -12,6 +12,7 @@ using LorlaTec.Interface;
 using LorlaTec.Service;
 using LorlaTec.Common;
 using LorlaTec.ViewModel.Monitoring;
+using LorlaTec.Model.Setting;
 
 namespace LorlaTec.Protocols._232Protocol
 {
@@ -20,6 +21,15 @@ namespace LorlaTec.Protocols._232Protocol
     /// </summary>
     public class BS_PACE_232_ALLARIA_V1 : Abstract.RS232Protocal
     {
+        /// <summary>
+        /// 参数页：过充延时（0xAF，BmsCfgs[1] 的 3 项）、日志分包进度（0xEC，4 项）、硬件容量（0xCF，5 项）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return AddBmsRows(WithOverChargeDelay(base.GenSettingPack()), 1, BmsRow("ParaConfig_BatteryParameterLogProgress", Text("LogProgress")),
+                BmsRow("ParaConfig_BatteryParameterHardwareCapacity", Text("HardwareCapacity")));
+        }
+
         #region 解析方法
         /// <summary>
         /// 解析数据

@@ -13,6 +13,16 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class BS_PACE_232_ALLARIA_V11 : Abstract.RS232Protocal
     {
         /// <summary>
+        /// 参数页：0xAF 应答末尾的开关字节（BmsCfgs[1] 的 3 项）、均衡保护启动条件（4 项）、放电倍率（5 项）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return AddBmsRows(base.GenSettingPack(), 1, BmsRow("ParaConfig_BatteryParameterOnOff", Text("Open") + "/" + Text("Close")),
+                BmsRow("ParaConfig_BatteryParameterBalanceProtectStartCondition", Text("BalanceProtectStartCondition")),
+                BmsRow("ParaConfig_BatteryParameterDischargeRate", Text("DischargeRate")));
+        }
+
+        /// <summary>
         /// Builds the settings groups in a fixed order: 0 voltage calibration, 1 current
         /// calibration, 2 cell count, 3 startup current, 4 charge window, 5 capacity, 6 cycle
         /// count, 7 product info. The reset and cycle-count commands reach into bms.SystemCfgs by

@@ -12,6 +12,14 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class BS_PACE_232_BK_V10 : RS232Protocal
     {
         /// <summary>
+        /// 参数页：告警恢复帧 0xE8/0xE9 里的充电、放电过流告警恢复值（BmsCfgs[0] 的 3 项、[2] 的 6 项）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithCurrentWarningRecovery(base.GenSettingPack());
+        }
+
+        /// <summary>
         /// Builds every settings page for this protocol. Other code reads the result by position
         /// (for example SystemCfgs[1] and SystemCfgs[6] below), so the order in which packs and
         /// configs are added is part of the contract.

@@ -19,6 +19,14 @@ namespace LorlaTec.Protocols._232Protocol
     {
 
         /// <summary>
+        /// 参数页：充电过流2与其延时（BmsCfgs[0] 的 3、4 项），告警恢复帧 0xE8/0xE9 的充电、放电过流告警恢复值（[0] 的 5 项、[2] 的 6 项），均衡参数 0xB6 的第三个值（[3] 的 4 项），告警恢复帧末尾的 2 个值（BmsCfgs[4]），再加按名称读写的行。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithLS50387Rows(WithRecoveryTail(WithCurrentWarningRecovery(WithChargeCurrentProtect2(base.GenSettingPack())), 2));
+        }
+
+        /// <summary>
         /// 系統設置用的预置包
         /// </summary>
         public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()

@@ -13,6 +13,7 @@ using GalaSoft.MvvmLight.Messaging;
 using System.Threading;
 using System.Threading.Tasks;
 using LorlaTec.Abstract;
+using LorlaTec.Model.Setting;
 
 namespace LorlaTec.Protocols._232Protocol
 {
@@ -21,6 +22,24 @@ namespace LorlaTec.Protocols._232Protocol
     /// </summary>
     public partial class BS_PACE_232_BP_V15 : RS232Protocal
     {
+        /// <summary>
+        /// 参数页：0xE3 应答带回的充电过流2与其延时接在充电过流组（BmsCfgs[0] 的 3、4 项）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithChargeCurrentProtect2(base.GenSettingPack());
+        }
+
+        /// <summary>
+        /// 系统设定页：通信防盗页，阈值、保护状态、使能状态按名称读写（Commlock 加各行键），同 BS_PACE_232_BP_V14。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = base.GenSystemSettingPack();
+            packs.Add(CommlockPage());
+            return packs;
+        }
+
         /// <summary>
         /// 解析数据
         /// </summary>

@@ -200,6 +200,7 @@ namespace LorlaTec.Protocols._232Protocol
             pack.Configs.Add(cfg);
 
             retPacks.Add(pack);
+            retPacks.Add(CommlockPage());
 
             return retPacks;
         }

@@ -23,6 +23,29 @@ namespace LorlaTec.Protocols._232Protocol
     public class BS_PACE_232_BP_ZT_V10 : Abstract.RS232Protocal
     {
         /// <summary>
+        /// 参数页：告警恢复值按名称读写，另成一组（AlarmRecovery 加各行键）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return AddBmsGroup(base.GenSettingPack(), Text("AlarmRecovery"), false,
+                BmsRow("AlarmRecoveryCellOVPAlarmRecovery", Text("DT_OVERCHARGE_RECOVER")),
+                BmsRow("AlarmRecoveryPackOVPAlarmRecovery", Text("ZT_OVERCHARGE_RECOVER")),
+                BmsRow("AlarmRecoveryCellUVPAlarmRecovery", Text("DT_OVERDISCHARGE_RECOVER")),
+                BmsRow("AlarmRecoveryPackUVPAlarmRecovery", Text("ZT_OVERDISCHARGE_RECOVER")),
+                BmsRow("AlarmRecoveryCHGOCPAlarmRecovery", Text("CHGOC", "Recovery")),
+                BmsRow("AlarmRecoveryDSGOCPAlarmRecovery", Text("DSGOC", "Recovery")),
+                BmsRow("AlarmRecoveryParaConfig_MosHighAlarmRecovery", Text("MOS_HIGH_TEMP_RECOVER"), false),
+                BmsRow("AlarmRecoveryParaConfig_ChargeHighAlarmRecovery", Text("CELL_CHARGE_HIGH_TEMP_RECOVER"), false),
+                BmsRow("AlarmRecoveryParaConfig_DisChargeHighAlarmRecovery", Text("CELL_DISCHARGE_HIGH_TEMP_RECOVER"), false),
+                BmsRow("AlarmRecoveryParaConfig_ChargeLowAlarmRecovery", Text("CELL_CHARGE_LOW_TEMP_RECOVER"), false),
+                BmsRow("AlarmRecoveryParaConfig_DisChargeLowAlarmRecovery", Text("CELL_DISCHARGE_LOW_TEMP_RECOVER"), false),
+                BmsRow("AlarmRecoveryParaConfig_AmbientHighTemperatureAlarmRecovery", Text("ENVIR_HIGH_TEMP_RECOVER"), false),
+                BmsRow("AlarmRecoveryParaConfig_AmbientLowTemperatureAlarmRecovery", Text("ENVIR_LOW_TEMP_RECOVER"), false),
+                BmsRow("AlarmRecoveryVolDiffOVAlarm", Text("VolDiffWarning")),
+                BmsRow("AlarmRecoveryVolDiffOVAlarmRecovery", Text("VolDiffWarning", "Recovery")));
+        }
+
+        /// <summary>
         /// Decodes one reply by its command byte and pushes the result into the shared BmsInstance
         /// state bound to the monitoring and settings views. Most branches call RestoreStatus as
         /// soon as a reply is accepted. Replies with null Bytes are ignored in every branch, except

@@ -20,6 +20,16 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class BS_PACE_232_CP_V1 : 
         Abstract.RS232Protocal
     {
+        /// <summary>
+        /// 系统设定页：0xFF 子命令 0xE5 读回的关机设定（SystemCfgs[8]）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = base.GenSystemSettingPack();
+            packs.Add(KeyPage("Toggle", false, "Toggle"));
+            return packs;
+        }
+
         public override void AnalyseData(Interface.RecivePack _rpack)
         {
             switch (_rpack.cmd)

@@ -12,6 +12,14 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class BS_PACE_232_LS_V11 : RS232Protocal
     {
         /// <summary>
+        /// 参数页：告警恢复帧 0xE8/0xE9 的充电、放电过流告警恢复值（BmsCfgs[0] 的 3 项、[2] 的 6 项），均衡参数 0xB6 的第三个值（[3] 的 4 项），告警恢复帧末尾的 2 个值（BmsCfgs[4]）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithRecoveryTail(WithCurrentWarningRecovery(base.GenSettingPack()), 2);
+        }
+
+        /// <summary>
         /// Builds the settings screen as eight packs in a fixed order: voltage calibration,
         /// current, cell count, start-up current, intermittent charge, capacity, cycle count,
         /// product information. Reset and cycle-count handlers reach their own entries through

@@ -20,6 +20,16 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class BS_PACE_232_LS_V14 : RS232Protocal
     {
         /// <summary>
+        /// 系统设定页：通信防盗页，阈值、保护状态、使能状态按名称读写（Commlock 加各行键），同 BS_PACE_232_BP_V14。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = base.GenSystemSettingPack();
+            packs.Add(CommlockPage());
+            return packs;
+        }
+
+        /// <summary>
         /// Dispatches one decoded reply by its command byte. Each branch checks that the payload is
         /// non-null and long enough before indexing it. A branch that finds too few bytes breaks
         /// out and leaves the earlier screen values as they were.

@@ -8,6 +8,8 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using System.Collections.ObjectModel;
+using LorlaTec.Model.Setting;
 
 namespace LorlaTec.Protocols._232Protocol
 {
@@ -18,6 +20,16 @@ namespace LorlaTec.Protocols._232Protocol
     /// </summary>
     public partial class BS_PACE_232_WL_V10 : RS232Protocal
     {
+        /// <summary>
+        /// 系统设定页：应答带回的端口（SystemCfgs[8]）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = base.GenSystemSettingPack();
+            packs.Add(KeyPage("Port", false, "Port"));
+            return packs;
+        }
+
         /// <summary>
         /// Dispatches on _rpack.cmd. A null Bytes payload is ignored by every branch except 0xA1,
         /// where it also ends the history read. Most branches call GlobalMaster.RestoreStatus

@@ -26,6 +26,14 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class HS001_PC_232_BP_UN_DATA_V35 : RS232Protocal
     {
         /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            return WithB35Pages(base.GenSystemSettingPack());
+        }
+
+        /// <summary>
         /// Handles one parsed reply by command byte. Most branches call GlobalMaster.RestoreStatus
         /// before returning. The Bluetooth, Wi-Fi, module and MCU branches (0x64, 0x66, 0x67, 0x68,
         /// 0x80) instead clear the TaskManager communication counter for the selected pack and set

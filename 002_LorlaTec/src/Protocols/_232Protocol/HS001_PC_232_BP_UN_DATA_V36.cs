@@ -26,6 +26,14 @@ namespace LorlaTec.Protocols._232Protocol
     public class HS001_PC_232_BP_UN_DATA_V36 : RS232Protocal
     {
         /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            return WithB35Pages(base.GenSystemSettingPack());
+        }
+
+        /// <summary>
         /// 协议解析
         /// </summary>
         public override void AnalyseData(RecivePack _rpack)

@@ -23,6 +23,14 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class HS001_PC_232_BP_UN_DATA_V37:RS232Protocal
     {
         /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            return WithB35Pages(base.GenSystemSettingPack());
+        }
+
+        /// <summary>
         /// Routes one decoded reply by its command byte. Most branches call
         /// GlobalMaster.RestoreStatus once the reply is accepted. Rejected live-data frames instead
         /// bump TaskManager.errIndex and leave the displayed data unchanged.

@@ -21,6 +21,14 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class HS001_PC_232_BP_UN_DATA_V39 : RS232Protocal
     {
         /// <summary>
+        /// 参数页：0xE3 应答带回的充电过流2与其延时接在充电过流组（BmsCfgs[0] 的 3、4 项）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithChargeCurrentProtect2(base.GenSettingPack());
+        }
+
+        /// <summary>
         /// Builds every settings group shown for this protocol. The order in which groups are added
         /// to the list fixes their index in bms.SystemCfgs, and later handlers read values by those
         /// indexes. Current order: 0 voltage, 1 current, 2 cell count, 3 start-up current, 4

@@ -16,6 +16,14 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class HS001_PC_232_BP_UN_DATA_V40 : RS232Protocal
     {
         /// <summary>
+        /// 参数页：0xE3 应答带回的充电过流2与其延时接在充电过流组（BmsCfgs[0] 的 3、4 项）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithChargeCurrentProtect2(base.GenSettingPack());
+        }
+
+        /// <summary>
         /// Builds every settings panel for this protocol, in a fixed order. Handlers below reach
         /// their own values through bms.SystemCfgs[n], where n is the position at which this method
         /// adds the pack: 0 voltage, 1 current, 2 battery count, 3 start-up current, 4 charge

@@ -28,6 +28,22 @@ namespace LorlaTec.Protocols._232Protocol
     /// </summary>
     public partial class HS004_OT005_RN_UART_V12 : RS232Protocal
     {
+        /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本），系统锁定保护参数页（[13]，行同 HS004_OT005_RN_UART_V10）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = WithB35Pages(base.GenSystemSettingPack());
+            var keys = new[] { "CellOV", "CellUV", "CHGOC", "DSGOC", "CHGOT", "DSGOT", "CHGUT", "DSGUT" };
+            var units = new[] { "(mV)", "(mV)", "(A)", "(A)", "(℃)", "(℃)", "(℃)", "(℃)" };
+            packs.Add(SystemPage(Text("SystemLockProtectParam"), keys.SelectMany((key, i) => new[]
+            {
+                SystemRow("SystemLockProtectParam" + key + "Threshold", Text(key, "Threshold") + units[i]),
+                SystemRow("SystemLockProtectParam" + key + "DelayTime", Text(key, "DelayTime") + "(s)"),
+            }).ToArray()));
+            return packs;
+        }
+
 
         /// <summary>
         /// 解析数据

@@ -15,6 +15,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Collections.ObjectModel;
 
 namespace LorlaTec.Protocols._232Protocol
 {
@@ -23,6 +24,14 @@ namespace LorlaTec.Protocols._232Protocol
     /// </summary>
     public partial class HS013_PC_232_BP_HC_DATA_V10 : RS232Protocal
     {
+        /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            return WithB35Pages(base.GenSystemSettingPack());
+        }
+
         public override void AnalyseData(RecivePack _rpack)
         {
             byte _command = _rpack.cmd;

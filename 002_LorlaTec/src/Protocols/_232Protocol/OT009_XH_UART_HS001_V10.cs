@@ -21,6 +21,14 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT009_XH_UART_HS001_V10 : RS232Protocal
     {
         /// <summary>
+        /// 参数页：0xE3 应答带回的充电过流2与其延时接在充电过流组（BmsCfgs[0] 的 3、4 项）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithChargeCurrentProtect2(base.GenSettingPack());
+        }
+
+        /// <summary>
         /// Builds the setting groups in a fixed order: voltage, current, address, startup current,
         /// intermittent charge, capacity, cycle, product info, module info, module SN, Bluetooth
         /// name, SSID, network connect. Handlers elsewhere in this method read values back through

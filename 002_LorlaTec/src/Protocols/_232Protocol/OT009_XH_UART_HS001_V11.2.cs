@@ -16,6 +16,14 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT009_XH_UART_HS001_V11 : RS232Protocal
     {
         /// <summary>
+        /// 参数页：0xE3 应答带回的充电过流2与其延时接在充电过流组（BmsCfgs[0] 的 3、4 项）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithChargeCurrentProtect2(base.GenSettingPack());
+        }
+
+        /// <summary>
         /// 系统设置
         /// </summary>
         /// <returns></returns>

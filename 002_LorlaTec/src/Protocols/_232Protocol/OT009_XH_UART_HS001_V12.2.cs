@@ -22,6 +22,14 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT009_XH_UART_HS001_V12 : RS232Protocal
     {
         /// <summary>
+        /// 参数页：0xE3 应答带回的充电过流2与其延时接在充电过流组（BmsCfgs[0] 的 3、4 项）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithChargeCurrentProtect2(base.GenSettingPack());
+        }
+
+        /// <summary>
         /// Builds every page, visible and hidden, in a fixed order. Code elsewhere reads entries
         /// back by SystemSetType index and Configs position, so moving a page or an entry here
         /// changes which value those reads pick up.

@@ -20,6 +20,14 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT009_XH_UART_HS001_V13 : RS232Protocal
     {
         /// <summary>
+        /// 参数页：0xE3 应答带回的充电过流2与其延时接在充电过流组（BmsCfgs[0] 的 3、4 项）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithChargeCurrentProtect2(base.GenSettingPack());
+        }
+
+        /// <summary>
         /// Builds every settings pack this protocol shows. Other code reaches these packs by
         /// position through bms.SystemCfgs[n] and Configs[i], so the order of result.Add and
         /// pack.Configs.Add calls is part of the contract. Packs are at 0 voltage, 1 current, 2

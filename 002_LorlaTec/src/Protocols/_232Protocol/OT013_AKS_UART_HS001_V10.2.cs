@@ -20,6 +20,14 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT013_AKS_UART_HS001_V10 : RS232Protocal
     {
         /// <summary>
+        /// 参数页：0xD9、0xDB 应答末尾的第四个值，接在充电过流组（BmsCfgs[0] 的 3 项）、放电过流组（[2] 的 6 项）后。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return AddBmsRows(AddBmsRows(base.GenSettingPack(), 0, FrameRows("ParaConfig_ChargeCurrent", 0xD9, 4, 1)), 2, FrameRows("ParaConfig_DisChargeCurrent", 0xDB, 4, 1));
+        }
+
+        /// <summary>
         /// Builds every settings group for this protocol in a fixed order. Other code reads the
         /// groups back by position (SystemCfgs[1] is current, [6] cycle count, [8] module info, [9]
         /// module SN, [10] Bluetooth, [11] SSID, [12] network login), so inserting, removing or

@@ -20,6 +20,16 @@ namespace LorlaTec.Protocols._232Protocol
     public class OT020_JJ_UART_HS001_V10 : RS232Protocal
     {
         /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本），应答 0xF0 的值（[13]）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = WithB35Pages(base.GenSystemSettingPack());
+            packs.Add(FramePage(0xF0, 1, 1));
+            return packs;
+        }
+
+        /// <summary>
         /// V11 and V12 build on this class with the BMS; BmsInstance itself is taken from the container.
         /// </summary>
         public OT020_JJ_UART_HS001_V10(BMS bms)

@@ -27,6 +27,16 @@ namespace LorlaTec.Protocols._232Protocol
     /// </summary>
     public class OT022_LS_UART_HS001_V10 : RS232Protocal
     {
+        /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本），H2 模块配置 0x92 与 0x94 应答的值（[13]）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = WithB35Pages(base.GenSystemSettingPack());
+            packs.Add(SystemPage("0x92/0x94", SystemRow("0x92_1", "0x92 1"), SystemRow("0x94_1", "0x94 1")));
+            return packs;
+        }
+
         public override void AnalyseData(RecivePack _rpack)
         {
             switch (_rpack.cmd)

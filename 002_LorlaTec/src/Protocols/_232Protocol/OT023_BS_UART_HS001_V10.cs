@@ -17,11 +17,31 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using UnitsNet;
+using GalaSoft.MvvmLight.Command;
 
 namespace LorlaTec.Protocols._232Protocol
 {
     public partial class OT023_BS_UART_HS001_V10 : RS232Protocal
     {
+        /// <summary>
+        /// 系统设定页：密钥的挑战（SystemCfgs[8]，读发 0xF0 的 01）与响应（[9]，写发 02，复位密钥发 03），帧由 SecretKeyCommand 组。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = base.GenSystemSettingPack();
+            var challenge = KeyPage("KeyChallenge", true, "KeyChallenge");
+            challenge.HasRead = true;
+            challenge.Read = new RelayCommand(() => GlobalMaster.CheckConnect2TransferEnqueue(SecretKeyCommand(BmsInstance, 0x01)));
+            var response = KeyPage("KeyResponse", true, "KeyResponse");
+            response.HasWrite = response.HasConnect = true;
+            response.Write = new RelayCommand(() => GlobalMaster.CheckConnect2TransferEnqueue(SecretKeyCommand(BmsInstance, 0x02)));
+            response.ConnectTitle = Text("SysConfig_Reset");
+            response.Connect = new RelayCommand(() => GlobalMaster.CheckConnect2TransferEnqueue(SecretKeyCommand(BmsInstance, 0x03)));
+            packs.Add(challenge);
+            packs.Add(response);
+            return packs;
+        }
+
         /// <summary>
         /// Dispatches one received reply by its command byte. Every recognised command with a
         /// payload calls GlobalMaster.RestoreStatus. Most commands then update BmsInstance, and

@@ -22,6 +22,16 @@ namespace LorlaTec.Protocols._232Protocol
 {
     public partial class OT025_PELNENIA_UART_HS001_V10 : RS232Protocal
     {
+        /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本），按名称读写的焊点检测2页（Soldershts2Setting 加 SOC、TotalVoltages）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = WithB35Pages(base.GenSystemSettingPack());
+            packs.Add(KeyPage("Soldershts2Setting", false, "SOC", "TotalVoltages"));
+            return packs;
+        }
+
         public override void AnalyseData(RecivePack _rpack)
         {
             // Each case below handles the reply to one command code. Most cases first check that a

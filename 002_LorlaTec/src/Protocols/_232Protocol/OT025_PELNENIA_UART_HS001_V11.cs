@@ -22,6 +22,16 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT025_PELNENIA_UART_HS001_V11 : RS232Protocal
     {
         /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本），按名称读写的焊点检测2页（Soldershts2Setting 加 SOC、TotalVoltages、TotalVoltages2、VoltagesThreshold）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = WithB35Pages(base.GenSystemSettingPack());
+            packs.Add(KeyPage("Soldershts2Setting", false, "SOC", "TotalVoltages", "TotalVoltages2", "VoltagesThreshold"));
+            return packs;
+        }
+
+        /// <summary>
         /// Decodes one reply from the board and dispatches on its command byte. Most branches call
         /// GlobalMaster.RestoreStatus once the reply is taken as handled. A nonzero num means the
         /// board reported an error for that command. Each branch assumes Bytes is laid out exactly

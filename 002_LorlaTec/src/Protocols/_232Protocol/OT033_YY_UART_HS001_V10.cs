@@ -22,6 +22,17 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT033_YY_UART_HS001_V10 : RS232Protocal
     {
         /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本）；0x89、0x8B、0x8D 应答按名称填的逆变器请求电压页、焊点检测与标定值两页（同 HS_PC_232_BP_YY_V11_FFFF）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = WithB35Pages(base.GenSystemSettingPack());
+            packs.Add(SystemPage(Text("InverterSettingRequest"), SystemRow("InverterSettingRequestCHGVoltage", Text("RequestCHGVoltage")),
+                SystemRow("InverterSettingRequestDSGVoltage", Text("RequestDSGVoltage"))));
+            return WithSoldershtsPages(packs);
+        }
+
+        /// <summary>
         /// The setting entries the 0x89, 0x8B and 0x8D replies fill, found by their names (page key + entry key).
         /// </summary>
         private SystemConfig InverterSettingRequestCHGVoltage => GlobalMaster.GetSystemConfig(nameof(InverterSettingRequestCHGVoltage));

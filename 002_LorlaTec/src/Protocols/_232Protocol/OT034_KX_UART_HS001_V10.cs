@@ -28,6 +28,16 @@ namespace LorlaTec.Protocols._232Protocol
     /// </summary>
     public partial class OT034_KX_UART_HS001_V10 : RS232Protocal
     {
+        /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本）；容量页加按名称读写的实际满充容量（SysConfig_ElectricityMO_RealFullyCapacity）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = WithB35Pages(base.GenSystemSettingPack());
+            packs[5].Configs.Add(SystemRow("SysConfig_ElectricityMO_RealFullyCapacity", Text("MO_RealFullyCapacity")));
+            return packs;
+        }
+
         #region 解析数据
 
         /// <summary>

@@ -13,11 +13,31 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using System.Collections.ObjectModel;
+using LorlaTec.Model.Setting;
 
 namespace LorlaTec.Protocols._232Protocol
 {
     public partial class OT036_BF_UART_HS001_V10 : RS232Protocal
     {
+        /// <summary>
+        /// 参数页：0xE3 应答带回的充电过流2与其延时接在充电过流组（BmsCfgs[0] 的 3、4 项）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithChargeCurrentProtect2(base.GenSettingPack());
+        }
+
+        /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本），0x37 应答按名称填的风扇设置页。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = WithB35Pages(base.GenSystemSettingPack());
+            packs.Add(KeyPage("FanSetting", false, "FanHalfSpeedOpenTemperature", "FanFullSpeedOpenTemperature", "FanCloseTemperature"));
+            return packs;
+        }
+
         /// <summary>
         /// Interprets one reply frame from the pack's management board, choosing the branch by the
         /// command byte. Most branches call GlobalMaster.RestoreStatus before touching view state.

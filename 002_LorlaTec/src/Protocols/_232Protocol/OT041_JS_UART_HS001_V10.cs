@@ -22,6 +22,14 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT041_JS_UART_HS001_V10 : RS232Protocal
     { 
         /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            return WithB35Pages(base.GenSystemSettingPack());
+        }
+
+        /// <summary>
         /// Handles one parsed reply from the pack board, switching on its command byte. Most
         /// branches first call GlobalMaster.RestoreStatus and then write into BmsInstance, which
         /// the views read. Every per-pack index uses SelectPack - 1, so SelectPack is 1-based and

@@ -27,6 +27,22 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT046_ML_UART_HS001_V10 : RS232Protocal
     {
         /// <summary>
+        /// 参数页：0xE3 应答带回的充电过流2与其延时接在充电过流组（BmsCfgs[0] 的 3、4 项）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithChargeCurrentProtect2(base.GenSettingPack());
+        }
+
+        /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            return WithB35Pages(base.GenSystemSettingPack());
+        }
+
+        /// <summary>
         /// OT046_ML_UART_HS001_V10_51646 builds on this class with the BMS; BmsInstance itself is taken from the container.
         /// </summary>
         public OT046_ML_UART_HS001_V10(BMS bms)

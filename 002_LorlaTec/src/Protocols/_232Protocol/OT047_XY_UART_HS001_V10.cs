@@ -31,6 +31,25 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT047_XY_UART_HS001_V10 : RS232Protocal
     {
         /// <summary>
+        /// 参数页：0xE3 应答带回的充电过流2与其延时接在充电过流组（BmsCfgs[0] 的 3、4 项）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithChargeCurrentProtect2(base.GenSettingPack());
+        }
+
+        /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本），按名称读写的参数设置页（强制充电的开启、截止 SOC）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = WithB35Pages(base.GenSystemSettingPack());
+            packs.Add(KeyPage("ParameterSetting", false, "CompulsionCHGSOCOpen", "CompulsionCHGSOCCutOff", "LowTemperatureCompulsionCHGSOCOpen",
+                "LowTemperatureCompulsionCHGSOCCutOff"));
+            return packs;
+        }
+
+        /// <summary>
         /// Commands of the replies, as the case comments give them. The table sits inside the class so that
         /// it wins over System.Data.CommandType; BINDInfor, BarcodeInfor and WiFiSignalStrength carry the
         /// codes the sibling protocols switch on for the same replies (0x64, 0x66, 0x67).

@@ -22,6 +22,14 @@ namespace LorlaTec.Protocols._232Protocol
         #region "generate setting board"
 
         /// <summary>
+        /// 参数页：0xE3 应答带回的充电过流2与其延时接在充电过流组（BmsCfgs[0] 的 3、4 项）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithChargeCurrentProtect2(base.GenSettingPack());
+        }
+
+        /// <summary>
         /// Builds every settings pack for this protocol. Other code reaches packs as SystemCfgs[n]
         /// and items as Configs[m], so the order of source.Add and Configs.Add calls is part of the
         /// contract. The packs land at these indexes: 0 voltage, 1 current, 2 cell count, 3 current

@@ -23,6 +23,16 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT049_SB_UART_HS001_V10 : RS232Protocal
     {
         /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本），按名称读写的累计信息页（累计充、放电量与自耗电）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = WithB35Pages(base.GenSystemSettingPack());
+            packs.Add(KeyPage("TotalInfo", false, "MO_TotalCHGElectronic", "MO_TotalDSGElectronic", "SelfConsumption"));
+            return packs;
+        }
+
+        /// <summary>
         /// V11 builds on this class with the BMS; BmsInstance itself is taken from the container.
         /// </summary>
         public OT049_SB_UART_HS001_V10(BMS bms)

@@ -14,6 +14,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using GalaSoft.MvvmLight.Command;
 
 namespace LorlaTec.Protocols._232Protocol
 {
@@ -22,6 +23,27 @@ namespace LorlaTec.Protocols._232Protocol
     /// </summary> 
     public partial class OT050_GJ_UART_HS001_V12 : RS232Protocal
     {
+        /// <summary>
+        /// 系统设定页：按名称读写的补偿值 1~3 三页（CompensationValue1Cell 等），读写发 0xF0~0xF5，同 OT050_GJ_UART_HS001_V10。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = base.GenSystemSettingPack();
+            var commands = new Func<object, object>[] { C_0xF0H, C_0xF1H, C_0xF2H, C_0xF3H, C_0xF4H, C_0xF5H };
+            for (int i = 0; i < 3; i++)
+            {
+                var read = commands[2 * i];
+                var write = commands[2 * i + 1];
+                var pack = SystemPage(Text("CompensationValue") + (i + 1), SystemRow($"CompensationValue{i + 1}Cell", Text("Cell")),
+                    SystemRow($"CompensationValue{i + 1}Resistance", Text("Resistance")));
+                pack.HasRead = pack.HasWrite = true;
+                pack.Read = new RelayCommand(() => GlobalMaster.CheckConnect2TransferEnqueue(read(null)));
+                pack.Write = new RelayCommand(() => GlobalMaster.CheckConnect2TransferEnqueue(write(null)));
+                packs.Add(pack);
+            }
+            return packs;
+        }
+
         /// <summary>
         /// State of a pack's request slot in TaskManager.communication: NONE (0) when nothing waits for a reply.
         /// </summary>

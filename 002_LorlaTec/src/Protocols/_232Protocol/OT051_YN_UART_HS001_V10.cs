@@ -20,6 +20,16 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT051_YN_UART_HS001_V10 : RS232Protocal
     {
         /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本），均衡状态页（[13]）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = WithB35Pages(base.GenSystemSettingPack());
+            packs.Add(EquilibriumPage());
+            return packs;
+        }
+
+        /// <summary>
         /// Dispatches one decoded reply by its command byte and pushes the values into BmsInstance
         /// and the settings collections. Almost every branch first requires a non-null Bytes
         /// payload, so a reply without one changes nothing. Most branches call

@@ -22,6 +22,7 @@ using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using Panuon.UI.Silver;
 using LorlaTec.Interface.PACKData;
+using LorlaTec.Model.Setting;
 
 namespace LorlaTec.Protocols._232Protocol
 {
@@ -32,6 +33,25 @@ namespace LorlaTec.Protocols._232Protocol
     /// </summary>
     public partial class OT053_LS_UART_HS001_V10 : RS232Protocal
     {
+        /// <summary>
+        /// 参数页：0xE3 应答带回的充电过流2与其延时接在充电过流组（BmsCfgs[0] 的 3、4 项）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithChargeCurrentProtect2(base.GenSettingPack());
+        }
+
+        /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本），按名称读写的五个循环次数与其个数（SysConfig_CircleTimes 加 1~5、Infolen）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = WithB35Pages(base.GenSystemSettingPack());
+            packs.Add(SystemPage(Text("SysConfig_CircleTimes"), new[] { "Infolen", "1", "2", "3", "4", "5" }
+                .Select(row => SystemRow("SysConfig_CircleTimes" + row, row == "Infolen" ? Text("Infolen") : Text("SysConfig_CircleTimes") + row)).ToArray()));
+            return packs;
+        }
+
 
         public override void AnalyseData(RecivePack _rpack)
         {

@@ -14,6 +14,7 @@ using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;
 using LorlaTec.Service;
 using LorlaTec.ViewModel.Monitoring;
+using System.Collections.ObjectModel;
 
 namespace LorlaTec.Protocols._232Protocol
 {
@@ -22,6 +23,16 @@ namespace LorlaTec.Protocols._232Protocol
     /// </summary>
     public partial class OT054_ASP_UART_HS001_V10 : RS232Protocal
     {
+        /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本），按名称读写的单体过放保护休眠时间（DT_OVERDISCHARGE_GUARDSleepTime）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = WithB35Pages(base.GenSystemSettingPack());
+            packs.Add(KeyPage("DT_OVERDISCHARGE_GUARD", false, "SleepTime"));
+            return packs;
+        }
+
         /// <summary>
         /// Returns 0 instead of throwing when the index is outside the buffer. A length prefix read
         /// past the end therefore comes back as 0, and the field that follows it decodes as an

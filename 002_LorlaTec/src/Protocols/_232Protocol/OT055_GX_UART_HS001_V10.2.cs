@@ -14,6 +14,7 @@ using LorlaTec.Service;
 using Autofac;
 using LorlaTec.Model.Setting;
 using LorlaTec.Interface;
+using System.Linq;
 
 namespace LorlaTec.Protocols._232Protocol
 {
@@ -36,6 +37,26 @@ namespace LorlaTec.Protocols._232Protocol
         }
 
 
+
+        /// <summary>
+        /// 参数页：0xD1~0xD7 各带回的一值一延时、0xD9 与 0xDB 各两值（BmsCfgs[4]），0xDD 与 0xE1 末尾的延时与温度（[5]），0xDF 末尾的延时与温度（[6]）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            var packs = base.GenSettingPack();
+            AddBmsGroup(packs, "0xD1~0xDB", false, new byte[] { 0xD1, 0xD3, 0xD5, 0xD7 }.SelectMany(cmd => FrameRows("0xD1~0xDB", cmd, 5, 1, false).Concat(FrameRows("0xD1~0xDB", cmd, 6, 1)))
+                .Concat(FrameRows("0xD1~0xDB", 0xD9, 4, 2)).Concat(FrameRows("0xD1~0xDB", 0xDB, 4, 2)).ToArray());
+            foreach (byte cmd in new byte[] { 0xDD, 0xDF })
+            {
+                var rows = FrameRows($"0x{cmd:X2}", cmd, 7, 2).Concat(FrameRows($"0x{cmd:X2}", cmd, 9, 2, false)).Concat(FrameRows($"0x{cmd:X2}", cmd, 11, 2));
+                if (cmd == 0xDD)
+                {
+                    rows = rows.Concat(FrameRows("0xDD", 0xE1, 4, 1)).Concat(FrameRows("0xDD", 0xE1, 5, 1, false)).Concat(FrameRows("0xDD", 0xE1, 6, 1));
+                }
+                AddBmsGroup(packs, $"0x{cmd:X2}", false, rows.ToArray());
+            }
+            return packs;
+        }
 
         /// <summary>
         /// Returns a fresh collection on every call. Pack positions are 0 voltage, 1 current, 2

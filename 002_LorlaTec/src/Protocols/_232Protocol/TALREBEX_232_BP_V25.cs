@@ -21,6 +21,14 @@ namespace LorlaTec.Protocols._232Protocol
 {
     public partial class TALREBEX_232_BP_V25 : RS232Protocal
     {
+        /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            return WithB35Pages(base.GenSystemSettingPack());
+        }
+
 
         /// <summary>
         /// 数据解析实现接口

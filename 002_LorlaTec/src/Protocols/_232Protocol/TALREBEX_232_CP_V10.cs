@@ -28,6 +28,16 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class TALREBEX_232_CP_V10 : RS232Protocal
     {
         /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本），0xFF 子命令 0xE5 读回的关机设定（[13]）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = WithB35Pages(base.GenSystemSettingPack());
+            packs.Add(KeyPage("Toggle", false, "Toggle"));
+            return packs;
+        }
+
+        /// <summary>
         /// Turns one reply packet into application state, dispatching on its command byte. Every
         /// multi-byte field is read big-endian, high byte first. Most branches call
         /// GlobalMaster.RestoreStatus before or while using the payload. The indexers into

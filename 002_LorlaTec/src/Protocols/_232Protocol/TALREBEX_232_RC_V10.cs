@@ -22,6 +22,22 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class TALREBEX_232_RC_V10 : RS232Protocal
     {
         /// <summary>
+        /// 参数页：0xCA、0xCC、0xC8 应答的值（BmsCfgs[4]~[6]）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithRCGroups(base.GenSettingPack(), false);
+        }
+
+        /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            return WithB35Pages(base.GenSystemSettingPack());
+        }
+
+        /// <summary>
         /// Dispatches one decoded reply by its command byte. Each branch reads fields from
         /// _rpack.Bytes at fixed offsets in big-endian order, so the order of the index++ reads is
         /// the wire layout and must not be rearranged. Most branches first call

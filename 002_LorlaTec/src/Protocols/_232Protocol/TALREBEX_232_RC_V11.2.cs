@@ -20,6 +20,14 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class TALREBEX_232_RC_V11 : Abstract.RS232Protocal
     {
         /// <summary>
+        /// 参数页：0xCA、0xCC、0xC8（与 0xD5、0xD7 末尾）应答的值（BmsCfgs[4]~[6]），过流保护 2~4（[7]~[9]）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithRCGroups(base.GenSettingPack(), true);
+        }
+
+        /// <summary>
         /// Builds the settings pages in a fixed order: voltage 0, current 1, cell count 2, current
         /// limit 3, recharge ratio 4, capacity 5, cycle count 6, product info 7, module info 8,
         /// module SN 9, Bluetooth name 10, SSID 11, connect network 12. Commands address the

@@ -29,6 +29,15 @@ namespace LorlaTec.Protocols._232Protocol
     {
         #region --override--
         //重写初始化命令
+        /// <summary>
+        /// 参数页：0xD9 的第四个值（BmsCfgs[0] 的 3 项）、0xE5 的值（[2] 的 6 项），其余同 TALREBEX_232_RC_V11（[4]~[9]）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithRCGroups(AddBmsRows(AddBmsRows(base.GenSettingPack(), 0, FrameRows("ParaConfig_ChargeCurrent", 0xD9, 4, 1)), 2,
+                FrameRows("ParaConfig_DisChargeCurrent", 0xE5, 1, 1)), true);
+        }
+
         public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
         {
             // Pack order, with the resulting indexes: 0 voltage, 1 current, 2 battery count, 3

@@ -13,6 +13,17 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class TALREBEX_232_RD_V10 : RS232Protocal
     {
         /// <summary>
+        /// 参数页：0xF1 应答的总压均衡组（BmsCfgs[4]：使能、开启电压、结束电压、关闭时间，均为十分之一）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return AddBmsGroup(base.GenSettingPack(), Text("ParaConfig_PackBalance"), true,
+                BmsRow("ParaConfig_PackBalanceStartUpVoltage", Text("ParaConfig_BalancedStartUpVoltage"), false),
+                BmsRow("ParaConfig_PackBalanceEndVoltage", Text("ParaConfig_BalancedEndVoltage"), false),
+                BmsRow("ParaConfig_PackBalanceCloseTime", Text("ParaConfig_BalancedCloseTime"), false));
+        }
+
+        /// <summary>
         /// Builds the system settings page: one SystemSettingPack per section, each holding
         /// SystemConfig rows whose commands talk to the pack. The order in which sections and rows
         /// are added is their index order in the returned collection.

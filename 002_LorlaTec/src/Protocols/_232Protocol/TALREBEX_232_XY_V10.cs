@@ -20,6 +20,14 @@ namespace LorlaTec.Protocols._232Protocol
 {
     public partial class TALREBEX_232_XY_V10 : RS232Protocal
     {
+        /// <summary>
+        /// 参数页：应答 0x71 的第 4~12 个值（BmsCfgs[0] 的 3~11 项）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithXYThresholds(base.GenSettingPack());
+        }
+
         #region Private Methods
 
         /// <summary>

@@ -14,6 +14,14 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class TALREBEX_232_XY_V11 : RS232Protocal
     {
         /// <summary>
+        /// 参数页：应答 0x71 的第 4~12 个值（BmsCfgs[0] 的 3~11 项）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithXYThresholds(base.GenSettingPack());
+        }
+
+        /// <summary>
         /// Builds the settings groups in a fixed order. The handlers below read values back by
         /// position through _bms.SystemCfgs[pack].Configs[item], so that order is part of the
         /// contract. The current group must stay at index 1, with charge at item 0, zero at 1 and

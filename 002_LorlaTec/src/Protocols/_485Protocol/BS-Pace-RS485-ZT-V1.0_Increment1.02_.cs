@@ -12,11 +12,22 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using LorlaTec.Model.Setting;
 
 namespace LorlaTec.Protocols._485Protocol
 {
     public class BS_PACE_RS485_ZT_V10 : RS485Protocal
     {
+        /// <summary>
+        /// 系统设定页：应答带回的地址（SystemCfgs[8]）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = base.GenSystemSettingPack();
+            packs.Add(KeyPage("SysConfig_ADRSetting", false, "SysConfig_ADRSetting"));
+            return packs;
+        }
+
         public override void AnalyseData(RecivePack _rpack)
         {
             switch (_rpack.cmd)

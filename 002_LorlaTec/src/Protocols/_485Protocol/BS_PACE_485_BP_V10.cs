@@ -1,10 +1,27 @@
 using LorlaTec.Abstract;
 using LorlaTec.Model;
+using System.Collections.ObjectModel;
+using LorlaTec.Model.Setting;
 
 namespace LorlaTec.Protocols._485Protocol
 {
     public partial class BS_PACE_485_BP_V10 : RS485Protocal
     {
+        /// <summary>
+        /// 系统设定页：以太网服务端、客户端两页（SystemCfgs[8]、[9]，应答 0xF3 填）；BS_PACE_485_BP_V12 按标题找来设为管理员可见的通信防盗、陀螺仪防盗两页（这里没有行）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = WithEthernetPages(base.GenSystemSettingPack());
+            foreach (var key in new[] { "Commlock", "GyroscopeLock" })
+            {
+                var pack = SystemPage(Text(key));
+                pack.Admin = true;
+                packs.Add(pack);
+            }
+            return packs;
+        }
+
         /// <summary>
         /// Protocol 25 (0x19), version 1.0; V11 to V14 build on this class and set their own version.
         /// </summary>

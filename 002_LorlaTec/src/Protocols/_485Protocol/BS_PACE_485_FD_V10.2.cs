@@ -14,6 +14,14 @@ namespace LorlaTec.Protocols._485Protocol
     public partial class BS_PACE_485_FD_V10 : RS485Protocal
     {
         /// <summary>
+        /// 参数页：告警恢复帧 0xE8/0xE9 的充电、放电过流告警恢复值（BmsCfgs[0] 的 3 项、[2] 的 6 项），均衡参数 0xB6 的第三个值（[3] 的 4 项），告警恢复帧末尾的 4 个值（BmsCfgs[4]）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithRecoveryTail(WithCurrentWarningRecovery(base.GenSettingPack()), 4);
+        }
+
+        /// <summary>
         /// Builds the settings pages for this protocol, in display order: voltage, current, battery
         /// count, startup current, intermittent charge, capacity, cycles and product information.
         /// Several commands reach entries by position in bms.SystemCfgs, so the order in which

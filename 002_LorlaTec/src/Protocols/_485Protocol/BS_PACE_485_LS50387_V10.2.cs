@@ -18,6 +18,14 @@ namespace LorlaTec.Protocols._485Protocol
     public partial class BS_PACE_485_LS50387_V10 : RS485Protocal
     {
         /// <summary>
+        /// 参数页：告警恢复帧 0xE8/0xE9 的充电、放电过流告警恢复值（BmsCfgs[0] 的 3 项、[2] 的 6 项），均衡参数 0xB6 的第三个值（[3] 的 4 项），告警恢复帧末尾的 2 个值（BmsCfgs[4]），再加按名称读写的行。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithLS50387Rows(WithRecoveryTail(WithCurrentWarningRecovery(base.GenSettingPack()), 2));
+        }
+
+        /// <summary>
         /// Builds the settings page as an ordered list of packs. Handlers below reach values by
         /// position (SystemCfgs[1] for the current pack, SystemCfgs[6] for the cycle pack), so the
         /// order packs are added here, and the order of configs inside each pack, must not change

@@ -20,6 +20,14 @@ namespace LorlaTec.Protocols._485Protocol
     public partial class BS_PACE_RS485_LS_V13_40373 : RS485Protocal
     {
         /// <summary>
+        /// 系统设定页：以太网服务端、客户端两页（SystemCfgs[8]、[9]，应答 0xF3 填）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            return WithEthernetPages(base.GenSystemSettingPack());
+        }
+
+        /// <summary>
         /// 解析数据包
         /// </summary>
         public override void AnalyseData(RecivePack _rpack)

@@ -21,6 +21,16 @@ namespace LorlaTec.Protocols._485Protocol
 {
     public partial class BS_PACE_RS485_LS_V14 : RS485Protocal
     {
+        /// <summary>
+        /// 系统设定页：以太网服务端、客户端两页（SystemCfgs[8]、[9]，应答 0xF3 填），应答 0x1F 的值（[10]）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = WithEthernetPages(base.GenSystemSettingPack());
+            packs.Add(FramePage(0x1F, 1, 1));
+            return packs;
+        }
+
 
 
         /// <summary>

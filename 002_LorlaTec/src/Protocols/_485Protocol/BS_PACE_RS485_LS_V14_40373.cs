@@ -27,6 +27,14 @@ namespace LorlaTec.Protocols._485Protocol
     public partial class BS_PACE_RS485_LS_V14_40373 : RS485Protocal
     {
         /// <summary>
+        /// 系统设定页：以太网服务端、客户端两页（SystemCfgs[8]、[9]，应答 0xF3 填）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            return WithEthernetPages(base.GenSystemSettingPack());
+        }
+
+        /// <summary>
         /// Decodes one reply frame by its command code and pushes the values into BmsInstance and
         /// the UI state. Each branch checks Bytes for null before reading, but most branches then
         /// index into Bytes at fixed offsets without checking its length, so a short frame throws

@@ -21,6 +21,14 @@ namespace LorlaTec.Protocols._485Protocol
     public partial class HS004_PC_485_MS_UN_DATA_V10 : RS485Protocal
     {
         /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            return WithB35Pages(base.GenSystemSettingPack());
+        }
+
+        /// <summary>
         /// OT030_XH_485_HS004_V10 builds on this protocol with the BMS it serves.
         /// </summary>
         public HS004_PC_485_MS_UN_DATA_V10(BMS bms)

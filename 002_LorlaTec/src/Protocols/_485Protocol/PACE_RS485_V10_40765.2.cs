@@ -14,6 +14,14 @@ namespace LorlaTec.Protocols._485Protocol
         #region SystemConfigs
 
         /// <summary>
+        /// 参数页：0xE3 应答带回的充电过流2与其延时接在充电过流组（BmsCfgs[0] 的 3、4 项）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithChargeCurrentProtect2(base.GenSettingPack());
+        }
+
+        /// <summary>
         /// Builds the settings page as an ordered list of packs. Order matters: index 0 is voltage,
         /// 1 current, 2 cell count, 3 current limit, 4 intermittent charging, 5 capacity, 6 cycle
         /// count and 7 product data. The reset and cycle-count commands below reach into

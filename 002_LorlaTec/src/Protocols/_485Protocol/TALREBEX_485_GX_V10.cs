@@ -20,6 +20,16 @@ namespace LorlaTec.Protocols._485Protocol
 {
     public partial class TALREBEX_485_GX_V10 : RS485Protocal
     {
+        /// <summary>
+        /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本），均衡状态页（[13]）。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = WithB35Pages(base.GenSystemSettingPack());
+            packs.Add(EquilibriumPage());
+            return packs;
+        }
+
 
         public override void AnalyseData(RecivePack _rpack)
         {

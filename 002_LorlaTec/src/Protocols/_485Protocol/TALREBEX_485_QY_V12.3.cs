@@ -14,6 +14,14 @@ namespace LorlaTec.Protocols._485Protocol
     public partial class TALREBEX_485_QY_V12 : RS485Protocal
     {
         /// <summary>
+        /// 参数页：0xAF 应答的第四个值过充延时（BmsCfgs[1] 的 3 项）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithOverChargeDelay(base.GenSettingPack());
+        }
+
+        /// <summary>
         /// Builds the settings page for this protocol. Each SystemSettingPack is one titled group
         /// whose items bind to BmsInstance. Commands are attached either per item (Calibration,
         /// Reset, Write, Read) or per group (HasRead/HasWrite with group-level Read/Write). Other

@@ -13,11 +13,40 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using LorlaTec.Model.Setting;
 
 namespace LorlaTec.Protocols._485Protocol
 {
     public partial class TALREBEX_485_QY_V13 : RS485Protocal
     {
+        /// <summary>
+        /// 参数页：0xAF 应答的第四个值过充延时（BmsCfgs[1] 的 3 项）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithOverChargeDelay(base.GenSettingPack());
+        }
+
+        /// <summary>
+        /// 系统设定页：应答 0xF2（SystemCfgs[8]，第五个值为勾选）、0xF3（[9]）、0xF5（[10]，第一个值为勾选，两行同取第二个值）的值。
+        /// </summary>
+        public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+        {
+            var packs = base.GenSystemSettingPack();
+            var heat = SystemPage("0xF2", SystemRow("0xF2_5", "0xF2 5"), SystemRow("0xF2_1", "0xF2 1"), SystemRow("0xF2_2", "0xF2 2"), SystemRow("0xF2_3", "0xF2 3"),
+                SystemRow("0xF2_4", "0xF2 4"));
+            var open = SystemPage("0xF5", SystemRow("0xF5_1", "0xF5 1"), SystemRow("0xF5_2", "0xF5 2"), SystemRow("0xF5_2", "0xF5 2"));
+            foreach (var row in new[] { heat.Configs[0], open.Configs[0] })
+            {
+                row.IsTextBox = false;
+                row.IsCheckBox = true;
+            }
+            packs.Add(heat);
+            packs.Add(FramePage(0xF3, 1, 1));
+            packs.Add(open);
+            return packs;
+        }
+
         /// <summary>
         /// Handles one decoded reply, picking the branch by the command code in _rpack.cmd. Most
         /// branches call GlobalMaster.RestoreStatus before they touch the model. For replies that

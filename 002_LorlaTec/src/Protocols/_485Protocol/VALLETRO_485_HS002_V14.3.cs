@@ -18,6 +18,14 @@ namespace LorlaTec.Protocols._485Protocol
     public partial class VALLETRO_485_HS002_V14 : RS485Protocal
     {
         /// <summary>
+        /// 参数页：0xAF 应答的第四个值过充延时（BmsCfgs[1] 的 3 项）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithOverChargeDelay(base.GenSettingPack());
+        }
+
+        /// <summary>
         /// Builds the settings page as an ordered list of groups. Handlers elsewhere reach items by
         /// position (SystemCfgs[1], [6], [8], [10]), so inserting, removing or reordering a group
         /// or an item shifts those indexes and makes the handlers read or write the wrong field.

@@ -15,6 +15,14 @@ namespace LorlaTec.Protocols._485Protocol
     public partial class VALLETRO_485_HS002_V15 : RS485Protocal
     {
         /// <summary>
+        /// 参数页：0xAF 应答的第四个值过充延时（BmsCfgs[1] 的 3 项）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithOverChargeDelay(base.GenSettingPack());
+        }
+
+        /// <summary>
         /// Builds every settings page in a fixed order, and the commands below find values by
         /// position, not by name: 0 voltage, 1 current, 2 module count, 3 start-up current, 4
         /// intermittent charge, 5 capacity, 6 cycle count, 7 product info, 8 temporary settings, 9

@@ -14,6 +14,14 @@ namespace LorlaTec.Protocols._485Protocol
     public partial class VALLETRO_485_HS002_V16 : RS485Protocal
     {
         /// <summary>
+        /// 参数页：0xAF 应答的第四个值过充延时（BmsCfgs[1] 的 3 项）。
+        /// </summary>
+        public override ObservableCollection<BMSSettingPack> GenSettingPack()
+        {
+            return WithOverChargeDelay(base.GenSettingPack());
+        }
+
+        /// <summary>
         /// Builds every settings group shown for this board model. The index of each group in the
         /// returned collection is part of the contract: Reset, cycle, temperature and
         /// high-temperature commands read values back through bms.SystemCfgs[n].Configs[m], so
