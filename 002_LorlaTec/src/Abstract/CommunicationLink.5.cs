@@ -37,7 +37,7 @@ namespace LorlaTec.Abstract
         }
 
         /// <summary>
-        /// 应答 cmd 里第 first 个起的 count 个值：标题为命令码与序号，名称为 group 加标题。
+        /// 应答 cmd 里第 first 个起的 count 个值：标题为命令码与序号（0xE9 14），名称为 group 加 0xE9_14。
         /// </summary>
         protected static BMSConfig[] FrameRows(string group, byte cmd, int first, int count, bool isInt = true)
         {

@@ -20,18 +20,18 @@ namespace LorlaTec.Protocols._232Protocol;
 
 public partial class BS_PACE_232_GALNETIX_V10 : RS232Protocal
 {
-    /// <summary>
-    /// 系统设定页：0xFF 子命令 0xC0、0xC2、0xC4 应答按名称填的各两个值（0xFF_C0_0 等）。
-    /// </summary>
-    public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
-    {
-        var packs = base.GenSystemSettingPack();
-        foreach (var sub in new[] { "C0", "C2", "C4" })
-        {
-            packs.Add(SystemPage($"0xFF {sub}", SystemRow($"0xFF_{sub}_0", $"0xFF {sub} 1"), SystemRow($"0xFF_{sub}_1", $"0xFF {sub} 2")));
-        }
-        return packs;
-    }
+	/// <summary>
+	/// 系统设定页：0xFF 子命令 0xC0、0xC2、0xC4 应答按名称填的各两个值（0xFF_C0_0 等）。
+	/// </summary>
+	public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+	{
+		var packs = base.GenSystemSettingPack();
+		foreach (var sub in new[] { "C0", "C2", "C4" })
+		{
+			packs.Add(SystemPage($"0xFF {sub}", SystemRow($"0xFF_{sub}_0", $"0xFF {sub} 1"), SystemRow($"0xFF_{sub}_1", $"0xFF {sub} 2")));
+		}
+		return packs;
+	}
 
 	public override void AnalyseData(RecivePack _rpack)
 	{

@@ -17,13 +17,13 @@ using System.Threading.Tasks;
 namespace LorlaTec.Protocols._232Protocol;
 public partial class HS_PC_232_BP_YY_V11 : RS232Protocal
 {
-    /// <summary>
-    /// 系统设定页：焊点检测（SystemCfgs[8]）与标定值（[9]）两页，同 HS_PC_232_BP_YY_V11_FFFF。
-    /// </summary>
-    public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
-    {
-        return WithSoldershtsPages(base.GenSystemSettingPack());
-    }
+	/// <summary>
+	/// 系统设定页：焊点检测（SystemCfgs[8]）与标定值（[9]）两页，同 HS_PC_232_BP_YY_V11_FFFF。
+	/// </summary>
+	public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+	{
+		return WithSoldershtsPages(base.GenSystemSettingPack());
+	}
 
 	/// <summary>
 	/// Entry point for every parsed reply. The switch value is the reply's command code, and `num`

@@ -21,19 +21,19 @@ namespace LorlaTec.Protocols._232Protocol;
 
 public partial class OT017_JS_UART_HS001_V10 : RS232Protocal
 {
-    /// <summary>
-    /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本），应答 0xF0、0xF2、0xF4 的两个值（[13]~[15]），均衡状态页（[16]）。
-    /// </summary>
-    public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
-    {
-        var packs = WithB35Pages(base.GenSystemSettingPack());
-        foreach (byte cmd in new byte[] { 0xF0, 0xF2, 0xF4 })
-        {
-            packs.Add(FramePage(cmd, 1, 2));
-        }
-        packs.Add(EquilibriumPage());
-        return packs;
-    }
+	/// <summary>
+	/// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本），应答 0xF0、0xF2、0xF4 的两个值（[13]~[15]），均衡状态页（[16]）。
+	/// </summary>
+	public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
+	{
+		var packs = WithB35Pages(base.GenSystemSettingPack());
+		foreach (byte cmd in new byte[] { 0xF0, 0xF2, 0xF4 })
+		{
+			packs.Add(FramePage(cmd, 1, 2));
+		}
+		packs.Add(EquilibriumPage());
+		return packs;
+	}
 
 	/// <summary>
 	/// Dispatches one decoded reply by its command code and pushes the result into BmsInstance and
