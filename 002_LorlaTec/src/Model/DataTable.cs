@@ -39,5 +39,10 @@ namespace LorlaTec.Model
                 RaisePropertyChanged("CreateTime");
             }
         }
+
+        /// <summary>
+        /// The columns and rows of a list exported to Excel (NewParallerMonitoringViewModel.DataGridToTable).
+        /// </summary>
+        public System.Data.DataTable Table { get; } = new System.Data.DataTable();
     }
 }

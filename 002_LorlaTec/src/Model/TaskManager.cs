@@ -1,5 +1,6 @@
 using LorlaTec.Abstract;
 using LorlaTec.Common;
+using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using LorlaTec.Enums;
 using LorlaTec.Interface;
@@ -31,7 +32,8 @@ namespace LorlaTec.Model
         public int ReplyTimeout = 1000;
 
         /// <summary>
-        /// Pause between two polling cycles.
+        /// Pause between two polling cycles; while parallel monitoring runs, the interval chosen on its
+        /// page (BMS.ParallelCommunicationRateSelectedValue) instead.
         /// </summary>
         private const int PollInterval = 200;
 
@@ -392,7 +394,8 @@ namespace LorlaTec.Model
 
         /// <summary>
         /// Adds a row for the pack addressed now to BMS.SinglePackDatas, the parallel monitoring list:
-        /// the time, the pack number, its monitoring values and its warning, protection and fault texts.
+        /// the time, the pack number, its monitoring values and its warning, protection and fault texts;
+        /// the list then scrolls to it ("ScrollLast").
         /// </summary>
         public void ParallerMonitoring()
         {
@@ -414,6 +417,11 @@ namespace LorlaTec.Model
                 SOC = data.SelectSOC,
                 SingleMaxVoltage = data.MaxSingleBatteryVoltage,
                 SingleMinVoltage = data.MinSingleBatteryVoltage,
+                SingleVoltageDiff = data.MaxSingleBatteryVoltage - data.MinSingleBatteryVoltage,
+                MO_TotalCHGCapacity = data.TotalChargeCapacity,
+                MO_TotalDSGCapacity = data.TotalDischargeCapacity,
+                MO_TotalCHGElectronic = data.TotalChargeElectronic,
+                MO_TotalDSGElectronic = data.TotalDischargeElectronic,
                 Cycles = data.Cycles,
                 WarnningMsg = bms.WarnningState[pack - 1],
                 ProtectMsg = bms.ProtectionState[pack - 1],
@@ -427,10 +435,13 @@ namespace LorlaTec.Model
             {
                 row.Temperatures.Add(temperature.Temperature);
             }
+            // The protocols' average cell temperature: of the first four sensors.
+            row.AverageCellTemp = row.Temperatures.Take(4).DefaultIfEmpty().Average();
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
                 row.Index = bms.SinglePackDatas.Count + 1;
                 bms.SinglePackDatas.Add(row);
+                Messenger.Default.Send(new object(), "ScrollLast");
             });
         }
 
@@ -493,7 +504,7 @@ namespace LorlaTec.Model
                 {
                     Bms.IsRun = RunStatusEnum.BREAK;
                 }
-                Thread.Sleep(PollInterval);
+                Thread.Sleep(Bms.ParallerMonitoringEnable ? Bms.ParallelCommunicationRateSelectedValue : PollInterval);
             }
         }
 
@@ -557,8 +568,9 @@ namespace LorlaTec.Model
                     count = port.Read(buffer, 0, Math.Min(count, buffer.Length));
                     foreach (RecivePack reply in Receive(buffer.Take(count).ToArray()))
                     {
-                        waitingForResponse = false;
+                        // The wait ends once the reply is decoded, so a waiter on IsRun reads its result.
                         Link.AnalyseData(reply);
+                        waitingForResponse = false;
                         break;
                     }
                 }

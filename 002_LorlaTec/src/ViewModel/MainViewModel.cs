@@ -187,7 +187,13 @@ namespace LorlaTec.ViewModel
         public TabItemModel SelectedTab
         {
             get { return _selectTab; }
-            set { Set(ref _selectTab, value); }
+            set
+            {
+                Set(ref _selectTab, value);
+                // Opening these tabs refreshes their lists.
+                IsCommunicationSettingSelected = value?.Content is CommunicationSettingUserControl;
+                IsExportRecordsSelected = value?.Content is ExportRecordsUserControl;
+            }
         }
 
         private BMS bmsInstance = null;

@@ -2,6 +2,7 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using LorlaTec.Common;
 using LorlaTec.Model;
+using LorlaTec.Service;
 using System;
 using System.Linq;
 
@@ -54,7 +55,10 @@ namespace LorlaTec.ViewModel
             }
             catch (Exception e)
             {
-                LogHelper.WriteLog("MesHistoryInfoTable: " + e.Message);
+                if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log)
+                {
+                    LogHelper.WriteLog("MesHistoryInfoTable: " + e.Message);
+                }
             }
             Refresh();
         }

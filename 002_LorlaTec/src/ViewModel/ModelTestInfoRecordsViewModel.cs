@@ -2,6 +2,7 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using LorlaTec.Common;
 using LorlaTec.Model;
+using LorlaTec.Service;
 using System;
 
 namespace LorlaTec.ViewModel
@@ -41,7 +42,10 @@ namespace LorlaTec.ViewModel
             }
             catch (Exception e)
             {
-                LogHelper.WriteLog("ModelTestInfoTable: " + e.Message);
+                if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log)
+                {
+                    LogHelper.WriteLog("ModelTestInfoTable: " + e.Message);
+                }
                 Records = new System.Data.DataTable();
             }
         }

@@ -134,6 +134,11 @@ namespace LorlaTec.ViewModel
             LorlaTec.Model.DataTable dt = DataTableHeader();
             foreach (var pack in packs)
             {
+                _dr = dt.Table.NewRow();
+                _indexer = 0;
+                _dr[_indexer++] = pack.Index;
+                Data2Table(pack);
+                dt.Table.Rows.Add(_dr);
             }
 
             return dt;
@@ -142,7 +147,7 @@ namespace LorlaTec.ViewModel
         /// <summary>
         /// Cell order written here must match the column order built in SelectTitle for the same
         /// protocol, otherwise values land under the wrong headers. The Index column added first in
-        /// HeaderLeftData has no matching value written here.
+        /// HeaderLeftData is written by DataGridToTable before this.
         /// </summary>
         private void Data2Table(SinglePackData pack)
         {
@@ -241,6 +246,7 @@ namespace LorlaTec.ViewModel
             LorlaTec.Model.DataTable dt = new LorlaTec.Model.DataTable();
             foreach (var col in _dataGrid.Columns)
             {
+                dt.Table.Columns.Add().Caption = col.Header?.ToString();
             }
 
             return dt;
@@ -268,6 +274,10 @@ namespace LorlaTec.ViewModel
             // successive exports do not share a name.
             sfd.FileName = DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss") + ".xlsx";
             var sfdResult = sfd.ShowDialog();
+            if (sfdResult == true)
+            {
+                SaveRecordsViewModel.WriteTable(sfd.FileName, "ParallerMonitoring", () => DataGridToTable(BmsInstance.SinglePackDatas).Table);
+            }
         }
 
         /// <summary>

@@ -2,13 +2,15 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using LorlaTec.Model;
+using LorlaTec.Service;
+using LorlaTec.ViewModel.Monitoring;
 
 namespace LorlaTec.ViewModel
 {
     /// <summary>
-    /// Parallel monitoring page: switches the polling of every pack of the parallel system on and
-    /// off (BMS.ParallerMonitoringEnable, read by the polling step) at the chosen rate. The rows
-    /// land in BMS.SinglePackDatas, listed by NewParallerMonitoringViewModel.
+    /// Parallel monitoring page: Start makes each polling cycle add a row to BMS.SinglePackDatas (listed by
+    /// NewParallerMonitoringViewModel), pausing the chosen interval between cycles. With the address "ALL" the
+    /// cycles address every pack of BMS.PACKS in turn (BMS.IsPolling); with an address, that pack alone.
     /// </summary>
     public class ParallerMonitoringViewModel : ViewModelBase
     {
@@ -25,9 +27,15 @@ namespace LorlaTec.ViewModel
         public RelayCommand StartCommand => new RelayCommand(() =>
         {
             Messenger.Default.Send(new object(), "GenColumn");
+            int adr = BootStrapper.Resolve<NewParallerMonitoringViewModel>().SelectAdr;
+            if (adr > 0)
+            {
+                BootStrapper.Resolve<SerialConnectViewModel>().SelectPack1 = (byte)(adr - 1);
+            }
+            BmsInstance.IsPolling = adr == 0;
             BmsInstance.ParallerMonitoringEnable = true;
         });
 
-        public RelayCommand StopCommand => new RelayCommand(() => BmsInstance.ParallerMonitoringEnable = false);
+        public RelayCommand StopCommand => new RelayCommand(() => BmsInstance.ParallerMonitoringEnable = BmsInstance.IsPolling = false);
     }
 }

@@ -246,6 +246,15 @@ namespace LorlaTec.ViewModel
             {
                 return;
             }
+            WriteTable(sfd.FileName, titleKey, build);
+        }
+
+        /// <summary>
+        /// ExportTable's last step, also taken by the parallel monitoring export, which picks its file itself.
+        /// </summary>
+        internal static void WriteTable(string fileName, string titleKey, Func<System.Data.DataTable> build)
+        {
+            string title = ResourceManager.Current.GetStringResourceByKey(titleKey);
             try
             {
                 System.Data.DataTable table = build();
@@ -263,7 +272,7 @@ namespace LorlaTec.ViewModel
                         cells[r + 1, c].PutValue(value == DBNull.Value ? null : value);
                     }
                 }
-                workbook.Save(sfd.FileName);
+                workbook.Save(fileName);
                 Notice.Show(ResourceManager.Current.GetStringResourceByKey("SaveRecordNotice5"), title, 3, MessageBoxIcon.Success);
             }
             catch (Exception)

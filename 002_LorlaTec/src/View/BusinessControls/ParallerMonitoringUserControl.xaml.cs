@@ -12,7 +12,7 @@ namespace LorlaTec.View.BusinessControls
         public ParallerMonitoringUserControl()
         {
             InitializeComponent();
-            // NewParallerMonitoringViewModel builds this grid's columns ("GenColumn") and scrolls it.
+            // NewParallerMonitoringViewModel builds this grid's columns ("GenColumn") and scrolls it to each new row ("ScrollLast").
             BootStrapper.Resolve<NewParallerMonitoringViewModel>().DataGrid = ParallerDataGrid;
         }
     }
