@@ -286,13 +286,11 @@ namespace LorlaTec.Abstract
         }
 
         /// <summary>
-        /// 读 MCU 信息 0x80，自己入队发送（MainViewModel 不再入队）。
+        /// 读 MCU 信息 0x80。
         /// </summary>
         public virtual SendPack GetMCUInfo(byte adr)
         {
-            SendPack pack = GenSendPack(0x80, adr);
-            BootStrapper.Resolve<TaskManager>().Transfer_Enqueue(pack);
-            return pack;
+            return GenSendPack(0x80, adr);
         }
 
         public virtual SendPack GetProtocolSerials(byte adr)

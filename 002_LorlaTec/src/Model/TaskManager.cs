@@ -85,9 +85,9 @@ namespace LorlaTec.Model
         public bool PollingControl { get; private set; }
 
         /// <summary>
-        /// True while frames wait in the transfer queue or a reply is awaited.
+        /// True while frames wait in the transfer queue or one taken from it is being sent or answered.
         /// </summary>
-        public bool IsRun => !queue.IsEmpty || waitingForResponse;
+        public bool IsRun => !queue.IsEmpty || inFlight != null;
 
         public bool IsOpen => port != null && port.IsOpen;
 
@@ -537,14 +537,14 @@ namespace LorlaTec.Model
                     queued.WaitOne(100);
                     continue;
                 }
+                inFlight = pack;
                 inFlightIsPoll = pollRequests.TryRemove(pack, out _);
-                if (!IsOpen)
-                {
-                    continue;
-                }
                 try
                 {
-                    Exchange(pack);
+                    if (IsOpen)
+                    {
+                        Exchange(pack);
+                    }
                 }
                 catch (Exception e)
                 {
@@ -573,7 +573,6 @@ namespace LorlaTec.Model
             }
             port.DiscardInBuffer();
             Analysed = false;
-            inFlight = pack;
             waitingForResponse = true;
             port.Write(pack.Command, 0, pack.Command.Length);
             lastSendTime = DateTime.Now;

@@ -1155,8 +1155,7 @@ namespace LorlaTec.ViewModel
                             // held back.
                             taskManager.waitingForResponse = false;
                             CommunicationLink communicationLink = BootStrapper.Resolve<CommunicationLink>(ConfigManager.SelectedProtocolName);
-                            // GetMCUInfo does its own sending. Nothing is enqueued here.
-                            communicationLink.GetMCUInfo(BmsInstance.Adr);
+                            taskManager.Transfer_Enqueue(communicationLink.GetMCUInfo(BmsInstance.Adr));
                         }
                         catch (Exception)
                         {
