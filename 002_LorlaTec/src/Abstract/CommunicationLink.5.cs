@@ -16,6 +16,8 @@ namespace LorlaTec.Abstract
     /// SystemCfgs[g].Configs[r]）或按名称（GlobalMaster.GetBmsConfig、GetSystemConfig）读写的组与行。各协议在 base 的页上
     /// 用这里的方法补齐，同一家族的版本调同一个方法。行名为组键加行键，与代码按名称查找的相同；标题取自代码或同族协议，
     /// 代码只给出帧的，标题为帧的命令码与值在应答里的序号（如 0xE9 14）；代码没给出取值范围的参数行不查范围。
+    /// 电压、温度阈值行（GenFormConfig1、GenFormConfig2）亦然：应答把阈值放在 base 之外的位置、或其变量名与注释给出的含义与 base
+    /// 该位置的不同（方向相反，或是别的量）的协议，用这里的方法给出自己的行。
     /// </summary>
     public abstract partial class CommunicationLink
     {
@@ -149,6 +151,78 @@ namespace LorlaTec.Abstract
                 }
             }
             return packs;
+        }
+        #endregion
+
+        #region 电压、温度阈值行（FormCfg1、FormCfg2）
+        /// <summary>
+        /// 电压行，按位置给出标题与写入前的检查：low 为 true 时保护值须低于恢复值（欠压一类），否则须高于恢复值。
+        /// 代码只给出值是什么、没给方向的行，检查同 base 该位置的行；压差、电流一类按超限保护（保护值高于恢复值）。
+        /// </summary>
+        protected static ObservableCollection<BMSFormConfig1> VoltageRows(params (string title, bool low)[] rows)
+        {
+            return new ObservableCollection<BMSFormConfig1>(rows.Select(row => new BMSFormConfig1 { Title = row.title, CheckMethod = row.low }));
+        }
+
+        /// <summary>
+        /// 温度行，同 VoltageRows；同一应答的两组共用第一组的使能，按 base 的位置互相跟随（0 与 2、1 与 3、5 与 6）。
+        /// </summary>
+        protected static ObservableCollection<BMSFormConfig2> TemperatureRows(params (string title, bool low)[] rows)
+        {
+            int[] links = { 2, 3, 0, 1, -1, 6, 5 };
+            return new ObservableCollection<BMSFormConfig2>(rows.Select((row, i) => new BMSFormConfig2 { Title = row.title, CheckMethod = row.low, CheckLink = links[i] }));
+        }
+
+        /// <summary>
+        /// 应答 cmd 里第 group 组（只带一组的应答 group 为 0）的标题：命令码与组号，代码给出含义时接上其文字（如 0xDF 1 高温保护）。
+        /// </summary>
+        protected static string GroupTitle(byte cmd, int group, params object[] keys)
+        {
+            return $"0x{cmd:X2}" + (group > 0 ? $" {group}" : string.Empty) + (keys.Length > 0 ? " " + Text(keys) : string.Empty);
+        }
+
+        /// <summary>
+        /// 只给出高低的温度行（BS_PACE_232_ARS_V11 的 otw/utw、TALREBEX_232_BP_V28 的 HT/LT、TALREBEX_232_XY_V10 的 up/down）：
+        /// 0xDD、0xDF、0xE7 的第一组为高温，第二组为低温，0xE1 为高温。
+        /// </summary>
+        protected static ObservableCollection<BMSFormConfig2> HighLowTemperatureRows()
+        {
+            return TemperatureRows((GroupTitle(0xDD, 1, "OTP"), false), (GroupTitle(0xDF, 1, "OTP"), false), (GroupTitle(0xDD, 2, "UTP"), true),
+                (GroupTitle(0xDF, 2, "UTP"), true), (GroupTitle(0xE1, 0, "OTP"), false), (GroupTitle(0xE7, 2, "UTP"), true), (GroupTitle(0xE7, 1, "OTP"), false));
+        }
+
+        /// <summary>
+        /// 0xDD 为充电温度、0xDF 为放电温度的温度行：highFirst 时两应答的第一组为高温（[0] 充电高温、[1] 放电高温、[2] 充电低温、
+        /// [3] 放电低温），否则第一组为低温；其后接 0xE1、0xE7 的三行。
+        /// </summary>
+        protected static ObservableCollection<BMSFormConfig2> ChargeDischargeTemperatureRows(bool highFirst, params (string title, bool low)[] rest)
+        {
+            var high = new[] { (Text("CELL_CHARGE_HIGH_TEMP_GUARD"), false), (Text("CELL_DISCHARGE_HIGH_TEMP_GUARD"), false) };
+            var low = new[] { (Text("CELL_CHARGE_LOW_TEMP_GUARD"), true), (Text("CELL_DISCHARGE_LOW_TEMP_GUARD"), true) };
+            return TemperatureRows((highFirst ? high.Concat(low) : low.Concat(high)).Concat(rest).ToArray());
+        }
+
+        /// <summary>
+        /// PACE_RS232_TY16S_40373 与 BS_PACE_RS485_LS_V14_40373 的温度行：0xE1 带两组（[4]、[5]，共用使能），0xE7 的两组放在
+        /// [7]、[6]；其余同 base。
+        /// </summary>
+        protected static ObservableCollection<BMSFormConfig2> WithTwoGroupE1(ObservableCollection<BMSFormConfig2> rows)
+        {
+            rows.Insert(5, new BMSFormConfig2 { Title = GroupTitle(0xE1, 2), CheckLink = 4 });
+            rows[4].CheckLink = 5;
+            rows[6].CheckLink = 7;
+            rows[7].CheckLink = 6;
+            return rows;
+        }
+
+        /// <summary>
+        /// TALREBEX_232_PL 各版本的电压行：0xD1~0xD7 的四行（V11 的注释：单体电压告警、单体电压恢复、单体低压告警、单体低压恢复），
+        /// [4] 为 0xC8 的总电压高压，[5] 为 0xCA 的总电压低压。
+        /// </summary>
+        protected static ObservableCollection<BMSFormConfig1> PLVoltageRows()
+        {
+            return VoltageRows((GroupTitle(0xD1, 0, "Cell", "Voltage"), false), (GroupTitle(0xD3, 0, "Cell", "Voltage"), true), (GroupTitle(0xD5, 0, "CellUV"), true),
+                (GroupTitle(0xD7, 0, "CellUV"), true), (Text("ZT_OVERCHARGE_GUARD"), false), (Text("ZT_OVERDISCHARGE_GUARD"), true));
         }
         #endregion
 

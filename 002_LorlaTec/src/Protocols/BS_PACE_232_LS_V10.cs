@@ -24,6 +24,16 @@ namespace LorlaTec.Protocols
     public partial class BS_PACE_232_LS_V10 : RS232Protocal
     {
         /// <summary>
+        /// 温度行：AnalyseData 的注释：0xDD 为放电高温、放电低温，0xDF 为充电高温、充电低温，0xE7 为高温、低温；0xE1 未注明，按命令码称呼。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return TemperatureRows((Text("CELL_DISCHARGE_HIGH_TEMP_GUARD"), false), (Text("CELL_CHARGE_HIGH_TEMP_GUARD"), false),
+                (Text("CELL_DISCHARGE_LOW_TEMP_GUARD"), true), (Text("CELL_CHARGE_LOW_TEMP_GUARD"), true), (GroupTitle(0xE1, 0), false),
+                (GroupTitle(0xE7, 2, "UTP"), true), (GroupTitle(0xE7, 1, "OTP"), false));
+        }
+
+        /// <summary>
         /// 参数页：告警恢复帧 0xE8/0xE9 的充电、放电过流告警恢复值（BmsCfgs[0] 的 3 项、[2] 的 6 项），均衡参数 0xB6 的第三个值（[3] 的 4 项），告警恢复帧末尾的 4 个值（BmsCfgs[4]）。
         /// </summary>
         public override ObservableCollection<BMSSettingPack> GenSettingPack()

@@ -16,6 +16,14 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class BS_PACE_232_ARS_V11 : RS232Protocal
     {
         /// <summary>
+        /// 温度行：AnalyseData 把各应答的第一组读作 otw/otp/otr（过温），第二组读作 utw/utp/utr（欠温）。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return HighLowTemperatureRows();
+        }
+
+        /// <summary>
         /// Builds the settings page for one module as eight packs in a fixed order: voltage,
         /// current, battery count, start-up current and limit gear, intermittent charge, capacity,
         /// cycle count and product information. Handlers elsewhere in this method reach values by

@@ -19,6 +19,15 @@ namespace LorlaTec.Protocols._232Protocol
     {
 
         /// <summary>
+        /// 温度行：AnalyseData 按 FormCfg2 枚举放值：0xDD 为 ChargeLowTemp、ChargeHighTemp，0xDF 为 DisChangeLowTemp、
+        /// DisChangeHighTemp，0xE1 为 BMSHighTemp；0xE7 未命名，按命令码称呼。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return ChargeDischargeTemperatureRows(false, ("BMS " + Text("OTP"), false), (GroupTitle(0xE7, 2), true), (GroupTitle(0xE7, 1), false));
+        }
+
+        /// <summary>
         /// 参数页：充电过流2与其延时（BmsCfgs[0] 的 3、4 项），告警恢复帧 0xE8/0xE9 的充电、放电过流告警恢复值（[0] 的 5 项、[2] 的 6 项），均衡参数 0xB6 的第三个值（[3] 的 4 项），告警恢复帧末尾的 2 个值（BmsCfgs[4]），再加按名称读写的行。
         /// </summary>
         public override ObservableCollection<BMSSettingPack> GenSettingPack()

@@ -25,6 +25,17 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class BS_PACE_232_BP_V13 : RS232Protocal
     {
         /// <summary>
+        /// 温度行：AnalyseData 的注释：0xDD 为电池高温、电池低温警告，0xDF 为温度充电启动、停止警告，0xE1 为电池低温放电警告，0xE7 的第一组为环境温度充电警告；未给高低的行检查同
+        /// base。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return TemperatureRows((Text("Cell", "OTP"), false), (Text("Charge", "Start", "Temperature"), true), (Text("Cell", "UTP"), true),
+                (Text("Charge", "Stop", "Temperature"), true), (Text("DSGUT"), true), (GroupTitle(0xE7, 2), true),
+                (Text("ENVTemperatureHeader", "Charge"), false));
+        }
+
+        /// <summary>
         /// Builds the setting groups in a fixed order. Some handlers below reach values through
         /// bms.SystemCfgs by position, such as [1].Configs[0], [1].Configs[2] and [6].Configs[0].
         /// Those indexes assume that collection has the same layout as this one: the current group

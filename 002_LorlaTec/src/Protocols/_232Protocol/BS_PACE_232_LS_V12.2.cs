@@ -11,6 +11,18 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class BS_PACE_232_LS_V12 : RS232Protocal
     {
         /// <summary>
+        /// 温度行：AnalyseData 按 ControlEnum 放值：0xDD 为 CharTemperatureHighDischarge、EnvTempHighDischarge，0xDF 为
+        /// CharTemperatureHighContinued、EnvTempHighContinued，0xE1 为 TempLowCharge，0xE7 为
+        /// CharTemperatureLowCharge、EnvTempLowCharge。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return TemperatureRows((GroupTitle(0xDD, 1, "OTP"), false), (GroupTitle(0xDF, 1, "OTP"), false),
+                (GroupTitle(0xDD, 2, "ENVIR_HIGH_TEMP_GUARD"), false), (GroupTitle(0xDF, 2, "ENVIR_HIGH_TEMP_GUARD"), false), (GroupTitle(0xE1, 0, "UTP"), true),
+                (GroupTitle(0xE7, 2, "ENVIR_LOW_TEMP_GUARD"), true), (GroupTitle(0xE7, 1, "UTP"), true));
+        }
+
+        /// <summary>
         /// Builds the settings groups in a fixed order: voltage, current, cell count, start-up
         /// current, intermittent charge, capacity, cycle count, product info. Handlers elsewhere in
         /// this method reach configs by position, as SystemCfgs[1] and SystemCfgs[6], so reordering

@@ -13,6 +13,16 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class BS_PACE_232_PC_V10 : RS232Protocal
     {
         /// <summary>
+        /// 温度行：0xDD 为 ChargeOverTemper、ChargeLowTemper，0xDF 为 DisChargeOverTemper、DisChargeLowTemper，0xE1 为
+        /// ENVTemper（未给高低，检查同 base），0xE7 为 MOSOverTemp、MOSLowTemp。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return ChargeDischargeTemperatureRows(true, (Text("ENVTemperatureHeader"), false), (Text("MOS_LOW_TEMP_GUARD"), true),
+                (Text("MOS_HIGH_TEMP_GUARD"), false));
+        }
+
+        /// <summary>
         /// Builds the settings screen as groups of settings. Each group is added in a fixed order:
         /// voltage, current, parallel, start-up current, intermittent charge, capacity, cycle
         /// count, product information. The reset and cycle-count handlers below find their values

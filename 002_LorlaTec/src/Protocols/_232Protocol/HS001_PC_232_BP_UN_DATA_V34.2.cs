@@ -24,6 +24,25 @@ namespace LorlaTec.Protocols._232Protocol
     {
      
         #region 系统参数
+        /// <summary>
+        /// 电压行：0xD1 为 OverVoltage，0xD3 为 UnderVoltage，0xD5 为 UnderCytlPowerVoltage，0xD7 为 UnderCellVoltage。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig1> GenFormConfig1()
+        {
+            return VoltageRows((GroupTitle(0xD1, 0, "OVP"), false), (GroupTitle(0xD3, 0, "UVP"), true), (GroupTitle(0xD5, 0, "UVP"), true),
+                (Text("CellUV"), true));
+        }
+
+        /// <summary>
+        /// 温度行：0xDD 为 OverTempCell1、OverTempEnvMin，0xDF 为 OverTempCell2、OverTempBMSAndActuator，0xE1 为
+        /// OverTempEnvMax，0xE7 为 UnderTempEnvMax、UnderTempEnvMin。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return TemperatureRows((Text("Cell", "OTP") + " 1", false), (Text("Cell", "OTP") + " 2", false), (Text("MINENVTemp", "OTP"), false),
+                ("BMS " + Text("OTP"), false), (Text("MAXENVTemp", "OTP"), false), (Text("MINENVTemp", "UTP"), true), (Text("MAXENVTemp", "UTP"), true));
+        }
+
         public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
         {
             // Builds the setting groups shown on the system page. The order packs are added in is

@@ -26,6 +26,23 @@ namespace LorlaTec.Protocols._232Protocol
     public class HS001_PC_232_BP_UN_DATA_V36 : RS232Protocal
     {
         /// <summary>
+        /// 电压行：0xD1~0xD7 的名字为电压、压差、电流、SOC 的告警值与保护值；电压与 SOC 未给高低，检查同 base。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig1> GenFormConfig1()
+        {
+            return VoltageRows((Text("Voltage"), false), (Text("VolDiffProtect"), false), (Text("Current"), false), (Text("SOC"), false));
+        }
+
+        /// <summary>
+        /// 温度行：0xDD 为 BMS充电高温、BMS充电低温，0xDF 为 BMS放电高温、BMS放电低温，0xE7 为环境温度高温、环境温度低温；0xE1 的名字（放电高压截压）不是温度，按命令码称呼。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return ChargeDischargeTemperatureRows(true, (GroupTitle(0xE1, 0), false), (Text("ENVIR_LOW_TEMP_GUARD"), true),
+                (Text("ENVIR_HIGH_TEMP_GUARD"), false));
+        }
+
+        /// <summary>
         /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本）。
         /// </summary>
         public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()

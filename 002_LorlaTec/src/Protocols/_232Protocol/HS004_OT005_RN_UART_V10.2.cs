@@ -24,6 +24,15 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class HS004_OT005_RN_UART_V10 : RS232Protocal
     {
         /// <summary>
+        /// 电压行：AnalyseData 的注释：0xD1 为单颗电池过压，0xD5 为单颗电池欠压，0xD7 为 ACIN 电流；0xD3 的注释与 0xD1 相同，按命令码称呼。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig1> GenFormConfig1()
+        {
+            return VoltageRows((Text("DT_OVERCHARGE_GUARD"), false), (GroupTitle(0xD3, 0), true), (Text("DT_OVERDISCHARGE_GUARD"), true),
+                (Text("ACin", "Current"), false));
+        }
+
+        /// <summary>
         /// Builds the settings page groups in a fixed order; handlers below reach groups by
         /// position in BmsInstance.SystemCfgs, so inserting, removing or reordering a group shifts
         /// those indexes and points the handlers at the wrong group.

@@ -35,6 +35,14 @@ namespace LorlaTec.Protocols._232Protocol
         }
 
         /// <summary>
+        /// 电压行：AnalyseData 另把 0xC8、0xCA 的应答放在 [4]、[5]。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig1> GenFormConfig1()
+        {
+            return PLVoltageRows();
+        }
+
+        /// <summary>
         /// Returns a new collection on every call. Each command resolves BMS, TaskManager and the
         /// link when it runs, not when it is built, so it uses the protocol selected at click time.
         /// </summary>

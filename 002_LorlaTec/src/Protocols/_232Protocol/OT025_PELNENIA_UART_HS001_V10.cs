@@ -23,6 +23,26 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT025_PELNENIA_UART_HS001_V10 : RS232Protocal
     {
         /// <summary>
+        /// 电压行：0xD1 为 single overvoltage，0xD3 为 single lowvoltage，0xD5 为 charge overvoltage，0xD7 为 charge
+        /// overcurrent。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig1> GenFormConfig1()
+        {
+            return VoltageRows((Text("DT_OVERCHARGE_GUARD"), false), (Text("DT_OVERDISCHARGE_GUARD"), true), (Text("Charge", "OVP"), false),
+                (Text("CHGOC"), false));
+        }
+
+        /// <summary>
+        /// 温度行：0xDD 为 charge low、charge high temperature，0xDF 为 discharge low、discharge high temperature，0xE1
+        /// 为 environment high temperature，0xE7 为 charge mos high、discharge mos high temperature。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return ChargeDischargeTemperatureRows(false, (Text("ENVIR_HIGH_TEMP_GUARD"), false), (Text("Discharge", "MOS_HIGH_TEMP_GUARD"), false),
+                (Text("Charge", "MOS_HIGH_TEMP_GUARD"), false));
+        }
+
+        /// <summary>
         /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本），按名称读写的焊点检测2页（Soldershts2Setting 加 SOC、TotalVoltages）。
         /// </summary>
         public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()

@@ -21,6 +21,14 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT036_BF_UART_HS001_V10 : RS232Protocal
     {
         /// <summary>
+        /// 电压行：0xD1~0xD7 的名字为 voltage、soc、acin、outside（均未给高低，检查同 base）。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig1> GenFormConfig1()
+        {
+            return VoltageRows((Text("Voltage"), false), (Text("SOC"), true), (Text("ACin"), true), (Text("external"), false));
+        }
+
+        /// <summary>
         /// 参数页：0xE3 应答带回的充电过流2与其延时接在充电过流组（BmsCfgs[0] 的 3、4 项）。
         /// </summary>
         public override ObservableCollection<BMSSettingPack> GenSettingPack()

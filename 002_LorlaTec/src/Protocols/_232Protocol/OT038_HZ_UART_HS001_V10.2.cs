@@ -25,6 +25,24 @@ namespace LorlaTec.Protocols._232Protocol
 
 
         /// <summary>
+        /// 电压行：AnalyseData 的注释：0xD1 为放电过压，0xD3 为充电过压，0xD5 为放电欠压，0xD7 为充电欠压。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig1> GenFormConfig1()
+        {
+            return VoltageRows((Text("Discharge", "OVP"), false), (Text("Charge", "OVP"), false), (Text("Discharge", "UVP"), true),
+                (Text("Charge", "UVP"), true));
+        }
+
+        /// <summary>
+        /// 温度行：AnalyseData 的注释：0xDD 为单节高温、单节低温，0xDF 为充电附加高温、充电附加低温；0xE1、0xE7 的注释（放电欠压）不是温度，按命令码称呼。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return TemperatureRows((Text("Cell", "OTP"), false), (Text("CHGOT"), false), (Text("Cell", "UTP"), true), (Text("CHGUT"), true),
+                (GroupTitle(0xE1, 0), false), (GroupTitle(0xE7, 2), true), (GroupTitle(0xE7, 1), false));
+        }
+
+        /// <summary>
         /// Builds every settings pack shown for this protocol. Handlers elsewhere reach packs by
         /// position in the returned list and configs by position inside each pack, so the add order
         /// here is a contract. The pack indices are 0 voltage, 1 current, 2 battery count, 3

@@ -24,6 +24,15 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT050_GJ_UART_HS001_V10 : RS232Protocal
     {
         /// <summary>
+        /// 温度行：AnalyseData 的注释：0xE1 为电芯温度过低，0xE7 的第一组为过温；0xDD、0xDF 的注释（功率保护设置功能开关）不是温度，按命令码称呼。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return TemperatureRows((GroupTitle(0xDD, 1), false), (GroupTitle(0xDF, 1), true), (GroupTitle(0xDD, 2), false), (GroupTitle(0xDF, 2), true),
+                (Text("Cell", "UTP"), true), (GroupTitle(0xE7, 2), true), (GroupTitle(0xE7, 1, "OTP"), false));
+        }
+
+        /// <summary>
         /// Builds the settings pages for this protocol, in a fixed order. The reset handlers and
         /// the charge-cycle check find their values by position in bms.SystemCfgs, so the order of
         /// the packs and of the configs inside each pack has to stay as it is. Current is pack 1

@@ -20,6 +20,23 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT051_YN_UART_HS001_V10 : RS232Protocal
     {
         /// <summary>
+        /// 电压行：0xD1 为 ovp，0xD3 为 uvp，0xD5 为 cocp（充电过流），0xD7 为 docp（放电过流）。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig1> GenFormConfig1()
+        {
+            return VoltageRows((Text("OVP"), false), (Text("UVP"), true), (Text("CHGOC"), false), (Text("DSGOC"), false));
+        }
+
+        /// <summary>
+        /// 温度行：0xDD 为 coth（充电过温）、cuth（充电欠温），0xDF 为 doth（放电过温）、dutr（放电欠温），0xE1 为 moth（MOS 过温），0xE7 为 sth（未给高低，
+        /// 检查同 base）、lth（低温）。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return ChargeDischargeTemperatureRows(true, (Text("MOS_HIGH_TEMP_GUARD"), false), (GroupTitle(0xE7, 2, "UTP"), true), (GroupTitle(0xE7, 1), false));
+        }
+
+        /// <summary>
         /// 系统设定页：B35 模块的 8~12 页（SystemCfgs[8]~[12]，同 HS001 各版本），均衡状态页（[13]）。
         /// </summary>
         public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()

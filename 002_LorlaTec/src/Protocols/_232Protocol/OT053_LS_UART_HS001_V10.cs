@@ -34,6 +34,24 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class OT053_LS_UART_HS001_V10 : RS232Protocal
     {
         /// <summary>
+        /// 电压行：0xD1 为 CellOverVol，0xD3 为 ChargeOverCurr，0xD5 为 DisChargeOverCurr，0xD7 为 VolDiff。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig1> GenFormConfig1()
+        {
+            return VoltageRows((Text("DT_OVERCHARGE_GUARD"), false), (Text("CHGOC"), false), (Text("DSGOC"), false), (Text("VolDiffProtect"), false));
+        }
+
+        /// <summary>
+        /// 温度行：0xDD 为 ChargeHighTemp、ChargeLowTemp，0xDF 为 DisChargeHighTemp、DisChargeLowTemp，0xE1 为
+        /// EnvHighTemp，0xE7 为 EnvLowTemp、HeatingTemp（未给高低，检查同 base）。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return ChargeDischargeTemperatureRows(true, (Text("ENVIR_HIGH_TEMP_GUARD"), false), (Text("MO_Heating"), true),
+                (Text("ENVIR_LOW_TEMP_GUARD"), true));
+        }
+
+        /// <summary>
         /// 参数页：0xE3 应答带回的充电过流2与其延时接在充电过流组（BmsCfgs[0] 的 3、4 项）。
         /// </summary>
         public override ObservableCollection<BMSSettingPack> GenSettingPack()

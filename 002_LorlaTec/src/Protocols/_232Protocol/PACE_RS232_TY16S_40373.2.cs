@@ -16,6 +16,14 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class PACE_RS232_TY16S_40373 : RS232Protocal
     {
         /// <summary>
+        /// 温度行：AnalyseData 把 0xE1 的两组放在 [4]、[5]，0xE7 的两组放在 [7]、[6]。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return WithTwoGroupE1(base.GenFormConfig2());
+        }
+
+        /// <summary>
         /// Builds the settings groups shown for this protocol. Reset handlers and the cycle-count
         /// write find their values by position in bms.SystemCfgs. They assume that collection
         /// follows the order groups are added here: voltage 0, current 1, battery count 2, startup

@@ -12,6 +12,17 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class TALREBEX_232_BP_PND_V10 : RS232Protocal
     {
         /// <summary>
+        /// 温度行：0xDD 为 chargeTemp、chargeHightTemp，0xDF 为 dischargeTemp、dischargeHightTemp，0xE1 为
+        /// ltChargeTemp（充电低温），0xE7 为 chargeTemp、chargeHightTemp；未给高低的行检查同 base。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return TemperatureRows((GroupTitle(0xDD, 1, "Charge", "Temperature"), false), (GroupTitle(0xDF, 1, "Discharge", "Temperature"), true),
+                (Text("CELL_CHARGE_HIGH_TEMP_GUARD"), false), (Text("CELL_DISCHARGE_HIGH_TEMP_GUARD"), false), (Text("CELL_CHARGE_LOW_TEMP_GUARD"), true),
+                (GroupTitle(0xE7, 2, "CHGOT"), false), (GroupTitle(0xE7, 1, "Charge", "Temperature"), false));
+        }
+
+        /// <summary>
         /// Builds the settings page as an ordered list of titled groups. Each group holds items
         /// whose commands build one frame from the current BMS values and queue it. Code elsewhere
         /// may address items by group and item position, as the resets below do, so the Add order

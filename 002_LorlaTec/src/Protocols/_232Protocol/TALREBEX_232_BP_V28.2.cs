@@ -20,6 +20,14 @@ namespace LorlaTec.Protocols._232Protocol
     {
         #region 系统设置
         /// <summary>
+        /// 温度行：AnalyseData 把各应答的第一组读作 HT/HT1/HTR（高温），第二组读作 LT/LT1/LTR（低温）。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return HighLowTemperatureRows();
+        }
+
+        /// <summary>
         /// Builds the system-setting packs in a fixed order: voltage, current, cell count, start-up
         /// current, intermittent charge, capacity, cycles, product info, module info and module SN.
         /// Code elsewhere in this file reaches entries by that position, so the order is part of

@@ -21,6 +21,14 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class TALREBEX_232_PL_V11 : RS232Protocal
     {
         /// <summary>
+        /// 电压行：AnalyseData 另把 0xC8、0xCA 的应答放在 [4]、[5]。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig1> GenFormConfig1()
+        {
+            return PLVoltageRows();
+        }
+
+        /// <summary>
         /// 系统配置页面命令
         /// </summary>
         public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()

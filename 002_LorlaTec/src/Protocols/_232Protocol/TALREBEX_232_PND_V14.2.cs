@@ -21,6 +21,15 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class TALREBEX_232_PND_V14 : RS232Protocal
     {
         /// <summary>
+        /// 电压行：0xD3 为 VolOverCharge（过压），0xD5 为 VolCharge（未给高低，检查同 base）；0xD1 与 0xD7 同名（uCellProtect），按命令码称呼。
+        /// </summary>
+        public override System.Collections.ObjectModel.ObservableCollection<BMSFormConfig1> GenFormConfig1()
+        {
+            return VoltageRows((GroupTitle(0xD1, 0), false), (GroupTitle(0xD3, 0, "OVP"), false), (GroupTitle(0xD5, 0, "Charge", "Voltage"), true),
+                (GroupTitle(0xD7, 0), false));
+        }
+
+        /// <summary>
         /// Builds every settings pack shown for this protocol. Commands elsewhere reach packs as
         /// bms.SystemCfgs[n] and fields as Configs[m]. Those numbers follow the order of the
         /// result.Add and Configs.Add calls below, if SystemCfgs holds this collection. Adding,

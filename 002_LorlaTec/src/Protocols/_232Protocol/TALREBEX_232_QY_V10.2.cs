@@ -14,6 +14,25 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class TALREBEX_232_QY_V10 : RS232Protocal
     {
         /// <summary>
+        /// 电压行：0xD1 为 cell_ov，0xD3 为 cell_uv，0xD5 为 soc_low，0xD7 为 acin（未给高低，检查同 base）。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig1> GenFormConfig1()
+        {
+            return VoltageRows((Text("DT_OVERCHARGE_GUARD"), false), (Text("DT_OVERDISCHARGE_GUARD"), true), (Text("SOC_LOW_GUARD"), true),
+                (Text("ACin"), false));
+        }
+
+        /// <summary>
+        /// 温度行：0xDD 为 temp_charge_high、temp_charge_low，0xDF 为 temp_discharge_high、temp_discharge_low，0xE1 为
+        /// temp_env_high，0xE7 为 temp_mos_high、temp_mos_low。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return ChargeDischargeTemperatureRows(true, (Text("ENVIR_HIGH_TEMP_GUARD"), false), (Text("MOS_LOW_TEMP_GUARD"), true),
+                (Text("MOS_HIGH_TEMP_GUARD"), false));
+        }
+
+        /// <summary>
         /// Builds the settings page groups in a fixed order, and index-based code depends on that
         /// order. Every command resolves BMS, TaskManager and the link for the currently selected
         /// protocol at click time, so a protocol change takes effect without rebuilding the page.

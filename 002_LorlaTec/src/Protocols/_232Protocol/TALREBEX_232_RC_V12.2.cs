@@ -30,6 +30,17 @@ namespace LorlaTec.Protocols._232Protocol
         #region --override--
         //重写初始化命令
         /// <summary>
+        /// 温度行：告警恢复应答 0xE9 给 [0]~[3] 的名字为 tempoure_inver_up_alarm、tempoure_invert_up_dischgalarm、
+        /// tempoure_inver_low_alarm、tempoure_invert_low_dischgalarm（充电、放电的上下限）；0xE1 为 battakunderheatalarm（欠温），
+        /// 0xE7 的两组均为 …hightemp（高温）。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return ChargeDischargeTemperatureRows(true, (GroupTitle(0xE1, 0, "UTP"), true), (GroupTitle(0xE7, 2, "OTP"), false),
+                (GroupTitle(0xE7, 1, "OTP"), false));
+        }
+
+        /// <summary>
         /// 参数页：0xD9 的第四个值（BmsCfgs[0] 的 3 项）、0xE5 的值（[2] 的 6 项），其余同 TALREBEX_232_RC_V11（[4]~[9]）。
         /// </summary>
         public override ObservableCollection<BMSSettingPack> GenSettingPack()

@@ -21,6 +21,23 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class TALREBEX_232_XY_V10 : RS232Protocal
     {
         /// <summary>
+        /// 电压行：0xD1、0xD3 的名字为 voltage，0xD5、0xD7 为 current（电流）；电压未给高低，检查同 base。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig1> GenFormConfig1()
+        {
+            return VoltageRows((GroupTitle(0xD1, 0, "Voltage"), false), (GroupTitle(0xD3, 0, "Voltage"), true), (GroupTitle(0xD5, 0, "Current"), false),
+                (GroupTitle(0xD7, 0, "Current"), false));
+        }
+
+        /// <summary>
+        /// 温度行：AnalyseData 把各应答的第一组读作 up（上限），第二组读作 down（下限）。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return HighLowTemperatureRows();
+        }
+
+        /// <summary>
         /// 参数页：应答 0x71 的第 4~12 个值（BmsCfgs[0] 的 3~11 项）。
         /// </summary>
         public override ObservableCollection<BMSSettingPack> GenSettingPack()

@@ -33,6 +33,17 @@ namespace LorlaTec.Protocols._485Protocol
                 BmsInstance.Protocols.Add(this);
         }
 
+        /// <summary>
+        /// 温度行：0xDD 为 g_ChgOrvrTemp、g_DhgOrvrTemp，0xDF 为 g_CoOrvrTemp、g_DsgOrvrTemp（均为过温），0xE1 为
+        /// g_EnviHighTemp，0xE7 为 g_EnviLowTemp、g_MosLowTemp；V13、V14 沿用。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return TemperatureRows((Text("CELL_CHARGE_HIGH_TEMP_GUARD"), false), (GroupTitle(0xDF, 1, "OTP"), false),
+                (Text("CELL_DISCHARGE_HIGH_TEMP_GUARD"), false), (GroupTitle(0xDF, 2, "DSGOT"), false), (Text("ENVIR_HIGH_TEMP_GUARD"), false),
+                (Text("MOS_LOW_TEMP_GUARD"), true), (Text("ENVIR_LOW_TEMP_GUARD"), true));
+        }
+
         public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
         {
             var packs = base.GenSystemSettingPack();

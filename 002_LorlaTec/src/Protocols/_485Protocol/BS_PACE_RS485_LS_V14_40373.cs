@@ -27,6 +27,14 @@ namespace LorlaTec.Protocols._485Protocol
     public partial class BS_PACE_RS485_LS_V14_40373 : RS485Protocal
     {
         /// <summary>
+        /// 温度行：AnalyseData 把 0xE1 的两组放在 [4]、[5]，0xE7 的两组放在 [7]、[6]。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return WithTwoGroupE1(base.GenFormConfig2());
+        }
+
+        /// <summary>
         /// 系统设定页：以太网服务端、客户端两页（SystemCfgs[8]、[9]，应答 0xF3 填）。
         /// </summary>
         public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()

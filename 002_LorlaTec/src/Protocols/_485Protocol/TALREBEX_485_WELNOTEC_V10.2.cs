@@ -15,6 +15,17 @@ namespace LorlaTec.Protocols._485Protocol {
     /// </summary>
     public partial class TALREBEX_485_WELNOTEC_V10 : RS485Protocal {
         /// <summary>
+        /// 温度行：AnalyseData 的注释：0xDD 为电池高温、MOS管高温，0xDF 为电池低温、MOS管低温，0xE1 为电池温度传感器故障（未给高低，检查同 base），0xE7 为电池低温、
+        /// MOS管低温。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return TemperatureRows((Text("Cell", "OTP"), false), (Text("Cell", "UTP"), true), (Text("MOS_HIGH_TEMP_GUARD"), false),
+                (GroupTitle(0xDF, 2, "MOS_LOW_TEMP_GUARD"), true), (GroupTitle(0xE1, 0), false), (GroupTitle(0xE7, 2, "MOS_LOW_TEMP_GUARD"), true),
+                (GroupTitle(0xE7, 1, "Cell", "UTP"), true));
+        }
+
+        /// <summary>
         /// Builds the pages in a fixed order. Handlers elsewhere in this method reach values as
         /// bMS.SystemCfgs[page].Configs[row] (page 1 is current calibration, page 6 is cycle count,
         /// page 8 is the charge-level thresholds), so inserting, removing or reordering a page or a
