@@ -82,6 +82,12 @@ namespace LorlaTec.Tests
             var shown = typeof(PACKStates).GetProperties().Select(p => p.Name).Where(n => n.StartsWith("Show"))
                 .Except(new[] { nameof(PACKStates.ShowForcedSleep), nameof(PACKStates.ShowReset) });
             Assert.Equal(shown.OrderBy(n => n), boxes.Select(b => BindingPath(b, "Visibility")).Distinct().OrderBy(n => n));
+
+            // Most protocols hand the 0x44 heating bit to UpdateHeaterEnable: the heater box, which every link shows, shows it.
+            var states = new PACKStates();
+            states.UpdateHeaterEnable(true);
+            XElement heater = boxes.Single(b => BindingPath(b, "Visibility") == nameof(PACKStates.Showheater));
+            Assert.Equal(true, typeof(PACKStates).GetProperty(BindingPath(heater, "IsChecked")).GetValue(states));
         }
 
         [Fact]

@@ -289,10 +289,10 @@ namespace LorlaTec.Common
             LimitEnable = value;
         }
 
-        /// <summary>加热</summary>
+        /// <summary>加热：协议传入的是 0x44 交换指令状态 b7（加热状态），即监控页加热项（Showheater）显示的 Heater</summary>
         public void UpdateHeaterEnable(bool value)
         {
-            HeaterEnable = value;
+            Heater = value;
         }
 
         /// <summary>系统锁定</summary>
