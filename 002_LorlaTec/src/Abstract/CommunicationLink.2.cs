@@ -368,8 +368,25 @@ namespace LorlaTec.Abstract
             return GenSendPack(Convert.ToByte(data), BmsInstance.Adr);
         }
 
-        /// <summary>0xFF 命令，data 为子命令，作为首个数据字节</summary>
-        public virtual dynamic C_0xFFH(dynamic data = null) { return GenCodeCommand(0xFF, (object)data); }
+        /// <summary>
+        /// 0xFF 命令，data 为子命令，作为首个数据字节；0xEC/0xED 其后带防盗应答 RandomChar，0xEE 其后带阈值，
+        /// 同各协议类自己的 C_0xFFH。
+        /// </summary>
+        public virtual dynamic C_0xFFH(dynamic data = null)
+        {
+            object sub = data;
+            byte code = sub == null || sub is byte[] ? (byte)0 : Convert.ToByte(sub);
+            switch (code)
+            {
+                case 0xEC:
+                case 0xED:
+                    return GenCodeCommand(0xFF, new[] { code }.Concat(RandomChar).ToArray());
+                case 0xEE:
+                    return GenCodeCommand(0xFF, new[] { code }.Concat(GlobalMaster.Int2ByteArray(CommunicationAntiTheftThreshold)).ToArray());
+                default:
+                    return GenCodeCommand(0xFF, sub);
+            }
+        }
         public virtual dynamic C_0xF0H(dynamic data = null) { return GenCodeCommand(0xF0, (object)data); }
         public virtual dynamic C_0xF1H(dynamic data = null) { return GenCodeCommand(0xF1, (object)data); }
         public virtual dynamic C_0xF2H(dynamic data = null) { return GenCodeCommand(0xF2, (object)data); }

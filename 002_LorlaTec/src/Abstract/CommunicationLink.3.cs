@@ -205,7 +205,7 @@ namespace LorlaTec.Abstract
         /// <summary>
         /// 温度组：第一组的使能一字节，每组告警、保护、恢复为 (摄氏度 + 273) × 10 各两字节。
         /// </summary>
-        private static byte[] TemperatureGroups(params BMSFormConfig2[] cfgs)
+        protected static byte[] TemperatureGroups(params BMSFormConfig2[] cfgs)
         {
             IEnumerable<byte> data = new[] { Enable(cfgs[0].IsEnable) };
             foreach (var cfg in cfgs)

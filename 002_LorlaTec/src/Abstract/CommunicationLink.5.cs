@@ -4,6 +4,7 @@ using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Monitoring;
 using LorlaTec.Model.Setting;
+using LorlaTec.Service;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -223,6 +224,16 @@ namespace LorlaTec.Abstract
         {
             return VoltageRows((GroupTitle(0xD1, 0, "Cell", "Voltage"), false), (GroupTitle(0xD3, 0, "Cell", "Voltage"), true), (GroupTitle(0xD5, 0, "CellUV"), true),
                 (GroupTitle(0xD7, 0, "CellUV"), true), (Text("ZT_OVERCHARGE_GUARD"), false), (Text("ZT_OVERDISCHARGE_GUARD"), true));
+        }
+
+        /// <summary>
+        /// TALREBEX_232_PL 各版本读全部参数时，基类的 15 组之后再读 0xCA（16/17）与 0xC8（读完清进度），应答填上面的 [5]、[4]。
+        /// </summary>
+        protected void ReadPLVoltageRows()
+        {
+            TaskManager taskManager = BootStrapper.Resolve<TaskManager>();
+            taskManager.Transfer_Enqueue(GenSendPack(0xCA, BmsInstance.Adr));
+            taskManager.Transfer_Enqueue(GenSendPack(0xC8, BmsInstance.Adr));
         }
         #endregion
 

@@ -42,6 +42,12 @@ namespace LorlaTec.Protocols._232Protocol
             return PLVoltageRows();
         }
 
+        public override void GetParamSetting()
+        {
+            base.GetParamSetting();
+            ReadPLVoltageRows();
+        }
+
         /// <summary>
         /// Returns a new collection on every call. Each command resolves BMS, TaskManager and the
         /// link when it runs, not when it is built, so it uses the protocol selected at click time.

@@ -24,6 +24,12 @@ namespace LorlaTec.Protocols._232Protocol
         }
 
         /// <summary>
+        /// 写温度时用同样的位置：0xE0 为 [4]、[5] 两组，0xE6 为 [7]、[6]。
+        /// </summary>
+        public override SendPack SetMOSFETHighTemperatureParameters(BMS bms) { return GenSendPack(0xE0, bms.Adr, TemperatureGroups(bms.FormCfg2[4], bms.FormCfg2[5])); }
+        public override SendPack SetAmbientTemperatureParameters(BMS bms) { return GenSendPack(0xE6, bms.Adr, TemperatureGroups(bms.FormCfg2[7], bms.FormCfg2[6])); }
+
+        /// <summary>
         /// Builds the settings groups shown for this protocol. Reset handlers and the cycle-count
         /// write find their values by position in bms.SystemCfgs. They assume that collection
         /// follows the order groups are added here: voltage 0, current 1, battery count 2, startup

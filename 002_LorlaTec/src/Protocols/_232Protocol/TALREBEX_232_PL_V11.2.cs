@@ -28,6 +28,12 @@ namespace LorlaTec.Protocols._232Protocol
             return PLVoltageRows();
         }
 
+        public override void GetParamSetting()
+        {
+            base.GetParamSetting();
+            ReadPLVoltageRows();
+        }
+
         /// <summary>
         /// 系统配置页面命令
         /// </summary>

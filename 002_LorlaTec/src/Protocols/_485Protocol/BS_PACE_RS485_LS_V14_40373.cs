@@ -35,6 +35,12 @@ namespace LorlaTec.Protocols._485Protocol
         }
 
         /// <summary>
+        /// 写温度时用同样的位置：0xE0 为 [4]、[5] 两组，0xE6 为 [7]、[6]。
+        /// </summary>
+        public override SendPack SetMOSFETHighTemperatureParameters(BMS bms) { return GenSendPack(0xE0, bms.Adr, TemperatureGroups(bms.FormCfg2[4], bms.FormCfg2[5])); }
+        public override SendPack SetAmbientTemperatureParameters(BMS bms) { return GenSendPack(0xE6, bms.Adr, TemperatureGroups(bms.FormCfg2[7], bms.FormCfg2[6])); }
+
+        /// <summary>
         /// 系统设定页：以太网服务端、客户端两页（SystemCfgs[8]、[9]，应答 0xF3 填）。
         /// </summary>
         public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
