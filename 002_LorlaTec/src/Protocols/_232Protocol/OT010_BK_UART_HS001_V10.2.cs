@@ -1056,6 +1056,16 @@ namespace LorlaTec.Protocols._232Protocol
         }
 
         /// <summary>
+        /// The low-SOC page's reads, empty but for the address: each takes the code whose reply fills its rows
+        /// (0x68 SystemCfgs[13].Configs[0], 0xF0 Configs[1] and [2]). The writes' codes and payloads are given
+        /// nowhere, so they build no frame.
+        /// </summary>
+        public SendPack GetLowVoltage(byte adr) { return GenSendPack(0x68, adr); }
+        public SendPack GetChargingParameters(byte adr) { return GenSendPack(0xF0, adr); }
+        public SendPack SetLowVoltage(BMS bms) { return NoFrame(); }
+        public SendPack SetChargingParameters(BMS bms) { return NoFrame(); }
+
+        /// <summary>
         /// Turns null into an empty string and doubles each single quote, so the value can sit
         /// inside a single-quoted SQLite literal. Example: O'Neil becomes O''Neil.
         /// </summary>

@@ -1,6 +1,7 @@
 using GalaSoft.MvvmLight.Command;
 using LorlaTec.Abstract;
 using LorlaTec.Common;
+using LorlaTec.Interface;
 using LorlaTec.Model;
 using LorlaTec.Model.Setting;
 using System;
@@ -44,6 +45,19 @@ namespace LorlaTec.Protocols._232Protocol
             paramSettingsPack.Configs.Add(param5_4);
 
             return systemSettingPacks;
+        }
+
+        /// <summary>
+        /// The key names the row above joins with nameof; ParameterSetting is the key of V10's parameter page.
+        /// </summary>
+        private enum ParameterSetting { MO_HeatingReleaseControl, MO_Heating, ReleaseControl }
+
+        /// <summary>
+        /// The control command (0x99) with category as its data byte, sent to BmsInstance.Adr as the C_0xXXH commands are.
+        /// </summary>
+        public SendPack ControlCommand(byte category)
+        {
+            return ControlCommand((ControlCategory)category, BmsInstance.Adr);
         }
     }
 }

@@ -1179,5 +1179,17 @@ namespace LorlaTec.Protocols._232Protocol
             // rely on.
             return packs;
         }
+
+        /// <summary>
+        /// The reads of the three "Request"/manufacturer rows, empty but for the address: each takes the code
+        /// whose reply fills its row (0xF2 SystemCfgs[0].Configs[2], 0xF0 [1].Configs[3], 0xF4 [7].Configs[2]).
+        /// The writes' codes and payloads are given nowhere, so they build no frame.
+        /// </summary>
+        public SendPack ReadRequestCHGVoltage(byte adr) { return GenSendPack(0xF2, adr); }
+        public SendPack ReadRequestCHGCurrent(byte adr) { return GenSendPack(0xF0, adr); }
+        public SendPack ReadManufacturer(byte adr) { return GenSendPack(0xF4, adr); }
+        public SendPack WriteRequestCHGVoltage(BMS bms) { return NoFrame(); }
+        public SendPack WriteRequestCHGCurrent(BMS bms) { return NoFrame(); }
+        public SendPack WriteManufacturer(byte adr) { return NoFrame(); }
     }
 }
