@@ -19,6 +19,25 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class TALREBEX_232_MSL_V10 : RS232Protocal
     {
         /// <summary>
+        /// 电压行：0xD1~0xD7 的名字为 g1…Dianya（电压）、soc、acin、charge（均未给高低，检查同 base）。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig1> GenFormConfig1()
+        {
+            return VoltageRows((Text("Voltage"), false), (Text("SOC"), true), (Text("ACin"), true), (Text("Charge"), false));
+        }
+
+        /// <summary>
+        /// 温度行：0xDD、0xDF 的第一组为 mos…、第二组为 env…，0xE1 为 env1…（均未给高低，检查同 base），0xE7 的第一组为
+        /// …EnvT，第二组为 …EnvHighT（高温）。
+        /// </summary>
+        public override ObservableCollection<BMSFormConfig2> GenFormConfig2()
+        {
+            return TemperatureRows((GroupTitle(0xDD, 1, "MOSTemperatureHeader"), false), (GroupTitle(0xDF, 1, "MOSTemperatureHeader"), true),
+                (GroupTitle(0xDD, 2, "ENVTemperatureHeader"), false), (GroupTitle(0xDF, 2, "ENVTemperatureHeader"), true),
+                (GroupTitle(0xE1, 0, "ENVTemperatureHeader"), false), (Text("ENVIR_HIGH_TEMP_GUARD"), false), (GroupTitle(0xE7, 1, "ENVTemperatureHeader"), false));
+        }
+
+        /// <summary>
         /// Builds the settings groups in a fixed order. Handlers below reach their inputs through
         /// bms.SystemCfgs[n].Configs[m] by position: 1 is current, 6 is cycle count, 8 is module
         /// data, 9 is the module SN, 10 is the wireless name, 11 is SSID, 12 is the network
