@@ -1,5 +1,7 @@
 using LorlaTec.Abstract;
+using LorlaTec.Common;
 using LorlaTec.Interface;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using Xunit;
@@ -13,6 +15,8 @@ namespace LorlaTec.Tests
         {
             // The language dictionary is WPF's; the key stands for its text here.
             protected override string ResourceText(string key) => key;
+
+            public SendPack Frame(byte cmd, byte adr, params byte[] data) => GenSendPack(cmd, adr, data);
         }
 
         private class Link485 : RS485Protocal
@@ -91,6 +95,15 @@ namespace LorlaTec.Tests
             byte[] frame = new Link232().GenB35CMD(new byte[] { 0x02, 0x41, 0x42 }, 0x0F04);
 
             Assert.Equal(new byte[] { 0x00, 0x00, 0x05, 0x0F, 0x04, 0x02, 0x41, 0x42 }, frame);
+        }
+
+        [Fact]
+        public void VoltageRowsGoOutToTheNearestMillivolt()
+        {
+            // A row's "4.020" V is 4019.99… mV in binary; the 0xD0 frame's value is 4020 (0x0FB4), built as the rows' voltage groups are.
+            SendPack pack = new Link232().Frame(0xD0, 0x01, GlobalMaster.Int2ByteArray(double.Parse("4.020", CultureInfo.InvariantCulture) * 1000));
+
+            Assert.Equal("250146D0" + "C004" + "0FB4", Encoding.ASCII.GetString(pack.Command, 1, 16));
         }
     }
 }

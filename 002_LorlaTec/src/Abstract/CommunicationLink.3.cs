@@ -210,9 +210,9 @@ namespace LorlaTec.Abstract
             IEnumerable<byte> data = new[] { Enable(cfgs[0].IsEnable) };
             foreach (var cfg in cfgs)
             {
-                data = data.Concat(GlobalMaster.Int2ByteArray(Math.Round((Number(cfg.WarnningValue) + 273) * 10)))
-                    .Concat(GlobalMaster.Int2ByteArray(Math.Round((Number(cfg.ProtectValue) + 273) * 10)))
-                    .Concat(GlobalMaster.Int2ByteArray(Math.Round((Number(cfg.ProtectionRecoveryValue) + 273) * 10)));
+                data = data.Concat(GlobalMaster.Int2ByteArray((Number(cfg.WarnningValue) + 273) * 10))
+                    .Concat(GlobalMaster.Int2ByteArray((Number(cfg.ProtectValue) + 273) * 10))
+                    .Concat(GlobalMaster.Int2ByteArray((Number(cfg.ProtectionRecoveryValue) + 273) * 10));
             }
             return data.ToArray();
         }

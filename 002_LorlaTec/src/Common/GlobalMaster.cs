@@ -127,11 +127,12 @@ namespace LorlaTec.Common
         }
 
         /// <summary>
-        /// Two big-endian bytes of the value's 16 bits: 2730 gives {0x0A, 0xAA}.
+        /// Two big-endian bytes of the value, rounded to the nearest whole number, in 16 bits: 2730 gives {0x0A, 0xAA},
+        /// and 4.020 × 1000 (4019.99… in binary) gives 4020.
         /// </summary>
         public static byte[] Int2ByteArray(double value)
         {
-            ushort word = (ushort)(int)value;
+            ushort word = (ushort)(int)Math.Round(value);
             return new[] { (byte)(word >> 8), (byte)word };
         }
 

@@ -311,18 +311,21 @@ namespace LorlaTec.Model
         }
 
         /// <summary>
-        /// Reads the parameters of the selected protocol (the link queues its read requests).
+        /// Reads the parameters of the selected protocol (the link queues its read requests and starts its
+        /// "Reading(0/n)" progress; the replies count it up and clear ShowExecuting at the last step).
         /// </summary>
         public void ReadParameter()
         {
+            Bms.ShowExecuting = true;
             Link.GetParamSetting();
         }
 
         /// <summary>
-        /// Writes the parameters of the selected protocol (the link queues its write requests).
+        /// Writes the parameters of the selected protocol (the link queues its write requests, progress as above).
         /// </summary>
         public void WriteParameter()
         {
+            Bms.ShowExecuting = true;
             Link.SetParamSetting();
         }
 
