@@ -30,6 +30,12 @@ namespace LorlaTec.Protocols._232Protocol
                 BmsRow("ParaConfig_BatteryParameterHardwareCapacity", Text("HardwareCapacity")));
         }
 
+        public override void InitMonitoringData()
+        {
+            base.InitMonitoringData();
+            BmsInstance.PackStates.ShowCommLock = true;
+        }
+
         #region 解析方法
         /// <summary>
         /// 解析数据

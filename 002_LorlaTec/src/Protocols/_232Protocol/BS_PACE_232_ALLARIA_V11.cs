@@ -80,6 +80,13 @@ namespace LorlaTec.Protocols._232Protocol
             SaveSystemSetting = 0xFF,
         }
 
+        public override void InitMonitoringData()
+        {
+            base.InitMonitoringData();
+            BmsInstance.PackStates.ShowWeakCurrent = true;
+            BmsInstance.PackStates.ShowCommLock = true;
+        }
+
         /// <summary>
         /// Handles one decoded reply frame. It updates shared BmsInstance state and UI flags
         /// according to the command byte. Most cases do nothing when the payload is null, and

@@ -18,6 +18,12 @@ namespace LorlaTec.Protocols._232Protocol
 {
     public partial class BS_PACE_232_BP_V13 : RS232Protocal
     {
+        public override void InitMonitoringData()
+        {
+            base.InitMonitoringData();
+            BmsInstance.PackStates.ShowPassiveEnableLimitCurrent1 = true;
+        }
+
         /// <summary>
         /// Dispatches one received frame by command code. Most branches call RestoreStatus once the
         /// reply is accepted. Failed 0x42 and 0x44 parses skip it and count in errIndex instead.

@@ -17,6 +17,13 @@ namespace LorlaTec.Protocols._232Protocol;
 
 public partial class BS_PACE_232_BP_V14 : RS232Protocal
 {
+    public override void InitMonitoringData()
+    {
+        base.InitMonitoringData();
+        BmsInstance.PackStates.ShowGyroscopeLock = true;
+        BmsInstance.PackStates.ShowPassiveEnableLimitCurrent1 = true;
+    }
+
     /// <summary>
     /// Dispatches one decoded board reply by its command byte. Every case first requires a non-null
     /// payload, and most call GlobalMaster.RestoreStatus before touching shared state. For the

@@ -47,6 +47,13 @@ namespace LorlaTec.Protocols._232Protocol
         {
         }
 
+        public override void InitMonitoringData()
+        {
+            base.InitMonitoringData();
+            BmsInstance.PackStates.ShowGyroscopeLock = true;
+            BmsInstance.PackStates.ShowPassiveEnableLimitCurrent1 = true;
+        }
+
         /// <summary>
         /// 解析数据
         /// </summary>

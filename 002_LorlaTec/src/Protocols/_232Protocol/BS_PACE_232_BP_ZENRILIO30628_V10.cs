@@ -76,6 +76,12 @@ namespace LorlaTec.Protocols._232Protocol
             UpgradeProtocol = 0xFF,
         }
 
+        public override void InitMonitoringData()
+        {
+            base.InitMonitoringData();
+            BmsInstance.PackStates.ShowNoInputSourceAlarm = true;
+        }
+
         public override void AnalyseData(RecivePack _rpack)
         {
             switch (_rpack.cmd)

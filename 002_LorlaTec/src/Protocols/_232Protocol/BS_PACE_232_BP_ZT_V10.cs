@@ -45,6 +45,12 @@ namespace LorlaTec.Protocols._232Protocol
                 BmsRow("AlarmRecoveryVolDiffOVAlarmRecovery", Text("VolDiffWarning", "Recovery")));
         }
 
+        public override void InitMonitoringData()
+        {
+            base.InitMonitoringData();
+            BmsInstance.PackStates.ShowPassiveEnableLimitCurrent1 = true;
+        }
+
         /// <summary>
         /// Decodes one reply by its command byte and pushes the result into the shared BmsInstance
         /// state bound to the monitoring and settings views. Most branches call RestoreStatus as

@@ -36,6 +36,12 @@ namespace LorlaTec.Protocols._232Protocol
         {
         }
 
+        public override void InitMonitoringData()
+        {
+            base.InitMonitoringData();
+            BmsInstance.PackStates.ShowPassiveEnableLimitCurrent1 = true;
+        }
+
         /// <summary>
         /// Dispatches one decoded reply by its command byte. Each branch checks that the payload is
         /// non-null and long enough before indexing it. A branch that finds too few bytes breaks

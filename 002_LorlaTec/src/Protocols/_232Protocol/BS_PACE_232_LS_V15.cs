@@ -40,6 +40,7 @@ namespace LorlaTec.Protocols._232Protocol
         {
             base.InitMonitoringData();
             BmsInstance.PackStates.ShowGyroscopeLock = true;
+            BmsInstance.PackStates.ShowPassiveEnableLimitCurrent1 = false;
         }
 
         /// <summary>

@@ -22,6 +22,12 @@ namespace LorlaTec.Protocols._232Protocol
     public partial class BS_PACE_232_PC_V10 : Abstract.RS232Protocal
     {
 
+        public override void InitMonitoringData()
+        {
+            base.InitMonitoringData();
+            BmsInstance.PackStates.ShowPassiveEnableLimitCurrent1 = true;
+        }
+
         /// <summary>
         /// 解包
         /// </summary>

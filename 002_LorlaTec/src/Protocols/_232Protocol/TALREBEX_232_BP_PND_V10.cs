@@ -18,6 +18,12 @@ namespace LorlaTec.Protocols._232Protocol
 {
     public partial class TALREBEX_232_BP_PND_V10 : LorlaTec.Abstract.RS232Protocal
     {
+        public override void InitMonitoringData()
+        {
+            base.InitMonitoringData();
+            BmsInstance.PackStates.ShowStaticBalance = true;
+        }
+
         /// <summary>
         /// Handles one parsed reply, chosen by its command byte. Nearly every branch that accepts a
         /// reply first sets this pack's communication counter and timeout count to zero and sets

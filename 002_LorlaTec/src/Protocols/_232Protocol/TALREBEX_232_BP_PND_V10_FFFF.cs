@@ -20,6 +20,12 @@ namespace LorlaTec.Protocols._232Protocol
 {
     public partial class TALREBEX_232_BP_PND_V10_FFFF : RS232Protocal
     {
+        public override void InitMonitoringData()
+        {
+            base.InitMonitoringData();
+            BmsInstance.PackStates.ShowStaticBalance = true;
+        }
+
         /// <summary>
         /// Each reply is dispatched on its command byte and writes its results into the shared
         /// BmsInstance state. Most branches call GlobalMaster.RestoreStatus once the payload is

@@ -22,6 +22,12 @@ namespace LorlaTec.Protocols._232Protocol
 {
     public partial class TALREBEX_232_OLT_V10 : RS232Protocal
     {
+        public override void InitMonitoringData()
+        {
+            base.InitMonitoringData();
+            BmsInstance.PackStates.ShowSoldershts = true;
+        }
+
         /// <summary>
         /// 协议解析
         /// </summary>

@@ -25,6 +25,12 @@ namespace LorlaTec.Protocols._232Protocol
     /// </summary>
 	public partial class TALREBEX_232_PND_V14 : RS232Protocal
     {
+        public override void InitMonitoringData()
+        {
+            base.InitMonitoringData();
+            BmsInstance.PackStates.ShowStaticBalance = true;
+        }
+
         /// <summary>
         /// 绑定数据解析方法
         /// </summary>
