@@ -3053,7 +3053,7 @@ namespace LorlaTec.Protocols._232Protocol
         public override ObservableCollection<HeaderBindingInfo> SelectSaveRecordTitle()
         {
             // The column order here must match the write order in FillSaveRecordData, with the
-            // cell and temperature columns last.
+            // cell and temperature columns, then the system status, last.
             ObservableCollection<HeaderBindingInfo> headerTableInfos = new ObservableCollection<HeaderBindingInfo>
             {
                     //列名 DataGrid的BingDing属性
@@ -3072,7 +3072,8 @@ namespace LorlaTec.Protocols._232Protocol
                     new HeaderBindingInfo("ProtectMsg", "ProtectMsg", true),
                     new HeaderBindingInfo("ErrMsg", "ErrMsg", true),
             };
-            return new ObservableCollection<HeaderBindingInfo>(headerTableInfos.Concat(HeaderSingleBatterData()).Concat(HeaderTemperatureData()));
+            return new ObservableCollection<HeaderBindingInfo>(headerTableInfos.Concat(HeaderSingleBatterData()).Concat(HeaderTemperatureData())
+                .Concat(new[] { new HeaderBindingInfo("SystemStatusMsg", "Status", true) }));
         }
 
 
