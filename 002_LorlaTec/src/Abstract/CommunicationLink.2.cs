@@ -282,7 +282,13 @@ namespace LorlaTec.Abstract
         /// <summary>写 PACK 生产信息 0xC4：SystemCfgs[7].Configs[1]，20 字节 ASCII，不足补 0</summary>
         public virtual SendPack SetPACKProductInformation(BMS bms)
         {
-            return GenSendPack(0xC4, bms.Adr, Ascii20(bms.SystemCfgs[7].Configs[1].SetStrValue));
+            return SetPACKProductInformation(bms, bms.SystemCfgs[7].Configs[1]);
+        }
+
+        /// <summary>写 PACK 生产信息 0xC4：所给行的文本（生产信息页只有一行的协议传该行）</summary>
+        public SendPack SetPACKProductInformation(BMS bms, SystemConfig config)
+        {
+            return GenSendPack(0xC4, bms.Adr, Ascii20(config.SetStrValue));
         }
 
         /// <summary>

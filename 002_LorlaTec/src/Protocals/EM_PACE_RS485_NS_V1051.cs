@@ -535,7 +535,7 @@ namespace LorlaTec.Protocals
                             {
                                 return;
                             }
-                            var sendPack = link.SetPACKProductInformation(bms);
+                            var sendPack = link.SetPACKProductInformation(bms, bms.SystemCfgs[7].Configs[0]);
                             taskManager.Transfer_Enqueue(sendPack);
                             taskManager.ContinuePolling(true);
                         });

@@ -507,7 +507,7 @@ namespace LorlaTec.Protocals
                     Task.Factory.StartNew(() =>
                     {
                         if (!tskMgr.StopPolling()) { return; }
-                        tskMgr.Transfer_Enqueue(link.SetPACKProductInformation(bms));
+                        tskMgr.Transfer_Enqueue(link.SetPACKProductInformation(bms, bms.SystemCfgs[7].Configs[0]));
                         tskMgr.ContinuePolling();
                     });
                 }
@@ -764,7 +764,7 @@ namespace LorlaTec.Protocals
                 }
             });
 
-            // This order sets both the display order and the SystemCfgs indexes 1, 3 and 6 used
+            // This order sets both the display order and the SystemCfgs indexes 1, 3, 6 and 7 used
             // above.
             systemSettingPack.Add(SyconfigVol);
             systemSettingPack.Add(SyconfigCur);

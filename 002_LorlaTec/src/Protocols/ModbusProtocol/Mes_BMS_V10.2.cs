@@ -287,7 +287,7 @@ namespace LorlaTec.Protocols.ModbusProtocol
                 }
             });
             limitCurrentSet.Configs.Add(limitCurrentConfig);
-            var limitGearConfig = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_LimitGear"), 0.0, BmsInstance);
+            var limitGearConfig = new SystemConfig("0x99_0809", ResourceManager.Current.GetStringResourceByKey("SysConfig_LimitGear"), 0.0);
             limitGearConfig.SetItemSource(5, 1, 100);
             limitGearConfig.IsCheckBox = true;
             limitGearConfig.CanWrite = true;

@@ -470,7 +470,7 @@ namespace LorlaTec.Protocols._485Protocol
                     {
                         if (!taskManager.StopPolling(true))
                             return;
-                        var sendPack = commLink.SetPACKProductInformation(bms);
+                        var sendPack = commLink.SetPACKProductInformation(bms, bms.SystemCfgs[7].Configs[0]);
                         taskManager.Transfer_Enqueue(sendPack);
                         taskManager.ContinuePolling(true);
                     });

@@ -583,7 +583,7 @@ namespace LorlaTec.Protocols._485Protocol
                         {
                             if (taskManager.StopPolling(true))
                             {
-                                SendPack sendPack = link.SetPACKProductInformation(bMS);
+                                SendPack sendPack = link.SetPACKProductInformation(bMS, bMS.SystemCfgs[7].Configs[0]);
                                 taskManager.Transfer_Enqueue(sendPack);
                                 taskManager.ContinuePolling(true);
                             }

@@ -476,7 +476,7 @@ namespace LorlaTec.Protocols._485Protocol
                     {
                         if (taskManager.StopPolling())
                         {
-                            var setting = link.SetPACKProductInformation(bms);
+                            var setting = link.SetPACKProductInformation(bms, bms.SystemCfgs[7].Configs[0]);
                             taskManager.Transfer_Enqueue(setting);
                             taskManager.ContinuePolling();
                         }
