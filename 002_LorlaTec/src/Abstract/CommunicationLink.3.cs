@@ -140,6 +140,19 @@ namespace LorlaTec.Abstract
         }
 
         /// <summary>
+        /// 协议自己的读/写全部参数：进度文字从 (0/count) 起（count 为其应答报的步数），再按 packs 的顺序入队。
+        /// </summary>
+        protected void EnqueueParamSetting(string key, int count, params SendPack[] packs)
+        {
+            TaskManager taskManager = BootStrapper.Resolve<TaskManager>();
+            BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey(key) + $"(0/{count})";
+            foreach (var pack in packs)
+            {
+                taskManager.Transfer_Enqueue(pack);
+            }
+        }
+
+        /// <summary>
         /// 参数设置页的电压行（FormCfg1），上面的帧与各协议的读应答按此位置取值：0 单体过充、1 单体过放、2 总压过放、3 总压过充。
         /// CheckMethod 为 MainViewModel.CheckParameter 写入前的检查：过充行保护值须高于恢复值，过放行（true）须低于恢复值。
         /// </summary>
@@ -177,7 +190,7 @@ namespace LorlaTec.Abstract
             return (byte)(isEnable ? 0x01 : 0x00);
         }
 
-        private static double Number(string text)
+        protected static double Number(string text)
         {
             double.TryParse(text, out double value);
             return value;
@@ -186,7 +199,7 @@ namespace LorlaTec.Abstract
         /// <summary>
         /// 电压组：使能，告警、保护、恢复乘 1000 各两字节，保护延时除以 100 一字节。
         /// </summary>
-        private static byte[] VoltageGroup(BMSFormConfig1 cfg)
+        protected static byte[] VoltageGroup(BMSFormConfig1 cfg)
         {
             return new[] { Enable(cfg.IsEnable) }.Concat(GlobalMaster.Int2ByteArray(Number(cfg.WarnningValue) * 1000))
                 .Concat(GlobalMaster.Int2ByteArray(Number(cfg.ProtectValue) * 1000)).Concat(GlobalMaster.Int2ByteArray(Number(cfg.ProtectionRecoveryValue) * 1000))
@@ -196,7 +209,7 @@ namespace LorlaTec.Abstract
         /// <summary>
         /// 电流组：使能，告警、保护（乘 sign）各两字节，延时除以 100 一字节。
         /// </summary>
-        private static byte[] CurrentGroup(BMSSettingPack pack, int sign)
+        protected static byte[] CurrentGroup(BMSSettingPack pack, int sign)
         {
             return new[] { Enable(pack.IsEnable) }.Concat(GlobalMaster.Int2ByteArray(sign * pack.Configs[0].DoubleValue))
                 .Concat(GlobalMaster.Int2ByteArray(sign * pack.Configs[1].DoubleValue)).Concat(new[] { (byte)(pack.Configs[2].DoubleValue / 100) }).ToArray();

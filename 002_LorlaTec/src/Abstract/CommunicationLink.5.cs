@@ -235,6 +235,32 @@ namespace LorlaTec.Abstract
             taskManager.Transfer_Enqueue(GenSendPack(0xCA, BmsInstance.Adr));
             taskManager.Transfer_Enqueue(GenSendPack(0xC8, BmsInstance.Adr));
         }
+
+        /// <summary>
+        /// TALREBEX_232_XY 各版本读全部参数，按应答报的 14 步：0xD7、0xD5 为 3、4，0x71、0x73 为 5、6（不解析 0xD9/0xDB），
+        /// 0xE3 与 0xAF 同为 7，0xE7 读完清进度。
+        /// </summary>
+        protected void ReadXYParamSetting()
+        {
+            byte adr = BmsInstance.Adr;
+            EnqueueParamSetting("Reading", 14, ReadSingleOverChargeParameters(adr), ReadSingleOverDisChargeParameters(adr), ReadTotalOverChargeParameters(adr),
+                ReadTotalOverDisChargeParameters(adr), GenSendPack(0x71, adr), GenSendPack(0x73, adr), ReadDisChargeOverCurrent2Parameters(adr),
+                ReadFullParametersAndBatteryAlarm(adr), ReadBatteryHighTemperatureParameters(adr), ReadBatteryLowTemperatureParameters(adr),
+                ReadShortCircuitDelayParameters(adr), GetEqualizationParameters(adr), ReadSingleHibernateParameter(adr), ReadMOSFETHighTemperatureParameters(adr),
+                ReadAmbientTemperatureParameters(adr));
+        }
+
+        /// <summary>
+        /// 写全部参数，步同上：0xD8/0xDA 的应答不解析，0x70/0x72 的写代码没给出，均不写。
+        /// </summary>
+        protected void WriteXYParamSetting()
+        {
+            BMS bms = BmsInstance;
+            EnqueueParamSetting("Writing", 14, SetSingleOverChargeParameters(bms), SetSingleOverDisChargeParameters(bms), SetTotalOverChargeParameters(bms),
+                SetTotalOverDisChargeParameters(bms), SetDisChargeOverCurrent2Parameters(bms), SetFullParametersAndBatteryAlarm(bms),
+                SetBatteryHighTemperatureParameters(bms), SetBatteryLowTemperatureParameters(bms), SetShortCircuitDelayParameters(bms),
+                SetEqualizationParameters(bms), SetSingleHibernateParameter(bms), SetMOSFETHighTemperatureParameters(bms), SetAmbientTemperatureParameters(bms));
+        }
         #endregion
 
         #region 系统设定页（SystemCfgs）

@@ -42,6 +42,52 @@ namespace LorlaTec.Protocols
         }
 
         /// <summary>
+        /// 读、写全部参数按应答报的 16 步：读时 0xD7、0xD5 为 3、4；第 16 步为告警恢复帧，读 0xE9、写 0xE8，其应答清进度。
+        /// </summary>
+        public override void GetParamSetting()
+        {
+            byte adr = BmsInstance.Adr;
+            EnqueueParamSetting("Reading", 16, ReadSingleOverChargeParameters(adr), ReadSingleOverDisChargeParameters(adr), ReadTotalOverChargeParameters(adr),
+                ReadTotalOverDisChargeParameters(adr), ReadChargeOverCurrentParameters(adr), ReadDisChargeOverCurrent1Parameters(adr), ReadDisChargeOverCurrent2Parameters(adr),
+                ReadFullParametersAndBatteryAlarm(adr), ReadBatteryHighTemperatureParameters(adr), ReadBatteryLowTemperatureParameters(adr),
+                ReadShortCircuitDelayParameters(adr), GetEqualizationParameters(adr), ReadSingleHibernateParameter(adr), ReadMOSFETHighTemperatureParameters(adr),
+                ReadAmbientTemperatureParameters(adr), GetSpecialPara(adr));
+        }
+
+        public override void SetParamSetting()
+        {
+            BMS bms = BmsInstance;
+            EnqueueParamSetting("Writing", 16, SetSingleOverChargeParameters(bms), SetSingleOverDisChargeParameters(bms), SetTotalOverChargeParameters(bms),
+                SetTotalOverDisChargeParameters(bms), SetChargeOverCurrentParameters(bms), SetDisChargeOverCurrent1Parameters(bms), SetDisChargeOverCurrent2Parameters(bms),
+                SetFullParametersAndBatteryAlarm(bms), SetBatteryHighTemperatureParameters(bms), SetBatteryLowTemperatureParameters(bms),
+                SetShortCircuitDelayParameters(bms), SetEqualizationParameters(bms), SetSingleHibernateParameter(bms), SetMOSFETHighTemperatureParameters(bms),
+                SetAmbientTemperatureParameters(bms), SetMileage(bms));
+        }
+
+        /// <summary>
+        /// 均衡参数 0xB5 同 0xB6 应答，带第三个值（BmsCfgs[3] 的 4 项，两字节）。
+        /// </summary>
+        public override SendPack SetEqualizationParameters(BMS bms)
+        {
+            var configs = bms.BmsCfgs[3].Configs;
+            return GenSendPack(0xB5, bms.Adr, new[] { configs[0].DoubleValue * 1000, configs[1].DoubleValue, configs[4].DoubleValue }.SelectMany(value => GlobalMaster.Int2ByteArray(value)).ToArray());
+        }
+
+        public override SendPack GetSpecialPara(byte adr) { return GenSendPack(0xE9, adr); }
+
+        /// <summary>
+        /// 告警恢复帧 0xE8：0xE9 应答的 17 个值依次各两字节（电压乘 1000，温度为 (摄氏度 + 273) × 10），同 BS_PACE_485_FD_V10 的 SetMileage。
+        /// </summary>
+        public override SendPack SetMileage(BMS bms)
+        {
+            var values = new[] { 0, 2, 1, 3 }.Select(i => Number(bms.FormCfg1[i].WarnningRecoveryValue) * 1000)
+                .Concat(new[] { bms.BmsCfgs[0].Configs[3].DoubleValue, bms.BmsCfgs[2].Configs[6].DoubleValue })
+                .Concat(new[] { 4, 0, 2, 1, 3, 5, 6 }.Select(i => Math.Round((Number(bms.FormCfg2[i].WarnningRecoveryValue) + 273) * 10)))
+                .Concat(bms.BmsCfgs[4].Configs.Select(config => config.DoubleValue));
+            return GenSendPack(0xE8, bms.Adr, values.SelectMany(value => GlobalMaster.Int2ByteArray(value)).ToArray());
+        }
+
+        /// <summary>
         /// Dispatches one decoded reply by its command byte. Every branch first checks that Bytes
         /// is not null, so a reply without payload falls through with no effect. Most branches call
         /// GlobalMaster.RestoreStatus to close the current exchange. Rejected 0x42 and 0x44 frames

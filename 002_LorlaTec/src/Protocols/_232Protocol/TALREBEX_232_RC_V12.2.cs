@@ -13,6 +13,7 @@ using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Data;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -47,6 +48,33 @@ namespace LorlaTec.Protocols._232Protocol
         {
             return WithRCGroups(AddBmsRows(AddBmsRows(base.GenSettingPack(), 0, FrameRows("ParaConfig_ChargeCurrent", 0xD9, 4, 1)), 2,
                 FrameRows("ParaConfig_DisChargeCurrent", 0xE5, 1, 1)), true);
+        }
+
+        /// <summary>
+        /// 写帧按 AnalyseData 解析应答的布局与位置：0xD0~0xD6 在保护延时前另有告警延时，0xD4、0xD6 在两延时之间再带
+        /// BmsCfgs[6] 的 10、11 项；0xD8、0xDA 的电流组后另有 [0]、[2] 的 3 项延时；0xE2 为 BmsCfgs[2] 的 4、5 项，0xE4 为 6 项。
+        /// </summary>
+        public override SendPack SetSingleOverChargeParameters(BMS bms) { return GenSendPack(0xD0, bms.Adr, RCVoltageGroup(bms.FormCfg1[0])); }
+        public override SendPack SetSingleOverDisChargeParameters(BMS bms) { return GenSendPack(0xD2, bms.Adr, RCVoltageGroup(bms.FormCfg1[1])); }
+        public override SendPack SetTotalOverDisChargeParameters(BMS bms) { return GenSendPack(0xD4, bms.Adr, RCVoltageGroup(bms.FormCfg1[2], bms.BmsCfgs[6].Configs[10].DoubleValue)); }
+        public override SendPack SetTotalOverChargeParameters(BMS bms) { return GenSendPack(0xD6, bms.Adr, RCVoltageGroup(bms.FormCfg1[3], bms.BmsCfgs[6].Configs[11].DoubleValue)); }
+        public override SendPack SetChargeOverCurrentParameters(BMS bms) { return GenSendPack(0xD8, bms.Adr, CurrentGroup(bms.BmsCfgs[0], 1).Concat(new[] { (byte)(bms.BmsCfgs[0].Configs[3].DoubleValue / 100) }).ToArray()); }
+        public override SendPack SetDisChargeOverCurrent1Parameters(BMS bms) { return GenSendPack(0xDA, bms.Adr, CurrentGroup(bms.BmsCfgs[2], -1).Concat(new[] { (byte)(bms.BmsCfgs[2].Configs[3].DoubleValue / 100) }).ToArray()); }
+        public override SendPack SetDisChargeOverCurrent2Parameters(BMS bms)
+        {
+            var configs = bms.BmsCfgs[2].Configs;
+            return GenSendPack(0xE2, bms.Adr, GlobalMaster.Int2ByteArray(-configs[4].DoubleValue).Concat(new[] { (byte)(configs[5].DoubleValue / 25) }).ToArray());
+        }
+        public override SendPack SetShortCircuitDelayParameters(BMS bms) { return GenSendPack(0xE4, bms.Adr, (byte)(bms.BmsCfgs[2].Configs[6].DoubleValue / 25)); }
+
+        /// <summary>
+        /// base 的电压组（使能、告警、保护、恢复、保护延时），保护延时前插入告警延时（除以 100 一字节）与 current（乘 1000 两字节）。
+        /// </summary>
+        private static byte[] RCVoltageGroup(BMSFormConfig1 cfg, params double[] current)
+        {
+            byte[] group = VoltageGroup(cfg);
+            return group.Take(7).Concat(new[] { (byte)(Number(cfg.WarnningDelayValue) / 100) }).Concat(current.SelectMany(value => GlobalMaster.Int2ByteArray(value * 1000)))
+                .Concat(group.Skip(7)).ToArray();
         }
 
         public override ObservableCollection<SystemSettingPack> GenSystemSettingPack()
