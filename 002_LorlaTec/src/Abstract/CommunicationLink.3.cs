@@ -102,20 +102,12 @@ namespace LorlaTec.Abstract
         /// </summary>
         public virtual void SetParamSetting()
         {
-            TaskManager taskManager = BootStrapper.Resolve<TaskManager>();
             BMS bms = BmsInstance;
-            bms.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Writing") + "(0/15)";
-            foreach (var build in new Func<BMS, SendPack>[]
-            {
-                SetSingleOverChargeParameters, SetSingleOverDisChargeParameters, SetTotalOverChargeParameters,
-                SetTotalOverDisChargeParameters, SetChargeOverCurrentParameters, SetDisChargeOverCurrent1Parameters,
-                SetDisChargeOverCurrent2Parameters, SetFullParametersAndBatteryAlarm, SetBatteryHighTemperatureParameters,
-                SetBatteryLowTemperatureParameters, SetShortCircuitDelayParameters, SetEqualizationParameters,
-                SetSingleHibernateParameter, SetMOSFETHighTemperatureParameters, SetAmbientTemperatureParameters
-            })
-            {
-                taskManager.Transfer_Enqueue(build(bms));
-            }
+            EnqueueParamSetting("Writing", 15, SetSingleOverChargeParameters(bms), SetSingleOverDisChargeParameters(bms), SetTotalOverChargeParameters(bms),
+                SetTotalOverDisChargeParameters(bms), SetChargeOverCurrentParameters(bms), SetDisChargeOverCurrent1Parameters(bms),
+                SetDisChargeOverCurrent2Parameters(bms), SetFullParametersAndBatteryAlarm(bms), SetBatteryHighTemperatureParameters(bms),
+                SetBatteryLowTemperatureParameters(bms), SetShortCircuitDelayParameters(bms), SetEqualizationParameters(bms),
+                SetSingleHibernateParameter(bms), SetMOSFETHighTemperatureParameters(bms), SetAmbientTemperatureParameters(bms));
         }
 
         /// <summary>
@@ -123,24 +115,16 @@ namespace LorlaTec.Abstract
         /// </summary>
         public virtual void GetParamSetting()
         {
-            TaskManager taskManager = BootStrapper.Resolve<TaskManager>();
-            BMS bms = BmsInstance;
-            bms.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(0/15)";
-            foreach (var build in new Func<byte, SendPack>[]
-            {
-                ReadSingleOverChargeParameters, ReadSingleOverDisChargeParameters, ReadTotalOverDisChargeParameters,
-                ReadTotalOverChargeParameters, ReadChargeOverCurrentParameters, ReadDisChargeOverCurrent1Parameters,
-                ReadDisChargeOverCurrent2Parameters, ReadFullParametersAndBatteryAlarm, ReadBatteryHighTemperatureParameters,
-                ReadBatteryLowTemperatureParameters, ReadShortCircuitDelayParameters, GetEqualizationParameters,
-                ReadSingleHibernateParameter, ReadMOSFETHighTemperatureParameters, ReadAmbientTemperatureParameters
-            })
-            {
-                taskManager.Transfer_Enqueue(build(bms.Adr));
-            }
+            byte adr = BmsInstance.Adr;
+            EnqueueParamSetting("Reading", 15, ReadSingleOverChargeParameters(adr), ReadSingleOverDisChargeParameters(adr), ReadTotalOverDisChargeParameters(adr),
+                ReadTotalOverChargeParameters(adr), ReadChargeOverCurrentParameters(adr), ReadDisChargeOverCurrent1Parameters(adr),
+                ReadDisChargeOverCurrent2Parameters(adr), ReadFullParametersAndBatteryAlarm(adr), ReadBatteryHighTemperatureParameters(adr),
+                ReadBatteryLowTemperatureParameters(adr), ReadShortCircuitDelayParameters(adr), GetEqualizationParameters(adr),
+                ReadSingleHibernateParameter(adr), ReadMOSFETHighTemperatureParameters(adr), ReadAmbientTemperatureParameters(adr));
         }
 
         /// <summary>
-        /// 协议自己的读/写全部参数：进度文字从 (0/count) 起（count 为其应答报的步数），再按 packs 的顺序入队。
+        /// 读/写全部参数：进度文字从 (0/count) 起（count 为应答报的步数），再按 packs 的顺序入队。
         /// </summary>
         protected void EnqueueParamSetting(string key, int count, params SendPack[] packs)
         {

@@ -82,7 +82,7 @@ namespace LorlaTec.Protocols
         {
             var values = new[] { 0, 2, 1, 3 }.Select(i => Number(bms.FormCfg1[i].WarnningRecoveryValue) * 1000)
                 .Concat(new[] { bms.BmsCfgs[0].Configs[3].DoubleValue, bms.BmsCfgs[2].Configs[6].DoubleValue })
-                .Concat(new[] { 4, 0, 2, 1, 3, 5, 6 }.Select(i => Math.Round((Number(bms.FormCfg2[i].WarnningRecoveryValue) + 273) * 10)))
+                .Concat(new[] { 4, 0, 2, 1, 3, 5, 6 }.Select(i => (Number(bms.FormCfg2[i].WarnningRecoveryValue) + 273) * 10))
                 .Concat(bms.BmsCfgs[4].Configs.Select(config => config.DoubleValue));
             return GenSendPack(0xE8, bms.Adr, values.SelectMany(value => GlobalMaster.Int2ByteArray(value)).ToArray());
         }
