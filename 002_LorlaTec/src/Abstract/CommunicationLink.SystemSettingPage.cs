@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 namespace LorlaTec.Abstract
 {
     /// <summary>
-    /// 系统设定页（SystemCfgs），各协议的 .2.cs 都按同一顺序建：0 电压标定、1 电流、2 电池数、3 启动电流与限流档位、
+    /// 系统设定页（SystemCfgs），各协议的 .SettingPages.cs 都按同一顺序建：0 电压标定、1 电流、2 电池数、3 启动电流与限流档位、
     /// 4 间歇充电、5 容量、6 循环次数、7 生产信息。上面的请求帧按这些位置取值。
     /// </summary>
     public abstract partial class CommunicationLink
