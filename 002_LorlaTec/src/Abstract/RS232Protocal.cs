@@ -90,7 +90,7 @@ namespace LorlaTec.Abstract
                 sum = (UInt16)(chk[i + start] + sum);
             }
             // Two's complement of the 16-bit byte sum: bytes totalling 0x0123 give 0xFEDD.
-            string chksum = ((UInt16)((~(sum % 65536)) + 1)).ToString("X2");
+            string chksum = ((UInt16)((~(sum % 65536)) + 1)).ToString("X4");
             return System.Text.Encoding.ASCII.GetBytes(chksum);
         }
         public override bool CheckConnect()
