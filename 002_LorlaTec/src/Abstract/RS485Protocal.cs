@@ -95,7 +95,7 @@ namespace LorlaTec.Abstract
                 sum = (UInt16)(chk[i + start] + sum);
             }
             // The result plus the byte sum is 0 mod 65536.
-            string chksum = ((UInt16)((~(sum % 65536)) + 1)).ToString("X2");
+            string chksum = ((UInt16)((~(sum % 65536)) + 1)).ToString("X4");
             return System.Text.Encoding.ASCII.GetBytes(chksum);
         }
         public override bool CheckConnect()
