@@ -92,7 +92,7 @@ namespace LorlaTec.Abstract
                 sum = (UInt16)(data[i] + sum);
             }
             // Compared as text, so case and digit count must match ChkSum output.
-            string receivechksumstring = ((UInt16)((~(sum % 65536)) + 1)).ToString("X2");
+            string receivechksumstring = ((UInt16)((~(sum % 65536)) + 1)).ToString("X4");
             return receivechksumstring == rightchksumstring;
         }
 
@@ -110,7 +110,7 @@ namespace LorlaTec.Abstract
             {
                 sum = (UInt16)(chk[i + start] + sum);
             }
-            string chksum = ((UInt16)((~(sum % 65536)) + 1)).ToString("X2");
+            string chksum = ((UInt16)((~(sum % 65536)) + 1)).ToString("X4");
             return System.Text.Encoding.ASCII.GetBytes(chksum);
         }
 
