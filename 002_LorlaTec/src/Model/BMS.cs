@@ -2350,7 +2350,7 @@ namespace LorlaTec.Model
         /// <summary>
         /// 最大SOC
         /// </summary>
-        private int _checkMaxSoc;
+        private int _checkMaxSoc = 100;
 
         public int CheckMaxSoc
         {
@@ -2440,8 +2440,8 @@ namespace LorlaTec.Model
             bool result0 = this.CheckMinAllVoltage <= this.CurrentMonitoringData.AllVoltage && this.CheckMaxAllVoltage >= this.CurrentMonitoringData.AllVoltage;
             bool result1 = this.CheckMinSelectCurrent <= this.CurrentMonitoringData.SelectCurrent && this.CheckMaxSelectCurrent >= this.CurrentMonitoringData.SelectCurrent;
             bool result2 = this.CheckMinFullyCapacity <= this.CurrentMonitoringData.FullCapacity && this.CheckMaxFullyCapacity >= this.CurrentMonitoringData.FullCapacity;
-            // CheckMaxSoc has no initializer and starts at 0. Until it is set, only a SOC of
-            // exactly 0 passes.
+            // CheckMaxSoc starts at 100, so until it is set any SOC from CheckMinSoc to 100
+            // passes.
             bool result3 = this.CheckMinSoc <= this.CurrentMonitoringData.SelectSOC && this.CheckMaxSoc >= this.CurrentMonitoringData.SelectSOC;
             bool result4 = this.CheckMinVoltageDifference <= this.CurrentMonitoringData.VoltageDifference && this.CheckMaxVoltageDifference >= this.CurrentMonitoringData.VoltageDifference;
             bool result5 = this.CheckMinTemperDiff <= this.CurrentMonitoringData.TemperDiff && this.CheckMaxTemperDiff >= this.CurrentMonitoringData.TemperDiff;
