@@ -1,7 +1,6 @@
 using GalaSoft.MvvmLight;
 using System;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.Linq;
 
 namespace LorlaTec.Model.Monitoring
@@ -9,20 +8,13 @@ namespace LorlaTec.Model.Monitoring
     /// <summary>
     /// 监控数据
     /// </summary>
-    public class BMSMonitoringData : ObservableObject, INotifyPropertyChanging
+    public class BMSMonitoringData : ObservableObject
     {
         /// <summary>
         /// bms模块
         /// </summary>
         public BMSMonitoringData()
         {
-        }
-
-        public event PropertyChangingEventHandler PropertyChanging;
-
-        protected void RaisePropertyChanging(string propertyName)
-        {
-            PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
         }
 
         #region 数值
@@ -33,9 +25,9 @@ namespace LorlaTec.Model.Monitoring
         public double AllVoltage
         {
             get { return _allVoltage; }
-            // Raises PropertyChanging, not PropertyChanged, for TemperDiff, and does so on every
+            // Raises PropertyChanged for TemperDiff on every
             // assignment, even when the voltage itself did not change.
-            set { Set(() => AllVoltage, ref _allVoltage, Math.Round(value, 2)); RaisePropertyChanging(nameof(TemperDiff)); }
+            set { Set(() => AllVoltage, ref _allVoltage, Math.Round(value, 2)); RaisePropertyChanged(nameof(TemperDiff)); }
         }
 
         private double _selectCurrent;
