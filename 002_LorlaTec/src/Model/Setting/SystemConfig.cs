@@ -206,12 +206,12 @@ namespace LorlaTec.Model.Setting
         /// Adds values to the list without clearing it first. Example: start 1, step 0.5, end 3
         /// gives count 4 and the values 1, 1.5, 2, 2.5, 3. If the end is not on a step, the count
         /// is cut down, so start 0, step 0.3, end 1 stops at 0.9. A step of 0 makes the division
-        /// infinite or NaN.
+        /// throw.
         /// </summary>
         public void SetItemSource(double itemsSourceStart,double step, double itemsSourceEnd)
         {
            
-            int count = (int)((itemsSourceEnd - itemsSourceStart) / step);
+            int count = (int)(((decimal)itemsSourceEnd - (decimal)itemsSourceStart) / (decimal)step);
             for (int i = 0; i <= count; i++)
             {
                 NewValueArray.Add(Math.Round(itemsSourceStart + (i * step),2));
