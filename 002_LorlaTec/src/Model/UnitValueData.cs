@@ -76,9 +76,8 @@ namespace LorlaTec.Model
         public bool IsReadWriteValueCheck
         {
             // This compares text, not numbers, so 3.6 and 3.60 count as equal, but a read 3.6001
-            // and a written 3.6 do not. ReadValue and WriteValue must both be non-null before this
-            // runs.
-            get { return ReadValue.ToString() == WriteValue.ToString(); }
+            // and a written 3.6 do not. If ReadValue or WriteValue is null, they do not match.
+            get { return ReadValue != null && WriteValue != null && ReadValue.ToString() == WriteValue.ToString(); }
         }
         /// <summary>
         /// 是否为单位数值,默认为false。
@@ -135,6 +134,7 @@ namespace LorlaTec.Model
                 // IsReadWriteValueCheck is computed on the fly, so it has to be raised here by
                 // hand or the bound view keeps the old match state.
                 RaisePropertyChanged("ReadValue");
+                RaisePropertyChanged("ReadValueVisibility");
                 RaisePropertyChanged("IsReadWriteValueCheck");
             }
         }
