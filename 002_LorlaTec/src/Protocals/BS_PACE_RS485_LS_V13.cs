@@ -90,9 +90,8 @@ public partial class BS_PACE_RS485_LS_V13 : RS485Protocal
                     packs[index2].TotalChargeElectronic = num21;
                     double num22 = (new_bytes[index++] << 24) + (new_bytes[index++] << 16) + (new_bytes[index++] << 8) + new_bytes[index++];
                     packs[index2].TotalDischargeCapacity = num22;
-                    // The ushort cast keeps only the low 16 bits of this 32-bit total, unlike the
-                    // three totals above.
-                    var num23 = (ushort)((new_bytes[index++] << 24) + (new_bytes[index++] << 16) + (new_bytes[index++] << 8) + new_bytes[index++]);
+                    // This 32-bit total is read in full, like the three totals above.
+                    double num23 = (new_bytes[index++] << 24) + (new_bytes[index++] << 16) + (new_bytes[index++] << 8) + new_bytes[index++];
                     packs[index2].TotalDischargeElectronic = num23;
 
                     // A full capacity of 0 gives Infinity or NaN here, and that value then goes
