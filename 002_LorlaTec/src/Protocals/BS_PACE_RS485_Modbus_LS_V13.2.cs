@@ -101,9 +101,9 @@ namespace LorlaTec.Protocals
                         packAnalogData[lIndex].TotalChargeElectronic = totalChargeElectronic;
                         double totalDischargeCapacity = (infoBytes[index++] << 24) + (infoBytes[index++] << 16) + (infoBytes[index++] << 8) + infoBytes[index++];
                         packAnalogData[lIndex].TotalDischargeCapacity = totalDischargeCapacity;
-                        // Only the low 16 bits of this 32-bit total are kept, so 0x00012345 is
-                        // stored as 0x2345.
-                        ushort totalDischargeElectronic = (ushort)((infoBytes[index++] << 24) + (infoBytes[index++] << 16) + (infoBytes[index++] << 8) + infoBytes[index++]);
+                        // All 32 bits of this total are kept, so 0x00012345 is stored as
+                        // 0x00012345.
+                        double totalDischargeElectronic = (infoBytes[index++] << 24) + (infoBytes[index++] << 16) + (infoBytes[index++] << 8) + infoBytes[index++];
                         packAnalogData[lIndex].TotalDischargeElectronic = totalDischargeElectronic;
 
                         //计算SOC
