@@ -169,13 +169,14 @@ namespace LorlaTec.Protocols._232Protocol
             // the empty pack at the end.
             if (protocolType == Model.Setting.ProtocolTypeEnum.CAN && num > 0)
             {
+                List<Model.Setting.ProtocolItem> tmp_CAN = new List<Model.Setting.ProtocolItem>();
+                // The list may hold fewer than num items after start, so num is cut to the items
+                // taken.
+                tmp_CAN = BMSInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = tmp_CAN.Count;
                 // The layout is language flag, list type, count, then one serial per entry, so the
                 // array is three bytes longer than num.
                 byte[] param = new byte[num + 3];
-                List<Model.Setting.ProtocolItem> tmp_CAN = new List<Model.Setting.ProtocolItem>();
-                // The list may hold fewer than num items after start. The loop below assumes num
-                // items exist, so a shorter list makes the indexing throw.
-                tmp_CAN = BMSInstance.CANProtocolList.Skip(start).Take(num).ToList();
                 // Language is encoded as 0 for ZH_CN and 1 for any other language.
                 param[0] = (byte)((language == Model.Setting.LanguageTypeEnum.ZH_CN) ? 0 : 1);
                 // The list type byte is 0 here for CAN and 1 in the 485 branch.
@@ -197,9 +198,10 @@ namespace LorlaTec.Protocols._232Protocol
             }
             else if (protocolType == Model.Setting.ProtocolTypeEnum._485 && num > 0)
             {
-                byte[] param = new byte[num + 3];
                 List<Model.Setting.ProtocolItem> tmp_485 = new List<Model.Setting.ProtocolItem>();
                 tmp_485 = BMSInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = tmp_485.Count;
+                byte[] param = new byte[num + 3];
                 param[0] = (byte)((language == Model.Setting.LanguageTypeEnum.ZH_CN) ? 0 : 1);
                 param[1] = 1;
                 param[2] = (byte)num;
