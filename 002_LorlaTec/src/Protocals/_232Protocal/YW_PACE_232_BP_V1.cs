@@ -483,9 +483,10 @@ namespace LorlaTec.Protocals._232Protocal
                             byte bms = buffer[pos++];
                             byte can = buffer[pos++];
                             byte chk = 0;
-                            // The extra byte is read only when one remains at pos. Otherwise chk
-                            // stays 0 and is passed to GetProtectStr as 0.
-                            if (buffer.Count() >= pos + 1)
+                            // The extra byte is read only when four bytes remain, so that it lies
+                            // ahead of the cycle and host-type bytes. Otherwise chk stays 0 and is
+                            // passed to GetProtectStr as 0.
+                            if (buffer.Count() >= pos + 4)
                             {
                                 chk = buffer[pos++];
                             }
