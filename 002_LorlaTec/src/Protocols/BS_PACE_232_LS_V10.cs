@@ -411,7 +411,7 @@ namespace LorlaTec.Protocols
                         byte[] BMSInfoByte = new byte[20];
                         bool hasPACK = false;
                         int leftPACKInfoLeng = PACKInfoLen - 20;
-                        byte[] PACKInfoByte = new byte[leftPACKInfoLeng];
+                        byte[] PACKInfoByte = new byte[Math.Max(leftPACKInfoLeng, 0)];
                         string in1 = string.Empty;
                         string in2 = string.Empty;
 
@@ -1534,7 +1534,7 @@ namespace LorlaTec.Protocols
                             // A 0x00 status is only taken as success when the payload starts with
                             // this fixed 25-byte prefix. Shorter payloads, or ones that do not
                             // start with 0xE5, show no banner at all.
-                            if (ReonlybBytes[0] == 0xE5 && ReonlybBytes.Length > 25)
+                            if (ReonlybBytes.Length > 25 && ReonlybBytes[0] == 0xE5)
                             {
                                 byte[] sub = { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (ReonlybBytes.Take(25).SequenceEqual(sub))
