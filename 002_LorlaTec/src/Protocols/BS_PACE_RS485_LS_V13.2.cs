@@ -114,7 +114,7 @@ namespace LorlaTec.Protocols
                         double TotalDischargeCapacity = (double)((allbytes[i++] << 24) + (allbytes[i++] << 16) + (allbytes[i++] << 8) + allbytes[i++]);
                         packData[tempIndex].TotalDischargeCapacity = TotalDischargeCapacity;
 
-                        UInt16 TotalDischargeElectronic = (UInt16)((allbytes[i++] << 24) + (allbytes[i++] << 16) + (allbytes[i++] << 8) + allbytes[i++]);
+                        UInt32 TotalDischargeElectronic = (UInt32)((allbytes[i++] << 24) + (allbytes[i++] << 16) + (allbytes[i++] << 8) + allbytes[i++]);
                         packData[tempIndex].TotalDischargeElectronic = TotalDischargeElectronic;
 
 
