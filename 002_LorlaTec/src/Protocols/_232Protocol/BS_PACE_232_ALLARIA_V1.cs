@@ -1638,7 +1638,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // A payload starting with 0xE5 and longer than 25 bytes is compared
                             // against a fixed 25-byte prefix. A match shows success and anything
                             // else shows the error banner. Other payloads show nothing.
-                            if (buff[0] == 0xE5 && buff.Length > 25)
+                            if (buff.Length > 25 && buff[0] == 0xE5)
                             {
                                 byte[] tips = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (buff.Take(25).SequenceEqual(tips))
