@@ -1519,7 +1519,7 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.num == 0)
                         {
                             byte[] d = _rpack.Bytes;
-                            if (d[0] == 0xE5 && d.Length > 25)
+                            if (d.Length > 25 && d[0] == 0xE5)
                             {
                                 byte[] check = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (d.Take(25).SequenceEqual(check))
