@@ -362,7 +362,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // pack info, so 40 bytes give 20 bytes of each.
                             int index = _rpack.InfoLen / 2;
                             bool over = false;
-                            int packsLen = index - 20;
+                            int packsLen = Math.Max(index - 20, 0);
                             byte[] packlist = new byte[packsLen];
                             string bmsinfo = string.Empty;
                             string packinfo = string.Empty;
