@@ -412,8 +412,8 @@ namespace LorlaTec.Protocols._232Protocol
                             return;
                         }
 
-                        // This read is addressed by bms.Adr, not by SelectPack.
-                        var cmd = link.ReadCurrentLimitParameters(bms.Adr);
+                        // This read is addressed by bms.SelectPack.
+                        var cmd = link.ReadCurrentLimitParameters(bms.SelectPack);
                         taskManager.Transfer_Enqueue(cmd);
                         taskManager.ContinuePolling(true);
                     });
