@@ -445,7 +445,7 @@ namespace LorlaTec.Protocols._232Protocol
                         int _vLen = _vCount - 20;
                         // _vLen is the pack-version length, that is, everything after the first 20
                         // characters.
-                        byte[] _pVersion = new byte[_vLen];
+                        byte[] _pVersion = new byte[Math.Max(_vLen, 0)];
                         string strVersion = string.Empty;
                         string strpackVersion = string.Empty;
                         for (int i = 0; i < _vCount; i++)
@@ -1617,7 +1617,7 @@ namespace LorlaTec.Protocols._232Protocol
                             var vvv = _rpack.Bytes;
                             // The length check comes before the comparison, so Take(25) always has
                             // 25 bytes to take.
-                            if (vvv[0] == 0xE5 && vvv.Length > 25)
+                            if (vvv.Length > 25 && vvv[0] == 0xE5)
                             {
                                 var resArr = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 var resArr1 = vvv.Take(25);
