@@ -330,9 +330,8 @@ namespace LorlaTec.Protocols._232Protocol
                         }
 
 
-                        // Returns after the first pack is parsed, so in multi-pack frames only
-                        // packs[0] is filled and the remaining slots stay null.
-                        return result;
+                        // Returns once the last pack is parsed, so every pack slot is filled.
+                        if (n == result.pkCount - 1) return result;
                     }
                     catch (Exception)
                     {
