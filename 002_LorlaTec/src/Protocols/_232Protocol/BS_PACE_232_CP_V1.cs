@@ -1360,6 +1360,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Reading starts at index 1 because byte 0 is the marker checked
                             // below.
                             int index = 1;
+                            bool isShutText = false;
                             // Replies longer than 25 bytes are compared with a fixed 25-byte
                             // prefix. A match shows success and anything else shows error. The
                             // checks below still run, so both kinds of feedback can show for one
@@ -1368,7 +1369,8 @@ namespace LorlaTec.Protocols._232Protocol
                             {
                                 byte[] ShutResponse = { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8,
                             0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
-                                if (vaildBytes.Take(25).SequenceEqual(ShutResponse))
+                                isShutText = vaildBytes.Take(25).SequenceEqual(ShutResponse);
+                                if (isShutText)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1388,12 +1390,12 @@ namespace LorlaTec.Protocols._232Protocol
                                 }
                             }
                             // A first byte of 0xE5 marks a read reply, and the value is taken from
-                            // byte 1. Otherwise an E4 command counts as success and any other
-                            // command as error.
+                            // byte 1 unless the reply is the fixed text. Otherwise an E4 command
+                            // counts as success and any other command as error.
                             if (vaildBytes.Length > 0 && vaildBytes[0] == 0xE5) // 读取关机
                             {
                                 byte v0 = vaildBytes[index];
-                                BmsInstance.SystemCfgs[8].Configs[0].SetValue = v0;
+                                if (!isShutText) BmsInstance.SystemCfgs[8].Configs[0].SetValue = v0;
                                 Task.Factory.StartNew(() =>
                                 {
                                     BmsInstance.ShowSuccess = true;
