@@ -1446,15 +1446,17 @@ public partial class BS_PACE_232_GALNETIX_V10 : RS232Protocal
 			case 195:
 				break;
 			}
-			// This success notice fires after every sub-command that reaches this point, including
-			// 229. So a 229 mismatch shows the error flag and the success flag at overlapping
-			// times.
-			Task.Factory.StartNew(delegate
+			// This success notice fires after every sub-command that reaches this point, except
+			// 229, which shows its own notice above.
+			if (subCommand != 229)
 			{
-				BmsInstance.ShowSuccess = true;
-				Thread.Sleep(1000);
-				BmsInstance.ShowSuccess = false;
-			});
+				Task.Factory.StartNew(delegate
+				{
+					BmsInstance.ShowSuccess = true;
+					Thread.Sleep(1000);
+					BmsInstance.ShowSuccess = false;
+				});
+			}
 			break;
 		}
 		}
