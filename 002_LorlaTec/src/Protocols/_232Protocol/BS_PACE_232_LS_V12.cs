@@ -1746,7 +1746,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // 25 bytes and starts with the fixed 25-byte prefix below. Any
                                 // other reply shows the error banner if its first byte matches,
                                 // and nothing otherwise.
-                                if (cmd[0] == 0xE5 && cmd.Length > 25)
+                                if (cmd.Length > 25 && cmd[0] == 0xE5)
                                 {
                                     var need = new byte[]
                                     {
