@@ -357,7 +357,7 @@ namespace LorlaTec.Protocols._232Protocol
                         int half = _rpack.InfoLen / 2;
                         var bmsinfo = new byte[20];
                         var biginfo = false;
-                        int infoLeft = half - 20;
+                        int infoLeft = Math.Max(half - 20, 0);
                         var packinfo = new byte[infoLeft];
                         string bms = string.Empty;
                         string pack = string.Empty;
