@@ -1445,7 +1445,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 }
                                 // Each name is matched to a list entry by its protocol serial
                                 // number, not by position.
-                                var item1 = collection.First(n => n.ProtocolSerial == protocolNumber);
+                                var item1 = collection.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
                                 if (item1 != null)
                                 {
                                     item1.ProtocolName = asciiStr1;
