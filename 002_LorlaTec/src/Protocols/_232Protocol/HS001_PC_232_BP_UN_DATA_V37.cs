@@ -1520,7 +1520,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 BmsInstance.ShowSuccess = false;
                             });
                         }
-                        else if (bytes[index++] == 0)
+                        else if (bytes[0] == 0)
                         {
                             Task.Factory.StartNew(() =>
                             {
@@ -1570,7 +1570,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 BmsInstance.ShowSuccess = false;
                             });
                         }
-                        else if (bytes[index++] == 0)
+                        else if (bytes[0] == 0)
                         {
                             Task.Factory.StartNew(() =>
                             {
