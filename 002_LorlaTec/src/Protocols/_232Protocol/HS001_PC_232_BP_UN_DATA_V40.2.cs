@@ -763,10 +763,9 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        // SystemCfgs[10].Configs[0] is the Bluetooth name. An empty name only
-                        // raises a notice. A null value fails this test and goes on to the
-                        // encoding below.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        // SystemCfgs[10].Configs[0] is the Bluetooth name. An empty or null name
+                        // only raises a notice.
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() => { Panuon.UI.Silver.Notice.Show( ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("BlueToothName"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, Panuon.UI.Silver.MessageBoxIcon.Error); });
                         }
@@ -837,7 +836,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // SystemCfgs[11].Configs[0] is the SSID entry. The steps below match the
                         // Bluetooth name read, except for the control category.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() => { Panuon.UI.Silver.Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("SSID"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, Panuon.UI.Silver.MessageBoxIcon.Error); });
                         }
@@ -899,11 +898,11 @@ namespace LorlaTec.Protocols._232Protocol
                         // SystemCfgs[12] is the Connect Network pack. Configs[0] is the SSID and
                         // Configs[1] is the password. Both must be non-empty, and the SSID is
                         // checked first.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() => { Panuon.UI.Silver.Notice.Show( ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "ssid", "Connect Network", 3, Panuon.UI.Silver.MessageBoxIcon.Error); });
                         }
-                        else if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        else if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() => { Panuon.UI.Silver.Notice.Show( ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "password", "Connect Network", 3, Panuon.UI.Silver.MessageBoxIcon.Error); });
                         }
