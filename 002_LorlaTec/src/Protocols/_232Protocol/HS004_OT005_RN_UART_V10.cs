@@ -1641,7 +1641,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 BmsInstance.ShowSuccess = false;
                             });
                         }
-                        else if (bytes[n++] == 0)
+                        else if (bytes[0] == 0)
                         {
                             Task.Factory.StartNew(() =>
                             {
@@ -1693,7 +1693,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 BmsInstance.ShowSuccess = false;
                             });
                         }
-                        else if (bytes[n++] == 0)
+                        else if (bytes[0] == 0)
                         {
                             Task.Factory.StartNew(() =>
                             {
