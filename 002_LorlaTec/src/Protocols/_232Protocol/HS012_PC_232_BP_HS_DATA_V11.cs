@@ -1918,7 +1918,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (buf[i_++] == 0)
+                            else if (buf[0] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1976,7 +1976,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (buf[i_++] == 0)
+                            else if (buf[0] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
