@@ -1654,7 +1654,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (temp[index++] == 0x00)
+                            else if (temp[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1719,7 +1719,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (temp[index++] == 0x00)
+                            else if (temp[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
