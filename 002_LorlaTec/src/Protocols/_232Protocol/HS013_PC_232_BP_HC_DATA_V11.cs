@@ -551,8 +551,8 @@ namespace LorlaTec.Protocols._232Protocol
                                     state64 = recordDatas[index++];
                                 }
                                 // The 32-bit big-endian capacities, in units of 10, replace the
-                                // 16-bit values read earlier when they are present. SOC was
-                                // computed before this, from the 16-bit values.
+                                // 16-bit values read earlier when they are present. SOC is
+                                // computed again below from the final values.
                                 if (recordDatas.Count() >= (index + 4))
                                 {
                                     data.RemainingCapacity = ((recordDatas[index++] << 24) | (recordDatas[index++] << 16) | (recordDatas[index++] << 8) | (recordDatas[index++])) * 10.0;
@@ -565,6 +565,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 {
                                     data.DesignCapacity = ((recordDatas[index++] << 24) | (recordDatas[index++] << 16) | (recordDatas[index++] << 8) | (recordDatas[index++])) * 10.0;
                                 }
+                                data.SOC = Math.Max(0, Math.Min(100, Math.Round((double)data.RemainingCapacity / (double)data.FullCapacity * 100, 0)));
 
                                 //2、解析单体电压
                                 data.SingleMaxVoltage = data.SingleBMSVoltages.Max();
