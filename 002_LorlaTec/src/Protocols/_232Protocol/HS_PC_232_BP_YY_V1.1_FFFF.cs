@@ -1716,7 +1716,7 @@ namespace LorlaTec.Protocols._232Protocol
                         // Success is shown only when num is 0 and the reply begins with this fixed
                         // 25-byte prefix. Any other reply starting with 0xE5 and longer than 25
                         // bytes shows an error, and the rest show nothing.
-                        if (bb[0] == 0xE5 && bb.Length > 25)
+                        if (bb.Length > 25 && bb[0] == 0xE5)
                         {
                             byte[] ccb = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                             if (bb.Take(25).SequenceEqual(ccb))
