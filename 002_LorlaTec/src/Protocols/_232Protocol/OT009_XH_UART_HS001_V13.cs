@@ -423,7 +423,7 @@ namespace LorlaTec.Protocols._232Protocol
                             var len2 = (_rpack.InfoLen - 4) / 2;
                             var hasBytes2 = false;
                             var len = len2 - 20;
-                            var bytes22 = new byte[len];
+                            var bytes22 = new byte[Math.Max(len, 0)];
                             var str = string.Empty;
                             var str1 = string.Empty;
                             var bytes1 = _rpack.Bytes.Skip(2).ToArray();
