@@ -523,7 +523,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // The command byte and the following two alarm bytes are read only
                                 // when the record is long enough for them. The final fault byte is
                                 // read either way.
-                                if (ree.Count() >= index + 1)
+                                if (ree.Count() >= index + 2)
                                 {
                                     cmd = ree[index++];//充电放电指令状态
                                 }
