@@ -1525,7 +1525,7 @@ namespace LorlaTec.Protocols._232Protocol
                                         protocolNameTemp = Encoding.GetEncoding("GB2312").GetString(tempBytes.ToArray());
                                     }
                                 }
-                                var currentItem = l.First(n => n.ProtocolSerial == protocolSerial);
+                                var currentItem = l.FirstOrDefault(n => n.ProtocolSerial == protocolSerial);
                                 if (currentItem != null)
                                 {
                                     currentItem.ProtocolName = protocolNameTemp;
@@ -2191,7 +2191,7 @@ namespace LorlaTec.Protocols._232Protocol
                             result.packs[j].PackDesignCapacity = GlobalMaster.ByteArray2Double(new byte[] { buf[offset++], buf[offset++], buf[offset++], buf[offset++] }) * 10;
 
                             result.packs[j].PackCurrent = packCurrent << 8 + buf[offset++];
-                            result.packs[j].IndependentVoltage = independentVoltage << 8 + buf[offset++];
+                            result.packs[j].IndependentVoltage = (buf[offset++] << 16) | independentVoltage;
 
                             result.packs[j].PackCurrent = GlobalMaster.ByteArray2Double(new byte[] { buf[offset++], buf[offset++], buf[offset++], buf[offset++] });
                             result.packs[j].IndependentCurrent = GlobalMaster.ByteArray2Double(new byte[] { buf[offset++], buf[offset++], buf[offset++], buf[offset++] });
