@@ -635,15 +635,15 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        // An empty name is refused before polling stops. Unlike the shared
-                        // pattern, the StopPolling result below is not checked, so the packet is
-                        // enqueued even when stopping fails.
+                        // An empty name is refused before polling stops. As in the shared
+                        // pattern, nothing is sent when StopPolling fails.
                         if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() => Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("BlueToothName"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, MessageBoxIcon.Error));
                             return;
                         }
-                        tasks.StopPolling(isWriteLock: true);
+                        if (!tasks.StopPolling(isWriteLock: true))
+                            return;
                         var sendPack = new SendPack();
                         byte cmd = 0x67;
                         string str = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -704,7 +704,8 @@ namespace LorlaTec.Protocols._232Protocol
                             DispatcherHelper.CheckBeginInvokeOnUI(() => Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("SSID"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, MessageBoxIcon.Error));
                             return;
                         }
-                        tasks.StopPolling(isWriteLock: true);
+                        if (!tasks.StopPolling(isWriteLock: true))
+                            return;
                         var sendPack = new SendPack();
                         byte cmd = 0x67;
                         string str = bms.SystemCfgs[11].Configs[0].SetStrValue;
@@ -760,7 +761,8 @@ namespace LorlaTec.Protocols._232Protocol
                             DispatcherHelper.CheckBeginInvokeOnUI(() => Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "password", "Connect Network", 3, MessageBoxIcon.Error));
                             return;
                         }
-                        tasks.StopPolling(isWriteLock: true);
+                        if (!tasks.StopPolling(isWriteLock: true))
+                            return;
                         var sendPack = new SendPack();
                         byte cmd = 0x67;
                         string ssid = bms.SystemCfgs[12].Configs[0].SetStrValue;
