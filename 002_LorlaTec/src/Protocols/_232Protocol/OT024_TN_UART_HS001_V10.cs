@@ -1499,7 +1499,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     // Names are matched to existing list entries by protocol
                                     // serial. The entries must already have been created by a 0x60
                                     // reply.
-                                    Model.Setting.ProtocolItem temp = source.First(n => n.ProtocolSerial == pser);
+                                    Model.Setting.ProtocolItem temp = source.FirstOrDefault(n => n.ProtocolSerial == pser);
                                     if (temp != null)
                                         temp.ProtocolName = name;
                                 }
