@@ -2847,24 +2847,24 @@ namespace LorlaTec.Protocols._232Protocol
             // above 2.55 do not fit in one byte. The mV bounds go through Int2ByteArray in the
             // same order the 0x71 reply reads them.
             byte[] dataFirstGear = new byte[]{
-                (byte)(ChargeTerminalVoltageDownCurrentFirstGearMagnification.SetValue * 100),
+                (byte)Math.Round(ChargeTerminalVoltageDownCurrentFirstGearMagnification.SetValue * 100),
               }.Concat(GlobalMaster.Int2ByteArray(ChargeTerminalVoltageDownCurrentFirstGearMaximumSingleBatteryVoltagesLowerBound.SetValue))
               .Concat(GlobalMaster.Int2ByteArray(ChargeTerminalVoltageDownCurrentFirstGearMaximumSingleBatteryVoltagesUpperBound.SetValue))
               .Concat(new byte[]
               {
-                (byte)(ChargeTerminalVoltageDownCurrentSecondGearMagnification.SetValue * 100)
+                (byte)Math.Round(ChargeTerminalVoltageDownCurrentSecondGearMagnification.SetValue * 100)
               })
               .Concat(GlobalMaster.Int2ByteArray(ChargeTerminalVoltageDownCurrentSecondGearMaximumSingleBatteryVoltagesLowerBound.SetValue))
               .Concat(GlobalMaster.Int2ByteArray(ChargeTerminalVoltageDownCurrentSecondGearMaximumSingleBatteryVoltagesUpperBound.SetValue))
               .Concat(new byte[]
               {
-                (byte)(ChargeTerminalVoltageDownCurrentThirdGearMagnification.SetValue * 100)
+                (byte)Math.Round(ChargeTerminalVoltageDownCurrentThirdGearMagnification.SetValue * 100)
               })
               .Concat(GlobalMaster.Int2ByteArray(ChargeTerminalVoltageDownCurrentThirdGearMaximumSingleBatteryVoltagesLowerBound.SetValue))
               .Concat(GlobalMaster.Int2ByteArray(ChargeTerminalVoltageDownCurrentThirdGearMaximumSingleBatteryVoltagesUpperBound.SetValue))
               .Concat(new byte[]
               {
-                (byte)(ChargeTerminalVoltageDownCurrentFourthGearMagnification.SetValue * 100)
+                (byte)Math.Round(ChargeTerminalVoltageDownCurrentFourthGearMagnification.SetValue * 100)
               })
               .Concat(GlobalMaster.Int2ByteArray(ChargeTerminalVoltageDownCurrentFourthGearMaximumSingleBatteryVoltagesLowerBound.SetValue))
               .Concat(GlobalMaster.Int2ByteArray(ChargeTerminalVoltageDownCurrentFourthGearMaximumSingleBatteryVoltagesUpperBound.SetValue))
