@@ -39,7 +39,7 @@ namespace LorlaTec.Protocols._232Protocol
             pack1.IsEnable = true;
             pack1.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ParaConfig_ChargeCurrentWarnning"), 0, 1, 300, true));
             pack1.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ParaConfig_ChargeCurrentProtect"), 0, 1, 300, true));
-            pack1.Configs.Add(new BMSConfig(BmsInstance.CheckRange, GlobalMaster.GetStringResourceByKey("ChargeCurrentProtectDelay") + "(S)", 0, 500, 10000, true));
+            pack1.Configs.Add(new BMSConfig(BmsInstance.CheckRange, GlobalMaster.GetStringResourceByKey("ChargeCurrentProtectDelay") + "(S)", 0, 500, 2550, true));
             pack1.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ParaConfig_ChargeCurrentProtect2"), 0, 5, 500, true));
             pack1.Configs.Add(new BMSConfig(BmsInstance.CheckRange, GlobalMaster.GetStringResourceByKey("ChargeCurrentProtectDelay") + "2(S)", 0, 100, 2000, true));
             list.Add(pack1);
@@ -58,7 +58,7 @@ namespace LorlaTec.Protocols._232Protocol
             pack3.IsEnable = true;
             pack3.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ParaConfig_DisChargeCurrentWarnning"), 0, 1, 300, true));
             pack3.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ParaConfig_DisChargeCurrentProtect1"), 0, 1, 300, true));
-            pack3.Configs.Add(new BMSConfig(BmsInstance.CheckRange, GlobalMaster.GetStringResourceByKey("DisChargeCurrentProtectDelay") + "1(S)", 0, 500, 10000, true));
+            pack3.Configs.Add(new BMSConfig(BmsInstance.CheckRange, GlobalMaster.GetStringResourceByKey("DisChargeCurrentProtectDelay") + "1(S)", 0, 500, 2550, true));
             pack3.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ParaConfig_DisChargeCurrentProtect2"), 0, 5, 500, true));
             pack3.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("DisChargeCurrentProtectDelay") + "2(S)", 0, 100, 2000, true));
             pack3.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ParaConfig_ShortCircleProtectDelay"), 0, 100, 500, true));
@@ -78,8 +78,8 @@ namespace LorlaTec.Protocols._232Protocol
 
         /// <summary>
         /// Frame 0xD8: enable byte, two big-endian 16-bit currents, then a delay byte equal to the
-        /// delay divided by 10. For example, 1000 gives 100, and a delay above 2550 overflows the
-        /// byte. NewValue must parse as a number, or double.Parse throws.
+        /// delay divided by 10. For example, 1000 gives 100; the settings allow at most 2550, which
+        /// the byte still holds. NewValue must parse as a number, or double.Parse throws.
         /// </summary>
         public override SendPack SetChargeOverCurrentParameters(BMS Instance)
         {
