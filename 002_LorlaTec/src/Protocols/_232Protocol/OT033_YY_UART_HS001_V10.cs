@@ -1623,7 +1623,7 @@ namespace LorlaTec.Protocols._232Protocol
                                         BmsInstance.ShowSuccess = false;
                                     });
                                 }
-                                else if (byList[index++] == 0x00)
+                                else if (state == 0x00)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1691,7 +1691,7 @@ namespace LorlaTec.Protocols._232Protocol
                                             BmsInstance.ShowSuccess = false;
                                         });
                                     }
-                                    else if (byList[index++] == 0x00)
+                                    else if (state == 0x00)
                                     {
                                         Task.Factory.StartNew(() =>
                                         {
