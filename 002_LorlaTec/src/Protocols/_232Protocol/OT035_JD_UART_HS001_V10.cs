@@ -1400,7 +1400,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 }
                                 // Names are matched to the existing items by serial number. This
                                 // list must already hold the serial from the 0x60 reply.
-                                var protocolItem = cprotocol.First(n => n.ProtocolSerial == protocolNumber);
+                                var protocolItem = cprotocol.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
                                 if (protocolItem != null)
                                 {
                                     protocolItem.ProtocolName = protocolName;
