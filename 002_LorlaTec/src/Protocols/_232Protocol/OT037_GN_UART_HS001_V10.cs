@@ -2016,7 +2016,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // bytes decide between the success flash (an exact match with the
                             // table below) and the error flash. Any other 0xFF reply with num 0
                             // shows nothing and only runs RestoreStatus.
-                            if (rData[0] == 0xE5 && rData.Length > 25)
+                            if (rData.Length > 25 && rData[0] == 0xE5)
                             {
                                 byte[] pwd = new byte[]
                                     { 0XE5, 0XA4, 0X8D, 0XE4, 0XBD, 0X8D, 0XE5, 0XAF, 0X84, 0XE5, 0XAD, 0X98, 0XE5, 0X99, 0XA8, 0XE7, 0X9A, 0X84, 0XE5, 0X80, 0XBC, 0XE6, 0X98, 0XAF, 0X3A };
