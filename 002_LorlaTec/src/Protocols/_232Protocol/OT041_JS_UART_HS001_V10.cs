@@ -1855,7 +1855,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 break;
                             case 0x31:
                                 // 检查字节顺序并反转数组（读取的rssi为eb ff ff ff）
-                                if (BitConverter.IsLittleEndian)
+                                if (!BitConverter.IsLittleEndian)
                                 {
                                     Array.Reverse(cmdData);
                                 }
