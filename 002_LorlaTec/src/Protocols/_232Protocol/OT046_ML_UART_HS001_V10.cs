@@ -1586,7 +1586,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 Thread.Sleep(1000);
                                 BmsInstance.ShowSuccess = false;
                             });
-                        }else if(readBytees[readBytesIndex++] == 0x00)
+                        }else if(readBytees[0] == 0x00)
                         {
                             
                             Task.Factory.StartNew(() =>
@@ -1641,7 +1641,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 BmsInstance.ShowSuccess = false;
                             });
                         }
-                        else if (readBytees[readBytesIndex++] == 0x00)
+                        else if (readBytees[0] == 0x00)
                         {
 
                             Task.Factory.StartNew(() =>
