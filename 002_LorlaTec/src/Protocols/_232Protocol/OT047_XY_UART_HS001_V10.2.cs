@@ -111,12 +111,12 @@ namespace LorlaTec.Protocols._232Protocol
                             if (datas.Count() >= derive + 1)
                             {
                                 var soh = 0.0;
-                                // The SOH byte is consumed only when the design capacity is
-                                // nonzero. With a zero design capacity the byte stays unread, so
-                                // every later optional field starts one byte earlier.
+                                byte sohByte = datas[derive++];
+                                // The SOH byte is always consumed, but its value is used only when
+                                // the design capacity is nonzero; otherwise SOH stays 0.
                                 if (designCap != 0.0)
                                 {
-                                    soh = datas[derive++];
+                                    soh = sohByte;
                                 }
 
                                 pack.packs[index].SOH = soh;
