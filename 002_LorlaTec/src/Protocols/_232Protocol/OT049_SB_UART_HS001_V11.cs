@@ -1553,7 +1553,7 @@ namespace LorlaTec.Protocols._232Protocol
                             BmsInstance.ShowSuccess = false;
                         });
                     }
-                    else if (networkReply[networkOffset++] == 0)
+                    else if (networkReply[0] == 0)
                     {
                         Task.Factory.StartNew(delegate
                         {
@@ -1604,7 +1604,7 @@ namespace LorlaTec.Protocols._232Protocol
                             BmsInstance.ShowSuccess = false;
                         });
                     }
-                    else if (nameReply[nameOffset++] == 0)
+                    else if (nameReply[0] == 0)
                     {
                         Task.Factory.StartNew(delegate
                         {
