@@ -1627,7 +1627,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (data[p++] == 0x00)
+                            else if (data[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1679,7 +1679,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (data[p++] == 0x00)
+                            else if (data[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
