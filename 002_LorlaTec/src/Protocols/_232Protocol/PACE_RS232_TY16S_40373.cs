@@ -1855,7 +1855,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // is over 25 is checked here. Success is shown only when its first 25
                             // bytes match the expected prefix. Any other positive response shows
                             // nothing.
-                            if (rbytes[0] == 0xE5 && rbytes.Length > 25)
+                            if (rbytes.Length > 25 && rbytes[0] == 0xE5)
                             {
                                 byte[] CAL_RECIVE =
                                 {
