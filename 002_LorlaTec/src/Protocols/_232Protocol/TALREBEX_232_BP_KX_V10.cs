@@ -1425,7 +1425,7 @@ namespace LorlaTec.Protocols._232Protocol
                     // 25 bytes equal this fixed prefix. Other replies that also start with this
                     // first byte count as errors. Replies starting with any other byte show
                     // nothing.
-                    if (bytes[0] == 0xe5 && bytes.Length > 25)
+                    if (bytes.Length > 25 && bytes[0] == 0xe5)
                     {
                         byte[] m1 = { 0xe5,0xa4,0x8d,0xe4,0xbd,0x8d,0xe5,0xaf,0x84,0xe5,0xad,0x98,0xe5,0x99,0xa8,0xe7,0x9a,0x84,0xe5,0x80,0xbc,0xe6,0x98,0xaf,0x3a };
                         bool flag = bytes.Take(25).SequenceEqual(m1);
