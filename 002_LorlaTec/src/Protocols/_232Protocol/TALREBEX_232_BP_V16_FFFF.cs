@@ -1489,7 +1489,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 }
                                 // The name is matched by protocol serial, not by position, so the
                                 // order of entries in the reply does not matter.
-                                ProtocolItem protocolItem = observableCollection.First((ProtocolItem n) => n.ProtocolSerial == protocolNumber);
+                                ProtocolItem protocolItem = observableCollection.FirstOrDefault((ProtocolItem n) => n.ProtocolSerial == protocolNumber);
                                 if (protocolItem != null)
                                 {
                                     protocolItem.ProtocolName = text;
