@@ -404,7 +404,7 @@ namespace LorlaTec.Protocols._232Protocol
                     int len = _rpack.InfoLen / 2;
                     byte[] arrayPackInfo = new byte[20];
                     bool write = false;
-                    int pLen = len - 20;
+                    int pLen = Math.Max(len - 20, 0);
                     byte[] arrayConstantInfo = new byte[pLen];
                     string PackInfo = string.Empty, ConstantInfo = string.Empty;
                     for (int i = 0; i < len; ++i)
