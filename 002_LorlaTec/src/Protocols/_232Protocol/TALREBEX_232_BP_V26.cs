@@ -1694,7 +1694,7 @@ namespace LorlaTec.Protocols._232Protocol
                             BmsInstance.ShowSuccess = false;
                         });
                     }
-                    else if (arr_net[idx_net++] == 0)
+                    else if (arr_net[0] == 0)
                     {
                         Task.Factory.StartNew(() =>
                         {
