@@ -1637,7 +1637,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 BmsInstance.ShowSuccess = false;
                             });
                         }
-                        else if (_rpack.Bytes[index++] == 0x00)
+                        else if (_rpack.Bytes[0] == 0x00)
                         {
                             Task.Factory.StartNew(() =>
                             {
@@ -1691,7 +1691,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 BmsInstance.ShowSuccess = false;
                             });
                         }
-                        else if (_rpack.Bytes[index++] == 0x00)
+                        else if (_rpack.Bytes[0] == 0x00)
                         {
                             Task.Factory.StartNew(() =>
                             {
