@@ -1564,8 +1564,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] _data = _rpack.Bytes;
                             int _off = 0;
                             // A first byte of 1 means the module data follows. The else-if
-                            // advances _off again, so the unsupported test reads the second byte
-                            // rather than the first.
+                            // tests the same first byte for the unsupported value.
                             if (_data[_off++] == 0x01)
                             {
                                 byte status = _data[_off++];
@@ -1628,7 +1627,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (_data[_off++] == 0x00)
+                            else if (_data[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1681,7 +1680,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (_data[_off++] == 0x00)
+                            else if (_data[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
