@@ -1574,7 +1574,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;//toast WriteSuccess
                                 });
                             }
-                            else if (hexs[len++] == 0X00)//不支持该功能
+                            else if (hexs[0] == 0X00)//不支持该功能
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1629,7 +1629,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;//toast WriteSuccess
                                 });
                             }
-                            else if (hexs[len++] == 0X00)//不支持该功能
+                            else if (hexs[0] == 0X00)//不支持该功能
                             {
                                 Task.Factory.StartNew(() =>
                                 {
