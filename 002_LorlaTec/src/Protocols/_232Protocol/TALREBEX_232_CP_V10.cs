@@ -1951,7 +1951,7 @@ namespace LorlaTec.Protocols._232Protocol
 
                 #region 0xFF
                 case 0xFF:
-                    if (_rpack.Bytes != null && _rpack.num != 0)
+                    if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
                         byte[] bs = _rpack.Bytes;
