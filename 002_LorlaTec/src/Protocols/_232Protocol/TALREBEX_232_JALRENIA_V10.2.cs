@@ -1085,10 +1085,10 @@ namespace LorlaTec.Protocols._232Protocol
                         send[1] = (byte)((int)bmS.SystemCfgs[12].Configs[0].SetValue);
                         send[2] = (byte)((int)bmS.SystemCfgs[12].Configs[1].SetValue >> 8);
                         send[3] = (byte)((int)bmS.SystemCfgs[12].Configs[1].SetValue);
-                        // The third value is scaled by 10 after the int cast, so 2.7 becomes 2 and
-                        // is sent as 20 (0x0014), not 27.
-                        send[4] = (byte)((int)bmS.SystemCfgs[12].Configs[2].SetValue * 10 >> 8);
-                        send[5] = (byte)((int)bmS.SystemCfgs[12].Configs[2].SetValue * 10);
+                        // The third value is scaled by 10 before the int cast, so 2.7 is sent as
+                        // 27 (0x001B).
+                        send[4] = (byte)((int)(bmS.SystemCfgs[12].Configs[2].SetValue * 10) >> 8);
+                        send[5] = (byte)((int)(bmS.SystemCfgs[12].Configs[2].SetValue * 10));
                         // Temperature values get an offset of 273 and are then scaled by 10 before
                         // the cast. For example, 5 becomes (5 + 273) * 10 = 2780 = 0x0ADC, so
                         // send[6]=0x0A and send[7]=0xDC.
@@ -1096,10 +1096,10 @@ namespace LorlaTec.Protocols._232Protocol
                         send[7] = (byte)((int)((bmS.SystemCfgs[12].Configs[3].SetValue + 273) * 10));
                         send[8] = (byte)((int)((bmS.SystemCfgs[12].Configs[4].SetValue + 273) * 10) >> 8);
                         send[9] = (byte)((int)((bmS.SystemCfgs[12].Configs[4].SetValue + 273) * 10));
-                        // The sixth value uses the same truncate-then-scale rule as the third. A
+                        // The sixth value uses the same scale-then-cast rule as the third. A
                         // value of 3 goes out as 30.
-                        send[10] = (byte)((int)bmS.SystemCfgs[12].Configs[5].SetValue * 10 >> 8);
-                        send[11] = (byte)((int)bmS.SystemCfgs[12].Configs[5].SetValue * 10);
+                        send[10] = (byte)((int)(bmS.SystemCfgs[12].Configs[5].SetValue * 10) >> 8);
+                        send[11] = (byte)((int)(bmS.SystemCfgs[12].Configs[5].SetValue * 10));
                         var cmd1 = GenCommand(send, bmS.Adr, Cmd);
                         item.Command = cmd1;
                         item.Cmd = Cmd;
