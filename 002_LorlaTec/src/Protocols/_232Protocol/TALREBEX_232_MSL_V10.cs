@@ -372,7 +372,7 @@ namespace LorlaTec.Protocols._232Protocol
                         int packinfolen = _rpack.InfoLen / 2;
                         byte[] infoPrefix = new byte[20];
                         bool hasSuffix = false;
-                        int suffixLen = packinfolen - 20;
+                        int suffixLen = Math.Max(packinfolen - 20, 0);
                         byte[] infoSuffix = new byte[suffixLen];
                         string packinfoPrefix = string.Empty;
                         string packinfoSuffix = string.Empty;
