@@ -409,7 +409,7 @@ namespace LorlaTec.Protocols._232Protocol
 					// Two bytes are skipped before the protect byte.
 					num++;
 					num++;
-					byte pvProtect = data[num++];
+					byte pvProtect = (data.Count() >= num + 1) ? data[num++] : (byte)0;
 					boardData.SingleMaxVoltage = boardData.SingleBMSVoltages.Max();
 					boardData.SingleMinVoltage = boardData.SingleBMSVoltages.Min();
 					boardData.SingleVoltageDiff = boardData.SingleMaxVoltage - boardData.SingleMinVoltage;
