@@ -378,7 +378,7 @@ namespace LorlaTec.Protocols._232Protocol
 						byte[] bytes1 = new byte[20];
 						var flag = false;
 						var length1 = length - 20;
-						byte[] bytes2 = new byte[length1];
+						byte[] bytes2 = new byte[Math.Max(length1, 0)];
 
 						var str1 = string.Empty;
 						var str2 = string.Empty;
