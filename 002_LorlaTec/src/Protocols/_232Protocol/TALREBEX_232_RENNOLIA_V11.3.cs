@@ -238,7 +238,7 @@ namespace LorlaTec.Protocols._232Protocol
         /// <summary>
         /// Builds command 0x61 to fetch protocol names. The payload is a language byte, a bus byte,
         /// a count byte, then one serial byte per protocol. For example, num = 4 gives a 7-byte
-        /// payload. If the protocol type is neither _232 nor _485, or num is zero or less, this
+        /// payload. If the protocol type is neither CAN nor _485, or num is zero or less, this
         /// returns an empty SendPack with no Command set.
         /// </summary>
         public override SendPack GetProtocolNames(LanguageTypeEnum language, ProtocolTypeEnum protocolType, byte adr, int start, int num)
@@ -247,7 +247,7 @@ namespace LorlaTec.Protocols._232Protocol
 
             var cmd = (byte)0x61;
 
-            if (protocolType == ProtocolTypeEnum._232 && num > 0)
+            if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
                 var packcommand = new byte[num + 3];
 
@@ -259,8 +259,7 @@ namespace LorlaTec.Protocols._232Protocol
 
                 // Language byte: 0 selects Chinese, and every other language sends 1.
                 packcommand[0] = language == LanguageTypeEnum.ZH_CN ? (byte)0 : (byte)1;
-                // Bus byte 0 pairs with CANProtocolList in this branch, even though the type
-                // checked is _232.
+                // Bus byte 0 pairs with CANProtocolList in this branch.
                 packcommand[1] = 0;
                 // The count is cast to a byte, so num must stay at or below 255 or it wraps.
                 packcommand[2] = (byte)num;
