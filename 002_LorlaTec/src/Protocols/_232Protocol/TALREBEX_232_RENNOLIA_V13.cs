@@ -1807,7 +1807,7 @@ namespace LorlaTec.Protocols._232Protocol
 										BmsInstance.ShowSuccess = false;
 									});
 								}
-								else if (bData[index++] == 0x00)
+								else if (bData[0] == 0x00)
 								{
 									System.Threading.Tasks.Task.Factory.StartNew(() =>
 									{
@@ -1876,7 +1876,7 @@ namespace LorlaTec.Protocols._232Protocol
 										BmsInstance.ShowSuccess = false;
 									});
 								}
-								else if (bData[index++] == 0x00)
+								else if (bData[0] == 0x00)
 								{
 									System.Threading.Tasks.Task.Factory.StartNew(() =>
 									{
