@@ -1608,7 +1608,7 @@ namespace LorlaTec.Protocols._232Protocol
 							// Only successful replies that start with byte 0xE5 and have more than
 							// 25 bytes are compared. The first 25 bytes must match the fixed
 							// sequence exactly to show success.
-							if (buffer[0] == 0xE5 && buffer.Length > 25)
+							if (buffer.Length > 25 && buffer[0] == 0xE5)
 							{
 								var compareArry = new byte[]
 								{ 229,164,141,228,189,141,229,175,132,229,173,152,229,153,168,231,154,132,229,128,188,230,152,175,58 };
