@@ -1762,9 +1762,9 @@ namespace LorlaTec.Protocols._232Protocol
                 case ProtocolStart + (int)NewReadCmd.InsulationSelfCheckState:
                     if (_rpack.Bytes != null)
                     {
-                        // Only replies with a nonzero num are handled here. A zero num produces no
+                        // Only replies with a zero num are handled here. A nonzero num produces no
                         // feedback and does not call RestoreStatus.
-                        if (_rpack.num != 0)
+                        if (_rpack.num == 0)
                         {
                             GlobalMaster.RestoreStatus();
                             byte[] buffer = _rpack.Bytes;
