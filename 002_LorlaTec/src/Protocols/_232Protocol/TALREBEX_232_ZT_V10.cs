@@ -1653,7 +1653,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // are checked here. They show success only when the first 25 bytes
                             // match this fixed sequence; other such replies show an error, and all
                             // remaining replies show nothing.
-                            if (readData[0] == 0xE5 && readData.Length > 25)
+                            if (readData.Length > 25 && readData[0] == 0xE5)
                             {
                                 //解析是否强制预充的回复，判断
                                 byte[] b = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8,
