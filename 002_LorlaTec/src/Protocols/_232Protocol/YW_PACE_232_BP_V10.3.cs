@@ -181,8 +181,9 @@ namespace LorlaTec.Protocols._232Protocol
             // Example: English, CAN, three entries gives 1, 0, 3, s0, s1, s2.
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
-                byte[] command = new byte[num + 3];
                 var selectedList = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = selectedList.Count;
+                byte[] command = new byte[num + 3];
                 // 0 selects Chinese names; every other language is sent as 1.
                 command[0] = language == LanguageTypeEnum.ZH_CN ? (byte)0 : (byte)1;
                 command[1] = 0;
@@ -192,9 +193,8 @@ namespace LorlaTec.Protocols._232Protocol
 
                 for (int i = 0; i < num; i++)
                 {
-                    // selectedList can be shorter than num when start + num runs past the end of
-                    // the list, and then this indexing throws; callers must keep the window inside
-                    // the list.
+                    // selectedList can be shorter than the requested num when start + num runs past
+                    // the end of the list; num was trimmed to its count above.
                     command[i + 3] = selectedList[i].ProtocolSerial;
                 }
 
@@ -208,8 +208,9 @@ namespace LorlaTec.Protocols._232Protocol
             }
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                byte[] command = new byte[num + 3];
                 var selectedList = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = selectedList.Count;
+                byte[] command = new byte[num + 3];
                 command[0] = language == LanguageTypeEnum.ZH_CN ? (byte)0 : (byte)1;
                 // The second byte tells the board which list the serials belong to: 0 for CAN, 1
                 // for 485.
