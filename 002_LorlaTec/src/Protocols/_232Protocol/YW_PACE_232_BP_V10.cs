@@ -353,7 +353,7 @@ namespace LorlaTec.Protocols._232Protocol
 					int num4 = _rpack.InfoLen / 2;
 					bool flag = false;
 					int num5 = num4 - 20;
-					byte[] array4 = new byte[num5];
+					byte[] array4 = new byte[Math.Max(num5, 0)];
 					string text = string.Empty;
 					string text2 = string.Empty;
 					for (int num6 = 0; num6 < num4; num6++)
@@ -457,10 +457,10 @@ namespace LorlaTec.Protocols._232Protocol
 						byte b4 = bytes[num7++];
 						byte b5 = bytes[num7++];
 						byte cmd = 0;
-						// The byte read into cmd is taken only when at least one byte remains, so
+						// The byte read into cmd is taken only when at least four bytes remain, so
 						// shorter records use 0 for it. The cycle count and the fault byte are
 						// read after it either way.
-						if (bytes.Count() >= num7 + 1)
+						if (bytes.Count() >= num7 + 4)
 						{
 							cmd = bytes[num7++];
 						}
@@ -1495,7 +1495,7 @@ namespace LorlaTec.Protocols._232Protocol
 						// Success is shown only when num is 0, the body starts with the byte 229,
 						// is longer than 25 bytes, and its first 25 bytes match this fixed prefix.
 						// A mismatched prefix shows the error banner. Shorter bodies show nothing.
-						if (pack[0] == 229 && pack.Length > 25)
+						if (pack.Length > 25 && pack[0] == 229)
 						{
 							byte[] expectedStart = new byte[25]
 							{
