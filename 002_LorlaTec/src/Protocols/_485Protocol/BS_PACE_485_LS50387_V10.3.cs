@@ -179,8 +179,7 @@ namespace LorlaTec.Protocols._485Protocol
         public override SendPack GetProtocolSerials(byte adr)
         {
             SendPack package = new SendPack();
-            // Register 0x00 with an empty payload is sent for both the version and naming queries,
-            // so their replies share the same Cmd value.
+            // Register 0x00 with an empty payload requests the version information.
             byte addr = 0x00;
             byte[] command = GenCommand(new byte[0], adr, addr);
             package.Command = command;
@@ -197,7 +196,7 @@ namespace LorlaTec.Protocols._485Protocol
         public override SendPack GetProtocolNames(LanguageTypeEnum language, ProtocolTypeEnum protocolType, byte adr, int start, int end)
         {
             SendPack package = new SendPack();
-            byte addr = 0x00;
+            byte addr = 0x01;
             // The language, protocolType, start and end arguments do not affect the frame; only
             // adr is used.
             byte[] command = GenCommand(new byte[0], adr, addr);
