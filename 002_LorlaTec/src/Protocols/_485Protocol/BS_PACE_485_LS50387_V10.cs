@@ -650,6 +650,9 @@ namespace LorlaTec.Protocols._485Protocol {
                         }
 
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
+                        if (_rpack.num != 0) {
+                            break;
+                        }
                         var bytes = _rpack.Bytes;
                         var index = 0;
                         // The layout is: an enable byte, then three big-endian 16-bit values in
