@@ -774,8 +774,14 @@ namespace LorlaTec.Protocols._485Protocol
                             }
                             // The port is stored high byte first. For example, port 502 becomes
                             // 0x01, 0xF6.
-                            tmp[5] = (byte)(int.Parse(bms.SystemCfgs[9].Configs[1].SetStrValue) >> 8);
-                            tmp[6] = (byte)(int.Parse(bms.SystemCfgs[9].Configs[1].SetStrValue));
+                            int port;
+                            if (!int.TryParse(bms.SystemCfgs[9].Configs[1].SetStrValue, out port))
+                            {
+                                taskManager.ContinuePolling(true);
+                                return;
+                            }
+                            tmp[5] = (byte)(port >> 8);
+                            tmp[6] = (byte)(port);
                             var cid = (byte)ControlCategory.ERP;
                             var bytes = GenCommand(tmp, bms.Adr, cid);
                             cmd.Command = bytes;
