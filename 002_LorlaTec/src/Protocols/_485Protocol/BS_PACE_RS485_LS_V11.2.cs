@@ -776,8 +776,19 @@ namespace LorlaTec.Protocols._485Protocol
                             data[22] = lDNS[3];
                         }
                         // Port goes high byte first. For example, 502 becomes 0x01 then 0xF6.
-                        data[23] = (byte)(int.Parse(bms.SystemCfgs[8].Configs[5].SetStrValue) >> 8);
-                        data[24] = (byte)(int.Parse(bms.SystemCfgs[8].Configs[5].SetStrValue) & 0xff);
+                        if (!int.TryParse(bms.SystemCfgs[8].Configs[5].SetStrValue, out int lPort))
+                        {
+                            DispatcherHelper.CheckBeginInvokeOnUI(() =>
+                            {
+                                Notice.Show(ResourceManager.Current.GetStringResourceByKey("ErrNotice1"),
+                                    ResourceManager.Current.GetStringResourceByKey("写入参数"),
+                                    3, MessageBoxIcon.Error);
+                            });
+                            taskManager.ContinuePolling();
+                            return;
+                        }
+                        data[23] = (byte)(lPort >> 8);
+                        data[24] = (byte)(lPort & 0xff);
 
                         // 0xF2 is also stored in command.Cmd alongside the built frame.
                         byte cm = 0xF2;
@@ -870,8 +881,19 @@ namespace LorlaTec.Protocols._485Protocol
                             data[4] = rip[3];
                         }
 
-                        data[5] = (byte)(int.Parse(bms.SystemCfgs[9].Configs[1].SetStrValue) >> 8);
-                        data[6] = (byte)(int.Parse(bms.SystemCfgs[9].Configs[1].SetStrValue) & 0xff);
+                        if (!int.TryParse(bms.SystemCfgs[9].Configs[1].SetStrValue, out int rPort))
+                        {
+                            DispatcherHelper.CheckBeginInvokeOnUI(() =>
+                            {
+                                Notice.Show(ResourceManager.Current.GetStringResourceByKey("ErrNotice1"),
+                                    ResourceManager.Current.GetStringResourceByKey("写入参数"),
+                                    3, MessageBoxIcon.Error);
+                            });
+                            taskManager.ContinuePolling();
+                            return;
+                        }
+                        data[5] = (byte)(rPort >> 8);
+                        data[6] = (byte)(rPort & 0xff);
 
                         // Server and client writes use the same command code 0xF2. Only the index
                         // byte in data[0] tells them apart.
