@@ -1591,7 +1591,7 @@ namespace LorlaTec.Protocols._485Protocol
                                 // 25 bytes is judged here. Any other 0xFF reply, or one with num
                                 // != 0, falls through to break with no success or error shown,
                                 // though the status has already been restored.
-                                if (tmpReadType[0] == 0xE5 && tmpReadType.Length > 25)
+                                if (tmpReadType.Length > 25 && tmpReadType[0] == 0xE5)
                                 {
                                     // These are the 25 fixed bytes that a successful 0xFF reply
                                     // must start with. The length test above requires more than 25
