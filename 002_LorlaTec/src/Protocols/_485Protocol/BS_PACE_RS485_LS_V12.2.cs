@@ -748,11 +748,16 @@ namespace LorlaTec.Protocols._485Protocol
                             txt[22] = dns[3];
                         }
 
-                        // Port is parsed without validation, so non-numeric text throws inside the
-                        // task, and polling is left stopped. Only the low 16 bits are sent: 8080
-                        // gives 0x1F, 0x90.
-                        txt[23] = (byte)(int.Parse(bms.SystemCfgs[8].Configs[5].SetStrValue) >> 8);
-                        txt[24] = (byte)(int.Parse(bms.SystemCfgs[8].Configs[5].SetStrValue));
+                        // Port text that is not a number resumes polling and sends nothing. Only
+                        // the low 16 bits are sent: 8080 gives 0x1F, 0x90.
+                        int port;
+                        if (!int.TryParse(bms.SystemCfgs[8].Configs[5].SetStrValue, out port))
+                        {
+                            taskManager.ContinuePolling();
+                            return;
+                        }
+                        txt[23] = (byte)(port >> 8);
+                        txt[24] = (byte)(port);
 
                         byte cmdHex = (byte)BusinessCommand.SpecialParameters;
                         // GenCommand wraps the payload with address and command code. Cmd is
@@ -840,10 +845,16 @@ namespace LorlaTec.Protocols._485Protocol
                             txt[4] = ip[3];
                         }
 
-                        // As with the server port, bad text throws with polling stopped, and only
+                        // As with the server port, bad text resumes polling and sends nothing, and only
                         // 16 bits are kept.
-                        txt[5] = (byte)(int.Parse(bms.SystemCfgs[9].Configs[1].SetStrValue) >> 8);
-                        txt[6] = (byte)(int.Parse(bms.SystemCfgs[9].Configs[1].SetStrValue));
+                        int port;
+                        if (!int.TryParse(bms.SystemCfgs[9].Configs[1].SetStrValue, out port))
+                        {
+                            taskManager.ContinuePolling();
+                            return;
+                        }
+                        txt[5] = (byte)(port >> 8);
+                        txt[6] = (byte)(port);
 
                         byte cmdHex = (byte)BusinessCommand.SpecialParameters;
                         byte[] headPack = GenCommand(txt, bms.Adr, cmdHex);
