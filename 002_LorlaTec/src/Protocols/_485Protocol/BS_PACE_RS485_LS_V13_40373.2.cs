@@ -108,8 +108,8 @@ namespace LorlaTec.Protocols._485Protocol
                         packs[pnum].TotalDischargeCapacity = totalDischargeCapacity;
 
                         //第37至40個byte => 放电累计电量
-                        var totalDischargeElectronic =(ushort)((revData[offset++] << 24) + (revData[offset++] << 16) +
-                            (revData[offset++] << 8) + revData[offset++]);
+                        double totalDischargeElectronic = (revData[offset++] << 24) + (revData[offset++] << 16) +
+                            (revData[offset++] << 8) + revData[offset++];
                         packs[pnum].TotalDischargeElectronic = totalDischargeElectronic;
 
                         //SOC = 剩餘容量 / 總容量 （SOC是一個百分比，要乘100）
