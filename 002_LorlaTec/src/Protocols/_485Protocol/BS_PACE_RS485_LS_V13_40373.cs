@@ -1391,7 +1391,7 @@ namespace LorlaTec.Protocols._485Protocol
                             // The first-byte test and the length check (more than 25 bytes) come
                             // before SequenceEqual, so a short reply shows neither success nor
                             // error.
-                            if (recivedBytes[0] == 0xE5 && recivedBytes.Length > 25)
+                            if (recivedBytes.Length > 25 && recivedBytes[0] == 0xE5)
                             {
                                 if (recivedBytes.Take(25).SequenceEqual(str))
                                 {
