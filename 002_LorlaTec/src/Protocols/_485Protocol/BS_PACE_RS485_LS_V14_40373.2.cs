@@ -101,8 +101,8 @@ namespace LorlaTec.Protocols._485Protocol
 
                         double TotalDischargeCapacity = ((data[n++] << 24) + (data[n++] << 16) + (data[n++] << 8) + data[n++]);
                         packAnalogDatas[index].TotalDischargeCapacity = TotalDischargeCapacity;
-                        // Only the low 16 bits of this 32-bit total survive the ushort cast.
-                        ushort TotalDischargeElectronic = (ushort)((data[n++] << 24) + (data[n++] << 16) + (data[n++] << 8) + data[n++]);
+                        // This 32-bit total is kept whole, like the other totals.
+                        double TotalDischargeElectronic = ((data[n++] << 24) + (data[n++] << 16) + (data[n++] << 8) + data[n++]);
                         packAnalogDatas[index].TotalDischargeElectronic = TotalDischargeElectronic;
 
                         // A full capacity of 0 gives Infinity or NaN here.
