@@ -449,7 +449,7 @@ namespace LorlaTec.Protocols._485Protocol
                         int Num = _rpack.InfoLen / 2;
                         byte[] Bmss = new byte[20];
                         bool IsContine = false;
-                        int PackLen = Num - 20;
+                        int PackLen = Math.Max(Num - 20, 0);
                         byte[] packs = new byte[PackLen];
 
                         string temp = string.Empty;
