@@ -134,17 +134,18 @@ namespace LorlaTec.Protocols._485Protocol
             {
                 // The payload is a three-byte header followed by one serial byte per protocol; for
                 // num = 4 it is 7 bytes.
-                byte[] data = new byte[num + 3];
                 List<ProtocolItem> protocols = new List<ProtocolItem>();
                 protocols = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = protocols.Count;
+                byte[] data = new byte[num + 3];
                 // The language byte is 0 for ZH_CN and 1 for every other language.
                 data[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 data[1] = (byte)ProtocolTypeEnum.CAN;
                 // The count is cast to a byte, so num above 255 wraps and the count no longer
                 // matches the serials that follow.
                 data[2] = (byte)num;
-                // The loop runs to num, not to the list length, so if start plus num goes past the
-                // end of the protocol list, protocols[i] throws out of range.
+                // num is trimmed to the protocols actually taken, so the loop stays within the
+                // list when start plus num goes past its end.
                 for (int i = 0; i < num; i++)
                 {
                     data[i + 3] = protocols[i].ProtocolSerial;
@@ -160,9 +161,10 @@ namespace LorlaTec.Protocols._485Protocol
             {
                 // This branch follows the same layout as the CAN one, but it reads serials from
                 // the RS485 list and writes the 485 type byte.
-                byte[] data = new byte[num + 3];
                 List<ProtocolItem> protocols = new List<ProtocolItem>();
                 protocols = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = protocols.Count;
+                byte[] data = new byte[num + 3];
                 data[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 data[1] = (byte)ProtocolTypeEnum._485;
                 data[2] = (byte)num;
