@@ -58,7 +58,7 @@ namespace LorlaTec.Protocols._485Protocol
                     {
                         new BMSConfig(BmsInstance.CheckRange,ResourceManager.Current.GetStringResourceByKey("ParaConfig_ChargeCurrentWarnning"),0,1,300, true) ,
                         new BMSConfig(BmsInstance.CheckRange,ResourceManager.Current.GetStringResourceByKey("ParaConfig_ChargeCurrentProtect"),0,1,300, true),
-                    new BMSConfig(BmsInstance.CheckRange,$"{GlobalMaster.GetStringResourceByKey("ChargeCurrentProtectDelay")}(S)",0,500,10000, true)}
+                    new BMSConfig(BmsInstance.CheckRange,$"{GlobalMaster.GetStringResourceByKey("ChargeCurrentProtectDelay")}(S)",0,500,2550, true)}
                 },
                 new BMSSettingPack()
                 {
@@ -80,7 +80,7 @@ namespace LorlaTec.Protocols._485Protocol
                     {
                         new BMSConfig(BmsInstance.CheckRange,ResourceManager.Current.GetStringResourceByKey("ParaConfig_DisChargeCurrentWarnning"),0,1,300, true) ,
                         new BMSConfig(BmsInstance.CheckRange,ResourceManager.Current.GetStringResourceByKey("ParaConfig_DisChargeCurrentProtect1"),0,1,300, true),
-                        new BMSConfig(BmsInstance.CheckRange,$"{ResourceManager.Current.GetStringResourceByKey("DisChargeCurrentProtectDelay")}1(S)",0,500,10000, true),
+                        new BMSConfig(BmsInstance.CheckRange,$"{ResourceManager.Current.GetStringResourceByKey("DisChargeCurrentProtectDelay")}1(S)",0,500,2550, true),
                         new BMSConfig(BmsInstance.CheckRange,ResourceManager.Current.GetStringResourceByKey("ParaConfig_DisChargeCurrentProtect2"),0,5,300, true),
                         new BMSConfig(BmsInstance.CheckRange,$"{ResourceManager.Current.GetStringResourceByKey("DisChargeCurrentProtectDelay")}2(S)",0,100,2000, true),
                         new BMSConfig(BmsInstance.CheckRange,ResourceManager.Current.GetStringResourceByKey("ParaConfig_ShortCircleProtectDelay"),0,100,500, true)
