@@ -159,14 +159,14 @@ namespace LorlaTec.Protocols._485Protocol
             SendPack pack = new SendPack();
             byte Cmd = 0xE2;
             // The payload is 3 bytes: the protection threshold as big-endian 16 bits, then the
-            // delay multiplied by 10, truncated to an int and then to one byte. There is no enable
+            // delay multiplied by 0.1, truncated to an int and then to one byte. There is no enable
             // byte here, unlike D8 and DA.
             byte[] sendlist = new byte[2 + 1]
             {
                 //保护阈值
                 (byte)((int)double.Parse(Instance.BmsCfgs[2].Configs[3].NewValue)>>8),
                 (byte)(int)double.Parse(Instance.BmsCfgs[2].Configs[3].NewValue),
-                (byte)(int)(double.Parse(Instance.BmsCfgs[2].Configs[4].NewValue)*10)
+                (byte)(int)(double.Parse(Instance.BmsCfgs[2].Configs[4].NewValue)*0.1)
             };
             byte[] com = GenCommand(sendlist, Instance.Adr, Cmd);
             pack.Command = com;
@@ -1233,12 +1233,12 @@ namespace LorlaTec.Protocols._485Protocol
                             var datas = _rpack.Bytes;
                             int idx = 0;
                             // This value is signed and shown by magnitude, as in DB. The delay
-                            // byte is scaled by 0.1 here, while SetDisChargeOverCurrent2Parameters
-                            // writes it scaled by 10.
+                            // byte is scaled by 10 here, undoing the 0.1 scaling in
+                            // SetDisChargeOverCurrent2Parameters.
                             Int16 temp = (Int16)((datas[idx++] << 8) + datas[idx++]);
                             BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(temp));
                             byte delay = datas[idx++];
-                            BmsInstance.BmsCfgs[2].Configs[4].SetValue((delay * 0.1));
+                            BmsInstance.BmsCfgs[2].Configs[4].SetValue((delay * 10));
                         }
                     }
                     #endregion
