@@ -1414,7 +1414,7 @@ namespace LorlaTec.Protocols._485Protocol
                         if (_rpack.num == 0)
                         {
                             byte[] temp = _rpack.Bytes;
-                            if (temp[0] == 0xE5 && temp.Length > 25)
+                            if (temp.Length > 25 && temp[0] == 0xE5)
                             {
                                 byte[] resultSamePrex = { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (temp.Take(25).SequenceEqual(resultSamePrex))
