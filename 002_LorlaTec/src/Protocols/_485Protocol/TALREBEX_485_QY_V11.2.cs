@@ -65,9 +65,9 @@ namespace LorlaTec.Protocols._485Protocol
             //位4: 低温告警
             if ((v & 0x10) == 0x10)
             {
-                // Bit 4 and bit 2 both look up the "UVW" key, so both bits set shows the same text
-                // twice, for example "UVW,UVW" before localization.
-                s += ResourceManager.Current.GetStringResourceByKey("UVW") + ",";
+                // Bit 4 looks up its own low-temperature key, "UTW", separate from the bit 2 "UVW"
+                // key.
+                s += ResourceManager.Current.GetStringResourceByKey("UTW") + ",";
             }
             //位3: 高温告警
             if ((v & 0x08) == 0x08)
@@ -155,9 +155,9 @@ namespace LorlaTec.Protocols._485Protocol
             //位4: 低温保护
             if ((v & 0x10) == 0x10)
             {
-                // Bit 4 and bit 2 both look up the "UVP" key, so with both set the same localized
-                // text appears twice in the list.
-                s += ResourceManager.Current.GetStringResourceByKey("UVP") + ",";
+                // Bit 4 looks up its own low-temperature key, "UTP", separate from the bit 2 "UVP"
+                // key.
+                s += ResourceManager.Current.GetStringResourceByKey("UTP") + ",";
             }
             //位3: 高温保护
             if ((v & 0x08) == 0x08)
