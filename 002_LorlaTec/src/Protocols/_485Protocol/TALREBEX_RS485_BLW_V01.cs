@@ -1676,7 +1676,7 @@ namespace LorlaTec.Protocols._485Protocol
                             // appears at all. The first 25 bytes are then compared with the fixed
                             // prefix below. A match shows success for 1 s, and a mismatch shows
                             // the error for 2 s.
-                            if (bytes[0] == 0xE5 && bytes.Length > (25))
+                            if (bytes.Length > (25) && bytes[0] == 0xE5)
                             {
                                 var Compat = new byte[]{ 0xE5, 0xA4 ,0x8D, 0xE4 ,0xBD, 0x8D, 0xE5, 0xAF 
                                 ,0x84 ,0xE5 ,0xAD ,0x98, 0xE5, 0x99, 0xA8, 0xE7 ,0x9A, 0x84, 0xE5 ,0x80 ,0xBC ,0xE6 ,0x98 ,0xAF ,0x3A };
