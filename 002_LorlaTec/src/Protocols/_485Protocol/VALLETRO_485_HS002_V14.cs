@@ -384,7 +384,7 @@ namespace LorlaTec.Protocols._485Protocol
                         var bmsInfo = new byte[20];
                         bool isPackInfo = false;
                         int packinfocount = count - 20;
-                        var packInfo = new byte[packinfocount];
+                        var packInfo = new byte[Math.Max(packinfocount, 0)];
                         string bmsstrInfo = string.Empty;
                         string packstrinfo = string.Empty;
                         for (int i = 0; i < count; i++)
