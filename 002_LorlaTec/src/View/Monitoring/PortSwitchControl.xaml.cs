@@ -451,7 +451,10 @@ namespace LorlaTec.View.Monitoring
                     return false;
                 }
 
-                ChkResponseData(bBufferR);
+                if (!ChkResponseData(bBufferR))
+                {
+                    return false;
+                }
                 byte[] bytedata = new byte[bBufferR.Length];
                 Array.Copy(bBufferR, 0, bytedata, 0, bBufferR.Length);
                 RecivePack pack = new RecivePack(0, new byte[1]);
@@ -557,6 +560,7 @@ namespace LorlaTec.View.Monitoring
         {
             // The device acts as master and polls this slave at address 1. The test passes if a
             // read or write request arrives within 500 ms.
+            _isCheck = false;
             _slave = ModbusSerialSlave.CreateRtu(0x01, _serialPort);
             _slave.DataStore = DataStoreFactory.CreateDefaultDataStore();
             Task.Factory.StartNew(() =>
