@@ -1491,8 +1491,10 @@ namespace LorlaTec.ViewModel
                     if (command.Cmd != 0)
                     {
                         // This blocks, checking every 10 ms, until at least one of the two lists
-                        // has an entry. It runs only when the serials frame was sent.
-                        while (BmsInstance.RS485ProtocolList.Count == 0 && BmsInstance.CANProtocolList.Count == 0)
+                        // has an entry or 3 s pass. It runs only when the serials frame was sent.
+                        var waitWatch = Stopwatch.StartNew();
+                        while (BmsInstance.RS485ProtocolList.Count == 0 && BmsInstance.CANProtocolList.Count == 0
+                            && waitWatch.ElapsedMilliseconds < 3000)
                         {
                             Thread.Sleep(10);
                         }
@@ -1844,19 +1846,19 @@ namespace LorlaTec.ViewModel
             // Returns true only when every row passes and at least one row exists, so empty lists
             // give false. With CheckMethod false, the protect value must be above the recovery
             // value (4.2 over 4.0 passes). With true, it must be below. Equal values fail, and
-            // text that is not a number throws.
+            // text that is not a number fails.
             bool flag = false;
             foreach (BMSFormConfig1 currFormConfig1 in BmsInstance.FormCfg1)
             {
                 if (currFormConfig1.CheckMethod == false)
                 {
-                    if (Double.Parse(currFormConfig1.ProtectValue) > Double.Parse(currFormConfig1.ProtectionRecoveryValue))
+                    if (ParseCheckValue(currFormConfig1.ProtectValue) > ParseCheckValue(currFormConfig1.ProtectionRecoveryValue))
                         flag = true;
                     else return false;
                 }
                 else
                 {
-                    if (Double.Parse(currFormConfig1.ProtectValue) < Double.Parse(currFormConfig1.ProtectionRecoveryValue))
+                    if (ParseCheckValue(currFormConfig1.ProtectValue) < ParseCheckValue(currFormConfig1.ProtectionRecoveryValue))
                     {
                         flag = true;
                     }
@@ -1868,18 +1870,25 @@ namespace LorlaTec.ViewModel
             {
                 if (currFormConfig2.CheckMethod == false)
                 {
-                    if (Double.Parse(currFormConfig2.ProtectValue) > Double.Parse(currFormConfig2.ProtectionRecoveryValue))
+                    if (ParseCheckValue(currFormConfig2.ProtectValue) > ParseCheckValue(currFormConfig2.ProtectionRecoveryValue))
                         flag = true;
                     else return false;
                 }
                 else
                 {
-                    if (Double.Parse(currFormConfig2.ProtectValue) < Double.Parse(currFormConfig2.ProtectionRecoveryValue))
+                    if (ParseCheckValue(currFormConfig2.ProtectValue) < ParseCheckValue(currFormConfig2.ProtectionRecoveryValue))
                         flag = true;
                     else return false;
                 }
             }
             return flag;
+        }
+
+        private static double ParseCheckValue(string text)
+        {
+            double value;
+            return Double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.CurrentCulture, out value)
+                || Double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value) ? value : Double.NaN;
         }
 
         private ObservableCollection<ExeButtonInfo> _exeButtons = new ObservableCollection<ExeButtonInfo>();
