@@ -250,11 +250,12 @@ namespace LorlaTec.Protocols._232Protocol
                                 if (Enumerable.Count(pk) >= ind + 1)
                                 {
                                     double SOH = 0;
-                                    // With no design capacity, SOH is left at 0 and its byte is
-                                    // not consumed.
+                                    byte sohByte = pk[ind++];
+                                    // With no design capacity, SOH is left at 0, but its byte is
+                                    // still consumed.
                                     if (nomCap != 0)
                                     {
-                                        SOH = pk[ind++];
+                                        SOH = sohByte;
                                     }
                                     anas.packs[bt].SOH = SOH;
                                 }

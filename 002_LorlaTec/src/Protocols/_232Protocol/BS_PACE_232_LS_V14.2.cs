@@ -290,11 +290,11 @@ namespace LorlaTec.Protocols._232Protocol {
                                 //不一定有SOH数据
                                 {
                                     var soh = 0.0;
-                                    // When the design capacity is zero, the SOH byte is not
-                                    // consumed and SOH stays 0.0. The independent voltage is then
-                                    // read starting at that byte.
+                                    byte sohByte = allpack[i++];
+                                    // The SOH byte is always consumed, but its value is used only
+                                    // when the design capacity is nonzero; otherwise SOH stays 0.0.
                                     if (design != 0) {
-                                        soh = allpack[i++];
+                                        soh = sohByte;
                                     }
 
                                     packAnalog.packs[pkadr].SOH = soh;

@@ -1648,11 +1648,12 @@ namespace LorlaTec.Protocols._232Protocol
                             if (newBytes.Count() >= iCount + 1)
                             {
                                 double SOH = 0;
-                                // When design capacity is 0, the SOH byte is not consumed. The
-                                // following optional fields then start one byte earlier.
+                                byte sohByte = newBytes[iCount++];
+                                // The SOH byte is always consumed, but its value is used only when
+                                // the design capacity is nonzero; otherwise SOH stays 0.
                                 if (DesignCapacity != 0)
                                 {
-                                    SOH = newBytes[iCount++];
+                                    SOH = sohByte;
                                 }
                                 analog.packs[j].SOH = SOH;
                             }

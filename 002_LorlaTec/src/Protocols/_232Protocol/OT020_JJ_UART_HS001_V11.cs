@@ -2158,11 +2158,12 @@ namespace LorlaTec.Protocols._232Protocol
                             if (buf.Count() >= (offset + 1)) //SOH
                             {
                                 double soh = 0.00;
-                                // When the design capacity is 0, SOH stays 0 and its byte is not
-                                // consumed, which shifts every field after it by one.
+                                byte sohByte = buf[offset++];
+                                // The SOH byte is always consumed, but its value is used only when
+                                // the design capacity is nonzero; otherwise SOH stays 0.
                                 if (packDesignCapacity != 0)
                                 {
-                                    soh = buf[offset++];
+                                    soh = sohByte;
                                 }
                                 result.packs[j].SOH = soh;
                             }

@@ -2231,12 +2231,12 @@ namespace LorlaTec.Protocols._232Protocol
                             UInt32 TotalDSGCapacity = (UInt32)((temp[loc++] << 24) + (temp[loc++] << 16) + (temp[loc++] << 8) + temp[loc++]);
                             pACKAnalog.packs[packindex].TotalDSGCapacity = TotalDSGCapacity;
 
-                            // The SOH byte is consumed only when design capacity is non-zero. When
-                            // it is zero, every following field is read one byte earlier, so this
-                            // condition controls the layout of the rest of the frame.
+                            // The SOH byte is always consumed, but its value is used only when the
+                            // design capacity is non-zero; otherwise SOH stays 0.
                             double PackSOH = 0;
+                            byte sohByte = temp[loc++];
                             if (PackDesignCapacity != 0)
-                                PackSOH = temp[loc++];
+                                PackSOH = sohByte;
                             pACKAnalog.packs[packindex].SOH = PackSOH;
 
                             UInt16 IndependentVoltage = (UInt16)((temp[loc++] << 8) + temp[loc++]);//独立电压

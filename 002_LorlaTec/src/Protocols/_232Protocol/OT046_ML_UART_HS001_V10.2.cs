@@ -113,12 +113,12 @@ namespace LorlaTec.Protocols._232Protocol
                             if (temp.Count() >= index + 1)
                             {
                                 double soh = 0;
-                                // The SOH byte is consumed only when the capacity above is
-                                // nonzero; otherwise index does not move and the next field starts
-                                // at that byte.
+                                byte sohByte = temp[index++];
+                                // The SOH byte is always consumed, but its value is used only when
+                                // the capacity above is nonzero; otherwise SOH stays 0.
                                 if (chargecapacity != 0)
                                 {
-                                    soh = temp[index++];
+                                    soh = sohByte;
                                 }
                                 pack.packs[index1].SOH = soh;
                             }

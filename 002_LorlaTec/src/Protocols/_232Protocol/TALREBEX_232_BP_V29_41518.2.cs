@@ -117,12 +117,12 @@ namespace LorlaTec.Protocols._232Protocol
                         if (tempbytes.Count() >= offset + 1)
                         {
                             double SOH = 0;
-                            // When the design capacity is zero, the health byte is not consumed.
-                            // The offset does not move past it, so the fields after it read from
-                            // one byte earlier.
+                            byte sohByte = tempbytes[offset++];
+                            // The health byte is always consumed, but its value is used only when
+                            // the design capacity is nonzero; otherwise SOH stays 0.
                             if (battery_DesignCap != 0)
                             {
-                                SOH = tempbytes[offset++];
+                                SOH = sohByte;
                             }
                             analogDatas[temIndex].SOH = SOH;
                         }
