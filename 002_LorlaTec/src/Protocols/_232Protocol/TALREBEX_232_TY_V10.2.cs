@@ -636,17 +636,16 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] data = new byte[8];
                             // The temperature-difference values are multiplied by 10 before
                             // packing, so the device gets tenths of the unit shown. For example, 5
-                            // becomes 50, sent as 0x00, 0x32. The cast to int drops any fraction
-                            // before the multiply, so 5.5 is sent as 50, not 55. Inputs above 6553
-                            // overflow the 16-bit field.
-                            data[0] = (byte)((int)bms.SystemCfgs[9].Configs[0].SetValue * 10 >> 8);
-                            data[1] = (byte)((int)bms.SystemCfgs[9].Configs[0].SetValue * 10);
-                            data[2] = (byte)((int)bms.SystemCfgs[9].Configs[1].SetValue * 10 >> 8);
-                            data[3] = (byte)((int)bms.SystemCfgs[9].Configs[1].SetValue * 10);
-                            data[4] = (byte)((int)bms.SystemCfgs[9].Configs[2].SetValue * 10 >> 8);
-                            data[5] = (byte)((int)bms.SystemCfgs[9].Configs[2].SetValue * 10);
-                            data[6] = (byte)((int)bms.SystemCfgs[9].Configs[3].SetValue * 10 >> 8);
-                            data[7] = (byte)((int)bms.SystemCfgs[9].Configs[3].SetValue * 10);
+                            // becomes 50, sent as 0x00, 0x32, and 5.5 is sent as 55. Inputs above
+                            // 6553 overflow the 16-bit field.
+                            data[0] = (byte)((int)(bms.SystemCfgs[9].Configs[0].SetValue * 10) >> 8);
+                            data[1] = (byte)((int)(bms.SystemCfgs[9].Configs[0].SetValue * 10));
+                            data[2] = (byte)((int)(bms.SystemCfgs[9].Configs[1].SetValue * 10) >> 8);
+                            data[3] = (byte)((int)(bms.SystemCfgs[9].Configs[1].SetValue * 10));
+                            data[4] = (byte)((int)(bms.SystemCfgs[9].Configs[2].SetValue * 10) >> 8);
+                            data[5] = (byte)((int)(bms.SystemCfgs[9].Configs[2].SetValue * 10));
+                            data[6] = (byte)((int)(bms.SystemCfgs[9].Configs[3].SetValue * 10) >> 8);
+                            data[7] = (byte)((int)(bms.SystemCfgs[9].Configs[3].SetValue * 10));
                             var command = GenCommand(data, bms.SelectPack, (byte)cmd);
                             sendPack.Command = command;
                             sendPack.Cmd = (byte)cmd;
