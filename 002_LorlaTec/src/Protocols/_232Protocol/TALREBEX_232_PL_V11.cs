@@ -489,7 +489,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte InstructionStates1 = 0x00;
                             // The instruction byte is read only if present and otherwise defaults
                             // to 0. The two following bytes are skipped, and ProtectStates3 is
-                            // always read, so a reply ending early throws and is caught below.
+                            // likewise read only if present.
                             if (bytes.Count() >= (index + 1))
                             {
                                 InstructionStates1 = bytes[index++];
@@ -498,7 +498,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // over to reach ProtectStates3.
                             index++;
                             index++;
-                            byte ProtectStates3 = bytes[index++];
+                            byte ProtectStates3 = (bytes.Count() >= index + 1) ? bytes[index++] : (byte)0;
 
                             // Max and Min are taken over the decoded cells. A record with zero
                             // cells throws here and is handled by the catch, which stops the
