@@ -53,7 +53,7 @@ namespace LorlaTec.Protocols._485Protocol
             pack1.IsEnable = true;
             pack1.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ParaConfig_ChargeCurrentWarnning"), 0, 1, 300, true));
             pack1.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ParaConfig_ChargeCurrentProtect"), 0, 1, 300, true));
-            pack1.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ChargeCurrentProtectDelay") + "(S)", 0, 500, 10000, true));
+            pack1.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ChargeCurrentProtectDelay") + "(S)", 0, 500, 2550, true));
             packs.Add(pack1);
 
             BMSSettingPack pack2 = new BMSSettingPack();
@@ -70,7 +70,7 @@ namespace LorlaTec.Protocols._485Protocol
             pack3.IsEnable = true;
             pack3.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ParaConfig_DisChargeCurrentWarnning"), 0, 1, 300, true));
             pack3.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ParaConfig_DisChargeCurrentProtect1"), 0, 1, 300, true));
-            pack3.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("DisChargeCurrentProtectDelay") + "1(S)", 0, 500, 10000, true));
+            pack3.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("DisChargeCurrentProtectDelay") + "1(S)", 0, 500, 2550, true));
             pack3.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ParaConfig_DisChargeCurrentProtect2"), 0, 5, 300, true));
             pack3.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("DisChargeCurrentProtectDelay") + "2(S)", 0, 100, 2000, true));
             // This is the sixth discharge entry (index 5). The E5 reader fills it with the raw
