@@ -122,8 +122,8 @@ namespace LorlaTec.Protocols._232Protocol
 
         /// <summary>
         /// Frame 0xE2 carries the second level for both directions: discharge current and delay,
-        /// then charge current and delay. Delays are in seconds and sent ×10, so 0.5 s becomes 5;
-        /// values above 25.5 s overflow the byte.
+        /// then charge current and delay. Delays are sent divided by 10, as in 0xD8, so 1000
+        /// becomes 100 and the allowed 2000 still fits the byte.
         /// </summary>
         public override SendPack SetDisChargeOverCurrent2Parameters(BMS Instance)
         {
@@ -132,10 +132,10 @@ namespace LorlaTec.Protocols._232Protocol
             byte[] arr = new byte[6];
             arr[0] = (byte)((int)(double.Parse(Instance.BmsCfgs[(int)BMS.SettingPack.DisChargeOverCurrent].Configs[3].NewValue)) >> 8);
             arr[1] = (byte)(int)(double.Parse(Instance.BmsCfgs[(int)BMS.SettingPack.DisChargeOverCurrent].Configs[3].NewValue));
-            arr[2] = (byte)(int)(double.Parse(Instance.BmsCfgs[(int)BMS.SettingPack.DisChargeOverCurrent].Configs[4].NewValue) * 10);
+            arr[2] = (byte)(int)(double.Parse(Instance.BmsCfgs[(int)BMS.SettingPack.DisChargeOverCurrent].Configs[4].NewValue) / 10);
             arr[3] = (byte)((int)(double.Parse(Instance.BmsCfgs[(int)BMS.SettingPack.ChargeOverCurrent].Configs[3].NewValue)) >> 8);
             arr[4] = (byte)(int)(double.Parse(Instance.BmsCfgs[(int)BMS.SettingPack.ChargeOverCurrent].Configs[3].NewValue));
-            arr[5] = (byte)(int)(double.Parse(Instance.BmsCfgs[(int)BMS.SettingPack.ChargeOverCurrent].Configs[4].NewValue) * 10);
+            arr[5] = (byte)(int)(double.Parse(Instance.BmsCfgs[(int)BMS.SettingPack.ChargeOverCurrent].Configs[4].NewValue) / 10);
             byte[] cmds = GenCommand(arr, Instance.Adr, cmd);
             pack.Command = cmds;
             pack.Cmd = cmd;
@@ -1110,13 +1110,13 @@ namespace LorlaTec.Protocols._232Protocol
                         Int16 val1 = (Int16)((arr[offset++] << 8) + arr[offset++]);
                         BmsInstance.BmsCfgs[(int)BMS.SettingPack.DisChargeOverCurrent].Configs[3].SetValue(Math.Abs(val1));
                         var val2 = arr[offset++];
-                        // The delay byte is in 0.1 s. For example, 5 gives 0.5, matching the ×10
-                        // in SetDisChargeOverCurrent2Parameters.
-                        BmsInstance.BmsCfgs[(int)BMS.SettingPack.DisChargeOverCurrent].Configs[4].SetValue(val2 * 0.1);
+                        // The delay byte is in units of 10. For example, 100 gives 1000, matching
+                        // the division by 10 in SetDisChargeOverCurrent2Parameters.
+                        BmsInstance.BmsCfgs[(int)BMS.SettingPack.DisChargeOverCurrent].Configs[4].SetValue(val2 * 10);
                         Int16 val3 = (Int16)((arr[offset++] << 8) + arr[offset++]);
                         BmsInstance.BmsCfgs[(int)BMS.SettingPack.ChargeOverCurrent].Configs[3].SetValue(Math.Abs(val3));
                         var val4 = arr[offset++];
-                        BmsInstance.BmsCfgs[(int)BMS.SettingPack.ChargeOverCurrent].Configs[4].SetValue(val4 * 0.1);
+                        BmsInstance.BmsCfgs[(int)BMS.SettingPack.ChargeOverCurrent].Configs[4].SetValue(val4 * 10);
                     }
                     break;
                 case 0xE4:

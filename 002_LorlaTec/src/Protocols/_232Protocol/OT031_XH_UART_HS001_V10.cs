@@ -185,8 +185,8 @@ namespace LorlaTec.Protocols._232Protocol
             byte[] data = new byte[3];
             data[0] = (byte)((int)double.Parse(Instance.BmsCfgs[2].Configs[3].NewValue) >> 8);
             data[1] = (byte)((int)double.Parse(Instance.BmsCfgs[2].Configs[3].NewValue));
-            // The delay is sent in tenths. For example, 1.5 is sent as 15.
-            data[2] = (byte)(int)(double.Parse(Instance.BmsCfgs[2].Configs[4].NewValue) * 10);
+            // The delay travels in units of 10, as in 0xD8. For example, 1500 is sent as 150.
+            data[2] = (byte)(int)(double.Parse(Instance.BmsCfgs[2].Configs[4].NewValue) / 10);
             byte[] command = GenCommand(data, Instance.Adr, cmd);
             pack.Command = command;
             pack.Cmd = cmd;
@@ -1135,9 +1135,9 @@ namespace LorlaTec.Protocols._232Protocol
                         short Hex1 = (short)((tmp[n++] << 8) + tmp[n++]);
                         BmsInstance.BmsCfgs[2].Configs[3].SetValue(Abs(Hex1));
                         byte Hex2 = tmp[n++];
-                        // The delay byte is in tenths, which is the inverse of the ×10 in
-                        // SetDisChargeOverCurrent2Parameters. For example, 15 becomes 1.5.
-                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(Hex2 * 0.1);
+                        // The delay byte is in units of 10, the inverse of the division in
+                        // SetDisChargeOverCurrent2Parameters. For example, 150 becomes 1500.
+                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(Hex2 * 10);
                     }
                     break;
 

@@ -187,9 +187,9 @@ namespace LorlaTec.Protocols._485Protocol
             // fields.
             send[0] = (byte)((int)double.Parse(Instance.BmsCfgs[2].Configs[3].NewValue) >> 8);    // 保护值
             send[1] = (byte)((int)double.Parse(Instance.BmsCfgs[2].Configs[3].NewValue)); ;
-            // This delay is multiplied by 10, not divided, before it is cut to a byte. 0xE3
-            // multiplies by 0.1 on read, so 0.5 goes out as 5 and reads back as 0.5.
-            send[2] = (byte)((int)(double.Parse(Instance.BmsCfgs[2].Configs[4].NewValue) * 10)); // 延迟时间
+            // Same tenth scaling as the first stage. 0xE3 multiplies by 10 on read, so 500 goes
+            // out as 50 and reads back as 500.
+            send[2] = (byte)((int)(double.Parse(Instance.BmsCfgs[2].Configs[4].NewValue) * 0.1)); // 延迟时间
 
             byte[] bytes = GenCommand(send, Instance.Adr, cmd);
             sendPack.Command = bytes;
@@ -1418,12 +1418,12 @@ namespace LorlaTec.Protocols._485Protocol
                         byte[] datas = _rpack.Bytes;
                         int index = 0;
                         // The stage-2 protect value is signed and shown as a magnitude. The delay
-                        // byte is multiplied by 0.1, the inverse of the ×10 in
-                        // SetDisChargeOverCurrent2Parameters, so 5 shows as 0.5.
+                        // byte is multiplied by 10, the inverse of the 0.1 in
+                        // SetDisChargeOverCurrent2Parameters, so 50 shows as 500.
                         short ctcurr = (short)((datas[index++] << 8) + datas[index++]);    // 保护值
                         BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(ctcurr));
                         byte ctdelay = datas[index++]; // 延迟时间
-                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(ctdelay * 0.1);
+                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(ctdelay * 10);
                     }
                     break;
                 case 0xE4:// 短路保护延时
