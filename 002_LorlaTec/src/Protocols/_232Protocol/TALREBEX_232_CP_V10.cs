@@ -1956,6 +1956,7 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         byte[] bs = _rpack.Bytes;
                         int index;
+                        bool isShutText = false;
                         // Only payloads longer than 25 bytes are compared with the fixed 25-byte
                         // prefix. A match flashes success and anything else flashes the error.
                         // Processing then goes on below.
@@ -1965,7 +1966,8 @@ namespace LorlaTec.Protocols._232Protocol
                             {229, 164, 141,228, 189, 141, 229, 175, 132, 229,
         173, 152, 229, 153, 168, 231, 154, 132, 229, 128, 188, 230,
         152, 175, 58};
-                            if (bs.Take(25).SequenceEqual(sx))
+                            isShutText = bs.Take(25).SequenceEqual(sx);
+                            if (isShutText)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1985,11 +1987,12 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                         }
                         index = 1;//起始索引
-                        // A first byte of 0xE5 makes the next byte the value for SystemCfgs[13].
+                        // A first byte of 0xE5 makes the next byte the value for SystemCfgs[13],
+                        // unless the reply is the fixed text above.
                         if (bs.Length > 0 && bs[0] == 0xe5)
                         {
                             byte discharge = bs[index];
-                            BmsInstance.SystemCfgs[13].Configs[0].SetValue = discharge;
+                            if (!isShutText) BmsInstance.SystemCfgs[13].Configs[0].SetValue = discharge;
                             Task.Factory.StartNew(() =>
                             {
                                 BmsInstance.ShowSuccess = true;
