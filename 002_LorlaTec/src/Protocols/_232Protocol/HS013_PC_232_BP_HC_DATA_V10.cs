@@ -558,8 +558,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
 
                             // Newer records carry 4-byte big-endian capacities that replace the
-                            // 2-byte values. Note that the SOC above has already been computed
-                            // from the 2-byte values.
+                            // 2-byte values. The SOC is then computed again from the final values.
                             if (System.Linq.Enumerable.Count(temp) >= index + 4)
                             {
                                 data.RemainingCapacity = (((temp[index++] << 24) | (temp[index++] << 16) | (temp[index++] << 8) | temp[index++])) * 10.0;
@@ -574,6 +573,7 @@ namespace LorlaTec.Protocols._232Protocol
                             {
                                 data.DesignCapacity = ((temp[index++] << 24) | (temp[index++] << 16) | (temp[index++] << 8) | temp[index++]) * 10.0;
                             }
+                            data.SOC = Math.Max(0, Math.Min(100, Math.Round((double)data.RemainingCapacity / (double)data.FullCapacity * 100, 0)));
 
 
                             // Max and Min throw on a record with no cells; the catch then ends the
