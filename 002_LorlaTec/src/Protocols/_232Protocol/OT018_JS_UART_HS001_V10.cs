@@ -668,7 +668,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // The control byte and the two bytes after it are optional. They are
                             // read only when enough bytes remain, and PACKCtl stays 0 when absent.
                             // The final byte below is always read.
-                            if (tempbytes.Count() >= tt + 1)
+                            if (tempbytes.Count() >= tt + 2)
                                 PACKCtl = tempbytes[tt++];   //板级控制
                             if (tempbytes.Count() >= tt + 2)
                             {
