@@ -731,10 +731,9 @@ namespace LorlaTec.Protocols.ModbusProtocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        // An empty name is rejected before polling stops, so the early return
-                        // leaves polling running. A null value would throw here instead, since
-                        // only string.Empty is compared.
-                        if (BmsInstance.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        // An empty or null name is rejected before polling stops, so the early
+                        // return leaves polling running.
+                        if (string.IsNullOrEmpty(BmsInstance.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -800,7 +799,7 @@ namespace LorlaTec.Protocols.ModbusProtocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        if (BmsInstance.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(BmsInstance.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -859,7 +858,7 @@ namespace LorlaTec.Protocols.ModbusProtocol
                     {
                         // Both the ssid and the password must be non-empty before polling is
                         // paused, so a rejected request leaves polling running.
-                        if (BmsInstance.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(BmsInstance.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -867,7 +866,7 @@ namespace LorlaTec.Protocols.ModbusProtocol
                             }));
                             return;
                         }
-                        if (BmsInstance.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(BmsInstance.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {

@@ -757,7 +757,7 @@ namespace LorlaTec.Protocols._232Protocol
 					Task.Factory.StartNew(() =>
 					{
 						// An empty name stops here, before polling is paused, and nothing is sent.
-						if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+						if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
 						{
 							DispatcherHelper.CheckBeginInvokeOnUI(() => { Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("BlueToothName"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, MessageBoxIcon.Error); });
 							return;
@@ -815,7 +815,7 @@ namespace LorlaTec.Protocols._232Protocol
 					{
 						// This handler mirrors the Bluetooth name read, using index 11 and the
 						// SSID sub-command.
-						if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+						if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
 						{
 							DispatcherHelper.CheckBeginInvokeOnUI(() => { Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("SSID"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, MessageBoxIcon.Error); });
 							return;
@@ -865,13 +865,13 @@ namespace LorlaTec.Protocols._232Protocol
 					{
 						// Both SSID and password must be non-empty. Each check returns before
 						// polling is paused.
-						if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+						if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
 						{
 							DispatcherHelper.CheckBeginInvokeOnUI(() => { Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "ssid", "Connect Network", 3, MessageBoxIcon.Error); });
 							return;
 						}
 
-						if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+						if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
 						{
 							DispatcherHelper.CheckBeginInvokeOnUI(() => { Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "password", "Connect Network", 3, MessageBoxIcon.Error); });
 							return;

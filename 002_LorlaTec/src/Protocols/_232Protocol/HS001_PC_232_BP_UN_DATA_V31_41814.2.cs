@@ -744,7 +744,7 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             // An empty name is refused before polling is touched, so nothing is
                             // sent.
-                            if (uvcmd.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(uvcmd.SystemCfgs[10].Configs[0].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                  Panuon.UI.Silver.Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("BlueToothName"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3
@@ -814,7 +814,7 @@ namespace LorlaTec.Protocols._232Protocol
                     if (uvcmd.IsConnect)
                         Task.Factory.StartNew(() =>
                         {
-                            if (uvcmd.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(uvcmd.SystemCfgs[11].Configs[0].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                  Panuon.UI.Silver.Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("SSID"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3
@@ -881,14 +881,14 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             // Both ssid and password must be non-empty. Each check returns before
                             // polling is stopped, so a missing field sends nothing.
-                            if (uvcmd.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(uvcmd.SystemCfgs[12].Configs[0].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                  Panuon.UI.Silver.Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "ssid", "Connect Network", 3
                                   , Panuon.UI.Silver.MessageBoxIcon.Error));
                                 return;
                             }
-                            if (uvcmd.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(uvcmd.SystemCfgs[12].Configs[1].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                  Panuon.UI.Silver.Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "password", "Connect Network", 3

@@ -650,9 +650,8 @@ namespace LorlaTec.Protocols._232Protocol
                 if (instance.IsConnect)
                 {
                     Task.Factory.StartNew(delegate {
-                        // The comparison is against string.Empty only. A null value falls through
-                        // and would throw at .Length below.
-                        if (instance.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        // An empty or null value is refused here, before .Length below.
+                        if (string.IsNullOrEmpty(instance.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(delegate {
                                 Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("BlueToothName"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3.0, MessageBoxIcon.Error);
@@ -714,7 +713,7 @@ namespace LorlaTec.Protocols._232Protocol
                 if (instance.IsConnect)
                 {
                     Task.Factory.StartNew(delegate {
-                        if (instance.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(instance.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(delegate {
                                 Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("SSID"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3.0, MessageBoxIcon.Error);
@@ -769,13 +768,13 @@ namespace LorlaTec.Protocols._232Protocol
                     Task.Factory.StartNew(delegate {
                         // Both ssid and password must be non-empty before anything is sent; each
                         // missing field gets its own notice.
-                        if (instance.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(instance.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(delegate {
                                 Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "ssid", "Connect Network", 3.0, MessageBoxIcon.Error);
                             });
                         }
-                        else if (instance.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        else if (string.IsNullOrEmpty(instance.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(delegate {
                                 Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "password", "Connect Network", 3.0, MessageBoxIcon.Error);

@@ -608,7 +608,7 @@ namespace LorlaTec.Protocols._232Protocol {
                 if (bms.IsConnect) {
                     Task.Factory.StartNew(() => {
                         // An empty name shows a notice and sends nothing.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty) {
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue)) {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() => {
                                 Notice.Show(LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("PleaseInput") + LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("BlueToothName"), LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, MessageBoxIcon.Error);
                             });
@@ -666,7 +666,7 @@ namespace LorlaTec.Protocols._232Protocol {
                 CommunicationLink link = BootStrapper.Resolve<CommunicationLink>(config.SelectedProtocolName);
                 if (bms.IsConnect) {
                     Task.Factory.StartNew(() => {
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty) {
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue)) {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() => {
                                 Notice.Show(LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("PleaseInput") + LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("SSID"), LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, MessageBoxIcon.Error);
                             });
@@ -714,11 +714,11 @@ namespace LorlaTec.Protocols._232Protocol {
                 CommunicationLink link = BootStrapper.Resolve<CommunicationLink>(config.SelectedProtocolName);
                 if (bms.IsConnect) {
                     Task.Factory.StartNew(() => {
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty) {
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue)) {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() => {
                                 Notice.Show(LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "ssid", "Connect Network", 3, MessageBoxIcon.Error);
                             });
-                        } else if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty) {
+                        } else if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue)) {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() => {
                                 Notice.Show(LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "password", "Connect Network", 3, MessageBoxIcon.Error);
                             });

@@ -720,7 +720,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // This read needs the name as input. An empty name shows a notice and
                         // returns before polling is touched.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -788,7 +788,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Same empty-input guard as the Bluetooth-name read, applied to the SSID
                         // field.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -849,7 +849,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both SSID and password must be non-empty. The first empty field found
                         // produces a notice, and nothing is sent.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -859,7 +859,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {

@@ -790,7 +790,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // An empty name returns before polling is stopped. Only a non-empty value
                         // reaches the send path below.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -861,7 +861,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Configs[0] of pack 11 is the SSID entry. Configs[1] is rssi, which is
                         // only displayed.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -921,7 +921,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both ssid (Configs[0]) and password (Configs[1]) of pack 12 must be
                         // non-empty. Each check returns before polling is touched.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -929,7 +929,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }));
                             return;
                         }
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {

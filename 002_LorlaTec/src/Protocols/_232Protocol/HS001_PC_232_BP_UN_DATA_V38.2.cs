@@ -923,7 +923,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // An empty name is rejected before polling stops, so nothing needs
                         // resuming. SystemCfgs[10].Configs[0] is the name item of this pack.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -1001,7 +1001,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Same flow as the Bluetooth name, but it reads SystemCfgs[11], the SSID
                         // item, and uses sub-command Write_WIFISSID.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty) {
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue)) {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
                                 Notice.Show(
@@ -1067,7 +1067,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both fields must be non-empty. Each check returns before polling is
                         // stopped.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -1079,7 +1079,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }));
                             return;
                         }
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {

@@ -850,7 +850,7 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             // The name must not be empty. It is checked before polling is touched,
                             // so an empty entry only shows a message.
-                            if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() => Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("BlueToothName"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, MessageBoxIcon.Error));
                                 return;
@@ -917,7 +917,7 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             // This is the same rule as the Bluetooth name check: an empty SSID
                             // only shows a message and sends nothing.
-                            if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() => Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("SSID"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, MessageBoxIcon.Error));
                                 return;
@@ -978,12 +978,12 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             // Both the SSID and the password must be non-empty. The SSID is
                             // checked first, so only one message appears per click.
-                            if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() => Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "ssid", "Connect Network", 3, MessageBoxIcon.Error));
                                 return;
                             }
-                            if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() => Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "password", "Connect Network", 3, MessageBoxIcon.Error));
                                 return;

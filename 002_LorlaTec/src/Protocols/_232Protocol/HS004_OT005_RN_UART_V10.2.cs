@@ -766,10 +766,9 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         Task.Factory.StartNew(() =>
                         {
-                            // SystemCfgs[10] is the Bluetooth group. Only an empty string is
-                            // refused; a null value passes this check and then fails at
-                            // context.Length.
-                            if (current.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                            // SystemCfgs[10] is the Bluetooth group. An empty or null name is
+                            // refused.
+                            if (string.IsNullOrEmpty(current.SystemCfgs[10].Configs[0].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -842,7 +841,7 @@ namespace LorlaTec.Protocols._232Protocol
                        {
                            // SystemCfgs[11] is the SSID group; the same empty check and length
                            // prefix rules apply as for the Bluetooth name.
-                           if (current.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                           if (string.IsNullOrEmpty(current.SystemCfgs[11].Configs[0].SetStrValue))
                            {
                                DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                {
@@ -904,7 +903,7 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             // SystemCfgs[12] is the network connect group; both the ssid and the
                             // password must be non-empty before anything is sent.
-                            if (current.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(current.SystemCfgs[12].Configs[0].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -916,7 +915,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            if (current.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(current.SystemCfgs[12].Configs[1].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {

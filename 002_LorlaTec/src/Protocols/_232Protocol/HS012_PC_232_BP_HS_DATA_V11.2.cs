@@ -679,10 +679,8 @@ namespace LorlaTec.Protocols._232Protocol
 				{
 					Task.Factory.StartNew(delegate
 					{
-						// An empty Bluetooth name is rejected before polling is touched. A null
-						// value is not equal to string.Empty, so it would go on to the encoding
-						// step.
-						if (instance.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+						// An empty or null Bluetooth name is rejected before polling is touched.
+						if (string.IsNullOrEmpty(instance.SystemCfgs[10].Configs[0].SetStrValue))
 						{
 							DispatcherHelper.CheckBeginInvokeOnUI(delegate
 							{
@@ -747,7 +745,7 @@ namespace LorlaTec.Protocols._232Protocol
 					Task.Factory.StartNew(delegate
 					{
 						// An empty SSID is rejected the same way as an empty Bluetooth name.
-						if (instance.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+						if (string.IsNullOrEmpty(instance.SystemCfgs[11].Configs[0].SetStrValue))
 						{
 							DispatcherHelper.CheckBeginInvokeOnUI(delegate
 							{
@@ -800,14 +798,14 @@ namespace LorlaTec.Protocols._232Protocol
 					{
 						// Both SSID and password must be non-empty. The SSID is checked first, so
 						// only one notice is shown per attempt.
-						if (instance.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+						if (string.IsNullOrEmpty(instance.SystemCfgs[12].Configs[0].SetStrValue))
 						{
 							DispatcherHelper.CheckBeginInvokeOnUI(delegate
 							{
 								Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "ssid", "Connect Network", 3.0, MessageBoxIcon.Error);
 							});
 						}
-						else if (instance.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+						else if (string.IsNullOrEmpty(instance.SystemCfgs[12].Configs[1].SetStrValue))
 						{
 							DispatcherHelper.CheckBeginInvokeOnUI(delegate
 							{

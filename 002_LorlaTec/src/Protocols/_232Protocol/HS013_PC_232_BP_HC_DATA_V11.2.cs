@@ -826,7 +826,7 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             // Pack [10] is the Bluetooth pack and Configs[0] is the name. An empty
                             // name returns before polling is paused, so nothing is sent.
-                            if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                             {
                                  GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -908,7 +908,7 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             // Pack [11] is the SSID pack. An empty SSID aborts before polling is
                             // touched.
-                            if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                             {
                                 GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -973,7 +973,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Pack [12] is networkConfig, with Configs[0] holding the SSID and
                             // Configs[1] the password. Both must be filled in before anything is
                             // sent, and each missing field gets its own notice.
-                            if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                             {
                                 GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -982,7 +982,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                             {
                                 GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {

@@ -830,9 +830,8 @@ namespace LorlaTec.Protocols._232Protocol
                 }
                 Task.Factory.StartNew(() =>
                 {
-                    // An empty name is rejected before polling is touched. Comparing with
-                    // string.Empty does not catch null.
-                    if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                    // An empty or null name is rejected before polling is touched.
+                    if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                     {
                         GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
@@ -902,7 +901,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     // The same rule as the Bluetooth name read: an empty SSID is refused with a
                     // notice on the UI thread.
-                    if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                    if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                     {
                         GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {

@@ -838,7 +838,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // An empty name is rejected before polling is touched. Returning early
                         // here leaves polling running, so nothing needs to be resumed.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -907,7 +907,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -974,7 +974,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both fields must be non-empty. Each check returns before polling is
                         // stopped, so an early exit never leaves polling paused.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -982,7 +982,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {

@@ -787,7 +787,7 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             // An empty name ends the read before polling is touched. A notice is
                             // raised on the UI thread, because this code runs on a pool thread.
-                            if (bms_.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(bms_.SystemCfgs[10].Configs[0].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -852,7 +852,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         Task.Factory.StartNew(() =>
                         {
-                            if (bms_.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(bms_.SystemCfgs[11].Configs[0].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -908,7 +908,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // SSID and password are each checked for emptiness before polling is
                             // stopped. Either one being empty ends the handler with a notice and
                             // sends nothing.
-                            if (bms_.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(bms_.SystemCfgs[12].Configs[0].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -916,7 +916,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            if (bms_.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(bms_.SystemCfgs[12].Configs[1].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {

@@ -734,7 +734,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // An empty name is rejected before polling is stopped, so nothing is left
                         // paused.
-                        if (bms.SystemCfgs[(int)SystemSetType.BlueName查询].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[(int)SystemSetType.BlueName查询].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -798,7 +798,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        if (bms.SystemCfgs[(int)SystemSetType.ssid查询].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[(int)SystemSetType.ssid查询].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -851,7 +851,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // The SSID and password are checked in that order. The first empty field
                         // shows its own notice, and nothing is sent.
-                        if (bms.SystemCfgs[(int)SystemSetType.连接wifi].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[(int)SystemSetType.连接wifi].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -859,7 +859,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        if (bms.SystemCfgs[(int)SystemSetType.连接wifi].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[(int)SystemSetType.连接wifi].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {

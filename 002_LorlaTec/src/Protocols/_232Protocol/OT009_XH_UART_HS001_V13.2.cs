@@ -810,7 +810,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // An empty name is rejected with a prompt before polling is stopped, so
                         // nothing is sent.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -885,7 +885,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Index [11][0] is the SSID field of this pack. An empty value is rejected
                         // before anything is sent.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -951,14 +951,14 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both fields must be non-empty. The SSID is checked first, so when both
                         // are empty only the SSID prompt appears.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
                                 Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "ssid", "Connect Network", 3, MessageBoxIcon.Error);
                             });
                         }
-                        else if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        else if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {

@@ -754,10 +754,8 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        // An empty Bluetooth name stops the read and shows a prompt. A null value
-                        // is not equal to string.Empty, so it passes this check and reaches
-                        // .Length below.
-                        if (bmsInstance.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        // An empty or null Bluetooth name stops the read and shows a prompt.
+                        if (string.IsNullOrEmpty(bmsInstance.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -826,7 +824,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // This is the same layout as the Bluetooth name read, but it uses the SSID
                         // field of group 11 and code 0x0F05.
-                        if (bmsInstance.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bmsInstance.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -882,14 +880,14 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both the SSID and the password must be non-empty. Each missing one gets
                         // its own prompt, and nothing is sent.
-                        if (bmsInstance.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bmsInstance.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
                                 Panuon.UI.Silver.Notice.Show(ResourceManager.Current.GetStringResourceByKey(nameof(ResourceManager.Current.PleaseInput)) + "ssid", "Connect Network", 3, Panuon.UI.Silver.MessageBoxIcon.Error);
                             });
                         }
-                        else if (bmsInstance.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        else if (string.IsNullOrEmpty(bmsInstance.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {

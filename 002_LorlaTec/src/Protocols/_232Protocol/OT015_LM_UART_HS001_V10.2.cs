@@ -703,7 +703,7 @@ namespace LorlaTec.Protocols._232Protocol
 						// These wireless packs are read through a hand-built frame, not the
 						// communication link. An empty field stops here with a notice and nothing
 						// is sent.
-						if (bMS2.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+						if (string.IsNullOrEmpty(bMS2.SystemCfgs[10].Configs[0].SetStrValue))
 						{
 							DispatcherHelper.CheckBeginInvokeOnUI(delegate
 							{
@@ -770,7 +770,7 @@ namespace LorlaTec.Protocols._232Protocol
 					{
 						// Same rule as the Bluetooth name above: an empty SSID is refused before
 						// any frame is built.
-						if (bMS2.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+						if (string.IsNullOrEmpty(bMS2.SystemCfgs[11].Configs[0].SetStrValue))
 						{
 							DispatcherHelper.CheckBeginInvokeOnUI(delegate
 							{
@@ -831,14 +831,14 @@ namespace LorlaTec.Protocols._232Protocol
 					{
 						// Both the SSID and the password must be non-empty. Each one is checked
 						// separately so the notice names the missing field.
-						if (bMS2.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+						if (string.IsNullOrEmpty(bMS2.SystemCfgs[12].Configs[0].SetStrValue))
 						{
 							DispatcherHelper.CheckBeginInvokeOnUI(delegate
 							{
 								Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "ssid", "Connect Network", 3.0, MessageBoxIcon.Error);
 							});
 						}
-						else if (bMS2.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+						else if (string.IsNullOrEmpty(bMS2.SystemCfgs[12].Configs[1].SetStrValue))
 						{
 							DispatcherHelper.CheckBeginInvokeOnUI(delegate
 							{

@@ -728,9 +728,8 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        // An empty name stops here, before polling is paused. A null value is not
-                        // equal to string.Empty and would fail further down at SSID.Length.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        // An empty or null name stops here, before polling is paused.
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -796,7 +795,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // An empty SSID aborts before any link activity. StopPolling's result is
                         // again not checked below.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -849,7 +848,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both fields are checked before polling is paused. Either one being empty
                         // stops the send with a notice naming the missing field.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -857,7 +856,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {

@@ -747,9 +747,8 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        // An empty Bluetooth name stops the scan before anything is sent. A null
-                        // value is not equal to string.Empty and would pass this check.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        // An empty or null Bluetooth name stops the scan before anything is sent.
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -821,7 +820,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Same rule as the Bluetooth scan: an empty SSID is rejected with a notice
                         // on the UI thread before anything is sent.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -887,7 +886,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both the SSID and the password must be non-empty. Each is checked
                         // separately so the notice names the missing field.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -896,7 +895,7 @@ namespace LorlaTec.Protocols._232Protocol
                             return;
                         }
 
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {

@@ -811,7 +811,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // An empty Bluetooth name is refused before anything is sent. Index 10
                         // depends on this pack's position in the Add order.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -883,7 +883,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Same layout as the Bluetooth lookup with sub-command 0x0F05; index 11 is
                         // this pack's position.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -943,7 +943,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both SSID and password must be non-empty; each missing value gets its
                         // own notice and nothing is sent.
-                        if(bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if(string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -951,7 +951,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {

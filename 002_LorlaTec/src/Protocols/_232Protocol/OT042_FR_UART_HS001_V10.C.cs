@@ -776,7 +776,7 @@ namespace LorlaTec.Protocols._232Protocol
                  {
                      // SystemCfgs[10] is SNB35. An empty name is refused with a notice before
                      // polling is touched.
-                     if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                     if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                      {
                          DispatcherHelper.CheckBeginInvokeOnUI(() =>
                          {
@@ -855,7 +855,7 @@ namespace LorlaTec.Protocols._232Protocol
                  {
                      // SystemCfgs[11] is SNBSSID. An empty SSID is refused before polling is
                      // touched.
-                     if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                     if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                      {
                          DispatcherHelper.CheckBeginInvokeOnUI(() =>
                          {
@@ -921,7 +921,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     // SystemCfgs[12] is ConNetWork: Configs[0] is the ssid and Configs[1] is the
                     // password. Both must be non-empty before anything is sent.
-                    if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                    if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                     {
                         DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
@@ -929,7 +929,7 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                         return;
                     }
-                    if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                    if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                     {
                         DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {

@@ -677,9 +677,8 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(delegate
                     {
-                        // Comparison is against the empty string only. A null value does not match
-                        // here and would reach the Length access below.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        // An empty or null value stops here, before the Length access below.
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(delegate
                             {
@@ -743,7 +742,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Same layout as the name request, with a different sub-command number
                         // passed to GenB35CMD. An empty SSID gives a prompt and sends nothing.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(delegate
                             {
@@ -796,14 +795,14 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(delegate
                     {
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(delegate
                             {
                                 Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "ssid", "Connect Network", 3.0, MessageBoxIcon.Error);
                             });
                         }
-                        else if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        else if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(delegate
                             {

@@ -767,7 +767,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // An empty name is refused with a prompt, and polling is not paused in
                         // that case.
-                        if (ouvm.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(ouvm.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -849,7 +849,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // An empty SSID is refused with a prompt, and polling is not paused in
                         // that case.
-                        if (ouvm.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(ouvm.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -920,14 +920,14 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both fields must be non-empty, and the SSID is checked first. Only the
                         // first missing field is reported.
-                        if (ouvm.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(ouvm.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
                                 Panuon.UI.Silver.Notice.Show(ResMgr.Current.GetStringResourceByKey("PleaseInput") + "ssid", "Connect Network", 3d, Panuon.UI.Silver.MessageBoxIcon.Error);
                             });
                         }
-                        else if (ouvm.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        else if (string.IsNullOrEmpty(ouvm.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {

@@ -734,7 +734,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // An empty name is rejected with a message. Other values go to the device
                         // unchanged, apart from the ASCII encoding below.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -796,7 +796,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Same as the Bluetooth name read but uses pack 11 and the SSID
                         // sub-command.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -849,7 +849,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both fields are required; the ssid check runs first, so only one message
                         // appears even when both are empty.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -857,7 +857,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 Panuon.UI.Silver.MessageBoxIcon.Error);
                             });
                         }
-                        else if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        else if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {

@@ -703,9 +703,8 @@ namespace LorlaTec.Protocols._232Protocol {
                 {
                     var res = Task.Factory.StartNew(() =>
                     {
-                        // Only an exactly empty string is rejected. A null value passes this check
-                        // and then throws at res0.Length.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        // An empty or null name is rejected before res0.Length below.
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(delegate {
                                 Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("BlueToothName"),
@@ -767,7 +766,7 @@ namespace LorlaTec.Protocols._232Protocol {
                 {
                     var res = Task.Factory.StartNew(() =>
                     {
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(delegate
                             {
@@ -825,7 +824,7 @@ namespace LorlaTec.Protocols._232Protocol {
                     {
                         // Both fields must be non-empty. Each failure shows its own notice and
                         // stops before polling is touched.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(delegate {
                                 Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "ssid",
@@ -834,7 +833,7 @@ namespace LorlaTec.Protocols._232Protocol {
                             });
                             return;
                         }
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(delegate {
                                 Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "password",

@@ -714,9 +714,8 @@ namespace LorlaTec.Protocols._232Protocol
             {
                 Task.Factory.StartNew(() =>
                 {
-                    // An empty name shows a prompt and stops before polling is paused. A null
-                    // value would pass this comparison and fail later at s.Length.
-                    if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                    // An empty or null name shows a prompt and stops before polling is paused.
+                    if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                     {
                         DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
@@ -783,7 +782,7 @@ namespace LorlaTec.Protocols._232Protocol
                     Task.Factory.StartNew(() =>
                     {
                         // An empty SSID shows a prompt and stops before polling is paused.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -840,7 +839,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both SSID [12][0] and password [12][1] must be non-empty. Each empty
                         // field gets its own prompt, and nothing is sent or paused.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -849,7 +848,7 @@ namespace LorlaTec.Protocols._232Protocol
                             return;
                         }
 
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {

@@ -732,7 +732,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // An empty Bluetooth name is refused before anything is sent. The check is
                         // for the empty string only, so a name of spaces passes.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -798,7 +798,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Same rule as the Bluetooth name: an empty SSID is refused with a notice
                         // and nothing is sent.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -853,7 +853,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both SSID and password must be non-empty. The SSID is checked first, so
                         // only one missing field is reported per attempt.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -861,7 +861,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {

@@ -712,9 +712,8 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        // An empty Bluetooth name is rejected before anything is queued. The check
-                        // compares against string.Empty, so a null value would pass this check.
-                        if (BmsInstance.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        // An empty or null Bluetooth name is rejected before anything is queued.
+                        if (string.IsNullOrEmpty(BmsInstance.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -776,7 +775,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        if (BmsInstance.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(BmsInstance.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -832,7 +831,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both the SSID and the password must be non-empty, and each one has its
                         // own notice. The checks run before polling is touched.
-                        if (BmsInstance.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(BmsInstance.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -840,7 +839,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        if (BmsInstance.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(BmsInstance.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {

@@ -777,7 +777,7 @@ namespace LorlaTec.Protocols._232Protocol
                         Task.Factory.StartNew(() =>
                         {
                             // An empty name is refused with a notice before polling is touched.
-                            if (bms.SystemCfgs[10].Configs[0].SetStrValue == "")
+                            if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -851,7 +851,7 @@ namespace LorlaTec.Protocols._232Protocol
                         Task.Factory.StartNew(() =>
                         {
                             // An empty SSID is refused before polling is paused.
-                            if (bms.SystemCfgs[11].Configs[0].SetStrValue == "")
+                            if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -919,7 +919,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Both fields must be non-empty, and the SSID is checked first. If
                             // either check fails, the frame is not sent and polling is left as it
                             // was.
-                            if (bms.SystemCfgs[12].Configs[0].SetStrValue == "")
+                            if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -927,7 +927,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            if (bms.SystemCfgs[12].Configs[1].SetStrValue == "")
+                            if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {

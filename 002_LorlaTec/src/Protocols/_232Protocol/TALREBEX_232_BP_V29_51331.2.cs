@@ -746,7 +746,7 @@ namespace LorlaTec.Protocols._232Protocol
                 Task.Factory.StartNew(() =>
                 {
                     // An empty name is rejected before polling stops.
-                    if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                    if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                     {
                         DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
@@ -818,7 +818,7 @@ namespace LorlaTec.Protocols._232Protocol
                 Task.Factory.StartNew(() =>
                 {
                     // Same flow as the Bluetooth read, with pack 11 and sub-command 0xF05.
-                    if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                    if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                     {
                         DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
@@ -882,7 +882,7 @@ namespace LorlaTec.Protocols._232Protocol
                 if (!bms.IsConnect) return;
                 Task.Factory.StartNew(() =>
                 {
-                    if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                    if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                     {
                         DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
@@ -890,7 +890,7 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                         return;
                     }
-                    if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                    if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                     {
                         DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {

@@ -903,7 +903,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // An empty name is refused with a notice and no frame is sent.
                         // SystemCfgs[10] is the Bluetooth-name pack, the eleventh added.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(delegate
                             {
@@ -984,7 +984,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // SystemCfgs[11] is the SSID pack. An empty SSID is refused with a notice
                         // before polling is touched.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(delegate
                             {
@@ -1058,14 +1058,14 @@ namespace LorlaTec.Protocols._232Protocol
                         // SystemCfgs[12] is the network-join pack. Configs[0] is ssid and
                         // Configs[1] is password. Both must be non-empty before anything is sent,
                         // and ssid is checked first.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(delegate
                             {
                                 Panuon.UI.Silver.Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "ssid", "Connect Network", 3, MessageBoxIcon.Warning);
                             });
                         }
-                        else if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        else if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(delegate
                             {

@@ -859,10 +859,8 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        // An empty name aborts the request and shows a prompt instead. Only the
-                        // empty string is caught; a null value would throw when compared and
-                        // dereferenced below.
-                        if (bmS.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        // An empty or null name aborts the request and shows a prompt instead.
+                        if (string.IsNullOrEmpty(bmS.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -945,7 +943,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Same empty-input guard as the Bluetooth query, but for the SSID field of
                         // pack index 11.
-                        if (bmS.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bmS.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {

@@ -936,7 +936,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Only an exactly empty string is refused. A string of spaces passes and
                         // is sent as-is.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -1004,7 +1004,7 @@ namespace LorlaTec.Protocols._232Protocol
                     Task.Factory.StartNew(() =>
                     {
                         // Same rule as the name read: only an exactly empty SSID is refused.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -1068,7 +1068,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both fields must be non-empty. SSID is checked first, so with both empty
                         // only the SSID notice appears.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -1076,7 +1076,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {

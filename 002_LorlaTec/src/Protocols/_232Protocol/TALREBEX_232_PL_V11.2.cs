@@ -823,7 +823,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // An empty name is rejected before polling is stopped, so the early return
                         // never leaves polling halted.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -905,7 +905,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // An empty SSID is rejected before polling stops, the same way as the
                         // Bluetooth name above.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {

@@ -799,7 +799,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Index [10] is the Bluetooth pack. An empty name is rejected with a
                         // notice on the UI thread, and polling stays untouched.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -868,7 +868,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Index [11] is the Wi-Fi pack. The same empty-value rule applies as for
                         // the Bluetooth name.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {

@@ -713,9 +713,8 @@ namespace LorlaTec.Protocols._232Protocol
                 if (bms.IsConnect)
                     System.Threading.Tasks.Task.Factory.StartNew(() =>
                     {
-                        // An empty name stops the query before polling is touched. A null value is
-                        // not equal to string.Empty and would pass this check.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        // An empty or null name stops the query before polling is touched.
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -780,7 +779,7 @@ namespace LorlaTec.Protocols._232Protocol
                     System.Threading.Tasks.Task.Factory.StartNew(() =>
                     {
                         // An empty SSID stops the query before polling is paused.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -839,7 +838,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both ssid and password must be non-empty. Each check returns before
                         // polling is paused, so nothing is sent when either one is missing.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -847,7 +846,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {

@@ -846,7 +846,7 @@ namespace LorlaTec.Protocols._232Protocol
                         // An empty name is rejected before polling is touched, so an invalid entry
                         // never pauses communication. The notice is marshalled to the UI thread
                         // because this code runs on a worker task.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -915,7 +915,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // An empty SSID is rejected before polling is paused. The notice is posted
                         // to the UI thread.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -973,7 +973,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both ssid and password must be non-empty. Each check returns before
                         // polling is paused, so an invalid entry leaves polling running.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -982,7 +982,7 @@ namespace LorlaTec.Protocols._232Protocol
                             ));
                             return;
                         }
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {

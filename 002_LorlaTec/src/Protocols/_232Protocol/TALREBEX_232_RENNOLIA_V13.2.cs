@@ -743,9 +743,9 @@ namespace LorlaTec.Protocols._232Protocol
                         Task.Factory.StartNew(() =>
                         {
                             #region 校验
-                            // An empty name shows a prompt and returns before polling is paused. A
-                            // null SetStrValue does not equal string.Empty and passes this check.
-                            if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                            // An empty or null name shows a prompt and returns before polling is
+                            // paused.
+                            if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -810,7 +810,7 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             #region 校验
                             // An empty SSID shows a prompt and returns before polling is paused.
-                            if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {

@@ -786,9 +786,9 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        // Group 10 holds the Bluetooth name. An empty name shows an error and
-                        // nothing is sent. A null value is not treated as empty here.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        // Group 10 holds the Bluetooth name. An empty or null name shows an error
+                        // and nothing is sent.
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -853,7 +853,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Group 11 holds the SSID. It uses the same framing as the name read
                         // above, with sub-command 0b1111_0000_0101.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
