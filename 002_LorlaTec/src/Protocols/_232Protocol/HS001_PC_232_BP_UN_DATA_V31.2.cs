@@ -818,9 +818,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            // The return value of StopPolling is ignored here, so the frame is
-                            // queued even if stopping failed.
-                            taskManager.StopPolling(true);//停止轮询
+                            if (!taskManager.StopPolling(true)) return;//停止轮询
                             // The frame is built here with command 0x67, not through the link. The
                             // name is written as a length byte followed by its ASCII bytes; for
                             // example, "AB" becomes [2, 'A', 'B'].
@@ -885,7 +883,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            taskManager.StopPolling(true);//停止轮询
+                            if (!taskManager.StopPolling(true)) return;//停止轮询
                             var send = new SendPack();
                             byte cmd = 0x67;
                             var item = bms.SystemCfgs[11].Configs[0].SetStrValue;
@@ -950,7 +948,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            taskManager.StopPolling(true);//停止轮询
+                            if (!taskManager.StopPolling(true)) return;//停止轮询
                             var send = new SendPack();
                             byte cmd = 0x67;
 

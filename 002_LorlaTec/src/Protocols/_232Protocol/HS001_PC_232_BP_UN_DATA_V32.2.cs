@@ -659,9 +659,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            // Unlike the other handlers, this one ignores StopPolling's result and
-                            // always sends.
-                            taskControl.StopPolling(true);
+                            if (!taskControl.StopPolling(true)) return;
                             SendPack pack = new SendPack();
                             byte cmd = 0x67;
                             string setStrValue = instance.SystemCfgs[10].Configs[0].SetStrValue;
@@ -721,7 +719,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            taskControl.StopPolling(true);
+                            if (!taskControl.StopPolling(true)) return;
                             SendPack pack = new SendPack();
                             byte cmd = 0x67;
                             string setStrValue = instance.SystemCfgs[11].Configs[0].SetStrValue;
@@ -782,7 +780,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            taskControl.StopPolling(true);
+                            if (!taskControl.StopPolling(true)) return;
                             SendPack pack = new SendPack();
                             byte cmd = 0x67;
                             string setStrValue = instance.SystemCfgs[12].Configs[0].SetStrValue;

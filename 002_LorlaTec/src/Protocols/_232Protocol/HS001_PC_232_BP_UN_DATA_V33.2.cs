@@ -613,9 +613,7 @@ namespace LorlaTec.Protocols._232Protocol {
                                 Notice.Show(LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("PleaseInput") + LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("BlueToothName"), LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, MessageBoxIcon.Error);
                             });
                         } else {
-                            // Unlike the handlers above, the StopPolling result is ignored, so the
-                            // frame is enqueued even if polling did not stop.
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             SendPack sendPack = new SendPack();
                             byte on = 0x67;
                             string bluetooth = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -671,7 +669,7 @@ namespace LorlaTec.Protocols._232Protocol {
                                 Notice.Show(LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("PleaseInput") + LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("SSID"), LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, MessageBoxIcon.Error);
                             });
                         } else {
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             SendPack sendPack = new SendPack();
                             byte on = 0x67;
                             string ssid = bms.SystemCfgs[11].Configs[0].SetStrValue;
@@ -723,7 +721,7 @@ namespace LorlaTec.Protocols._232Protocol {
                                 Notice.Show(LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "password", "Connect Network", 3, MessageBoxIcon.Error);
                             });
                         } else {
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             SendPack sendPack = new SendPack();
                             byte on = 0x67;
                             string ssid = bms.SystemCfgs[12].Configs[0].SetStrValue;

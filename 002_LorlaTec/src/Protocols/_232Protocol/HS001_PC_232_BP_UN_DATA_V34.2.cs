@@ -730,9 +730,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        // The result of StopPolling is not checked on this path. The command is
-                        // queued either way.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack cmdPack = new SendPack();
                         byte cmdByte = 0x67;
                         var str = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -798,7 +796,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack cmdPack = new SendPack();
                         byte cmdByte = 0x67;
                         var str = bms.SystemCfgs[11].Configs[0].SetStrValue;
@@ -871,7 +869,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 
                             
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack cmdPack = new SendPack();
                         byte cmdByte = 0x67;
                         var str = bms.SystemCfgs[12].Configs[0].SetStrValue;

@@ -798,7 +798,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }));
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack sendPack = new SendPack();
                         // 0x67 is the outer command byte. The inner B35 code (0x0F04 here, 0x0F05
                         // for SSID and 0x0F03 for connect) picks the operation, and the frame is
@@ -869,7 +869,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }));
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack sendPack = new SendPack();
                         byte cmd = 0x67;
                         string setString = bms.SystemCfgs[11].Configs[0].SetStrValue;
@@ -937,7 +937,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }));
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack sendPack = new SendPack();
                         byte cmd = 0x67;
                         string setString1 = bms.SystemCfgs[12].Configs[0].SetStrValue;

@@ -934,9 +934,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }));
                             return;
                         }
-                        // Here the result of StopPolling is not checked: the frame is built and
-                        // queued either way.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
 
                         var sendPack = new SendPack();
                         // The wireless module commands in this file all go out under command byte
@@ -1012,7 +1010,7 @@ namespace LorlaTec.Protocols._232Protocol
                             return;
                         }
 
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
 
                         var sendPack = new SendPack();
                         var cmd = 0x67;
@@ -1091,7 +1089,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }));
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
 
                         var sendPack = new SendPack();
                         var cmd = 0x67;

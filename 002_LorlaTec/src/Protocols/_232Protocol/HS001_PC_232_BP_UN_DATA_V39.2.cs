@@ -855,9 +855,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 DispatcherHelper.CheckBeginInvokeOnUI(() => Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("BlueToothName"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, MessageBoxIcon.Error));
                                 return;
                             }
-                            // The result of StopPolling is not checked here, so the frame is
-                            // enqueued either way.
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
 
                             SendPack sendPack = new SendPack();
                             byte cmd = (byte)103;
@@ -922,7 +920,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 DispatcherHelper.CheckBeginInvokeOnUI(() => Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("SSID"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, MessageBoxIcon.Error));
                                 return;
                             }
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
 
                             SendPack sendPack = new SendPack();
                             byte cmd = (byte)103;
@@ -988,7 +986,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 DispatcherHelper.CheckBeginInvokeOnUI(() => Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "password", "Connect Network", 3, MessageBoxIcon.Error));
                                 return;
                             }
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
 
                             SendPack sendPack = new SendPack();
                             byte cmd = (byte)103;

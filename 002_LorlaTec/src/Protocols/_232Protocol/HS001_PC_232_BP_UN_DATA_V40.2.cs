@@ -771,9 +771,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else {
 
-                            // The result of StopPolling is not checked here, unlike the commands
-                            // above, so the frame is queued even if polling did not stop.
-                            taskmgr.StopPolling(true);
+                            if (!taskmgr.StopPolling(true)) return;
                             var command = new SendPack();
                             var cmd = (byte)103;
                             var buf = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -842,7 +840,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else {
 
-                            taskmgr.StopPolling(true);
+                            if (!taskmgr.StopPolling(true)) return;
                             var command = new SendPack();
                             var cmd = (byte)103;
 
@@ -908,7 +906,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            taskmgr.StopPolling(true);
+                            if (!taskmgr.StopPolling(true)) return;
                             var command = new SendPack();
                             var cmd = (byte)103;
                             var buf1 = bms.SystemCfgs[12].Configs[0].SetStrValue;

@@ -780,9 +780,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            // Unlike the link-based commands, the result of StopPolling is ignored
-                            // here and the pack is sent regardless.
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
 
                             SendPack pack = new SendPack();
                             byte cmd;
@@ -853,7 +851,7 @@ namespace LorlaTec.Protocols._232Protocol
                                });
                                return;
                            }
-                           taskManager.StopPolling(true);
+                           if (!taskManager.StopPolling(true)) return;
 
                            SendPack pack = new SendPack();
                            byte cmd;
@@ -927,7 +925,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
 
                             SendPack pack = new SendPack();
                             byte cmd;
@@ -994,9 +992,8 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         Task.Factory.StartNew(() =>
                         {
-                            // The lock commands ignore the StopPolling result and wait a fixed 500
-                            // ms before polling resumes.
-                            taskManager.StopPolling(true);
+                            // The lock commands wait a fixed 500 ms before polling resumes.
+                            if (!taskManager.StopPolling(true)) return;
                             SendPack pack = GetSystemLockData(current.SelectPack);
                             taskManager.Transfer_Enqueue(pack);
                             Thread.Sleep(500);
@@ -1015,7 +1012,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         Task.Factory.StartNew(() =>
                         {
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             SendPack pack = SetSystemLockData(current);
                             taskManager.Transfer_Enqueue(pack);
                             Thread.Sleep(500);
@@ -1036,7 +1033,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         Task.Factory.StartNew(() =>
                         {
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             SendPack pack = SetSystemUnlock(current);
                             taskManager.Transfer_Enqueue(pack);
                             Thread.Sleep(500);

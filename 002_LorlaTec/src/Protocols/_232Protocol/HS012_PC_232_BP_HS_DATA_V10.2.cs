@@ -725,9 +725,7 @@ namespace LorlaTec.Protocols._232Protocol
                             DispatcherHelper.CheckBeginInvokeOnUI(() => { Panuon.UI.Silver.Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("BlueToothName"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, Panuon.UI.Silver.MessageBoxIcon.Error); });
                             return;
                         }
-                        // The StopPolling result is not checked here, unlike the calibration
-                        // handlers. The command is queued either way.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack closecmd = new SendPack();
                         byte cmd = 0x67;
                         var ssid = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -787,7 +785,7 @@ namespace LorlaTec.Protocols._232Protocol
                             DispatcherHelper.CheckBeginInvokeOnUI(() => { Panuon.UI.Silver.Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("SSID"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, Panuon.UI.Silver.MessageBoxIcon.Error); });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack closecmd = new SendPack();
                         byte cmd = 0x67;
                         var ssid = bms.SystemCfgs[11].Configs[0].SetStrValue;
@@ -847,7 +845,7 @@ namespace LorlaTec.Protocols._232Protocol
                             DispatcherHelper.CheckBeginInvokeOnUI(() => { Panuon.UI.Silver.Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "password", "Connect Network", 3, Panuon.UI.Silver.MessageBoxIcon.Error); });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack closecmd = new SendPack();
                         byte cmd = 0x67;
                         var ssid = bms.SystemCfgs[12].Configs[0].SetStrValue;

@@ -689,9 +689,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 						else
 						{
-							// Unlike the commands above, this ignores the result of StopPolling
-							// and always sends.
-							taskManager.StopPolling(enforce: true);
+							if (!taskManager.StopPolling(enforce: true)) return;
 							SendPack sendPack = new SendPack();
 							byte b = 103;
 							string setStrValue = instance.SystemCfgs[10].Configs[0].SetStrValue;
@@ -754,7 +752,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 						else
 						{
-							taskManager.StopPolling(enforce: true);
+							if (!taskManager.StopPolling(enforce: true)) return;
 							SendPack sendPack = new SendPack();
 							byte b = 103;
 							string setStrValue = instance.SystemCfgs[11].Configs[0].SetStrValue;
@@ -814,7 +812,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 						else
 						{
-							taskManager.StopPolling(enforce: true);
+							if (!taskManager.StopPolling(enforce: true)) return;
 							SendPack sendPack = new SendPack();
 							byte b = 103;
 							string setStrValue = instance.SystemCfgs[12].Configs[0].SetStrValue;

@@ -835,10 +835,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            // Unlike the other handlers in this method, the result of StopPolling
-                            // is not checked here, so the frame is built and queued whether or not
-                            // polling actually stopped.
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             // 写死发送请求 发送报文
                             var command = new SendPack();
                             byte cmd = 0x67;
@@ -917,9 +914,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            // The result of StopPolling is not checked, so the frame is queued
-                            // even if polling did not stop.
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             // 写死发送请求 发送报文
                             var command = new SendPack();
                             byte cmd = 0x67;
@@ -991,9 +986,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            // The result of StopPolling is not checked here either, so the frame
-                            // is sent regardless.
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             // 写死发送请求 发送报文
                             var command = new SendPack();
                             byte cmd = 0x67;

@@ -839,9 +839,7 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                         return;
                     }
-                    // The return value is ignored here, so the frame is sent even if polling did
-                    // not pause.
-                    taskManager.StopPolling(true);
+                    if (!taskManager.StopPolling(true)) return;
 
                     // Unlike the other handlers, this frame is built here instead of by the link.
                     SendPack sendPack = new SendPack();
@@ -909,9 +907,7 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                         return;
                     }
-                    // As in the Bluetooth handler, the frame is sent whether or not polling
-                    // paused.
-                    taskManager.StopPolling(true);
+                    if (!taskManager.StopPolling(true)) return;
                     SendPack sendPack = new SendPack();
                     byte cmd = 103;
                     string str = bms.SystemCfgs[11].Configs[0].SetStrValue;

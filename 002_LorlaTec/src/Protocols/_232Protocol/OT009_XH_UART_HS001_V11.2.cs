@@ -795,9 +795,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            // The result of StopPolling is not checked here, so the frame is
-                            // queued whether or not polling actually paused.
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             SendPack send = new SendPack();
                             byte cmd = 0x67;
                             string str = bms_.SystemCfgs[10].Configs[0].SetStrValue;
@@ -860,7 +858,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             SendPack send = new SendPack();
                             byte cmd = 0x67;
                             string str = bms_.SystemCfgs[11].Configs[0].SetStrValue;
@@ -924,7 +922,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             SendPack send = new SendPack();
                             byte cmd = 0x67;
                             string ssid = bms_.SystemCfgs[12].Configs[0].SetStrValue;

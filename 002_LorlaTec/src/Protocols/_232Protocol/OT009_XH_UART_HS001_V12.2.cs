@@ -742,9 +742,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        // Unlike the guarded handlers above, the result of StopPolling is not
-                        // checked here. The frame is sent and polling is resumed either way.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack sendpack = new SendPack();
                         // Cmd 103 is the outer command code. The B35 sub-command (0xF04 here) goes
                         // inside the payload through GenB35CMD, and GenCommand then wraps that
@@ -806,7 +804,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack sendpack = new SendPack();
                         byte Cmd = 103;
                         string s = bms.SystemCfgs[(int)SystemSetType.ssid查询].Configs[0].SetStrValue;
@@ -867,7 +865,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack sendpack = new SendPack();
                         byte Cmd = 103;
                         string ssid = bms.SystemCfgs[(int)SystemSetType.连接wifi].Configs[0].SetStrValue;

@@ -819,9 +819,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            // Unlike the other handlers, this one ignores the result of
-                            // StopPolling and always goes on to send and resume.
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             SendPack sendPack = new SendPack();
                             byte cmd = 0x67;
                             var setData = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -894,7 +892,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             SendPack sendPack = new SendPack();
                             byte cmd = 0x67;
                             var setData = bms.SystemCfgs[11].Configs[0].SetStrValue;
@@ -967,7 +965,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             SendPack sendPack = new SendPack();
                             byte cmd = 0x67;
                             var setData = bms.SystemCfgs[12].Configs[0].SetStrValue;

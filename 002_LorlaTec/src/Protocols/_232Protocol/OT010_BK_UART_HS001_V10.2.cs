@@ -764,9 +764,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            // Unlike the other handlers, the result of StopPolling is ignored
-                            // here, so the frame is queued even if polling did not stop.
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             var pack = new SendPack();
                             byte instr = 0x67;
                             var constSSID = bmsInstance.SystemCfgs[10].Configs[0].SetStrValue;
@@ -833,7 +831,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             var pack = new SendPack();
                             byte instr = 0x67;
                             var constSSID = bmsInstance.SystemCfgs[11].Configs[0].SetStrValue;
@@ -896,7 +894,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             var pack = new SendPack();
                             byte instr = 0x67;
                             var constSSID = bmsInstance.SystemCfgs[12].Configs[0].SetStrValue;

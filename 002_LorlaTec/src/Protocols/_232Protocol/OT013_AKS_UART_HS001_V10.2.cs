@@ -779,9 +779,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        // Unlike the handlers above, the result of StopPolling is ignored here and
-                        // the frame is sent anyway.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var pack = new SendPack();
                         byte cmd = 0x67;
                         string name = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -844,7 +842,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var pack = new SendPack();
                         byte cmd = 0x67;
                         string ssid = bms.SystemCfgs[11].Configs[0].SetStrValue;
@@ -906,7 +904,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var pack = new SendPack();
                         byte cmd = 0x67;
                         string ssid = bms.SystemCfgs[12].Configs[0].SetStrValue;

@@ -712,9 +712,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 						else
 						{
-							// Unlike the other commands, this does not check the result of
-							// StopPolling. The frame is queued even if polling did not stop.
-							taskManager3.StopPolling(checkLinkState: true);
+							if (!taskManager3.StopPolling(checkLinkState: true)) return;
 							SendPack item5 = default(SendPack);
 							byte b = 103;
 							string setStrValue = bMS2.SystemCfgs[10].Configs[0].SetStrValue;
@@ -779,9 +777,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 						else
 						{
-							// The StopPolling result is ignored here as well; the frame is queued
-							// regardless.
-							taskManager3.StopPolling(checkLinkState: true);
+							if (!taskManager3.StopPolling(checkLinkState: true)) return;
 							SendPack item7 = default(SendPack);
 							byte b = 103;
 							string setStrValue = bMS2.SystemCfgs[11].Configs[0].SetStrValue;
@@ -847,7 +843,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 						else
 						{
-							taskManager4.StopPolling(checkLinkState: true);
+							if (!taskManager4.StopPolling(checkLinkState: true)) return;
 							SendPack item10 = default(SendPack);
 							byte b = 103;
 							string setStrValue = bMS2.SystemCfgs[12].Configs[0].SetStrValue;

@@ -737,9 +737,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        // The return value of StopPolling is ignored here, so the frame is
-                        // enqueued even if pausing did not succeed.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack pack = new SendPack();
                         byte id = 0x67;
                         string SSID = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -793,8 +791,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        // An empty SSID aborts before any link activity. StopPolling's result is
-                        // again not checked below.
+                        // An empty SSID aborts before any link activity.
                         if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
@@ -803,7 +800,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack pack = new SendPack();
                         byte id = 0x67;
                         string SSID = bms.SystemCfgs[11].Configs[0].SetStrValue;
@@ -864,7 +861,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack pack = new SendPack();
                         byte id = 0x67;
                         string SSID = bms.SystemCfgs[12].Configs[0].SetStrValue;

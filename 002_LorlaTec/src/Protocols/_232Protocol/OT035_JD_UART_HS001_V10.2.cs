@@ -555,9 +555,7 @@ namespace LorlaTec.Protocols._232Protocol
                             DispatcherHelper.CheckBeginInvokeOnUI(() => { Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("BlueToothName"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, MessageBoxIcon.Error); });
                             return;
                         }
-                        // The result of StopPolling is ignored here, so the frame is queued even
-                        // if polling did not stop.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var sendpack = new SendPack();
                         byte cmd = 0x67;
                         var SSIDstr = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -610,7 +608,7 @@ namespace LorlaTec.Protocols._232Protocol
                             DispatcherHelper.CheckBeginInvokeOnUI(() => { Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("SSID"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, MessageBoxIcon.Error); });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var sendpack = new SendPack();
                         byte cmd = 0x67;
                         var SSIDstr = bms.SystemCfgs[11].Configs[0].SetStrValue;
@@ -657,7 +655,7 @@ namespace LorlaTec.Protocols._232Protocol
                             DispatcherHelper.CheckBeginInvokeOnUI(() => { Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "password", "Connect Network", 3, MessageBoxIcon.Error); });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var sendpack = new SendPack();
                         byte cmd = 0x67;
                         var SSIDstr = bms.SystemCfgs[12].Configs[0].SetStrValue;
@@ -705,7 +703,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var sendpack = new SendPack();
                         byte cmd = 0xf0;
                         // The read request carries no payload bytes; only the address and the
@@ -735,7 +733,7 @@ namespace LorlaTec.Protocols._232Protocol
                             DispatcherHelper.CheckBeginInvokeOnUI(() => { Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "ssid", "Connect Network", 3, MessageBoxIcon.Error); });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var sendpack = new SendPack();
                         byte cmd = 0xf1;
                         var cellnum = (int)bms.SystemCfgs[13].Configs[0].SetValue;
@@ -773,7 +771,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var sendpack = new SendPack();
                         byte cmd = 0xf2;
                         var command = GenCommand(new byte[] { }, bms.Adr, cmd);
@@ -800,7 +798,7 @@ namespace LorlaTec.Protocols._232Protocol
                             DispatcherHelper.CheckBeginInvokeOnUI(() => { Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "ssid", "Connect Network", 3, MessageBoxIcon.Error); });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var sendpack = new SendPack();
                         byte cmd = 0xf3;
                         // Identical layout to compensation 1, but it reads pack 14 and sends code
@@ -836,7 +834,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var sendpack = new SendPack();
                         byte cmd = 0xf4;
                         var command = GenCommand(new byte[] { }, bms.Adr, cmd);
@@ -863,7 +861,7 @@ namespace LorlaTec.Protocols._232Protocol
                             DispatcherHelper.CheckBeginInvokeOnUI(() => { Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "ssid", "Connect Network", 3, MessageBoxIcon.Error); });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var sendpack = new SendPack();
                         byte cmd = 0xf5;
                         // Identical layout to compensation 1, but it reads pack 15 and sends code

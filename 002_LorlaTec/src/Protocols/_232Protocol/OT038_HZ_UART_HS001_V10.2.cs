@@ -842,9 +842,7 @@ namespace LorlaTec.Protocols._232Protocol
                             DispatcherHelper.CheckBeginInvokeOnUI(() => { Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("BlueToothName"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, MessageBoxIcon.Error); });
                             return;
                         }
-                        // The result of StopPolling is not checked here, so the frame is queued
-                        // whether or not polling actually stopped.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack datapack = new SendPack();
                         byte cmd = 103;
                         string name = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -899,7 +897,7 @@ namespace LorlaTec.Protocols._232Protocol
                             DispatcherHelper.CheckBeginInvokeOnUI(() => { Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("SSID"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, MessageBoxIcon.Error); });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack datapack = new SendPack();
                         byte cmd = 103;
                         string name = bms.SystemCfgs[11].Configs[0].SetStrValue;
@@ -958,7 +956,7 @@ namespace LorlaTec.Protocols._232Protocol
                             DispatcherHelper.CheckBeginInvokeOnUI(() => { Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "password", "Connect Network", 3, MessageBoxIcon.Error); });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack datapack = new SendPack();
                         byte cmd = 103;
                         string ssid = bms.SystemCfgs[12].Configs[0].SetStrValue;

@@ -819,9 +819,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        // Unlike the other handlers, the result of StopPolling is ignored and the
-                        // command is sent either way.
-                        t.StopPolling(true);
+                        if (!t.StopPolling(true)) return;
                         SendPack Pack = new SendPack();
                         byte Cid_Get = 0x67;
                         string temp = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -891,7 +889,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        t.StopPolling(true);
+                        if (!t.StopPolling(true)) return;
                         SendPack Pack = new SendPack();
                         byte Cid_Get = 0x67;
                         string temp = bms.SystemCfgs[11].Configs[0].SetStrValue;
@@ -959,7 +957,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        t.StopPolling(true);
+                        if (!t.StopPolling(true)) return;
                         SendPack Pack = new SendPack();
                         byte Cid_Get = 0x67;
                         string temp = bms.SystemCfgs[12].Configs[0].SetStrValue;

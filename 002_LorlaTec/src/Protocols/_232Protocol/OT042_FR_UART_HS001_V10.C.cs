@@ -786,9 +786,7 @@ namespace LorlaTec.Protocols._232Protocol
                          });
                          return;
                      }
-                     // The result of StopPolling is not checked here, unlike the link-based
-                     // commands, so the frame is queued even if polling did not stop.
-                     taskmanager.StopPolling(true);
+                     if (!taskmanager.StopPolling(true)) return;
                      SendPack pa = new SendPack();
 
                      byte cmd = (byte)0x67;
@@ -863,7 +861,7 @@ namespace LorlaTec.Protocols._232Protocol
                          });
                          return;
                      }
-                     taskmanager.StopPolling(true);
+                     if (!taskmanager.StopPolling(true)) return;
                      SendPack pa = new SendPack();
 
                      byte cmd = (byte)0x67;
@@ -937,9 +935,8 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                         return;
                     }
-                    // Polling is stopped without checking the result, and it is resumed after the
-                    // fixed 3-second wait.
-                    taskmanager.StopPolling(true);
+                    // Polling is resumed after a fixed 3-second wait.
+                    if (!taskmanager.StopPolling(true)) return;
                     SendPack pa = new SendPack();
                     byte cmd = (byte)0x67;
                     //数据体

@@ -776,9 +776,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            // Unlike the handlers above, the result of StopPolling is ignored
-                            // here. The frame is queued even if the pause was refused.
-                            tm.StopPolling(true);
+                            if (!tm.StopPolling(true)) return;
                             var command = new SendPack();
 
                             byte _CMD = 0x67;
@@ -858,7 +856,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            tm.StopPolling(true);
+                            if (!tm.StopPolling(true)) return;
                             var command = new SendPack();
 
                             byte _CMD = 0x67;
@@ -936,7 +934,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            tm.StopPolling(true);
+                            if (!tm.StopPolling(true)) return;
                             var command = new SendPack();
 
                             byte _CMD = 0x67;

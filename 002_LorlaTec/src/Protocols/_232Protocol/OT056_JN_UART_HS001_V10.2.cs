@@ -713,9 +713,7 @@ namespace LorlaTec.Protocols._232Protocol {
                             });
                             return;
                         }
-                        // Unlike the pattern above, the result of StopPolling is ignored here, so
-                        // the frame is sent even if polling did not stop.
-                        taskmgr.StopPolling(true);
+                        if (!taskmgr.StopPolling(true)) return;
                         SendPack sp = new SendPack();
                         byte cmd = 0x67;
                         string res0 = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -776,9 +774,7 @@ namespace LorlaTec.Protocols._232Protocol {
                             });
                             return;
                         }
-                        // The StopPolling result is ignored here as well, the same as in the
-                        // Bluetooth lookup.
-                        taskmgr.StopPolling(true);
+                        if (!taskmgr.StopPolling(true)) return;
                         SendPack sp = new SendPack();
                         byte cmd = 0x67;
                         string res0 = bms.SystemCfgs[11].Configs[0].SetStrValue;
@@ -842,7 +838,7 @@ namespace LorlaTec.Protocols._232Protocol {
                             });
                             return;
                         }
-                        taskmgr.StopPolling(true);
+                        if (!taskmgr.StopPolling(true)) return;
                         SendPack sp = new SendPack();
                         byte cmd = 0x67;
                         string res0 = bms.SystemCfgs[12].Configs[0].SetStrValue;

@@ -723,9 +723,7 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                         return;
                     }
-                    // In the module handlers that follow, the result of StopPolling is ignored, so
-                    // the frame is queued even if pausing did not succeed.
-                    taskManager.StopPolling(true);
+                    if (!taskManager.StopPolling(true)) return;
                     SendPack temp = new SendPack();
                     // The module frames are built here rather than through CommunicationLink. The
                     // payload is wrapped by GenB35CMD with a sub-command, 0x0F04 here, then framed
@@ -790,7 +788,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack temp = new SendPack();
                         byte cmd = 0x67;
                         // The framing is the same as the Bluetooth name (length byte plus ASCII
@@ -856,7 +854,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack cmdTemp = new SendPack();
                         byte cmd = 0x67;
                         string s = bms.SystemCfgs[12].Configs[0].SetStrValue;

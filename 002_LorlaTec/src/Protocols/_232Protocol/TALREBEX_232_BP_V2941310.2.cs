@@ -740,9 +740,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        // Unlike the other handlers, this one does not check the result of
-                        // StopPolling, and it sends even if pausing failed.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack send_pack = new SendPack();
                         byte cmd = 0x67;
                         string fieldValue = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -806,7 +804,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack send_pack = new SendPack();
                         byte cmd = 0x67;
                         // The SSID uses the same length-prefixed ASCII layout as the Bluetooth
@@ -869,7 +867,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack send_pack = new SendPack();
                         byte cmd = 0x67;
                         string ssidvalue = bms.SystemCfgs[12].Configs[0].SetStrValue;

@@ -721,9 +721,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        // Unlike the other commands, this path ignores the result of StopPolling
-                        // and sends the frame anyway.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var BlueTooth = new SendPack();
                         byte Cmd = 0x67;
                         var data_Str = BmsInstance.SystemCfgs[10].Configs[0].SetStrValue;
@@ -783,7 +781,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var BlueTooth = new SendPack();
                         byte Cmd = 0x67;
                         var data_Str = BmsInstance.SystemCfgs[11].Configs[0].SetStrValue;
@@ -847,7 +845,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var BlueTooth = new SendPack();
                         byte Cmd = 0x67;
                         var data_Str1 = BmsInstance.SystemCfgs[12].Configs[0].SetStrValue;

@@ -755,9 +755,7 @@ namespace LorlaTec.Protocols._232Protocol
                         return;
                     }
 
-                    // Here the result of StopPolling is ignored, so the frame is sent even if
-                    // stopping failed.
-                    taskManager.StopPolling(true);
+                    if (!taskManager.StopPolling(true)) return;
                     var sendPack = new LorlaTec.Interface.SendPack();
 
                     var cmd = (byte)0x67;
@@ -827,7 +825,7 @@ namespace LorlaTec.Protocols._232Protocol
                         return;
                     }
 
-                    taskManager.StopPolling(true);
+                    if (!taskManager.StopPolling(true)) return;
                     var sendPack = new LorlaTec.Interface.SendPack();
 
                     var cmd = (byte)0x67;
@@ -899,8 +897,7 @@ namespace LorlaTec.Protocols._232Protocol
                         return;
                     }
 
-                    // StopPolling's result is not checked here either.
-                    taskManager.StopPolling(true);
+                    if (!taskManager.StopPolling(true)) return;
                     var sendPack = new LorlaTec.Interface.SendPack();
                     var cmd = (byte)0x67;
                     var ssid = bms.SystemCfgs[12].Configs[0].SetStrValue;

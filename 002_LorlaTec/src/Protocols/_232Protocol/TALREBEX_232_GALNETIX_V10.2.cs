@@ -912,9 +912,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            // The StopPolling result is not checked on this path, so the frame is
-                            // queued whether or not polling actually paused.
-                            taskManager.StopPolling(sync: true);
+                            if (!taskManager.StopPolling(sync: true)) return;
 
                             SendPack sendPack = new SendPack();
                             byte inPackNum = 103;
@@ -993,7 +991,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            taskManager.StopPolling(sync: true);
+                            if (!taskManager.StopPolling(sync: true)) return;
 
                             SendPack sendPack = new SendPack();
                             byte inPackNum = 103;
@@ -1074,7 +1072,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            taskManager.StopPolling(sync: true);
+                            if (!taskManager.StopPolling(sync: true)) return;
 
                             SendPack sendPack = new SendPack();
                             byte inPackNum = 103;
@@ -1147,9 +1145,8 @@ namespace LorlaTec.Protocols._232Protocol
                     Task task = Task.Factory.StartNew(delegate
                     {
                         // The compensation reads send an empty payload. Only the frame number
-                        // selects which table is read: 240, 242 or 244. The StopPolling result is
-                        // not checked here either.
-                        taskManager.StopPolling(sync: true);
+                        // selects which table is read: 240, 242 or 244.
+                        if (!taskManager.StopPolling(sync: true)) return;
 
                         SendPack sendPack = new SendPack();
                         // Frame numbers come in read/write pairs per compensation pack: 240/241,
@@ -1193,7 +1190,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            taskManager.StopPolling(sync: true);
+                            if (!taskManager.StopPolling(sync: true)) return;
 
                             SendPack sendPack = new SendPack();
                             byte inPackNum = 241;
@@ -1257,7 +1254,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task task = Task.Factory.StartNew(delegate
                     {
-                        taskManager.StopPolling(sync: true);
+                        if (!taskManager.StopPolling(sync: true)) return;
 
                         SendPack sendPack = new SendPack();
                         byte inPackNum = 242;
@@ -1299,7 +1296,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            taskManager.StopPolling(sync: true);
+                            if (!taskManager.StopPolling(sync: true)) return;
 
                             SendPack sendPack = new SendPack();
                             byte inPackNum = 243;
@@ -1360,7 +1357,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task task = Task.Factory.StartNew(delegate
                     {
-                        taskManager.StopPolling(sync: true);
+                        if (!taskManager.StopPolling(sync: true)) return;
                         SendPack sendPack = new SendPack();
                         byte inPackNum = 244;
                         byte[] array = new byte[0];
@@ -1399,7 +1396,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            taskManager.StopPolling(sync: true);
+                            if (!taskManager.StopPolling(sync: true)) return;
 
                             SendPack sendPack = new SendPack();
                             byte inPackNum = 245;

@@ -868,9 +868,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }));
                             return;
                         }
-                        // The return value of StopPolling is ignored here, unlike in the other
-                        // commands. The request is queued even if polling did not stop.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
 
                         /////组包发送
                         SendPack item = new SendPack();
@@ -952,7 +950,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }));
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
 
                         /////组包发送
                         SendPack item = new SendPack();
@@ -1033,9 +1031,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        // Here the return value of StopPolling is ignored, so the read is sent
-                        // even if polling did not stop.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
 
                         /////组包发送
                         SendPack item = new SendPack();
@@ -1068,7 +1064,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
 
                         /////组包发送
                         SendPack item = new SendPack();

@@ -833,9 +833,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }));
                             return;
                         }
-                        // Unlike the other handlers, the result of StopPolling is ignored here, so
-                        // the frame is queued even when stopping fails.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         LorlaTec.Interface.SendPack pack = new LorlaTec.Interface.SendPack()
                         {
                         };
@@ -915,7 +913,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }));
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         LorlaTec.Interface.SendPack pack = new LorlaTec.Interface.SendPack()
                         {
                         };

@@ -702,9 +702,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        // Here the StopPolling result is ignored, so the frame is queued even if
-                        // pausing failed.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack sendPack = new SendPack();
                         byte cmd = 0x67;
                         string packStr = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -766,9 +764,8 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        // As in the Bluetooth read, the StopPolling result is ignored here, and
-                        // polling resumes only after a 3-second pause.
-                        taskManager.StopPolling(true);
+                        // As in the Bluetooth read, polling resumes only after a 3-second pause.
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack sendPack = new SendPack();
                         byte cmd = 0x67;
                         string packStr = bms.SystemCfgs[11].Configs[0].SetStrValue;

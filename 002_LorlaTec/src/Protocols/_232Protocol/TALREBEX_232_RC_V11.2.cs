@@ -722,9 +722,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        // The result of StopPolling is ignored here, unlike the other commands, so
-                        // the query is queued even if polling could not be paused.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack sp1 = new SendPack();
                         byte Cmd = 0x67;
 
@@ -787,7 +785,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack sp1 = new SendPack();
                         byte Cmd = 0x67;
 
@@ -854,7 +852,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack sp1 = new SendPack();
                         byte Cmd = 0x67;
 

@@ -855,9 +855,7 @@ namespace LorlaTec.Protocols._232Protocol
                             ));
                             return;
                         }
-                        // Unlike the other actions, this one ignores the result of StopPolling.
-                        // The frame is sent even if polling did not stop.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var pack = new SendPack();
                         byte cmd = 103;
                         var str = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -924,7 +922,7 @@ namespace LorlaTec.Protocols._232Protocol
                             ));
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var pack = new SendPack();
                         byte cmd = 103;
                         var str = bms.SystemCfgs[11].Configs[0].SetStrValue;
@@ -992,7 +990,7 @@ namespace LorlaTec.Protocols._232Protocol
                             return;
                         }
 
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var pack = new SendPack();
                         byte cmd = 103;
                         var dataStr_ssid = bms.SystemCfgs[12].Configs[0].SetStrValue;

@@ -754,9 +754,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 return;
                             }
                             #endregion
-                            // Unlike the other handlers, this one ignores the result of
-                            // StopPolling and sends the frame anyway.
-                            mgr.StopPolling(true);
+                            if (!mgr.StopPolling(true)) return;
 
                             var pack = new SendPack();
                             byte controlCode = 0x67;
@@ -819,9 +817,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 return;
                             }
                             #endregion
-                            // The result of StopPolling is ignored here as well, so the query is
-                            // sent even if pausing failed.
-                            mgr.StopPolling(true);
+                            if (!mgr.StopPolling(true)) return;
                             var pack = new SendPack();
                             byte controlCode = 0x67;
                             // The frame is built the same way as the Bluetooth query: a length

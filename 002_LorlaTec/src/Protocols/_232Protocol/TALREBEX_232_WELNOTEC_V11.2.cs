@@ -797,9 +797,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            // The result of StopPolling is not checked on this path. The frame is
-                            // queued even if polling could not be stopped.
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             var sendReset = new SendPack();
                             var cmd = (byte)0x67;
                             var str = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -863,7 +861,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             var sendReset = new SendPack();
                             var cmd = (byte)0x67;
                             var str = bms.SystemCfgs[11].Configs[0].SetStrValue;
