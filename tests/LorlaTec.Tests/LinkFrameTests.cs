@@ -54,6 +54,24 @@ namespace LorlaTec.Tests
         }
 
         [Fact]
+        public void ALongFrameWhoseChecksumIsBelow0x1000KeepsFourChecksumDigits()
+        {
+            // 870 info characters 'F' bring the byte sum to 0xF05A, so the checksum is 0x0FA6.
+            byte[] data = Enumerable.Repeat((byte)0xFF, 435).ToArray();
+            byte[] frame232 = new Link232().Frame(0xD0, 0x01, data).Command;
+            byte[] frame485 = new Link485().GenCommand(data, 0x01, 0xD0);
+            byte[] frameModbus = new LinkModbus().GenCommand(data, 0x01, 0xD0);
+
+            foreach (byte[] frame in new[] { frame232, frame485, frameModbus })
+            {
+                Assert.Equal("0FA6\r", Encoding.ASCII.GetString(frame, frame.Length - 5, 5));
+            }
+            Assert.True(RS232Protocal.ChkResponseData(frame232));
+            Assert.True(RS485Protocal.ChkResponseData(frame485));
+            Assert.True(_ModbusProtocal.ChkResponseData(frameModbus));
+        }
+
+        [Fact]
         public void StateStringsNameEachSetBit()
         {
             var link = new Link232();
