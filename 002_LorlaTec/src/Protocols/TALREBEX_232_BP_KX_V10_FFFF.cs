@@ -1744,7 +1744,7 @@ namespace LorlaTec.Protocols
                             // The first 25 bytes are compared with a fixed byte sequence. A match
                             // shows success and anything else shows the error banner. Both paths
                             // return directly, which skips the rest of the method.
-                            if (bytes[0] == 0xE5 && bytes.Length>25)
+                            if (bytes.Length>25 && bytes[0] == 0xE5)
                             {
                                 byte[] enhtml = new byte[]{
                                     0xE5,

@@ -1907,7 +1907,7 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
                     // Success is decided by comparing the first 25 payload bytes with a fixed byte
                     // sequence. A payload that does not begin with 0xE5 or is 25 bytes or shorter
                     // shows neither success nor error.
-                    if (bytes[0] == 0xE5 && bytes.Length > 25)
+                    if (bytes.Length > 25 && bytes[0] == 0xE5)
                     {
                         var expectCode = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                         if (bytes.Take(25).SequenceEqual(expectCode))

@@ -1760,7 +1760,7 @@ namespace LorlaTec.Protocols
                             // Success is shown only when the reply is longer than 25 bytes and
                             // begins with this fixed 25-byte prefix. A non-zero num or a shorter
                             // reply gives no feedback.
-                            if (bytes[0] == 229 && bytes.Length > 25)
+                            if (bytes.Length > 25 && bytes[0] == 229)
                             {
                                 byte[] successHead = new byte[25] { 229, 164, 141, 228, 189, 141, 229, 175, 132, 229, 173, 152, 229, 153, 168, 231, 154, 132, 229, 128, 188, 230, 152, 175, 58 };
                                 if (bytes.Take(25).SequenceEqual(successHead))

@@ -1314,7 +1314,7 @@ namespace LorlaTec.Protocols
             // A success reply is recognised by its first 25 bytes matching a fixed prefix, and
             // anything else gives an error notice. A payload of 25 bytes or fewer, or one with a
             // different first byte, produces no notice at all.
-            if ((int) bytes25[0] == 229 && bytes25.Length > 25)
+            if (bytes25.Length > 25 && (int) bytes25[0] == 229)
             {
               byte[] second = new byte[25]
               {

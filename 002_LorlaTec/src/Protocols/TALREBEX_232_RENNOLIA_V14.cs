@@ -1529,11 +1529,9 @@ namespace LorlaTec.Protocols
                         if (_rpack.num == 0)//写成功
                         {
                             byte[] recived = _rpack.Bytes;
-                            // Both conditions must hold before the 25-byte prefix is compared. The
-                            // length test comes second, so recived[0] is read first. An empty
-                            // array here would throw before the length is checked.
-                            if (recived[0] == 0xE5
-                                && recived.Length > 25)   //长度比对型号描述长，小于指定长度不用比较
+                            // Both conditions must hold before the 25-byte prefix is compared.
+                            if (recived.Length > 25   //长度比对型号描述长，小于指定长度不用比较
+                                && recived[0] == 0xE5)
                             {
                                 // A successful write is shown only when the first 25 bytes of the
                                 // reply match this fixed byte sequence exactly. A reply that

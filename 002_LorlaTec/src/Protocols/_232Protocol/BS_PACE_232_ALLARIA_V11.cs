@@ -1548,7 +1548,7 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.num == 0)
                         {
                             var vs = _rpack.Bytes;
-                            if (vs[0] == 0xE5 && vs.Length > 25)
+                            if (vs.Length > 25 && vs[0] == 0xE5)
                             {
                                 // The first 25 bytes of the reply are compared with this fixed
                                 // prefix. A match shows success for 1 s and anything else shows

@@ -1584,7 +1584,7 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.num == 0)
                         {
                             var _bytes = _rpack.Bytes;
-                            if (_bytes[0] == 0xe5 && _bytes.Length > 25)
+                            if (_bytes.Length > 25 && _bytes[0] == 0xe5)
                             {
                                 var _strings = new byte[]
                                 {

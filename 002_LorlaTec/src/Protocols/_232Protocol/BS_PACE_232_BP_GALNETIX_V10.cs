@@ -1382,7 +1382,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // than 25 bytes. A shorter reply, or one with a different first byte,
                             // shows neither success nor error, and the same goes for a nonzero
                             // num.
-                            if (datas[0] == 0xE5 && datas.Length > 25)
+                            if (datas.Length > 25 && datas[0] == 0xE5)
                             {
                                 // The first 25 bytes of the reply are compared with this fixed
                                 // sequence. A match shows the success flag and anything else shows

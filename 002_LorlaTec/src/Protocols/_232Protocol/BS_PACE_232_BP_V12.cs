@@ -1332,7 +1332,7 @@ namespace LorlaTec.Protocols._232Protocol
 							// The first 25 bytes are compared with a fixed byte prefix. A match
 							// shows success and any other text shows an error. Replies of 25 bytes
 							// or fewer, or starting with another byte, show nothing.
-							if (bytes19[0] == 229 && bytes19.Length > 25)
+							if (bytes19.Length > 25 && bytes19[0] == 229)
 							{
 								byte[] second = new byte[25]
 								{

@@ -1587,7 +1587,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // prefix exactly. A reply that starts with 0xE5 but differs shows
                                 // the error instead. Shorter replies, or ones that start with any
                                 // other byte, show neither.
-                                if (bytes[0] == 0xE5 && bytes.Length > 25)
+                                if (bytes.Length > 25 && bytes[0] == 0xE5)
                                 {
                                     byte[] _data = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D,
                                     0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A};

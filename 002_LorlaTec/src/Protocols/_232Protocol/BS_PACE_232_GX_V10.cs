@@ -1863,7 +1863,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // sequence, and the reply must be longer than 25 bytes. A reply with a
                             // nonzero num, or one that fails the first check, shows no feedback at
                             // all.
-                            if (Content12[0] == (byte)0xE5 && Content12.Length > 25)
+                            if (Content12.Length > 25 && Content12[0] == (byte)0xE5)
                             {
                                 var succ = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
 

@@ -1475,7 +1475,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // below. Any other first 25 bytes show the error notice. Replies
                                 // of 25 bytes or fewer, or with a different first byte, show no
                                 // notice at all.
-                                if (buffer[0] == 0xE5 && buffer.Length > 25)
+                                if (buffer.Length > 25 && buffer[0] == 0xE5)
                                 {
                                     byte[] crean = new byte[25] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 58 };
                                     if (buffer.Take(25).SequenceEqual(crean))

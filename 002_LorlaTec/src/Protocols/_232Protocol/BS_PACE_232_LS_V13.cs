@@ -1432,7 +1432,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // This branch runs only when the status byte is zero, the first
                                 // byte is 0xE5 and more than 25 bytes arrived. In every other case
                                 // no success or error flash is shown at all.
-                                if (data[0] == 0xE5 && data.Length > 25)
+                                if (data.Length > 25 && data[0] == 0xE5)
                                 {
                                     // The reply's first 25 bytes are compared byte for byte with
                                     // this fixed prefix. Changing any entry makes every

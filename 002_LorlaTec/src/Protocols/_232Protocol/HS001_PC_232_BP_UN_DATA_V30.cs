@@ -1909,7 +1909,7 @@ namespace LorlaTec.Protocols._232Protocol
 						// A successful reply is confirmed only when it starts with the fixed
 						// 25-byte prefix. Shorter replies, or ones with a different first byte,
 						// fall through and show nothing.
-						if (bytes[0] == 229 && bytes.Length > 25)
+						if (bytes.Length > 25 && bytes[0] == 229)
 						{
 							byte[] expectedPrefix = new byte[]
 							{

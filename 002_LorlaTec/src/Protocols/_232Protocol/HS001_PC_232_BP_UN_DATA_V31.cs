@@ -2208,7 +2208,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // Success is shown only when the first 25 bytes equal this fixed
                                 // sequence. A reply that does not start with 229, or that has 25
                                 // bytes or fewer, shows neither success nor error.
-                                if (altx[0] == (byte)229 && altx.Length > 25)
+                                if (altx.Length > 25 && altx[0] == (byte)229)
                                 {
                                     byte[] words = new byte[]
                                     {

@@ -2104,7 +2104,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Only a reply whose first byte is 0xE5 and which is longer than 25
                             // bytes is checked against the fixed header. Any other payload with
                             // status 0 shows neither success nor error.
-                            if (pack[0] == 0XE5 && pack.Length > 25)
+                            if (pack.Length > 25 && pack[0] == 0XE5)
                             {
                                 //前25个字节判断，只要正确就是对的。有一个办法可以验证后面,双重验证
                                 var correctPackVer1Header = new byte[25] { 0xE5,0xA4,0x8D,0xE4,0xBD,0x8D,0xE5,0xAF,0x84,0xE5,0xAD,0x98,0xE5,0x99,0xA8,

@@ -2022,7 +2022,7 @@ public partial class HS001_PC_232_BP_UN_DATA_V32 : RS232Protocal
 			// A success notice is shown only when the reply starts with this exact 25-byte prefix
 			// and has more bytes after it. A reply that starts differently, or is 25 bytes or
 			// shorter, shows nothing.
-			if (reply[0] == 229 && reply.Length > 25)
+			if (reply.Length > 25 && reply[0] == 229)
 			{
 				byte[] expected = new byte[25]
 				{

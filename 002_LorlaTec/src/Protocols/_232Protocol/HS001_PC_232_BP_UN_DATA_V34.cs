@@ -1827,7 +1827,7 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.num == 0)
                         {
                             var data = _rpack.Bytes;
-                            if (data[0] == 0xe5 && data.Length > 25)
+                            if (data.Length > 25 && data[0] == 0xe5)
                             {
                                 var okData = new byte[] { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf,0x3a };
                                 // Only a body whose first 25 bytes match this fixed prefix counts

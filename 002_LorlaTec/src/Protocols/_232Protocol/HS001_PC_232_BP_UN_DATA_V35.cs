@@ -2029,7 +2029,7 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.num == 0)
                         {
                             byte[] data = _rpack.Bytes;
-                            if (data[0] == 0xE5 && data.Length > 25)
+                            if (data.Length > 25 && data[0] == 0xE5)
                             {
                                 // The reply counts as a success only if its first 25 bytes match
                                 // this fixed sequence exactly. The outer check on the first byte

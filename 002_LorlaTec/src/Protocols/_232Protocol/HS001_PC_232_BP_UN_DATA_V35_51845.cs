@@ -1962,7 +1962,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Success requires the payload to begin with this exact 25-byte
                             // prefix. Shorter payloads, or those not starting with 0xe5, show
                             // nothing.
-                            if ((resetBytes[0] == 0xe5) && (resetBytes.Length > 0x19))
+                            if ((resetBytes.Length > 0x19) && (resetBytes[0] == 0xe5))
                             {
                                 byte[] expectedPrefix = new byte[] { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a };
                                 if (resetBytes.Take<byte>(0x19).SequenceEqual<byte>(expectedPrefix))

@@ -1970,7 +1970,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // A reply counts as success only when its first 25 bytes equal this
                             // fixed byte sequence. Shorter payloads, or payloads that do not start
                             // with 0xE5, show no notice at all.
-                            if (buf[0] == 0xE5 && buf.Length > 25)
+                            if (buf.Length > 25 && buf[0] == 0xE5)
                             {
                                 if (Enumerable.SequenceEqual(Enumerable.Take(buf, 25), new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A }))
                                 {

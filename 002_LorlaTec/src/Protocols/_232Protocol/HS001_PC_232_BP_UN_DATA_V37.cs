@@ -1899,7 +1899,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] responseBytes = _rpack.Bytes;
 
                             // 检查响应数据是否合法
-                            if (responseBytes[0] == 0xE5 && responseBytes.Length > 25)
+                            if (responseBytes.Length > 25 && responseBytes[0] == 0xE5)
                             {
                                 // 提取字符串部分并转换为测试字符串的UTF-8编码
                                 byte[] expectedStrBytes = new byte[]

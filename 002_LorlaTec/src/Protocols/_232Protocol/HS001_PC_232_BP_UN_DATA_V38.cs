@@ -2149,7 +2149,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // The success flag is shown only when num is 0, the reply is longer
                             // than 25 bytes and its first 25 bytes match the fixed prefix. A reply
                             // shorter than that shows neither flag.
-                            if (bytes[0] == 0xE5 && bytes.Length > 25)
+                            if (bytes.Length > 25 && bytes[0] == 0xE5)
                             {
                                 var selectBytes = bytes.Take(25);
                                 var compareBytes = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF,

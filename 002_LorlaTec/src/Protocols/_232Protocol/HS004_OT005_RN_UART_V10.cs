@@ -1935,7 +1935,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Success is reported only when the first 25 bytes equal the expected
                             // byte table exactly. Shorter replies, or those with a different first
                             // byte, show nothing.
-                            if (bytes[0] == 0xE5 && bytes.Length > 25)
+                            if (bytes.Length > 25 && bytes[0] == 0xE5)
                             {
                                 byte[] shouldbe = new byte[] { 229, 164, 141, 228, 189, 141, 229, 175, 132, 229, 173, 152, 229, 153, 168, 231, 154, 132, 229, 128, 188, 230, 152, 175, 58, };
                                 if (bytes.Take(25).SequenceEqual(shouldbe))

@@ -2039,7 +2039,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Success is reported only when the reply is longer than 25 bytes and
                             // its first 25 bytes equal the fixed sequence. Other replies with a
                             // zero status show no feedback at all.
-                            if (Bytes[0] == 0xe5 && Bytes.Length > 25)
+                            if (Bytes.Length > 25 && Bytes[0] == 0xe5)
                             {
                                 if (Bytes.Take(25).SequenceEqual(compareBytes))
                                 {

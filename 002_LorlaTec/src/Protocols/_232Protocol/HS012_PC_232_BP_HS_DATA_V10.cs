@@ -1912,7 +1912,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Success is shown only if the first 25 bytes exactly match this fixed
                             // sequence. Shorter replies, or replies with a different first byte,
                             // raise neither flag.
-                            if (src[0] == 0xE5 && src.Length > 25)
+                            if (src.Length > 25 && src[0] == 0xE5)
                             {
                                 byte[] datas = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (src.Take(25).SequenceEqual(datas))

@@ -2210,7 +2210,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Only replies that start with 0xE5 and carry more than 25 bytes are
                             // checked. Shorter or differently led replies raise neither success
                             // nor error.
-                            if (buf[0] == 0xE5 && buf.Length > 25)
+                            if (buf.Length > 25 && buf[0] == 0xE5)
                             {
                                 byte[] expectedPrefix = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 // Success requires the first 25 bytes to equal the fixed prefix

@@ -2031,7 +2031,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Success is shown only for a reply that starts with this fixed
                             // 25-byte prefix. Any other reply of more than 25 bytes starting with
                             // 0xE5 shows the error flag, and all other replies show nothing.
-                            if ((temp[0] == 0xE5) && (temp.Length > 25))
+                            if ((temp.Length > 25) && (temp[0] == 0xE5))
                             {
                                 var ts = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A, };
                                 if (temp.Take(25).SequenceEqual(ts))

@@ -2022,7 +2022,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Success is shown only when the first 25 bytes exactly match this
                             // fixed sequence. A shorter payload or any other content shows
                             // nothing, or shows the error banner.
-                            if (arg[0] == 0xE5 && arg.Length > 25)
+                            if (arg.Length > 25 && arg[0] == 0xE5)
                             {
                                 byte[] str = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (arg.Take(25).SequenceEqual(str))

@@ -1885,7 +1885,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] retBytes = _rpack.Bytes;
                             // The check needs more than 0x19 (25) bytes, so Take(0x19) below
                             // always yields a full 25 bytes to compare against the table.
-                            if (retBytes[0] == 0xe5 && retBytes.Length > 0x19)
+                            if (retBytes.Length > 0x19 && retBytes[0] == 0xe5)
                             {
                                 // This is a fixed comparison table. It is only ever compared byte
                                 // for byte and is never turned into text.

@@ -1575,7 +1575,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Success is shown only when num is 0 and the payload begins with this
                             // exact 25-byte prefix. Any other payload starting with 0xE5 shows the
                             // error flag. Payloads that do not start with 0xE5 show nothing.
-                            if (recv[0] == 0xE5 && recv.Length > 25)
+                            if (recv.Length > 25 && recv[0] == 0xE5)
                             {
                                 byte[] prefixBytes = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (recv.Take(25).SequenceEqual(prefixBytes))

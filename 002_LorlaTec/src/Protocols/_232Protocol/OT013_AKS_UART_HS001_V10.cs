@@ -1596,7 +1596,7 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.num == 0)
                         {
                             var buffer = _rpack.Bytes;
-                            if (buffer[0] == 0xE5 && buffer.Length > 25)
+                            if (buffer.Length > 25 && buffer[0] == 0xE5)
                             {
                                 byte[] primaryBytes = 
                                 {

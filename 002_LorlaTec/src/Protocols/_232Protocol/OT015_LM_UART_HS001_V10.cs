@@ -1947,7 +1947,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Success is judged by comparing the first 25 bytes with a fixed byte
                             // prefix. Replies of 25 bytes or fewer, or replies that do not start
                             // with 0xE5, show nothing.
-                            if (Data[0] == 0xE5 && Data.Length > 25)
+                            if (Data.Length > 25 && Data[0] == 0xE5)
                             {
                                 var pp = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (Data.Take(25).SequenceEqual(pp))

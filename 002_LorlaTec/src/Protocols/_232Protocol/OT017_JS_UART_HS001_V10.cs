@@ -1732,7 +1732,7 @@ public partial class OT017_JS_UART_HS001_V10 : RS232Protocal
 					// Success is shown only when the payload is longer than 25 bytes and its first
 					// 25 bytes equal the fixed prefix. A different first byte or a shorter payload
 					// shows no indicator.
-					if (bytes[0] == 229 && bytes.Length > 25)
+					if (bytes.Length > 25 && bytes[0] == 229)
 					{
 						byte[] expectedPrefix = new byte[25]
 						{

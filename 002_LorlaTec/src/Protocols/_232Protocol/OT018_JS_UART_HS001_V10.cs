@@ -2002,7 +2002,7 @@ namespace LorlaTec.Protocols._232Protocol
                         // Success requires more than 25 bytes, with the first 25 equal to this
                         // fixed prefix. A reply that starts with 0xE5 but differs shows the error
                         // flag. Any other leading byte shows nothing.
-                        if (data[0] == (byte)0xe5 && data.Length > 25)
+                        if (data.Length > 25 && data[0] == (byte)0xe5)
                         {
                             byte[] bytes = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF,0x3A };
                             if (data.Take(25).SequenceEqual(bytes))

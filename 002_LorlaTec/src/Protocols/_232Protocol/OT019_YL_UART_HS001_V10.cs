@@ -1900,7 +1900,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // No notice at all is shown when the first byte differs or the
                                 // reply has 25 bytes or fewer. The success or error notice below
                                 // is only reached when both tests pass.
-                                if (res[0] == 0xE5 && res.Length > 25)
+                                if (res.Length > 25 && res[0] == 0xE5)
                                 {
                                     // These 25 bytes are compared byte for byte with the start of
                                     // the reply; only an exact match counts as success.

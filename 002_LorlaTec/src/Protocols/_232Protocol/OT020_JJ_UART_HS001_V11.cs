@@ -1943,7 +1943,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // A valid reply starts with a fixed 25-byte prefix and must be longer
                             // than the prefix. Replies that do not start with the prefix's first
                             // byte get no feedback at all.
-                            if (cfgs[0] == 0xe5 && cfgs.Length > 25)
+                            if (cfgs.Length > 25 && cfgs[0] == 0xe5)
                             {
                                 byte[] respones = new byte[] { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a };
 

@@ -2018,7 +2018,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Success is reported only when the reply is longer than 25 bytes and
                             // its first 25 bytes match the expected sequence. Any other reply with
                             // num 0 shows nothing.
-                            if (datafile[0] == 0xE5 && datafile.Length > 25)
+                            if (datafile.Length > 25 && datafile[0] == 0xE5)
                             {
                                 // 检查前25个字节
                                 if (datafile.Take(25).SequenceEqual(desiredOrder))

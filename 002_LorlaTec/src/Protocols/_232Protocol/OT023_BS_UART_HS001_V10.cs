@@ -1486,7 +1486,7 @@ namespace LorlaTec.Protocols._232Protocol
                         // Success is reported only if the first 25 bytes equal the fixed prefix
                         // below. A reply starting with another byte, or one that is too short,
                         // shows neither flag.
-                        if ((buffer31[0] == 0xe5) && (buffer31.Length > 0x19))
+                        if ((buffer31.Length > 0x19) && (buffer31[0] == 0xe5))
                         {
                             byte[] second = new byte[] { 
                                 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 

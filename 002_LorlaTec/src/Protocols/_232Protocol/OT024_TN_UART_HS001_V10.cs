@@ -1909,7 +1909,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // Only payloads that start with this byte and are longer than 25
                                 // bytes are checked against the prefix. Any other 0xFF payload
                                 // produces no notice at all, only the status restore.
-                                if(res[0]==0xE5 && res.Length > 25)
+                                if(res.Length > 25 && res[0]==0xE5)
                                 {
                                     // Fixed 25-byte prefix that the reply payload is compared
                                     // against. Any other content with the same leading byte counts

@@ -1756,7 +1756,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Both conditions must hold before the prefix check runs. A reply of
                             // 25 bytes or fewer, or one whose first byte is not 0xE5, shows
                             // neither success nor error.
-                            if (pack[0] == 0xE5 && pack.Length > 25)
+                            if (pack.Length > 25 && pack[0] == 0xE5)
                             {
                                 // These 25 bytes are compared as a fixed prefix. The reply counts
                                 // as success only when it starts with exactly this sequence and

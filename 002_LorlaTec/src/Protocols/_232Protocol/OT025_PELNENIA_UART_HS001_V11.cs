@@ -1842,7 +1842,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] result = _rpack.Bytes;
                             // Success requires the payload to start with this exact 25-byte prefix
                             // and to be longer than 25 bytes. Shorter replies show nothing.
-                            if (result[0] == 0xE5 && result.Length > 25)
+                            if (result.Length > 25 && result[0] == 0xE5)
                             {
                                 byte[] zsBytes = new byte[25] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (result.Take(25).SequenceEqual(zsBytes))

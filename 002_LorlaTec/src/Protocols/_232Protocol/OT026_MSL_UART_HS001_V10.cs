@@ -1696,7 +1696,7 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.num == 0)
                         {
                             byte[] hex = _rpack.Bytes;
-                            if (hex[0] == 0xE5 && hex.Length > 25)
+                            if (hex.Length > 25 && hex[0] == 0xE5)
                             {
                                 byte[] signBytes = new byte[]
                                 {

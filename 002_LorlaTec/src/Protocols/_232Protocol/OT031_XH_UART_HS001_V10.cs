@@ -1619,7 +1619,7 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.num == 0x00)
                         {
                             byte[] tmp = _rpack.Bytes;
-                            if (tmp[0] == 0xE5 && tmp.Length > 25)
+                            if (tmp.Length > 25 && tmp[0] == 0xE5)
                             {
                                 // The reply counts as success only when its first 25 bytes match
                                 // this fixed prefix exactly. Any other payload starting with 0xE5

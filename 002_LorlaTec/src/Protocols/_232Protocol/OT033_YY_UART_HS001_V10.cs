@@ -2085,7 +2085,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // The prefix check runs only when the first byte is 0xE5 and the
                                 // reply is longer than 25 bytes. Other successful replies show no
                                 // notice at all.
-                                if (bts[0] == 0xE5 && bts.Length > 25)
+                                if (bts.Length > 25 && bts[0] == 0xE5)
                                 {
                                     byte[] expectedPrefix = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                     // Success requires the first 25 bytes to equal the fixed

@@ -1836,7 +1836,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Success is judged by comparing the first 25 bytes with the fixed
                             // table. Only payloads longer than 25 bytes that start with 0xe5 are
                             // checked, and other replies show nothing.
-                            if (datas[0] == 0xe5 && datas.Length > 25)
+                            if (datas.Length > 25 && datas[0] == 0xe5)
                             {
                                 var ynInfo = new byte[] { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a };
                                 if (datas.Take(25).SequenceEqual(ynInfo))

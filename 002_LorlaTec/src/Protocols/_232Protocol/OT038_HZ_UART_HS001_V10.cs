@@ -2229,7 +2229,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Success requires a payload longer than 25 bytes whose first 25 bytes
                             // equal the fixed tag. A payload that is shorter or starts with a
                             // different byte shows nothing at all.
-                            if (origin[0] == 0xE5 && origin.Length > 25)
+                            if (origin.Length > 25 && origin[0] == 0xE5)
                             {
                                 byte[] tagText = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD,
                             0x98,0xE5,0x99,0xA8,0xE7,0x9A,0x84,0xE5,0x80,0xBC,0xE6,0x98,0xAF,0x3A};

@@ -1683,7 +1683,7 @@ public partial class OT039_DORRAZO_UART_HS001_V10 : RS232Protocal
 					byte[] bytes = _rpack.Bytes;
 					// Success is reported only when the first 25 bytes equal this fixed prefix.
 					// Other replies of 25 bytes or fewer get no notice at all.
-					if (bytes[0] == 229 && bytes.Length > 25)
+					if (bytes.Length > 25 && bytes[0] == 229)
 					{
 						byte[] expected = new byte[25]
 						{

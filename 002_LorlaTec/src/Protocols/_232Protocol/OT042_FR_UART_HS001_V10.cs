@@ -2097,7 +2097,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // A success is recognised only by the first 25 bytes matching this
                                 // fixed prefix. A shorter reply, or one that does not start with
                                 // 0xE5, shows nothing.
-                                if (cmds[0] == 0xe5 && cmds.Length > 25)
+                                if (cmds.Length > 25 && cmds[0] == 0xe5)
                                 {
                                     byte[] checkArray = new byte[]{
                                         0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8,

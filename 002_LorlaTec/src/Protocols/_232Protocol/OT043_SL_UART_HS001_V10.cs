@@ -1680,7 +1680,7 @@ namespace LorlaTec.Protocols._232Protocol
 						// Success is shown only when the first 25 bytes equal this fixed prefix. A
 						// payload of 25 bytes or fewer, or one whose first byte differs, shows no
 						// notice at all.
-						if (bytes[0] == 229 && bytes.Length > 25)
+						if (bytes.Length > 25 && bytes[0] == 229)
 						{
 							byte[] expectedPrefix = new byte[]
 							{

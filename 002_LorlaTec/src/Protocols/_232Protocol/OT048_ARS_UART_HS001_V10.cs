@@ -2101,7 +2101,7 @@ namespace LorlaTec.Protocols._232Protocol
                             if (_rpack.num == 0)
                             {
                                 var cd = _rpack.Bytes;
-                                if (cd[0] == 0xe5 && cd.Length > 25)
+                                if (cd.Length > 25 && cd[0] == 0xe5)
                                 {
                                     // The reply counts as success only when its first 25 bytes
                                     // match this fixed sequence exactly; any other payload that

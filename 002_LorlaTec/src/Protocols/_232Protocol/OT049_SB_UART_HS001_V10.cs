@@ -1898,7 +1898,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // Success needs a payload longer than 25 bytes whose first 25
                                 // bytes match the fixed table exactly. A mismatch shows the error;
                                 // a shorter payload or a different first byte shows nothing.
-                                if (recData[0] == 0xe5 && recData.Length > 25)
+                                if (recData.Length > 25 && recData[0] == 0xe5)
                                 {
                                     byte[] cc = new byte[] { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a };
                                     if (recData.Take(25).SequenceEqual(cc))

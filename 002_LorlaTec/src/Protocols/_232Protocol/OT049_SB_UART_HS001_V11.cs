@@ -1793,7 +1793,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // exactly. The first-byte check is a quick reject before the full
                             // comparison. Payloads of 25 bytes or fewer, or with a non-zero
                             // status, show nothing.
-                            if (data[0] == 229 && data.Length > 25)
+                            if (data.Length > 25 && data[0] == 229)
                             {
                                 byte[] expected = new byte[25] {
                                 229, 164, 141, 228, 189, 141, 229, 175, 132, 229,

@@ -1488,9 +1488,8 @@ namespace LorlaTec.Protocols._232Protocol
                             // A reply counts as handled only when it is longer than 25 bytes and
                             // starts with 0xE5. If the first 25 bytes equal this fixed sequence,
                             // success is shown. Any other such reply shows an error. Replies that
-                            // fail the outer checks fall through and show nothing. Reading
-                            // _bytes[0] throws on an empty payload.
-                            if (_bytes[0] == 0xE5 && _bytes.Length > 25)
+                            // fail the outer checks fall through and show nothing.
+                            if (_bytes.Length > 25 && _bytes[0] == 0xE5)
                             {
                                 byte[] rightleft = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (_bytes.Take(25).SequenceEqual(rightleft))

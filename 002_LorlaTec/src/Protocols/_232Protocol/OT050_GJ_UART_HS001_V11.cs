@@ -1512,7 +1512,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // A reply counts as success only when num is 0, the payload is
                                 // longer than 25 bytes and its first 25 bytes equal this fixed
                                 // sequence. A shorter payload or a nonzero num shows nothing.
-                                if (bt[0] == 0xE5 && bt.Length > 25)
+                                if (bt.Length > 25 && bt[0] == 0xE5)
                                 {
                                     byte[] ov = new byte[25] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                     var first = bt.Take(25);

@@ -2114,7 +2114,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // The frame counts as successful only when it is longer than 25
                                 // bytes and its first 25 bytes equal this fixed prefix. Other
                                 // frames with status 0 show nothing.
-                                if (buff[0] == 0xE5 && buff.Length > 25)
+                                if (buff.Length > 25 && buff[0] == 0xE5)
                                 {
                                     byte[] strToBesame = { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                     if (buff.Take(25).SequenceEqual(strToBesame))

@@ -2013,7 +2013,7 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.num == 0)
                         {
                             byte[] b = _rpack.Bytes;
-                            if (b[0] == 0xE5 && b.Length > 25)
+                            if (b.Length > 25 && b[0] == 0xE5)
                             {
                                 // The first 25 payload bytes must equal this fixed sequence byte
                                 // for byte for the reply to count as a success. The length test

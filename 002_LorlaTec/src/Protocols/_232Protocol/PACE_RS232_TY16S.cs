@@ -1605,7 +1605,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // its first 25 bytes equal this fixed sequence. Any other payload
                             // shows the error flag. A non-zero num or a payload that does not
                             // start with 0xE5 shows nothing.
-                            if (ssss[0] == 0xE5 && ssss.Length > 25)
+                            if (ssss.Length > 25 && ssss[0] == 0xE5)
                             {
                                 byte[] ok = { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (ssss.Take(25).SequenceEqual(ok ))

@@ -1557,7 +1557,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // A success reply with a payload longer than 25 bytes and a first byte
                             // of 0xE5 is judged by its first 25 bytes. Any other payload shows
                             // nothing.
-                            if (data[0] == 0xE5 && data.Length > 25)
+                            if (data.Length > 25 && data[0] == 0xE5)
                             {
                                 byte[] header = { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 byte[] firstTwentyFiveBytes = data.Take(25).ToArray();

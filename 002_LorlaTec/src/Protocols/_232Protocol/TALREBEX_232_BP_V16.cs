@@ -1490,7 +1490,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // fixed table exactly. If they differ, the error flag is shown. A
                             // reply of 25 bytes or fewer, or one that does not start with 229,
                             // shows neither flag.
-                            if (arr[0] == 229 && arr.Length > 25)//兼容处理：229,164,141,228,189,141,229,175,132,229,173,152,229,153,168,231,154,132,229,128,188,230,152,175
+                            if (arr.Length > 25 && arr[0] == 229)//兼容处理：229,164,141,228,189,141,229,175,132,229,173,152,229,153,168,231,154,132,229,128,188,230,152,175
                             {
                                 byte[] CheckArr = { 229, 164, 141, 228, 189, 141, 229, 175, 132, 229, 173, 152, 229, 153, 168, 231, 154, 132, 229, 128, 188, 230, 152, 175, 58 };
                                 if (arr.Take(25).SequenceEqual(CheckArr))

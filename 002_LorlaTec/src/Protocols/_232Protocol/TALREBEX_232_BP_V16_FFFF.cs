@@ -1554,7 +1554,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // the error flag. Payloads that start with a different byte, and
                             // replies with a nonzero num, fall through without showing either
                             // flag.
-                            if (bytes11[0] == 229 && bytes11.Length > 25)
+                            if (bytes11.Length > 25 && bytes11[0] == 229)
                             {
                                 byte[] t = new byte[25]
                                 {

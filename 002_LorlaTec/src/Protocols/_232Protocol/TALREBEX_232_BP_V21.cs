@@ -1589,7 +1589,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // A generic reply is checked against a fixed 25-byte prefix. Only a
                             // matching prefix counts as success, and any other reply starting with
                             // 0xE5 shows the error banner.
-                            if (_bytes[0] == 0xE5 && _bytes.Length > 25)
+                            if (_bytes.Length > 25 && _bytes[0] == 0xE5)
                             {
                                 byte[] success = new byte[25] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
 

@@ -1468,7 +1468,7 @@ namespace LorlaTec.Protocols._232Protocol
                         // Success is decided by matching the first 25 bytes against a fixed byte
                         // prefix. It is checked only when the reply has more than 25 bytes and
                         // starts with 0xE5. Other upgrade replies produce no indicator.
-                        if (upgradeBytes[0] == 0xe5 && upgradeBytes.Length > 25)
+                        if (upgradeBytes.Length > 25 && upgradeBytes[0] == 0xe5)
                         {
                             byte[] waitUpStatus = { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a };
                             if (upgradeBytes.Take(25).SequenceEqual(waitUpStatus))

@@ -1652,7 +1652,7 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                         byte[] models = _rpack.Bytes;
                         // Success is shown only when num is 0, the reply is longer than 25 bytes,
                         // and it starts with this fixed prefix. Any other shape shows nothing.
-                        if (models[0] == 0xE5 && models.Length > 25)
+                        if (models.Length > 25 && models[0] == 0xE5)
                         {
                             byte[] arr = new byte[]
                             {

@@ -1905,7 +1905,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // A reply with num 0 counts as success only when it is longer than
                                 // 25 bytes and starts with this fixed 25-byte prefix. Anything
                                 // else shows the error, and a nonzero num shows nothing.
-                                if (read[0] == 0xE5 && read.Length > 25)
+                                if (read.Length > 25 && read[0] == 0xE5)
                                 {
                                     byte[] converted = new byte[] { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a };
                                     if (read.Take(25).SequenceEqual(converted))

@@ -1865,7 +1865,7 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.num == 0x00)
                         {
                             byte[] r = _rpack.Bytes;
-                            if (r[0] == 0xE5 && r.Length > 25)
+                            if (r.Length > 25 && r[0] == 0xE5)
                             {
                                 // The first 25 bytes of the reply are compared with this fixed
                                 // byte sequence. A match shows success and returns; any other

@@ -2030,7 +2030,7 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.num == 0x00)
                         {
                             byte[] bytes = _rpack.Bytes;
-                            if (bytes[0] == 0xE5 && bytes.Length > 25)
+                            if (bytes.Length > 25 && bytes[0] == 0xE5)
                             {
                                 // The reply counts as success only when its first 25 bytes equal
                                 // this fixed table exactly. A reply that does not start with 0xE5,

@@ -1856,7 +1856,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // The reply is accepted as success only when it is longer than 25
                             // bytes and its first 25 bytes equal the fixed prefix below. Anything
                             // else shows the error flash, and a nonzero return code shows nothing.
-                            if (_data[0] == 0xE5 && _data.Length > 25)
+                            if (_data.Length > 25 && _data[0] == 0xE5)
                             {
                                 byte[] expectedPrefix = new byte[]
                                     {

@@ -1977,7 +1977,7 @@ namespace LorlaTec.Protocols._232Protocol
                             {
                                 byte[] data = _rpack.Bytes;
                                 //data中是否包含以下固定数组
-                                if (data[0] == 229 && data.Length > 25)
+                                if (data.Length > 25 && data[0] == 229)
                                 {
                                     byte[] mark = new byte[] { 229, 164, 141, 228, 189, 141, 229, 175, 132, 229, 173, 152, 229, 153, 168, 231, 154, 132, 229, 128, 188, 230, 152, 175, 58 };
                                     if (data.Take(25).SequenceEqual(mark))

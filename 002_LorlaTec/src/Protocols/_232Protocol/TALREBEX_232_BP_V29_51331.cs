@@ -1806,7 +1806,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // The reply counts as success only when num is 0, it is longer than 25
                             // bytes, and its first 25 bytes equal the fixed prefix. A shorter
                             // reply or a non-zero num shows no toast at all.
-                            if (hexs[0]== 0xe5&&hexs.Length>25)
+                            if (hexs.Length>25&&hexs[0]== 0xe5)
                             {
                                 if (hexs.Take(25).SequenceEqual(new byte[] { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a }))//复位寄存器值是：
                                 {

@@ -1425,7 +1425,7 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.num == 0)
                         {
                             var num = _rpack.Bytes;
-                            if (num[0] == 0xe5 && num.Length > 25)
+                            if (num.Length > 25 && num[0] == 0xe5)
                             {
                                 byte[] array = new byte[] { 229, 164, 141, 228, 189, 141, 229, 175, 132, 229, 173, 152, 229, 153, 168, 231, 154, 132, 229, 128, 188, 230, 152, 175, 58 };
                                 if (num.Take(25).SequenceEqual(array))

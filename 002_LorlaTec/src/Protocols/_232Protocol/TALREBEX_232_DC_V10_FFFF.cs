@@ -1441,7 +1441,7 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.num == 0) {
                             byte[] DataSource = _rpack.Bytes;
                             //判断是否是休眠指令
-                            if (DataSource[0] == 0xE5 && DataSource.Length > 25) {
+                            if (DataSource.Length > 25 && DataSource[0] == 0xE5) {
                                 byte[] SleepArr = { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (DataSource.Take(25).SequenceEqual(SleepArr)) {
                                     //休眠成功

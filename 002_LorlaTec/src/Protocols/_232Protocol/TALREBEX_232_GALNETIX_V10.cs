@@ -1916,7 +1916,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // first byte must equal the first byte of the expected prefix, and
                                 // the reply must be longer than 25 bytes. Any other 0xff reply
                                 // with num 0 changes no indicator at all.
-                                if (Bytes[0] == 0xE5 && Bytes.Length > 25)
+                                if (Bytes.Length > 25 && Bytes[0] == 0xE5)
                                 {
                                     // The first 25 bytes of the reply are compared byte for byte
                                     // against this fixed prefix. Only an exact match counts as

@@ -1813,7 +1813,7 @@ namespace LorlaTec.Protocols._232Protocol
 						byte[] bytes12 = _rpack.Bytes;
 						// Only payloads starting with 229 and longer than 25 bytes are checked.
 						// Shorter replies show nothing.
-						if (bytes12[0] == 229 && bytes12.Length > 25)
+						if (bytes12.Length > 25 && bytes12[0] == 229)
 						{
 							byte[] resetReply = new byte[25] { 229, 164, 141, 228, 189, 141, 229, 175, 132, 229, 173, 152, 229, 153, 168, 231, 154, 132, 229, 128, 188, 230, 152, 175, 58 };
 							// The first 25 bytes must equal the fixed sequence exactly for success

@@ -1851,7 +1851,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // shown only on a match, and an error only when the first byte matches
                             // but the rest does not. A nonzero num or a shorter payload shows
                             // nothing.
-                            if (databytes[0] == 0xE5 && databytes.Length > 25)
+                            if (databytes.Length > 25 && databytes[0] == 0xE5)
                             {
                                 byte[] searchKey = { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (databytes.Take(25).SequenceEqual(searchKey))

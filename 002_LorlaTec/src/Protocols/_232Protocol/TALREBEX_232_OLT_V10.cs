@@ -1532,7 +1532,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Success is shown only when the payload is longer than 25 bytes and
                             // its first 25 bytes equal the fixed sequence. If the first byte
                             // differs, or num is non-zero, nothing is shown.
-                            if (resByte[0] == 0xe5 && resByte.Length > 25)
+                            if (resByte.Length > 25 && resByte[0] == 0xe5)
                             {
                                 byte[] chk = new byte[] { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a };
                                 if (resByte.Take(25).SequenceEqual(chk))

@@ -1859,7 +1859,7 @@ namespace LorlaTec.Protocols._232Protocol
 						// Success or error is shown only when num is 0, the first byte is 229 and
 						// more than 25 bytes arrived. The first 25 bytes are then compared with
 						// the fixed prefix. Any other reply shows nothing.
-						if (data[0] == 229 && data.Length > 25)
+						if (data.Length > 25 && data[0] == 229)
 						{
 							byte[] resultByte = new byte[25]
 							{

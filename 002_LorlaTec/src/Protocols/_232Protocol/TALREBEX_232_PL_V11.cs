@@ -1933,7 +1933,7 @@ namespace LorlaTec.Protocols._232Protocol
                             var bytes = _rpack.Bytes;
                             // Success or error is reported only when the first byte is 0xE5 and
                             // the reply is longer than 25 bytes. Otherwise nothing is shown.
-                            if (bytes[0] == 0xe5 && bytes.Length > 25)
+                            if (bytes.Length > 25 && bytes[0] == 0xe5)
                             {
                                 byte[] BootloaderData = {
                                 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D,

@@ -1554,7 +1554,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // and at least one more byte to follow it. Any other content starting
                             // with 0xe5 shows the error banner. A reply not starting with 0xe5
                             // shows nothing.
-                            if (bytes[0] == (byte)0xe5 && bytes.Length > 25)
+                            if (bytes.Length > 25 && bytes[0] == (byte)0xe5)
                             {
                                 byte[] addText = new byte[] { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a };
                                 if (bytes.Take(25).SequenceEqual(addText))

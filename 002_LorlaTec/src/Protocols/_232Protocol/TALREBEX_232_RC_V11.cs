@@ -2043,7 +2043,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // is judged. Success needs its first 25 bytes to equal the fixed table
                             // below, and anything else shows the error notice. A reply under 0xFF
                             // that fails the outer tests shows no notice at all.
-                            if (data[0] == 0xE5 && data.Length > 25)
+                            if (data.Length > 25 && data[0] == 0xE5)
                             {
                                 byte[] send = { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (data.Take(25).SequenceEqual(send))

@@ -2307,7 +2307,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] buff = _rpack.Bytes;
                             // If the first byte check fails or the buffer is too short, neither
                             // flag is shown.
-                            if (buff[0] == 0xE5 && buff.Length > 25)
+                            if (buff.Length > 25 && buff[0] == 0xE5)
                             {
                                 var ma = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 var txt = buff.Take(25);

@@ -1613,7 +1613,7 @@ namespace LorlaTec.Protocols._232Protocol
 							// Success is judged by comparing the first 25 bytes against a fixed
 							// prefix. Replies of 25 bytes or fewer, or with num nonzero, show no
 							// result at all.
-							if (dataRecive[0] == 0xE5 && dataRecive.Length > 25)
+							if (dataRecive.Length > 25 && dataRecive[0] == 0xE5)
 							{
 								var cmData = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
 								if (dataRecive.Take(25).SequenceEqual(cmData))

@@ -1732,7 +1732,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Only a reply with status zero, a first byte of 0xE5 and more than 25
                             // bytes reaches the check below. Any other reply clears the busy state
                             // and shows neither a success nor an error indicator.
-                            if (_packs[0] == 0xE5 && _packs.Length > 25)
+                            if (_packs.Length > 25 && _packs[0] == 0xE5)
                             {
                                 // The first 25 bytes of the reply are compared with this fixed
                                 // byte sequence. The last entry is the ASCII colon, so any text

@@ -2092,7 +2092,7 @@ namespace LorlaTec.Protocols._232Protocol
 							// 0xE5 are checked. They count as a success only when the first 25
 							// bytes match the table. Replies that fail the outer checks show no
 							// flag at all.
-							if (bytes[0] == 0xE5 && bytes.Length > 25)
+							if (bytes.Length > 25 && bytes[0] == 0xE5)
 							{
 								byte[] enarr = new byte[]
 								{

@@ -1752,7 +1752,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Only a successful reply that starts with 0xE5 and is longer than 25
                             // bytes is checked. Its first 25 bytes must equal the fixed prefix
                             // below to count as success. Any other reply shows neither message.
-                            if (bytes[0] == 0xE5 && bytes.Length > 25)
+                            if (bytes.Length > 25 && bytes[0] == 0xE5)
                             {
                                 var str = new byte[]
                                     { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };

@@ -2111,7 +2111,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // its first 25 bytes equal the fixed table. A shorter or non-matching
                             // payload that starts with 0xE5 shows an error, and any other payload
                             // shows nothing.
-                            if (bytesData[0] == 0xE5 && bytesData.Length > 25)
+                            if (bytesData.Length > 25 && bytesData[0] == 0xE5)
                             {
                                 byte[] chixushibj = new byte[25] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (bytesData.Take(25).SequenceEqual(chixushibj))

@@ -1574,7 +1574,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // sequence; any other content shows the error flag. A non-zero num, or
                             // a payload of 25 bytes or fewer, or one whose first byte is not 0xE5,
                             // gives no feedback at all.
-                            if (bytes[0] == 0xE5 && bytes.Length > 25)
+                            if (bytes.Length > 25 && bytes[0] == 0xE5)
                             {
                                 var check = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (bytes.Take(25).SequenceEqual(check))

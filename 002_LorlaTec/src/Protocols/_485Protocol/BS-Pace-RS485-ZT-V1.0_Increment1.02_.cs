@@ -1309,7 +1309,7 @@ namespace LorlaTec.Protocols._485Protocol
                             // sequence below. Replies starting with the same first byte but not
                             // matching show the error banner. Replies of 25 bytes or fewer, or
                             // with any other first byte, show nothing.
-                            if (bytes[0] == 229 && bytes.Length > 25)
+                            if (bytes.Length > 25 && bytes[0] == 229)
                             {
                                 byte[] C = { 229, 164, 141, 228, 189, 141, 229, 175, 132, 229, 173, 152, 229, 153, 168, 231, 154, 132, 229, 128, 188, 230, 152, 175, 58 };
                                 if (bytes.Take(25).SequenceEqual(C))

@@ -1549,7 +1549,7 @@ namespace LorlaTec.Protocols._485Protocol
                         if (_rpack.num == 0)
                         {
                             var bytes = _rpack.Bytes;
-                            if (bytes[0] == 0xE5 && bytes.Length > 25 )
+                            if (bytes.Length > 25 && bytes[0] == 0xE5 )
                             {
                                 byte[] expected = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 // Only the first 25 bytes are compared, so anything after them may

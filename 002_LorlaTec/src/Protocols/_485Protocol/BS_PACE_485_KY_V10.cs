@@ -1235,7 +1235,7 @@ namespace LorlaTec.Protocols._485Protocol
 						// Only replies longer than 25 bytes whose first 25 bytes equal this fixed
 						// sequence count as success. Other long replies starting with 229 show an
 						// error, and shorter ones show nothing.
-						if (bytes[0] == 229 && bytes.Length > 25)
+						if (bytes.Length > 25 && bytes[0] == 229)
 						{
 							byte[] value4 = new byte[25]
 							{

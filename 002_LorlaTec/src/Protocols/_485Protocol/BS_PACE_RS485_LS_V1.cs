@@ -1486,7 +1486,7 @@ namespace LorlaTec.Protocols._485Protocol
                             // and there must be more than 25 bytes. The first 25 bytes are then
                             // compared with the fixed byte prefix below: a match pulses success,
                             // anything else pulses the error flag.
-                            if (dat[0] == 0xE5 && dat.Length > 25)
+                            if (dat.Length > 25 && dat[0] == 0xE5)
                             {
                                 byte[] _statu = new byte[25] {
                                                        0xE5,0xA4,0x8D,0xE4,0xBD,0x8D,0xE5,0xAF,0x84,0xE5,0xAD,0x98,0xE5,0x99,0xA8,0xE7,0x9A,0x84,0xE5,

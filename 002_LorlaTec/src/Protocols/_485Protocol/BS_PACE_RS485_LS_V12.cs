@@ -1355,7 +1355,7 @@ namespace LorlaTec.Protocols._485Protocol
 								// exact byte sequence. Any other reply starting with 229 that is
 								// longer than 25 bytes reports an error. All other replies show
 								// nothing.
-								if (data[0] == 229 && data.Length > 25)
+								if (data.Length > 25 && data[0] == 229)
 								{
 									byte[] expectedPrefix = new byte[25]
 									{

@@ -1518,7 +1518,7 @@ namespace LorlaTec.Protocols._485Protocol
                             if (_rpack.num == 0)
                             {
                                 var _bytes = _rpack.Bytes;
-                                if (_bytes[0] == 0xe5 && _bytes.Length > 25)
+                                if (_bytes.Length > 25 && _bytes[0] == 0xe5)
                                 {
                                     byte[] F0 = new byte[]
                                     {

@@ -1403,7 +1403,7 @@ namespace LorlaTec.Protocols._485Protocol
                         if (_rpack.num == 0)
                         {
                             var bt = _rpack.Bytes;
-                            if (bt[0] == 0xE5 && bt.Length > 25)
+                            if (bt.Length > 25 && bt[0] == 0xE5)
                             {
                                 var resetReplyHead = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (bt.Take(25).SequenceEqual(resetReplyHead))

@@ -1624,9 +1624,8 @@ namespace LorlaTec.Protocols._485Protocol
                             {
                                 var arr = _rpack.Bytes;
                                 // Replies whose first byte is not 0xE5, or which are 25 bytes or
-                                // shorter, show neither flag. arr[0] is read before the length
-                                // test, so the payload must hold at least one byte.
-                                if (arr[0] == 0xE5 && arr.Length > 25)
+                                // shorter, show neither flag.
+                                if (arr.Length > 25 && arr[0] == 0xE5)
                                 {
                                     var temp = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3a };
 

@@ -1375,7 +1375,7 @@ namespace LorlaTec.Protocols._485Protocol
                             // Success is decided by comparing the first 25 payload bytes with a
                             // fixed byte sequence. If the lead byte differs or the payload is 25
                             // bytes or shorter, no notice is shown at all.
-                            if (bytes[0] == 0xE5 && bytes.Length > 25)
+                            if (bytes.Length > 25 && bytes[0] == 0xE5)
                             {
                                 byte[] expectedPrefix = new byte[] { 229, 164, 141, 228, 189, 141, 229, 175, 132, 229, 173, 152, 229, 153, 168, 231, 154, 132, 229, 128, 188, 230, 152, 175, 58 };
                                 if (bytes.Take(25).SequenceEqual(expectedPrefix))

@@ -1415,7 +1415,7 @@ namespace LorlaTec.Protocols._485Protocol
                         if (_rpack.num == 0)
                         {
                             byte[] cmdBytes = _rpack.Bytes;
-                            if (cmdBytes[0] == 0xe5 && cmdBytes.Length > 25)
+                            if (cmdBytes.Length > 25 && cmdBytes[0] == 0xe5)
                             {
                                 byte[] suc = new byte[] { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a };
                                 // Only the first 25 bytes are compared. The text after them is not

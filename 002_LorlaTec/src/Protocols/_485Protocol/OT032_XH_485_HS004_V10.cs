@@ -1646,7 +1646,7 @@ namespace LorlaTec.Protocols._485Protocol
                             // first 25 bytes equal this fixed sequence. Any other payload of that
                             // length shows an error. Payloads that are shorter, or that start with
                             // a different byte, show nothing.
-                            if (datas[0] == 0xE5 && datas.Length > 25)
+                            if (datas.Length > 25 && datas[0] == 0xE5)
                             {
                                 Byte[] match = new Byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (datas.Take(25).SequenceEqual(match))

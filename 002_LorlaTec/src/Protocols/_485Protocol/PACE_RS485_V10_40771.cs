@@ -1515,7 +1515,7 @@ namespace LorlaTec.Protocols._485Protocol
                             var data = _rpack.Bytes;
                             // The first-byte test skips the 25-byte comparison for payloads that
                             // cannot match.
-                            if (data[0] == 0xE5 && data.Length > 25)
+                            if (data.Length > 25 && data[0] == 0xE5)
                             {
                                 byte[] match = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5,
                         0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };

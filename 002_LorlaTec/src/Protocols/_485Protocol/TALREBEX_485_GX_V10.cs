@@ -2060,7 +2060,7 @@ namespace LorlaTec.Protocols._485Protocol
                             byte[] tmpData = _rpack.Bytes;
                             // Success is shown only when a successful reply longer than 25 bytes
                             // begins with this fixed 25-byte prefix.
-                            if (tmpData[0] == 0xE5 && tmpData.Length > 25)
+                            if (tmpData.Length > 25 && tmpData[0] == 0xE5)
                             {
                                 byte[] prefix1 = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 58 };
                                 if (tmpData.Take(25).SequenceEqual(prefix1))

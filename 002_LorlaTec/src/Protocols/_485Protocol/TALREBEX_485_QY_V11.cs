@@ -1727,7 +1727,7 @@ namespace LorlaTec.Protocols._485Protocol
                                 // A success or error flash is shown only when the status is 0 and
                                 // the payload is longer than 25 bytes. The first 25 bytes are
                                 // compared with the fixed prefix, and any other reply is ignored.
-                                if (buffer[0] == 0xE5 && buffer.Length > 25)
+                                if (buffer.Length > 25 && buffer[0] == 0xE5)
                                 {
                                     byte[] flag = { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                     if (buffer.Take(25).SequenceEqual(flag))

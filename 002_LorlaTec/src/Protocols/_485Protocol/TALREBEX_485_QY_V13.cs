@@ -1680,7 +1680,7 @@ namespace LorlaTec.Protocols._485Protocol
                             // Success is reported only when the result code is 0 and the first 25
                             // bytes match this fixed prefix exactly. A reply that does not start
                             // with 0xE5, or has 25 bytes or fewer, shows nothing.
-                            if (_rpack.Bytes[0] == 0xe5 && _rpack.Bytes.Length > 25)
+                            if (_rpack.Bytes.Length > 25 && _rpack.Bytes[0] == 0xe5)
                             {
                                 byte[] first25 = new byte[] { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a };
                                 var result = _rpack.Bytes.Take(25).SequenceEqual(first25);

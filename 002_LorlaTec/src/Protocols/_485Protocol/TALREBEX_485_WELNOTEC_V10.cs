@@ -1580,7 +1580,7 @@ namespace LorlaTec.Protocols._485Protocol
                             if (_rpack.num == 0x00) //验证成功
                             {
                                 var package = _rpack.Bytes;
-                                if (package[0] == 0xE5 && package.Length > 25)
+                                if (package.Length > 25 && package[0] == 0xE5)
                                 {
                                     byte[] blackbox = new byte[] { 0xE5, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
                                     if (package.Take(25).SequenceEqual(blackbox))
