@@ -1352,9 +1352,9 @@ namespace LorlaTec.Protocols
                             // Success is recognised by matching a fixed 25-byte prefix. The
                             // payload must be longer than that prefix. A shorter payload, a
                             // different first byte, or a non-zero num shows no notice at all.
-                            if (PowerOffBytes[0] == 0xE5)
+                            if (PowerOffBytes.Length > 0x19)
                             {
-                                if (PowerOffBytes.Length > 0x19)
+                                if (PowerOffBytes[0] == 0xE5)
                                 {
                                     byte[] res = new byte[] { 0xE5,0xA4,0x8D,0xE4,0xBD,0x8D,0xE5,0xAF,0x84,0xE5,0xAD,0x98,0xE5,0x99,0xA8,0xE7,0x9A,0x84,0xE5,0x80,0xBC,0xE6,0x98,0xAF,0x3A };
                                     if (PowerOffBytes.Take(0x19).SequenceEqual(res))

@@ -1465,7 +1465,7 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        if (_rpack.num == 0)
+                        if (_rpack.num == 0 && _rpack.Bytes.Length > 0)
                         {
                             var b = _rpack.Bytes;
                             switch (b[0])

@@ -1438,7 +1438,7 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                         GlobalMaster.RestoreStatus();
                         // Sub-replies are handled only when num is zero. Error replies restore the
                         // status and show nothing.
-                        if (_rpack.num == 0)
+                        if (_rpack.num == 0 && _rpack.Bytes.Length > 0)
                         {
                             byte[] datas = _rpack.Bytes;
                             switch (datas[0])

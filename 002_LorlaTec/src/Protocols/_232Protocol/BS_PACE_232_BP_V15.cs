@@ -1370,7 +1370,7 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         // Replies are decoded only when the status code num is 0. A nonzero num
                         // leaves every anti-theft and challenge field unchanged.
-                        if (_rpack.num == 0)
+                        if (_rpack.num == 0 && _rpack.Bytes.Length > 0)
                         {
                             var recv = _rpack.Bytes;
                             // The first data byte picks the reply form. 0xE5 means a fixed-text

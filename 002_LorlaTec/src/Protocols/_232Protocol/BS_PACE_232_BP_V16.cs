@@ -1879,7 +1879,7 @@ namespace LorlaTec.Protocols._232Protocol
                             GlobalMaster.RestoreStatus();
                             // Sub-replies are handled only when num is 0, and the first payload
                             // byte selects the kind.
-                            if (_rpack.num == 0)
+                            if (_rpack.num == 0 && _rpack.Bytes.Length > 0)
                             {
                                 var result = _rpack.Bytes;
                                 switch (result[0])

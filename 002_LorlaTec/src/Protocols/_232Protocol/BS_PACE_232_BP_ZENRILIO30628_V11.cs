@@ -1745,7 +1745,7 @@ namespace LorlaTec.Protocols._232Protocol
                             GlobalMaster.RestoreStatus();
                             // The sub-replies below are parsed only when num is 0. A non-zero num
                             // clears the busy state through RestoreStatus and nothing else.
-                            if (_rpack.num == 0)
+                            if (_rpack.num == 0 && _rpack.Bytes.Length > 0)
                             {
                                 #region 指令错误
                                 byte[] data = _rpack.Bytes;

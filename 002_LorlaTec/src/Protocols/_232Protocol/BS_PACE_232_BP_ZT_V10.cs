@@ -1463,7 +1463,7 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         // Only successful replies are read. The first data byte selects the
                         // sub-reply.
-                        if (_rpack.num == 0)
+                        if (_rpack.num == 0 && _rpack.Bytes.Length > 0)
                         {
                             var datas = _rpack.Bytes;
                             switch (datas[0])

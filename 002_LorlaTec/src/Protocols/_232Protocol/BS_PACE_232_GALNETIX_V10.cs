@@ -1376,6 +1376,10 @@ public partial class BS_PACE_232_GALNETIX_V10 : RS232Protocal
 				break;
 			}
 			byte[] bytes = _rpack.Bytes;
+			if (bytes.Length == 0)
+			{
+				break;
+			}
 			// The first data byte selects the sub-command. For 192, 194 and 196 the next byte is
 			// one setting, and bytes 2..3 form a big-endian second setting.
 			byte subCommand = bytes[0];

@@ -1428,7 +1428,7 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         // Only replies with num 0 are decoded. The first byte selects the
                         // sub-command.
-                        if (_rpack.num == 0)
+                        if (_rpack.num == 0 && _rpack.Bytes.Length > 0)
                         {
                             byte[] bytes = _rpack.Bytes;
 

@@ -1432,9 +1432,9 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.num == 0)
                         {
                             byte[] bytes = _rpack.Bytes;
-                            if (bytes[0] == 0xE5)
+                            if (bytes.Length > 25)
                             {
-                                if (bytes.Length > 25)
+                                if (bytes[0] == 0xE5)
                                 {
                                     var txt = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                     var txt_compare = bytes.Take(25);

@@ -1424,7 +1424,7 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         // Sub-replies to 0xFF are processed only when num is 0. The sub-command is
                         // always in the first byte.
-                        if (_rpack.num == 0)
+                        if (_rpack.num == 0 && _rpack.Bytes.Length > 0)
                         {
                             var bts = _rpack.Bytes;
                             switch (bts[0])

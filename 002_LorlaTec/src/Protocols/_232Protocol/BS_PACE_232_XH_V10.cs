@@ -1487,7 +1487,7 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         // The payload is read only when num is 0. The first byte selects how the
                         // rest is read.
-                        if (_rpack.num == 0)
+                        if (_rpack.num == 0 && _rpack.Bytes.Length > 0)
                         {
                             var _arg = _rpack.Bytes;
                             switch (_arg[0])

@@ -1321,7 +1321,7 @@ namespace LorlaTec.Protocols._232Protocol
                         Common.GlobalMaster.RestoreStatus();
                         // Sub-replies are handled only when num is 0. A nonzero num falls through
                         // and shows nothing.
-                        if (_rpack.num == 0)
+                        if (_rpack.num == 0 && _rpack.Bytes.Length > 0)
                         {
                             var resultBytes = _rpack.Bytes;
                             switch (resultBytes[0])

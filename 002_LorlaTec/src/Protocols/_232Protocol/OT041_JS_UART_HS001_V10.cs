@@ -1923,10 +1923,10 @@ namespace LorlaTec.Protocols._232Protocol
                         // The board replies with a fixed text prefix. Success is reported only
                         // when the first 25 bytes match it. Shorter replies, or replies with
                         // another first byte, show no result at all.
-                        if (data[0] == 0xE5)
+                        // 处理数据长度不足的情况
+                        if (data.Length > 25)
                         {
-                            // 处理数据长度不足的情况
-                            if (data.Length > 25)
+                            if (data[0] == 0xE5)
                             {
                                 // 检查前25个字节是否与预期相同
                                 byte[] expected =   // "复位寄存器的值是:" 的字节表示

@@ -1530,9 +1530,9 @@ namespace LorlaTec.Protocols._232Protocol
                             // with this fixed byte sequence. Any other content of the same length
                             // flashes the error state. Replies of 25 bytes or fewer, or that start
                             // with another byte, change nothing visible.
-                            if (hex[0] == 0xe5)
+                            if (hex.Length > 25)
                             {
-                                if (hex.Length > 25)
+                                if (hex[0] == 0xe5)
                                 {
                                     var arr = new byte[] { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a };
                                     var dt = hex.Take(25);

@@ -1639,9 +1639,9 @@ namespace LorlaTec.Protocols._232Protocol
 
 							// Feedback is given only when the reply starts with 0xE5 and is longer
 							// than 25 bytes. Any other reply, or a nonzero num, shows nothing.
-							if (b[0] == 0xE5)
+							if (b.Length > 25)
 							{
-								if (b.Length > 25)
+								if (b[0] == 0xE5)
 								{
 									byte[] check = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };//复位寄存器的值是:
 									// Only the first 25 bytes are compared with the fixed prefix,

@@ -1589,7 +1589,7 @@ public partial class TALREBEX_232_XH_V10 : RS232Protocal
                     GlobalMaster.RestoreStatus();
                     // Payloads are used only when num is 0. A failed 0xFF reply only calls
                     // RestoreStatus.
-                    if (_rpack.num == 0)
+                    if (_rpack.num == 0 && _rpack.Bytes.Length > 0)
                     {
                         var bytes = _rpack.Bytes;
                         //字符串返回

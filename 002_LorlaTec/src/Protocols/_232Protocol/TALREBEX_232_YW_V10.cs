@@ -1768,6 +1768,10 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             GlobalMaster.RestoreStatus();
                             byte[] buffer = _rpack.Bytes;
+                            if (buffer.Length == 0)
+                            {
+                                break;
+                            }
                             var state = buffer[0];
                             switch (state)
                             {

@@ -1557,7 +1557,7 @@ namespace LorlaTec.Protocols._485Protocol
                         GlobalMaster.RestoreStatus();
                         // Sub-replies are parsed only when num is 0. The first byte picks the
                         // sub-reply.
-                        if (_rpack.num == 0)
+                        if (_rpack.num == 0 && _rpack.Bytes.Length > 0)
                         {
                             byte[] response = _rpack.Bytes;
                             switch (response[0])

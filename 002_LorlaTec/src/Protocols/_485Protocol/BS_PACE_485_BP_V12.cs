@@ -1303,7 +1303,7 @@ namespace LorlaTec.Protocols._485Protocol
                     {
                         GlobalMaster.RestoreStatus();
                         GlobalMaster.MessageWindowInfo(_rpack.num == 0);
-                        if (_rpack.num == 0)
+                        if (_rpack.num == 0 && _rpack.Bytes.Length > 0)
                         {
                             byte[] bytes = _rpack.Bytes;
                             switch (bytes[0])

@@ -1410,7 +1410,7 @@ namespace LorlaTec.Protocols._485Protocol
                         // The result window is shown for every reply. The payload is read only
                         // when num is 0.
                         GlobalMaster.MessageWindowInfo(_rpack.num == 0 ? true : false);
-                        if (_rpack.num == 0)
+                        if (_rpack.num == 0 && _rpack.Bytes.Length > 0)
                         {
                             var resbytes = _rpack.Bytes;
                             // The first payload byte selects the function. 0xE5 is gyroscope

@@ -1581,9 +1581,9 @@ namespace LorlaTec.Protocols._485Protocol
                             // than 25 bytes is checked. Its first 25 bytes must match the fixed
                             // byte table for success to be shown; a mismatch shows the error flag.
                             // Replies that are shorter or begin with another byte show nothing.
-                            if (data[0] == 0xE5)
+                            if (data.Length > 25)
                             {
-                                if (data.Length > 25)
+                                if (data[0] == 0xE5)
                                 {
                                     var tar = new byte[]
                                     {
