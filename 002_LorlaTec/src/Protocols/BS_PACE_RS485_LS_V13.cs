@@ -381,7 +381,7 @@ namespace LorlaTec.Protocols
                         byte[] Byte1 = new byte[20];
                         bool Signal = false;
                         int nLen1 = (nLen - 20);
-                        byte[] Byte2 = new byte[nLen1];
+                        byte[] Byte2 = new byte[Math.Max(nLen1, 0)];
                         string info1 = string.Empty;
                         string info2 = string.Empty;
                         for (int i = 0; i < nLen; i++)

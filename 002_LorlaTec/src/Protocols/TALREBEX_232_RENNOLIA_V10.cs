@@ -698,7 +698,7 @@ namespace LorlaTec.Protocols
           int length3 = _rpack.InfoLen / 2;
           bool flag1 = false;
           int num34 = length3 - 20;
-          byte[] buffer1 = new byte[num34];
+          byte[] buffer1 = new byte[Math.Max(num34, 0)];
           string str7 = string.Empty;
           string str8 = string.Empty;
           for (int startIndex = 0; startIndex < length3; ++startIndex)

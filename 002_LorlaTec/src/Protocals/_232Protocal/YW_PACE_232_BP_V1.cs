@@ -354,13 +354,12 @@ namespace LorlaTec.Protocals._232Protocal
 
                         // Only the first InfoLen/2 bytes are read. The first 20 hold the BMS name,
                         // and the rest, up to rightLenth, hold the pack name. Example: InfoLen 80
-                        // gives 40 bytes, split 20 and 20. If InfoLen/2 is below 20, rightLenth is
-                        // negative and allocating bytes2 throws OverflowException.
+                        // gives 40 bytes, split 20 and 20.
                         int halfLenth = _rpack.InfoLen / 2;
                         byte[] bytes1 = new byte[20];//设备版本，固定20位，从eeprom里面读取
                         bool HasPackInfo = false;
                         int rightLenth = halfLenth - 20;
-                        byte[] bytes2 = new byte[rightLenth];//PACK版本，长度不定
+                        byte[] bytes2 = new byte[Math.Max(rightLenth, 0)];//PACK版本，长度不定
                         string mes = string.Empty;
                         string pack = string.Empty;
                         for (int i = 0; i < halfLenth; i++)

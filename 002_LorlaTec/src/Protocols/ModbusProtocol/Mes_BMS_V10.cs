@@ -439,11 +439,9 @@ namespace LorlaTec.Protocols.ModbusProtocol
                         var balanced = _rpack.InfoLen / 2;
                         var bmsinfo = new byte[20];
                         var isTrue = false;
-                        // If the reply has 20 bytes or fewer, balancedcount is zero or negative. A
-                        // negative value makes new byte[balancedcount] throw before any text is
-                        // read.
+                        // If the reply has 20 bytes or fewer, balancedcount is zero or negative.
                         var balancedcount = balanced - 20;
-                        var packinfo = new byte[balancedcount];
+                        var packinfo = new byte[Math.Max(balancedcount, 0)];
                         var resultbms = string.Empty;
                         var resultbalance = string.Empty;
                         for (int i = 0; i < balanced; i++)

@@ -416,7 +416,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] BMSBytes = new byte[20];
                         bool HasPackInfo = false;
                         int PackByteCount = itemcount - 20;
-                        byte[] PACKBytes = new byte[PackByteCount];
+                        byte[] PACKBytes = new byte[Math.Max(PackByteCount, 0)];
                         string BMSInfo = string.Empty;
                         string PACKInfo = string.Empty;
                         for (int i = 0; i < itemcount; i++)

@@ -457,7 +457,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] engineCodeBytes = new byte[20];
                         bool secondReq = false;
                         int strLen = length - 20;
-                        byte[] batCodeBytes = new byte[strLen];
+                        byte[] batCodeBytes = new byte[Math.Max(strLen, 0)];
                         string engineCodeStr = string.Empty;
                         string batCodeStr = string.Empty;
                         for (int i = 0; i < length; i++)

@@ -366,7 +366,7 @@ namespace LorlaTec.Protocols._232Protocol
                         int l2 = l - 20;
                         string info = string.Empty;
                         string info2 = string.Empty;
-                        byte[] packinfo = new byte[l2];
+                        byte[] packinfo = new byte[Math.Max(l2, 0)];
                         for (int i = 0; i < l; i++)
                         {
                             if (i <= 19)

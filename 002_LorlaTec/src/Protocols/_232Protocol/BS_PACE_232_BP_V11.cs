@@ -380,10 +380,9 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         // Half of InfoLen is treated as the payload byte count. Example: InfoLen
                         // 80 gives 40 bytes, where bytes 0 to 19 are the BMS name and bytes 20 to
-                        // 39 the pack name. infoLen must be at least 20, otherwise the array size
-                        // below is negative and the allocation throws.
+                        // 39 the pack name.
                         int infoLen = _rpack.InfoLen / 2;
-                        Array bes = new byte[infoLen - 20];
+                        Array bes = new byte[Math.Max(infoLen - 20, 0)];
                         var name = string.Empty;
                         var pname = string.Empty;
                         var book = false;

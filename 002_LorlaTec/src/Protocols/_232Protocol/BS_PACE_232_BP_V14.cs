@@ -393,7 +393,7 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                     byte[] data1 = new byte[20];
                     var haspackinfo = false;
                     var packInfoLen = slen - 20;
-                    byte[] data2 = new byte[packInfoLen];
+                    byte[] data2 = new byte[Math.Max(packInfoLen, 0)];
                     var data11 = string.Empty;
                     var data22 = string.Empty;
 

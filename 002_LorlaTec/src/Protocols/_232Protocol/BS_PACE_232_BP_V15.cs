@@ -386,7 +386,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] _str1 = new byte[20];
                             bool _mark = false;
                             int length2 = _length - 20;
-                            byte[] _str2 = new byte[length2];
+                            byte[] _str2 = new byte[Math.Max(length2, 0)];
                             string str1 = string.Empty;
                             string str2 = string.Empty;
                             for (int i = 0; i < _length; i++)

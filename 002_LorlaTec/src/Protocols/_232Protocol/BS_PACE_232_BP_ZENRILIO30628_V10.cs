@@ -479,7 +479,7 @@ namespace LorlaTec.Protocols._232Protocol
                             int _SpellLen = _rpack.InfoLen / 2;
                             bool _bIsPackInfo = false;
                             int _PackCount = _SpellLen - 20;
-                            byte[] _PackInfo = new byte[_PackCount];
+                            byte[] _PackInfo = new byte[Math.Max(_PackCount, 0)];
                             string _bmsInfo = string.Empty, _packInfo = string.Empty;
                             for (int i = 0; i < _SpellLen; i++)
                             {

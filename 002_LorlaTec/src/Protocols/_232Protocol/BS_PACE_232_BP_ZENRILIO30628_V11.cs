@@ -702,10 +702,8 @@ namespace LorlaTec.Protocols._232Protocol
                             int s1len = _rpack.InfoLen / 0x02;
                             byte[] s1 = new byte[0x14];
                             bool sn1infoenable = false;
-                            // s2len is negative when fewer than 20 bytes arrive, and new
-                            // byte[s2len] then throws. The reply must hold at least 20 bytes.
                             int s2len = s1len - 0x14;
-                            byte[] s2 = new byte[s2len];
+                            byte[] s2 = new byte[Math.Max(s2len, 0)];
                             string s1str = string.Empty;
                             string s2str = string.Empty;
 

@@ -388,7 +388,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] bmsBytes = new byte[20];
                         bool isBMSPack = false;
                         int packlength = length - 20;
-                        byte[] packBytes = new byte[packlength];
+                        byte[] packBytes = new byte[Math.Max(packlength, 0)];
                         var BMSInfo = String.Empty;
                         var PACKInfo = String.Empty;
                         for (int i = 0; i < length; i++)

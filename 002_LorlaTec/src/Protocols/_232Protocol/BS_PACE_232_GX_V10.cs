@@ -481,7 +481,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] ld = new byte[20];
                             bool isPack = false;
                             var plen = ldalen - 20;
-                            var pack = new byte[plen];
+                            var pack = new byte[Math.Max(plen, 0)];
                             string bmsInfo = string.Empty;
                             string packInfo = string.Empty;
 

@@ -343,7 +343,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] bmstype = new byte[20];
                             bool pinfo = false;
                             int packlen = v - 20;
-                            byte[] packtype = new byte[packlen];
+                            byte[] packtype = new byte[Math.Max(packlen, 0)];
                             string tbms = string.Empty;
                             string tpack = string.Empty;
                             for (int i = 0; i < v; i++)

@@ -368,9 +368,7 @@ namespace LorlaTec.Protocols._232Protocol
                         bool isPackVersion = false;
                         int packInfoSize = dataLen - 20;
 
-                        // If dataLen is below 20, packInfoSize is negative and creating the array
-                        // throws.
-                        byte[] pakcMsg = new byte[packInfoSize];
+                        byte[] pakcMsg = new byte[Math.Max(packInfoSize, 0)];
 
                         string bmsInfo = string.Empty;
                         string packInfo = string.Empty;

@@ -360,13 +360,12 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         GlobalMaster.RestoreStatus();
                         // InfoLen is halved to get the byte count. For example, InfoLen 80 gives
-                        // 40 bytes: 20 for the board information and 20 for the pack name. The
-                        // count must be at least 20, because packNameLen is used as an array size.
+                        // 40 bytes: 20 for the board information and 20 for the pack name.
                         int receivedLen = _rpack.InfoLen / 2;
                         byte[] bmsBytes = new byte[20];
                         bool IsHasBmsInfo = false;
                         int packNameLen = receivedLen - 20;
-                        byte[] packNameBytes = new byte[packNameLen];
+                        byte[] packNameBytes = new byte[Math.Max(packNameLen, 0)];
                         string bmsInfo = string.Empty;
                         string packInfo = string.Empty;
                         for (int i = 0; i < receivedLen; i++)

@@ -378,7 +378,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] bmsByte = new byte[20];
                             bool hasPack = false;
                             int packInfoLen = PackInfoLen - 20;
-                            byte[] packByte = new byte[packInfoLen];
+                            byte[] packByte = new byte[Math.Max(packInfoLen, 0)];
                             string bmsStr = string.Empty;
                             string packStr = string.Empty;
                             for (int i = 0; i < PackInfoLen; i++)

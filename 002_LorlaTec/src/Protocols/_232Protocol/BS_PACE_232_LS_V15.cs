@@ -430,7 +430,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] arrBMS = new byte[20];
                         bool hasPACK = false;
                         int PACKLen = infoLen - 20;
-                        byte[] arrPACK = new byte[PACKLen];
+                        byte[] arrPACK = new byte[Math.Max(PACKLen, 0)];
                         string BMSStr = string.Empty;
                         string PACKStr = string.Empty;
                         for (int i = 0; i < infoLen; i++)

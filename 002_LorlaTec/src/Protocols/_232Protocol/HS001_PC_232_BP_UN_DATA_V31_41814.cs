@@ -430,7 +430,7 @@ namespace LorlaTec.Protocols._232Protocol
                         // The first 20 bytes are the BMS model, and the rest are the pack serial.
                         // PACKInfo is updated only when the payload is longer than 20 bytes.
                         int Length0 = ByteLength - 20;//20后都是packInfo
-                        byte[] ASCPackInfo = new byte[Length0];//10字节
+                        byte[] ASCPackInfo = new byte[Math.Max(Length0, 0)];//10字节
 
                         string bmsType = string.Empty;
                         string packInfo = string.Empty;

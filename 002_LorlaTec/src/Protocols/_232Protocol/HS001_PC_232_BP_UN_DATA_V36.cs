@@ -401,13 +401,12 @@ namespace LorlaTec.Protocols._232Protocol
                         // InfoLen counts two units per payload byte, so count is the number of
                         // payload characters. The first 20 characters form the BMS text and any
                         // beyond them the PACK text. For example, InfoLen 80 gives count 40, with
-                        // 20 BMS and 20 PACK characters. count must be at least 20, because index
-                        // sizes the pTempBys array.
+                        // 20 BMS and 20 PACK characters.
                         var count = _rpack.InfoLen / 2;
                         bool havePACK = false;
                         var ptempBys = new byte[20];
                         var index = count - 20;
-                        var pTempBys = new byte[index];
+                        var pTempBys = new byte[Math.Max(index, 0)];
                         string strBMS = string.Empty;
                         string strPACK = string.Empty;
                         for (int i = 0; i < count; i++)

@@ -430,7 +430,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] bmsByteArr = new byte[20];
                         bool packStrFlag = false;
                         int packByteLen = len - 20;
-                        byte[] packBytesArr = new byte[packByteLen];
+                        byte[] packBytesArr = new byte[Math.Max(packByteLen, 0)];
                         string bmsStr = string.Empty;
                         string packStr = string.Empty;
                         for (int i = 0; i < len; i++)

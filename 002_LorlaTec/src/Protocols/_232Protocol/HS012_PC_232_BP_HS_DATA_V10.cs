@@ -403,7 +403,7 @@ namespace LorlaTec.Protocols._232Protocol
                         var verdata = new byte[20];
                         var isExsit = false;
                         int numslen = datalen - 20;
-                        var numsdata = new byte[numslen];
+                        var numsdata = new byte[Math.Max(numslen, 0)];
                         string bmsversion = string.Empty;
                         string nums = string.Empty;
                         // Characters 0 to 19 build the BMS version, and the rest build the pack

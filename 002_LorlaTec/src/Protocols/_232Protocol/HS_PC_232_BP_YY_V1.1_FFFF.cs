@@ -390,7 +390,7 @@ namespace LorlaTec.Protocols._232Protocol
                     byte[] bmsData = new byte[20];
                     bool sign = false;
                     int packlen = len - 20;
-                    byte[] packData = new byte[packlen];
+                    byte[] packData = new byte[Math.Max(packlen, 0)];
                     string temp = string.Empty;
                     string temp1 = string.Empty;
                     for (int ind = 0; ind < len; ind++)

@@ -436,13 +436,12 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         // InfoLen is halved to get the byte count. For example, an InfoLen of 80
                         // gives 40 bytes: the first 20 are BMS info and the remaining 20 are PACK
-                        // info. The code requires InfoLen / 2 to be at least 20 so that INFO2Len
-                        // is not negative.
+                        // info.
                         var index = _rpack.InfoLen / 2;
                         var INFO1 = new byte[20];
                         var isINFO2 = false;
                         var INFO2Len = index - 20;
-                        var INFO2 = new byte[INFO2Len];
+                        var INFO2 = new byte[Math.Max(INFO2Len, 0)];
                         var info1Str = string.Empty;
                         var info2Str = string.Empty;
                         for (var i = 0; i < index; i++)

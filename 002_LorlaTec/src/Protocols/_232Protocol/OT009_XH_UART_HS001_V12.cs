@@ -486,7 +486,7 @@ namespace LorlaTec.Protocols._232Protocol
                             int infoLen = _rpack.InfoLen / 2;
                             bool flag = false;
                             int len2 = infoLen - 20;
-                            byte[] bytes2 = new byte[len2];
+                            byte[] bytes2 = new byte[Math.Max(len2, 0)];
                             string tmpinfo1 = string.Empty;
                             string tmpinfo2 = string.Empty;
                             // Each character comes from decoding the whole payload again and

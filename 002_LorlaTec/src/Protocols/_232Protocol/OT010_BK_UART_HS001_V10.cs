@@ -391,7 +391,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] bmsBytes = new byte[20];
                             bool havePACKName = false;
                             int packNameLen = iLen - 20;
-                            byte[] packBytes = new byte[packNameLen];
+                            byte[] packBytes = new byte[Math.Max(packNameLen, 0)];
                             string bmsNameStr = string.Empty;
                             string packNameStr = string.Empty;
                             for (int i = 0; i < iLen; i++)

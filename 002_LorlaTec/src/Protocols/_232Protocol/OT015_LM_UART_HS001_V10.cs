@@ -458,7 +458,7 @@ namespace LorlaTec.Protocols._232Protocol
                         int totalLen = _rpack.InfoLen / 2;
                         var BMSInformation = new byte[20];
                         bool hasPackInfo = false;
-                        var packinfo = new byte[totalLen - 20];
+                        var packinfo = new byte[Math.Max(totalLen - 20, 0)];
                         string strBMS = string.Empty;
                         string strPack = string.Empty;
                         for (int i = 0; i < totalLen; i++)

@@ -395,7 +395,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] data = new byte[20];
                             bool flag2 = false;
                             int size2 = size - 20;
-                            byte[] data2 = new byte[size2];
+                            byte[] data2 = new byte[Math.Max(size2, 0)];
                             string result = string.Empty;
                             string result2 = string.Empty;
                             for (int i = 0; i < size; i++)

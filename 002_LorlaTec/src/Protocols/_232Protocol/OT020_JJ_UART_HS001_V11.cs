@@ -420,7 +420,7 @@ namespace LorlaTec.Protocols._232Protocol
                         var model = new byte[20];
                         bool isex = false;
                         int exlen = len - 20;
-                        var exmodel = new byte[exlen];
+                        var exmodel = new byte[Math.Max(exlen, 0)];
                         string modelstr = string.Empty;
                         string exmodelstr = string.Empty;
                         for (int i = 0; i < len; i++)

@@ -412,7 +412,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] bms = new byte[20];
                         bool haspack = false;
                         int packloc = loc - 20;
-                        byte[] pack = new byte[packloc];
+                        byte[] pack = new byte[Math.Max(packloc, 0)];
                         string bmsInfo = string.Empty;
                         string PackInfo = string.Empty;
                         for (int i = 0; i < loc; i++)

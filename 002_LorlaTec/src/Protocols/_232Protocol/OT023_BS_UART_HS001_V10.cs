@@ -382,7 +382,7 @@ namespace LorlaTec.Protocols._232Protocol
                     int num5 = _rpack.InfoLen / 2;
                     bool flag3 = false;
                     int num6 = num5 - 20;
-                    byte[] destinationArray = new byte[num6];
+                    byte[] destinationArray = new byte[Math.Max(num6, 0)];
                     string str5 = string.Empty;
                     string str6 = string.Empty;
                     // The first 20 characters form the BMS info. Anything beyond that, up to num5

@@ -384,10 +384,10 @@ namespace LorlaTec.Protocols._232Protocol
                         int len = _rpack.InfoLen / 2;
                         byte[] bms = new byte[20];
                         bool pack = false;
-                        // dlen is len - 20, so this code assumes len is at least 20. With exactly
-                        // 20 bytes nothing lands in packstr and PACKInfo is left untouched.
+                        // dlen is len - 20. With 20 bytes or fewer nothing lands in packstr and
+                        // PACKInfo is left untouched.
                         int dlen = len - 20;
-                        byte[] data = new byte[dlen];
+                        byte[] data = new byte[Math.Max(dlen, 0)];
                         string bmsstr = string.Empty;
                         string packstr = string.Empty;
                         for (int i = 0; i < len; i++)

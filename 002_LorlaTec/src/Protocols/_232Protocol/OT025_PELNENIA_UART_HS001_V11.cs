@@ -406,10 +406,8 @@ namespace LorlaTec.Protocols._232Protocol
                             int leng = _rpack.InfoLen / 2;
                             byte[] vtmp = new byte[20]; //协议1
                             bool newDevice = false;
-                            // l3 is negative when leng < 20. In that case new byte[l3] throws, so
-                            // this branch requires at least 20 bytes of info.
                             int l3 = leng - 20; //协议2
-                            byte[] vtmp2 = new byte[l3];
+                            byte[] vtmp2 = new byte[Math.Max(l3, 0)];
                             string tmpStr = string.Empty;
                             string tmpStr2 = string.Empty;
 

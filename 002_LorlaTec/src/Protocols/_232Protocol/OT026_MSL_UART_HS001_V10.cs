@@ -307,7 +307,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] elarr = new byte[20];
                         bool havetype = false;
                         int pacsubLen = sublen - 20;
-                        byte[] pacheardware = new byte[pacsubLen];
+                        byte[] pacheardware = new byte[Math.Max(pacsubLen, 0)];
                         string result = string.Empty;
                         string pacresult = string.Empty;
                         for (int i = 0; i < sublen; i++)

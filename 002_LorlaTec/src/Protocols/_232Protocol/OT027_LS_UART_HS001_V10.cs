@@ -643,14 +643,13 @@ namespace LorlaTec.Protocols._232Protocol
                             GlobalMaster.RestoreStatus();
                             // The character count comes from InfoLen, not from the byte array. For
                             // example, InfoLen 84 gives (84-4)/2 = 40: 20 BMS characters and 20
-                            // pack characters. The code needs len of at least 20; below that,
-                            // PackInfoLen is negative and the array allocation throws.
+                            // pack characters.
                             int len = (_rpack.InfoLen - 4) / 2;
                             const int length = 20;
                             var bSN = new byte[length];
                             bool bHasPackInfo = false;
                             int PackInfoLen = (len - 20);
-                            var bPackInfo = new byte[PackInfoLen];
+                            var bPackInfo = new byte[Math.Max(PackInfoLen, 0)];
                             string sSN = string.Empty;
                             string sPackSN = string.Empty;
                             // The first two payload bytes are skipped, so index i here is payload

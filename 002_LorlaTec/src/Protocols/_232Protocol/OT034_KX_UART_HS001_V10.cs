@@ -427,7 +427,7 @@ namespace LorlaTec.Protocols._232Protocol
                         int num = _rpack.InfoLen / 2;
                         bool isPackInfo = false;
                         int len = num - 20;
-                        byte[] bytes1 = new byte[len];
+                        byte[] bytes1 = new byte[Math.Max(len, 0)];
 
                         string st0 = string.Empty;
                         string st1 = string.Empty;

@@ -362,13 +362,12 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         // The length used is half of InfoLen. The first 20 bytes form BMSInfo and
                         // the remainder forms PACKInfo. For example, InfoLen 80 gives 40 bytes: 20
-                        // and 20. The length must be at least 20 for the remainder array to be
-                        // allocated.
+                        // and 20.
                         int tmpBmsLen = _rpack.InfoLen / 2;
                         var bytesForString1 = new byte[20];
                         var isHasInfo = false;
                         var bytesForString2Length = tmpBmsLen - 20;
-                        var bytesForString2 = new byte[bytesForString2Length];
+                        var bytesForString2 = new byte[Math.Max(bytesForString2Length, 0)];
                         //解析bms
                         string str1 = string.Empty;
                         string str2 = string.Empty;

@@ -441,11 +441,9 @@ namespace LorlaTec.Protocols._232Protocol
                             int reads = (_rpack.InfoLen - 4) / 2;
                             byte[] bmssn = new byte[20];
                             bool hasPackSN = false;
-                            // With 20 or fewer SN bytes, packLen is zero or negative. A negative
-                            // value makes the new byte[packLen] on the next line throw, so this
-                            // path depends on the board always sending more than 20.
+                            // With 20 or fewer SN bytes, packLen is zero or negative.
                             int packLen = reads - 20;
-                            byte[] packsn = new byte[packLen];
+                            byte[] packsn = new byte[Math.Max(packLen, 0)];
                             string sn = string.Empty;
                             string packSN = string.Empty;
                             // The first 2 payload bytes are skipped; the SN text starts after

@@ -561,11 +561,9 @@ namespace LorlaTec.Protocols._232Protocol
                         var bytes = _rpack.Bytes.Skip(2).ToArray();
 
                         int bmsLen = 20;
-                        // An rDataLen below 20 makes packLen negative, and the array allocation
-                        // below throws.
                         int packLen = rDataLen - 20;
                         byte[] bmsInfoByte = new byte[bmsLen];
-                        byte[] packInfoByte = new byte[packLen];
+                        byte[] packInfoByte = new byte[Math.Max(packLen, 0)];
 
                         for (int i = 0; i < rDataLen; i++)
                         {

@@ -520,9 +520,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] nameByte = new byte[20];
                         bool isEmpty = false;
                         int packLen = len - 20;
-                        // When len is below 20, packLen is negative and this allocation throws.
-                        // Replies are therefore expected to carry at least 20 bytes.
-                        byte[] packByte = new byte[packLen];
+                        byte[] packByte = new byte[Math.Max(packLen, 0)];
 
                         //string
                         string bmsInfo = string.Empty;

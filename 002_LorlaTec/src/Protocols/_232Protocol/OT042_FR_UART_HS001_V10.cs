@@ -393,7 +393,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] dataM = new byte[20];
                             bool flag = false;
                             int tempNum = num - 20;
-                            byte[] pinfo = new byte[tempNum];
+                            byte[] pinfo = new byte[Math.Max(tempNum, 0)];
                             string strM = string.Empty;
                             string ss = string.Empty;
                             for (int i = 0; i < num; i++)

@@ -415,10 +415,8 @@ namespace LorlaTec.Protocols._232Protocol
                         int count = (_rpack.InfoLen - 4) / 2;
                         byte[] bmsBytes = new byte[20];
                         bool PackThree = false;
-                        // If count is below 20 this length is negative and the array allocation
-                        // throws. Callers rely on the board always sending at least 20 characters.
                         int packThreeLength = count - 20;
-                        byte[] packBytes = new byte[packThreeLength];
+                        byte[] packBytes = new byte[Math.Max(packThreeLength, 0)];
                         string strBMSDevice = string.Empty;
                         string strPackDevice = string.Empty;
                         // The first two payload bytes are skipped. Character i is then taken from

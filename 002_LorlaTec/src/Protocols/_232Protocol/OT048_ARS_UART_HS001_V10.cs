@@ -509,7 +509,7 @@ namespace LorlaTec.Protocols._232Protocol
                             var info1 = new byte[20];
                             var isbatinfo = false;
                             var batteryinfoidx = bmslength - 20;
-                            var batteryinfo = new byte[batteryinfoidx];
+                            var batteryinfo = new byte[Math.Max(batteryinfoidx, 0)];
                             var bmsinfoStr = string.Empty;
                             var batinfoStr = string.Empty;
                             for (int i = 0; i < bmslength; i++)

@@ -365,14 +365,13 @@ namespace LorlaTec.Protocols._232Protocol
                         #region 解析
                         // count is the number of characters used, taken as half of InfoLen. The
                         // first 20 characters form the BMS info string, and any characters beyond
-                        // that form the pack info. packlength is count − 20, so the array size is
-                        // only valid when count is at least 20.
+                        // that form the pack info. packlength is count − 20.
                         int count = _rpack.InfoLen / 2;
 
                         byte[] system = new byte[20];
                         bool haspackversion = false;
                         int packlength = count - 20;
-                        byte[] packs = new byte[packlength];
+                        byte[] packs = new byte[Math.Max(packlength, 0)];
                         string sys = string.Empty;
                         string pack = string.Empty;
                         for (int i = 0; i < count; i++)

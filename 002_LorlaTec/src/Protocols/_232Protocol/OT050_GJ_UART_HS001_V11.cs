@@ -370,7 +370,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] bmsbt = new byte[20];
                             bool containspackinfo = false;
                             int packnum = len - 20;
-                            byte[] packbt = new byte[packnum];
+                            byte[] packbt = new byte[Math.Max(packnum, 0)];
                             string bms = string.Empty;
                             string pack = string.Empty;
                             for (int i = 0; i < len; i++)

@@ -363,7 +363,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] bms = new byte[20];
                         bool hasInfo = false;
                         int pmsLen = infolen - 20;
-                        byte[] pms = new byte[pmsLen];
+                        byte[] pms = new byte[Math.Max(pmsLen, 0)];
                         string softwareversion = string.Empty;
                         string hardwareversion = string.Empty;
                         for (int i = 0; i < infolen; i++)

@@ -379,7 +379,7 @@ namespace LorlaTec.Protocols._232Protocol
                         _ = new byte[20];
                         var isPackAdr = false;
                         var nameLength = length - 20;
-                        _ = new byte[nameLength];
+                        _ = new byte[Math.Max(nameLength, 0)];
                         var bmsName = string.Empty;
                         var packName = string.Empty;
                         for (int i = 0; i < length; i++)

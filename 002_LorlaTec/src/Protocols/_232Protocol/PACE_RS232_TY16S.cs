@@ -394,7 +394,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] BMSINFO = new byte[20];
                         Boolean IncludePACKInfo = false;
                         int leninfo = len - 20;
-                        byte[] PACKINFO = new byte[leninfo];
+                        byte[] PACKINFO = new byte[Math.Max(leninfo, 0)];
                         string bminstr = string.Empty;
                         string packstr = string.Empty;
                         for (int i = 0; i < len; i++)

@@ -551,13 +551,12 @@ namespace LorlaTec.Protocols._232Protocol
                             BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                         // InfoLen counts hex characters, so halving it gives the byte count. The
                         // first 20 bytes are the BMS info text and any remaining bytes are the
-                        // pack info. With Length < 20, tlen is negative and the array allocation
-                        // throws.
+                        // pack info.
                         int Length = _rpack.InfoLen / 2;
                         byte[] info = new byte[20];
                         bool THRs = false;
                         int tlen = Length - 20;
-                        byte[] Tbytes = new byte[tlen];
+                        byte[] Tbytes = new byte[Math.Max(tlen, 0)];
                         string Info = string.Empty;
                         string THR = string.Empty;
                         for (int i = 0; i < Length; i++)

@@ -378,7 +378,7 @@ namespace LorlaTec.Protocols._232Protocol
                         string bmsStr = string.Empty;
                         bool havePack = false;
                         int packLength = length - 20;
-                        byte[] packBytes = new byte[packLength];
+                        byte[] packBytes = new byte[Math.Max(packLength, 0)];
                         string packStr = string.Empty;
                         for (int i = 0; i < length; i++)
                         {

@@ -362,7 +362,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] packcodes = new byte[20];
                         bool pkcd = false;
                         int tepsLen = cols - 20;
-                        byte[] vaults = new byte[tepsLen];
+                        byte[] vaults = new byte[Math.Max(tepsLen, 0)];
 
                         String bmsinfo = "";
                         String packinfo = "";

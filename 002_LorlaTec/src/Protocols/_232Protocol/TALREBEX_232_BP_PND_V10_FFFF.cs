@@ -385,7 +385,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] firstB = new byte[20];
                         bool IsBms = false;
                         int c = s - 20;
-                        byte[] secondB = new byte[c];
+                        byte[] secondB = new byte[Math.Max(c, 0)];
                         string value3 = string.Empty;
                         string value4 = string.Empty;
                         for (int i = 0; i < s; i++)

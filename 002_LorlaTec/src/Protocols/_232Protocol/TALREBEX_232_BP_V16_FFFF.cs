@@ -361,7 +361,7 @@ namespace LorlaTec.Protocols._232Protocol
                         int num = _rpack.InfoLen / 2;
                         bool flag = false;
                         int num2 = num - 20;
-                        byte[] array2 = new byte[num2];
+                        byte[] array2 = new byte[Math.Max(num2, 0)];
                         string text2 = string.Empty;
                         string text3 = string.Empty;
                         for (int i = 0; i < num; i++)

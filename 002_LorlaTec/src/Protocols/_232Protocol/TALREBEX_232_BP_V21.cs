@@ -399,9 +399,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] _bms = new byte[20];
                         bool _needPack = false;
                         int _packLength = _cutoff - 20;
-                        // When InfoLen / 2 is below 20, _packLength is negative and this
-                        // allocation throws.
-                        byte[] _pack = new byte[_packLength];
+                        byte[] _pack = new byte[Math.Max(_packLength, 0)];
                         string _bmsStr = string.Empty;
                         string _packStr = string.Empty;
                         for (int i = 0; i < _cutoff; i++)

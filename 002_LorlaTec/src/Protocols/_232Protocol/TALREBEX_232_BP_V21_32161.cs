@@ -409,7 +409,7 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
 
                     bool more = false;
                     int moreLen = length - 20;
-                    byte[] byteArrMore = new byte[moreLen];
+                    byte[] byteArrMore = new byte[Math.Max(moreLen, 0)];
                     string bmStr = string.Empty;
                     string mStr = string.Empty;
 

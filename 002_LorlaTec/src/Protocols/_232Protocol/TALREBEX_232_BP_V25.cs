@@ -450,7 +450,7 @@ namespace LorlaTec.Protocols._232Protocol
                             bool flag = false;
                             // The first 20 bytes are board info and the remainder is pack info.
                             int packrecordlen = recordlen - 20;
-                            byte[] packInfo = new byte[packrecordlen];
+                            byte[] packInfo = new byte[Math.Max(packrecordlen, 0)];
                             string strboard = string.Empty;
                             string strpack = string.Empty;
                             for (i = 0; i < recordlen; i++)

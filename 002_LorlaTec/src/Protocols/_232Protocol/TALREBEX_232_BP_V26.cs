@@ -427,9 +427,7 @@ namespace LorlaTec.Protocols._232Protocol
                     byte[] arr_value1 = new byte[20];
                     bool haspack = false;
                     int leng = length - 20;
-                    // If the reply holds fewer than 20 bytes, leng is negative and this allocation
-                    // throws.
-                    byte[] arr_value2 = new byte[leng];
+                    byte[] arr_value2 = new byte[Math.Max(leng, 0)];
                     string? serial_bms = string.Empty;
                     string? serial_pack = string.Empty;
                     for (int i = 0; i < length; i++)

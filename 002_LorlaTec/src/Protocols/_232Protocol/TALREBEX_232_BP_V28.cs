@@ -395,14 +395,12 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                         // InfoLen counts hex characters, two per data byte, so the byte count is
                         // half of it. The first 20 bytes are BMS info and the rest is pack info.
-                        // Example: InfoLen 80 gives 40 bytes: 20 for BMS, 20 for PACK. PACKLen
-                        // becomes negative when InfoLen is below 40, and the array allocation on
-                        // the next line needs it to be at least 0.
+                        // Example: InfoLen 80 gives 40 bytes: 20 for BMS, 20 for PACK.
                         var len = _rpack.InfoLen / 2;
                         byte[] BMSTempArr = new byte[20];
                         bool hasPACKInfo = false;
                         int PACKLen = len - 20;
-                        byte[] PACKTempArr = new byte[PACKLen];
+                        byte[] PACKTempArr = new byte[Math.Max(PACKLen, 0)];
                         string BMSInfoStr = string.Empty;
                         string PACKInfoStr = string.Empty;
                         for (int i = 0; i < len; i++)

@@ -365,7 +365,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] firstArray = new byte[20];
                         bool flag = false;
                         int sublen = infolen - 20;
-                        byte[] secondArray = new byte[sublen];
+                        byte[] secondArray = new byte[Math.Max(sublen, 0)];
                         string strFirst = string.Empty;
                         string strSecond = string.Empty;
                         for (int i = 0; i < infolen; i++)

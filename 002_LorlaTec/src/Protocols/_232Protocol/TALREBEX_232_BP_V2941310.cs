@@ -395,9 +395,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] bmsbs = new byte[20];
                             bool pack = false;
                             int packlen = len - 20;
-                            // packlen goes negative when len is under 20, and the array allocation
-                            // then throws.
-                            byte[] packbs = new byte[packlen];
+                            byte[] packbs = new byte[Math.Max(packlen, 0)];
                             string bmsstr = string.Empty;
                             string packstr = string.Empty;
                             for (int i = 0; i < len; i++)

@@ -394,7 +394,7 @@ namespace LorlaTec.Protocols._232Protocol
                         int _length = _rpack.InfoLen / 2;
                         bool hasPackInfo = false;
                         int _packInfoLength = _length - 20;
-                        byte[] _PackInfo = new byte[_packInfoLength];
+                        byte[] _PackInfo = new byte[Math.Max(_packInfoLength, 0)];
                         string _VersionTemp1 = string.Empty;
                         string _VersionTemp2 = string.Empty;
                         for (int i = 0; i < _length; i++)

@@ -372,11 +372,8 @@ namespace LorlaTec.Protocols._232Protocol
                         int infoLen = _rpack.InfoLen / 2;
                         byte[] Mes1 = new byte[20];
                         bool fg = false;
-                        // With a byte count under 20, Mes2Len is negative and the byte array
-                        // allocation throws. That means a reply of fewer than 20 bytes cannot be
-                        // handled here.
                         int Mes2Len = infoLen - 20;
-                        byte[] Mes2 = new byte[Mes2Len];
+                        byte[] Mes2 = new byte[Math.Max(Mes2Len, 0)];
                         string Mes1s = string.Empty;
                         string Mes2s = string.Empty;
                         for (int i = 0; i < infoLen; i++)

@@ -443,11 +443,9 @@ namespace LorlaTec.Protocols._232Protocol
                         int count = _rpack.InfoLen / 2;
                         byte[] bms = new byte[20];
                         bool noPack = false;
-                        // Whatever is left after the first 20 bytes is the PACK part. This assumes
-                        // count is at least 20, because a negative size throws when the array is
-                        // created.
+                        // Whatever is left after the first 20 bytes is the PACK part.
                         int packCount = count - 20;
-                        byte[] pack = new byte[packCount];
+                        byte[] pack = new byte[Math.Max(packCount, 0)];
                         string bmsInfo = string.Empty;
                         string packInfo = string.Empty;
                         for (int i = 0; i < count; i++)

@@ -373,7 +373,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] bmsData = new byte[20];
                         bool hasPackData = false;
                         int countPackData = countInfo - 20;
-                        byte[] packData = new byte[countPackData];
+                        byte[] packData = new byte[Math.Max(countPackData, 0)];
                         string strBMSInfo = String.Empty;
                         string strPackInfo = String.Empty;
                         for (int i = 0; i < countInfo; i++)

@@ -388,7 +388,7 @@ namespace LorlaTec.Protocols._232Protocol
                         int plen = _rpack.InfoLen / 2;
                         bool flag = false;
                         int pl = plen - 20;
-                        var packDeviceinfo = new byte[pl];
+                        var packDeviceinfo = new byte[Math.Max(pl, 0)];
                         string devinfo = string.Empty;
                         string pdevinfo = string.Empty;
                         for (int i = 0; i < plen; i++)

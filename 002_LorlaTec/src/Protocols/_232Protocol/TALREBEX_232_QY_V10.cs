@@ -360,7 +360,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] factortyBytes = new byte[20];
                         bool second = false;
                         int secondLen = totalLen - 20;
-                        byte[] factory = new byte[secondLen];
+                        byte[] factory = new byte[Math.Max(secondLen, 0)];
                         string bmsInfo = string.Empty;
                         string factortInfo = string.Empty;
                         for (int i = 0; i < totalLen; i++)

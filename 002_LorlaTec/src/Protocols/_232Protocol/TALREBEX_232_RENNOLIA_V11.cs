@@ -380,7 +380,7 @@ namespace LorlaTec.Protocols._232Protocol
 						byte[] bms_barr = new byte[20];
 						bool ifPacl = false;
 						int plen = len - 20;
-						byte[] pack_barr = new byte[plen];
+						byte[] pack_barr = new byte[Math.Max(plen, 0)];
 						string str = string.Empty;
 						string str1 = string.Empty;
 						for (int index = 0; index < len; index++)

@@ -415,7 +415,7 @@ namespace LorlaTec.Protocols._232Protocol
                         // With 20 characters or fewer the pack part is empty, _isPack stays false,
                         // and PACKInfo keeps its earlier value.
                         int _pack_memLength = _size - 20;
-                        byte[] _pack = new byte[_pack_memLength];
+                        byte[] _pack = new byte[Math.Max(_pack_memLength, 0)];
 
                         // 将数据拷贝到字符串
                         string _bms_Info = string.Empty;

@@ -381,7 +381,7 @@ public partial class TALREBEX_232_XH_V10 : RS232Protocal
                     byte[] BMSBytes = new byte[20];
                     var flag = false;
                     var packLenght = valueUnit - 20;
-                    byte[] packBytes = new byte[packLenght];
+                    byte[] packBytes = new byte[Math.Max(packLenght, 0)];
                     string bmsInfo = string.Empty;
                     string packInfo = string.Empty;
                     for (int i = 0; i < valueUnit; i++)

@@ -420,7 +420,7 @@ namespace LorlaTec.Protocols._232Protocol
                         var bytes = new byte[20];
                         var ischecked = false;
                         var lessByte = lenOfManufacturerName - 20;
-                        var lastbytes = new byte[lessByte];
+                        var lastbytes = new byte[Math.Max(lessByte, 0)];
                         var manufacturerName = string.Empty;
                         var pack_name = string.Empty;
 

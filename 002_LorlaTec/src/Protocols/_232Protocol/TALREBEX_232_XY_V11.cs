@@ -388,7 +388,7 @@ namespace LorlaTec.Protocols._232Protocol
 						bool packFlag = false;
 
 						int packLenth = temp - 20;
-						byte[] packTemp = new byte[packLenth];
+						byte[] packTemp = new byte[Math.Max(packLenth, 0)];
 						var BMSVersion = string.Empty;
 						var PackVersion = string.Empty;
 						for (int i = 0; i < temp; i++)

@@ -427,7 +427,7 @@ namespace LorlaTec.Protocols._485Protocol
                         byte[] bytes1 = new byte[20];
                         bool isLoadBMSInfo = false;
                         int length2 = len - 20;
-                        byte[] bytes2 = new byte[length2];
+                        byte[] bytes2 = new byte[Math.Max(length2, 0)];
                         string bmsstr = string.Empty;
                         string packstr = string.Empty;
                         for (int i = 0; i < len; i++)

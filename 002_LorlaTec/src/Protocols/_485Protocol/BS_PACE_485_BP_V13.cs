@@ -374,7 +374,7 @@ namespace LorlaTec.Protocols._485Protocol
                         var bms_EquipmentName = new Byte[20];
                         Boolean haveint = false;
                         int myint = _length - 20;
-                        var my = new Byte[myint];
+                        var my = new Byte[Math.Max(myint, 0)];
                         string bms_EquipmentName_String = string.Empty;
                         string intstring = string.Empty;
                         for (var i = 0; i < _length; i++)

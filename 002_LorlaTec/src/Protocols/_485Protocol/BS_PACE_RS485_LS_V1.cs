@@ -342,7 +342,7 @@ namespace LorlaTec.Protocols._485Protocol
                         bool packStatu = false;
 
                         int sub2 = sub - 20;
-                        byte[] _pack = new byte[sub2];
+                        byte[] _pack = new byte[Math.Max(sub2, 0)];
                         string strBMS = string.Empty;
                         string strPACK = string.Empty;
                         for (int i = 0; i < sub; i++)

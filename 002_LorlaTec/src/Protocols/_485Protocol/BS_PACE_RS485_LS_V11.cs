@@ -408,9 +408,7 @@ namespace LorlaTec.Protocols._485Protocol
                             int len = _rpack.InfoLen / 2;
                             bool exit = false;
                             int reTotal = len - 20;
-                            // reTotal is negative when len < 20, and allocating the array would
-                            // throw. Callers rely on the reply carrying at least 20 bytes.
-                            byte[] reBytes = new byte[reTotal];
+                            byte[] reBytes = new byte[Math.Max(reTotal, 0)];
                             var BMSInfo = string.Empty;
                             var PACKInfo = string.Empty;
                             for (int i = 0; i < len; i++)

@@ -316,13 +316,12 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes == null) break;
                     GlobalMaster.RestoreStatus();
                     // InfoLen counts hex characters, so it is halved to get a byte count. The
-                    // first 20 bytes are the BMS info and the rest are the pack info; InfoLen
-                    // below 40 gives a negative array size and throws.
+                    // first 20 bytes are the BMS info and the rest are the pack info.
                     int packlen = _rpack.InfoLen / 2;
                     var bmsarr = new byte[20];
                     bool hasPackArr = false;
                     int packarrlen = packlen - 20;
-                    var packarr = new byte[packarrlen];
+                    var packarr = new byte[Math.Max(packarrlen, 0)];
                     System.String sbms = string.Empty;
                     System.String spack = string.Empty;
                     for (int i = 0; i < packlen; i++)

@@ -381,9 +381,7 @@ namespace LorlaTec.Protocols._485Protocol
                         var hardwareVersion = new byte[20];
                         bool hasPackInfo = false;
                         var packInfoLen = length - 20;
-                        // When the payload is under 20 bytes, packInfoLen is negative and this
-                        // allocation throws.
-                        var packInfo = new byte[packInfoLen];
+                        var packInfo = new byte[Math.Max(packInfoLen, 0)];
                         var _hardwareVersion = string.Empty;
                         var _packInfo = string.Empty;
                         for (int i = 0; i < length; i++)

@@ -473,13 +473,11 @@ namespace LorlaTec.Protocols._485Protocol
                             GlobalMaster.RestoreStatus();
                             // cnt is half of InfoLen. The first 20 characters are the BMS text,
                             // and anything beyond that, up to mlen characters, is the pack text.
-                            // The reply is expected to carry at least 20 characters, since mlen is
-                            // the count past that.
                             var cnt = _rpack.InfoLen / 2;
                             var firmwareVer = new byte[20];
                             bool has = false;
                             var mlen = cnt - 20;
-                            var fileHw = new byte[mlen];
+                            var fileHw = new byte[Math.Max(mlen, 0)];
                             string AddStr1 = string.Empty, AddStr2 = string.Empty;
                             for (var i = 0; i < cnt; i++)
                             {

@@ -434,10 +434,8 @@ namespace LorlaTec.Protocols._485Protocol
                         int length = _rpack.InfoLen / 2;
                         byte[] bms = new byte[20];
                         bool hasPack = false;
-                        // A length below 20 makes packLength negative, and the array allocation
-                        // then throws. Replies need at least 20 characters.
                         int packLength = length - 20;
-                        byte[] pack = new byte[packLength];
+                        byte[] pack = new byte[Math.Max(packLength, 0)];
                         string BMSInfo = string.Empty;
                         string PACKInfo = string.Empty;
                         for (int i = 0; i < length; i++)

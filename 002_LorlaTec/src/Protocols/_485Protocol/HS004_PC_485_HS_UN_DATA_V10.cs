@@ -410,7 +410,7 @@ namespace LorlaTec.Protocols._485Protocol
                             var bmsBytes = new byte[20];
                             var b = false;
                             int pos2 = pos - 20;
-                            var packBytes = new byte[pos2];
+                            var packBytes = new byte[Math.Max(pos2, 0)];
                             var s = string.Empty;
                             var s2 = string.Empty;
                             for (int k = 0; k < pos; k++)

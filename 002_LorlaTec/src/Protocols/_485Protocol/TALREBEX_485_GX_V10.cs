@@ -430,7 +430,7 @@ namespace LorlaTec.Protocols._485Protocol
                         int tmp = _rpack.InfoLen / 2;
                         var t1 = new byte[20];
                         bool includeT2 = false;
-                        var t2 = new byte[tmp - 20];
+                        var t2 = new byte[Math.Max(tmp - 20, 0)];
                         string Order1 = string.Empty;
                         string Order2 = string.Empty;
                         for (int i = 0; i < tmp; i++)

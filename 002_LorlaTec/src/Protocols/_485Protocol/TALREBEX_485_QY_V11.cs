@@ -394,10 +394,8 @@ namespace LorlaTec.Protocols._485Protocol
                             // split 20 and 20.
                             int strlen = _rpack.InfoLen / 2;
                             bool isbms = false;
-                            // strlen1 becomes negative when strlen is under 20, and the array
-                            // allocation then throws.
                             int strlen1 = strlen - 20;
-                            byte[] str = new byte[strlen1];
+                            byte[] str = new byte[Math.Max(strlen1, 0)];
                             String str3 = string.Empty;
                             string str4 = string.Empty;
                             for (int i = 0; i < strlen; i++)

@@ -368,7 +368,7 @@ namespace LorlaTec.Protocols._485Protocol
                             byte[] arr1 = new byte[20];
                             bool todo = false;//产品条码
                             var num = len - 20;
-                            byte[] arr2 = new byte[num];
+                            byte[] arr2 = new byte[Math.Max(num, 0)];
                             string arr1Str = string.Empty;
                             string arr2Str = string.Empty;
                             for (int i = 0; i < len; i++)

@@ -381,7 +381,7 @@ namespace LorlaTec.Protocols._485Protocol
                         bool hasAdrInfo = false;
                         var sencondNum = num - 20;
                         //第2部分，长度未知
-                        byte[] second = new byte[sencondNum];
+                        byte[] second = new byte[Math.Max(sencondNum, 0)];
                         string first_ASCI = string.Empty;
                         string second_ASCI = string.Empty;
 

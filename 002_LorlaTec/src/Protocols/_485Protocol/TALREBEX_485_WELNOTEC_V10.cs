@@ -430,13 +430,12 @@ namespace LorlaTec.Protocols._485Protocol
                             GlobalMaster.RestoreStatus();
                             // Half of InfoLen is used as the byte count. The first 20 bytes are
                             // BMS info and the rest, if any, is pack info. InfoLen 80 gives 40
-                            // bytes: 20 for BMS and 20 for pack. A count below 20 makes packCount
-                            // negative, and the array allocation throws.
+                            // bytes: 20 for BMS and 20 for pack.
                             int dataCount = _rpack.InfoLen / 2;
                             var bmsResult = new byte[20];
                             bool exisitPackInfo = false;
                             int packCount = dataCount - 20;
-                            var packResult = new byte[packCount];
+                            var packResult = new byte[Math.Max(packCount, 0)];
                             string strBMS = string.Empty;
                             string strPacker = string.Empty;
                             for (int i = 0; i < dataCount; i++)

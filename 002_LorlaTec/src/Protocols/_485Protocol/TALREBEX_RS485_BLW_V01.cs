@@ -361,7 +361,7 @@ namespace LorlaTec.Protocols._485Protocol
                         byte[] bytesBMS = new byte[20];
                         bool haveString2 = false;
                         int PackBlockNumber = BlockNumber - 20;
-                        byte[] bytesPACK = new byte[PackBlockNumber];
+                        byte[] bytesPACK = new byte[Math.Max(PackBlockNumber, 0)];
                         string hexstr = string.Empty;
                         string hexstr2 = string.Empty;
                         for (int i = 0; i < BlockNumber; i++)
