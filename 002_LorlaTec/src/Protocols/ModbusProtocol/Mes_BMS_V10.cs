@@ -1765,7 +1765,7 @@ namespace LorlaTec.Protocols.ModbusProtocol
                         {
                             var data = _rpack.Bytes;
                             var index = 0;
-                            // The first byte is 1 when data follows. Otherwise the second byte
+                            // The first byte is 1 when data follows. Otherwise the same byte
                             // tells "unsupported" (0) from a device error (any other value).
                             if (data[index++] == 1)
                             {
@@ -1848,7 +1848,7 @@ namespace LorlaTec.Protocols.ModbusProtocol
                             }
                             else
                             {
-                                if (data[index++] == 0)
+                                if (data[0] == 0)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1911,7 +1911,7 @@ namespace LorlaTec.Protocols.ModbusProtocol
                             }
                             else
                             {
-                                if (data[index++] == 0)
+                                if (data[0] == 0)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {

@@ -1835,7 +1835,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 BmsInstance.ShowSuccess = false;
                             });
                         }
-                        else if (pack[i++] == 0)
+                        else if (pack[0] == 0)
                         {
                             Task.Factory.StartNew(() =>
                             {
@@ -1892,7 +1892,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 BmsInstance.ShowSuccess = false;
                             });
                         }
-                        else if (pack[i++] == 0)
+                        else if (pack[0] == 0)
                         {
                             Task.Factory.StartNew(() =>
                             {

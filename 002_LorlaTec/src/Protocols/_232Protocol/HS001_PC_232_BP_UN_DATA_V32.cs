@@ -1695,7 +1695,7 @@ public partial class HS001_PC_232_BP_UN_DATA_V32 : RS232Protocal
 			}
 			byte[] bytes = _rpack.Bytes;
 			int index = 0;
-			// A leading 1 means the data is present. Otherwise the next byte is read and tested: 0
+			// A leading 1 means the data is present. Otherwise the same byte is tested: 0
 			// shows "unsupported" and anything else shows an error.
 			if (bytes[index++] == 1)
 			{
@@ -1756,7 +1756,7 @@ public partial class HS001_PC_232_BP_UN_DATA_V32 : RS232Protocal
 					BmsInstance.ShowSuccess = false;
 				});
 			}
-			else if (bytes[index++] == 0)
+			else if (bytes[0] == 0)
 			{
 				Task.Factory.StartNew(delegate
 				{
@@ -1808,7 +1808,7 @@ public partial class HS001_PC_232_BP_UN_DATA_V32 : RS232Protocal
 					BmsInstance.ShowSuccess = false;
 				});
 			}
-			else if (bytes[index++] == 0)
+			else if (bytes[0] == 0)
 			{
 				Task.Factory.StartNew(delegate
 				{

@@ -1248,7 +1248,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (data[pos++] == 0x00)
+                                if (data[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(() => { BmsInstance.ShowUnSup = true; Thread.Sleep(2000); BmsInstance.ShowUnSup = false; });
                                 }
@@ -1288,7 +1288,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (data[pos++] == 0x00)
+                                if (data[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(() => { BmsInstance.ShowUnSup = true; Thread.Sleep(2000); BmsInstance.ShowUnSup = false; });
                                 }

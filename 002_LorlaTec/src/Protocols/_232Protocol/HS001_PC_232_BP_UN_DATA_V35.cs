@@ -1642,7 +1642,7 @@ namespace LorlaTec.Protocols._232Protocol
                         else
                         {
                             //当前BMS不支持
-                            if (data[index++] == 0)
+                            if (data[0] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1700,7 +1700,7 @@ namespace LorlaTec.Protocols._232Protocol
                         else
                         {
                             //当前BMS不支持
-                            if (data[index++] == 0)
+                            if (data[0] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {

@@ -1584,7 +1584,7 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                         break;
                     }
-                    if (statusBytes[statusIndex++] == 0)
+                    if (statusBytes[0] == 0)
                     {
                         Task.Factory.StartNew(delegate
                         {
@@ -1643,7 +1643,7 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                         break;
                     }
-                    if (nameBytes[nameIndex++] == 0)
+                    if (nameBytes[0] == 0)
                     {
                         Task.Factory.StartNew(delegate
                         {

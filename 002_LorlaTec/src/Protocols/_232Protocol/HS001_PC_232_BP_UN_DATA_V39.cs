@@ -1564,8 +1564,8 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         byte[] bytes = _rpack.Bytes;
                         int bytesIndex = 0;
-                        // The first byte tells whether the module answered (1). Any other value is
-                        // followed by a byte where 0 means unsupported and anything else means
+                        // The first byte tells whether the module answered (1). Otherwise 0 means
+                        // unsupported and anything else means
                         // error.
                         int usFlag = ByteAt(bytes, bytesIndex++);
                         if (usFlag == 1)
@@ -1643,7 +1643,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            if (ByteAt(bytes, bytesIndex++) == 0)
+                            if (usFlag == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1698,7 +1698,6 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            usFlag = ByteAt(bytes, bytesIndex++);
                             if (usFlag == 0)
                             {
                                 Task.Factory.StartNew(() =>

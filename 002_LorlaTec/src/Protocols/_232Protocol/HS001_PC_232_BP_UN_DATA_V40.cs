@@ -1613,8 +1613,8 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] bytes = _rpack.Bytes;
                             cindex = 0;
                             byte code = bytes[cindex++];
-                            // A code of 1 means a module is present. Any other code is followed by
-                            // a byte where 0 means unsupported and anything else means an error.
+                            // A code of 1 means a module is present. Otherwise a code of 0 means
+                            // unsupported and anything else means an error.
                             if (code == 1)
                             {
                                 byte state = bytes[cindex++];
@@ -1675,7 +1675,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (bytes[cindex++] == 0)
+                                if (code == 0)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1730,7 +1730,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (bytes[cindex++] == 0)
+                                if (code == 0)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {

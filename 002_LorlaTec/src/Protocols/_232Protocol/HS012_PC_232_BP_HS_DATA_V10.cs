@@ -1573,7 +1573,7 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             byte[] src = _rpack.Bytes;
                             int index = 0;
-                            // A leading 0x01 means module data follows. Otherwise the next byte
+                            // A leading 0x01 means module data follows. Otherwise the same byte
                             // tells the reply apart: 0 means unsupported, and any other value
                             // means error.
                             if (src[index++] == 0x01)
@@ -1636,7 +1636,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (src[index++] == 0x00)
+                                if (src[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1691,7 +1691,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (src[index++] == 0x00)
+                                if (src[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {

@@ -1566,7 +1566,7 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             byte[] arg = _rpack.Bytes;
                             int pos = 0;
-                            // Byte 0 = 1 means the data is supported. Otherwise byte 1 tells
+                            // Byte 0 = 1 means the data is supported. Otherwise byte 0 tells
                             // "unsupported" (0) from an error.
                             if (arg[pos++] == 1)
                             {
@@ -1637,7 +1637,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (arg[pos++] == 0)
+                                if (arg[0] == 0)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1692,7 +1692,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (arg[pos++] == 0)
+                                if (arg[0] == 0)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {

@@ -1593,7 +1593,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (ReadByteAt(bytes, index++) == 0)
+                            else if (ReadByteAt(bytes, 0) == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1646,7 +1646,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (ReadByteAt(bytes, index++) == 0)
+                            else if (ReadByteAt(bytes, 0) == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {

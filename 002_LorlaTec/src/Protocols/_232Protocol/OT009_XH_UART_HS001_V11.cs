@@ -1866,7 +1866,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (data[i++] == 0x00)
+                            else if (type == 0x00)
                             {
                                 //模组不支持功能
                                 Task.Factory.StartNew(() => 
@@ -1928,7 +1928,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (data[i++] == 0)
+                            else if (type == 0)
                             {
                                 //模组不支持功能
                                 Task.Factory.StartNew(() => 

@@ -1682,7 +1682,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] result = _rpack.Bytes;
                             int index = 0;
                             var exe = result[index++];
-                            // The first byte is 1 when the command executed. Otherwise the next
+                            // The first byte is 1 when the command executed. Otherwise the same
                             // byte is 0 for unsupported and any other value for an error.
                             if (exe == 1)
                             {
@@ -1743,7 +1743,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (result[index++] == 0)
+                                if (exe == 0)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1802,7 +1802,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (result[index++] == 0)
+                                if (exe == 0)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {

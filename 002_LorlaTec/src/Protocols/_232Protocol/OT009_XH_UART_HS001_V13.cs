@@ -1594,7 +1594,7 @@ namespace LorlaTec.Protocols._232Protocol
                             {
                                 var bytes = _rpack.Bytes;
                                 var index = 0;
-                                // The first byte 1 means status data follows. Otherwise the second
+                                // The first byte 1 means status data follows. Otherwise the first
                                 // byte 0 means the feature is unsupported, and any other value is
                                 // an error.
                                 if (bytes[index++] == 1)
@@ -1658,7 +1658,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 }
                                 else
                                 {
-                                    if (bytes[index++] == 0)
+                                    if (bytes[0] == 0)
                                     {
                                         Task.Factory.StartNew(() =>
                                         {
@@ -1717,7 +1717,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 }
                                 else
                                 {
-                                    if (bytes[index++] == 0)
+                                    if (bytes[0] == 0)
                                     {
                                         Task.Factory.StartNew(() =>
                                         {

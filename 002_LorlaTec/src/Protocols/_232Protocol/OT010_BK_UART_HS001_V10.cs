@@ -1609,9 +1609,9 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                // With no module present, a next byte of 0 means the feature is
+                                // With no module present, a count of 0 means the feature is
                                 // unsupported. Any other value is shown as an error.
-                                if (bytes[idx++] == 0)//不支持
+                                if (cnt == 0)//不支持
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1666,7 +1666,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (bytes[idx++] == 0)
+                            else if (state == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {

@@ -1368,7 +1368,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            if (buffer.Length > len && buffer[len++] == 0)
+                            if (buffer.Length > 0 && buffer[0] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1431,7 +1431,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            if (buffer.Length > len && buffer[len++] == 0)
+                            if (buffer.Length > 0 && buffer[0] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {

@@ -1372,8 +1372,8 @@ public partial class OT017_JS_UART_HS001_V10 : RS232Protocal
 				}
 				byte[] bytes = _rpack.Bytes;
 				int index = 0;
-				// The first byte is 1 for a supported reply. The else-if reads the next byte, so
-				// the unsupported check tests bytes[1], and anything else shows an error.
+				// The first byte is 1 for a supported reply. The else-if tests the same byte, so
+				// the unsupported check tests bytes[0], and anything else shows an error.
 				if (bytes[index++] == 1)
 				{
 					switch (bytes[index++])
@@ -1428,7 +1428,7 @@ public partial class OT017_JS_UART_HS001_V10 : RS232Protocal
 						BmsInstance.ShowSuccess = false;
 					});
 				}
-				else if (bytes[index++] == 0)
+				else if (bytes[0] == 0)
 				{
 					Task.Factory.StartNew(delegate
 					{
@@ -1477,7 +1477,7 @@ public partial class OT017_JS_UART_HS001_V10 : RS232Protocal
 						BmsInstance.ShowSuccess = false;
 					});
 				}
-				else if (bytes[index++] == 0)
+				else if (bytes[0] == 0)
 				{
 					Task.Factory.StartNew(delegate
 					{

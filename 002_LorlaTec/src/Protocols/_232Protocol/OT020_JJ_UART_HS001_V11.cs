@@ -1681,9 +1681,9 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                // A first byte other than 1 is a refusal. Second byte 0 means
+                                // A first byte other than 1 is a refusal. First byte 0 means
                                 // unsupported, anything else is an error.
-                                if (cfgs[i++] == 0x00)
+                                if (cfgs[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1751,9 +1751,9 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                // When the first byte is not 1, the second byte tells why: 0 means
+                                // When the first byte is not 1, the same byte tells why: 0 means
                                 // the function is not supported, and anything else is an error.
-                                if (cfgs[i++] == 0x00)
+                                if (cfgs[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {

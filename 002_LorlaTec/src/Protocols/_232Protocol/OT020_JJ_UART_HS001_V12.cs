@@ -1693,7 +1693,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] datas = _rpack.Bytes;
                         int n = 0;
                         var bChecked = datas[n++];
-                        // A first byte of 0x01 means data follows. Otherwise the next byte
+                        // A first byte of 0x01 means data follows. Otherwise the same byte
                         // distinguishes "not supported" (0x00) from an error.
                         if (bChecked == 0x01)
                         {
@@ -1774,7 +1774,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            if (datas[n++] == 0x00)//不支持
+                            if (bChecked == 0x00)//不支持
                             {
                                 Task.Factory.StartNew(new Action(() =>
                                 {
@@ -1834,7 +1834,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            if (datas[n++] == 0x00)//不支持
+                            if (bChecked == 0x00)//不支持
                             {
                                 Task.Factory.StartNew(new Action(() =>
                                 {

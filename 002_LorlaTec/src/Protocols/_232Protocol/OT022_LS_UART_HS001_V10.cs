@@ -1889,9 +1889,8 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            // index has already moved past the first byte when it was not 0x01.
-                            // This test therefore looks at the second byte, not the first.
-                            if (HasBytes(bt, index, 1) && bt[index++] == 0x00)
+                            // When the first byte was not 0x01, this tests that same byte.
+                            if (HasBytes(bt, 0, 1) && bt[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1957,9 +1956,8 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            // As in the 0x64 reply, a failed 0x01 test has already consumed one
-                            // byte. So this compares the next byte.
-                            if (HasBytes(bt, index, 1) && bt[index++] == 0x00)
+                            // As in the 0x64 reply, this tests the same first byte.
+                            if (HasBytes(bt, 0, 1) && bt[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {

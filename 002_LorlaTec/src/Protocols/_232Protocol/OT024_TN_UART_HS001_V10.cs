@@ -1575,7 +1575,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] procSrc = _rpack.Bytes;
                             int procIndex = 0;
                             // The first byte is the support flag. 1 means the data follows.
-                            // Otherwise the second byte decides the notice: 0 means unsupported,
+                            // Otherwise the same byte decides the notice: 0 means unsupported,
                             // any other value means error.
                             if (procSrc[procIndex++] == 0x01)
                             {
@@ -1656,7 +1656,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (procSrc[procIndex++] == 0x00)
+                                if (procSrc[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1712,7 +1712,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (procSrc[procIndex++] == 0x00)
+                                if (procSrc[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {

@@ -1525,7 +1525,7 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             byte[] result = _rpack.Bytes;
                             int rIndex = 0;
-                            // The first byte is a success flag. On failure, the next byte is 0 for
+                            // The first byte is a success flag. On failure, the same byte is 0 for
                             // unsupported and anything else for an error.
                             var success = result[rIndex++];
                             if (success == 1)
@@ -1599,7 +1599,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                byte unspp = result[rIndex++];
+                                byte unspp = result[0];
                                 if (unspp == 0)
                                 {
                                     System.Threading.Tasks.Task.Factory.StartNew((Action)(() =>
@@ -1657,7 +1657,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else//失败
                             {
-                                var unssp = result[rIndex++];
+                                var unssp = result[0];
                                 if (unssp == 0)
                                 {
                                     System.Threading.Tasks.Task.Factory.StartNew((Action)(() =>

@@ -1470,7 +1470,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (hex[len++] == 0)
+                            else if (hex[0] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1523,7 +1523,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (hex[len++] == 0)
+                            else if (hex[0] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {

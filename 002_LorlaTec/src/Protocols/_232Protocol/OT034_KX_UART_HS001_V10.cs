@@ -1628,7 +1628,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] bytes = _rpack.Bytes;
                             int n = 0;
                             // The first byte is a support flag: 1 means data follows. The else-if
-                            // reads the next byte, not the same one, to choose unsupported versus
+                            // tests the same byte to choose unsupported versus
                             // error.
                             if (bytes[n++] == 1)
                             {
@@ -1687,7 +1687,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 }));
                             }
-                            else if (bytes[n++] == 0)
+                            else if (bytes[0] == 0)
                             {
                                 Task.Factory.StartNew(new Action(() =>
                                 {
@@ -1739,7 +1739,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 }));
                             }
-                            else if (bytes[n++] == 0)
+                            else if (bytes[0] == 0)
                             {
                                 Task.Factory.StartNew(new Action(() =>
                                 {

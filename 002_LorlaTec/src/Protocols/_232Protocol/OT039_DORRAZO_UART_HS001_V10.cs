@@ -1459,10 +1459,9 @@ public partial class OT039_DORRAZO_UART_HS001_V10 : RS232Protocal
 					});
 					break;
 				}
-				// When the flag is not 1, the next byte decides the notice: 0 shows "unsupported"
-				// and anything else shows the error notice. This reads bytes[1], so a one-byte
-				// reply with a flag other than 1 throws here.
-				if (bytes[index++] == 0)
+				// When the flag is not 1, the same byte decides the notice: 0 shows "unsupported"
+				// and anything else shows the error notice.
+				if (bytes[0] == 0)
 				{
 					Task.Factory.StartNew(delegate
 					{
@@ -1523,9 +1522,9 @@ public partial class OT039_DORRAZO_UART_HS001_V10 : RS232Protocal
 					});
 					break;
 				}
-				// The same flag rule applies here: when the first byte is not 1, a 0 in the next
+				// The same flag rule applies here: when the first byte is not 1, a 0 in that
 				// byte means the feature is unsupported.
-				if (bytes[index++] == 0)
+				if (bytes[0] == 0)
 				{
 					Task.Factory.StartNew(delegate
 					{

@@ -1657,7 +1657,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 var bytes = _rpack.Bytes;
                                 int num = 0;
                                 // A first byte of 0x01 means supported and data follows. Any other
-                                // value reads the next byte to choose between unsupported and
+                                // value chooses between unsupported (0x00) and
                                 // error.
                                 if (bytes[num++] == 0x01)
                                 {
@@ -1716,7 +1716,7 @@ namespace LorlaTec.Protocols._232Protocol
                                         BmsInstance.ShowSuccess = false;
                                     });
                                 }
-                                else if (bytes[num++] == 0x00)
+                                else if (bytes[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1770,7 +1770,7 @@ namespace LorlaTec.Protocols._232Protocol
                                         BmsInstance.ShowSuccess = false;
                                     });
                                 }
-                                else if (bytes[num++] == 0x00)
+                                else if (bytes[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {

@@ -1751,7 +1751,7 @@ namespace LorlaTec.Protocols._232Protocol
                             var bti = _rpack.Bytes;
                             var len = 0;
                             // The first byte is the result: 1 means data follows. Otherwise, a
-                            // second byte of 0 means the command is not supported, and anything
+                            // result of 0 means the command is not supported, and anything
                             // else is an error.
                             if (bti[len++] == 1)
                             {
@@ -1845,9 +1845,8 @@ namespace LorlaTec.Protocols._232Protocol
                                 break;
                             }
 
-                            // len already points past the result byte, so this tests the second
-                            // byte.
-                            if (bti[len++] == 0)
+                            // This tests the result byte again.
+                            if (bti[0] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1906,7 +1905,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
 
 
-                            if (bti[len++] == 0)
+                            if (bti[0] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {

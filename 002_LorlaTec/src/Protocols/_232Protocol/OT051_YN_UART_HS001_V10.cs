@@ -1829,7 +1829,7 @@ namespace LorlaTec.Protocols._232Protocol
                                         BmsInstance.ShowSuccess = false;
                                     });
                                 }
-                                else if (ReadByteAt(dmu_msg_buf, resixtSite++) == 0x00)
+                                else if (dmu_capability_tag == 0x00)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1885,7 +1885,7 @@ namespace LorlaTec.Protocols._232Protocol
                                         BmsInstance.ShowSuccess = false;
                                     });
                                 }
-                                else if (ReadByteAt(dmu_msg_buf, resixtSite++) == 0x00)
+                                else if (ReadByteAt(dmu_msg_buf, 0) == 0x00)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {

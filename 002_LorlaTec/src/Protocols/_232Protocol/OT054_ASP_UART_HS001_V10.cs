@@ -1814,7 +1814,7 @@ namespace LorlaTec.Protocols._232Protocol
                             return;
                         }
                         // args[0] == 1 means success, with args[1] holding the network state.
-                        // Otherwise args[1] == 0 means the feature is unsupported and any other
+                        // Otherwise args[0] == 0 means the feature is unsupported and any other
                         // value is an error.
                         if (args[index++] == 1)
                         {
@@ -1903,7 +1903,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            if (args[index++] == 0)
+                            if (args[0] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1971,7 +1971,7 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             // Same status convention as 0x64: 0 unsupported, any other value an
                             // error.
-                            if (args[index++] == 0)
+                            if (args[0] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {

@@ -1795,7 +1795,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] array = _rpack.Bytes;
                             int index = 0;
                             // A first byte of 1 means a read reply that carries data. Any other
-                            // value means a status reply, whose next byte tells unsupported (0)
+                            // value means a status reply, in which the same byte tells unsupported (0)
                             // from an error.
                             var read = array[index++];
                             if (read == 0x01)
@@ -1869,7 +1869,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                var supported = array[index++];
+                                var supported = array[0];
                                 if (supported == 0x00)
                                 {
                                     Task.Factory.StartNew(() =>

@@ -1704,7 +1704,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] bytes = _rpack.Bytes;
                             //数据位置
                             int pos = 0;
-                            // First byte 1 means data follows. Otherwise the next byte is 0 for
+                            // First byte 1 means data follows. Otherwise the same byte is 0 for
                             // unsupported (info notice) or anything else for an error.
                             if (bytes[pos++] == 0x01)
                             {
@@ -1775,7 +1775,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (bytes[pos++] == 0)
+                                if (bytes[0] == 0)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1835,7 +1835,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (bytes[pos++] == 0)
+                                if (bytes[0] == 0)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {

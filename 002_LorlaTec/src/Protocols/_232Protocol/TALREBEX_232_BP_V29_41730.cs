@@ -1657,7 +1657,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 byte[] recvBytes = _rpack.Bytes;
                                 int len = 0;
                                 // When the first byte is 0x01, a full status record follows.
-                                // Otherwise the next branch reads a second byte.
+                                // Otherwise the next branch tests the same byte.
                                 if (len < recvBytes.Length && recvBytes[len++] == 0x01)
                                 {
                                     byte wifiStatus = len < recvBytes.Length ? recvBytes[len++] : (byte)0xFF;
@@ -1728,7 +1728,7 @@ namespace LorlaTec.Protocols._232Protocol
                                         BmsInstance.ShowSuccess = false;
                                     }));
                                 }
-                                else if (len < recvBytes.Length && recvBytes[len++] == 0x00)
+                                else if (recvBytes.Length > 0 && recvBytes[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(new Action(() =>
                                     {
@@ -1784,7 +1784,7 @@ namespace LorlaTec.Protocols._232Protocol
                                         BmsInstance.ShowSuccess = false;
                                     }));
                                 }
-                                else if (len < recvBytes.Length && recvBytes[len++] == 0x00)
+                                else if (recvBytes.Length > 0 && recvBytes[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(new Action(() =>
                                     {

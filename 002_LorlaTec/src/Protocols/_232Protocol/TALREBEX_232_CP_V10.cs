@@ -1652,7 +1652,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         byte[] bs = _rpack.Bytes;
                         int index = 0;
-                        // A first byte of 1 means supported. Otherwise the next byte chooses
+                        // A first byte of 1 means supported. Otherwise the same byte chooses
                         // between "not supported" (0) and an error.
                         if (bs[index++] == 0x01)
                         {
@@ -1714,7 +1714,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            if (bs[index++] == 0x00)
+                            if (bs[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1770,7 +1770,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            if (bs[index++] == 0x00)
+                            if (bs[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {

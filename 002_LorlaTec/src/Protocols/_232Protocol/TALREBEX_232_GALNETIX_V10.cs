@@ -1524,7 +1524,7 @@ namespace LorlaTec.Protocols._232Protocol
                             {
                                 byte[] pack = _rpack.Bytes;
                                 int index = 0;
-                                // A first byte of 1 means data follows. Otherwise the second byte
+                                // A first byte of 1 means data follows. Otherwise the same byte
                                 // tells "not supported" (0) apart from an error (anything else).
                                 if (pack[index++] == 1)
                                 {
@@ -1592,7 +1592,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 }
                                 else
                                 {
-                                    if (pack[index++] == 0)//不支持
+                                    if (pack[0] == 0)//不支持
                                     {
                                         Task.Factory.StartNew(() =>
                                         {
@@ -1651,7 +1651,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 }
                                 else
                                 {
-                                    if (pack[index++] == 0)//不支持
+                                    if (pack[0] == 0)//不支持
                                     {
                                         Task.Factory.StartNew(() =>
                                         {

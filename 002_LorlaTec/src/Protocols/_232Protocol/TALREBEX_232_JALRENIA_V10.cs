@@ -566,7 +566,7 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 						break;
 					}
-					// First byte 1 means data follows. Otherwise the second byte decides: 0 is
+					// First byte 1 means data follows. Otherwise the same byte decides: 0 is
 					// unsupported, anything else is an error.
 					if (bytes9[num15++] == 1)
 					{
@@ -633,7 +633,7 @@ namespace LorlaTec.Protocols._232Protocol
 					}
 					else
 					{
-						if (bytes9[num15++] == 0)
+						if (bytes9[0] == 0)
 						{
 							Task.Factory.StartNew(delegate
 							{
@@ -697,7 +697,7 @@ namespace LorlaTec.Protocols._232Protocol
 					}
 					else
 					{
-						if (bytes5[num13++] == 0)
+						if (bytes5[0] == 0)
 						{
 							Task.Factory.StartNew(delegate
 							{

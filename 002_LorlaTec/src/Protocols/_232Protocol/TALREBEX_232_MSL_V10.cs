@@ -1501,7 +1501,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         byte[] datag1 = _rpack.Bytes;
                         int indexG1 = 0;
-                        // A first byte of 0x01 means a full status follows. Otherwise the next
+                        // A first byte of 0x01 means a full status follows. Otherwise the same
                         // byte tells "unsupported" (0x00) apart from an error.
                         byte query = datag1[indexG1++];
                         if (query == 0x01)
@@ -1563,7 +1563,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 BmsInstance.ShowSuccess = false;
                             });
                         }
-                        else if (datag1[indexG1++] == 0x00)
+                        else if (query == 0x00)
                         {
                             System.Threading.Tasks.Task.Factory.StartNew(() =>
                             {
@@ -1614,7 +1614,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 BmsInstance.ShowSuccess = false;
                             });
                         }
-                        else if (datag1[indexG1++] == 0x00)
+                        else if (query == 0x00)
                         {
                             System.Threading.Tasks.Task.Factory.StartNew(() =>
                             {

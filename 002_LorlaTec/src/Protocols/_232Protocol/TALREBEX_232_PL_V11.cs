@@ -1637,7 +1637,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         var bytes = _rpack.Bytes;
                         var index = 0;
-                        // First byte 1 means data follows. Otherwise the second byte tells the
+                        // First byte 1 means data follows. Otherwise the same byte tells the
                         // cases apart: 0 shows "unsupported" and anything else shows an error.
                         if (bytes[index++] == 0x01)
                         {
@@ -1707,7 +1707,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            if (bytes[index++] == 0x00)
+                            if (bytes[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1759,7 +1759,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            if (bytes[index++] == 0x00)
+                            if (bytes[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {

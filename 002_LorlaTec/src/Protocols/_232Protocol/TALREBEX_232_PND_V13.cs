@@ -1741,9 +1741,9 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else //不支持此查询命令
                         {
-                            // Byte 1 tells unsupported (0x00) from a module error when byte 0 is
+                            // Byte 0 tells unsupported (0x00) from a module error when it is
                             // not 0x01.
-                            if (bytes[index++] == 0x00)
+                            if (bytes[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1787,7 +1787,7 @@ namespace LorlaTec.Protocols._232Protocol
                             break;
                         }
                         // Byte 0 equal to 0x01 means the version follows as a length byte plus
-                        // ASCII text. Otherwise byte 1 tells unsupported (0x00) from error.
+                        // ASCII text. Otherwise byte 0 tells unsupported (0x00) from error.
                         if (bytes[index++] == 0x01)
                         {
 
@@ -1809,7 +1809,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            if (bytes[index++] == 0x00)
+                            if (bytes[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {

@@ -1740,10 +1740,10 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                // When the first byte isn't 1, the next byte separates the two
+                                // When the first byte isn't 1, the same byte separates the two
                                 // failures. A 0 shows the unsupported notice and anything else the
                                 // error notice.
-                                if (data[index++] == 0)
+                                if (data[0] == 0)
                                 {
                                     Task.Factory.StartNew(() => { BmsInstance.ShowUnSup = true; Thread.Sleep(2000); BmsInstance.ShowUnSup = false; });
                                 }
@@ -1771,7 +1771,7 @@ namespace LorlaTec.Protocols._232Protocol
                             int index = 0;
 
                             // A first byte of 1 means a length byte and ASCII SSID follow, with
-                            // NULs and spaces removed. Otherwise the next byte separates
+                            // NULs and spaces removed. Otherwise the same byte separates
                             // unsupported (0) from error.
                             if (data[index++] == 1)
                             {
@@ -1783,7 +1783,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (data[index++] == 0)
+                                if (data[0] == 0)
                                 {
                                     Task.Factory.StartNew(() => { BmsInstance.ShowUnSup = true; Thread.Sleep(2000); BmsInstance.ShowUnSup = false; });
                                 }

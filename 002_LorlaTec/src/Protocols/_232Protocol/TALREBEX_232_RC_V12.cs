@@ -1907,9 +1907,9 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                // When module support is not confirmed, the second byte separates
+                                // When module support is not confirmed, the same byte separates
                                 // not supported (0x00) from an error.
-                                if (buff[len++] == 0x00)
+                                if (IsSupport == 0x00)
                                 {
                                     Task.Factory.StartNew(new Action(() =>
                                     {
@@ -1986,7 +1986,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (buff[len++] == 0x00)
+                                if (IsSupport == 0x00)
                                 {
                                     Task.Factory.StartNew(new Action(() =>
                                     {

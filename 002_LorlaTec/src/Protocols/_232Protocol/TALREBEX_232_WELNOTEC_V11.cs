@@ -1874,7 +1874,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (bytesData[index++] == 0x00)
+                            else if (bytesData[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1930,7 +1930,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (bytesData[index++] == 0x00)
+                            else if (bytesData[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {

@@ -601,9 +601,8 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                             break;
                         }
-                        // The index was already advanced by the success test, so this test reads
-                        // the byte after the status byte.
-                        if (zigbee[index++] == 0x00)// 不支持
+                        // This tests the status byte again.
+                        if (zigbee[0] == 0x00)// 不支持
                         {
                             Task.Factory.StartNew(() =>
                             {
@@ -653,7 +652,7 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                             break;
                         }
-                        if (zigbee[index++] == 0x00)// 不支持
+                        if (zigbee[0] == 0x00)// 不支持
                         {
                             Task.Factory.StartNew(() =>
                             {

@@ -1713,7 +1713,7 @@ namespace LorlaTec.Protocols._485Protocol
                         }
                         byte[] tmpData = _rpack.Bytes;
                         int index = 0;
-                        // A first byte of 1 means the data follows. Otherwise the second byte
+                        // A first byte of 1 means the data follows. Otherwise the same byte
                         // tells the case apart: 0 means unsupported, anything else an error.
                         if (tmpData[index++] == 0x01)
                         {
@@ -1789,7 +1789,7 @@ namespace LorlaTec.Protocols._485Protocol
                         }
                         else
                         {
-                            if (tmpData[index++] == 0x00)
+                            if (tmpData[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1843,7 +1843,7 @@ namespace LorlaTec.Protocols._485Protocol
                         }
                         else
                         {
-                            if (tmpData[index++] == 0x00)
+                            if (tmpData[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
