@@ -1690,7 +1690,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 }
                                 // Names are matched to the protocol serial that 0x60 filled in, so
                                 // 0x60 has to be handled before 0x61.
-                                var protocol = comp.Where(p => p.ProtocolSerial == protocolNumber).First();
+                                var protocol = comp.Where(p => p.ProtocolSerial == protocolNumber).FirstOrDefault();
                                 if (protocol != null)
                                 {
                                     protocol.ProtocolName = protocolName;

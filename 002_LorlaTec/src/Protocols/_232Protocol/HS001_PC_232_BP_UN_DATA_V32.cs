@@ -1618,10 +1618,10 @@ public partial class HS001_PC_232_BP_UN_DATA_V32 : RS232Protocal
 						// UTF-8, while B0 ... are read as GB2312.
 						name = ((!BitConverter.ToString(nameBytes.ToArray()).Replace("-", "").StartsWith("E")) ? System.Text.Encoding.GetEncoding("GB2312").GetString(nameBytes.ToArray()) : System.Text.Encoding.UTF8.GetString(nameBytes.ToArray()));
 					}
-					// First requires an entry with this serial to exist in the selected list, so
+					// The name goes to the entry with this serial in the selected list, so
 					// the list must have been filled by the protocol-count reply before the names
 					// arrive.
-					ProtocolItem protocolItem = protocols.First((ProtocolItem n) => n.ProtocolSerial == protocolNumber);
+					ProtocolItem protocolItem = protocols.FirstOrDefault((ProtocolItem n) => n.ProtocolSerial == protocolNumber);
 					if (protocolItem != null)
 					{
 						protocolItem.ProtocolName = name;

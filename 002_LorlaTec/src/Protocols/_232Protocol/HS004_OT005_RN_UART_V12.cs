@@ -1524,7 +1524,7 @@ namespace LorlaTec.Protocols._232Protocol
                                         protocolName2 = Encoding.GetEncoding("GB2312").GetString(byteList.ToArray());
                                 }
                                 // Names are matched to list items by serial, not by position.
-                                ProtocolItem protocolI = PickCollection.First(n => n.ProtocolSerial == protocolNumber);
+                                ProtocolItem protocolI = PickCollection.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
                                 if (protocolI != null)
                                     protocolI.ProtocolName = protocolName2;
                             }

@@ -1493,9 +1493,9 @@ namespace LorlaTec.Protocols._232Protocol
                                     }
                                     
                                 }
-                                // First throws when no entry has this serial, so the names depend
+                                // A serial with no entry is skipped, so the names depend
                                 // on the list already being filled by the 0x60 reply.
-                                var item = list.First(n => n.ProtocolSerial == protocolNumber);
+                                var item = list.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
                                 if (item != null)
                                 {
                                     item.ProtocolName = protocolName;

@@ -1454,10 +1454,10 @@ namespace LorlaTec.Protocols._232Protocol
                                         tempName = System.Text.Encoding.GetEncoding("GB2312").GetString(eBytes.ToArray());
                                     }
                                 }
-                                // First throws when no entry has this serial. The protocol lists
-                                // from the 0x60 reply must therefore already contain every serial
-                                // named here. The null check after it never sees a missing entry.
-                                var item = currents.First(n => n.ProtocolSerial == protocolNumber);
+                                // A serial with no entry is skipped. The protocol lists
+                                // from the 0x60 reply must already contain every serial
+                                // named here for its name to show.
+                                var item = currents.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
                                 if (item != null)
                                 {
                                     item.ProtocolName = tempName;

@@ -1532,10 +1532,10 @@ namespace LorlaTec.Protocols._232Protocol
                                             cname = Encoding.GetEncoding("GB2312").GetString(cbyet.ToArray());
                                         }
                                     }
-                                    // First throws when no item has this serial. The serials must
+                                    // A serial with no item is skipped. The serials must
                                     // already be in the list from an earlier 0x60 reply for this
-                                    // to succeed.
-                                    var re = list.First(n => n.ProtocolSerial == idnex);
+                                    // to be named.
+                                    var re = list.FirstOrDefault(n => n.ProtocolSerial == idnex);
                                     if (re != null) re.ProtocolName = cname;
                                 }
                             }

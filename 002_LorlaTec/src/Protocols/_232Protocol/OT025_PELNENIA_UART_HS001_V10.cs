@@ -1401,7 +1401,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // Entries are matched by ProtocolSerial, the number sent by the
                                 // pack, and not by position. The list must already hold the
                                 // serials filled in by the 0x60 reply.
-                                var item = curList.First((n) => n.ProtocolSerial == protocolNumber);
+                                var item = curList.FirstOrDefault((n) => n.ProtocolSerial == protocolNumber);
                                 if (item != null)
                                 {
                                     item.ProtocolName = protocolName0;

@@ -1347,7 +1347,7 @@ namespace LorlaTec.Protocols._232Protocol
                                         name = Encoding.GetEncoding("GB2312").GetString(temByts.ToArray());
                                     }
                                 }
-                                ProtocolItem protocolItem = protocollist.First(n => n.ProtocolSerial == protocolNumber);
+                                ProtocolItem protocolItem = protocollist.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
                                 if (protocolItem != null)
                                 {
                                     protocolItem.ProtocolName = name;

@@ -1560,7 +1560,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 }
                                 // Names are attached only to items already created by the 0x60
                                 // reply. That reply must therefore arrive first for the same list.
-                                ProtocolItem px = lst.First(item => item.ProtocolSerial == serial);
+                                ProtocolItem px = lst.FirstOrDefault(item => item.ProtocolSerial == serial);
                                 if (px != null)
                                 {
                                     px.ProtocolName = _name;

@@ -1552,10 +1552,8 @@ namespace LorlaTec.Protocols._232Protocol
                                     }
                                 }
 
-                                // First throws if no list entry has this serial, so the null check
-                                // below never sees a missing entry; the exception leaves this
-                                // handler.
-                                var data = datas.First(item => item.ProtocolSerial == protocolNumber);
+                                // A serial with no list entry is skipped by the null check below.
+                                var data = datas.FirstOrDefault(item => item.ProtocolSerial == protocolNumber);
                                 if (data != null)
                                 {
                                     data.ProtocolName = protocolStr;

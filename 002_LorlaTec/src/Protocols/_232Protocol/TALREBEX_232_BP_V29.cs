@@ -1488,7 +1488,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // Names are matched by protocol serial against the list built from
                                 // the 0x60 reply, so the 0x60 reply has to be processed before
                                 // this one.
-                                var match = protocolList.First(n => n.ProtocolSerial == protocolNumber);
+                                var match = protocolList.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
                                 if (match != null)
                                 {
                                     match.ProtocolName = protocolName;

@@ -1488,9 +1488,8 @@ namespace LorlaTec.Protocols._232Protocol
                                     }
                                 }
                                 // Names are matched to the list from the 0x60 reply by serial
-                                // number, not by position. First throws when no item has that
-                                // serial.
-                                ProtocolItem item = protocols.First(p => p.ProtocolSerial == serial_num);
+                                // number, not by position. A serial with no item is skipped.
+                                ProtocolItem item = protocols.FirstOrDefault(p => p.ProtocolSerial == serial_num);
                                 if (item != null)
                                 {
                                     item.ProtocolName = protocol_name;

@@ -1606,7 +1606,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // ProtocolSerial, not by position. The lists must therefore
                                 // already hold the numbers read by RT_AllProtocol before this
                                 // reply arrives.
-                                var protocolItem = protocolItems.First(n => n.ProtocolSerial == protocolNumber);
+                                var protocolItem = protocolItems.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
                                 if (protocolItem != null)
                                 {
                                     protocolItem.ProtocolName = name;

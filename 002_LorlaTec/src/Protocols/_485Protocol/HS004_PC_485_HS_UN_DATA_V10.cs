@@ -1553,10 +1553,9 @@ namespace LorlaTec.Protocols._485Protocol
                                             protocalStr = Encoding.GetEncoding("GB2312").GetString(buffer.ToArray());
                                         }
                                     }
-                                    // First throws when no entry has this serial, so the list must
-                                    // already hold the serials read by command 0x60. The null
-                                    // check after it never sees a missing match.
-                                    var can = element.First(n => n.ProtocolSerial == serial);
+                                    // A serial with no entry is skipped, so the list must
+                                    // already hold the serials read by command 0x60.
+                                    var can = element.FirstOrDefault(n => n.ProtocolSerial == serial);
                                     if (can != null)
                                     {
                                         can.ProtocolName = protocalStr;
