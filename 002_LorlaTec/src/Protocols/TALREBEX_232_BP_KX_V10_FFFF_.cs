@@ -131,11 +131,12 @@ namespace LorlaTec.Protocols
             byte cmd = 0x61;
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
+                List<ProtocolItem> list = new List<ProtocolItem>();
+                list = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = list.Count;
                 // Layout: byte 0 is the language, byte 1 is the bus type, byte 2 is the count,
                 // then one serial per name. For example, num = 4 gives 7 bytes.
                 byte[] cmdparams = new byte[num + 3];
-                List<ProtocolItem> list = new List<ProtocolItem>();
-                list = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
                 // Only ZH_CN maps to 0; every other language is sent as 1.
                 cmdparams[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 // Bus type 0x00 selects CAN here, and the 485 branch below sends 0x01.
@@ -144,7 +145,7 @@ namespace LorlaTec.Protocols
                 // to match the serials that follow.
                 cmdparams[2] = (byte)num;
                 // Take(num) yields fewer items when start + num goes past the end of the list, and
-                // list[i] then throws, so callers must keep the window inside CANProtocolList.
+                // num is then cut to that count.
                 for (int i = 0; i < num; i++)
                 {
                     cmdparams[i + 3] = list[i].ProtocolSerial;
@@ -159,11 +160,12 @@ namespace LorlaTec.Protocols
             }
             if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                byte[] cmdparams = new byte[num + 3];
                 List<ProtocolItem> list = new List<ProtocolItem>();
                 // The same windowing rule applies to RS485ProtocolList: start + num must not go
                 // past its count.
                 list = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = list.Count;
+                byte[] cmdparams = new byte[num + 3];
                 cmdparams[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 cmdparams[1] = 0x01;
                 cmdparams[2] = (byte)num;

@@ -164,9 +164,9 @@ namespace LorlaTec.Protocols
             // with no Command or Cmd set.
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
-                byte[] data = new byte[num + 3];
-
                 List<ProtocolItem> CANProtocols = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = CANProtocols.Count;
+                byte[] data = new byte[num + 3];
                 // The payload is laid out as language byte, list type byte, count byte, then one
                 // serial per protocol, so num = 2 gives a 5-byte array. The language byte is 0
                 // only for ZH_CN; every other language is sent as 1.
@@ -178,8 +178,7 @@ namespace LorlaTec.Protocols
                 data[2] = (byte)num;
                 for (int i = 0; i < num; i++)
                 {
-                    // The list holds at most num items. If fewer than num protocols remain after
-                    // skipping start, this index throws ArgumentOutOfRangeException.
+                    // The list holds at most num items, and num was cut to its count above.
                     data[i + 3] = CANProtocols[i].ProtocolSerial;
                 }
 
@@ -195,9 +194,9 @@ namespace LorlaTec.Protocols
             }
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                byte[] data = new byte[num + 3];
-
                 List<ProtocolItem> RS485Protocols = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = RS485Protocols.Count;
+                byte[] data = new byte[num + 3];
                 data[0] = language == LanguageTypeEnum.ZH_CN ? (byte)0 : (byte)1;
                 // A list type of 1 marks the 485 protocol list, which is the only byte that
                 // differs from the CAN branch.

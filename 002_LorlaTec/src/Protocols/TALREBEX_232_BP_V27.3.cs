@@ -126,15 +126,15 @@ namespace LorlaTec.Protocols
             // SendPack whose Command and Cmd were never set.
             if (protocolType == ProtocolTypeEnum.CAN_V2P0 && num > 0)
             {
+                var CANProtocolList = new List<ProtocolItem>();
+                CANProtocolList = BmsInstance.CANProtocolList.ToList();
+                // Take returns fewer items when start + num runs past the end of CANProtocolList,
+                // and num is then cut to that count.
+                CANProtocolList = CANProtocolList.Skip(start).Take(num).ToList();
+                num = CANProtocolList.Count;
                 // The payload is a three-byte header plus one serial per item. For num = 3 that is
                 // 6 bytes: language, bus, count, s1, s2, s3.
                 var request = new byte[num + 3];
-
-                var CANProtocolList = new List<ProtocolItem>();
-                CANProtocolList = BmsInstance.CANProtocolList.ToList();
-                // The loop below indexes num entries, so start + num must not run past the end of
-                // CANProtocolList. Take returns fewer items when it does.
-                CANProtocolList = CANProtocolList.Skip(start).Take(num).ToList();
                 // 0 selects Chinese names; every other language sends 1.
                 request[0] = (byte)((language == LanguageTypeEnum.ZH_CN) ? 0 : 1);
                 request[1] = 0;  // CAN
@@ -155,12 +155,12 @@ namespace LorlaTec.Protocols
             }
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                var request = new byte[num + 3];
-
                 var RS485ProtocolList = new List<ProtocolItem>();
                 RS485ProtocolList = BmsInstance.RS485ProtocolList.ToList();
-                // The same bound applies here: start + num must fit within RS485ProtocolList.
+                // The same applies here: num is cut to the items taken from RS485ProtocolList.
                 RS485ProtocolList = RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = RS485ProtocolList.Count;
+                var request = new byte[num + 3];
                 request[0] = (byte)((language == LanguageTypeEnum.ZH_CN) ? 0 : 1);
                 // The layout matches the CAN branch except the bus byte, which is 1 for RS485.
                 request[1] = 1;  // 485

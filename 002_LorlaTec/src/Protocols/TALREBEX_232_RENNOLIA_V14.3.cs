@@ -127,12 +127,12 @@ namespace LorlaTec.Protocols
             byte CMD = 0x61;
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
-                byte[] data = new byte[num + 3];
                 List<ProtocolItem> temp = new List<ProtocolItem>();
-                // Takes the page starting at index start. If fewer than num items remain, temp[i]
-                // below throws ArgumentOutOfRangeException, so callers must keep start + num
-                // within the list.
+                // Takes the page starting at index start. If fewer than num items remain, num is
+                // cut to the items taken.
                 temp = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = temp.Count;
+                byte[] data = new byte[num + 3];
 
                 data[0] = (byte)(language==LanguageTypeEnum.ZH_CN?0:1);
                 data[1] = 0x00;
@@ -151,9 +151,10 @@ namespace LorlaTec.Protocols
             }
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                byte[] data = new byte[num + 3];
                 List<ProtocolItem> temp = new List<ProtocolItem>();
                 temp =BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = temp.Count;
+                byte[] data = new byte[num + 3];
 
                 data[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 data[1] = 0x01;

@@ -180,14 +180,14 @@ namespace LorlaTec.Protocals._232Protocal
             // final else and returns a SendPack with no Command set.
             if (protocolType == ProtocolTypeEnum.CANProtocal && num > 0)
             {
+                List<ProtocolItem> sites = new List<ProtocolItem>();
+                // Take can return fewer than num items near the end of the list; num is then cut
+                // to that count.
+                sites = BMSInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = sites.Count;
                 // The payload is three header bytes and then one serial byte per protocol. For
                 // example, num = 4 gives 7 bytes.
                 var tempBytes = new byte[num + 3];
-                List<ProtocolItem> sites = new List<ProtocolItem>();
-                // Take can return fewer than num items near the end of the list, and sites[i] then
-                // throws ArgumentOutOfRangeException, so start + num must stay within
-                // CANProtocolList.
-                sites = BMSInstance.CANProtocolList.Skip(start).Take(num).ToList();
                 // Byte 0 selects the language. ZH_CN sends 0x00 and every other language sends
                 // 0x01.
                 tempBytes[0] = language == LanguageTypeEnum.ZH_CN ? (byte)0x00 : (byte)0x01;
@@ -210,11 +210,11 @@ namespace LorlaTec.Protocals._232Protocal
             }
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                var tempBytes = new byte[num + 3];
                 List<ProtocolItem> sites = new List<ProtocolItem>();
-                // The same bounds rule applies here: start + num must not run past the end of
-                // RS485ProtocolList.
+                // The same applies here: num is cut to the items taken from RS485ProtocolList.
                 sites = BMSInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = sites.Count;
+                var tempBytes = new byte[num + 3];
                 tempBytes[0] = language == LanguageTypeEnum.ZH_CN ? (byte)0x00 : (byte)0x01;
                 tempBytes[1] = (byte)0x01;
                 tempBytes[2] = (byte)num;

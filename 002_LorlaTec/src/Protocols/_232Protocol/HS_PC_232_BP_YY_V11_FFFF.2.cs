@@ -124,14 +124,14 @@ namespace LorlaTec.Protocols._232Protocol
             // Only CAN and _485 with num greater than zero build a payload; in every other case
             // the SendPack comes back with Command, Cmd and PackCommand unset.
             if (protocolType==ProtocolTypeEnum.CAN && num>0) {
+                List<ProtocolItem> protocolList = new List<ProtocolItem>();
+                // Skip/Take may return fewer than num items near the end of the list, and num is
+                // then cut to that count.
+                protocolList = this.BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = protocolList.Count;
                 // The payload is a 3-byte header followed by one serial per protocol, so num = 4
                 // gives a 7-byte array.
                 byte[] array = new byte[num+3];
-                List<ProtocolItem> protocolList = new List<ProtocolItem>();
-                // Skip/Take may return fewer than num items near the end of the list, and
-                // protocolList[i] in the loop then goes out of range; callers must keep start +
-                // num within CANProtocolList.
-                protocolList = this.BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
                 // Byte 0 is 0 for ZH_CN and 1 for any other language.
                 array[0] = (byte)((language!=LanguageTypeEnum.ZH_CN)?1:0);
                 // Byte 1 selects the list type: 0 here for CAN, 1 in the _485 branch.
@@ -150,11 +150,11 @@ namespace LorlaTec.Protocols._232Protocol
                 sendPack.PackCommand = array;
                 return sendPack;
             } else if (protocolType==ProtocolTypeEnum._485 && num>0) {
-                byte[] array = new byte[num+3];
                 List<ProtocolItem> protocolList = new List<ProtocolItem>();
-                // As with CAN, start + num must stay within RS485ProtocolList or the indexing
-                // below will throw.
+                // As with CAN, num is cut to the items taken from RS485ProtocolList.
                 protocolList = this.BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = protocolList.Count;
+                byte[] array = new byte[num+3];
                 array[0] = (byte)((language!=LanguageTypeEnum.ZH_CN)?1:0);
                 array[1] = 1;
                 array[2] = (byte)num;

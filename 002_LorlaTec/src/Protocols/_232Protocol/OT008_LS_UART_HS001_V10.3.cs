@@ -113,12 +113,13 @@ namespace LorlaTec.Protocols._232Protocol
 			// per entry. For example, num = 4 gives 3 + 4 = 7 bytes.
 			if (protocolType == ProtocolTypeEnum.CAN && num > 0)
 			{
-				byte[] data = new byte[num + 3];
 				List<ProtocolItem> items = new List<ProtocolItem>();
 				// Skip and Take do not throw past the end, so a short list yields fewer items than
 				// num.
 				items = (from c in BmsInstance.CANProtocolList.Skip(start).Take(num)
 				select c).ToList<ProtocolItem>();
+				num = items.Count;
+				byte[] data = new byte[num + 3];
 				// Any language other than ZH_CN is sent as 1, and ZH_CN is sent as 0.
 				data[0] = (byte)((language != LanguageTypeEnum.ZH_CN) ? 1 : 0);
 				// The list selector is 0 for the CAN list. The RS485 branch sends 1 in this
@@ -127,8 +128,7 @@ namespace LorlaTec.Protocols._232Protocol
 				// The count is truncated to one byte, so num must stay at or below 255 for it to
 				// match the entries that follow.
 				data[2] = (byte)num;
-				// This loop needs at least start + num entries in CANProtocolList. Otherwise
-				// items[i] throws ArgumentOutOfRangeException.
+				// num was cut to the items taken, so this loop stays within items.
 				for (int i = 0; i < num; i++)
 				{
 					data[i + 3] = items[i].ProtocolSerial;
@@ -143,15 +143,15 @@ namespace LorlaTec.Protocols._232Protocol
 			// selector byte.
 			if (protocolType == ProtocolTypeEnum._485 && num > 0)
 			{
-				byte[] data485 = new byte[num + 3];
 				List<ProtocolItem> items485 = new List<ProtocolItem>();
 				items485 = (from c in BmsInstance.RS485ProtocolList.Skip(start).Take(num)
 				select c).ToList<ProtocolItem>();
+				num = items485.Count;
+				byte[] data485 = new byte[num + 3];
 				data485[0] = (byte)((language != LanguageTypeEnum.ZH_CN) ? 1 : 0);
 				data485[1] = 1;
 				data485[2] = (byte)num;
-				// The same precondition applies here: RS485ProtocolList needs at least start + num
-				// entries, or indexing throws.
+				// The same applies here: num was cut to the items taken.
 				for (int j = 0; j < num; j++)
 				{
 					data485[j + 3] = items485[j].ProtocolSerial;

@@ -164,9 +164,10 @@ namespace LorlaTec.Protocols._232Protocol
             byte cmd = 0x61;
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
-                byte[] Indata = new byte[num + 3];
                 List<ProtocolItem> LProtocols = new List<ProtocolItem>();
                 LProtocols = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = LProtocols.Count;
+                byte[] Indata = new byte[num + 3];
                 // Language byte: 0 for Simplified Chinese, 1 for every other language.
                 Indata[0] = (byte)((language == LanguageTypeEnum.ZH_CN) ? 0 : 1);
                 // 0 marks the CAN list here; the RS485 branch sends 1 in this slot.
@@ -175,8 +176,7 @@ namespace LorlaTec.Protocols._232Protocol
                 // still holds num serials.
                 Indata[2] = (byte)num;
                 // Take(num) may return fewer than num items when start + num passes the end of the
-                // list; this loop then indexes past LProtocols and throws, so callers must keep
-                // the range inside CANProtocolList.
+                // list; num was cut to that count, so this loop stays within LProtocols.
                 for (int i = 0; i < num; i++)
                 {
                     Indata[i + 3] = LProtocols[i].ProtocolSerial;
@@ -192,14 +192,14 @@ namespace LorlaTec.Protocols._232Protocol
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
 
-                byte[] Indata = new byte[num + 3];
                 List<ProtocolItem> LProtocols = new List<ProtocolItem>();
                 LProtocols = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = LProtocols.Count;
+                byte[] Indata = new byte[num + 3];
                 Indata[0] = (byte)((language == LanguageTypeEnum.ZH_CN) ? 0 : 1);
                 Indata[1] = 1;
                 Indata[2] = (byte)num;
-                // Same bound as the CAN branch: start + num must stay within RS485ProtocolList or
-                // LProtocols[i] throws.
+                // As in the CAN branch, num was cut to the items taken.
                 for (int i = 0; i < num; i++)
                 {
                     Indata[i + 3] = LProtocols[i].ProtocolSerial;

@@ -117,14 +117,14 @@ namespace LorlaTec.Protocols._232Protocol
             // of zero or less, returns an empty SendPack with no Command or Cmd set.
             if (protocolType == Model.Setting.ProtocolTypeEnum.RS232 && num > 0)
             {
+                var protocols = new List<Model.Setting.ProtocolItem>();
+                // Take(num) returns fewer items when the list holds less than start + num entries,
+                // and num is then cut to that count.
+                protocols = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = protocols.Count;
                 // The payload is laid out as [language, list type, count, serial...]. For example,
                 // num = 3 gives a 6-byte payload, with serials at indices 3 to 5.
                 byte[] Data = new byte[num + 3];
-                var protocols = new List<Model.Setting.ProtocolItem>();
-                // Take(num) returns fewer items when the list holds less than start + num entries.
-                // The loop below still indexes up to num - 1, so a short list throws
-                // ArgumentOutOfRangeException.
-                protocols = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
 
                 // The language byte is 0 for ZH_CN and 1 for every other language.
                 Data[0] = (byte)(language == Model.Setting.LanguageTypeEnum.ZH_CN ? 0 : 1);
@@ -147,9 +147,10 @@ namespace LorlaTec.Protocols._232Protocol
             }
             else if (protocolType == Model.Setting.ProtocolTypeEnum._485 && num > 0)
             {
-                byte[] Data = new byte[num + 3];
                 var protocols = new List<Model.Setting.ProtocolItem>();
                 protocols = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = protocols.Count;
+                byte[] Data = new byte[num + 3];
 
                 Data[0] = (byte)(language == Model.Setting.LanguageTypeEnum.ZH_CN ? 0 : 1);
                 // The list-type byte is 1 here, telling the board the serials belong to the 485

@@ -217,15 +217,14 @@ namespace LorlaTec.Protocols._232Protocol
             // an empty SendPack with no Command and Cmd left at its default.
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
+                List<ProtocolItem> ProtocolItems = new List<ProtocolItem>();
+                // Skip/Take return fewer than num items when start + num runs past the end of the
+                // list, and num is then cut to that count.
+                ProtocolItems = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = ProtocolItems.Count;
                 // The payload is three header bytes (language, protocol type, count) followed by
                 // one serial byte per item, so num = 5 gives an 8-byte payload.
                 byte[] command = new byte[num + 3];
-
-                List<ProtocolItem> ProtocolItems = new List<ProtocolItem>();
-                // Skip/Take return fewer than num items when start + num runs past the end of the
-                // list, and the loop below then indexes past ProtocolItems and throws. The caller
-                // must keep start + num within the list.
-                ProtocolItems = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
 
                 //OT协议
                 command[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1); //语言类型: 0-中文,1-ENG，供参考注释
@@ -250,14 +249,13 @@ namespace LorlaTec.Protocols._232Protocol
             }
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
+                List<ProtocolItem> ProtocolItems = new List<ProtocolItem>();
+                // As in the CAN branch, num is cut to the items taken from RS485ProtocolList.
+                ProtocolItems = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = ProtocolItems.Count;
                 // Same layout as the CAN branch: three header bytes then one serial byte per item
                 // from the 485 list.
                 byte[] command = new byte[num + 3];
-
-                List<ProtocolItem> ProtocolItems = new List<ProtocolItem>();
-                // As in the CAN branch, start + num must stay within RS485ProtocolList or the loop
-                // below throws.
-                ProtocolItems = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
 
                 //OT协议
                 command[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1); //语言类型: 0-中文,1-ENG，供参考注释

@@ -163,14 +163,15 @@ namespace LorlaTec.Protocols._232Protocol
             // falls through to the end and returns a pack with no Command set.
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
+                List<ProtocolItem> PIL = new List<ProtocolItem>();
+                // Skip and Take return fewer than num items when the list is short of start + num
+                // entries, and num is then cut to that count.
+                PIL = base.BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = PIL.Count;
                 // Payload layout is language, protocol type, count, then one serial per entry. For
                 // example, start = 2 and num = 3 gives a 6-byte payload holding the serials of
                 // list entries 2, 3 and 4.
                 byte[] data = new byte[num + 3];
-                List<ProtocolItem> PIL = new List<ProtocolItem>();
-                // Skip and Take return fewer than num items when the list is short of start + num
-                // entries. The loop below then fails on PIL[i] with an out-of-range exception.
-                PIL = base.BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
                 // Language byte is 0 for ZH_CN and 1 for every other language.
                 data[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 // Protocol type byte is 0 for CAN.
@@ -191,11 +192,12 @@ namespace LorlaTec.Protocols._232Protocol
             }
             if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                byte[] data = new byte[num + 3];
                 List<ProtocolItem> PIL = new List<ProtocolItem>();
-                // Same layout as the CAN branch, but read from the RS485 list. Entries past the
-                // end of the list fail the same way.
+                // Same layout as the CAN branch, but read from the RS485 list. num is cut the same
+                // way.
                 PIL = base.BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = PIL.Count;
+                byte[] data = new byte[num + 3];
                 data[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 // Protocol type byte is 1 for RS485.
                 data[1] = (byte)(1);

@@ -194,13 +194,13 @@ namespace LorlaTec.Protocols._232Protocol
             byte cmd = 0x61;
             if (protocolType == ProtocolTypeEnum._232 && num > 0)
             {
+                List<ProtocolItem> list = new List<ProtocolItem>();
+                // When fewer than start + num items are listed, num is cut to the items taken.
+                list = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = list.Count;
                 // Payload layout is language, protocol type, count, then one serial per entry. For
                 // example, num = 2 gives 5 bytes.
                 var protocolSerials = new byte[num + 3];
-                List<ProtocolItem> list = new List<ProtocolItem>();
-                // The list must hold at least start + num items, otherwise list[i] in the loop
-                // below throws.
-                list = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
                 //语言 0 中文 1 english
                 protocolSerials[0] = (byte)((language == LanguageTypeEnum.ZH_CN) ? 0 : 1);
                 protocolSerials[1] = (byte)ProtocolTypeEnum._232;
@@ -220,11 +220,11 @@ namespace LorlaTec.Protocols._232Protocol
             }
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                var protocolSerials = new byte[num + 3];
                 List<ProtocolItem> list = new List<ProtocolItem>();
-                // The list must hold at least start + num items, otherwise list[i] in the loop
-                // below throws.
+                // When fewer than start + num items are listed, num is cut to the items taken.
                 list = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = list.Count;
+                var protocolSerials = new byte[num + 3];
                 //语言 0 中文 1 english
                 protocolSerials[0] = (byte)((language == LanguageTypeEnum.ZH_CN) ? 0 : 1);
                 protocolSerials[1] = (byte)ProtocolTypeEnum._485;

@@ -151,15 +151,15 @@ namespace LorlaTec.Protocols._232Protocol
             byte cmd = 0x61;
             if (protocolType == ProtocolTypeEnum.Classical && num > 0)
             {
+                List<ProtocolItem> list = new List<ProtocolItem>();
+                // Take(num) can return fewer than num items when start is near the end of the
+                // list, and num is then cut to that count.
+                list = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = list.Count;
                 // Payload layout: byte 0 is the language flag (0 for ZH_CN, 1 otherwise), byte 1
                 // is the protocol family (0 here for CAN), byte 2 is the count, then one serial
                 // per entry. With num = 4 the payload is 7 bytes.
                 var data = new byte[num + 3];
-                List<ProtocolItem> list = new List<ProtocolItem>();
-                // Take(num) can return fewer than num items when start is near the end of the
-                // list, and the loop below then throws on list[i]. Callers must keep start + num
-                // within CANProtocolList.Count.
-                list = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
                 data[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 data[1] = 0;
                 // The count is cast to a byte, so num above 255 wraps and no longer matches the
@@ -179,11 +179,11 @@ namespace LorlaTec.Protocols._232Protocol
             }
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                var data = new byte[num + 3];
                 List<ProtocolItem> list = new List<ProtocolItem>();
-                // The same bound applies to RS485ProtocolList: start + num must not go past its
-                // end.
+                // The same applies to RS485ProtocolList.
                 list = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = list.Count;
+                var data = new byte[num + 3];
                 data[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 // Family byte 1 marks an RS485 request. The layout is otherwise the same as the
                 // CAN branch.

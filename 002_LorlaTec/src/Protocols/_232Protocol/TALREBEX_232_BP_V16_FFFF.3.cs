@@ -148,11 +148,11 @@ namespace LorlaTec.Protocols._232Protocol
             // give 5 bytes: language, 0, 2, then the serials of list entries 4 and 5.
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
-                byte[] cmddata = new byte[num + 3];
                 List<ProtocolItem> protocols = new List<ProtocolItem>();
-                // Precondition: start + num must not exceed the list length, or protocols[i] below
-                // throws ArgumentOutOfRangeException instead of stopping early.
+                // Take returns fewer than num items near the end of the list; num is cut to that count.
                 protocols = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = protocols.Count;
+                byte[] cmddata = new byte[num + 3];
                 // Language flag: 0 only for ZH_CN, 1 for every other language.
                 cmddata[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 // Bus selector 0 marks the CAN list; the 485 branch sends 1 here.
@@ -174,9 +174,10 @@ namespace LorlaTec.Protocols._232Protocol
             }
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                byte[] cmddata = new byte[num + 3];
                 List<ProtocolItem> protocols = new List<ProtocolItem>();
                 protocols = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = protocols.Count;
+                byte[] cmddata = new byte[num + 3];
                 cmddata[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 // Bus selector 1 marks the RS485 list; otherwise this branch matches the CAN one.
                 cmddata[1] = (byte)(1);

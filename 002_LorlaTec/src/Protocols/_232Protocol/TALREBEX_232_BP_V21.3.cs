@@ -147,14 +147,14 @@ namespace LorlaTec.Protocols._232Protocol
             byte cmdcode = 0x61;
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
+                List<ProtocolItem> list = new List<ProtocolItem>();
+                // Take returns fewer than num items near the end of the list; num is cut to that count.
+                list = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = list.Count;
                 // Payload layout: byte 0 is the language, byte 1 the list selector, byte 2 the
                 // count, then one protocol serial per entry. For start = 4 and num = 2 that is
                 // [lang, 0, 2, serial4, serial5], five bytes.
                 byte[] param = new byte[num + 3];
-                List<ProtocolItem> list = new List<ProtocolItem>();
-                // Precondition: start + num must not exceed CANProtocolList.Count. Take returns
-                // fewer items near the end of the list, and list[i] below then throws.
-                list = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
                 // ZH_CN is sent as 0. Every other language is sent as 1.
                 param[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 // Selector 0 asks for the CAN list. The RS485 branch sends 1 in the same position.
@@ -174,11 +174,11 @@ namespace LorlaTec.Protocols._232Protocol
             }
             if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                byte[] param = new byte[num + 3];
                 List<ProtocolItem> list = new List<ProtocolItem>();
-                // The same bound applies here: start + num must fit within
-                // RS485ProtocolList.Count.
+                // The same applies here to RS485ProtocolList.
                 list = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = list.Count;
+                byte[] param = new byte[num + 3];
                 param[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 param[1] = 1;
                 param[2] = (byte)num;

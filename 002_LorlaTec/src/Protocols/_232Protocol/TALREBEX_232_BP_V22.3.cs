@@ -128,14 +128,14 @@ namespace LorlaTec.Protocols._232Protocol
             // the final return with no Command set.
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
+                List<ProtocolItem> newProtocolList = new List<ProtocolItem>();
+                // Take returns fewer items when start + num runs past the end of the list, and num
+                // is then cut to that count.
+                newProtocolList = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = newProtocolList.Count;
                 // Payload layout is [language, protocol type, count, serial 1..count], so num = 3
                 // gives a 6-byte payload such as {1, 0, 3, s1, s2, s3}.
                 byte[] newProtocol = (new byte[num + 3]);
-                List<ProtocolItem> newProtocolList = new List<ProtocolItem>();
-                // Take returns fewer items when start + num runs past the end of the list, and the
-                // loop below then throws ArgumentOutOfRangeException, so callers must keep start +
-                // num within CANProtocolList.
-                newProtocolList = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
                 // Only ZH_CN maps to 0; every other language is sent as 1.
                 newProtocol[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 // Protocol type byte: 0 marks a CAN request, and the RS485 branch below sends 1.
@@ -157,11 +157,11 @@ namespace LorlaTec.Protocols._232Protocol
             }
             if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                byte[] newProtocol = (new byte[num + 3]);
                 List<ProtocolItem> newProtocolList = new List<ProtocolItem>();
-                // The same bounds rule applies here: start + num must stay within
-                // RS485ProtocolList.
+                // The same applies here to RS485ProtocolList.
                 newProtocolList = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = newProtocolList.Count;
+                byte[] newProtocol = (new byte[num + 3]);
                 newProtocol[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 // Protocol type byte 1 marks an RS485 request.
                 newProtocol[1] = 1;

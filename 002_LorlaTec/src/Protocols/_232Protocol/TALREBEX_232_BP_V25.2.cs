@@ -117,14 +117,15 @@ namespace LorlaTec.Protocols._232Protocol
             byte slugline = 0x61;
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
+                List<ProtocolItem> list = new List<ProtocolItem>();
+                // Skip and Take do not fail on a short list; num is cut to the items that remain
+                // after start.
+                list = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = list.Count;
                 // Payload layout is language, list type, count, then one serial byte per protocol.
                 // For example, CAN in English with start=4 and num=3 gives 6 bytes: 1, 0, 3, then
                 // the serials of items 4 to 6.
                 byte[] data = new byte[3 + num];
-                List<ProtocolItem> list = new List<ProtocolItem>();
-                // Skip and Take do not fail on a short list, but list[i] below throws if fewer
-                // than num items remain after start.
-                list = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
                 // Simplified Chinese is sent as 0, and every other language is sent as 1.
                 data[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 data[1] = (byte)0;
@@ -144,9 +145,10 @@ namespace LorlaTec.Protocols._232Protocol
             }
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                byte[] data = new byte[3 + num];
                 List<ProtocolItem> list = new List<ProtocolItem>();
                 list = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = list.Count;
+                byte[] data = new byte[3 + num];
                 data[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 // A type byte of 1 selects the RS485 list, while the CAN branch sends 0.
                 data[1] = (byte)1;

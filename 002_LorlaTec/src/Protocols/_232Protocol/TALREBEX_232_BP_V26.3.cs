@@ -121,12 +121,12 @@ namespace LorlaTec.Protocols._232Protocol
 			int cmd = 97;
 			if (protocolType == ProtocolTypeEnum.CAN && num > 0)
 			{
-				byte[] data = new byte[num + 3];
 				List<ProtocolItem> canProtocolList = new List<ProtocolItem>();
 				// Skip/Take returns fewer than num items when start + num runs past the end of the
-				// list. The loop below still indexes num items, so it throws in that case. Callers
-				// must keep start + num within CANProtocolList.
+				// list, and num is then cut to that count.
 				canProtocolList = this.BmsInstance.CANProtocolList.Skip(start).Take(num).ToList<ProtocolItem>();
+				num = canProtocolList.Count;
+				byte[] data = new byte[num + 3];
 				// Zero asks for Chinese names, and every other language asks for English.
 				data[0] = (byte)((language == LanguageTypeEnum.ZH_CN) ? 0 : 1);
 				data[1] = 0;
@@ -146,11 +146,11 @@ namespace LorlaTec.Protocols._232Protocol
 			{
 				if (protocolType == ProtocolTypeEnum._485 && num > 0)
 				{
-					byte[] data2 = new byte[num + 3];
 					List<ProtocolItem> _485ProtocolList = new List<ProtocolItem>();
-					// The same range rule applies here: start + num must lie within
-					// RS485ProtocolList, or the loop below indexes past the taken items.
+					// The same applies here to RS485ProtocolList.
 					_485ProtocolList = this.BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList<ProtocolItem>();
+					num = _485ProtocolList.Count;
+					byte[] data2 = new byte[num + 3];
 					data2[0] = (byte)((language == LanguageTypeEnum.ZH_CN) ? 0 : 1);
 					// A bus byte of 1 selects RS485, where the CAN branch above sends 0.
 					data2[1] = 1;

@@ -115,13 +115,13 @@ namespace LorlaTec.Protocols._232Protocol
         {
             SendPack sendPack = new SendPack();
             byte cmd = 97;
-            // Needs num to be at most the number of items left after Skip(start). Otherwise the
-            // index into the shorter list throws ArgumentOutOfRangeException.
+            // num is cut to the number of items left after Skip(start).
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
-                byte[] array = new byte[num + 3];
                 List<ProtocolItem> CANProtocolNames = new List<ProtocolItem>();
                 CANProtocolNames = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = CANProtocolNames.Count;
+                byte[] array = new byte[num + 3];
                 // Only ZH_CN sends 0, and every other language sends 1.
                 array[0] = (byte)((language != LanguageTypeEnum.ZH_CN) ? 1 : 0);
                 // List type 0 selects the CAN list.
@@ -143,9 +143,10 @@ namespace LorlaTec.Protocols._232Protocol
 
             if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                byte[] array2 = new byte[num + 3];
                 List<ProtocolItem> list = new List<ProtocolItem>();
                 list = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = list.Count;
+                byte[] array2 = new byte[num + 3];
                 array2[0] = (byte)((language != LanguageTypeEnum.ZH_CN) ? 1 : 0);
                 // List type 1 selects the RS485 list.
                 array2[1] = (byte)1;

@@ -242,14 +242,14 @@ namespace LorlaTec.Protocols._232Protocol
 
             if (protocolType == ProtocolTypeEnum._CAN && num > 0)
             {
+                var list = new System.Collections.Generic.List<ProtocolItem>();
+
+                list = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = list.Count;
                 // Payload layout: [0] language flag, [1] list selector, [2] count, then one
                 // protocol serial byte per item, so the length is num + 3. For example, num = 4
                 // gives 7 bytes.
                 byte[] data = new byte[num + 3];
-
-                var list = new System.Collections.Generic.List<ProtocolItem>();
-
-                list = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
 
                 // Only ZH_CN maps to 0; every other language, including any added later, is sent
                 // as 1.
@@ -262,8 +262,7 @@ namespace LorlaTec.Protocols._232Protocol
 
                 for (int i = 0; i < num; i++)
                 {
-                    // If fewer than num items remain after start, list is shorter than num and
-                    // this indexing throws; callers must keep start + num within the CAN list.
+                    // If fewer than num items remain after start, num was cut to the items taken.
                     data[i + 3] = list[i].ProtocolSerial;
                 }
 
@@ -279,11 +278,11 @@ namespace LorlaTec.Protocols._232Protocol
             }
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                byte[] data = new byte[num + 3];
-
                 var list = new System.Collections.Generic.List<ProtocolItem>();
 
                 list = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = list.Count;
+                byte[] data = new byte[num + 3];
 
                 data[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 data[1] = 0x01;
@@ -291,8 +290,7 @@ namespace LorlaTec.Protocols._232Protocol
 
                 for (int i = 0; i < num; i++)
                 {
-                    // The same bound applies here: start + num must not run past
-                    // RS485ProtocolList, or list[i] throws.
+                    // The same applies here to RS485ProtocolList.
                     data[i + 3] = list[i].ProtocolSerial;
                 }
 

@@ -181,13 +181,14 @@ namespace LorlaTec.Protocols._232Protocol
             // type, the method returns a pack with Command and Cmd left unset.
             if (protocolType == Model.Setting.ProtocolTypeEnum._232&&num>0)
             {
+                var protocolItemList = new List<Model.Setting.ProtocolItem>();
+                // Take returns fewer than num items when the list runs short, and num is then cut
+                // to that count.
+                protocolItemList = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = protocolItemList.Count;
                 // The data area is three header bytes followed by one serial per item. For
                 // example, num = 4 gives a 7-byte array.
                 var ss = new byte[num + 3];
-                var protocolItemList = new List<Model.Setting.ProtocolItem>();
-                // The list must hold at least start + num items. Take returns fewer when it runs
-                // short, and the loop below would then index past the end.
-                protocolItemList = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
                 // Only ZH_CN maps to 0, and every other language value is sent as 1.
                 ss[0] = (byte)(language == Model.Setting.LanguageTypeEnum.ZH_CN ? 0 : 1);//语言类型
                 ss[1] = 0;//数据区类型0-CAN，1-RS485，2-RS232
@@ -209,10 +210,11 @@ namespace LorlaTec.Protocols._232Protocol
             }
             else if (protocolType == Model.Setting.ProtocolTypeEnum._485 && num > 0)
             {
-                var ss = new byte[num + 3];
                 var protocolItemList = new List<Model.Setting.ProtocolItem>();
                 // Same layout as the branch above, but the serials come from the RS485 list.
                 protocolItemList = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = protocolItemList.Count;
+                var ss = new byte[num + 3];
                 ss[0] = (byte)(language == Model.Setting.LanguageTypeEnum.ZH_CN ? 0 : 1);//语言类型
                 // The data-area type byte is 1 for this branch.
                 ss[1] = 1;//数据区类型0-CAN，1-RS485，2-RS232

@@ -234,16 +234,15 @@ namespace LorlaTec.Protocols._232Protocol
             // to an empty SendPack with no Command, so callers must not send it as is.
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
+                List<ProtocolItem> list = new List<ProtocolItem>();
+                // Skip/Take returns fewer than num items when start + num runs past the end of the
+                // CAN list, and num is then cut to that count.
+                list = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = list.Count;
                 // The payload is three header bytes followed by one protocol serial per requested
                 // entry. For example, num = 4 gives a 7-byte array: language, bus type, count,
                 // then four serials.
                 byte[] datas = new byte[num + 3];
-                List<ProtocolItem> list = new List<ProtocolItem>();
-                // Skip/Take returns fewer than num items when start + num runs past the end of the
-                // CAN list. The loop below still indexes up to num - 1 and throws
-                // ArgumentOutOfRangeException in that case. Callers must keep start + num within
-                // CANProtocolList.Count.
-                list = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
                 // Language byte: 0 for simplified Chinese, and 1 for every other language.
                 datas[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 // Bus type byte: 0x00 marks the CAN list. The RS485 branch sends 0x01 here
@@ -268,11 +267,11 @@ namespace LorlaTec.Protocols._232Protocol
             }
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                byte[] datas = new byte[num + 3];
                 List<ProtocolItem> list = new List<ProtocolItem>();
-                // Same bound as the CAN branch: start + num must stay within
-                // RS485ProtocolList.Count, or list[i] throws.
+                // As in the CAN branch, num is cut to the items taken.
                 list = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = list.Count;
+                byte[] datas = new byte[num + 3];
                 datas[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 // Bus type byte 0x01 selects the RS485 list.
                 datas[1] = 0x01;

@@ -144,11 +144,10 @@ namespace LorlaTec.Protocols._232Protocol
             // bytes, with the protocol serials at indexes 3 to 5.
             if (protocolType == ProtocolTypeEnum._232 && num > 0)
             {
-                var sendByte = new byte[num + 3];
-
-                // Taking num entries from start must leave at least num items. If fewer remain,
-                // namelist[i] below throws ArgumentOutOfRangeException.
+                // If fewer than num entries remain after start, num is cut to those taken.
                 var namelist = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = namelist.Count;
+                var sendByte = new byte[num + 3];
 
                 sendByte[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 // Inside this branch protocolType is always _232, so this byte is always 0.
@@ -171,10 +170,10 @@ namespace LorlaTec.Protocols._232Protocol
             // byte is always 1.
             if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                var sendByte = new byte[num + 3];
-
 
                 var namelist = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = namelist.Count;
+                var sendByte = new byte[num + 3];
 
                 sendByte[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 sendByte[1] = (byte)(protocolType == ProtocolTypeEnum._485 ? 1 : 0);

@@ -159,13 +159,13 @@ namespace LorlaTec.Protocols._232Protocol
             byte cmd = 0x61;
             // Builds a protocol-name request for a slice of the pack's protocol list. The payload
             // is a three-byte header followed by one serial byte per entry. For example, with
-            // start 4 and num 3, entries 4, 5 and 6 are sent in a six-byte payload. The caller
-            // must keep start + num within the list, because the loop indexes List[i] up to num -
-            // 1 and fails if fewer entries remain after Skip(start).
+            // start 4 and num 3, entries 4, 5 and 6 are sent in a six-byte payload. If fewer
+            // entries remain after Skip(start), num is cut to those taken.
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
-                var Data = new byte[num + 3];
                 var List = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = List.Count;
+                var Data = new byte[num + 3];
                 // The first header byte carries the language: 0 for ZH_CN and 1 for every other
                 // language.
                 Data[0] = (language == LanguageTypeEnum.ZH_CN) ? (byte)0 : (byte)1;
@@ -189,8 +189,9 @@ namespace LorlaTec.Protocols._232Protocol
             }
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                var Data = new byte[num + 3];
                 var List = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = List.Count;
+                var Data = new byte[num + 3];
                 Data[0] = (language == LanguageTypeEnum.ZH_CN) ? (byte)0 : (byte)1;
                 Data[1] = (byte)1;
                 Data[2] = (byte)num;

@@ -160,13 +160,13 @@ namespace LorlaTec.Protocols._232Protocol
             var cmd = CommandEnum.READ_PROTOCOL;
             if (protocolType == ProtocolTypeEnum.CANBUS && num > 0)
             {
+                List<ProtocolItem> items = new List<ProtocolItem>();
+                // If fewer than num items remain after skipping start, num is cut to those taken.
+                items = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = items.Count;
                 // Payload layout: language byte (0 for ZH_CN, 1 for any other language), protocol
                 // type, count, then one serial per protocol. Example: num 2 gives a 5-byte array.
                 byte[] retArr = new byte[num + 3];
-                List<ProtocolItem> items = new List<ProtocolItem>();
-                // If fewer than num items remain after skipping start, items[i] below throws. The
-                // caller must keep start + num within the list length.
-                items = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
                 retArr[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 retArr[1] = (byte)ProtocolTypeEnum.CANBUS;
                 // The count is cast to byte, so num above 255 wraps while the array still holds
@@ -185,9 +185,10 @@ namespace LorlaTec.Protocols._232Protocol
             }
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                byte[] retArr = new byte[num + 3];
                 List<ProtocolItem> items = new List<ProtocolItem>();
                 items = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = items.Count;
+                byte[] retArr = new byte[num + 3];
                 retArr[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 retArr[1] = (byte)ProtocolTypeEnum._485;
                 retArr[2] = (byte)num;

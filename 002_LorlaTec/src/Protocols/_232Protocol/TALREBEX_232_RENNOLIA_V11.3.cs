@@ -249,13 +249,12 @@ namespace LorlaTec.Protocols._232Protocol
 
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
-                var packcommand = new byte[num + 3];
-
                 var protocollist = new List<ProtocolItem>();
                 // Skip and Take can return fewer than num items when start + num runs past the end
-                // of the list. The loop below indexes up to num, so the list must hold at least
-                // start + num entries.
+                // of the list, and num is then cut to that count.
                 protocollist = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = protocollist.Count;
+                var packcommand = new byte[num + 3];
 
                 // Language byte: 0 selects Chinese, and every other language sends 1.
                 packcommand[0] = language == LanguageTypeEnum.ZH_CN ? (byte)0 : (byte)1;
@@ -277,12 +276,12 @@ namespace LorlaTec.Protocols._232Protocol
             }
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                var packcommand = new byte[num + 3];
-
                 var protocollist = new List<ProtocolItem>();
                 // This branch reads from RS485ProtocolList and sends bus byte 1. The rest of the
                 // layout matches the branch above.
                 protocollist = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = protocollist.Count;
+                var packcommand = new byte[num + 3];
 
                 packcommand[0] = language == LanguageTypeEnum.ZH_CN ? (byte)0 : (byte)1;
                 packcommand[1] = 1;

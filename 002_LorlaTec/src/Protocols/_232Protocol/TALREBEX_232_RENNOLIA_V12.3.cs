@@ -159,13 +159,13 @@ namespace LorlaTec.Protocols._232Protocol
             // package with no Command set.
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
+                List<ProtocolItem> list = new List<ProtocolItem>();
+                // If fewer than num items remain after start, num is cut to list.Count.
+                list = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = list.Count;
                 // Data layout is language byte, list-type byte, count byte, then one serial per
                 // entry, so the length is num + 3. For example, num = 4 gives 7 bytes.
                 byte[] data = new byte[num + 3];
-                List<ProtocolItem> list = new List<ProtocolItem>();
-                // There must be at least num items after start. If fewer remain, list[i] below
-                // throws because the loop runs to num, not to list.Count.
-                list = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
                 // Any language other than ZH_CN is sent as 0x01.
                 data[0] = (language == LanguageTypeEnum.ZH_CN) ? (byte)0x00 : (byte)0x01;
                 data[1] = 0x00;
@@ -186,9 +186,10 @@ namespace LorlaTec.Protocols._232Protocol
             }
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                byte[] data = new byte[num + 3];
                 List<ProtocolItem> list = new List<ProtocolItem>();
                 list = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = list.Count;
+                byte[] data = new byte[num + 3];
                 data[0] = (language == LanguageTypeEnum.ZH_CN) ? (byte)0x00 : (byte)0x01;
                 data[1] = 0x01;
                 data[2] = (byte)num;

@@ -158,15 +158,15 @@ namespace LorlaTec.Protocols._232Protocol
             var cmd = (byte)0x61;
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
+                var list = new List<ProtocolItem>();
+                // Skip/Take returns fewer than num items when start+num goes past the list end,
+                // and num is then cut to that count.
+                list = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = list.Count;
                 // Payload layout: [0] language, [1] bus type, [2] count, then one serial per
                 // protocol. For example, start=4 and num=3 give 6 bytes, carrying the serials of
                 // list items 4, 5 and 6.
                 var data = new byte[num + 3];
-                var list = new List<ProtocolItem>();
-                // Skip/Take returns fewer than num items when start+num goes past the list end.
-                // The loop below then fails on list[i], so callers must keep the range inside the
-                // list.
-                list = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
                 // Chinese is 0. Every other language is sent as 1.
                 data[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 // Bus type 0 marks the CAN list, and the RS485 branch sends 1.
@@ -188,9 +188,10 @@ namespace LorlaTec.Protocols._232Protocol
             }
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                var data = new byte[num + 3];
                 var list = new List<ProtocolItem>();
                 list = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = list.Count;
+                var data = new byte[num + 3];
                 data[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 // Bus type 1 marks the RS485 list.
                 data[1] = 0x01;

@@ -126,13 +126,13 @@ namespace LorlaTec.Protocols._232Protocol
 
             if(protocolType== ProtocolTypeEnum.CAN&&num>0)
             {
-                byte[] data = new byte[num + 3];
-
                 List<ProtocolItem> protocolItems = new List<ProtocolItem>();
                 protocolItems = BmsInstance.CANProtocolList
                                  .Skip(start)
                                  .Take(num)
                                  .ToList();
+                num = protocolItems.Count;
+                byte[] data = new byte[num + 3];
 
                 data[0] = (byte)((language == LanguageTypeEnum.ZH_CN) ? 0 : 1);
 
@@ -157,14 +157,14 @@ namespace LorlaTec.Protocols._232Protocol
             }
             else if(protocolType==ProtocolTypeEnum._485 && num > 0)
             {
-                byte[] data = new byte[num + 3];
-
                 List<ProtocolItem> protocolItems = new List<ProtocolItem>();
 
                 protocolItems = BmsInstance.RS485ProtocolList
                                            .Skip(start)
                                            .Take(num)
                                            .ToList();
+                num = protocolItems.Count;
+                byte[] data = new byte[num + 3];
 
                 data[0] = (byte)((language == LanguageTypeEnum.ZH_CN) ? 0 : 1);
 

@@ -207,14 +207,14 @@ namespace LorlaTec.Protocols._232Protocol
             // falls through and returns a SendPack with no Command set.
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
+                List<ProtocolItem> protocollist = new List<ProtocolItem>();
+                // Skip/Take yields fewer than num items when start + num runs past the end of the
+                // list, and num is then cut to that count.
+                protocollist = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = protocollist.Count;
                 // Payload layout is [language, protocol type, count, serial 1 .. serial num], so
                 // its length is always num + 3. Example: num = 4 gives a 7-byte payload.
                 byte[] data = new byte[num + 3];
-                List<ProtocolItem> protocollist = new List<ProtocolItem>();
-                // Skip/Take yields fewer than num items when start + num runs past the end of the
-                // list. The loop below still indexes up to num - 1, so callers must keep start +
-                // num within CANProtocolList.Count.
-                protocollist = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
 
                 // Byte 0 selects the reply language: 0 for simplified Chinese, 1 for any other
                 // language.
@@ -242,10 +242,11 @@ namespace LorlaTec.Protocols._232Protocol
 
             if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                byte[] data = new byte[num + 3];
                 List<ProtocolItem> protocollist = new List<ProtocolItem>();
-                // Same bounds rule as the CAN branch, applied to RS485ProtocolList.
+                // As in the CAN branch, num is cut to the items taken from RS485ProtocolList.
                 protocollist = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = protocollist.Count;
+                byte[] data = new byte[num + 3];
 
                 data[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 data[1] = (byte)ProtocolTypeEnum._485;

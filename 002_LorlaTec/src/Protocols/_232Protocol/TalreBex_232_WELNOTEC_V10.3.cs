@@ -152,17 +152,17 @@ namespace LorlaTec.Protocols._232Protocol
             SendPack sendPack = new SendPack();
             byte commandType = 0x61;
 
-            // Precondition: the list must hold at least start + num items after Skip. Otherwise
-            // the indexing loop below throws. num must also fit in one byte, because the count
-            // field is cast to byte.
+            // num is cut to the items left after Skip. num must also fit in one byte, because
+            // the count field is cast to byte.
             if (protocolType == ProtocolTypeEnum._CAN && num > 0)
             {
+                List<ProtocolItem> canProtocolItems = new List<ProtocolItem>();
+                canProtocolItems = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = canProtocolItems.Count;
                 // Payload layout is language, then protocol type, then count, then one serial byte
                 // per protocol. For example, num = 2 gives a 5-byte payload: [lang, type, 2, s0,
                 // s1].
                 byte[] data = new byte[num + 3];
-                List<ProtocolItem> canProtocolItems = new List<ProtocolItem>();
-                canProtocolItems = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
                 // Language byte is 0x00 for simplified Chinese and 0x01 for every other language.
                 data[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0x00 : 0x01);
                 // Protocol-type byte is 0x00 for CAN and 0x01 for RS485.
@@ -182,9 +182,10 @@ namespace LorlaTec.Protocols._232Protocol
             }
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                byte[] data = new byte[num + 3];
                 List<ProtocolItem> rs485ProtocolItems = new List<ProtocolItem>();
                 rs485ProtocolItems = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = rs485ProtocolItems.Count;
+                byte[] data = new byte[num + 3];
                 data[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0x00 : 0x01);
                 data[1] = 0x01;
                 data[2] = (byte)num;

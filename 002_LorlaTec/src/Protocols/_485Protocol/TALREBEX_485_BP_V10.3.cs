@@ -125,14 +125,15 @@ namespace LorlaTec.Protocols._485Protocol
             byte cmd = 0x61;
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
+                var list = new List<ProtocolItem>();
+                // If the Skip/Take window holds fewer than num items, num is cut to that count and
+                // a short request is sent.
+                list = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = list.Count;
                 // The payload is three header bytes followed by one serial per protocol. For
                 // example, num = 3 gives a 6-byte array: language, type, count, then
                 // serial1..serial3.
                 var SerialDatas = new byte[num + 3];
-                var list = new List<ProtocolItem>();
-                // The Skip/Take window must hold at least num items. If it holds fewer, list[i]
-                // below throws ArgumentOutOfRangeException rather than sending a short request.
-                list = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
                 // Any language other than ZH_CN is sent as 1 (English).
                 SerialDatas[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 // ProtocolType byte 0 marks the CAN list for the board.
@@ -153,9 +154,10 @@ namespace LorlaTec.Protocols._485Protocol
             }
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                var SerialDatas = new byte[num + 3];
                 var list = new List<ProtocolItem>();
                 list = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = list.Count;
+                var SerialDatas = new byte[num + 3];
                 SerialDatas[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 // ProtocolType byte 1 marks the 485 list. Otherwise this branch mirrors the CAN
                 // branch.

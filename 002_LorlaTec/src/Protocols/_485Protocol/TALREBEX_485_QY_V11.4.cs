@@ -117,12 +117,13 @@ namespace LorlaTec.Protocols._485Protocol
             byte cmd = 0x61;
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
-                // The list slice must hold at least num items past start, because the loop indexes
-                // protocolItems up to num - 1 without checking.
-                byte[] data = new byte[num + 3];
                 List<ProtocolItem> protocolItems = new List<ProtocolItem>();
 
                 protocolItems = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = protocolItems.Count;
+                // If the list slice holds fewer than num items past start, num is cut to that
+                // count.
+                byte[] data = new byte[num + 3];
                 data[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 data[1] = 0x00;
                 // The count is cast to a byte, so num must stay at or below 255 for this field to
@@ -141,10 +142,11 @@ namespace LorlaTec.Protocols._485Protocol
             }
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                byte[] data = new byte[num + 3];
                 List<ProtocolItem> protocolItems = new List<ProtocolItem>();
 
                 protocolItems = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = protocolItems.Count;
+                byte[] data = new byte[num + 3];
                 data[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 data[1] = 0x01;
                 data[2] = (byte)(num);

@@ -126,17 +126,17 @@ namespace LorlaTec.Protocols._485Protocol
             byte cmd = 0x61;
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
-                byte[] list = new byte[num + 3]; //len = num + 3 
                 List<ProtocolItem> items = new List<ProtocolItem>();
                 //循环取出所有的项目
                 items = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = items.Count;
+                byte[] list = new byte[num + 3]; //len = num + 3 
                 list[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 list[1] = 0;  //CAN协议
                 // The count is cast to a byte, so a num above 255 wraps while the array still
                 // holds num serials.
                 list[2] = (byte)num;  //CAN协议总长度
-                // Reads items[i] for every i below num, so start + num must not pass the end of
-                // the list; Take returns fewer items and the index then throws.
+                // Reads items[i] for every i below num; num was cut to the items Take returned.
                 for (int i = 0; i < num; i++)
                 {
                     list[i + 3] = items[i].ProtocolSerial;
@@ -151,14 +151,15 @@ namespace LorlaTec.Protocols._485Protocol
             }
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                byte[] list = new byte[num + 3]; //len = num + 3 
                 List<ProtocolItem> items = new List<ProtocolItem>();
                 //循环取出所有的项目
                 items = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = items.Count;
+                byte[] list = new byte[num + 3]; //len = num + 3 
                 list[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);
                 list[1] = 1;  //485协议
                 list[2] = (byte)num;  //485协议总长度
-                // Same bound as the CAN branch: start + num must stay within RS485ProtocolList.
+                // As in the CAN branch, num was cut to the items taken.
                 for (int i = 0; i < num; i++)
                 {
                     list[i + 3] = items[i].ProtocolSerial;

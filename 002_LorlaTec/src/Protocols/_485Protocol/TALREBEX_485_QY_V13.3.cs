@@ -231,14 +231,14 @@ namespace LorlaTec.Protocols._485Protocol
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
                 int countlen = 3;
+                List<ProtocolItem> items = new List<ProtocolItem>();
+                // Take(num) returns fewer items when start + num runs past the end of the list,
+                // and num is then cut to that count.
+                items = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = items.Count;
                 // Allocated as 3 header bytes plus one serial per requested entry, e.g. num = 5
                 // gives an 8-byte payload: language, protocol type, count, then 5 serials.
                 byte[] data = new byte[num + countlen];
-                List<ProtocolItem> items = new List<ProtocolItem>();
-                // Take(num) returns fewer items when start + num runs past the end of the list,
-                // and the loop below still indexes up to num - 1, so callers must keep start + num
-                // within the list length.
-                items = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
                 data[0] = (language == LanguageTypeEnum.ZH_CN) ? (byte)0x00 : (byte)0x01;
                 // Inside this branch protocolType is always CAN, so this byte is always 0x00.
                 data[1] = (protocolType == ProtocolTypeEnum.CAN) ? (byte)0x00 : (byte)0x01;
@@ -259,10 +259,11 @@ namespace LorlaTec.Protocols._485Protocol
             if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
                 int countlen = 3;
-                byte[] data = new byte[num + countlen];
                 List<ProtocolItem> items = new List<ProtocolItem>();
                 // Same layout as the CAN branch but filled from the RS-485 protocol list.
                 items = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = items.Count;
+                byte[] data = new byte[num + countlen];
                 data[0] = (language == LanguageTypeEnum.ZH_CN) ? (byte)0x00 : (byte)0x01;
                 // Inside this branch protocolType is always _485, so this byte is always 0x01.
                 data[1] = (protocolType == ProtocolTypeEnum.CAN) ? (byte)0x00 : (byte)0x01;

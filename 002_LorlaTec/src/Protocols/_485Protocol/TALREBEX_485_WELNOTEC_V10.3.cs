@@ -126,13 +126,14 @@ namespace LorlaTec.Protocols._485Protocol
             // returned empty with Command and PackCommand never set.
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
+                var pItem = new List<ProtocolItem>();
+                // Take may return fewer than num items near the end of the list; num is then cut
+                // to that count.
+                pItem = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = pItem.Count;
                 // Payload layout: language, protocol type, count, then one serial byte per item.
                 // For example, start=10 and num=4 give a 7-byte buffer holding items 10 to 13.
                 var _cmd_buffer = new byte[num+3];
-                var pItem = new List<ProtocolItem>();
-                // start + num must not exceed the list length, because Take may return fewer than
-                // num items and pItem[i] would then throw.
-                pItem = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
                 // Chinese is sent as 0x00 and every other language as 0x01.
                 _cmd_buffer[0] = (byte)(language==LanguageTypeEnum.ZH_CN? 0x00:0x01);
                 // 0x00 marks the CAN list; the 485 branch sends 0x01.
@@ -155,9 +156,10 @@ namespace LorlaTec.Protocols._485Protocol
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
 
-                var _cmd_buffer = new byte[num+3];
                 var pItem = new List<ProtocolItem>();
                 pItem = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = pItem.Count;
+                var _cmd_buffer = new byte[num+3];
                 _cmd_buffer[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0x00 : 0x01);
                 // 0x01 marks the 485 list, matching the 0x00 used for CAN.
                 _cmd_buffer[1] = (byte)(0x01);

@@ -192,15 +192,15 @@ namespace LorlaTec.Protocols._485Protocol
             UInt16 cmd = 0x61;
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
+                List<ProtocolItem> tempList = new List<ProtocolItem>();
+                // Skip/Take can return fewer than num items near the end of the list, and num is
+                // then cut to that count.
+                tempList = this.BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = tempList.Count;
                 // The payload is a 3-byte header (language, protocol type, count) followed by one
                 // serial byte per entry. The count is cast to a byte, so num above 255 no longer
                 // matches the header.
                 byte[] TxBuffer = new byte[num + 3];
-                List<ProtocolItem> tempList = new List<ProtocolItem>();
-                // Skip/Take can return fewer than num items near the end of the list. The loop
-                // below indexes tempList up to num-1 and would then throw, so start+num must stay
-                // within CANProtocolList.
-                tempList = this.BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
 
                 // Any language other than ZH_CN is sent as 0x01.
                 TxBuffer[0] = language == LanguageTypeEnum.ZH_CN ? (byte)0x00 : (byte)0x01;
@@ -219,11 +219,11 @@ namespace LorlaTec.Protocols._485Protocol
             }
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                byte[] TxBuffer = new byte[num + 3];
                 List<ProtocolItem> tempList = new List<ProtocolItem>();
-                // The same bound applies here: start+num must not pass the end of
-                // RS485ProtocolList.
+                // The same applies here to RS485ProtocolList.
                 tempList = this.BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = tempList.Count;
+                byte[] TxBuffer = new byte[num + 3];
 
                 TxBuffer[0] = language == LanguageTypeEnum.ZH_CN ? (byte)0x00 : (byte)0x01;
                 TxBuffer[1] = (byte)ProtocolTypeEnum._485;

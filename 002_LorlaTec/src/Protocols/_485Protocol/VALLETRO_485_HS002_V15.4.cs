@@ -217,14 +217,14 @@ namespace LorlaTec.Protocols._485Protocol
             // SendPack is returned. It has no command set.
             if (protocolType == ProtocolTypeEnum.CAN && num > 0)
             {
+                List<ProtocolItem> datas = new List<ProtocolItem>();
+                // This sends only the serial numbers of the entries from start to start + num.
+                // With fewer than num entries past start, num is cut to those taken.
+                datas = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = datas.Count;
                 // The data area is three header bytes followed by one serial byte per protocol.
                 // The header bytes are language, list type (0 for CAN) and count.
                 byte[] dataArea = new byte[num + 3];
-                List<ProtocolItem> datas = new List<ProtocolItem>();
-                // This sends only the serial numbers of the entries from start to start + num.
-                // Fewer than num entries past start would make datas shorter than num, and the
-                // loop below would then throw.
-                datas = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
                 dataArea[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);//语言
                 dataArea[1] = 0;
                 // The count is cast to one byte, so only a num of 255 or less is represented
@@ -244,9 +244,10 @@ namespace LorlaTec.Protocols._485Protocol
 
             else if (protocolType == ProtocolTypeEnum._485 && num > 0)
             {
-                byte[] dataArea = new byte[num + 3];
                 List<ProtocolItem> datas = new List<ProtocolItem>();
                 datas = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = datas.Count;
+                byte[] dataArea = new byte[num + 3];
                 dataArea[0] = (byte)(language == LanguageTypeEnum.ZH_CN ? 0 : 1);//语言
                 // A value of 1 marks the list as the RS485 list. Apart from that byte and the
                 // source list, this branch builds the same frame as the CAN branch.

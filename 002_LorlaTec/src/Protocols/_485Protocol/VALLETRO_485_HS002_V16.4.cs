@@ -166,16 +166,17 @@ namespace LorlaTec.Protocols._485Protocol
             // Command, and no frame is built.
             if (protocolType == Setting.ProtocolTypeEnum.CAN && num > 0)
             {
-                var dataBuffer = new byte[num + 3];
                 List<Setting.ProtocolItem> protocolgrouplist = new List<Setting.ProtocolItem>();
                 protocolgrouplist = BmsInstance.CANProtocolList.Skip(start).Take(num).ToList();
+                num = protocolgrouplist.Count;
+                var dataBuffer = new byte[num + 3];
                 dataBuffer[0] = (byte)(language == Setting.LanguageTypeEnum.ZH_CN ? 0 : 1);
                 dataBuffer[1] = 0;
                 // The count is cast to a byte, so num must stay at 255 or below to match the
                 // payload length.
                 dataBuffer[2] = (byte)num;
-                // Take may return fewer than num items near the end of the list, and indexing past
-                // that throws; callers must keep start + num within the list.
+                // Take may return fewer than num items near the end of the list, and num is then
+                // cut to that count.
                 for (int i = 0; i < num; i++)
                 {
                     dataBuffer[i + 3] = protocolgrouplist[i].ProtocolSerial;
@@ -188,9 +189,10 @@ namespace LorlaTec.Protocols._485Protocol
             }
             else if (protocolType == Setting.ProtocolTypeEnum._485 && num > 0)
             {
-                var dataBuffer = new byte[num + 3];
                 List<Setting.ProtocolItem> protocolgrouplist = new List<Setting.ProtocolItem>();
                 protocolgrouplist = BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList();
+                num = protocolgrouplist.Count;
+                var dataBuffer = new byte[num + 3];
                 dataBuffer[0] = (byte)(language == Setting.LanguageTypeEnum.ZH_CN ? 0 : 1);
                 dataBuffer[1] = 1;
                 dataBuffer[2] = (byte)num;
