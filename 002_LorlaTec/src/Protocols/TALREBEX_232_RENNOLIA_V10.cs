@@ -698,7 +698,7 @@ namespace LorlaTec.Protocols
           int length3 = _rpack.InfoLen / 2;
           bool flag1 = false;
           int num34 = length3 - 20;
-          byte[] buffer1 = new byte[num34];
+          byte[] buffer1 = new byte[Math.Max(num34, 0)];
           string str7 = string.Empty;
           string str8 = string.Empty;
           for (int startIndex = 0; startIndex < length3; ++startIndex)
@@ -1314,7 +1314,7 @@ namespace LorlaTec.Protocols
             // A success reply is recognised by its first 25 bytes matching a fixed prefix, and
             // anything else gives an error notice. A payload of 25 bytes or fewer, or one with a
             // different first byte, produces no notice at all.
-            if ((int) bytes25[0] == 229 && bytes25.Length > 25)
+            if (bytes25.Length > 25 && (int) bytes25[0] == 229)
             {
               byte[] second = new byte[25]
               {

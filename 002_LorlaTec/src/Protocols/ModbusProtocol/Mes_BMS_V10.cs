@@ -439,11 +439,9 @@ namespace LorlaTec.Protocols.ModbusProtocol
                         var balanced = _rpack.InfoLen / 2;
                         var bmsinfo = new byte[20];
                         var isTrue = false;
-                        // If the reply has 20 bytes or fewer, balancedcount is zero or negative. A
-                        // negative value makes new byte[balancedcount] throw before any text is
-                        // read.
+                        // If the reply has 20 bytes or fewer, balancedcount is zero or negative.
                         var balancedcount = balanced - 20;
-                        var packinfo = new byte[balancedcount];
+                        var packinfo = new byte[Math.Max(balancedcount, 0)];
                         var resultbms = string.Empty;
                         var resultbalance = string.Empty;
                         for (int i = 0; i < balanced; i++)
@@ -1767,7 +1765,7 @@ namespace LorlaTec.Protocols.ModbusProtocol
                         {
                             var data = _rpack.Bytes;
                             var index = 0;
-                            // The first byte is 1 when data follows. Otherwise the second byte
+                            // The first byte is 1 when data follows. Otherwise the same byte
                             // tells "unsupported" (0) from a device error (any other value).
                             if (data[index++] == 1)
                             {
@@ -1850,7 +1848,7 @@ namespace LorlaTec.Protocols.ModbusProtocol
                             }
                             else
                             {
-                                if (data[index++] == 0)
+                                if (data[0] == 0)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1913,7 +1911,7 @@ namespace LorlaTec.Protocols.ModbusProtocol
                             }
                             else
                             {
-                                if (data[index++] == 0)
+                                if (data[0] == 0)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {

@@ -416,7 +416,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] BMSBytes = new byte[20];
                         bool HasPackInfo = false;
                         int PackByteCount = itemcount - 20;
-                        byte[] PACKBytes = new byte[PackByteCount];
+                        byte[] PACKBytes = new byte[Math.Max(PackByteCount, 0)];
                         string BMSInfo = string.Empty;
                         string PACKInfo = string.Empty;
                         for (int i = 0; i < itemcount; i++)
@@ -1548,7 +1548,7 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.num == 0)
                         {
                             var vs = _rpack.Bytes;
-                            if (vs[0] == 0xE5 && vs.Length > 25)
+                            if (vs.Length > 25 && vs[0] == 0xE5)
                             {
                                 // The first 25 bytes of the reply are compared with this fixed
                                 // prefix. A match shows success for 1 s and anything else shows

@@ -366,7 +366,7 @@ namespace LorlaTec.Protocols._232Protocol
                         int l2 = l - 20;
                         string info = string.Empty;
                         string info2 = string.Empty;
-                        byte[] packinfo = new byte[l2];
+                        byte[] packinfo = new byte[Math.Max(l2, 0)];
                         for (int i = 0; i < l; i++)
                         {
                             if (i <= 19)
@@ -1465,7 +1465,7 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        if (_rpack.num == 0)
+                        if (_rpack.num == 0 && _rpack.Bytes.Length > 0)
                         {
                             var b = _rpack.Bytes;
                             switch (b[0])

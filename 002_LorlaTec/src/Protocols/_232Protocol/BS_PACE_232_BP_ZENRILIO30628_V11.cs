@@ -702,10 +702,8 @@ namespace LorlaTec.Protocols._232Protocol
                             int s1len = _rpack.InfoLen / 0x02;
                             byte[] s1 = new byte[0x14];
                             bool sn1infoenable = false;
-                            // s2len is negative when fewer than 20 bytes arrive, and new
-                            // byte[s2len] then throws. The reply must hold at least 20 bytes.
                             int s2len = s1len - 0x14;
-                            byte[] s2 = new byte[s2len];
+                            byte[] s2 = new byte[Math.Max(s2len, 0)];
                             string s1str = string.Empty;
                             string s2str = string.Empty;
 
@@ -1745,7 +1743,7 @@ namespace LorlaTec.Protocols._232Protocol
                             GlobalMaster.RestoreStatus();
                             // The sub-replies below are parsed only when num is 0. A non-zero num
                             // clears the busy state through RestoreStatus and nothing else.
-                            if (_rpack.num == 0)
+                            if (_rpack.num == 0 && _rpack.Bytes.Length > 0)
                             {
                                 #region 指令错误
                                 byte[] data = _rpack.Bytes;

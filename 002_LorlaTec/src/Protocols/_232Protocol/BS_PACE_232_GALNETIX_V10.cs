@@ -1376,6 +1376,10 @@ public partial class BS_PACE_232_GALNETIX_V10 : RS232Protocal
 				break;
 			}
 			byte[] bytes = _rpack.Bytes;
+			if (bytes.Length == 0)
+			{
+				break;
+			}
 			// The first data byte selects the sub-command. For 192, 194 and 196 the next byte is
 			// one setting, and bytes 2..3 form a big-endian second setting.
 			byte subCommand = bytes[0];
@@ -1446,15 +1450,17 @@ public partial class BS_PACE_232_GALNETIX_V10 : RS232Protocal
 			case 195:
 				break;
 			}
-			// This success notice fires after every sub-command that reaches this point, including
-			// 229. So a 229 mismatch shows the error flag and the success flag at overlapping
-			// times.
-			Task.Factory.StartNew(delegate
+			// This success notice fires after every sub-command that reaches this point, except
+			// 229, which shows its own notice above.
+			if (subCommand != 229)
 			{
-				BmsInstance.ShowSuccess = true;
-				Thread.Sleep(1000);
-				BmsInstance.ShowSuccess = false;
-			});
+				Task.Factory.StartNew(delegate
+				{
+					BmsInstance.ShowSuccess = true;
+					Thread.Sleep(1000);
+					BmsInstance.ShowSuccess = false;
+				});
+			}
 			break;
 		}
 		}

@@ -368,9 +368,7 @@ namespace LorlaTec.Protocols._232Protocol
                         bool isPackVersion = false;
                         int packInfoSize = dataLen - 20;
 
-                        // If dataLen is below 20, packInfoSize is negative and creating the array
-                        // throws.
-                        byte[] pakcMsg = new byte[packInfoSize];
+                        byte[] pakcMsg = new byte[Math.Max(packInfoSize, 0)];
 
                         string bmsInfo = string.Empty;
                         string packInfo = string.Empty;
@@ -1428,7 +1426,7 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         // Only replies with num 0 are decoded. The first byte selects the
                         // sub-command.
-                        if (_rpack.num == 0)
+                        if (_rpack.num == 0 && _rpack.Bytes.Length > 0)
                         {
                             byte[] bytes = _rpack.Bytes;
 

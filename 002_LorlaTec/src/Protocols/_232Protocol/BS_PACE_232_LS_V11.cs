@@ -360,13 +360,12 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         GlobalMaster.RestoreStatus();
                         // InfoLen is halved to get the byte count. For example, InfoLen 80 gives
-                        // 40 bytes: 20 for the board information and 20 for the pack name. The
-                        // count must be at least 20, because packNameLen is used as an array size.
+                        // 40 bytes: 20 for the board information and 20 for the pack name.
                         int receivedLen = _rpack.InfoLen / 2;
                         byte[] bmsBytes = new byte[20];
                         bool IsHasBmsInfo = false;
                         int packNameLen = receivedLen - 20;
-                        byte[] packNameBytes = new byte[packNameLen];
+                        byte[] packNameBytes = new byte[Math.Max(packNameLen, 0)];
                         string bmsInfo = string.Empty;
                         string packInfo = string.Empty;
                         for (int i = 0; i < receivedLen; i++)
@@ -1432,9 +1431,9 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.num == 0)
                         {
                             byte[] bytes = _rpack.Bytes;
-                            if (bytes[0] == 0xE5)
+                            if (bytes.Length > 25)
                             {
-                                if (bytes.Length > 25)
+                                if (bytes[0] == 0xE5)
                                 {
                                     var txt = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                     var txt_compare = bytes.Take(25);

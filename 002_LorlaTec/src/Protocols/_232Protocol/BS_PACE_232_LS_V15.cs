@@ -430,7 +430,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] arrBMS = new byte[20];
                         bool hasPACK = false;
                         int PACKLen = infoLen - 20;
-                        byte[] arrPACK = new byte[PACKLen];
+                        byte[] arrPACK = new byte[Math.Max(PACKLen, 0)];
                         string BMSStr = string.Empty;
                         string PACKStr = string.Empty;
                         for (int i = 0; i < infoLen; i++)
@@ -1424,7 +1424,7 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         // Sub-replies to 0xFF are processed only when num is 0. The sub-command is
                         // always in the first byte.
-                        if (_rpack.num == 0)
+                        if (_rpack.num == 0 && _rpack.Bytes.Length > 0)
                         {
                             var bts = _rpack.Bytes;
                             switch (bts[0])
@@ -1648,11 +1648,12 @@ namespace LorlaTec.Protocols._232Protocol
                             if (newBytes.Count() >= iCount + 1)
                             {
                                 double SOH = 0;
-                                // When design capacity is 0, the SOH byte is not consumed. The
-                                // following optional fields then start one byte earlier.
+                                byte sohByte = newBytes[iCount++];
+                                // The SOH byte is always consumed, but its value is used only when
+                                // the design capacity is nonzero; otherwise SOH stays 0.
                                 if (DesignCapacity != 0)
                                 {
-                                    SOH = newBytes[iCount++];
+                                    SOH = sohByte;
                                 }
                                 analog.packs[j].SOH = SOH;
                             }

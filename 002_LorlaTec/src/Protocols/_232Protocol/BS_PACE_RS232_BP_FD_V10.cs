@@ -357,7 +357,7 @@ namespace LorlaTec.Protocols._232Protocol
                         int half = _rpack.InfoLen / 2;
                         var bmsinfo = new byte[20];
                         var biginfo = false;
-                        int infoLeft = half - 20;
+                        int infoLeft = Math.Max(half - 20, 0);
                         var packinfo = new byte[infoLeft];
                         string bms = string.Empty;
                         string pack = string.Empty;
@@ -1321,7 +1321,7 @@ namespace LorlaTec.Protocols._232Protocol
                         Common.GlobalMaster.RestoreStatus();
                         // Sub-replies are handled only when num is 0. A nonzero num falls through
                         // and shows nothing.
-                        if (_rpack.num == 0)
+                        if (_rpack.num == 0 && _rpack.Bytes.Length > 0)
                         {
                             var resultBytes = _rpack.Bytes;
                             switch (resultBytes[0])

@@ -809,7 +809,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -818,9 +818,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            // The return value of StopPolling is ignored here, so the frame is
-                            // queued even if stopping failed.
-                            taskManager.StopPolling(true);//停止轮询
+                            if (!taskManager.StopPolling(true)) return;//停止轮询
                             // The frame is built here with command 0x67, not through the link. The
                             // name is written as a length byte followed by its ASCII bytes; for
                             // example, "AB" becomes [2, 'A', 'B'].
@@ -876,7 +874,7 @@ namespace LorlaTec.Protocols._232Protocol
                     Task.Factory.StartNew(() =>
                     {
                         // An empty SSID is rejected with a notice and no frame is sent.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -885,7 +883,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            taskManager.StopPolling(true);//停止轮询
+                            if (!taskManager.StopPolling(true)) return;//停止轮询
                             var send = new SendPack();
                             byte cmd = 0x67;
                             var item = bms.SystemCfgs[11].Configs[0].SetStrValue;
@@ -933,7 +931,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both fields are required. SSID is checked first, then password, and each
                         // failure shows a notice without touching polling.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -941,7 +939,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         else
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -950,7 +948,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            taskManager.StopPolling(true);//停止轮询
+                            if (!taskManager.StopPolling(true)) return;//停止轮询
                             var send = new SendPack();
                             byte cmd = 0x67;
 

@@ -430,7 +430,7 @@ namespace LorlaTec.Protocols._232Protocol
                         // The first 20 bytes are the BMS model, and the rest are the pack serial.
                         // PACKInfo is updated only when the payload is longer than 20 bytes.
                         int Length0 = ByteLength - 20;//20后都是packInfo
-                        byte[] ASCPackInfo = new byte[Length0];//10字节
+                        byte[] ASCPackInfo = new byte[Math.Max(Length0, 0)];//10字节
 
                         string bmsType = string.Empty;
                         string packInfo = string.Empty;
@@ -1690,7 +1690,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 }
                                 // Names are matched to the protocol serial that 0x60 filled in, so
                                 // 0x60 has to be handled before 0x61.
-                                var protocol = comp.Where(p => p.ProtocolSerial == protocolNumber).First();
+                                var protocol = comp.Where(p => p.ProtocolSerial == protocolNumber).FirstOrDefault();
                                 if (protocol != null)
                                 {
                                     protocol.ProtocolName = protocolName;
@@ -1835,7 +1835,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 BmsInstance.ShowSuccess = false;
                             });
                         }
-                        else if (pack[i++] == 0)
+                        else if (pack[0] == 0)
                         {
                             Task.Factory.StartNew(() =>
                             {
@@ -1892,7 +1892,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 BmsInstance.ShowSuccess = false;
                             });
                         }
-                        else if (pack[i++] == 0)
+                        else if (pack[0] == 0)
                         {
                             Task.Factory.StartNew(() =>
                             {
@@ -2104,7 +2104,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Only a reply whose first byte is 0xE5 and which is longer than 25
                             // bytes is checked against the fixed header. Any other payload with
                             // status 0 shows neither success nor error.
-                            if (pack[0] == 0XE5 && pack.Length > 25)
+                            if (pack.Length > 25 && pack[0] == 0XE5)
                             {
                                 //前25个字节判断，只要正确就是对的。有一个办法可以验证后面,双重验证
                                 var correctPackVer1Header = new byte[25] { 0xE5,0xA4,0x8D,0xE4,0xBD,0x8D,0xE5,0xAF,0x84,0xE5,0xAD,0x98,0xE5,0x99,0xA8,

@@ -1618,10 +1618,10 @@ public partial class HS001_PC_232_BP_UN_DATA_V32 : RS232Protocal
 						// UTF-8, while B0 ... are read as GB2312.
 						name = ((!BitConverter.ToString(nameBytes.ToArray()).Replace("-", "").StartsWith("E")) ? System.Text.Encoding.GetEncoding("GB2312").GetString(nameBytes.ToArray()) : System.Text.Encoding.UTF8.GetString(nameBytes.ToArray()));
 					}
-					// First requires an entry with this serial to exist in the selected list, so
+					// The name goes to the entry with this serial in the selected list, so
 					// the list must have been filled by the protocol-count reply before the names
 					// arrive.
-					ProtocolItem protocolItem = protocols.First((ProtocolItem n) => n.ProtocolSerial == protocolNumber);
+					ProtocolItem protocolItem = protocols.FirstOrDefault((ProtocolItem n) => n.ProtocolSerial == protocolNumber);
 					if (protocolItem != null)
 					{
 						protocolItem.ProtocolName = name;
@@ -1695,7 +1695,7 @@ public partial class HS001_PC_232_BP_UN_DATA_V32 : RS232Protocal
 			}
 			byte[] bytes = _rpack.Bytes;
 			int index = 0;
-			// A leading 1 means the data is present. Otherwise the next byte is read and tested: 0
+			// A leading 1 means the data is present. Otherwise the same byte is tested: 0
 			// shows "unsupported" and anything else shows an error.
 			if (bytes[index++] == 1)
 			{
@@ -1756,7 +1756,7 @@ public partial class HS001_PC_232_BP_UN_DATA_V32 : RS232Protocal
 					BmsInstance.ShowSuccess = false;
 				});
 			}
-			else if (bytes[index++] == 0)
+			else if (bytes[0] == 0)
 			{
 				Task.Factory.StartNew(delegate
 				{
@@ -1808,7 +1808,7 @@ public partial class HS001_PC_232_BP_UN_DATA_V32 : RS232Protocal
 					BmsInstance.ShowSuccess = false;
 				});
 			}
-			else if (bytes[index++] == 0)
+			else if (bytes[0] == 0)
 			{
 				Task.Factory.StartNew(delegate
 				{
@@ -2022,7 +2022,7 @@ public partial class HS001_PC_232_BP_UN_DATA_V32 : RS232Protocal
 			// A success notice is shown only when the reply starts with this exact 25-byte prefix
 			// and has more bytes after it. A reply that starts differently, or is 25 bytes or
 			// shorter, shows nothing.
-			if (reply[0] == 229 && reply.Length > 25)
+			if (reply.Length > 25 && reply[0] == 229)
 			{
 				byte[] expected = new byte[25]
 				{

@@ -720,7 +720,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // This read needs the name as input. An empty name shows a notice and
                         // returns before polling is touched.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -730,9 +730,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        // The result of StopPolling is not checked on this path. The command is
-                        // queued either way.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack cmdPack = new SendPack();
                         byte cmdByte = 0x67;
                         var str = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -788,7 +786,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Same empty-input guard as the Bluetooth-name read, applied to the SSID
                         // field.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -798,7 +796,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack cmdPack = new SendPack();
                         byte cmdByte = 0x67;
                         var str = bms.SystemCfgs[11].Configs[0].SetStrValue;
@@ -849,7 +847,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both SSID and password must be non-empty. The first empty field found
                         // produces a notice, and nothing is sent.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -859,7 +857,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -871,7 +869,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 
                             
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack cmdPack = new SendPack();
                         byte cmdByte = 0x67;
                         var str = bms.SystemCfgs[12].Configs[0].SetStrValue;

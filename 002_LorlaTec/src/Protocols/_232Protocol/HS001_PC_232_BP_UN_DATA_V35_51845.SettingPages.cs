@@ -790,7 +790,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // An empty name returns before polling is stopped. Only a non-empty value
                         // reaches the send path below.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -798,7 +798,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }));
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack sendPack = new SendPack();
                         // 0x67 is the outer command byte. The inner B35 code (0x0F04 here, 0x0F05
                         // for SSID and 0x0F03 for connect) picks the operation, and the frame is
@@ -861,7 +861,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Configs[0] of pack 11 is the SSID entry. Configs[1] is rssi, which is
                         // only displayed.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -869,7 +869,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }));
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack sendPack = new SendPack();
                         byte cmd = 0x67;
                         string setString = bms.SystemCfgs[11].Configs[0].SetStrValue;
@@ -921,7 +921,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both ssid (Configs[0]) and password (Configs[1]) of pack 12 must be
                         // non-empty. Each check returns before polling is touched.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -929,7 +929,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }));
                             return;
                         }
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -937,7 +937,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }));
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack sendPack = new SendPack();
                         byte cmd = 0x67;
                         string setString1 = bms.SystemCfgs[12].Configs[0].SetStrValue;

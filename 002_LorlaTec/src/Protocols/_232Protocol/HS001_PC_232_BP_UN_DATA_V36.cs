@@ -401,13 +401,12 @@ namespace LorlaTec.Protocols._232Protocol
                         // InfoLen counts two units per payload byte, so count is the number of
                         // payload characters. The first 20 characters form the BMS text and any
                         // beyond them the PACK text. For example, InfoLen 80 gives count 40, with
-                        // 20 BMS and 20 PACK characters. count must be at least 20, because index
-                        // sizes the pTempBys array.
+                        // 20 BMS and 20 PACK characters.
                         var count = _rpack.InfoLen / 2;
                         bool havePACK = false;
                         var ptempBys = new byte[20];
                         var index = count - 20;
-                        var pTempBys = new byte[index];
+                        var pTempBys = new byte[Math.Max(index, 0)];
                         string strBMS = string.Empty;
                         string strPACK = string.Empty;
                         for (int i = 0; i < count; i++)
@@ -1970,7 +1969,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // A reply counts as success only when its first 25 bytes equal this
                             // fixed byte sequence. Shorter payloads, or payloads that do not start
                             // with 0xE5, show no notice at all.
-                            if (buf[0] == 0xE5 && buf.Length > 25)
+                            if (buf.Length > 25 && buf[0] == 0xE5)
                             {
                                 if (Enumerable.SequenceEqual(Enumerable.Take(buf, 25), new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A }))
                                 {

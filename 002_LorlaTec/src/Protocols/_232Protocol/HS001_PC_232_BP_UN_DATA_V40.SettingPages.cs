@@ -763,18 +763,15 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        // SystemCfgs[10].Configs[0] is the Bluetooth name. An empty name only
-                        // raises a notice. A null value fails this test and goes on to the
-                        // encoding below.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        // SystemCfgs[10].Configs[0] is the Bluetooth name. An empty or null name
+                        // only raises a notice.
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() => { Panuon.UI.Silver.Notice.Show( ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("BlueToothName"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, Panuon.UI.Silver.MessageBoxIcon.Error); });
                         }
                         else {
 
-                            // The result of StopPolling is not checked here, unlike the commands
-                            // above, so the frame is queued even if polling did not stop.
-                            taskmgr.StopPolling(true);
+                            if (!taskmgr.StopPolling(true)) return;
                             var command = new SendPack();
                             var cmd = (byte)103;
                             var buf = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -837,13 +834,13 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // SystemCfgs[11].Configs[0] is the SSID entry. The steps below match the
                         // Bluetooth name read, except for the control category.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() => { Panuon.UI.Silver.Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("SSID"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, Panuon.UI.Silver.MessageBoxIcon.Error); });
                         }
                         else {
 
-                            taskmgr.StopPolling(true);
+                            if (!taskmgr.StopPolling(true)) return;
                             var command = new SendPack();
                             var cmd = (byte)103;
 
@@ -899,17 +896,17 @@ namespace LorlaTec.Protocols._232Protocol
                         // SystemCfgs[12] is the Connect Network pack. Configs[0] is the SSID and
                         // Configs[1] is the password. Both must be non-empty, and the SSID is
                         // checked first.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() => { Panuon.UI.Silver.Notice.Show( ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "ssid", "Connect Network", 3, Panuon.UI.Silver.MessageBoxIcon.Error); });
                         }
-                        else if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        else if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() => { Panuon.UI.Silver.Notice.Show( ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "password", "Connect Network", 3, Panuon.UI.Silver.MessageBoxIcon.Error); });
                         }
                         else
                         {
-                            taskmgr.StopPolling(true);
+                            if (!taskmgr.StopPolling(true)) return;
                             var command = new SendPack();
                             var cmd = (byte)103;
                             var buf1 = bms.SystemCfgs[12].Configs[0].SetStrValue;

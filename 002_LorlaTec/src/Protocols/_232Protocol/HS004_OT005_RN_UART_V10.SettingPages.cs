@@ -766,10 +766,9 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         Task.Factory.StartNew(() =>
                         {
-                            // SystemCfgs[10] is the Bluetooth group. Only an empty string is
-                            // refused; a null value passes this check and then fails at
-                            // context.Length.
-                            if (current.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                            // SystemCfgs[10] is the Bluetooth group. An empty or null name is
+                            // refused.
+                            if (string.IsNullOrEmpty(current.SystemCfgs[10].Configs[0].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -781,9 +780,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            // Unlike the link-based commands, the result of StopPolling is ignored
-                            // here and the pack is sent regardless.
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
 
                             SendPack pack = new SendPack();
                             byte cmd;
@@ -842,7 +839,7 @@ namespace LorlaTec.Protocols._232Protocol
                        {
                            // SystemCfgs[11] is the SSID group; the same empty check and length
                            // prefix rules apply as for the Bluetooth name.
-                           if (current.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                           if (string.IsNullOrEmpty(current.SystemCfgs[11].Configs[0].SetStrValue))
                            {
                                DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                {
@@ -854,7 +851,7 @@ namespace LorlaTec.Protocols._232Protocol
                                });
                                return;
                            }
-                           taskManager.StopPolling(true);
+                           if (!taskManager.StopPolling(true)) return;
 
                            SendPack pack = new SendPack();
                            byte cmd;
@@ -904,7 +901,7 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             // SystemCfgs[12] is the network connect group; both the ssid and the
                             // password must be non-empty before anything is sent.
-                            if (current.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(current.SystemCfgs[12].Configs[0].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -916,7 +913,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            if (current.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(current.SystemCfgs[12].Configs[1].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -928,7 +925,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
 
                             SendPack pack = new SendPack();
                             byte cmd;
@@ -995,9 +992,8 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         Task.Factory.StartNew(() =>
                         {
-                            // The lock commands ignore the StopPolling result and wait a fixed 500
-                            // ms before polling resumes.
-                            taskManager.StopPolling(true);
+                            // The lock commands wait a fixed 500 ms before polling resumes.
+                            if (!taskManager.StopPolling(true)) return;
                             SendPack pack = GetSystemLockData(current.SelectPack);
                             taskManager.Transfer_Enqueue(pack);
                             Thread.Sleep(500);
@@ -1016,7 +1012,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         Task.Factory.StartNew(() =>
                         {
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             SendPack pack = SetSystemLockData(current);
                             taskManager.Transfer_Enqueue(pack);
                             Thread.Sleep(500);
@@ -1037,7 +1033,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         Task.Factory.StartNew(() =>
                         {
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             SendPack pack = SetSystemUnlock(current);
                             taskManager.Transfer_Enqueue(pack);
                             Thread.Sleep(500);

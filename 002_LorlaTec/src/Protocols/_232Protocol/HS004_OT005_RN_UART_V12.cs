@@ -430,7 +430,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] bmsByteArr = new byte[20];
                         bool packStrFlag = false;
                         int packByteLen = len - 20;
-                        byte[] packBytesArr = new byte[packByteLen];
+                        byte[] packBytesArr = new byte[Math.Max(packByteLen, 0)];
                         string bmsStr = string.Empty;
                         string packStr = string.Empty;
                         for (int i = 0; i < len; i++)
@@ -1524,7 +1524,7 @@ namespace LorlaTec.Protocols._232Protocol
                                         protocolName2 = Encoding.GetEncoding("GB2312").GetString(byteList.ToArray());
                                 }
                                 // Names are matched to list items by serial, not by position.
-                                ProtocolItem protocolI = PickCollection.First(n => n.ProtocolSerial == protocolNumber);
+                                ProtocolItem protocolI = PickCollection.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
                                 if (protocolI != null)
                                     protocolI.ProtocolName = protocolName2;
                             }
@@ -2039,7 +2039,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Success is reported only when the reply is longer than 25 bytes and
                             // its first 25 bytes equal the fixed sequence. Other replies with a
                             // zero status show no feedback at all.
-                            if (Bytes[0] == 0xe5 && Bytes.Length > 25)
+                            if (Bytes.Length > 25 && Bytes[0] == 0xe5)
                             {
                                 if (Bytes.Take(25).SequenceEqual(compareBytes))
                                 {

@@ -403,7 +403,7 @@ namespace LorlaTec.Protocols._232Protocol
                         var verdata = new byte[20];
                         var isExsit = false;
                         int numslen = datalen - 20;
-                        var numsdata = new byte[numslen];
+                        var numsdata = new byte[Math.Max(numslen, 0)];
                         string bmsversion = string.Empty;
                         string nums = string.Empty;
                         // Characters 0 to 19 build the BMS version, and the rest build the pack
@@ -1573,7 +1573,7 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             byte[] src = _rpack.Bytes;
                             int index = 0;
-                            // A leading 0x01 means module data follows. Otherwise the next byte
+                            // A leading 0x01 means module data follows. Otherwise the same byte
                             // tells the reply apart: 0 means unsupported, and any other value
                             // means error.
                             if (src[index++] == 0x01)
@@ -1636,7 +1636,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (src[index++] == 0x00)
+                                if (src[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1691,7 +1691,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (src[index++] == 0x00)
+                                if (src[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1912,7 +1912,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Success is shown only if the first 25 bytes exactly match this fixed
                             // sequence. Shorter replies, or replies with a different first byte,
                             // raise neither flag.
-                            if (src[0] == 0xE5 && src.Length > 25)
+                            if (src.Length > 25 && src[0] == 0xE5)
                             {
                                 byte[] datas = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (src.Take(25).SequenceEqual(datas))

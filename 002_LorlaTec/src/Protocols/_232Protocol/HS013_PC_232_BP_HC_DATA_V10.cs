@@ -558,8 +558,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
 
                             // Newer records carry 4-byte big-endian capacities that replace the
-                            // 2-byte values. Note that the SOC above has already been computed
-                            // from the 2-byte values.
+                            // 2-byte values. The SOC is then computed again from the final values.
                             if (System.Linq.Enumerable.Count(temp) >= index + 4)
                             {
                                 data.RemainingCapacity = (((temp[index++] << 24) | (temp[index++] << 16) | (temp[index++] << 8) | temp[index++])) * 10.0;
@@ -574,6 +573,7 @@ namespace LorlaTec.Protocols._232Protocol
                             {
                                 data.DesignCapacity = ((temp[index++] << 24) | (temp[index++] << 16) | (temp[index++] << 8) | temp[index++]) * 10.0;
                             }
+                            data.SOC = Math.Max(0, Math.Min(100, Math.Round((double)data.RemainingCapacity / (double)data.FullCapacity * 100, 0)));
 
 
                             // Max and Min throw on a record with no cells; the catch then ends the
@@ -1493,9 +1493,9 @@ namespace LorlaTec.Protocols._232Protocol
                                     }
                                     
                                 }
-                                // First throws when no entry has this serial, so the names depend
+                                // A serial with no entry is skipped, so the names depend
                                 // on the list already being filled by the 0x60 reply.
-                                var item = list.First(n => n.ProtocolSerial == protocolNumber);
+                                var item = list.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
                                 if (item != null)
                                 {
                                     item.ProtocolName = protocolName;
@@ -1654,7 +1654,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (temp[index++] == 0x00)
+                            else if (temp[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1719,7 +1719,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (temp[index++] == 0x00)
+                            else if (temp[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -2031,7 +2031,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Success is shown only for a reply that starts with this fixed
                             // 25-byte prefix. Any other reply of more than 25 bytes starting with
                             // 0xE5 shows the error flag, and all other replies show nothing.
-                            if ((temp[0] == 0xE5) && (temp.Length > 25))
+                            if ((temp.Length > 25) && (temp[0] == 0xE5))
                             {
                                 var ts = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A, };
                                 if (temp.Take(25).SequenceEqual(ts))

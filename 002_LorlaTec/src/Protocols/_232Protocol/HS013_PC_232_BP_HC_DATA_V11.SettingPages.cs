@@ -826,7 +826,7 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             // Pack [10] is the Bluetooth pack and Configs[0] is the name. An empty
                             // name returns before polling is paused, so nothing is sent.
-                            if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                             {
                                  GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -835,10 +835,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            // Unlike the other handlers in this method, the result of StopPolling
-                            // is not checked here, so the frame is built and queued whether or not
-                            // polling actually stopped.
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             // 写死发送请求 发送报文
                             var command = new SendPack();
                             byte cmd = 0x67;
@@ -908,7 +905,7 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             // Pack [11] is the SSID pack. An empty SSID aborts before polling is
                             // touched.
-                            if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                             {
                                 GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -917,9 +914,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            // The result of StopPolling is not checked, so the frame is queued
-                            // even if polling did not stop.
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             // 写死发送请求 发送报文
                             var command = new SendPack();
                             byte cmd = 0x67;
@@ -973,7 +968,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Pack [12] is networkConfig, with Configs[0] holding the SSID and
                             // Configs[1] the password. Both must be filled in before anything is
                             // sent, and each missing field gets its own notice.
-                            if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                             {
                                 GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -982,7 +977,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                             {
                                 GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -991,9 +986,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            // The result of StopPolling is not checked here either, so the frame
-                            // is sent regardless.
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             // 写死发送请求 发送报文
                             var command = new SendPack();
                             byte cmd = 0x67;

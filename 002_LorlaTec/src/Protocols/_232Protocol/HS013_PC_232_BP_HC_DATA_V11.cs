@@ -551,8 +551,8 @@ namespace LorlaTec.Protocols._232Protocol
                                     state64 = recordDatas[index++];
                                 }
                                 // The 32-bit big-endian capacities, in units of 10, replace the
-                                // 16-bit values read earlier when they are present. SOC was
-                                // computed before this, from the 16-bit values.
+                                // 16-bit values read earlier when they are present. SOC is
+                                // computed again below from the final values.
                                 if (recordDatas.Count() >= (index + 4))
                                 {
                                     data.RemainingCapacity = ((recordDatas[index++] << 24) | (recordDatas[index++] << 16) | (recordDatas[index++] << 8) | (recordDatas[index++])) * 10.0;
@@ -565,6 +565,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 {
                                     data.DesignCapacity = ((recordDatas[index++] << 24) | (recordDatas[index++] << 16) | (recordDatas[index++] << 8) | (recordDatas[index++])) * 10.0;
                                 }
+                                data.SOC = Math.Max(0, Math.Min(100, Math.Round((double)data.RemainingCapacity / (double)data.FullCapacity * 100, 0)));
 
                                 //2、解析单体电压
                                 data.SingleMaxVoltage = data.SingleBMSVoltages.Max();
@@ -1565,7 +1566,7 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             byte[] arg = _rpack.Bytes;
                             int pos = 0;
-                            // Byte 0 = 1 means the data is supported. Otherwise byte 1 tells
+                            // Byte 0 = 1 means the data is supported. Otherwise byte 0 tells
                             // "unsupported" (0) from an error.
                             if (arg[pos++] == 1)
                             {
@@ -1636,7 +1637,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (arg[pos++] == 0)
+                                if (arg[0] == 0)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1691,7 +1692,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (arg[pos++] == 0)
+                                if (arg[0] == 0)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -2021,7 +2022,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Success is shown only when the first 25 bytes exactly match this
                             // fixed sequence. A shorter payload or any other content shows
                             // nothing, or shows the error banner.
-                            if (arg[0] == 0xE5 && arg.Length > 25)
+                            if (arg.Length > 25 && arg[0] == 0xE5)
                             {
                                 byte[] str = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (arg.Take(25).SequenceEqual(str))

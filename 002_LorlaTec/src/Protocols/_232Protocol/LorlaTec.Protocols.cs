@@ -830,9 +830,8 @@ namespace LorlaTec.Protocols._232Protocol
                 }
                 Task.Factory.StartNew(() =>
                 {
-                    // An empty name is rejected before polling is touched. Comparing with
-                    // string.Empty does not catch null.
-                    if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                    // An empty or null name is rejected before polling is touched.
+                    if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                     {
                         GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
@@ -840,9 +839,7 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                         return;
                     }
-                    // The return value is ignored here, so the frame is sent even if polling did
-                    // not pause.
-                    taskManager.StopPolling(true);
+                    if (!taskManager.StopPolling(true)) return;
 
                     // Unlike the other handlers, this frame is built here instead of by the link.
                     SendPack sendPack = new SendPack();
@@ -902,7 +899,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     // The same rule as the Bluetooth name read: an empty SSID is refused with a
                     // notice on the UI thread.
-                    if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                    if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                     {
                         GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
@@ -910,9 +907,7 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                         return;
                     }
-                    // As in the Bluetooth handler, the frame is sent whether or not polling
-                    // paused.
-                    taskManager.StopPolling(true);
+                    if (!taskManager.StopPolling(true)) return;
                     SendPack sendPack = new SendPack();
                     byte cmd = 103;
                     string str = bms.SystemCfgs[11].Configs[0].SetStrValue;

@@ -436,13 +436,12 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         // InfoLen is halved to get the byte count. For example, an InfoLen of 80
                         // gives 40 bytes: the first 20 are BMS info and the remaining 20 are PACK
-                        // info. The code requires InfoLen / 2 to be at least 20 so that INFO2Len
-                        // is not negative.
+                        // info.
                         var index = _rpack.InfoLen / 2;
                         var INFO1 = new byte[20];
                         var isINFO2 = false;
                         var INFO2Len = index - 20;
-                        var INFO2 = new byte[INFO2Len];
+                        var INFO2 = new byte[Math.Max(INFO2Len, 0)];
                         var info1Str = string.Empty;
                         var info2Str = string.Empty;
                         for (var i = 0; i < index; i++)
@@ -1676,7 +1675,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // compared against a fixed 25-byte prefix. A match shows success and
                             // anything else shows an error. Other replies fall through with no
                             // indicator.
-                            if (bytes[0] == 0xE5 && bytes.Length > 25)
+                            if (bytes.Length > 25 && bytes[0] == 0xE5)
                             {
                                 byte[] successInfo = { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (bytes.Take(25).SequenceEqual(successInfo))

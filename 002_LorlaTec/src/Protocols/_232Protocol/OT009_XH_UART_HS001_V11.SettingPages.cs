@@ -787,7 +787,7 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             // An empty name ends the read before polling is touched. A notice is
                             // raised on the UI thread, because this code runs on a pool thread.
-                            if (bms_.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(bms_.SystemCfgs[10].Configs[0].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -795,9 +795,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            // The result of StopPolling is not checked here, so the frame is
-                            // queued whether or not polling actually paused.
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             SendPack send = new SendPack();
                             byte cmd = 0x67;
                             string str = bms_.SystemCfgs[10].Configs[0].SetStrValue;
@@ -852,7 +850,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         Task.Factory.StartNew(() =>
                         {
-                            if (bms_.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(bms_.SystemCfgs[11].Configs[0].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -860,7 +858,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             SendPack send = new SendPack();
                             byte cmd = 0x67;
                             string str = bms_.SystemCfgs[11].Configs[0].SetStrValue;
@@ -908,7 +906,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // SSID and password are each checked for emptiness before polling is
                             // stopped. Either one being empty ends the handler with a notice and
                             // sends nothing.
-                            if (bms_.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(bms_.SystemCfgs[12].Configs[0].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -916,7 +914,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            if (bms_.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(bms_.SystemCfgs[12].Configs[1].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -924,7 +922,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 return;
                             }
-                            taskManager.StopPolling(true);
+                            if (!taskManager.StopPolling(true)) return;
                             SendPack send = new SendPack();
                             byte cmd = 0x67;
                             string ssid = bms_.SystemCfgs[12].Configs[0].SetStrValue;

@@ -734,7 +734,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // An empty name is rejected before polling is stopped, so nothing is left
                         // paused.
-                        if (bms.SystemCfgs[(int)SystemSetType.BlueName查询].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[(int)SystemSetType.BlueName查询].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -742,9 +742,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        // Unlike the guarded handlers above, the result of StopPolling is not
-                        // checked here. The frame is sent and polling is resumed either way.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack sendpack = new SendPack();
                         // Cmd 103 is the outer command code. The B35 sub-command (0xF04 here) goes
                         // inside the payload through GenB35CMD, and GenCommand then wraps that
@@ -798,7 +796,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        if (bms.SystemCfgs[(int)SystemSetType.ssid查询].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[(int)SystemSetType.ssid查询].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -806,7 +804,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack sendpack = new SendPack();
                         byte Cmd = 103;
                         string s = bms.SystemCfgs[(int)SystemSetType.ssid查询].Configs[0].SetStrValue;
@@ -851,7 +849,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // The SSID and password are checked in that order. The first empty field
                         // shows its own notice, and nothing is sent.
-                        if (bms.SystemCfgs[(int)SystemSetType.连接wifi].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[(int)SystemSetType.连接wifi].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -859,7 +857,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        if (bms.SystemCfgs[(int)SystemSetType.连接wifi].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[(int)SystemSetType.连接wifi].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -867,7 +865,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack sendpack = new SendPack();
                         byte Cmd = 103;
                         string ssid = bms.SystemCfgs[(int)SystemSetType.连接wifi].Configs[0].SetStrValue;

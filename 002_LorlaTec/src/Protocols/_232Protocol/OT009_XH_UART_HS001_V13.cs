@@ -423,7 +423,7 @@ namespace LorlaTec.Protocols._232Protocol
                             var len2 = (_rpack.InfoLen - 4) / 2;
                             var hasBytes2 = false;
                             var len = len2 - 20;
-                            var bytes22 = new byte[len];
+                            var bytes22 = new byte[Math.Max(len, 0)];
                             var str = string.Empty;
                             var str1 = string.Empty;
                             var bytes1 = _rpack.Bytes.Skip(2).ToArray();
@@ -1594,7 +1594,7 @@ namespace LorlaTec.Protocols._232Protocol
                             {
                                 var bytes = _rpack.Bytes;
                                 var index = 0;
-                                // The first byte 1 means status data follows. Otherwise the second
+                                // The first byte 1 means status data follows. Otherwise the first
                                 // byte 0 means the feature is unsupported, and any other value is
                                 // an error.
                                 if (bytes[index++] == 1)
@@ -1658,7 +1658,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 }
                                 else
                                 {
-                                    if (bytes[index++] == 0)
+                                    if (bytes[0] == 0)
                                     {
                                         Task.Factory.StartNew(() =>
                                         {
@@ -1717,7 +1717,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 }
                                 else
                                 {
-                                    if (bytes[index++] == 0)
+                                    if (bytes[0] == 0)
                                     {
                                         Task.Factory.StartNew(() =>
                                         {

@@ -391,7 +391,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] bmsBytes = new byte[20];
                             bool havePACKName = false;
                             int packNameLen = iLen - 20;
-                            byte[] packBytes = new byte[packNameLen];
+                            byte[] packBytes = new byte[Math.Max(packNameLen, 0)];
                             string bmsNameStr = string.Empty;
                             string packNameStr = string.Empty;
                             for (int i = 0; i < iLen; i++)
@@ -1454,10 +1454,10 @@ namespace LorlaTec.Protocols._232Protocol
                                         tempName = System.Text.Encoding.GetEncoding("GB2312").GetString(eBytes.ToArray());
                                     }
                                 }
-                                // First throws when no entry has this serial. The protocol lists
-                                // from the 0x60 reply must therefore already contain every serial
-                                // named here. The null check after it never sees a missing entry.
-                                var item = currents.First(n => n.ProtocolSerial == protocolNumber);
+                                // A serial with no entry is skipped. The protocol lists
+                                // from the 0x60 reply must already contain every serial
+                                // named here for its name to show.
+                                var item = currents.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
                                 if (item != null)
                                 {
                                     item.ProtocolName = tempName;
@@ -1609,9 +1609,9 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                // With no module present, a next byte of 0 means the feature is
+                                // With no module present, a count of 0 means the feature is
                                 // unsupported. Any other value is shown as an error.
-                                if (bytes[idx++] == 0)//不支持
+                                if (cnt == 0)//不支持
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1666,7 +1666,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (bytes[idx++] == 0)
+                            else if (state == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1885,7 +1885,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] retBytes = _rpack.Bytes;
                             // The check needs more than 0x19 (25) bytes, so Take(0x19) below
                             // always yields a full 25 bytes to compare against the table.
-                            if (retBytes[0] == 0xe5 && retBytes.Length > 0x19)
+                            if (retBytes.Length > 0x19 && retBytes[0] == 0xe5)
                             {
                                 // This is a fixed comparison table. It is only ever compared byte
                                 // for byte and is never turned into text.

@@ -772,16 +772,14 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() => {
                         // An empty name is refused before polling is touched.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() => {
                                 Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("BlueToothName"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, MessageBoxIcon.Error);
                             });
                             return;
                         }
-                        // Unlike the handlers above, the result of StopPolling is ignored here and
-                        // the frame is sent anyway.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var pack = new SendPack();
                         byte cmd = 0x67;
                         string name = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -837,14 +835,14 @@ namespace LorlaTec.Protocols._232Protocol
                 if (bms.IsConnect)
                 {
                     Task.Factory.StartNew(() => {
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() => {
                                 Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("SSID"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, MessageBoxIcon.Error);
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var pack = new SendPack();
                         byte cmd = 0x67;
                         string ssid = bms.SystemCfgs[11].Configs[0].SetStrValue;
@@ -892,21 +890,21 @@ namespace LorlaTec.Protocols._232Protocol
                 if (bms.IsConnect)
                 {
                     Task.Factory.StartNew(() => {
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() => {
                                 Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "ssid", "Connect Network", 3, MessageBoxIcon.Error);
                             });
                             return;
                         }
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() => {
                                 Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "password", "Connect Network", 3, MessageBoxIcon.Error);
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var pack = new SendPack();
                         byte cmd = 0x67;
                         string ssid = bms.SystemCfgs[12].Configs[0].SetStrValue;

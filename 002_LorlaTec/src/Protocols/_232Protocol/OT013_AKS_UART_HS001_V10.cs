@@ -1368,7 +1368,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            if (buffer.Length > len && buffer[len++] == 0)
+                            if (buffer.Length > 0 && buffer[0] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1431,7 +1431,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            if (buffer.Length > len && buffer[len++] == 0)
+                            if (buffer.Length > 0 && buffer[0] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1596,7 +1596,7 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.num == 0)
                         {
                             var buffer = _rpack.Bytes;
-                            if (buffer[0] == 0xE5 && buffer.Length > 25)
+                            if (buffer.Length > 25 && buffer[0] == 0xE5)
                             {
                                 byte[] primaryBytes = 
                                 {

@@ -728,9 +728,8 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        // An empty name stops here, before polling is paused. A null value is not
-                        // equal to string.Empty and would fail further down at SSID.Length.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        // An empty or null name stops here, before polling is paused.
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -738,9 +737,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        // The return value of StopPolling is ignored here, so the frame is
-                        // enqueued even if pausing did not succeed.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack pack = new SendPack();
                         byte id = 0x67;
                         string SSID = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -794,9 +791,8 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        // An empty SSID aborts before any link activity. StopPolling's result is
-                        // again not checked below.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        // An empty SSID aborts before any link activity.
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -804,7 +800,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack pack = new SendPack();
                         byte id = 0x67;
                         string SSID = bms.SystemCfgs[11].Configs[0].SetStrValue;
@@ -849,7 +845,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both fields are checked before polling is paused. Either one being empty
                         // stops the send with a notice naming the missing field.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -857,7 +853,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -865,7 +861,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack pack = new SendPack();
                         byte id = 0x67;
                         string SSID = bms.SystemCfgs[12].Configs[0].SetStrValue;

@@ -523,7 +523,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // The command byte and the following two alarm bytes are read only
                                 // when the record is long enough for them. The final fault byte is
                                 // read either way.
-                                if (ree.Count() >= index + 1)
+                                if (ree.Count() >= index + 2)
                                 {
                                     cmd = ree[index++];//充电放电指令状态
                                 }
@@ -1532,10 +1532,10 @@ namespace LorlaTec.Protocols._232Protocol
                                             cname = Encoding.GetEncoding("GB2312").GetString(cbyet.ToArray());
                                         }
                                     }
-                                    // First throws when no item has this serial. The serials must
+                                    // A serial with no item is skipped. The serials must
                                     // already be in the list from an earlier 0x60 reply for this
-                                    // to succeed.
-                                    var re = list.First(n => n.ProtocolSerial == idnex);
+                                    // to be named.
+                                    var re = list.FirstOrDefault(n => n.ProtocolSerial == idnex);
                                     if (re != null) re.ProtocolName = cname;
                                 }
                             }
@@ -1900,7 +1900,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // No notice at all is shown when the first byte differs or the
                                 // reply has 25 bytes or fewer. The success or error notice below
                                 // is only reached when both tests pass.
-                                if (res[0] == 0xE5 && res.Length > 25)
+                                if (res.Length > 25 && res[0] == 0xE5)
                                 {
                                     // These 25 bytes are compared byte for byte with the start of
                                     // the reply; only an exact match counts as success.

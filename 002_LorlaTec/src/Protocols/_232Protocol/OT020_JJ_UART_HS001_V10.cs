@@ -395,7 +395,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] data = new byte[20];
                             bool flag2 = false;
                             int size2 = size - 20;
-                            byte[] data2 = new byte[size2];
+                            byte[] data2 = new byte[Math.Max(size2, 0)];
                             string result = string.Empty;
                             string result2 = string.Empty;
                             for (int i = 0; i < size; i++)
@@ -1872,7 +1872,7 @@ namespace LorlaTec.Protocols._232Protocol
                             if (_rpack.num == 0)
                             {
                                 byte[] data = _rpack.Bytes;
-                                if (data[0] == 0xE5 && data.Length > 25)
+                                if (data.Length > 25 && data[0] == 0xE5)
                                 {
                                     // The reply counts as success only when its first 25 bytes
                                     // match this fixed sequence exactly. Any other reply of more

@@ -420,7 +420,7 @@ namespace LorlaTec.Protocols._232Protocol
                         var model = new byte[20];
                         bool isex = false;
                         int exlen = len - 20;
-                        var exmodel = new byte[exlen];
+                        var exmodel = new byte[Math.Max(exlen, 0)];
                         string modelstr = string.Empty;
                         string exmodelstr = string.Empty;
                         for (int i = 0; i < len; i++)
@@ -1525,7 +1525,7 @@ namespace LorlaTec.Protocols._232Protocol
                                         protocolNameTemp = Encoding.GetEncoding("GB2312").GetString(tempBytes.ToArray());
                                     }
                                 }
-                                var currentItem = l.First(n => n.ProtocolSerial == protocolSerial);
+                                var currentItem = l.FirstOrDefault(n => n.ProtocolSerial == protocolSerial);
                                 if (currentItem != null)
                                 {
                                     currentItem.ProtocolName = protocolNameTemp;
@@ -1681,9 +1681,9 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                // A first byte other than 1 is a refusal. Second byte 0 means
+                                // A first byte other than 1 is a refusal. First byte 0 means
                                 // unsupported, anything else is an error.
-                                if (cfgs[i++] == 0x00)
+                                if (cfgs[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1751,9 +1751,9 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                // When the first byte is not 1, the second byte tells why: 0 means
+                                // When the first byte is not 1, the same byte tells why: 0 means
                                 // the function is not supported, and anything else is an error.
-                                if (cfgs[i++] == 0x00)
+                                if (cfgs[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1943,7 +1943,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // A valid reply starts with a fixed 25-byte prefix and must be longer
                             // than the prefix. Replies that do not start with the prefix's first
                             // byte get no feedback at all.
-                            if (cfgs[0] == 0xe5 && cfgs.Length > 25)
+                            if (cfgs.Length > 25 && cfgs[0] == 0xe5)
                             {
                                 byte[] respones = new byte[] { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a };
 
@@ -2158,11 +2158,12 @@ namespace LorlaTec.Protocols._232Protocol
                             if (buf.Count() >= (offset + 1)) //SOH
                             {
                                 double soh = 0.00;
-                                // When the design capacity is 0, SOH stays 0 and its byte is not
-                                // consumed, which shifts every field after it by one.
+                                byte sohByte = buf[offset++];
+                                // The SOH byte is always consumed, but its value is used only when
+                                // the design capacity is nonzero; otherwise SOH stays 0.
                                 if (packDesignCapacity != 0)
                                 {
-                                    soh = buf[offset++];
+                                    soh = sohByte;
                                 }
                                 result.packs[j].SOH = soh;
                             }
@@ -2191,7 +2192,7 @@ namespace LorlaTec.Protocols._232Protocol
                             result.packs[j].PackDesignCapacity = GlobalMaster.ByteArray2Double(new byte[] { buf[offset++], buf[offset++], buf[offset++], buf[offset++] }) * 10;
 
                             result.packs[j].PackCurrent = packCurrent << 8 + buf[offset++];
-                            result.packs[j].IndependentVoltage = independentVoltage << 8 + buf[offset++];
+                            result.packs[j].IndependentVoltage = (buf[offset++] << 16) | independentVoltage;
 
                             result.packs[j].PackCurrent = GlobalMaster.ByteArray2Double(new byte[] { buf[offset++], buf[offset++], buf[offset++], buf[offset++] });
                             result.packs[j].IndependentCurrent = GlobalMaster.ByteArray2Double(new byte[] { buf[offset++], buf[offset++], buf[offset++], buf[offset++] });

@@ -412,7 +412,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] bms = new byte[20];
                         bool haspack = false;
                         int packloc = loc - 20;
-                        byte[] pack = new byte[packloc];
+                        byte[] pack = new byte[Math.Max(packloc, 0)];
                         string bmsInfo = string.Empty;
                         string PackInfo = string.Empty;
                         for (int i = 0; i < loc; i++)
@@ -1693,7 +1693,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] datas = _rpack.Bytes;
                         int n = 0;
                         var bChecked = datas[n++];
-                        // A first byte of 0x01 means data follows. Otherwise the next byte
+                        // A first byte of 0x01 means data follows. Otherwise the same byte
                         // distinguishes "not supported" (0x00) from an error.
                         if (bChecked == 0x01)
                         {
@@ -1774,7 +1774,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            if (datas[n++] == 0x00)//不支持
+                            if (bChecked == 0x00)//不支持
                             {
                                 Task.Factory.StartNew(new Action(() =>
                                 {
@@ -1834,7 +1834,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            if (datas[n++] == 0x00)//不支持
+                            if (bChecked == 0x00)//不支持
                             {
                                 Task.Factory.StartNew(new Action(() =>
                                 {
@@ -2018,7 +2018,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Success is reported only when the reply is longer than 25 bytes and
                             // its first 25 bytes match the expected sequence. Any other reply with
                             // num 0 shows nothing.
-                            if (datafile[0] == 0xE5 && datafile.Length > 25)
+                            if (datafile.Length > 25 && datafile[0] == 0xE5)
                             {
                                 // 检查前25个字节
                                 if (datafile.Take(25).SequenceEqual(desiredOrder))
@@ -2231,12 +2231,12 @@ namespace LorlaTec.Protocols._232Protocol
                             UInt32 TotalDSGCapacity = (UInt32)((temp[loc++] << 24) + (temp[loc++] << 16) + (temp[loc++] << 8) + temp[loc++]);
                             pACKAnalog.packs[packindex].TotalDSGCapacity = TotalDSGCapacity;
 
-                            // The SOH byte is consumed only when design capacity is non-zero. When
-                            // it is zero, every following field is read one byte earlier, so this
-                            // condition controls the layout of the rest of the frame.
+                            // The SOH byte is always consumed, but its value is used only when the
+                            // design capacity is non-zero; otherwise SOH stays 0.
                             double PackSOH = 0;
+                            byte sohByte = temp[loc++];
                             if (PackDesignCapacity != 0)
-                                PackSOH = temp[loc++];
+                                PackSOH = sohByte;
                             pACKAnalog.packs[packindex].SOH = PackSOH;
 
                             UInt16 IndependentVoltage = (UInt16)((temp[loc++] << 8) + temp[loc++]);//独立电压

@@ -1499,7 +1499,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     // Names are matched to existing list entries by protocol
                                     // serial. The entries must already have been created by a 0x60
                                     // reply.
-                                    Model.Setting.ProtocolItem temp = source.First(n => n.ProtocolSerial == pser);
+                                    Model.Setting.ProtocolItem temp = source.FirstOrDefault(n => n.ProtocolSerial == pser);
                                     if (temp != null)
                                         temp.ProtocolName = name;
                                 }
@@ -1575,7 +1575,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] procSrc = _rpack.Bytes;
                             int procIndex = 0;
                             // The first byte is the support flag. 1 means the data follows.
-                            // Otherwise the second byte decides the notice: 0 means unsupported,
+                            // Otherwise the same byte decides the notice: 0 means unsupported,
                             // any other value means error.
                             if (procSrc[procIndex++] == 0x01)
                             {
@@ -1656,7 +1656,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (procSrc[procIndex++] == 0x00)
+                                if (procSrc[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1712,7 +1712,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (procSrc[procIndex++] == 0x00)
+                                if (procSrc[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1909,7 +1909,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // Only payloads that start with this byte and are longer than 25
                                 // bytes are checked against the prefix. Any other 0xFF payload
                                 // produces no notice at all, only the status restore.
-                                if(res[0]==0xE5 && res.Length > 25)
+                                if(res.Length > 25 && res[0]==0xE5)
                                 {
                                     // Fixed 25-byte prefix that the reply payload is compared
                                     // against. Any other content with the same leading byte counts

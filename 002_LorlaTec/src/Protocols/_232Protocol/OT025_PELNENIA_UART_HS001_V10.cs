@@ -384,10 +384,10 @@ namespace LorlaTec.Protocols._232Protocol
                         int len = _rpack.InfoLen / 2;
                         byte[] bms = new byte[20];
                         bool pack = false;
-                        // dlen is len - 20, so this code assumes len is at least 20. With exactly
-                        // 20 bytes nothing lands in packstr and PACKInfo is left untouched.
+                        // dlen is len - 20. With 20 bytes or fewer nothing lands in packstr and
+                        // PACKInfo is left untouched.
                         int dlen = len - 20;
-                        byte[] data = new byte[dlen];
+                        byte[] data = new byte[Math.Max(dlen, 0)];
                         string bmsstr = string.Empty;
                         string packstr = string.Empty;
                         for (int i = 0; i < len; i++)
@@ -1401,7 +1401,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // Entries are matched by ProtocolSerial, the number sent by the
                                 // pack, and not by position. The list must already hold the
                                 // serials filled in by the 0x60 reply.
-                                var item = curList.First((n) => n.ProtocolSerial == protocolNumber);
+                                var item = curList.FirstOrDefault((n) => n.ProtocolSerial == protocolNumber);
                                 if (item != null)
                                 {
                                     item.ProtocolName = protocolName0;
@@ -1756,7 +1756,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Both conditions must hold before the prefix check runs. A reply of
                             // 25 bytes or fewer, or one whose first byte is not 0xE5, shows
                             // neither success nor error.
-                            if (pack[0] == 0xE5 && pack.Length > 25)
+                            if (pack.Length > 25 && pack[0] == 0xE5)
                             {
                                 // These 25 bytes are compared as a fixed prefix. The reply counts
                                 // as success only when it starts with exactly this sequence and

@@ -406,10 +406,8 @@ namespace LorlaTec.Protocols._232Protocol
                             int leng = _rpack.InfoLen / 2;
                             byte[] vtmp = new byte[20]; //协议1
                             bool newDevice = false;
-                            // l3 is negative when leng < 20. In that case new byte[l3] throws, so
-                            // this branch requires at least 20 bytes of info.
                             int l3 = leng - 20; //协议2
-                            byte[] vtmp2 = new byte[l3];
+                            byte[] vtmp2 = new byte[Math.Max(l3, 0)];
                             string tmpStr = string.Empty;
                             string tmpStr2 = string.Empty;
 
@@ -1527,7 +1525,7 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             byte[] result = _rpack.Bytes;
                             int rIndex = 0;
-                            // The first byte is a success flag. On failure, the next byte is 0 for
+                            // The first byte is a success flag. On failure, the same byte is 0 for
                             // unsupported and anything else for an error.
                             var success = result[rIndex++];
                             if (success == 1)
@@ -1601,7 +1599,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                byte unspp = result[rIndex++];
+                                byte unspp = result[0];
                                 if (unspp == 0)
                                 {
                                     System.Threading.Tasks.Task.Factory.StartNew((Action)(() =>
@@ -1659,7 +1657,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else//失败
                             {
-                                var unssp = result[rIndex++];
+                                var unssp = result[0];
                                 if (unssp == 0)
                                 {
                                     System.Threading.Tasks.Task.Factory.StartNew((Action)(() =>
@@ -1842,7 +1840,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] result = _rpack.Bytes;
                             // Success requires the payload to start with this exact 25-byte prefix
                             // and to be longer than 25 bytes. Shorter replies show nothing.
-                            if (result[0] == 0xE5 && result.Length > 25)
+                            if (result.Length > 25 && result[0] == 0xE5)
                             {
                                 byte[] zsBytes = new byte[25] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (result.Take(25).SequenceEqual(zsBytes))

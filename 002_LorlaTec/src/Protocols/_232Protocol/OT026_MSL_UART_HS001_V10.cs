@@ -307,7 +307,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] elarr = new byte[20];
                         bool havetype = false;
                         int pacsubLen = sublen - 20;
-                        byte[] pacheardware = new byte[pacsubLen];
+                        byte[] pacheardware = new byte[Math.Max(pacsubLen, 0)];
                         string result = string.Empty;
                         string pacresult = string.Empty;
                         for (int i = 0; i < sublen; i++)
@@ -1347,7 +1347,7 @@ namespace LorlaTec.Protocols._232Protocol
                                         name = Encoding.GetEncoding("GB2312").GetString(temByts.ToArray());
                                     }
                                 }
-                                ProtocolItem protocolItem = protocollist.First(n => n.ProtocolSerial == protocolNumber);
+                                ProtocolItem protocolItem = protocollist.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
                                 if (protocolItem != null)
                                 {
                                     protocolItem.ProtocolName = name;
@@ -1470,7 +1470,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (hex[len++] == 0)
+                            else if (hex[0] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1523,7 +1523,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (hex[len++] == 0)
+                            else if (hex[0] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1696,7 +1696,7 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.num == 0)
                         {
                             byte[] hex = _rpack.Bytes;
-                            if (hex[0] == 0xE5 && hex.Length > 25)
+                            if (hex.Length > 25 && hex[0] == 0xE5)
                             {
                                 byte[] signBytes = new byte[]
                                 {

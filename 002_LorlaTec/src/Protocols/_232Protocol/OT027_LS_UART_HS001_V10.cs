@@ -643,14 +643,13 @@ namespace LorlaTec.Protocols._232Protocol
                             GlobalMaster.RestoreStatus();
                             // The character count comes from InfoLen, not from the byte array. For
                             // example, InfoLen 84 gives (84-4)/2 = 40: 20 BMS characters and 20
-                            // pack characters. The code needs len of at least 20; below that,
-                            // PackInfoLen is negative and the array allocation throws.
+                            // pack characters.
                             int len = (_rpack.InfoLen - 4) / 2;
                             const int length = 20;
                             var bSN = new byte[length];
                             bool bHasPackInfo = false;
                             int PackInfoLen = (len - 20);
-                            var bPackInfo = new byte[PackInfoLen];
+                            var bPackInfo = new byte[Math.Max(PackInfoLen, 0)];
                             string sSN = string.Empty;
                             string sPackSN = string.Empty;
                             // The first two payload bytes are skipped, so index i here is payload
@@ -2847,24 +2846,24 @@ namespace LorlaTec.Protocols._232Protocol
             // above 2.55 do not fit in one byte. The mV bounds go through Int2ByteArray in the
             // same order the 0x71 reply reads them.
             byte[] dataFirstGear = new byte[]{
-                (byte)(ChargeTerminalVoltageDownCurrentFirstGearMagnification.SetValue * 100),
+                (byte)Math.Round(ChargeTerminalVoltageDownCurrentFirstGearMagnification.SetValue * 100),
               }.Concat(GlobalMaster.Int2ByteArray(ChargeTerminalVoltageDownCurrentFirstGearMaximumSingleBatteryVoltagesLowerBound.SetValue))
               .Concat(GlobalMaster.Int2ByteArray(ChargeTerminalVoltageDownCurrentFirstGearMaximumSingleBatteryVoltagesUpperBound.SetValue))
               .Concat(new byte[]
               {
-                (byte)(ChargeTerminalVoltageDownCurrentSecondGearMagnification.SetValue * 100)
+                (byte)Math.Round(ChargeTerminalVoltageDownCurrentSecondGearMagnification.SetValue * 100)
               })
               .Concat(GlobalMaster.Int2ByteArray(ChargeTerminalVoltageDownCurrentSecondGearMaximumSingleBatteryVoltagesLowerBound.SetValue))
               .Concat(GlobalMaster.Int2ByteArray(ChargeTerminalVoltageDownCurrentSecondGearMaximumSingleBatteryVoltagesUpperBound.SetValue))
               .Concat(new byte[]
               {
-                (byte)(ChargeTerminalVoltageDownCurrentThirdGearMagnification.SetValue * 100)
+                (byte)Math.Round(ChargeTerminalVoltageDownCurrentThirdGearMagnification.SetValue * 100)
               })
               .Concat(GlobalMaster.Int2ByteArray(ChargeTerminalVoltageDownCurrentThirdGearMaximumSingleBatteryVoltagesLowerBound.SetValue))
               .Concat(GlobalMaster.Int2ByteArray(ChargeTerminalVoltageDownCurrentThirdGearMaximumSingleBatteryVoltagesUpperBound.SetValue))
               .Concat(new byte[]
               {
-                (byte)(ChargeTerminalVoltageDownCurrentFourthGearMagnification.SetValue * 100)
+                (byte)Math.Round(ChargeTerminalVoltageDownCurrentFourthGearMagnification.SetValue * 100)
               })
               .Concat(GlobalMaster.Int2ByteArray(ChargeTerminalVoltageDownCurrentFourthGearMaximumSingleBatteryVoltagesLowerBound.SetValue))
               .Concat(GlobalMaster.Int2ByteArray(ChargeTerminalVoltageDownCurrentFourthGearMaximumSingleBatteryVoltagesUpperBound.SetValue))

@@ -69,7 +69,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ParaConfig_ChargeCurrentWarnning"), 0, 1, 300, true),
                     new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ParaConfig_ChargeCurrentProtect"), 0, 1, 300, true),
-                    new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ChargeCurrentProtectDelay")+"(S)", 0,500, 10000, true)
+                    new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ChargeCurrentProtectDelay")+"(S)", 0,500, 2550, true)
                 }
             };
 
@@ -94,7 +94,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ParaConfig_DisChargeCurrentWarnning"), 0, 1, 300, true),
                     new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ParaConfig_DisChargeCurrentProtect1"), 0, 1, 300, true),
-                    new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("DisChargeCurrentProtectDelay")+"1(S)", 0,500, 10000, true),
+                    new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("DisChargeCurrentProtectDelay")+"1(S)", 0,500, 2550, true),
                     new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ParaConfig_DisChargeCurrentProtect2"), 0, 5, 500, true),
                     new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("DisChargeCurrentProtectDelay")+"2(S)", 0,100, 2000, true),
                     new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ParaConfig_ShortCircleProtectDelay"), 0, 100, 500,true)
@@ -185,8 +185,8 @@ namespace LorlaTec.Protocols._232Protocol
             byte[] data = new byte[3];
             data[0] = (byte)((int)double.Parse(Instance.BmsCfgs[2].Configs[3].NewValue) >> 8);
             data[1] = (byte)((int)double.Parse(Instance.BmsCfgs[2].Configs[3].NewValue));
-            // The delay is sent in tenths. For example, 1.5 is sent as 15.
-            data[2] = (byte)(int)(double.Parse(Instance.BmsCfgs[2].Configs[4].NewValue) * 10);
+            // The delay travels in units of 10, as in 0xD8. For example, 1500 is sent as 150.
+            data[2] = (byte)(int)(double.Parse(Instance.BmsCfgs[2].Configs[4].NewValue) / 10);
             byte[] command = GenCommand(data, Instance.Adr, cmd);
             pack.Command = command;
             pack.Cmd = cmd;
@@ -1135,9 +1135,9 @@ namespace LorlaTec.Protocols._232Protocol
                         short Hex1 = (short)((tmp[n++] << 8) + tmp[n++]);
                         BmsInstance.BmsCfgs[2].Configs[3].SetValue(Abs(Hex1));
                         byte Hex2 = tmp[n++];
-                        // The delay byte is in tenths, which is the inverse of the ×10 in
-                        // SetDisChargeOverCurrent2Parameters. For example, 15 becomes 1.5.
-                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(Hex2 * 0.1);
+                        // The delay byte is in units of 10, the inverse of the division in
+                        // SetDisChargeOverCurrent2Parameters. For example, 150 becomes 1500.
+                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(Hex2 * 10);
                     }
                     break;
 
@@ -1560,7 +1560,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 }
                                 // Names are attached only to items already created by the 0x60
                                 // reply. That reply must therefore arrive first for the same list.
-                                ProtocolItem px = lst.First(item => item.ProtocolSerial == serial);
+                                ProtocolItem px = lst.FirstOrDefault(item => item.ProtocolSerial == serial);
                                 if (px != null)
                                 {
                                     px.ProtocolName = _name;
@@ -1619,7 +1619,7 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.num == 0x00)
                         {
                             byte[] tmp = _rpack.Bytes;
-                            if (tmp[0] == 0xE5 && tmp.Length > 25)
+                            if (tmp.Length > 25 && tmp[0] == 0xE5)
                             {
                                 // The reply counts as success only when its first 25 bytes match
                                 // this fixed prefix exactly. Any other payload starting with 0xE5

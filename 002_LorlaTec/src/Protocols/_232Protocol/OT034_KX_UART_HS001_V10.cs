@@ -427,7 +427,7 @@ namespace LorlaTec.Protocols._232Protocol
                         int num = _rpack.InfoLen / 2;
                         bool isPackInfo = false;
                         int len = num - 20;
-                        byte[] bytes1 = new byte[len];
+                        byte[] bytes1 = new byte[Math.Max(len, 0)];
 
                         string st0 = string.Empty;
                         string st1 = string.Empty;
@@ -1552,10 +1552,8 @@ namespace LorlaTec.Protocols._232Protocol
                                     }
                                 }
 
-                                // First throws if no list entry has this serial, so the null check
-                                // below never sees a missing entry; the exception leaves this
-                                // handler.
-                                var data = datas.First(item => item.ProtocolSerial == protocolNumber);
+                                // A serial with no list entry is skipped by the null check below.
+                                var data = datas.FirstOrDefault(item => item.ProtocolSerial == protocolNumber);
                                 if (data != null)
                                 {
                                     data.ProtocolName = protocolStr;
@@ -1628,7 +1626,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] bytes = _rpack.Bytes;
                             int n = 0;
                             // The first byte is a support flag: 1 means data follows. The else-if
-                            // reads the next byte, not the same one, to choose unsupported versus
+                            // tests the same byte to choose unsupported versus
                             // error.
                             if (bytes[n++] == 1)
                             {
@@ -1687,7 +1685,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 }));
                             }
-                            else if (bytes[n++] == 0)
+                            else if (bytes[0] == 0)
                             {
                                 Task.Factory.StartNew(new Action(() =>
                                 {
@@ -1739,7 +1737,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 }));
                             }
-                            else if (bytes[n++] == 0)
+                            else if (bytes[0] == 0)
                             {
                                 Task.Factory.StartNew(new Action(() =>
                                 {
@@ -2076,7 +2074,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // starts with 0xE5 and is longer than 25 bytes returns before break,
                             // and only this prefix match decides success or error. Other payloads
                             // fall through without a notice.
-                            if ((bytes?[0] == 0xE5) && (bytes?.Length > 25))
+                            if ((bytes?.Length > 25) && (bytes?[0] == 0xE5))
                             {
                                 var c = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (bytes.Take(25).SequenceEqual(c))

@@ -362,13 +362,12 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         // The length used is half of InfoLen. The first 20 bytes form BMSInfo and
                         // the remainder forms PACKInfo. For example, InfoLen 80 gives 40 bytes: 20
-                        // and 20. The length must be at least 20 for the remainder array to be
-                        // allocated.
+                        // and 20.
                         int tmpBmsLen = _rpack.InfoLen / 2;
                         var bytesForString1 = new byte[20];
                         var isHasInfo = false;
                         var bytesForString2Length = tmpBmsLen - 20;
-                        var bytesForString2 = new byte[bytesForString2Length];
+                        var bytesForString2 = new byte[Math.Max(bytesForString2Length, 0)];
                         //解析bms
                         string str1 = string.Empty;
                         string str2 = string.Empty;
@@ -1400,7 +1399,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 }
                                 // Names are matched to the existing items by serial number. This
                                 // list must already hold the serial from the 0x60 reply.
-                                var protocolItem = cprotocol.First(n => n.ProtocolSerial == protocolNumber);
+                                var protocolItem = cprotocol.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
                                 if (protocolItem != null)
                                 {
                                     protocolItem.ProtocolName = protocolName;
@@ -1836,7 +1835,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Success is judged by comparing the first 25 bytes with the fixed
                             // table. Only payloads longer than 25 bytes that start with 0xe5 are
                             // checked, and other replies show nothing.
-                            if (datas[0] == 0xe5 && datas.Length > 25)
+                            if (datas.Length > 25 && datas[0] == 0xe5)
                             {
                                 var ynInfo = new byte[] { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a };
                                 if (datas.Take(25).SequenceEqual(ynInfo))

@@ -837,14 +837,12 @@ namespace LorlaTec.Protocols._232Protocol
                         // An empty name is refused before polling is touched, so nothing is paused
                         // or sent. The notice is shown on the UI thread because this code runs on
                         // a pool thread.
-                        if (string.Empty == bms.SystemCfgs[10].Configs[0].SetStrValue)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() => { Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("BlueToothName"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, MessageBoxIcon.Error); });
                             return;
                         }
-                        // The result of StopPolling is not checked here, so the frame is queued
-                        // whether or not polling actually stopped.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack datapack = new SendPack();
                         byte cmd = 103;
                         string name = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -894,12 +892,12 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        if (string.Empty == bms.SystemCfgs[11].Configs[0].SetStrValue)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() => { Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("SSID"), ResourceManager.Current.GetStringResourceByKey("读取参数"), 3, MessageBoxIcon.Error); });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack datapack = new SendPack();
                         byte cmd = 103;
                         string name = bms.SystemCfgs[11].Configs[0].SetStrValue;
@@ -948,17 +946,17 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both SSID and password must be non-empty, and each missing field gets
                         // its own notice. Validation finishes before polling is paused.
-                        if (string.Empty == bms.SystemCfgs[12].Configs[0].SetStrValue)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() => { Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "ssid", "Connect Network", 3, MessageBoxIcon.Error); });
                             return;
                         }
-                        if (string.Empty == bms.SystemCfgs[12].Configs[1].SetStrValue)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() => { Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "password", "Connect Network", 3, MessageBoxIcon.Error); });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack datapack = new SendPack();
                         byte cmd = 103;
                         string ssid = bms.SystemCfgs[12].Configs[0].SetStrValue;

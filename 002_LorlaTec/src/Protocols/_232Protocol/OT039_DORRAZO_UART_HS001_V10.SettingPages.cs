@@ -811,7 +811,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // An empty Bluetooth name is refused before anything is sent. Index 10
                         // depends on this pack's position in the Add order.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -819,9 +819,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        // Unlike the other handlers, the result of StopPolling is ignored and the
-                        // command is sent either way.
-                        t.StopPolling(true);
+                        if (!t.StopPolling(true)) return;
                         SendPack Pack = new SendPack();
                         byte Cid_Get = 0x67;
                         string temp = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -883,7 +881,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Same layout as the Bluetooth lookup with sub-command 0x0F05; index 11 is
                         // this pack's position.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -891,7 +889,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        t.StopPolling(true);
+                        if (!t.StopPolling(true)) return;
                         SendPack Pack = new SendPack();
                         byte Cid_Get = 0x67;
                         string temp = bms.SystemCfgs[11].Configs[0].SetStrValue;
@@ -943,7 +941,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both SSID and password must be non-empty; each missing value gets its
                         // own notice and nothing is sent.
-                        if(bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if(string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -951,7 +949,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -959,7 +957,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        t.StopPolling(true);
+                        if (!t.StopPolling(true)) return;
                         SendPack Pack = new SendPack();
                         byte Cid_Get = 0x67;
                         string temp = bms.SystemCfgs[12].Configs[0].SetStrValue;

@@ -1459,10 +1459,9 @@ public partial class OT039_DORRAZO_UART_HS001_V10 : RS232Protocal
 					});
 					break;
 				}
-				// When the flag is not 1, the next byte decides the notice: 0 shows "unsupported"
-				// and anything else shows the error notice. This reads bytes[1], so a one-byte
-				// reply with a flag other than 1 throws here.
-				if (bytes[index++] == 0)
+				// When the flag is not 1, the same byte decides the notice: 0 shows "unsupported"
+				// and anything else shows the error notice.
+				if (bytes[0] == 0)
 				{
 					Task.Factory.StartNew(delegate
 					{
@@ -1523,9 +1522,9 @@ public partial class OT039_DORRAZO_UART_HS001_V10 : RS232Protocal
 					});
 					break;
 				}
-				// The same flag rule applies here: when the first byte is not 1, a 0 in the next
+				// The same flag rule applies here: when the first byte is not 1, a 0 in that
 				// byte means the feature is unsupported.
-				if (bytes[index++] == 0)
+				if (bytes[0] == 0)
 				{
 					Task.Factory.StartNew(delegate
 					{
@@ -1683,7 +1682,7 @@ public partial class OT039_DORRAZO_UART_HS001_V10 : RS232Protocal
 					byte[] bytes = _rpack.Bytes;
 					// Success is reported only when the first 25 bytes equal this fixed prefix.
 					// Other replies of 25 bytes or fewer get no notice at all.
-					if (bytes[0] == 229 && bytes.Length > 25)
+					if (bytes.Length > 25 && bytes[0] == 229)
 					{
 						byte[] expected = new byte[25]
 						{

@@ -776,7 +776,7 @@ namespace LorlaTec.Protocols._232Protocol
                  {
                      // SystemCfgs[10] is SNB35. An empty name is refused with a notice before
                      // polling is touched.
-                     if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                     if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                      {
                          DispatcherHelper.CheckBeginInvokeOnUI(() =>
                          {
@@ -786,9 +786,7 @@ namespace LorlaTec.Protocols._232Protocol
                          });
                          return;
                      }
-                     // The result of StopPolling is not checked here, unlike the link-based
-                     // commands, so the frame is queued even if polling did not stop.
-                     taskmanager.StopPolling(true);
+                     if (!taskmanager.StopPolling(true)) return;
                      SendPack pa = new SendPack();
 
                      byte cmd = (byte)0x67;
@@ -855,7 +853,7 @@ namespace LorlaTec.Protocols._232Protocol
                  {
                      // SystemCfgs[11] is SNBSSID. An empty SSID is refused before polling is
                      // touched.
-                     if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                     if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                      {
                          DispatcherHelper.CheckBeginInvokeOnUI(() =>
                          {
@@ -863,7 +861,7 @@ namespace LorlaTec.Protocols._232Protocol
                          });
                          return;
                      }
-                     taskmanager.StopPolling(true);
+                     if (!taskmanager.StopPolling(true)) return;
                      SendPack pa = new SendPack();
 
                      byte cmd = (byte)0x67;
@@ -921,7 +919,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     // SystemCfgs[12] is ConNetWork: Configs[0] is the ssid and Configs[1] is the
                     // password. Both must be non-empty before anything is sent.
-                    if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                    if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                     {
                         DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
@@ -929,7 +927,7 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                         return;
                     }
-                    if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                    if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                     {
                         DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
@@ -937,9 +935,8 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                         return;
                     }
-                    // Polling is stopped without checking the result, and it is resumed after the
-                    // fixed 3-second wait.
-                    taskmanager.StopPolling(true);
+                    // Polling is resumed after a fixed 3-second wait.
+                    if (!taskmanager.StopPolling(true)) return;
                     SendPack pa = new SendPack();
                     byte cmd = (byte)0x67;
                     //数据体

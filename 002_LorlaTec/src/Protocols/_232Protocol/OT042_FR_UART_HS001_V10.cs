@@ -393,7 +393,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] dataM = new byte[20];
                             bool flag = false;
                             int tempNum = num - 20;
-                            byte[] pinfo = new byte[tempNum];
+                            byte[] pinfo = new byte[Math.Max(tempNum, 0)];
                             string strM = string.Empty;
                             string ss = string.Empty;
                             for (int i = 0; i < num; i++)
@@ -1657,7 +1657,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 var bytes = _rpack.Bytes;
                                 int num = 0;
                                 // A first byte of 0x01 means supported and data follows. Any other
-                                // value reads the next byte to choose between unsupported and
+                                // value chooses between unsupported (0x00) and
                                 // error.
                                 if (bytes[num++] == 0x01)
                                 {
@@ -1716,7 +1716,7 @@ namespace LorlaTec.Protocols._232Protocol
                                         BmsInstance.ShowSuccess = false;
                                     });
                                 }
-                                else if (bytes[num++] == 0x00)
+                                else if (bytes[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1770,7 +1770,7 @@ namespace LorlaTec.Protocols._232Protocol
                                         BmsInstance.ShowSuccess = false;
                                     });
                                 }
-                                else if (bytes[num++] == 0x00)
+                                else if (bytes[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -2097,7 +2097,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // A success is recognised only by the first 25 bytes matching this
                                 // fixed prefix. A shorter reply, or one that does not start with
                                 // 0xE5, shows nothing.
-                                if (cmds[0] == 0xe5 && cmds.Length > 25)
+                                if (cmds.Length > 25 && cmds[0] == 0xe5)
                                 {
                                     byte[] checkArray = new byte[]{
                                         0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8,

@@ -509,7 +509,7 @@ namespace LorlaTec.Protocols._232Protocol
                             var info1 = new byte[20];
                             var isbatinfo = false;
                             var batteryinfoidx = bmslength - 20;
-                            var batteryinfo = new byte[batteryinfoidx];
+                            var batteryinfo = new byte[Math.Max(batteryinfoidx, 0)];
                             var bmsinfoStr = string.Empty;
                             var batinfoStr = string.Empty;
                             for (int i = 0; i < bmslength; i++)
@@ -1751,7 +1751,7 @@ namespace LorlaTec.Protocols._232Protocol
                             var bti = _rpack.Bytes;
                             var len = 0;
                             // The first byte is the result: 1 means data follows. Otherwise, a
-                            // second byte of 0 means the command is not supported, and anything
+                            // result of 0 means the command is not supported, and anything
                             // else is an error.
                             if (bti[len++] == 1)
                             {
@@ -1845,9 +1845,8 @@ namespace LorlaTec.Protocols._232Protocol
                                 break;
                             }
 
-                            // len already points past the result byte, so this tests the second
-                            // byte.
-                            if (bti[len++] == 0)
+                            // This tests the result byte again.
+                            if (bti[0] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1906,7 +1905,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
 
 
-                            if (bti[len++] == 0)
+                            if (bti[0] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -2101,7 +2100,7 @@ namespace LorlaTec.Protocols._232Protocol
                             if (_rpack.num == 0)
                             {
                                 var cd = _rpack.Bytes;
-                                if (cd[0] == 0xe5 && cd.Length > 25)
+                                if (cd.Length > 25 && cd[0] == 0xe5)
                                 {
                                     // The reply counts as success only when its first 25 bytes
                                     // match this fixed sequence exactly; any other payload that

@@ -703,9 +703,8 @@ namespace LorlaTec.Protocols._232Protocol {
                 {
                     var res = Task.Factory.StartNew(() =>
                     {
-                        // Only an exactly empty string is rejected. A null value passes this check
-                        // and then throws at res0.Length.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        // An empty or null name is rejected before res0.Length below.
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(delegate {
                                 Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + ResourceManager.Current.GetStringResourceByKey("BlueToothName"),
@@ -714,9 +713,7 @@ namespace LorlaTec.Protocols._232Protocol {
                             });
                             return;
                         }
-                        // Unlike the pattern above, the result of StopPolling is ignored here, so
-                        // the frame is sent even if polling did not stop.
-                        taskmgr.StopPolling(true);
+                        if (!taskmgr.StopPolling(true)) return;
                         SendPack sp = new SendPack();
                         byte cmd = 0x67;
                         string res0 = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -767,7 +764,7 @@ namespace LorlaTec.Protocols._232Protocol {
                 {
                     var res = Task.Factory.StartNew(() =>
                     {
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(delegate
                             {
@@ -777,9 +774,7 @@ namespace LorlaTec.Protocols._232Protocol {
                             });
                             return;
                         }
-                        // The StopPolling result is ignored here as well, the same as in the
-                        // Bluetooth lookup.
-                        taskmgr.StopPolling(true);
+                        if (!taskmgr.StopPolling(true)) return;
                         SendPack sp = new SendPack();
                         byte cmd = 0x67;
                         string res0 = bms.SystemCfgs[11].Configs[0].SetStrValue;
@@ -825,7 +820,7 @@ namespace LorlaTec.Protocols._232Protocol {
                     {
                         // Both fields must be non-empty. Each failure shows its own notice and
                         // stops before polling is touched.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(delegate {
                                 Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "ssid",
@@ -834,7 +829,7 @@ namespace LorlaTec.Protocols._232Protocol {
                             });
                             return;
                         }
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(delegate {
                                 Notice.Show(ResourceManager.Current.GetStringResourceByKey("PleaseInput") + "password",
@@ -843,7 +838,7 @@ namespace LorlaTec.Protocols._232Protocol {
                             });
                             return;
                         }
-                        taskmgr.StopPolling(true);
+                        if (!taskmgr.StopPolling(true)) return;
                         SendPack sp = new SendPack();
                         byte cmd = 0x67;
                         string res0 = bms.SystemCfgs[12].Configs[0].SetStrValue;

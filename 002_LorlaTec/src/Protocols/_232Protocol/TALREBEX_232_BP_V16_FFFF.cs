@@ -361,7 +361,7 @@ namespace LorlaTec.Protocols._232Protocol
                         int num = _rpack.InfoLen / 2;
                         bool flag = false;
                         int num2 = num - 20;
-                        byte[] array2 = new byte[num2];
+                        byte[] array2 = new byte[Math.Max(num2, 0)];
                         string text2 = string.Empty;
                         string text3 = string.Empty;
                         for (int i = 0; i < num; i++)
@@ -1489,7 +1489,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 }
                                 // The name is matched by protocol serial, not by position, so the
                                 // order of entries in the reply does not matter.
-                                ProtocolItem protocolItem = observableCollection.First((ProtocolItem n) => n.ProtocolSerial == protocolNumber);
+                                ProtocolItem protocolItem = observableCollection.FirstOrDefault((ProtocolItem n) => n.ProtocolSerial == protocolNumber);
                                 if (protocolItem != null)
                                 {
                                     protocolItem.ProtocolName = text;
@@ -1554,7 +1554,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // the error flag. Payloads that start with a different byte, and
                             // replies with a nonzero num, fall through without showing either
                             // flag.
-                            if (bytes11[0] == 229 && bytes11.Length > 25)
+                            if (bytes11.Length > 25 && bytes11[0] == 229)
                             {
                                 byte[] t = new byte[25]
                                 {

@@ -450,7 +450,7 @@ namespace LorlaTec.Protocols._232Protocol
                             bool flag = false;
                             // The first 20 bytes are board info and the remainder is pack info.
                             int packrecordlen = recordlen - 20;
-                            byte[] packInfo = new byte[packrecordlen];
+                            byte[] packInfo = new byte[Math.Max(packrecordlen, 0)];
                             string strboard = string.Empty;
                             string strpack = string.Empty;
                             for (i = 0; i < recordlen; i++)
@@ -1795,7 +1795,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] array = _rpack.Bytes;
                             int index = 0;
                             // A first byte of 1 means a read reply that carries data. Any other
-                            // value means a status reply, whose next byte tells unsupported (0)
+                            // value means a status reply, in which the same byte tells unsupported (0)
                             // from an error.
                             var read = array[index++];
                             if (read == 0x01)
@@ -1869,7 +1869,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                var supported = array[index++];
+                                var supported = array[0];
                                 if (supported == 0x00)
                                 {
                                     Task.Factory.StartNew(() =>
@@ -1905,7 +1905,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // A reply with num 0 counts as success only when it is longer than
                                 // 25 bytes and starts with this fixed 25-byte prefix. Anything
                                 // else shows the error, and a nonzero num shows nothing.
-                                if (read[0] == 0xE5 && read.Length > 25)
+                                if (read.Length > 25 && read[0] == 0xE5)
                                 {
                                     byte[] converted = new byte[] { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a };
                                     if (read.Take(25).SequenceEqual(converted))

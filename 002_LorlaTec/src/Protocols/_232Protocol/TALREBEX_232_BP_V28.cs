@@ -395,14 +395,12 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                         // InfoLen counts hex characters, two per data byte, so the byte count is
                         // half of it. The first 20 bytes are BMS info and the rest is pack info.
-                        // Example: InfoLen 80 gives 40 bytes: 20 for BMS, 20 for PACK. PACKLen
-                        // becomes negative when InfoLen is below 40, and the array allocation on
-                        // the next line needs it to be at least 0.
+                        // Example: InfoLen 80 gives 40 bytes: 20 for BMS, 20 for PACK.
                         var len = _rpack.InfoLen / 2;
                         byte[] BMSTempArr = new byte[20];
                         bool hasPACKInfo = false;
                         int PACKLen = len - 20;
-                        byte[] PACKTempArr = new byte[PACKLen];
+                        byte[] PACKTempArr = new byte[Math.Max(PACKLen, 0)];
                         string BMSInfoStr = string.Empty;
                         string PACKInfoStr = string.Empty;
                         for (int i = 0; i < len; i++)
@@ -1805,7 +1803,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Success is recognised only by comparing the first 25 bytes with a
                             // fixed byte sequence. Shorter replies, or ones with a different first
                             // byte, give no feedback at all.
-                            if (data[0] == 0xE5 && data.Length > 25)
+                            if (data.Length > 25 && data[0] == 0xE5)
                             {
                                 byte[] successMessage = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (data.Take(25).SequenceEqual(successMessage))

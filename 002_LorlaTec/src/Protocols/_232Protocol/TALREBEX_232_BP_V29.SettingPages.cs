@@ -714,9 +714,8 @@ namespace LorlaTec.Protocols._232Protocol
             {
                 Task.Factory.StartNew(() =>
                 {
-                    // An empty name shows a prompt and stops before polling is paused. A null
-                    // value would pass this comparison and fail later at s.Length.
-                    if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                    // An empty or null name shows a prompt and stops before polling is paused.
+                    if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                     {
                         DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
@@ -724,9 +723,7 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                         return;
                     }
-                    // In the module handlers that follow, the result of StopPolling is ignored, so
-                    // the frame is queued even if pausing did not succeed.
-                    taskManager.StopPolling(true);
+                    if (!taskManager.StopPolling(true)) return;
                     SendPack temp = new SendPack();
                     // The module frames are built here rather than through CommunicationLink. The
                     // payload is wrapped by GenB35CMD with a sub-command, 0x0F04 here, then framed
@@ -783,7 +780,7 @@ namespace LorlaTec.Protocols._232Protocol
                     Task.Factory.StartNew(() =>
                     {
                         // An empty SSID shows a prompt and stops before polling is paused.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -791,7 +788,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack temp = new SendPack();
                         byte cmd = 0x67;
                         // The framing is the same as the Bluetooth name (length byte plus ASCII
@@ -840,7 +837,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both SSID [12][0] and password [12][1] must be non-empty. Each empty
                         // field gets its own prompt, and nothing is sent or paused.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -849,7 +846,7 @@ namespace LorlaTec.Protocols._232Protocol
                             return;
                         }
 
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -857,7 +854,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack cmdTemp = new SendPack();
                         byte cmd = 0x67;
                         string s = bms.SystemCfgs[12].Configs[0].SetStrValue;

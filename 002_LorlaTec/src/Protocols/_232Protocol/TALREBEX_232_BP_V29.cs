@@ -365,7 +365,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] firstArray = new byte[20];
                         bool flag = false;
                         int sublen = infolen - 20;
-                        byte[] secondArray = new byte[sublen];
+                        byte[] secondArray = new byte[Math.Max(sublen, 0)];
                         string strFirst = string.Empty;
                         string strSecond = string.Empty;
                         for (int i = 0; i < infolen; i++)
@@ -1488,7 +1488,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // Names are matched by protocol serial against the list built from
                                 // the 0x60 reply, so the 0x60 reply has to be processed before
                                 // this one.
-                                var match = protocolList.First(n => n.ProtocolSerial == protocolNumber);
+                                var match = protocolList.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
                                 if (match != null)
                                 {
                                     match.ProtocolName = protocolName;
@@ -1637,7 +1637,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 BmsInstance.ShowSuccess = false;
                             });
                         }
-                        else if (_rpack.Bytes[index++] == 0x00)
+                        else if (_rpack.Bytes[0] == 0x00)
                         {
                             Task.Factory.StartNew(() =>
                             {
@@ -1691,7 +1691,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 BmsInstance.ShowSuccess = false;
                             });
                         }
-                        else if (_rpack.Bytes[index++] == 0x00)
+                        else if (_rpack.Bytes[0] == 0x00)
                         {
                             Task.Factory.StartNew(() =>
                             {
@@ -1865,7 +1865,7 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.num == 0x00)
                         {
                             byte[] r = _rpack.Bytes;
-                            if (r[0] == 0xE5 && r.Length > 25)
+                            if (r.Length > 25 && r[0] == 0xE5)
                             {
                                 // The first 25 bytes of the reply are compared with this fixed
                                 // byte sequence. A match shows success and returns; any other

@@ -732,7 +732,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // An empty Bluetooth name is refused before anything is sent. The check is
                         // for the empty string only, so a name of spaces passes.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -740,9 +740,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        // Unlike the other handlers, this one does not check the result of
-                        // StopPolling, and it sends even if pausing failed.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack send_pack = new SendPack();
                         byte cmd = 0x67;
                         string fieldValue = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -798,7 +796,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Same rule as the Bluetooth name: an empty SSID is refused with a notice
                         // and nothing is sent.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -806,7 +804,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack send_pack = new SendPack();
                         byte cmd = 0x67;
                         // The SSID uses the same length-prefixed ASCII layout as the Bluetooth
@@ -853,7 +851,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both SSID and password must be non-empty. The SSID is checked first, so
                         // only one missing field is reported per attempt.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -861,7 +859,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -869,7 +867,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack send_pack = new SendPack();
                         byte cmd = 0x67;
                         string ssidvalue = bms.SystemCfgs[12].Configs[0].SetStrValue;

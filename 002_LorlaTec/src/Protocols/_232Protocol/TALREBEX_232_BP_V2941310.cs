@@ -395,9 +395,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] bmsbs = new byte[20];
                             bool pack = false;
                             int packlen = len - 20;
-                            // packlen goes negative when len is under 20, and the array allocation
-                            // then throws.
-                            byte[] packbs = new byte[packlen];
+                            byte[] packbs = new byte[Math.Max(packlen, 0)];
                             string bmsstr = string.Empty;
                             string packstr = string.Empty;
                             for (int i = 0; i < len; i++)
@@ -1706,7 +1704,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] bytes = _rpack.Bytes;
                             //数据位置
                             int pos = 0;
-                            // First byte 1 means data follows. Otherwise the next byte is 0 for
+                            // First byte 1 means data follows. Otherwise the same byte is 0 for
                             // unsupported (info notice) or anything else for an error.
                             if (bytes[pos++] == 0x01)
                             {
@@ -1777,7 +1775,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (bytes[pos++] == 0)
+                                if (bytes[0] == 0)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1837,7 +1835,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (bytes[pos++] == 0)
+                                if (bytes[0] == 0)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -2030,7 +2028,7 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.num == 0x00)
                         {
                             byte[] bytes = _rpack.Bytes;
-                            if (bytes[0] == 0xE5 && bytes.Length > 25)
+                            if (bytes.Length > 25 && bytes[0] == 0xE5)
                             {
                                 // The reply counts as success only when its first 25 bytes equal
                                 // this fixed table exactly. A reply that does not start with 0xE5,

@@ -712,9 +712,8 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        // An empty Bluetooth name is rejected before anything is queued. The check
-                        // compares against string.Empty, so a null value would pass this check.
-                        if (BmsInstance.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        // An empty or null Bluetooth name is rejected before anything is queued.
+                        if (string.IsNullOrEmpty(BmsInstance.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -722,9 +721,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        // Unlike the other commands, this path ignores the result of StopPolling
-                        // and sends the frame anyway.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var BlueTooth = new SendPack();
                         byte Cmd = 0x67;
                         var data_Str = BmsInstance.SystemCfgs[10].Configs[0].SetStrValue;
@@ -776,7 +773,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        if (BmsInstance.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(BmsInstance.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -784,7 +781,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var BlueTooth = new SendPack();
                         byte Cmd = 0x67;
                         var data_Str = BmsInstance.SystemCfgs[11].Configs[0].SetStrValue;
@@ -832,7 +829,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both the SSID and the password must be non-empty, and each one has its
                         // own notice. The checks run before polling is touched.
-                        if (BmsInstance.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(BmsInstance.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -840,7 +837,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        if (BmsInstance.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(BmsInstance.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -848,7 +845,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var BlueTooth = new SendPack();
                         byte Cmd = 0x67;
                         var data_Str1 = BmsInstance.SystemCfgs[12].Configs[0].SetStrValue;

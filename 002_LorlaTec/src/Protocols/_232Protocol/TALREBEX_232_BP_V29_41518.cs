@@ -394,7 +394,7 @@ namespace LorlaTec.Protocols._232Protocol
                         int _length = _rpack.InfoLen / 2;
                         bool hasPackInfo = false;
                         int _packInfoLength = _length - 20;
-                        byte[] _PackInfo = new byte[_packInfoLength];
+                        byte[] _PackInfo = new byte[Math.Max(_packInfoLength, 0)];
                         string _VersionTemp1 = string.Empty;
                         string _VersionTemp2 = string.Empty;
                         for (int i = 0; i < _length; i++)
@@ -1564,8 +1564,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] _data = _rpack.Bytes;
                             int _off = 0;
                             // A first byte of 1 means the module data follows. The else-if
-                            // advances _off again, so the unsupported test reads the second byte
-                            // rather than the first.
+                            // tests the same first byte for the unsupported value.
                             if (_data[_off++] == 0x01)
                             {
                                 byte status = _data[_off++];
@@ -1628,7 +1627,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (_data[_off++] == 0x00)
+                            else if (_data[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1681,7 +1680,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (_data[_off++] == 0x00)
+                            else if (_data[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1857,7 +1856,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // The reply is accepted as success only when it is longer than 25
                             // bytes and its first 25 bytes equal the fixed prefix below. Anything
                             // else shows the error flash, and a nonzero return code shows nothing.
-                            if (_data[0] == 0xE5 && _data.Length > 25)
+                            if (_data.Length > 25 && _data[0] == 0xE5)
                             {
                                 byte[] expectedPrefix = new byte[]
                                     {

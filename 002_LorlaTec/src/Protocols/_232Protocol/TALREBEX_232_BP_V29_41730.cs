@@ -1657,7 +1657,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 byte[] recvBytes = _rpack.Bytes;
                                 int len = 0;
                                 // When the first byte is 0x01, a full status record follows.
-                                // Otherwise the next branch reads a second byte.
+                                // Otherwise the next branch tests the same byte.
                                 if (len < recvBytes.Length && recvBytes[len++] == 0x01)
                                 {
                                     byte wifiStatus = len < recvBytes.Length ? recvBytes[len++] : (byte)0xFF;
@@ -1728,7 +1728,7 @@ namespace LorlaTec.Protocols._232Protocol
                                         BmsInstance.ShowSuccess = false;
                                     }));
                                 }
-                                else if (len < recvBytes.Length && recvBytes[len++] == 0x00)
+                                else if (recvBytes.Length > 0 && recvBytes[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(new Action(() =>
                                     {
@@ -1784,7 +1784,7 @@ namespace LorlaTec.Protocols._232Protocol
                                         BmsInstance.ShowSuccess = false;
                                     }));
                                 }
-                                else if (len < recvBytes.Length && recvBytes[len++] == 0x00)
+                                else if (recvBytes.Length > 0 && recvBytes[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(new Action(() =>
                                     {
@@ -1977,7 +1977,7 @@ namespace LorlaTec.Protocols._232Protocol
                             {
                                 byte[] data = _rpack.Bytes;
                                 //data中是否包含以下固定数组
-                                if (data[0] == 229 && data.Length > 25)
+                                if (data.Length > 25 && data[0] == 229)
                                 {
                                     byte[] mark = new byte[] { 229, 164, 141, 228, 189, 141, 229, 175, 132, 229, 173, 152, 229, 153, 168, 231, 154, 132, 229, 128, 188, 230, 152, 175, 58 };
                                     if (data.Take(25).SequenceEqual(mark))

@@ -746,7 +746,7 @@ namespace LorlaTec.Protocols._232Protocol
                 Task.Factory.StartNew(() =>
                 {
                     // An empty name is rejected before polling stops.
-                    if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                    if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                     {
                         DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
@@ -755,9 +755,7 @@ namespace LorlaTec.Protocols._232Protocol
                         return;
                     }
 
-                    // Here the result of StopPolling is ignored, so the frame is sent even if
-                    // stopping failed.
-                    taskManager.StopPolling(true);
+                    if (!taskManager.StopPolling(true)) return;
                     var sendPack = new LorlaTec.Interface.SendPack();
 
                     var cmd = (byte)0x67;
@@ -818,7 +816,7 @@ namespace LorlaTec.Protocols._232Protocol
                 Task.Factory.StartNew(() =>
                 {
                     // Same flow as the Bluetooth read, with pack 11 and sub-command 0xF05.
-                    if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                    if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                     {
                         DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
@@ -827,7 +825,7 @@ namespace LorlaTec.Protocols._232Protocol
                         return;
                     }
 
-                    taskManager.StopPolling(true);
+                    if (!taskManager.StopPolling(true)) return;
                     var sendPack = new LorlaTec.Interface.SendPack();
 
                     var cmd = (byte)0x67;
@@ -882,7 +880,7 @@ namespace LorlaTec.Protocols._232Protocol
                 if (!bms.IsConnect) return;
                 Task.Factory.StartNew(() =>
                 {
-                    if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                    if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                     {
                         DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
@@ -890,7 +888,7 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                         return;
                     }
-                    if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                    if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                     {
                         DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
@@ -899,8 +897,7 @@ namespace LorlaTec.Protocols._232Protocol
                         return;
                     }
 
-                    // StopPolling's result is not checked here either.
-                    taskManager.StopPolling(true);
+                    if (!taskManager.StopPolling(true)) return;
                     var sendPack = new LorlaTec.Interface.SendPack();
                     var cmd = (byte)0x67;
                     var ssid = bms.SystemCfgs[12].Configs[0].SetStrValue;

@@ -372,11 +372,8 @@ namespace LorlaTec.Protocols._232Protocol
                         int infoLen = _rpack.InfoLen / 2;
                         byte[] Mes1 = new byte[20];
                         bool fg = false;
-                        // With a byte count under 20, Mes2Len is negative and the byte array
-                        // allocation throws. That means a reply of fewer than 20 bytes cannot be
-                        // handled here.
                         int Mes2Len = infoLen - 20;
-                        byte[] Mes2 = new byte[Mes2Len];
+                        byte[] Mes2 = new byte[Math.Max(Mes2Len, 0)];
                         string Mes1s = string.Empty;
                         string Mes2s = string.Empty;
                         for (int i = 0; i < infoLen; i++)
@@ -1574,7 +1571,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;//toast WriteSuccess
                                 });
                             }
-                            else if (hexs[len++] == 0X00)//不支持该功能
+                            else if (hexs[0] == 0X00)//不支持该功能
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1629,7 +1626,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;//toast WriteSuccess
                                 });
                             }
-                            else if (hexs[len++] == 0X00)//不支持该功能
+                            else if (hexs[0] == 0X00)//不支持该功能
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1806,7 +1803,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // The reply counts as success only when num is 0, it is longer than 25
                             // bytes, and its first 25 bytes equal the fixed prefix. A shorter
                             // reply or a non-zero num shows no toast at all.
-                            if (hexs[0]== 0xe5&&hexs.Length>25)
+                            if (hexs.Length>25&&hexs[0]== 0xe5)
                             {
                                 if (hexs.Take(25).SequenceEqual(new byte[] { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a }))//复位寄存器值是：
                                 {

@@ -443,11 +443,9 @@ namespace LorlaTec.Protocols._232Protocol
                         int count = _rpack.InfoLen / 2;
                         byte[] bms = new byte[20];
                         bool noPack = false;
-                        // Whatever is left after the first 20 bytes is the PACK part. This assumes
-                        // count is at least 20, because a negative size throws when the array is
-                        // created.
+                        // Whatever is left after the first 20 bytes is the PACK part.
                         int packCount = count - 20;
-                        byte[] pack = new byte[packCount];
+                        byte[] pack = new byte[Math.Max(packCount, 0)];
                         string bmsInfo = string.Empty;
                         string packInfo = string.Empty;
                         for (int i = 0; i < count; i++)
@@ -1654,7 +1652,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         byte[] bs = _rpack.Bytes;
                         int index = 0;
-                        // A first byte of 1 means supported. Otherwise the next byte chooses
+                        // A first byte of 1 means supported. Otherwise the same byte chooses
                         // between "not supported" (0) and an error.
                         if (bs[index++] == 0x01)
                         {
@@ -1716,7 +1714,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            if (bs[index++] == 0x00)
+                            if (bs[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1772,7 +1770,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            if (bs[index++] == 0x00)
+                            if (bs[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1951,11 +1949,12 @@ namespace LorlaTec.Protocols._232Protocol
 
                 #region 0xFF
                 case 0xFF:
-                    if (_rpack.Bytes != null && _rpack.num != 0)
+                    if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
                         byte[] bs = _rpack.Bytes;
                         int index;
+                        bool isShutText = false;
                         // Only payloads longer than 25 bytes are compared with the fixed 25-byte
                         // prefix. A match flashes success and anything else flashes the error.
                         // Processing then goes on below.
@@ -1965,7 +1964,8 @@ namespace LorlaTec.Protocols._232Protocol
                             {229, 164, 141,228, 189, 141, 229, 175, 132, 229,
         173, 152, 229, 153, 168, 231, 154, 132, 229, 128, 188, 230,
         152, 175, 58};
-                            if (bs.Take(25).SequenceEqual(sx))
+                            isShutText = bs.Take(25).SequenceEqual(sx);
+                            if (isShutText)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1985,11 +1985,12 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                         }
                         index = 1;//起始索引
-                        // A first byte of 0xE5 makes the next byte the value for SystemCfgs[13].
+                        // A first byte of 0xE5 makes the next byte the value for SystemCfgs[13],
+                        // unless the reply is the fixed text above.
                         if (bs.Length > 0 && bs[0] == 0xe5)
                         {
                             byte discharge = bs[index];
-                            BmsInstance.SystemCfgs[13].Configs[0].SetValue = discharge;
+                            if (!isShutText) BmsInstance.SystemCfgs[13].Configs[0].SetValue = discharge;
                             Task.Factory.StartNew(() =>
                             {
                                 BmsInstance.ShowSuccess = true;

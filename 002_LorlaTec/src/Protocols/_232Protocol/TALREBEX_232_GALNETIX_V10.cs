@@ -1524,7 +1524,7 @@ namespace LorlaTec.Protocols._232Protocol
                             {
                                 byte[] pack = _rpack.Bytes;
                                 int index = 0;
-                                // A first byte of 1 means data follows. Otherwise the second byte
+                                // A first byte of 1 means data follows. Otherwise the same byte
                                 // tells "not supported" (0) apart from an error (anything else).
                                 if (pack[index++] == 1)
                                 {
@@ -1592,7 +1592,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 }
                                 else
                                 {
-                                    if (pack[index++] == 0)//不支持
+                                    if (pack[0] == 0)//不支持
                                     {
                                         Task.Factory.StartNew(() =>
                                         {
@@ -1651,7 +1651,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 }
                                 else
                                 {
-                                    if (pack[index++] == 0)//不支持
+                                    if (pack[0] == 0)//不支持
                                     {
                                         Task.Factory.StartNew(() =>
                                         {
@@ -1916,7 +1916,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // first byte must equal the first byte of the expected prefix, and
                                 // the reply must be longer than 25 bytes. Any other 0xff reply
                                 // with num 0 changes no indicator at all.
-                                if (Bytes[0] == 0xE5 && Bytes.Length > 25)
+                                if (Bytes.Length > 25 && Bytes[0] == 0xE5)
                                 {
                                     // The first 25 bytes of the reply are compared byte for byte
                                     // against this fixed prefix. Only an exact match counts as

@@ -859,10 +859,8 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        // An empty name aborts the request and shows a prompt instead. Only the
-                        // empty string is caught; a null value would throw when compared and
-                        // dereferenced below.
-                        if (bmS.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        // An empty or null name aborts the request and shows a prompt instead.
+                        if (string.IsNullOrEmpty(bmS.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -870,9 +868,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }));
                             return;
                         }
-                        // The return value of StopPolling is ignored here, unlike in the other
-                        // commands. The request is queued even if polling did not stop.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
 
                         /////组包发送
                         SendPack item = new SendPack();
@@ -945,7 +941,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Same empty-input guard as the Bluetooth query, but for the SSID field of
                         // pack index 11.
-                        if (bmS.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bmS.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -954,7 +950,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }));
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
 
                         /////组包发送
                         SendPack item = new SendPack();
@@ -1035,9 +1031,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        // Here the return value of StopPolling is ignored, so the read is sent
-                        // even if polling did not stop.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
 
                         /////组包发送
                         SendPack item = new SendPack();
@@ -1070,7 +1064,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
 
                         /////组包发送
                         SendPack item = new SendPack();
@@ -1085,10 +1079,10 @@ namespace LorlaTec.Protocols._232Protocol
                         send[1] = (byte)((int)bmS.SystemCfgs[12].Configs[0].SetValue);
                         send[2] = (byte)((int)bmS.SystemCfgs[12].Configs[1].SetValue >> 8);
                         send[3] = (byte)((int)bmS.SystemCfgs[12].Configs[1].SetValue);
-                        // The third value is scaled by 10 after the int cast, so 2.7 becomes 2 and
-                        // is sent as 20 (0x0014), not 27.
-                        send[4] = (byte)((int)bmS.SystemCfgs[12].Configs[2].SetValue * 10 >> 8);
-                        send[5] = (byte)((int)bmS.SystemCfgs[12].Configs[2].SetValue * 10);
+                        // The third value is scaled by 10 before the int cast, so 2.7 is sent as
+                        // 27 (0x001B).
+                        send[4] = (byte)((int)(bmS.SystemCfgs[12].Configs[2].SetValue * 10) >> 8);
+                        send[5] = (byte)((int)(bmS.SystemCfgs[12].Configs[2].SetValue * 10));
                         // Temperature values get an offset of 273 and are then scaled by 10 before
                         // the cast. For example, 5 becomes (5 + 273) * 10 = 2780 = 0x0ADC, so
                         // send[6]=0x0A and send[7]=0xDC.
@@ -1096,10 +1090,10 @@ namespace LorlaTec.Protocols._232Protocol
                         send[7] = (byte)((int)((bmS.SystemCfgs[12].Configs[3].SetValue + 273) * 10));
                         send[8] = (byte)((int)((bmS.SystemCfgs[12].Configs[4].SetValue + 273) * 10) >> 8);
                         send[9] = (byte)((int)((bmS.SystemCfgs[12].Configs[4].SetValue + 273) * 10));
-                        // The sixth value uses the same truncate-then-scale rule as the third. A
+                        // The sixth value uses the same scale-then-cast rule as the third. A
                         // value of 3 goes out as 30.
-                        send[10] = (byte)((int)bmS.SystemCfgs[12].Configs[5].SetValue * 10 >> 8);
-                        send[11] = (byte)((int)bmS.SystemCfgs[12].Configs[5].SetValue * 10);
+                        send[10] = (byte)((int)(bmS.SystemCfgs[12].Configs[5].SetValue * 10) >> 8);
+                        send[11] = (byte)((int)(bmS.SystemCfgs[12].Configs[5].SetValue * 10));
                         var cmd1 = GenCommand(send, bmS.Adr, Cmd);
                         item.Command = cmd1;
                         item.Cmd = Cmd;

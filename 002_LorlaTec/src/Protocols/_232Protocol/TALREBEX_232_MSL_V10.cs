@@ -372,7 +372,7 @@ namespace LorlaTec.Protocols._232Protocol
                         int packinfolen = _rpack.InfoLen / 2;
                         byte[] infoPrefix = new byte[20];
                         bool hasSuffix = false;
-                        int suffixLen = packinfolen - 20;
+                        int suffixLen = Math.Max(packinfolen - 20, 0);
                         byte[] infoSuffix = new byte[suffixLen];
                         string packinfoPrefix = string.Empty;
                         string packinfoSuffix = string.Empty;
@@ -1501,7 +1501,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         byte[] datag1 = _rpack.Bytes;
                         int indexG1 = 0;
-                        // A first byte of 0x01 means a full status follows. Otherwise the next
+                        // A first byte of 0x01 means a full status follows. Otherwise the same
                         // byte tells "unsupported" (0x00) apart from an error.
                         byte query = datag1[indexG1++];
                         if (query == 0x01)
@@ -1563,7 +1563,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 BmsInstance.ShowSuccess = false;
                             });
                         }
-                        else if (datag1[indexG1++] == 0x00)
+                        else if (query == 0x00)
                         {
                             System.Threading.Tasks.Task.Factory.StartNew(() =>
                             {
@@ -1614,7 +1614,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 BmsInstance.ShowSuccess = false;
                             });
                         }
-                        else if (datag1[indexG1++] == 0x00)
+                        else if (query == 0x00)
                         {
                             System.Threading.Tasks.Task.Factory.StartNew(() =>
                             {
@@ -1851,7 +1851,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // shown only on a match, and an error only when the first byte matches
                             // but the rest does not. A nonzero num or a shorter payload shows
                             // nothing.
-                            if (databytes[0] == 0xE5 && databytes.Length > 25)
+                            if (databytes.Length > 25 && databytes[0] == 0xE5)
                             {
                                 byte[] searchKey = { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (databytes.Take(25).SequenceEqual(searchKey))

@@ -823,7 +823,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // An empty name is rejected before polling is stopped, so the early return
                         // never leaves polling halted.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -833,9 +833,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }));
                             return;
                         }
-                        // Unlike the other handlers, the result of StopPolling is ignored here, so
-                        // the frame is queued even when stopping fails.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         LorlaTec.Interface.SendPack pack = new LorlaTec.Interface.SendPack()
                         {
                         };
@@ -905,7 +903,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // An empty SSID is rejected before polling stops, the same way as the
                         // Bluetooth name above.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -915,7 +913,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }));
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         LorlaTec.Interface.SendPack pack = new LorlaTec.Interface.SendPack()
                         {
                         };

@@ -373,7 +373,7 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] bmsData = new byte[20];
                         bool hasPackData = false;
                         int countPackData = countInfo - 20;
-                        byte[] packData = new byte[countPackData];
+                        byte[] packData = new byte[Math.Max(countPackData, 0)];
                         string strBMSInfo = String.Empty;
                         string strPackInfo = String.Empty;
                         for (int i = 0; i < countInfo; i++)
@@ -489,7 +489,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte InstructionStates1 = 0x00;
                             // The instruction byte is read only if present and otherwise defaults
                             // to 0. The two following bytes are skipped, and ProtectStates3 is
-                            // always read, so a reply ending early throws and is caught below.
+                            // likewise read only if present.
                             if (bytes.Count() >= (index + 1))
                             {
                                 InstructionStates1 = bytes[index++];
@@ -498,7 +498,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // over to reach ProtectStates3.
                             index++;
                             index++;
-                            byte ProtectStates3 = bytes[index++];
+                            byte ProtectStates3 = (bytes.Count() >= index + 1) ? bytes[index++] : (byte)0;
 
                             // Max and Min are taken over the decoded cells. A record with zero
                             // cells throws here and is handled by the catch, which stops the
@@ -1637,7 +1637,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         var bytes = _rpack.Bytes;
                         var index = 0;
-                        // First byte 1 means data follows. Otherwise the second byte tells the
+                        // First byte 1 means data follows. Otherwise the same byte tells the
                         // cases apart: 0 shows "unsupported" and anything else shows an error.
                         if (bytes[index++] == 0x01)
                         {
@@ -1707,7 +1707,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            if (bytes[index++] == 0x00)
+                            if (bytes[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1759,7 +1759,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            if (bytes[index++] == 0x00)
+                            if (bytes[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1933,7 +1933,7 @@ namespace LorlaTec.Protocols._232Protocol
                             var bytes = _rpack.Bytes;
                             // Success or error is reported only when the first byte is 0xE5 and
                             // the reply is longer than 25 bytes. Otherwise nothing is shown.
-                            if (bytes[0] == 0xe5 && bytes.Length > 25)
+                            if (bytes.Length > 25 && bytes[0] == 0xe5)
                             {
                                 byte[] BootloaderData = {
                                 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D,

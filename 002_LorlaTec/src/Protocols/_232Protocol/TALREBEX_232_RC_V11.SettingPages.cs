@@ -713,9 +713,8 @@ namespace LorlaTec.Protocols._232Protocol
                 if (bms.IsConnect)
                     System.Threading.Tasks.Task.Factory.StartNew(() =>
                     {
-                        // An empty name stops the query before polling is touched. A null value is
-                        // not equal to string.Empty and would pass this check.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        // An empty or null name stops the query before polling is touched.
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -723,9 +722,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        // The result of StopPolling is ignored here, unlike the other commands, so
-                        // the query is queued even if polling could not be paused.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack sp1 = new SendPack();
                         byte Cmd = 0x67;
 
@@ -780,7 +777,7 @@ namespace LorlaTec.Protocols._232Protocol
                     System.Threading.Tasks.Task.Factory.StartNew(() =>
                     {
                         // An empty SSID stops the query before polling is paused.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -788,7 +785,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack sp1 = new SendPack();
                         byte Cmd = 0x67;
 
@@ -839,7 +836,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both ssid and password must be non-empty. Each check returns before
                         // polling is paused, so nothing is sent when either one is missing.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -847,7 +844,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -855,7 +852,7 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         SendPack sp1 = new SendPack();
                         byte Cmd = 0x67;
 

@@ -1740,10 +1740,10 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                // When the first byte isn't 1, the next byte separates the two
+                                // When the first byte isn't 1, the same byte separates the two
                                 // failures. A 0 shows the unsupported notice and anything else the
                                 // error notice.
-                                if (data[index++] == 0)
+                                if (data[0] == 0)
                                 {
                                     Task.Factory.StartNew(() => { BmsInstance.ShowUnSup = true; Thread.Sleep(2000); BmsInstance.ShowUnSup = false; });
                                 }
@@ -1771,7 +1771,7 @@ namespace LorlaTec.Protocols._232Protocol
                             int index = 0;
 
                             // A first byte of 1 means a length byte and ASCII SSID follow, with
-                            // NULs and spaces removed. Otherwise the next byte separates
+                            // NULs and spaces removed. Otherwise the same byte separates
                             // unsupported (0) from error.
                             if (data[index++] == 1)
                             {
@@ -1783,7 +1783,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (data[index++] == 0)
+                                if (data[0] == 0)
                                 {
                                     Task.Factory.StartNew(() => { BmsInstance.ShowUnSup = true; Thread.Sleep(2000); BmsInstance.ShowUnSup = false; });
                                 }
@@ -2043,7 +2043,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // is judged. Success needs its first 25 bytes to equal the fixed table
                             // below, and anything else shows the error notice. A reply under 0xFF
                             // that fails the outer tests shows no notice at all.
-                            if (data[0] == 0xE5 && data.Length > 25)
+                            if (data.Length > 25 && data[0] == 0xE5)
                             {
                                 byte[] send = { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (data.Take(25).SequenceEqual(send))

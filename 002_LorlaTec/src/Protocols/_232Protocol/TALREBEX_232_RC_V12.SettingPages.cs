@@ -846,7 +846,7 @@ namespace LorlaTec.Protocols._232Protocol
                         // An empty name is rejected before polling is touched, so an invalid entry
                         // never pauses communication. The notice is marshalled to the UI thread
                         // because this code runs on a worker task.
-                        if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -855,9 +855,7 @@ namespace LorlaTec.Protocols._232Protocol
                             ));
                             return;
                         }
-                        // Unlike the other actions, this one ignores the result of StopPolling.
-                        // The frame is sent even if polling did not stop.
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var pack = new SendPack();
                         byte cmd = 103;
                         var str = bms.SystemCfgs[10].Configs[0].SetStrValue;
@@ -915,7 +913,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // An empty SSID is rejected before polling is paused. The notice is posted
                         // to the UI thread.
-                        if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -924,7 +922,7 @@ namespace LorlaTec.Protocols._232Protocol
                             ));
                             return;
                         }
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var pack = new SendPack();
                         byte cmd = 103;
                         var str = bms.SystemCfgs[11].Configs[0].SetStrValue;
@@ -973,7 +971,7 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Both ssid and password must be non-empty. Each check returns before
                         // polling is paused, so an invalid entry leaves polling running.
-                        if (bms.SystemCfgs[12].Configs[0].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -982,7 +980,7 @@ namespace LorlaTec.Protocols._232Protocol
                             ));
                             return;
                         }
-                        if (bms.SystemCfgs[12].Configs[1].SetStrValue == string.Empty)
+                        if (string.IsNullOrEmpty(bms.SystemCfgs[12].Configs[1].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
                             {
@@ -992,7 +990,7 @@ namespace LorlaTec.Protocols._232Protocol
                             return;
                         }
 
-                        taskManager.StopPolling(true);
+                        if (!taskManager.StopPolling(true)) return;
                         var pack = new SendPack();
                         byte cmd = 103;
                         var dataStr_ssid = bms.SystemCfgs[12].Configs[0].SetStrValue;

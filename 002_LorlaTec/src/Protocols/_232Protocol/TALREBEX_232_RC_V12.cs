@@ -1907,9 +1907,9 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                // When module support is not confirmed, the second byte separates
+                                // When module support is not confirmed, the same byte separates
                                 // not supported (0x00) from an error.
-                                if (buff[len++] == 0x00)
+                                if (IsSupport == 0x00)
                                 {
                                     Task.Factory.StartNew(new Action(() =>
                                     {
@@ -1986,7 +1986,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                if (buff[len++] == 0x00)
+                                if (IsSupport == 0x00)
                                 {
                                     Task.Factory.StartNew(new Action(() =>
                                     {
@@ -2307,7 +2307,7 @@ namespace LorlaTec.Protocols._232Protocol
                             byte[] buff = _rpack.Bytes;
                             // If the first byte check fails or the buffer is too short, neither
                             // flag is shown.
-                            if (buff[0] == 0xE5 && buff.Length > 25)
+                            if (buff.Length > 25 && buff[0] == 0xE5)
                             {
                                 var ma = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 var txt = buff.Take(25);

@@ -415,7 +415,7 @@ namespace LorlaTec.Protocols._232Protocol
                         // With 20 characters or fewer the pack part is empty, _isPack stays false,
                         // and PACKInfo keeps its earlier value.
                         int _pack_memLength = _size - 20;
-                        byte[] _pack = new byte[_pack_memLength];
+                        byte[] _pack = new byte[Math.Max(_pack_memLength, 0)];
 
                         // 将数据拷贝到字符串
                         string _bms_Info = string.Empty;
@@ -1606,7 +1606,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // ProtocolSerial, not by position. The lists must therefore
                                 // already hold the numbers read by RT_AllProtocol before this
                                 // reply arrives.
-                                var protocolItem = protocolItems.First(n => n.ProtocolSerial == protocolNumber);
+                                var protocolItem = protocolItems.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
                                 if (protocolItem != null)
                                 {
                                     protocolItem.ProtocolName = name;
@@ -1732,7 +1732,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Only a reply with status zero, a first byte of 0xE5 and more than 25
                             // bytes reaches the check below. Any other reply clears the busy state
                             // and shows neither a success nor an error indicator.
-                            if (_packs[0] == 0xE5 && _packs.Length > 25)
+                            if (_packs.Length > 25 && _packs[0] == 0xE5)
                             {
                                 // The first 25 bytes of the reply are compared with this fixed
                                 // byte sequence. The last entry is the ASCII colon, so any text

@@ -743,9 +743,9 @@ namespace LorlaTec.Protocols._232Protocol
                         Task.Factory.StartNew(() =>
                         {
                             #region 校验
-                            // An empty name shows a prompt and returns before polling is paused. A
-                            // null SetStrValue does not equal string.Empty and passes this check.
-                            if (bms.SystemCfgs[10].Configs[0].SetStrValue == string.Empty)
+                            // An empty or null name shows a prompt and returns before polling is
+                            // paused.
+                            if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -754,9 +754,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 return;
                             }
                             #endregion
-                            // Unlike the other handlers, this one ignores the result of
-                            // StopPolling and sends the frame anyway.
-                            mgr.StopPolling(true);
+                            if (!mgr.StopPolling(true)) return;
 
                             var pack = new SendPack();
                             byte controlCode = 0x67;
@@ -810,7 +808,7 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             #region 校验
                             // An empty SSID shows a prompt and returns before polling is paused.
-                            if (bms.SystemCfgs[11].Configs[0].SetStrValue == string.Empty)
+                            if (string.IsNullOrEmpty(bms.SystemCfgs[11].Configs[0].SetStrValue))
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -819,9 +817,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 return;
                             }
                             #endregion
-                            // The result of StopPolling is ignored here as well, so the query is
-                            // sent even if pausing failed.
-                            mgr.StopPolling(true);
+                            if (!mgr.StopPolling(true)) return;
                             var pack = new SendPack();
                             byte controlCode = 0x67;
                             // The frame is built the same way as the Bluetooth query: a length

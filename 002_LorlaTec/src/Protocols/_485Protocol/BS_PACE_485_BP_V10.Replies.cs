@@ -427,7 +427,7 @@ namespace LorlaTec.Protocols._485Protocol
                         byte[] bytes1 = new byte[20];
                         bool isLoadBMSInfo = false;
                         int length2 = len - 20;
-                        byte[] bytes2 = new byte[length2];
+                        byte[] bytes2 = new byte[Math.Max(length2, 0)];
                         string bmsstr = string.Empty;
                         string packstr = string.Empty;
                         for (int i = 0; i < len; i++)
@@ -1557,7 +1557,7 @@ namespace LorlaTec.Protocols._485Protocol
                         GlobalMaster.RestoreStatus();
                         // Sub-replies are parsed only when num is 0. The first byte picks the
                         // sub-reply.
-                        if (_rpack.num == 0)
+                        if (_rpack.num == 0 && _rpack.Bytes.Length > 0)
                         {
                             byte[] response = _rpack.Bytes;
                             switch (response[0])

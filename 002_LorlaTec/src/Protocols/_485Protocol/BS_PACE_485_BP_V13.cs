@@ -374,7 +374,7 @@ namespace LorlaTec.Protocols._485Protocol
                         var bms_EquipmentName = new Byte[20];
                         Boolean haveint = false;
                         int myint = _length - 20;
-                        var my = new Byte[myint];
+                        var my = new Byte[Math.Max(myint, 0)];
                         string bms_EquipmentName_String = string.Empty;
                         string intstring = string.Empty;
                         for (var i = 0; i < _length; i++)
@@ -1410,7 +1410,7 @@ namespace LorlaTec.Protocols._485Protocol
                         // The result window is shown for every reply. The payload is read only
                         // when num is 0.
                         GlobalMaster.MessageWindowInfo(_rpack.num == 0 ? true : false);
-                        if (_rpack.num == 0)
+                        if (_rpack.num == 0 && _rpack.Bytes.Length > 0)
                         {
                             var resbytes = _rpack.Bytes;
                             // The first payload byte selects the function. 0xE5 is gyroscope

@@ -408,9 +408,7 @@ namespace LorlaTec.Protocols._485Protocol
                             int len = _rpack.InfoLen / 2;
                             bool exit = false;
                             int reTotal = len - 20;
-                            // reTotal is negative when len < 20, and allocating the array would
-                            // throw. Callers rely on the reply carrying at least 20 bytes.
-                            byte[] reBytes = new byte[reTotal];
+                            byte[] reBytes = new byte[Math.Max(reTotal, 0)];
                             var BMSInfo = string.Empty;
                             var PACKInfo = string.Empty;
                             for (int i = 0; i < len; i++)
@@ -1591,7 +1589,7 @@ namespace LorlaTec.Protocols._485Protocol
                                 // 25 bytes is judged here. Any other 0xFF reply, or one with num
                                 // != 0, falls through to break with no success or error shown,
                                 // though the status has already been restored.
-                                if (tmpReadType[0] == 0xE5 && tmpReadType.Length > 25)
+                                if (tmpReadType.Length > 25 && tmpReadType[0] == 0xE5)
                                 {
                                     // These are the 25 fixed bytes that a successful 0xFF reply
                                     // must start with. The length test above requires more than 25

@@ -410,7 +410,7 @@ namespace LorlaTec.Protocols._485Protocol
                             var bmsBytes = new byte[20];
                             var b = false;
                             int pos2 = pos - 20;
-                            var packBytes = new byte[pos2];
+                            var packBytes = new byte[Math.Max(pos2, 0)];
                             var s = string.Empty;
                             var s2 = string.Empty;
                             for (int k = 0; k < pos; k++)
@@ -1553,10 +1553,9 @@ namespace LorlaTec.Protocols._485Protocol
                                             protocalStr = Encoding.GetEncoding("GB2312").GetString(buffer.ToArray());
                                         }
                                     }
-                                    // First throws when no entry has this serial, so the list must
-                                    // already hold the serials read by command 0x60. The null
-                                    // check after it never sees a missing match.
-                                    var can = element.First(n => n.ProtocolSerial == serial);
+                                    // A serial with no entry is skipped, so the list must
+                                    // already hold the serials read by command 0x60.
+                                    var can = element.FirstOrDefault(n => n.ProtocolSerial == serial);
                                     if (can != null)
                                     {
                                         can.ProtocolName = protocalStr;
@@ -1624,9 +1623,8 @@ namespace LorlaTec.Protocols._485Protocol
                             {
                                 var arr = _rpack.Bytes;
                                 // Replies whose first byte is not 0xE5, or which are 25 bytes or
-                                // shorter, show neither flag. arr[0] is read before the length
-                                // test, so the payload must hold at least one byte.
-                                if (arr[0] == 0xE5 && arr.Length > 25)
+                                // shorter, show neither flag.
+                                if (arr.Length > 25 && arr[0] == 0xE5)
                                 {
                                     var temp = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3a };
 

@@ -58,7 +58,7 @@ namespace LorlaTec.Protocols._485Protocol
                     {
                         new BMSConfig(BmsInstance.CheckRange,ResourceManager.Current.GetStringResourceByKey("ParaConfig_ChargeCurrentWarnning"),0,1,300, true) ,
                         new BMSConfig(BmsInstance.CheckRange,ResourceManager.Current.GetStringResourceByKey("ParaConfig_ChargeCurrentProtect"),0,1,300, true),
-                    new BMSConfig(BmsInstance.CheckRange,$"{GlobalMaster.GetStringResourceByKey("ChargeCurrentProtectDelay")}(S)",0,500,10000, true)}
+                    new BMSConfig(BmsInstance.CheckRange,$"{GlobalMaster.GetStringResourceByKey("ChargeCurrentProtectDelay")}(S)",0,500,2550, true)}
                 },
                 new BMSSettingPack()
                 {
@@ -80,7 +80,7 @@ namespace LorlaTec.Protocols._485Protocol
                     {
                         new BMSConfig(BmsInstance.CheckRange,ResourceManager.Current.GetStringResourceByKey("ParaConfig_DisChargeCurrentWarnning"),0,1,300, true) ,
                         new BMSConfig(BmsInstance.CheckRange,ResourceManager.Current.GetStringResourceByKey("ParaConfig_DisChargeCurrentProtect1"),0,1,300, true),
-                        new BMSConfig(BmsInstance.CheckRange,$"{ResourceManager.Current.GetStringResourceByKey("DisChargeCurrentProtectDelay")}1(S)",0,500,10000, true),
+                        new BMSConfig(BmsInstance.CheckRange,$"{ResourceManager.Current.GetStringResourceByKey("DisChargeCurrentProtectDelay")}1(S)",0,500,2550, true),
                         new BMSConfig(BmsInstance.CheckRange,ResourceManager.Current.GetStringResourceByKey("ParaConfig_DisChargeCurrentProtect2"),0,5,300, true),
                         new BMSConfig(BmsInstance.CheckRange,$"{ResourceManager.Current.GetStringResourceByKey("DisChargeCurrentProtectDelay")}2(S)",0,100,2000, true),
                         new BMSConfig(BmsInstance.CheckRange,ResourceManager.Current.GetStringResourceByKey("ParaConfig_ShortCircleProtectDelay"),0,100,500, true)
@@ -187,9 +187,9 @@ namespace LorlaTec.Protocols._485Protocol
             // fields.
             send[0] = (byte)((int)double.Parse(Instance.BmsCfgs[2].Configs[3].NewValue) >> 8);    // 保护值
             send[1] = (byte)((int)double.Parse(Instance.BmsCfgs[2].Configs[3].NewValue)); ;
-            // This delay is multiplied by 10, not divided, before it is cut to a byte. 0xE3
-            // multiplies by 0.1 on read, so 0.5 goes out as 5 and reads back as 0.5.
-            send[2] = (byte)((int)(double.Parse(Instance.BmsCfgs[2].Configs[4].NewValue) * 10)); // 延迟时间
+            // Same tenth scaling as the first stage. 0xE3 multiplies by 10 on read, so 500 goes
+            // out as 50 and reads back as 500.
+            send[2] = (byte)((int)(double.Parse(Instance.BmsCfgs[2].Configs[4].NewValue) * 0.1)); // 延迟时间
 
             byte[] bytes = GenCommand(send, Instance.Adr, cmd);
             sendPack.Command = bytes;
@@ -601,9 +601,8 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                             break;
                         }
-                        // The index was already advanced by the success test, so this test reads
-                        // the byte after the status byte.
-                        if (zigbee[index++] == 0x00)// 不支持
+                        // This tests the status byte again.
+                        if (zigbee[0] == 0x00)// 不支持
                         {
                             Task.Factory.StartNew(() =>
                             {
@@ -653,7 +652,7 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                             break;
                         }
-                        if (zigbee[index++] == 0x00)// 不支持
+                        if (zigbee[0] == 0x00)// 不支持
                         {
                             Task.Factory.StartNew(() =>
                             {
@@ -1418,12 +1417,12 @@ namespace LorlaTec.Protocols._485Protocol
                         byte[] datas = _rpack.Bytes;
                         int index = 0;
                         // The stage-2 protect value is signed and shown as a magnitude. The delay
-                        // byte is multiplied by 0.1, the inverse of the ×10 in
-                        // SetDisChargeOverCurrent2Parameters, so 5 shows as 0.5.
+                        // byte is multiplied by 10, the inverse of the 0.1 in
+                        // SetDisChargeOverCurrent2Parameters, so 50 shows as 500.
                         short ctcurr = (short)((datas[index++] << 8) + datas[index++]);    // 保护值
                         BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(ctcurr));
                         byte ctdelay = datas[index++]; // 延迟时间
-                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(ctdelay * 0.1);
+                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(ctdelay * 10);
                     }
                     break;
                 case 0xE4:// 短路保护延时
@@ -1777,7 +1776,7 @@ namespace LorlaTec.Protocols._485Protocol
                             // sequence. A reply that starts with 0xE5 but does not match shows an
                             // error. Shorter replies, or ones with a different first byte, show
                             // nothing.
-                            if (bytes[0] == 0xE5 && bytes.Length > 25)
+                            if (bytes.Length > 25 && bytes[0] == 0xE5)
                             {
                                 byte[] dj = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (bytes.Take(25).SequenceEqual(dj))

@@ -53,7 +53,7 @@ namespace LorlaTec.Protocols._485Protocol
             pack1.IsEnable = true;
             pack1.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ParaConfig_ChargeCurrentWarnning"), 0, 1, 300, true));
             pack1.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ParaConfig_ChargeCurrentProtect"), 0, 1, 300, true));
-            pack1.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ChargeCurrentProtectDelay") + "(S)", 0, 500, 10000, true));
+            pack1.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ChargeCurrentProtectDelay") + "(S)", 0, 500, 2550, true));
             packs.Add(pack1);
 
             BMSSettingPack pack2 = new BMSSettingPack();
@@ -70,7 +70,7 @@ namespace LorlaTec.Protocols._485Protocol
             pack3.IsEnable = true;
             pack3.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ParaConfig_DisChargeCurrentWarnning"), 0, 1, 300, true));
             pack3.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ParaConfig_DisChargeCurrentProtect1"), 0, 1, 300, true));
-            pack3.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("DisChargeCurrentProtectDelay") + "1(S)", 0, 500, 10000, true));
+            pack3.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("DisChargeCurrentProtectDelay") + "1(S)", 0, 500, 2550, true));
             pack3.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("ParaConfig_DisChargeCurrentProtect2"), 0, 5, 300, true));
             pack3.Configs.Add(new BMSConfig(BmsInstance.CheckRange, ResourceManager.Current.GetStringResourceByKey("DisChargeCurrentProtectDelay") + "2(S)", 0, 100, 2000, true));
             // This is the sixth discharge entry (index 5). The E5 reader fills it with the raw
@@ -159,14 +159,14 @@ namespace LorlaTec.Protocols._485Protocol
             SendPack pack = new SendPack();
             byte Cmd = 0xE2;
             // The payload is 3 bytes: the protection threshold as big-endian 16 bits, then the
-            // delay multiplied by 10, truncated to an int and then to one byte. There is no enable
+            // delay multiplied by 0.1, truncated to an int and then to one byte. There is no enable
             // byte here, unlike D8 and DA.
             byte[] sendlist = new byte[2 + 1]
             {
                 //保护阈值
                 (byte)((int)double.Parse(Instance.BmsCfgs[2].Configs[3].NewValue)>>8),
                 (byte)(int)double.Parse(Instance.BmsCfgs[2].Configs[3].NewValue),
-                (byte)(int)(double.Parse(Instance.BmsCfgs[2].Configs[4].NewValue)*10)
+                (byte)(int)(double.Parse(Instance.BmsCfgs[2].Configs[4].NewValue)*0.1)
             };
             byte[] com = GenCommand(sendlist, Instance.Adr, Cmd);
             pack.Command = com;
@@ -1233,12 +1233,12 @@ namespace LorlaTec.Protocols._485Protocol
                             var datas = _rpack.Bytes;
                             int idx = 0;
                             // This value is signed and shown by magnitude, as in DB. The delay
-                            // byte is scaled by 0.1 here, while SetDisChargeOverCurrent2Parameters
-                            // writes it scaled by 10.
+                            // byte is scaled by 10 here, undoing the 0.1 scaling in
+                            // SetDisChargeOverCurrent2Parameters.
                             Int16 temp = (Int16)((datas[idx++] << 8) + datas[idx++]);
                             BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(temp));
                             byte delay = datas[idx++];
-                            BmsInstance.BmsCfgs[2].Configs[4].SetValue((delay * 0.1));
+                            BmsInstance.BmsCfgs[2].Configs[4].SetValue((delay * 10));
                         }
                     }
                     #endregion
@@ -1646,7 +1646,7 @@ namespace LorlaTec.Protocols._485Protocol
                             // first 25 bytes equal this fixed sequence. Any other payload of that
                             // length shows an error. Payloads that are shorter, or that start with
                             // a different byte, show nothing.
-                            if (datas[0] == 0xE5 && datas.Length > 25)
+                            if (datas.Length > 25 && datas[0] == 0xE5)
                             {
                                 Byte[] match = new Byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 if (datas.Take(25).SequenceEqual(match))

@@ -430,7 +430,7 @@ namespace LorlaTec.Protocols._485Protocol
                         int tmp = _rpack.InfoLen / 2;
                         var t1 = new byte[20];
                         bool includeT2 = false;
-                        var t2 = new byte[tmp - 20];
+                        var t2 = new byte[Math.Max(tmp - 20, 0)];
                         string Order1 = string.Empty;
                         string Order2 = string.Empty;
                         for (int i = 0; i < tmp; i++)
@@ -1713,7 +1713,7 @@ namespace LorlaTec.Protocols._485Protocol
                         }
                         byte[] tmpData = _rpack.Bytes;
                         int index = 0;
-                        // A first byte of 1 means the data follows. Otherwise the second byte
+                        // A first byte of 1 means the data follows. Otherwise the same byte
                         // tells the case apart: 0 means unsupported, anything else an error.
                         if (tmpData[index++] == 0x01)
                         {
@@ -1789,7 +1789,7 @@ namespace LorlaTec.Protocols._485Protocol
                         }
                         else
                         {
-                            if (tmpData[index++] == 0x00)
+                            if (tmpData[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1843,7 +1843,7 @@ namespace LorlaTec.Protocols._485Protocol
                         }
                         else
                         {
-                            if (tmpData[index++] == 0x00)
+                            if (tmpData[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -2060,7 +2060,7 @@ namespace LorlaTec.Protocols._485Protocol
                             byte[] tmpData = _rpack.Bytes;
                             // Success is shown only when a successful reply longer than 25 bytes
                             // begins with this fixed 25-byte prefix.
-                            if (tmpData[0] == 0xE5 && tmpData.Length > 25)
+                            if (tmpData.Length > 25 && tmpData[0] == 0xE5)
                             {
                                 byte[] prefix1 = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 58 };
                                 if (tmpData.Take(25).SequenceEqual(prefix1))

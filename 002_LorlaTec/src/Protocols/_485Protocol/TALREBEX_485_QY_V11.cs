@@ -394,10 +394,8 @@ namespace LorlaTec.Protocols._485Protocol
                             // split 20 and 20.
                             int strlen = _rpack.InfoLen / 2;
                             bool isbms = false;
-                            // strlen1 becomes negative when strlen is under 20, and the array
-                            // allocation then throws.
                             int strlen1 = strlen - 20;
-                            byte[] str = new byte[strlen1];
+                            byte[] str = new byte[Math.Max(strlen1, 0)];
                             String str3 = string.Empty;
                             string str4 = string.Empty;
                             for (int i = 0; i < strlen; i++)
@@ -1727,7 +1725,7 @@ namespace LorlaTec.Protocols._485Protocol
                                 // A success or error flash is shown only when the status is 0 and
                                 // the payload is longer than 25 bytes. The first 25 bytes are
                                 // compared with the fixed prefix, and any other reply is ignored.
-                                if (buffer[0] == 0xE5 && buffer.Length > 25)
+                                if (buffer.Length > 25 && buffer[0] == 0xE5)
                                 {
                                     byte[] flag = { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                     if (buffer.Take(25).SequenceEqual(flag))

@@ -430,13 +430,12 @@ namespace LorlaTec.Protocols._485Protocol
                             GlobalMaster.RestoreStatus();
                             // Half of InfoLen is used as the byte count. The first 20 bytes are
                             // BMS info and the rest, if any, is pack info. InfoLen 80 gives 40
-                            // bytes: 20 for BMS and 20 for pack. A count below 20 makes packCount
-                            // negative, and the array allocation throws.
+                            // bytes: 20 for BMS and 20 for pack.
                             int dataCount = _rpack.InfoLen / 2;
                             var bmsResult = new byte[20];
                             bool exisitPackInfo = false;
                             int packCount = dataCount - 20;
-                            var packResult = new byte[packCount];
+                            var packResult = new byte[Math.Max(packCount, 0)];
                             string strBMS = string.Empty;
                             string strPacker = string.Empty;
                             for (int i = 0; i < dataCount; i++)
@@ -1580,7 +1579,7 @@ namespace LorlaTec.Protocols._485Protocol
                             if (_rpack.num == 0x00) //验证成功
                             {
                                 var package = _rpack.Bytes;
-                                if (package[0] == 0xE5 && package.Length > 25)
+                                if (package.Length > 25 && package[0] == 0xE5)
                                 {
                                     byte[] blackbox = new byte[] { 0xE5, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
                                     if (package.Take(25).SequenceEqual(blackbox))
