@@ -30,8 +30,7 @@ namespace LorlaTec.Protocols._232Protocol
 		/// </summary>
 		public override void AnalyseData(RecivePack _rpack)
 		{
-			byte command = _rpack.cmd;
-			switch (command)
+			switch (_rpack.cmd)
 			{
 			default:
 				{
@@ -87,10 +86,9 @@ namespace LorlaTec.Protocols._232Protocol
 				if (_rpack.Bytes != null)
 				{
 					GlobalMaster.RestoreStatus();
-					byte[] bytes11 = _rpack.Bytes;
-					int num11 = 0;
+					int offset = 0;
 					// Big-endian 16-bit value stored as-is in the first field of config group 3.
-					BmsInstance.SystemCfgs[3].Configs[0].SetValue = (ushort)((bytes11[num11++] << 8) + bytes11[num11++]);
+					BmsInstance.SystemCfgs[3].Configs[0].SetValue = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
 					Task.Factory.StartNew(delegate
 					{
 						BmsInstance.ShowSuccess = true;
@@ -115,25 +113,24 @@ namespace LorlaTec.Protocols._232Protocol
 					// The analog frame is parsed by its constructor. Only the first pack is used,
 					// and it is written into the slot of the pack selected in the UI, not the slot
 					// of the reply address.
-					PACKAnalog pACKAnalog = new PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
-					if (pACKAnalog != null && pACKAnalog.packs[0] != null)
+					PACKAnalog packAnalog = new PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
+					if (packAnalog != null && packAnalog.packs[0] != null)
 					{
 						// Running sum of cell voltages, used only for the plausibility check
 						// below.
-						double num4 = 0.0;
+						double cellVoltageSum = 0.0;
 						// CurrentAdr is updated before the plausibility check, so it follows even
 						// a frame that is later rejected.
 						BmsInstance.CurrentAdr = _rpack.adr;
-						double[] singleBatteryVoltages = pACKAnalog.packs[0].SingleBatteryVoltages;
-						foreach (double num5 in singleBatteryVoltages)
+						foreach (double voltage in packAnalog.packs[0].SingleBatteryVoltages)
 						{
-							num4 += num5;
+							cellVoltageSum += voltage;
 						}
 						// Sanity check: the cell voltages must add up to within 80%..120% of the
 						// reported pack total, otherwise the whole frame is dropped and counted as
 						// an error. Example: PackAllVoltage 52000 accepts a cell sum from 41600 to
 						// 62400 in the same units.
-						if (num4 < pACKAnalog.packs[0].PackAllVoltage * 0.8 || num4 > pACKAnalog.packs[0].PackAllVoltage * 1.2)
+						if (cellVoltageSum < packAnalog.packs[0].PackAllVoltage * 0.8 || cellVoltageSum > packAnalog.packs[0].PackAllVoltage * 1.2)
 						{
 							if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log == true) { LogHelper.WriteLog("解析42命令失败，总电压有误,丢弃"); }
 							// A rejected frame only increments the error counter. The previous
@@ -144,20 +141,20 @@ namespace LorlaTec.Protocols._232Protocol
 						{
 							// The pack total arrives in thousandths and is shown divided by 1000.
 							// Example: 52000 becomes 52.0.
-							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllVoltage = pACKAnalog.packs[0].PackAllVoltage / 1000.0;
+							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllVoltage = packAnalog.packs[0].PackAllVoltage / 1000.0;
 							// Current arrives in hundredths and keeps its sign. Example: -1550
 							// becomes -15.5, which the alarm case below reads as discharging.
-							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = pACKAnalog.packs[0].PackCurrent / 100.0;
-							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOH = pACKAnalog.packs[0].SOH;
-							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOC = pACKAnalog.packs[0].SOC;
-							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Cycles = pACKAnalog.packs[0].Cycles;
-							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].RemainingCapacity = pACKAnalog.packs[0].PackRemainingCapacity;
-							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].FullCapacity = pACKAnalog.packs[0].PackFullyCapacity;
-							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentVoltage = pACKAnalog.packs[0].IndependentVoltage / 1000.0;
-							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentCurrent = pACKAnalog.packs[0].IndependentCurrent / 100.0;
-							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllFullCapacity = pACKAnalog.packs[0].AllFullyCapacity;
-							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllRemainCapacity = pACKAnalog.packs[0].AllRemainingCapacity;
-							if (pACKAnalog.packs[0].BatteryNum > 0)
+							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = packAnalog.packs[0].PackCurrent / 100.0;
+							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOH = packAnalog.packs[0].SOH;
+							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOC = packAnalog.packs[0].SOC;
+							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Cycles = packAnalog.packs[0].Cycles;
+							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].RemainingCapacity = packAnalog.packs[0].PackRemainingCapacity;
+							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].FullCapacity = packAnalog.packs[0].PackFullyCapacity;
+							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentVoltage = packAnalog.packs[0].IndependentVoltage / 1000.0;
+							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentCurrent = packAnalog.packs[0].IndependentCurrent / 100.0;
+							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllFullCapacity = packAnalog.packs[0].AllFullyCapacity;
+							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllRemainCapacity = packAnalog.packs[0].AllRemainingCapacity;
+							if (packAnalog.packs[0].BatteryNum > 0)
 							{
 								// The cell list is rebuilt on the UI thread because the
 								// ObservableCollection is bound to the view. Alarm and balance
@@ -167,100 +164,100 @@ namespace LorlaTec.Protocols._232Protocol
 								{
 									if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Count > 0)
 									{
-										ObservableCollection<PACKData.AlarmEnum> observableCollection = new ObservableCollection<PACKData.AlarmEnum>();
-										ObservableCollection<bool> observableCollection2 = new ObservableCollection<bool>();
+										ObservableCollection<PACKData.AlarmEnum> oldAlarms = new ObservableCollection<PACKData.AlarmEnum>();
+										ObservableCollection<bool> oldBalanced = new ObservableCollection<bool>();
 										foreach (SingleBatteryVoltage singleBattery in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries)
 										{
-											observableCollection.Add(singleBattery.Alarm);
-											observableCollection2.Add(singleBattery.IsBalanced);
+											oldAlarms.Add(singleBattery.Alarm);
+											oldBalanced.Add(singleBattery.IsBalanced);
 										}
 										BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Clear();
-										for (int num17 = 0; num17 < pACKAnalog.packs[0].BatteryNum; num17++)
+										for (int index = 0; index < packAnalog.packs[0].BatteryNum; index++)
 										{
 											// Old flags are reused only when the old list had at
 											// least as many cells as the new one. A shorter old
 											// list resets every cell to the default alarm and not
 											// balanced, which also keeps the index inside the
 											// saved collections.
-											BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(num17 + 1, pACKAnalog.packs[0].SingleBatteryVoltages[num17], ((int)pACKAnalog.packs[0].BatteryNum <= observableCollection.Count) ? observableCollection[num17] : default(PACKData.AlarmEnum), (int)pACKAnalog.packs[0].BatteryNum <= observableCollection2.Count && observableCollection2[num17], false));
+											BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(index + 1, packAnalog.packs[0].SingleBatteryVoltages[index], (packAnalog.packs[0].BatteryNum <= oldAlarms.Count) ? oldAlarms[index] : default(PACKData.AlarmEnum), packAnalog.packs[0].BatteryNum <= oldBalanced.Count && oldBalanced[index], false));
 										}
 									}
 									else
 									{
 										BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Clear();
-										for (int num18 = 0; num18 < pACKAnalog.packs[0].BatteryNum; num18++)
+										for (int index = 0; index < packAnalog.packs[0].BatteryNum; index++)
 										{
-											BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(num18 + 1, pACKAnalog.packs[0].SingleBatteryVoltages[num18]));
+											BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(index + 1, packAnalog.packs[0].SingleBatteryVoltages[index]));
 										}
 									}
 								});
 								// Max, min and spread are taken from the parsed array, not from
 								// the bound collection, because the collection is only rebuilt
 								// later on the UI thread.
-								BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage = pACKAnalog.packs[0].SingleBatteryVoltages.Max();
-								BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage = pACKAnalog.packs[0].SingleBatteryVoltages.Min();
+								BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage = packAnalog.packs[0].SingleBatteryVoltages.Max();
+								BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage = packAnalog.packs[0].SingleBatteryVoltages.Min();
 								// IndexOf returns the first cell holding the extreme value,
 								// shifted by one to the 1-based cell numbers shown in the list.
 								// With equal voltages the lowest-numbered cell is reported.
-								BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleIndex = Array.IndexOf(pACKAnalog.packs[0].SingleBatteryVoltages, BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage) + 1;
-								BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleIndex = Array.IndexOf(pACKAnalog.packs[0].SingleBatteryVoltages, BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage) + 1;
+								BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleIndex = Array.IndexOf(packAnalog.packs[0].SingleBatteryVoltages, BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage) + 1;
+								BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleIndex = Array.IndexOf(packAnalog.packs[0].SingleBatteryVoltages, BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage) + 1;
 								BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].VoltageDifference = BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage - BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage;
 							}
 							// Temperatures are rebuilt on the UI thread in the same way as cells,
 							// and old alarm flags are kept by position.
-							if (pACKAnalog.packs[0].TemperatureNum > 0)
+							if (packAnalog.packs[0].TemperatureNum > 0)
 							{
 								DispatcherHelper.CheckBeginInvokeOnUI(delegate
 								{
 									if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Count > 0)
 									{
-										ObservableCollection<PACKData.AlarmEnum> observableCollection = new ObservableCollection<PACKData.AlarmEnum>();
+										ObservableCollection<PACKData.AlarmEnum> oldAlarms = new ObservableCollection<PACKData.AlarmEnum>();
 										foreach (TemperatureInfo temperature in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures)
 										{
-											observableCollection.Add(temperature.Alarm);
+											oldAlarms.Add(temperature.Alarm);
 										}
 										BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Clear();
-										for (int num16 = 0; num16 < pACKAnalog.packs[0].TemperatureNum; num16++)
+										for (int index = 0; index < packAnalog.packs[0].TemperatureNum; index++)
 										{
 											// By layout, the last two sensors are the MOS and
 											// ambient readings. All sensors before them are
 											// numbered cell temperatures.
-											if (num16 < pACKAnalog.packs[0].TemperatureNum - 2)
+											if (index < packAnalog.packs[0].TemperatureNum - 2)
 											{
 												// Raw values are in tenths of a kelvin offset by
 												// 2730. Example: 2980 gives (2980-2730)*0.1 = 25.0
 												// degrees.
-												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (num16 + 1), Math.Round((pACKAnalog.packs[0].Temperatures[num16] - 2730) * 0.1, 1), (num16 < observableCollection.Count()) ? observableCollection[num16] : default(PACKData.AlarmEnum)));
+												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (index + 1), Math.Round((packAnalog.packs[0].Temperatures[index] - 2730) * 0.1, 1), (index < oldAlarms.Count()) ? oldAlarms[index] : default(PACKData.AlarmEnum)));
 											}
-											else if (num16 == pACKAnalog.packs[0].TemperatureNum - 2)
+											else if (index == packAnalog.packs[0].TemperatureNum - 2)
 											{
 												// Unlike the cell case, an old alarm is reused
 												// whenever its index still exists, regardless of how
 												// the list length changed.
-												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((pACKAnalog.packs[0].Temperatures[num16] - 2730) * 0.1, 1), (num16 < observableCollection.Count()) ? observableCollection[num16] : default(PACKData.AlarmEnum)));
+												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((packAnalog.packs[0].Temperatures[index] - 2730) * 0.1, 1), (index < oldAlarms.Count()) ? oldAlarms[index] : default(PACKData.AlarmEnum)));
 											}
-											else if (num16 == pACKAnalog.packs[0].TemperatureNum - 1)
+											else if (index == packAnalog.packs[0].TemperatureNum - 1)
 											{
-												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((pACKAnalog.packs[0].Temperatures[num16] - 2730) * 0.1, 1), (num16 < observableCollection.Count()) ? observableCollection[num16] : default(PACKData.AlarmEnum)));
+												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((packAnalog.packs[0].Temperatures[index] - 2730) * 0.1, 1), (index < oldAlarms.Count()) ? oldAlarms[index] : default(PACKData.AlarmEnum)));
 											}
 										}
 									}
 									else
 									{
 										BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Clear();
-										for (int num17 = 0; num17 < pACKAnalog.packs[0].TemperatureNum; num17++)
+										for (int index = 0; index < packAnalog.packs[0].TemperatureNum; index++)
 										{
-											if (num17 < pACKAnalog.packs[0].TemperatureNum - 2)
+											if (index < packAnalog.packs[0].TemperatureNum - 2)
 											{
-												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (num17 + 1), Math.Round((pACKAnalog.packs[0].Temperatures[num17] - 2730) * 0.1, 1)));
+												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (index + 1), Math.Round((packAnalog.packs[0].Temperatures[index] - 2730) * 0.1, 1)));
 											}
-											else if (num17 == pACKAnalog.packs[0].TemperatureNum - 2)
+											else if (index == packAnalog.packs[0].TemperatureNum - 2)
 											{
-												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((pACKAnalog.packs[0].Temperatures[num17] - 2730) * 0.1, 1)));
+												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((packAnalog.packs[0].Temperatures[index] - 2730) * 0.1, 1)));
 											}
-											else if (num17 == pACKAnalog.packs[0].TemperatureNum - 1)
+											else if (index == packAnalog.packs[0].TemperatureNum - 1)
 											{
-												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((pACKAnalog.packs[0].Temperatures[num17] - 2730) * 0.1, 1)));
+												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((packAnalog.packs[0].Temperatures[index] - 2730) * 0.1, 1)));
 											}
 										}
 									}
@@ -292,59 +289,59 @@ namespace LorlaTec.Protocols._232Protocol
 						// The constructor receives the payload, the address and the declared info
 						// length. Any exception it or the code below raises is logged and counted,
 						// not rethrown.
-						PACKAlarms pACKAlarms = new PACKAlarms(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
-						if (pACKAlarms != null && pACKAlarms.packs[0] != null)
+						PACKAlarms packAlarms = new PACKAlarms(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
+						if (packAlarms != null && packAlarms.packs[0] != null)
 						{
-							BmsInstance.VAlarm = pACKAlarms.packs[0].PACKAllVoltage;
+							BmsInstance.VAlarm = packAlarms.packs[0].PACKAllVoltage;
 							// The two equalisation bytes are expanded into one flag per cell. They
 							// are indexed by cell number in the loop below.
-							bool[] array2 = BalancedStatus2Array(new byte[2] { pACKAlarms.packs[0].EqualisationStates1, pACKAlarms.packs[0].EqualisationStates2 });
+							bool[] balanceFlags = BalancedStatus2Array(new byte[2] { packAlarms.packs[0].EqualisationStates1, packAlarms.packs[0].EqualisationStates2 });
 							// Per-cell alarms are applied only when their count equals the cells
 							// already shown. A frame for a different cell count is ignored here
 							// until case 66 has rebuilt the list.
-							if (pACKAlarms.packs[0].SingleBatteryAlarms != null && BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Count == pACKAlarms.packs[0].SingleBatteryAlarms.Length)
+							if (packAlarms.packs[0].SingleBatteryAlarms != null && BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Count == packAlarms.packs[0].SingleBatteryAlarms.Length)
 							{
-								for (int i = 0; i < pACKAlarms.packs[0].SingleBatteryAlarms.Length; i++)
+								for (int i = 0; i < packAlarms.packs[0].SingleBatteryAlarms.Length; i++)
 								{
-									BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].Alarm = pACKAlarms.packs[0].SingleBatteryAlarms[i];
-									BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].IsBalanced = array2[i];
+									BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].Alarm = packAlarms.packs[0].SingleBatteryAlarms[i];
+									BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].IsBalanced = balanceFlags[i];
 								}
 							}
 							// Temperature alarms use the same rule: they are applied only when the
 							// sensor count matches the list already shown.
-							if (pACKAlarms.packs[0].TemperatureAlarms != null && BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Count == pACKAlarms.packs[0].TemperatureAlarms.Length)
+							if (packAlarms.packs[0].TemperatureAlarms != null && BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Count == packAlarms.packs[0].TemperatureAlarms.Length)
 							{
-								for (int j = 0; j < pACKAlarms.packs[0].TemperatureAlarms.Length; j++)
+								for (int j = 0; j < packAlarms.packs[0].TemperatureAlarms.Length; j++)
 								{
-									BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures[j].Alarm = pACKAlarms.packs[0].TemperatureAlarms[j];
+									BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures[j].Alarm = packAlarms.packs[0].TemperatureAlarms[j];
 								}
 							}
 							// Each flag is a single bit test on a status word. Example:
 							// ProtectStates2 0x80 sets FullyCharge.
-							BmsInstance.PackStates.FullyCharge = (pACKAlarms.packs[0].ProtectStates2 & 0x80L) == 128;
-							BmsInstance.PackStates.BTStatus = (pACKAlarms.packs[0].ProtectStates3 & 1) == 1;
-							BmsInstance.PackStates.WIFIStatus = (pACKAlarms.packs[0].ProtectStates3 & 2) == 2;
-							BmsInstance.PackStates.UpdateChargeMOSState((pACKAlarms.packs[0].InstructionsStates & 2) == 2);
-							BmsInstance.PackStates.UpdateDisChargeMOSState((pACKAlarms.packs[0].InstructionsStates & 4) == 4);
-							BmsInstance.PackStates.UpdateHeaterEnable((pACKAlarms.packs[0].InstructionsStates & 0x80L) == 128);
-							BmsInstance.PackStates.ACin = (pACKAlarms.packs[0].InstructionsStates & 0x20L) == 32;
-							BmsInstance.PackStates.Limit = (pACKAlarms.packs[0].InstructionsStates & 1) == 1;
-							BmsInstance.PackStates.UpdateSystemLockEnable((pACKAlarms.packs[0].ControlStates & 0x40L) == 64);
+							BmsInstance.PackStates.FullyCharge = (packAlarms.packs[0].ProtectStates2 & 0x80L) == 128;
+							BmsInstance.PackStates.BTStatus = (packAlarms.packs[0].ProtectStates3 & 1) == 1;
+							BmsInstance.PackStates.WIFIStatus = (packAlarms.packs[0].ProtectStates3 & 2) == 2;
+							BmsInstance.PackStates.UpdateChargeMOSState((packAlarms.packs[0].InstructionsStates & 2) == 2);
+							BmsInstance.PackStates.UpdateDisChargeMOSState((packAlarms.packs[0].InstructionsStates & 4) == 4);
+							BmsInstance.PackStates.UpdateHeaterEnable((packAlarms.packs[0].InstructionsStates & 0x80L) == 128);
+							BmsInstance.PackStates.ACin = (packAlarms.packs[0].InstructionsStates & 0x20L) == 32;
+							BmsInstance.PackStates.Limit = (packAlarms.packs[0].InstructionsStates & 1) == 1;
+							BmsInstance.PackStates.UpdateSystemLockEnable((packAlarms.packs[0].ControlStates & 0x40L) == 64);
 							// The charge and discharge indicators come from the sign of the
 							// current stored by case 66, not from this frame. Exactly zero sets
 							// neither.
 							BmsInstance.PackStates.NomalChargeCurrent = BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent > 0.0;
 							BmsInstance.PackStates.NomalDisChargeCurrent = BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent < 0.0;
 							// Inverted bit: LED alarm is enabled when bit 0x20 is clear.
-							BmsInstance.PackStates.UpdateLEDAlarmEnable((pACKAlarms.packs[0].ControlStates & 0x20L) != 32);
+							BmsInstance.PackStates.UpdateLEDAlarmEnable((packAlarms.packs[0].ControlStates & 0x20L) != 32);
 							// Inverted bit: limit is enabled when bit 0x10 is clear.
-							BmsInstance.PackStates.UpdateLimitEnable((pACKAlarms.packs[0].ControlStates & 0x10L) != 16);
-							BmsInstance.PackStates.UpdateBeepAlarmEnable((pACKAlarms.packs[0].ControlStates & 1) == 1);
+							BmsInstance.PackStates.UpdateLimitEnable((packAlarms.packs[0].ControlStates & 0x10L) != 16);
+							BmsInstance.PackStates.UpdateBeepAlarmEnable((packAlarms.packs[0].ControlStates & 1) == 1);
 							// Status texts are stored per pack and then copied to the Current
 							// properties that the view shows.
-							BmsInstance.MalfunctionState[BmsInstance.SelectPack - 1] = GetFaultStr(pACKAlarms.packs[0].ErrStates, pACKAlarms.packs[0].ErrStates2);
-							BmsInstance.ProtectionState[BmsInstance.SelectPack - 1] = GetProtectStr(pACKAlarms.packs[0].ProtectStates1, pACKAlarms.packs[0].ProtectStates2, pACKAlarms.packs[0].InstructionsStates, pACKAlarms.packs[0].ProtectStates3);
-							BmsInstance.WarnningState[BmsInstance.SelectPack - 1] = GetAlarmStr(pACKAlarms.packs[0].AlarmStates1, pACKAlarms.packs[0].AlarmStates2);
+							BmsInstance.MalfunctionState[BmsInstance.SelectPack - 1] = GetFaultStr(packAlarms.packs[0].ErrStates, packAlarms.packs[0].ErrStates2);
+							BmsInstance.ProtectionState[BmsInstance.SelectPack - 1] = GetProtectStr(packAlarms.packs[0].ProtectStates1, packAlarms.packs[0].ProtectStates2, packAlarms.packs[0].InstructionsStates, packAlarms.packs[0].ProtectStates3);
+							BmsInstance.WarnningState[BmsInstance.SelectPack - 1] = GetAlarmStr(packAlarms.packs[0].AlarmStates1, packAlarms.packs[0].AlarmStates2);
 							BmsInstance.CurrentMalfunctionState = BmsInstance.MalfunctionState[BmsInstance.SelectPack - 1];
 							BmsInstance.CurrentProtectionState = BmsInstance.ProtectionState[BmsInstance.SelectPack - 1];
 							BmsInstance.CurrentWarnningState = BmsInstance.WarnningState[BmsInstance.SelectPack - 1];
@@ -354,7 +351,7 @@ namespace LorlaTec.Protocols._232Protocol
 							{
 								// Inverted: the setting is true when bit 0x08 of ControlStates is
 								// clear.
-								GlobalMaster.GetSystemConfig("0x99_0809").BValue = (pACKAlarms.packs[0].ControlStates & 8) != 8;
+								GlobalMaster.GetSystemConfig("0x99_0809").BValue = (packAlarms.packs[0].ControlStates & 8) != 8;
 								DefaultStatus = false;
 							}
 							GlobalMaster.RestoreStatus();
@@ -376,15 +373,14 @@ namespace LorlaTec.Protocols._232Protocol
 				if (_rpack.Bytes != null)
 				{
 					GlobalMaster.RestoreStatus();
-					byte[] bytes10 = _rpack.Bytes;
-					int num10 = 0;
+					int offset = 0;
 					// Only a payload of exactly three bytes is parsed. Any other length sets all
 					// three selections to -1.
-					if (bytes10.Length == 3)
+					if (_rpack.Bytes.Length == 3)
 					{
-						BmsInstance.ProtocolSetting.CanProtocol = bytes10[num10++];
-						BmsInstance.ProtocolSetting.RS485Protocol = bytes10[num10++];
-						BmsInstance.ProtocolSetting.Mode = bytes10[num10++];
+						BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[offset++];
+						BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[offset++];
+						BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[offset++];
 					}
 					else
 					{
@@ -398,23 +394,22 @@ namespace LorlaTec.Protocols._232Protocol
 				if (_rpack.Bytes != null)
 				{
 					GlobalMaster.RestoreStatus();
-					byte[] bytes6 = _rpack.Bytes;
-					int num6 = 0;
+					int offset = 0;
 					// Layout is a count byte followed by that many protocol ids, then the same
 					// again for RS485. A missing count byte reads as 0, and each loop also stops
 					// at the end of the buffer.
-					byte b2 = (num6 < bytes6.Length) ? bytes6[num6++] : (byte)0;
-					BmsInstance.CANProtocolNumber = b2;
-					for (int j = 0; j < b2 && num6 < bytes6.Length; j++)
+					byte canCount = (offset < _rpack.Bytes.Length) ? _rpack.Bytes[offset++] : (byte)0;
+					BmsInstance.CANProtocolNumber = canCount;
+					for (int j = 0; j < canCount && offset < _rpack.Bytes.Length; j++)
 					{
 						// Items are appended. The lists are not cleared in this case.
-						BmsInstance.CANProtocolList.Add(new ProtocolItem(bytes6[num6++]));
+						BmsInstance.CANProtocolList.Add(new ProtocolItem(_rpack.Bytes[offset++]));
 					}
-					byte b3 = (num6 < bytes6.Length) ? bytes6[num6++] : (byte)0;
-					BmsInstance.RS485ProtocolNumber = b3;
-					for (int k = 0; k < b3 && num6 < bytes6.Length; k++)
+					byte rs485Count = (offset < _rpack.Bytes.Length) ? _rpack.Bytes[offset++] : (byte)0;
+					BmsInstance.RS485ProtocolNumber = rs485Count;
+					for (int k = 0; k < rs485Count && offset < _rpack.Bytes.Length; k++)
 					{
-						BmsInstance.RS485ProtocolList.Add(new ProtocolItem(bytes6[num6++]));
+						BmsInstance.RS485ProtocolList.Add(new ProtocolItem(_rpack.Bytes[offset++]));
 					}
 					break;
 				}
@@ -423,69 +418,68 @@ namespace LorlaTec.Protocols._232Protocol
 				if (_rpack.Bytes != null)
 				{
 					GlobalMaster.RestoreStatus();
-					byte[] bytes7 = _rpack.Bytes;
-					int num7 = 0;
-					int num8 = (bytes7.Length > 0) ? bytes7[num7++] : 0;
+					int offset = 0;
+					int nameCount = (_rpack.Bytes.Length > 0) ? _rpack.Bytes[offset++] : 0;
 					// PACKCOMMAND echoes the request. Element 0 set to 0 means plain ASCII names,
 					// element 1 set to 1 selects the RS485 list, and element 2 is the expected
 					// name count.
-					bool flag = _rpack.PACKCOMMAND[0] == 0;
+					bool isAscii = _rpack.PACKCOMMAND[0] == 0;
 					// The reply is used only when its count byte equals the requested count.
 					// Otherwise it is silently ignored.
-					if (num8 == _rpack.PACKCOMMAND[2])
+					if (nameCount == _rpack.PACKCOMMAND[2])
 					{
-						ObservableCollection<ProtocolItem> observableCollection = ((_rpack.PACKCOMMAND[1] != 1) ? BmsInstance.CANProtocolList : BmsInstance.RS485ProtocolList);
-						for (int l = 0; l < num8 && num7 < bytes7.Length; l++)
+						ObservableCollection<ProtocolItem> protocolList = ((_rpack.PACKCOMMAND[1] != 1) ? BmsInstance.CANProtocolList : BmsInstance.RS485ProtocolList);
+						for (int l = 0; l < nameCount && offset < _rpack.Bytes.Length; l++)
 						{
 							// Each entry is a protocol id followed by a zero-terminated name. A
 							// name that runs to the end of the buffer ends there.
-							byte protocolNumber = bytes7[num7++];
-							string text2 = "";
-							if (flag)
+							byte protocolNumber = _rpack.Bytes[offset++];
+							string name = "";
+							if (isAscii)
 							{
-								while (num7 < bytes7.Length)
+								while (offset < _rpack.Bytes.Length)
 								{
-									string text3 = Encoding.ASCII.GetString(bytes7, num7++, 1);
-									if (text3 == "\0")
+									string character = Encoding.ASCII.GetString(_rpack.Bytes, offset++, 1);
+									if (character == "\0")
 									{
 										break;
 									}
-									text2 += text3;
+									name += character;
 								}
 							}
 							else
 							{
-								List<byte> list = new List<byte>();
-								while (num7 < bytes7.Length)
+								List<byte> nameBytes = new List<byte>();
+								while (offset < _rpack.Bytes.Length)
 								{
-									byte b4 = bytes7[num7++];
-									if (b4 == 0)
+									byte nameByte = _rpack.Bytes[offset++];
+									if (nameByte == 0)
 									{
 										break;
 									}
-									list.Add(b4);
+									nameBytes.Add(nameByte);
 								}
 								// A first byte in 0xE0..0xEF (first hex digit E) is taken as the
 								// start of a three-byte UTF-8 sequence. Any other name is decoded
 								// as GB2312. An empty name gives an empty hex string and goes the
 								// GB2312 way.
-								if (BitConverter.ToString(list.ToArray()).Replace("-", "").StartsWith("E"))
+								if (BitConverter.ToString(nameBytes.ToArray()).Replace("-", "").StartsWith("E"))
 								{
-									text2 = Encoding.UTF8.GetString(list.ToArray());
+									name = Encoding.UTF8.GetString(nameBytes.ToArray());
 								}
 								else
 								{
 									// Encoding.GetEncoding("GB2312") is available in .NET
 									// Framework without registering a provider.
-									text2 = System.Text.Encoding.GetEncoding("GB2312").GetString(list.ToArray());
+									name = System.Text.Encoding.GetEncoding("GB2312").GetString(nameBytes.ToArray());
 								}
 							}
 							// Names are matched to existing items by serial. Names for serials not
 							// in the list are dropped.
-							ProtocolItem protocolItem = observableCollection.FirstOrDefault((ProtocolItem n) => n.ProtocolSerial == protocolNumber);
+							ProtocolItem protocolItem = protocolList.FirstOrDefault((ProtocolItem n) => n.ProtocolSerial == protocolNumber);
 							if (protocolItem != null)
 							{
-								protocolItem.ProtocolName = text2;
+								protocolItem.ProtocolName = name;
 							}
 						}
 					}
@@ -495,15 +489,14 @@ namespace LorlaTec.Protocols._232Protocol
 				if (_rpack.Bytes != null)
 				{
 					GlobalMaster.RestoreStatus();
-					byte[] bytes8 = _rpack.Bytes;
-					int num9 = 0;
+					int offset = 0;
 					// Two bytes are expected: the current CAN serial and the current RS485 serial.
-					if (bytes8.Length == 2)
+					if (_rpack.Bytes.Length == 2)
 					{
-						byte b5 = bytes8[num9++];
+						byte canProtocol = _rpack.Bytes[offset++];
 						for (int m = 0; m < BmsInstance.CANProtocolList.Count(); m++)
 						{
-							if (BmsInstance.CANProtocolList[m].ProtocolSerial == b5)
+							if (BmsInstance.CANProtocolList[m].ProtocolSerial == canProtocol)
 							{
 								// The list index is stored, not the serial. If no item matches,
 								// the previous selection stays unchanged.
@@ -511,10 +504,10 @@ namespace LorlaTec.Protocols._232Protocol
 								break;
 							}
 						}
-						byte b6 = bytes8[num9++];
+						byte rs485Protocol = _rpack.Bytes[offset++];
 						for (int n = 0; n < BmsInstance.RS485ProtocolList.Count(); n++)
 						{
-							if (BmsInstance.RS485ProtocolList[n].ProtocolSerial == b6)
+							if (BmsInstance.RS485ProtocolList[n].ProtocolSerial == rs485Protocol)
 							{
 								BmsInstance.ProtocolSetting.RS485Protocol = n;
 								break;
@@ -552,11 +545,10 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 						return;
 					}
-					byte[] bytes9 = _rpack.Bytes;
-					int num15 = 0;
+					int offset = 0;
 					// At least two bytes are needed: the support flag and either the state or the
 					// reason.
-					if (bytes9.Length < 2)
+					if (_rpack.Bytes.Length < 2)
 					{
 						Task.Factory.StartNew(delegate
 						{
@@ -568,11 +560,11 @@ namespace LorlaTec.Protocols._232Protocol
 					}
 					// First byte 1 means data follows. Otherwise the second byte decides: 0 is
 					// unsupported, anything else is an error.
-					if (bytes9[num15++] == 1)
+					if (_rpack.Bytes[offset++] == 1)
 					{
 						// Connection state codes 0..4 map to localised texts. Other values show
 						// the literal "Unknown".
-						switch (bytes9[num15++])
+						switch (_rpack.Bytes[offset++])
 						{
 						case 0:
 							BmsInstance.SystemCfgs[8].Configs[0].SetStrValue = ResourceManager.Current.GetStringResourceByKey("Offline");
@@ -595,7 +587,7 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 						// Six raw bytes must follow the state. They are shown as 12 uppercase hex
 						// digits without separators.
-						if (bytes9.Length < num15 + 6)
+						if (_rpack.Bytes.Length < offset + 6)
 						{
 							Task.Factory.StartNew(delegate
 							{
@@ -605,25 +597,25 @@ namespace LorlaTec.Protocols._232Protocol
 							});
 							break;
 						}
-						byte[] array5 = new byte[6];
-						Array.Copy(_rpack.Bytes, num15, array5, 0, 6);
-						string setStrValue = BitConverter.ToString(array5).Replace("-", "");
-						BmsInstance.SystemCfgs[8].Configs[1].SetStrValue = setStrValue;
-						num15 += 6;
+						byte[] macBytes = new byte[6];
+						Array.Copy(_rpack.Bytes, offset, macBytes, 0, 6);
+						string macAddress = BitConverter.ToString(macBytes).Replace("-", "");
+						BmsInstance.SystemCfgs[8].Configs[1].SetStrValue = macAddress;
+						offset += 6;
 						// After the six bytes come length-prefixed strings in order: two of them,
 						// one plain byte shown as a number, then two more. The last string has all
 						// spaces removed, while the others are only trimmed.
-						string setStrValue2 = ReadLengthPrefixedAscii(bytes9, ref num15).Replace("\0", "").Trim();
-						BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = setStrValue2;
-						string setStrValue3 = ReadLengthPrefixedAscii(bytes9, ref num15).Replace("\0", "").Trim();
-						BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = setStrValue3;
+						string firmwareVersion = ReadLengthPrefixedAscii(_rpack.Bytes, ref offset).Replace("\0", "").Trim();
+						BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = firmwareVersion;
+						string license = ReadLengthPrefixedAscii(_rpack.Bytes, ref offset).Replace("\0", "").Trim();
+						BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = license;
 						// A missing byte reads as 0 instead of throwing.
-						byte b7 = (num15 < bytes9.Length) ? bytes9[num15++] : (byte)0;
-						BmsInstance.SystemCfgs[8].Configs[4].SetStrValue = b7.ToString();
-						string setStrValue4 = ReadLengthPrefixedAscii(bytes9, ref num15).Replace("\0", "").Trim();
-						BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = setStrValue4;
-						string setStrValue5 = ReadLengthPrefixedAscii(bytes9, ref num15).Replace("\0", "").Replace(" ", "");
-						BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = setStrValue5;
+						byte rssi = (offset < _rpack.Bytes.Length) ? _rpack.Bytes[offset++] : (byte)0;
+						BmsInstance.SystemCfgs[8].Configs[4].SetStrValue = rssi.ToString();
+						string ssid = ReadLengthPrefixedAscii(_rpack.Bytes, ref offset).Replace("\0", "").Trim();
+						BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = ssid;
+						string password = ReadLengthPrefixedAscii(_rpack.Bytes, ref offset).Replace("\0", "").Replace(" ", "");
+						BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = password;
 						Task.Factory.StartNew(delegate
 						{
 							BmsInstance.ShowSuccess = true;
@@ -633,7 +625,7 @@ namespace LorlaTec.Protocols._232Protocol
 					}
 					else
 					{
-						if (bytes9[num15++] == 0)
+						if (_rpack.Bytes[offset++] == 0)
 						{
 							Task.Factory.StartNew(delegate
 							{
@@ -670,9 +662,8 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 						return;
 					}
-					byte[] bytes5 = _rpack.Bytes;
-					int num13 = 0;
-					if (bytes5.Length < 2)
+					int offset = 0;
+					if (_rpack.Bytes.Length < 2)
 					{
 						Task.Factory.StartNew(delegate
 						{
@@ -684,10 +675,10 @@ namespace LorlaTec.Protocols._232Protocol
 					}
 					// Same leading-flag layout as command 100, with a single length-prefixed
 					// string.
-					if (bytes5[num13++] == 1)
+					if (_rpack.Bytes[offset++] == 1)
 					{
-						string setStrValue7 = ReadLengthPrefixedAscii(bytes5, ref num13).Replace("\0", "").Replace(" ", "");
-						BmsInstance.SystemCfgs[9].Configs[0].SetStrValue = setStrValue7;
+						string moduleSn = ReadLengthPrefixedAscii(_rpack.Bytes, ref offset).Replace("\0", "").Replace(" ", "");
+						BmsInstance.SystemCfgs[9].Configs[0].SetStrValue = moduleSn;
 						Task.Factory.StartNew(delegate
 						{
 							BmsInstance.ShowSuccess = true;
@@ -697,7 +688,7 @@ namespace LorlaTec.Protocols._232Protocol
 					}
 					else
 					{
-						if (bytes5[num13++] == 0)
+						if (_rpack.Bytes[offset++] == 0)
 						{
 							Task.Factory.StartNew(delegate
 							{
@@ -734,21 +725,20 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 						return;
 					}
-					byte[] bytes4 = _rpack.Bytes;
 					// Byte 5 is the result code. 0 means the item at bytes 3..4 was read, 1 means
 					// unsupported, and anything else is an error. Bytes 0..8 are indexed directly,
 					// so shorter payloads throw.
-					if (bytes4[5] == 0)
+					if (_rpack.Bytes[5] == 0)
 					{
 						// Item id is big-endian. 3844 is 0x0F04 and 3845 is 0x0F05.
-						switch ((bytes4[3] << 8) + bytes4[4])
+						switch ((_rpack.Bytes[3] << 8) + _rpack.Bytes[4])
 						{
 						case 3844:
-							if (bytes4[8] > 0)
+							if (_rpack.Bytes[8] > 0)
 							{
 								// Byte 8 is shown as a magnitude with the text " dbm*(-1)". A
 								// value of 0 is treated as a read failure.
-								BmsInstance.SystemCfgs[10].Configs[1].SetStrValue = bytes4[8] + " dbm*(-1)";
+								BmsInstance.SystemCfgs[10].Configs[1].SetStrValue = _rpack.Bytes[8] + " dbm*(-1)";
 								Task.Factory.StartNew(delegate
 								{
 									BmsInstance.ShowSuccess = true;
@@ -768,9 +758,9 @@ namespace LorlaTec.Protocols._232Protocol
 							}
 							break;
 						case 3845:
-							if (bytes4[8] > 0)
+							if (_rpack.Bytes[8] > 0)
 							{
-								BmsInstance.SystemCfgs[11].Configs[1].SetStrValue = bytes4[8] + " dbm*(-1)";
+								BmsInstance.SystemCfgs[11].Configs[1].SetStrValue = _rpack.Bytes[8] + " dbm*(-1)";
 								Task.Factory.StartNew(delegate
 								{
 									BmsInstance.ShowSuccess = true;
@@ -799,7 +789,7 @@ namespace LorlaTec.Protocols._232Protocol
 							break;
 						}
 					}
-					else if (bytes4[5] == 1)
+					else if (_rpack.Bytes[5] == 1)
 					{
 						Task.Factory.StartNew(delegate
 						{
@@ -837,14 +827,13 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 						return;
 					}
-					byte[] bytes3 = _rpack.Bytes;
-					int num11 = 0;
+					int offset = 0;
 					// Nonzero means internal clock, zero means external.
-					BmsInstance.MCUFreqClockType = ((bytes3[num11++] != 0) ? ResourceManager.Current.GetStringResourceByKey("internal") : ResourceManager.Current.GetStringResourceByKey("external"));
-					BmsInstance.AbnormalStatusOfMCU = ((bytes3[num11++] != 0) ? ResourceManager.Current.GetStringResourceByKey("abnormal") : ResourceManager.Current.GetStringResourceByKey("normal"));
+					BmsInstance.MCUFreqClockType = ((_rpack.Bytes[offset++] != 0) ? ResourceManager.Current.GetStringResourceByKey("internal") : ResourceManager.Current.GetStringResourceByKey("external"));
+					BmsInstance.AbnormalStatusOfMCU = ((_rpack.Bytes[offset++] != 0) ? ResourceManager.Current.GetStringResourceByKey("abnormal") : ResourceManager.Current.GetStringResourceByKey("normal"));
 					// Operating time is a big-endian 16-bit count shown as a plain number.
-					ushort num12 = (ushort)((bytes3[num11++] << 8) + bytes3[num11++]);
-					BmsInstance.InternalMCUOperatingTime = num12.ToString();
+					ushort operatingTime = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.InternalMCUOperatingTime = operatingTime.ToString();
 					Task.Factory.StartNew(delegate
 					{
 						BmsInstance.ShowSuccess = true;
@@ -876,87 +865,85 @@ namespace LorlaTec.Protocols._232Protocol
 					}
 					try
 					{
-						byte[] hex = _rpack.Bytes;
-						int num = 0;
+						int offset = 0;
 						SinglePackData data = new SinglePackData();
 						data.PackNo = 1;
 						string dataTime = string.Empty;
 						// One history record: six date bytes with the year stored minus 2000. The
 						// parts are not zero-padded, unlike in case 177. Example: 24,3,5,9,7,0
 						// gives "2024-3-5 9:7:0".
-						dataTime += (hex[num++] + 2000);
+						dataTime += (_rpack.Bytes[offset++] + 2000);
 						dataTime += "-";
-						dataTime += hex[num++];
+						dataTime += _rpack.Bytes[offset++];
 						dataTime += "-";
-						dataTime += hex[num++];
+						dataTime += _rpack.Bytes[offset++];
 						dataTime += " ";
-						dataTime += hex[num++];
+						dataTime += _rpack.Bytes[offset++];
 						dataTime += ":";
-						dataTime += hex[num++];
+						dataTime += _rpack.Bytes[offset++];
 						dataTime += ":";
-						dataTime += hex[num++];
+						dataTime += _rpack.Bytes[offset++];
 						data.DataTime = dataTime;
 						// Record numbers are 1-based and follow the count already listed. Records
 						// are assumed to arrive in order.
 						data.Index = BmsInstance.BoardData.Count() + 1;
 						// A count byte precedes the cell voltages, each kept as the raw 16-bit
 						// value.
-						int num3 = hex[num++];
-						for (int i = 0; i < num3; i++)
+						int cellCount = _rpack.Bytes[offset++];
+						for (int i = 0; i < cellCount; i++)
 						{
-							data.SingleBMSVoltages.Add((double)(ushort)((hex[num++] << 8) + hex[num++]));
+							data.SingleBMSVoltages.Add((ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]));
 						}
-						int num4 = hex[num++];
-						for (int j = 0; j < num4; j++)
+						int temperatureCount = _rpack.Bytes[offset++];
+						for (int j = 0; j < temperatureCount; j++)
 						{
 							// Temperatures are in tenths of a kelvin offset by 2730. Example: 2980
 							// gives 25.0.
-							double num5 = (double)((long)((hex[num++] << 8) + hex[num++]) - 2730L) / 10.0;
-							data.Temperatures.Add(num5);
+							double temperature = (double)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++] - 2730) / 10.0;
+							data.Temperatures.Add(temperature);
 						}
 						// Current is signed. Example: 0xFF9C is -100, which gives -1.00.
-						data.Current = (double)(short)((hex[num++] << 8) + hex[num++]) / 100.0;
-						data.TotalVoltage = (double)(ushort)((hex[num++] << 8) + hex[num++]) / 1000.0;
+						data.Current = (double)(short)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) / 100.0;
+						data.TotalVoltage = (double)(ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) / 1000.0;
 						// Capacities are scaled by 10. Example: raw 500 gives 5000.
-						data.RemainingCapacity = (ushort)((hex[num++] << 8) + hex[num++]) * 10u;
-						data.FullCapacity = (ushort)((hex[num++] << 8) + hex[num++]) * 10u;
+						data.RemainingCapacity = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) * 10u;
+						data.FullCapacity = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) * 10u;
 						// SOC is derived, not read: remaining / full * 100, rounded and then
 						// clamped to 0..100. Example: 4200/5000 gives 84. A full capacity of 0
 						// gives NaN or Infinity before the clamp, and NaN passes through it
 						// unchanged.
-						double num6 = Math.Round((double)data.RemainingCapacity / data.FullCapacity * 100.0, 0);
-						if (num6 > 100.0)
+						double soc = Math.Round(data.RemainingCapacity / data.FullCapacity * 100.0, 0);
+						if (soc > 100.0)
 						{
-							num6 = 100.0;
+							soc = 100.0;
 						}
-						if (num6 < 0.0)
+						if (soc < 0.0)
 						{
-							num6 = 0.0;
+							soc = 0.0;
 						}
-						data.SOC = num6;
+						data.SOC = soc;
 						// These five trailing bytes feed the fault, protection and alarm texts in
-						// the order used below. The names they are read into do not describe their
-						// role.
-						byte adr = hex[num++];
-						byte b = hex[num++];
-						byte bms = hex[num++];
-						byte can = hex[num++];
-						byte chk = hex[num++];
-						byte cmd = 0;
+						// the order used below.
+						byte protect1 = _rpack.Bytes[offset++];
+						byte protect2 = _rpack.Bytes[offset++];
+						byte fault = _rpack.Bytes[offset++];
+						byte alarm1 = _rpack.Bytes[offset++];
+						byte alarm2 = _rpack.Bytes[offset++];
+						byte instruction = 0;
 						// The last status byte is optional. It stays 0 when the record ends before
 						// it.
-						if (hex.Count() >= num + 1)
+						if (_rpack.Bytes.Count() >= offset + 1)
 						{
-							cmd = hex[num++];
+							instruction = _rpack.Bytes[offset++];
 						}
 						// Max throws on a record with no cells. The catch below then ends the read
 						// session, as it does for any short record.
 						data.SingleMaxVoltage = data.SingleBMSVoltages.Max();
 						data.SingleMinVoltage = data.SingleBMSVoltages.Min();
 						data.SingleVoltageDiff = data.SingleMaxVoltage - data.SingleMinVoltage;
-						data.ErrMsg = GetFaultStr(bms, 0);
-						data.ProtectMsg = GetProtectStr(adr, b, cmd, null);
-						data.WarnningMsg = GetAlarmStr(can, chk);
+						data.ErrMsg = GetFaultStr(fault, 0);
+						data.ProtectMsg = GetProtectStr(protect1, protect2, instruction, null);
+						data.WarnningMsg = GetAlarmStr(alarm1, alarm2);
 						// Grid columns are generated from the first record's cell and sensor
 						// counts. Later records are assumed to have the same counts.
 						if (!BmsInstance.isGenedSaveRecordsCloumn)
@@ -986,22 +973,21 @@ namespace LorlaTec.Protocols._232Protocol
 				if (_rpack.Bytes != null)
 				{
 					GlobalMaster.RestoreStatus();
-					byte[] hex2 = _rpack.Bytes;
-					string bMSTime = string.Empty;
+					string bmsTime = string.Empty;
 					// The device clock is shown with the year offset by 2000 and two-digit fields.
 					// Example: 24,1,2,3,4,5 gives "2024-01-02 03:04:05".
-					bMSTime += (hex2[0] + 2000);
-					bMSTime += "-";
-					bMSTime += ((int)hex2[1]).ToString("D2");
-					bMSTime += "-";
-					bMSTime += ((int)hex2[2]).ToString("D2");
-					bMSTime += " ";
-					bMSTime += ((int)hex2[3]).ToString("D2");
-					bMSTime += ":";
-					bMSTime += ((int)hex2[4]).ToString("D2");
-					bMSTime += ":";
-					bMSTime += ((int)hex2[5]).ToString("D2");
-					BmsInstance.BMSTime = bMSTime;
+					bmsTime += (_rpack.Bytes[0] + 2000);
+					bmsTime += "-";
+					bmsTime += ((int)_rpack.Bytes[1]).ToString("D2");
+					bmsTime += "-";
+					bmsTime += ((int)_rpack.Bytes[2]).ToString("D2");
+					bmsTime += " ";
+					bmsTime += ((int)_rpack.Bytes[3]).ToString("D2");
+					bmsTime += ":";
+					bmsTime += ((int)_rpack.Bytes[4]).ToString("D2");
+					bmsTime += ":";
+					bmsTime += ((int)_rpack.Bytes[5]).ToString("D2");
+					BmsInstance.BMSTime = bmsTime;
 					Task.Factory.StartNew(delegate
 					{
 						BmsInstance.ShowSuccess = true;
@@ -1014,13 +1000,12 @@ namespace LorlaTec.Protocols._232Protocol
 				if (_rpack.Bytes != null)
 				{
 					GlobalMaster.RestoreStatus();
-					byte[] bytes2 = _rpack.Bytes;
-					int num2 = 0;
+					int offset = 0;
 					// Each of the three values is a big-endian 16-bit number times 10. Example:
 					// 0x01F4 (500) gives 5000.
-					BmsInstance.SystemCfgs[5].Configs[0].SetValue = (ushort)((bytes2[num2++] << 8) + bytes2[num2++]) * 10;
-					BmsInstance.SystemCfgs[5].Configs[1].SetValue = (ushort)((bytes2[num2++] << 8) + bytes2[num2++]) * 10;
-					BmsInstance.SystemCfgs[5].Configs[2].SetValue = (ushort)((bytes2[num2++] << 8) + bytes2[num2++]) * 10;
+					BmsInstance.SystemCfgs[5].Configs[0].SetValue = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) * 10;
+					BmsInstance.SystemCfgs[5].Configs[1].SetValue = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) * 10;
+					BmsInstance.SystemCfgs[5].Configs[2].SetValue = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) * 10;
 					Task.Factory.StartNew(delegate
 					{
 						BmsInstance.ShowSuccess = true;
@@ -1065,14 +1050,13 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
-					byte[] bytes6 = _rpack.Bytes;
-					int num6 = 0;
-					ushort num7 = (ushort)((bytes6[num6++] << 8) + bytes6[num6++]);
+					int offset = 0;
+					ushort sleepVoltage = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
 					// First value in thousandths. Example: 3650 gives 3.65. The second value is
 					// passed through raw.
-					BmsInstance.BmsCfgs[3].Configs[2].SetValue((double)num7 / 1000.0);
-					ushort num8 = (ushort)((bytes6[num6++] << 8) + bytes6[num6++]);
-					BmsInstance.BmsCfgs[3].Configs[3].SetValue(num8);
+					BmsInstance.BmsCfgs[3].Configs[2].SetValue((double)sleepVoltage / 1000.0);
+					ushort sleepDelay = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
 				}
 				break;
 			case 174:
@@ -1107,15 +1091,14 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-					byte[] bytes6 = _rpack.Bytes;
-					int num6 = 0;
-					ushort num7 = (ushort)((bytes6[num6++] << 8) + bytes6[num6++]);
+					int offset = 0;
+					ushort cutOffVoltage = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
 					// Same layout with an extra trailing byte passed through unscaled.
-					BmsInstance.BmsCfgs[1].Configs[0].SetValue((double)num7 / 1000.0);
-					ushort num8 = (ushort)((bytes6[num6++] << 8) + bytes6[num6++]);
-					BmsInstance.BmsCfgs[1].Configs[1].SetValue(num8);
-					byte num9 = bytes6[num6++];
-					BmsInstance.BmsCfgs[1].Configs[2].SetValue(num9);
+					BmsInstance.BmsCfgs[1].Configs[0].SetValue((double)cutOffVoltage / 1000.0);
+					ushort cutOffCurrent = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
+					byte lowWarning = _rpack.Bytes[offset++];
+					BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowWarning);
 				}
 				break;
 			case 182:
@@ -1133,12 +1116,11 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-					byte[] bytes6 = _rpack.Bytes;
-					int num6 = 0;
-					ushort num7 = (ushort)((bytes6[num6++] << 8) + bytes6[num6++]);
-					BmsInstance.BmsCfgs[3].Configs[0].SetValue((double)num7 / 1000.0);
-					ushort num8 = (ushort)((bytes6[num6++] << 8) + bytes6[num6++]);
-					BmsInstance.BmsCfgs[3].Configs[1].SetValue(num8);
+					int offset = 0;
+					ushort balanceVoltage = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.BmsCfgs[3].Configs[0].SetValue((double)balanceVoltage / 1000.0);
+					ushort balanceVoltageDiff = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
 				}
 				break;
 			case 181:
@@ -1173,38 +1155,38 @@ namespace LorlaTec.Protocols._232Protocol
 					GlobalMaster.RestoreStatus();
 					// The character count is half of InfoLen, capped at the buffer length. The
 					// first 20 characters are BMS info and any remainder is PACK info.
-					int num = Math.Min(_rpack.InfoLen / 2, _rpack.Bytes.Length);
-					bool flag2 = false;
-					int num2 = num - 20;
-					string text = string.Empty;
-					string text2 = string.Empty;
-					for (int i = 0; i < num; i++)
+					int infoLength = Math.Min(_rpack.InfoLen / 2, _rpack.Bytes.Length);
+					bool hasPackInfo = false;
+					int packInfoLength = infoLength - 20;
+					string bmsInfo = string.Empty;
+					string packInfo = string.Empty;
+					for (int i = 0; i < infoLength; i++)
 					{
 						if (i <= 19)
 						{
 							// Decodes the whole buffer on every iteration to take one character.
-							string str = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-							text += str;
+							string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+							bmsInfo += character;
 						}
 						else
 						{
-							flag2 = true;
-							if (i - 20 < num2)
+							hasPackInfo = true;
+							if (i - 20 < packInfoLength)
 							{
-								string str2 = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-								text2 += str2;
+								string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+								packInfo += character;
 							}
 						}
 					}
-					text = text.Replace("\0", "").Replace(" ", "");
+					bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
 					// PACKInfo is replaced only when more than 20 characters arrived. Otherwise it
 					// keeps its previous value.
-					if (flag2)
+					if (hasPackInfo)
 					{
-						text2 = text2.Replace("\0", "").Replace(" ", "");
-						BmsInstance.PACKInfo = text2;
+						packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+						BmsInstance.PACKInfo = packInfo;
 					}
-					BmsInstance.BMSInfo = text;
+					BmsInstance.BMSInfo = bmsInfo;
 				}
 				break;
 			case 198:
@@ -1213,10 +1195,10 @@ namespace LorlaTec.Protocols._232Protocol
 					GlobalMaster.RestoreStatus();
 					// The last 10 bytes are the hardware version and the rest is software. A
 					// payload shorter than 10 bytes gives a negative count and throws.
-					int num17 = _rpack.Bytes.Length - 10;
-					string pACESoftWareVersion = Encoding.ASCII.GetString(_rpack.Bytes, 0, num17).Replace("\0", "").Replace(" ", "");
-					BmsInstance.PACESoftWareVersion = pACESoftWareVersion;
-					string hardwareVersion = Encoding.ASCII.GetString(_rpack.Bytes, num17, 10).Replace("\0", "").Replace(" ", "");
+					int softwareLength = _rpack.Bytes.Length - 10;
+					string paceSoftWareVersion = Encoding.ASCII.GetString(_rpack.Bytes, 0, softwareLength).Replace("\0", "").Replace(" ", "");
+					BmsInstance.PACESoftWareVersion = paceSoftWareVersion;
+					string hardwareVersion = Encoding.ASCII.GetString(_rpack.Bytes, softwareLength, 10).Replace("\0", "").Replace(" ", "");
 					BmsInstance.HardwareVersion = hardwareVersion;
 				}
 				break;
@@ -1224,18 +1206,17 @@ namespace LorlaTec.Protocols._232Protocol
 				if (_rpack.Bytes != null)
 				{
 					GlobalMaster.RestoreStatus();
-					byte[] bytes = _rpack.Bytes;
-					int num = 0;
+					int offset = 0;
 					// Six big-endian values: two raw, two in tenths, and two temperatures in
 					// tenths of a kelvin.
-					BmsInstance.SystemCfgs[12].Configs[0].SetValue = (ushort)((bytes[num++] << 8) + bytes[num++]);
-					BmsInstance.SystemCfgs[12].Configs[1].SetValue = (ushort)((bytes[num++] << 8) + bytes[num++]);
-					BmsInstance.SystemCfgs[12].Configs[2].SetValue = (double)(ushort)((bytes[num++] << 8) + bytes[num++]) / 10.0;
+					BmsInstance.SystemCfgs[12].Configs[0].SetValue = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.SystemCfgs[12].Configs[1].SetValue = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.SystemCfgs[12].Configs[2].SetValue = (double)(ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) / 10.0;
 					// Kelvin offset is 273 here, not the 273.0 derived from 2730 tenths used in
 					// live data. Example: 2981 gives 298.1 - 273 = 25.1.
-					BmsInstance.SystemCfgs[12].Configs[3].SetValue = Math.Round((double)(ushort)((bytes[num++] << 8) + bytes[num++]) / 10.0, 2) - 273.0;
-					BmsInstance.SystemCfgs[12].Configs[4].SetValue = Math.Round((double)(ushort)((bytes[num++] << 8) + bytes[num++]) / 10.0, 2) - 273.0;
-					BmsInstance.SystemCfgs[12].Configs[5].SetValue = (double)(ushort)((bytes[num++] << 8) + bytes[num++]) / 10.0;
+					BmsInstance.SystemCfgs[12].Configs[3].SetValue = Math.Round((double)(ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) / 10.0, 2) - 273.0;
+					BmsInstance.SystemCfgs[12].Configs[4].SetValue = Math.Round((double)(ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) / 10.0, 2) - 273.0;
+					BmsInstance.SystemCfgs[12].Configs[5].SetValue = (double)(ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) / 10.0;
 					Task.Factory.StartNew(delegate
 					{
 						BmsInstance.ShowSuccess = true;
@@ -1276,20 +1257,19 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
-					byte[] array = _rpack.Bytes;
-					int num = 0;
+					int offset = 0;
 					// Threshold layout: enable byte, then warning, protect and recovery as 16-bit
 					// values in thousandths, then a delay byte in steps of 100. Example: 3650
 					// gives "3.650" and delay byte 5 gives "500".
-					BmsInstance.FormCfg1[0].IsEnable = array[num++] != 0;
-					ushort num18 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round((double)num18 / 1000.0, 3).ToString("F3"));
-					ushort num19 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg1[0].SetProtectValue(Math.Round((double)num19 / 1000.0, 3).ToString("F3"));
-					ushort num20 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round((double)num20 / 1000.0, 3).ToString("F3"));
-					byte b = array[num++];
-					BmsInstance.FormCfg1[0].SetProtectionDelayValue((b * 100).ToString());
+					BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[offset++] != 0;
+					ushort warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round((double)warning / 1000.0, 3).ToString("F3"));
+					ushort protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg1[0].SetProtectValue(Math.Round((double)protect / 1000.0, 3).ToString("F3"));
+					ushort recovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round((double)recovery / 1000.0, 3).ToString("F3"));
+					byte delay = _rpack.Bytes[offset++];
+					BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
 				}
 				break;
 			case 210:
@@ -1324,17 +1304,16 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
-					byte[] array = _rpack.Bytes;
-					int num = 0;
-					BmsInstance.FormCfg1[1].IsEnable = array[num++] != 0;
-					ushort num18 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round((double)num18 / 1000.0, 3).ToString("F3"));
-					ushort num19 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg1[1].SetProtectValue(Math.Round((double)num19 / 1000.0, 3).ToString("F3"));
-					ushort num20 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round((double)num20 / 1000.0, 3).ToString("F3"));
-					byte b = array[num++];
-					BmsInstance.FormCfg1[1].SetProtectionDelayValue((b * 100).ToString());
+					int offset = 0;
+					BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[offset++] != 0;
+					ushort warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round((double)warning / 1000.0, 3).ToString("F3"));
+					ushort protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg1[1].SetProtectValue(Math.Round((double)protect / 1000.0, 3).ToString("F3"));
+					ushort recovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round((double)recovery / 1000.0, 3).ToString("F3"));
+					byte delay = _rpack.Bytes[offset++];
+					BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
 				}
 				break;
 			case 212:
@@ -1369,17 +1348,16 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
-					byte[] array = _rpack.Bytes;
-					int num = 0;
-					BmsInstance.FormCfg1[2].IsEnable = array[num++] != 0;
-					ushort num18 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round((double)num18 / 1000.0, 3).ToString("F3"));
-					ushort num19 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg1[2].SetProtectValue(Math.Round((double)num19 / 1000.0, 3).ToString("F3"));
-					ushort num20 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round((double)num20 / 1000.0, 3).ToString("F3"));
-					byte b = array[num++];
-					BmsInstance.FormCfg1[2].SetProtectionDelayValue((b * 100).ToString());
+					int offset = 0;
+					BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[offset++] != 0;
+					ushort warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round((double)warning / 1000.0, 3).ToString("F3"));
+					ushort protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg1[2].SetProtectValue(Math.Round((double)protect / 1000.0, 3).ToString("F3"));
+					ushort recovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round((double)recovery / 1000.0, 3).ToString("F3"));
+					byte delay = _rpack.Bytes[offset++];
+					BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
 				}
 				break;
 			case 214:
@@ -1414,17 +1392,16 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-					byte[] array = _rpack.Bytes;
-					int num = 0;
-					BmsInstance.FormCfg1[3].IsEnable = array[num++] != 0;
-					ushort num18 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round((double)num18 / 1000.0, 3).ToString("F3"));
-					ushort num19 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg1[3].SetProtectValue(Math.Round((double)num19 / 1000.0, 3).ToString("F3"));
-					ushort num20 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round((double)num20 / 1000.0, 3).ToString("F3"));
-					byte b = array[num++];
-					BmsInstance.FormCfg1[3].SetProtectionDelayValue((b * 100).ToString());
+					int offset = 0;
+					BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[offset++] != 0;
+					ushort warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round((double)warning / 1000.0, 3).ToString("F3"));
+					ushort protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg1[3].SetProtectValue(Math.Round((double)protect / 1000.0, 3).ToString("F3"));
+					ushort recovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round((double)recovery / 1000.0, 3).ToString("F3"));
+					byte delay = _rpack.Bytes[offset++];
+					BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
 				}
 				break;
 			case 216:
@@ -1459,17 +1436,16 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-					byte[] array = _rpack.Bytes;
-					int num = 0;
+					int offset = 0;
 					// Here the enable flag is stored on the group. The two 16-bit values are raw
 					// and the delay byte is times 100.
-					BmsInstance.BmsCfgs[0].IsEnable = array[num++] != 0;
-					ushort num21 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.BmsCfgs[0].Configs[0].SetValue(num21);
-					ushort num22 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.BmsCfgs[0].Configs[1].SetValue(num22);
-					byte num23 = array[num++];
-					BmsInstance.BmsCfgs[0].Configs[2].SetValue(num23 * 100);
+					BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[offset++] != 0;
+					ushort warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
+					ushort protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.BmsCfgs[0].Configs[1].SetValue(protect);
+					byte delay = _rpack.Bytes[offset++];
+					BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
 				}
 				break;
 			case 218:
@@ -1504,17 +1480,16 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-					byte[] array = _rpack.Bytes;
-					int num = 0;
-					BmsInstance.BmsCfgs[2].IsEnable = array[num++] != 0;
+					int offset = 0;
+					BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[offset++] != 0;
 					// Read as signed 16-bit and shown as a magnitude. Example: 0xFF38 is -200,
 					// which gives 200.
-					short num18 = (short)((array[num++] << 8) + array[num++]);
-					BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(num18));
-					short num19 = (short)((array[num++] << 8) + array[num++]);
-					BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(num19));
-					byte num20 = array[num++];
-					BmsInstance.BmsCfgs[2].Configs[2].SetValue(num20 * 100);
+					short warning = (short)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
+					short protect = (short)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protect));
+					byte delay = _rpack.Bytes[offset++];
+					BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
 				}
 				break;
 			case 220:
@@ -1549,26 +1524,25 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
-					byte[] array = _rpack.Bytes;
-					int num = 0;
-					BmsInstance.FormCfg2[0].IsEnable = array[num++] != 0;
-					ushort num24 = (ushort)((array[num++] << 8) + array[num++]);
+					int offset = 0;
+					BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[offset++] != 0;
+					ushort chargeHighWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
 					// Temperature thresholds are in tenths of a kelvin minus 273, with two
 					// decimals. Example: 3230 gives "50.00".
-					BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round((double)(int)num24 / 10.0, 2) - 273.0).ToString("F2"));
-					ushort num25 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg2[0].SetProtectValue((Math.Round((double)(int)num25 / 10.0, 2) - 273.0).ToString("F2"));
-					ushort num26 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round((double)(int)num26 / 10.0, 2) - 273.0).ToString("F2"));
+					BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round((double)chargeHighWarning / 10.0, 2) - 273.0).ToString("F2"));
+					ushort chargeHighProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg2[0].SetProtectValue((Math.Round((double)chargeHighProtect / 10.0, 2) - 273.0).ToString("F2"));
+					ushort chargeHighRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round((double)chargeHighRecovery / 10.0, 2) - 273.0).ToString("F2"));
 					// One enable byte covers both threshold groups in this frame. The second group
 					// copies the first group's flag.
 					BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-					ushort num27 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round((double)(int)num27 / 10.0, 2) - 273.0).ToString("F2"));
-					ushort num28 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg2[2].SetProtectValue((Math.Round((double)(int)num28 / 10.0, 2) - 273.0).ToString("F2"));
-					ushort num29 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round((double)(int)num29 / 10.0, 2) - 273.0).ToString("F2"));
+					ushort dischargeHighWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round((double)dischargeHighWarning / 10.0, 2) - 273.0).ToString("F2"));
+					ushort dischargeHighProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg2[2].SetProtectValue((Math.Round((double)dischargeHighProtect / 10.0, 2) - 273.0).ToString("F2"));
+					ushort dischargeHighRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round((double)dischargeHighRecovery / 10.0, 2) - 273.0).ToString("F2"));
 				}
 				break;
 			case 222:
@@ -1603,24 +1577,23 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-					byte[] array = _rpack.Bytes;
-					int num = 0;
-					BmsInstance.FormCfg2[1].IsEnable = array[num++] != 0;
-					ushort num24 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round((double)(int)num24 / 10.0, 2) - 273.0).ToString("F2"));
-					ushort num25 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg2[1].SetProtectValue((Math.Round((double)(int)num25 / 10.0, 2) - 273.0).ToString("F2"));
-					ushort num26 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round((double)(int)num26 / 10.0, 2) - 273.0).ToString("F2"));
+					int offset = 0;
+					BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[offset++] != 0;
+					ushort chargeLowWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round((double)chargeLowWarning / 10.0, 2) - 273.0).ToString("F2"));
+					ushort chargeLowProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg2[1].SetProtectValue((Math.Round((double)chargeLowProtect / 10.0, 2) - 273.0).ToString("F2"));
+					ushort chargeLowRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round((double)chargeLowRecovery / 10.0, 2) - 273.0).ToString("F2"));
 					// The shared enable flag is copied to the partner group in the same way as
 					// case 221.
 					BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-					ushort num27 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round((double)(int)num27 / 10.0, 2) - 273.0).ToString("F2"));
-					ushort num28 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg2[3].SetProtectValue((Math.Round((double)(int)num28 / 10.0, 2) - 273.0).ToString("F2"));
-					ushort num29 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round((double)(int)num29 / 10.0, 2) - 273.0).ToString("F2"));
+					ushort dischargeLowWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round((double)dischargeLowWarning / 10.0, 2) - 273.0).ToString("F2"));
+					ushort dischargeLowProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg2[3].SetProtectValue((Math.Round((double)dischargeLowProtect / 10.0, 2) - 273.0).ToString("F2"));
+					ushort dischargeLowRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round((double)dischargeLowRecovery / 10.0, 2) - 273.0).ToString("F2"));
 				}
 				break;
 			case 224:
@@ -1655,15 +1628,14 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-					byte[] array = _rpack.Bytes;
-					int num = 0;
-					BmsInstance.FormCfg2[4].IsEnable = array[num++] != 0;
-					ushort num24 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round((double)(int)num24 / 10.0, 2) - 273.0).ToString("F2"));
-					ushort num25 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg2[4].SetProtectValue((Math.Round((double)(int)num25 / 10.0, 2) - 273.0).ToString("F2"));
-					ushort num26 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round((double)(int)num26 / 10.0, 2) - 273.0).ToString("F2"));
+					int offset = 0;
+					BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[offset++] != 0;
+					ushort mosHighWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round((double)mosHighWarning / 10.0, 2) - 273.0).ToString("F2"));
+					ushort mosHighProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg2[4].SetProtectValue((Math.Round((double)mosHighProtect / 10.0, 2) - 273.0).ToString("F2"));
+					ushort mosHighRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round((double)mosHighRecovery / 10.0, 2) - 273.0).ToString("F2"));
 				}
 				break;
 			case 226:
@@ -1698,13 +1670,12 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-					byte[] array = _rpack.Bytes;
-					int num = 0;
-					short num18 = (short)((array[num++] << 8) + array[num++]);
-					BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(num18));
-					byte num19 = array[num++];
+					int offset = 0;
+					short dischargeCurrentProtect2 = (short)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(dischargeCurrentProtect2));
+					byte dischargeCurrentDelay2 = _rpack.Bytes[offset++];
 					// The trailing byte is scaled by 25. Example: 4 gives 100.
-					BmsInstance.BmsCfgs[2].Configs[4].SetValue(num19 * 25);
+					BmsInstance.BmsCfgs[2].Configs[4].SetValue(dischargeCurrentDelay2 * 25);
 				}
 				break;
 			case 228:
@@ -1739,11 +1710,9 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-					byte[] array = _rpack.Bytes;
-					int i = 0;
 					// Only the first byte is used, scaled by 25.
-					byte num9 = array[i];
-					BmsInstance.BmsCfgs[2].Configs[5].SetValue(num9 * 25);
+					byte shortCircuitDelay = _rpack.Bytes[0];
+					BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
 				}
 				break;
 			case 230:
@@ -1783,24 +1752,23 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = string.Empty;
-					byte[] array = _rpack.Bytes;
-					int num = 0;
-					BmsInstance.FormCfg2[6].IsEnable = array[num++] != 0;
-					ushort num24 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round((double)(int)num24 / 10.0, 2) - 273.0).ToString("F2"));
-					ushort num25 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg2[6].SetProtectValue((Math.Round((double)(int)num25 / 10.0, 2) - 273.0).ToString("F2"));
-					ushort num26 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round((double)(int)num26 / 10.0, 2) - 273.0).ToString("F2"));
+					int offset = 0;
+					BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[offset++] != 0;
+					ushort ambientHighWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round((double)ambientHighWarning / 10.0, 2) - 273.0).ToString("F2"));
+					ushort ambientHighProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg2[6].SetProtectValue((Math.Round((double)ambientHighProtect / 10.0, 2) - 273.0).ToString("F2"));
+					ushort ambientHighRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round((double)ambientHighRecovery / 10.0, 2) - 273.0).ToString("F2"));
 					// Group 5 takes its enable flag from group 6, which is read first in this
 					// frame.
 					BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-					ushort num27 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round((double)(int)num27 / 10.0, 2) - 273.0).ToString("F2"));
-					ushort num28 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg2[5].SetProtectValue((Math.Round((double)(int)num28 / 10.0, 2) - 273.0).ToString("F2"));
-					ushort num29 = (ushort)((array[num++] << 8) + array[num++]);
-					BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round((double)(int)num29 / 10.0, 2) - 273.0).ToString("F2"));
+					ushort ambientLowWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round((double)ambientLowWarning / 10.0, 2) - 273.0).ToString("F2"));
+					ushort ambientLowProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg2[5].SetProtectValue((Math.Round((double)ambientLowProtect / 10.0, 2) - 273.0).ToString("F2"));
+					ushort ambientLowRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round((double)ambientLowRecovery / 10.0, 2) - 273.0).ToString("F2"));
 				}
 				break;
 			case 255:
@@ -1810,15 +1778,14 @@ namespace LorlaTec.Protocols._232Protocol
 					// A reply is checked only when num is 0. Any other num shows nothing.
 					if (_rpack.num == 0)
 					{
-						byte[] bytes12 = _rpack.Bytes;
 						// Only payloads starting with 229 and longer than 25 bytes are checked.
 						// Shorter replies show nothing.
-						if (bytes12[0] == 229 && bytes12.Length > 25)
+						if (_rpack.Bytes[0] == 229 && _rpack.Bytes.Length > 25)
 						{
 							byte[] resetReply = new byte[25] { 229, 164, 141, 228, 189, 141, 229, 175, 132, 229, 173, 152, 229, 153, 168, 231, 154, 132, 229, 128, 188, 230, 152, 175, 58 };
 							// The first 25 bytes must equal the fixed sequence exactly for success
 							// to be shown. Any other content shows the error.
-							if (bytes12.Take(25).SequenceEqual(resetReply))
+							if (_rpack.Bytes.Take(25).SequenceEqual(resetReply))
 							{
 								Task.Factory.StartNew(delegate
 								{
