@@ -51,7 +51,6 @@ namespace LorlaTec.Protocols._232Protocol
         public override void AnalyseData(RecivePack _rpack)
         {
             byte cmd = _rpack.cmd;
-            double num4;
             if (cmd == 99)
             {
                 // A num of 9 is reported as a fault notice; any other num counts as success.
@@ -60,9 +59,8 @@ namespace LorlaTec.Protocols._232Protocol
                     GlobalMaster.RestoreStatus();
                     DispatcherHelper.CheckBeginInvokeOnUI(delegate
                     {
-                        LorlaTec.Model.ResourceManager current = LorlaTec.Model.ResourceManager.Current;
                         string[] keys = new string[] { "Toggle", "Fault" };
-                        Notice.Show(GlobalMaster.GetStringResourceByKey(keys), current.GetStringResourceByKey("SoftwareSetting"), 3.0, MessageBoxIcon.Error);
+                        Notice.Show(GlobalMaster.GetStringResourceByKey(keys), LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("SoftwareSetting"), 3.0, MessageBoxIcon.Error);
                     });
                 }
                 else
@@ -106,18 +104,18 @@ namespace LorlaTec.Protocols._232Protocol
                     PACKAnalog packAnalog = new PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
                     if ((packAnalog != null) && (packAnalog.packs[0] != null))
                     {
-                        double num2 = 0.0;
+                        double cellVoltageSum = 0.0;
                         BmsInstance.CurrentAdr = _rpack.adr;
                         foreach (double voltage in packAnalog.packs[0].SingleBatteryVoltages)
                         {
-                            num2 += voltage;
+                            cellVoltageSum += voltage;
                         }
                         // Sanity check: the cell voltages must add up to within 80 to 120 percent
                         // of the reported pack voltage, or the frame is dropped and errIndex is
                         // incremented. For a pack value of 52000 the cell sum must lie between
                         // 41600 and 62400. The check runs before anything is written, so a
                         // rejected frame leaves the previous readings in place.
-                        if ((num2 < (packAnalog.packs[0].PackAllVoltage * 0.8)) || (num2 > (packAnalog.packs[0].PackAllVoltage * 1.2)))
+                        if ((cellVoltageSum < (packAnalog.packs[0].PackAllVoltage * 0.8)) || (cellVoltageSum > (packAnalog.packs[0].PackAllVoltage * 1.2)))
                         {
                             //检查 `log` 这个对象是否为真
                             if (BootStrapper.Resolve<LorlaTec.Model.ConfigManager>().SysConfig.Log == true)
@@ -143,12 +141,12 @@ namespace LorlaTec.Protocols._232Protocol
                                 {
                                     if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Count > 0)
                                     {
-                                        ObservableCollection<LorlaTec.Interface.PACKData.AlarmEnum> observables = new ObservableCollection<LorlaTec.Interface.PACKData.AlarmEnum>();
-                                        ObservableCollection<bool> collections = new ObservableCollection<bool>();
+                                        ObservableCollection<LorlaTec.Interface.PACKData.AlarmEnum> oldAlarms = new ObservableCollection<LorlaTec.Interface.PACKData.AlarmEnum>();
+                                        ObservableCollection<bool> oldBalanced = new ObservableCollection<bool>();
                                         foreach (SingleBatteryVoltage voltage in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries)
                                         {
-                                            observables.Add(voltage.Alarm);
-                                            collections.Add(voltage.IsBalanced);
+                                            oldAlarms.Add(voltage.Alarm);
+                                            oldBalanced.Add(voltage.IsBalanced);
                                         }
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Clear();
                                         for (int j = 0; j < packAnalog.packs[0].BatteryNum; j++)
@@ -158,7 +156,7 @@ namespace LorlaTec.Protocols._232Protocol
                                             // only happens when the old list has at least as many
                                             // entries as the new cell count; otherwise every cell
                                             // starts with the default alarm and no balancing.
-                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(j + 1, packAnalog.packs[0].SingleBatteryVoltages[j], (packAnalog.packs[0].BatteryNum <= observables.Count) ? observables[j] : default(LorlaTec.Interface.PACKData.AlarmEnum), (packAnalog.packs[0].BatteryNum <= collections.Count) ? collections[j] : false, false));
+                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(j + 1, packAnalog.packs[0].SingleBatteryVoltages[j], (packAnalog.packs[0].BatteryNum <= oldAlarms.Count) ? oldAlarms[j] : default(LorlaTec.Interface.PACKData.AlarmEnum), (packAnalog.packs[0].BatteryNum <= oldBalanced.Count) ? oldBalanced[j] : false, false));
                                         }
                                     }
                                     else
@@ -188,10 +186,10 @@ namespace LorlaTec.Protocols._232Protocol
                                 {
                                     if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Count > 0)
                                     {
-                                        ObservableCollection<LorlaTec.Interface.PACKData.AlarmEnum> observables2 = new ObservableCollection<LorlaTec.Interface.PACKData.AlarmEnum>();
+                                        ObservableCollection<LorlaTec.Interface.PACKData.AlarmEnum> oldAlarms = new ObservableCollection<LorlaTec.Interface.PACKData.AlarmEnum>();
                                         foreach (TemperatureInfo info in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures)
                                         {
-                                            observables2.Add(info.Alarm);
+                                            oldAlarms.Add(info.Alarm);
                                         }
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Clear();
                                         for (int j = 0; j < packAnalog.packs[0].TemperatureNum; j++)
@@ -206,15 +204,15 @@ namespace LorlaTec.Protocols._232Protocol
                                                 // The previous alarm for the same position is kept
                                                 // when one exists, so the display keeps its colour
                                                 // until the next 0x44 reply.
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (j + 1).ToString(), Math.Round((packAnalog.packs[0].Temperatures[j] - 2730) * 0.1, 1), (j < observables2.Count<LorlaTec.Interface.PACKData.AlarmEnum>()) ? observables2[j] : default(LorlaTec.Interface.PACKData.AlarmEnum)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (j + 1).ToString(), Math.Round((packAnalog.packs[0].Temperatures[j] - 2730) * 0.1, 1), (j < oldAlarms.Count<LorlaTec.Interface.PACKData.AlarmEnum>()) ? oldAlarms[j] : default(LorlaTec.Interface.PACKData.AlarmEnum)));
                                             }
                                             else if (j == (packAnalog.packs[0].TemperatureNum - 2))
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((packAnalog.packs[0].Temperatures[j] - 2730) * 0.1, 1), (j < observables2.Count<LorlaTec.Interface.PACKData.AlarmEnum>()) ? observables2[j] : default(LorlaTec.Interface.PACKData.AlarmEnum)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((packAnalog.packs[0].Temperatures[j] - 2730) * 0.1, 1), (j < oldAlarms.Count<LorlaTec.Interface.PACKData.AlarmEnum>()) ? oldAlarms[j] : default(LorlaTec.Interface.PACKData.AlarmEnum)));
                                             }
                                             else if (j == (packAnalog.packs[0].TemperatureNum - 1))
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((packAnalog.packs[0].Temperatures[j] - 2730) * 0.1, 1), (j < observables2.Count<LorlaTec.Interface.PACKData.AlarmEnum>()) ? observables2[j] : default(LorlaTec.Interface.PACKData.AlarmEnum)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((packAnalog.packs[0].Temperatures[j] - 2730) * 0.1, 1), (j < oldAlarms.Count<LorlaTec.Interface.PACKData.AlarmEnum>()) ? oldAlarms[j] : default(LorlaTec.Interface.PACKData.AlarmEnum)));
                                             }
                                         }
                                     }
@@ -356,8 +354,8 @@ namespace LorlaTec.Protocols._232Protocol
                     GlobalMaster.RestoreStatus();
                     // The software version is the first 20 bytes of the payload, with padding NULs
                     // and spaces removed.
-                    string str2 = (Encoding.ASCII.GetString(_rpack.Bytes, 0, 20) ?? "").Replace("\0", "").Replace(" ", "");
-                    BmsInstance.SoftWareVersion = str2;
+                    string softWareVersion = (Encoding.ASCII.GetString(_rpack.Bytes, 0, 20) ?? "").Replace("\0", "").Replace(" ", "");
+                    BmsInstance.SoftWareVersion = softWareVersion;
                 }
             }
             else if (cmd == 0xc6)
@@ -368,10 +366,10 @@ namespace LorlaTec.Protocols._232Protocol
                     // The final 10 bytes hold the hardware version and everything before them is
                     // the software version, so the payload must be at least 10 bytes long.
                     int count = _rpack.Bytes.Length - 10;
-                    string str3 = (Encoding.ASCII.GetString(_rpack.Bytes, 0, count) ?? "").Replace("\0", "").Replace(" ", "");
-                    BmsInstance.PACESoftWareVersion = str3;
-                    string str4 = (Encoding.ASCII.GetString(_rpack.Bytes, count, 10) ?? "").Replace("\0", "").Replace(" ", "");
-                    BmsInstance.HardwareVersion = str4;
+                    string paceSoftWareVersion = (Encoding.ASCII.GetString(_rpack.Bytes, 0, count) ?? "").Replace("\0", "").Replace(" ", "");
+                    BmsInstance.PACESoftWareVersion = paceSoftWareVersion;
+                    string hardwareVersion = (Encoding.ASCII.GetString(_rpack.Bytes, count, 10) ?? "").Replace("\0", "").Replace(" ", "");
+                    BmsInstance.HardwareVersion = hardwareVersion;
                 }
             }
             else if (cmd == 0xc2)
@@ -379,39 +377,39 @@ namespace LorlaTec.Protocols._232Protocol
                 if (_rpack.Bytes != null)
                 {
                     GlobalMaster.RestoreStatus();
-                    int num5 = _rpack.InfoLen / 2;
-                    bool flag3 = false;
-                    int num6 = num5 - 20;
-                    byte[] destinationArray = new byte[num6];
-                    string str5 = string.Empty;
-                    string str6 = string.Empty;
-                    // The first 20 characters form the BMS info. Anything beyond that, up to num5
-                    // characters, is the pack info, which is only updated when at least one such
-                    // character exists.
-                    for (int k = 0; k < num5; k++)
+                    int infoLength = _rpack.InfoLen / 2;
+                    bool hasPackInfo = false;
+                    int packInfoLength = infoLength - 20;
+                    byte[] destinationArray = new byte[packInfoLength];
+                    string bmsInfo = string.Empty;
+                    string packInfo = string.Empty;
+                    // The first 20 characters form the BMS info. Anything beyond that, up to
+                    // infoLength characters, is the pack info, which is only updated when at least one
+                    // such character exists.
+                    for (int k = 0; k < infoLength; k++)
                     {
                         if (k <= 0x13)
                         {
-                            string str7 = Encoding.ASCII.GetString(_rpack.Bytes).Substring(k, 1);
-                            str5 = str5 + str7;
+                            string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(k, 1);
+                            bmsInfo = bmsInfo + character;
                         }
                         else
                         {
-                            flag3 = true;
-                            if ((k - 20) < num6)
+                            hasPackInfo = true;
+                            if ((k - 20) < packInfoLength)
                             {
-                                string str8 = Encoding.ASCII.GetString(_rpack.Bytes).Substring(k, 1);
-                                str6 = str6 + str8;
+                                string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(k, 1);
+                                packInfo = packInfo + character;
                             }
                         }
                     }
-                    str5 = str5.Replace("\0", "").Replace(" ", "");
-                    if (flag3)
+                    bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
+                    if (hasPackInfo)
                     {
-                        str6 = str6.Replace("\0", "").Replace(" ", "");
-                        BmsInstance.PACKInfo = str6;
+                        packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                        BmsInstance.PACKInfo = packInfo;
                     }
-                    BmsInstance.BMSInfo = str5;
+                    BmsInstance.BMSInfo = bmsInfo;
                 }
             }
             else if (cmd == 0xa1)
@@ -428,90 +426,88 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         try
                         {
-                            byte[] bytes = _rpack.Bytes;
                             SinglePackData item = new SinglePackData {
                                 PackNo = 1
                             };
-                            int num8 = 0;
-                            string str9 = string.Empty;
-                            string str10 = str9;
+                            int offset = 0;
+                            string dataTime = string.Empty;
                             // The year is stored as an offset from 2000, so byte 24 gives 2024.
                             // The other fields are printed without zero padding, for example
                             // "2024-3-5 7:4:9".
-                            int num9 = bytes[num8++] + 0x7d0;
-                            str9 = str10 + num9.ToString();
-                            str9 = str9 + "-";
-                            str9 = str9 + bytes[num8++].ToString();
-                            str9 = str9 + "-";
-                            str9 = str9 + bytes[num8++].ToString();
-                            str9 = str9 + " ";
-                            str9 = str9 + bytes[num8++].ToString();
-                            str9 = str9 + ":";
-                            str9 = str9 + bytes[num8++].ToString();
-                            str9 = str9 + ":";
-                            str9 = str9 + bytes[num8++].ToString();
-                            item.DataTime = str9;
+                            int year = _rpack.Bytes[offset++] + 0x7d0;
+                            dataTime = dataTime + year.ToString();
+                            dataTime = dataTime + "-";
+                            dataTime = dataTime + _rpack.Bytes[offset++].ToString();
+                            dataTime = dataTime + "-";
+                            dataTime = dataTime + _rpack.Bytes[offset++].ToString();
+                            dataTime = dataTime + " ";
+                            dataTime = dataTime + _rpack.Bytes[offset++].ToString();
+                            dataTime = dataTime + ":";
+                            dataTime = dataTime + _rpack.Bytes[offset++].ToString();
+                            dataTime = dataTime + ":";
+                            dataTime = dataTime + _rpack.Bytes[offset++].ToString();
+                            item.DataTime = dataTime;
                             // Index numbers the records in arrival order; it is based on the count
                             // before the UI-thread Add below runs.
                             item.Index = BmsInstance.BoardData.Count<SinglePackData>() + 1;
-                            int num10 = bytes[num8++];
-                            for (int j = 0; j < num10; j++)
+                            int cellCount = _rpack.Bytes[offset++];
+                            for (int j = 0; j < cellCount; j++)
                             {
                                 // Cell voltages are unsigned big-endian 16-bit values, stored
                                 // unscaled.
-                                item.SingleBMSVoltages.Add((double) ((ushort) ((bytes[num8++] << 8) + bytes[num8++])));
+                                item.SingleBMSVoltages.Add((ushort) ((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]));
                             }
 
-                            int num12 = bytes[num8++];
-                            for (int j = 0; j < num12; j++)
+                            int temperatureCount = _rpack.Bytes[offset++];
+                            for (int j = 0; j < temperatureCount; j++)
                             {
                                 // Temperatures use the same tenths-above-2730 encoding as the live
                                 // data: 2980 gives 25.0.
-                                double num14 = (((ushort) ((bytes[num8++] << 8) + bytes[num8++])) - 2730) / 10.0;
-                                item.Temperatures.Add(num14);
+                                double temperature = (((ushort) ((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++])) - 2730) / 10.0;
+                                item.Temperatures.Add(temperature);
                             }
 
                             // Current is signed: 0xFF38 gives -200, which becomes -2.00. Negative
                             // values indicate discharge.
-                            item.Current = ((double) ((short) ((bytes[num8++] << 8) + bytes[num8++]))) / 100.0;
+                            item.Current = ((double) ((short) ((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]))) / 100.0;
                             // Pack voltage is divided by 1000, while the two capacities are
                             // multiplied by 10.
-                            item.TotalVoltage = ((double) ((ushort) ((bytes[num8++] << 8) + bytes[num8++]))) / 1000.0;
-                            item.RemainingCapacity = ((ushort) ((bytes[num8++] << 8) + bytes[num8++])) * 10;
-                            item.FullCapacity = ((ushort) ((bytes[num8++] << 8) + bytes[num8++])) * 10;
+                            item.TotalVoltage = ((double) ((ushort) ((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]))) / 1000.0;
+                            item.RemainingCapacity = ((ushort) ((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++])) * 10;
+                            item.FullCapacity = ((ushort) ((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++])) * 10;
                             // The SOC is derived from the remaining and full capacity, then
                             // clamped to the range 0 to 100.
-                            double num17 = Math.Round((double) ((item.RemainingCapacity / item.FullCapacity) * 100.0), MidpointRounding.ToEven);
-                            if (num17 > 100.0)
+                            double soc = Math.Round((item.RemainingCapacity / item.FullCapacity) * 100.0, MidpointRounding.ToEven);
+                            if (soc > 100.0)
                             {
-                                num17 = 100.0;
+                                soc = 100.0;
                             }
-                            if (num17 < 0.0)
+                            if (soc < 0.0)
                             {
-                                num17 = 0.0;
+                                soc = 0.0;
                             }
-                            item.SOC = num17;
+                            item.SOC = soc;
                             // The following five bytes, in order, are protection 1, protection 2,
                             // fault, warning 1 and warning 2.
-                            byte num18 = bytes[num8++];
-                            byte num19 = bytes[num8++];
-                            byte num20 = bytes[num8++];
-                            byte num21 = bytes[num8++];
-                            byte num22 = bytes[num8++];
+                            byte protect1 = _rpack.Bytes[offset++];
+                            byte protect2 = _rpack.Bytes[offset++];
+                            byte fault = _rpack.Bytes[offset++];
+                            byte alarm1 = _rpack.Bytes[offset++];
+                            byte alarm2 = _rpack.Bytes[offset++];
 
-                            byte num11 = 0;
+                            byte instruction = 0;
                             // The instruction byte is optional; older frames without it use 0,
                             // which adds no instruction-based protection text.
-                            if (bytes.Count<byte>() >= (num8 + 1))
+                            if (_rpack.Bytes.Count<byte>() >= (offset + 1))
                             {
-                                num11 = bytes[num8++];
+                                instruction = _rpack.Bytes[offset++];
                             }
                             item.SingleMaxVoltage = item.SingleBMSVoltages.Max();
                             item.SingleMinVoltage = item.SingleBMSVoltages.Min();
                             item.SingleVoltageDiff = item.SingleMaxVoltage - item.SingleMinVoltage;
-                            item.ErrMsg = GetFaultStr(num20, 0);
-                            item.ProtectMsg = GetProtectStr(num18, num19, num11);
-                            item.WarnningMsg = GetAlarmStr(num21, num22);
+                            item.ErrMsg = GetFaultStr(fault, 0);
+                            item.ProtectMsg = GetProtectStr(protect1, protect2, instruction);
+                            item.WarnningMsg = GetAlarmStr(alarm1, alarm2);
                             if (!BmsInstance.isGenedSaveRecordsCloumn)
                             {
                                 // Columns for the history grid are requested while
@@ -542,24 +538,22 @@ namespace LorlaTec.Protocols._232Protocol
                 if (_rpack.Bytes != null)
                 {
                     GlobalMaster.RestoreStatus();
-                    byte[] buffer8 = _rpack.Bytes;
-                    string str11 = string.Empty;
-                    string str12 = str11;
-                    int num23 = buffer8[0] + 0x7d0;
-                    str11 = str12 + num23.ToString();
-                    str11 = str11 + "-";
+                    string bmsTime = string.Empty;
+                    int year = _rpack.Bytes[0] + 0x7d0;
+                    bmsTime = bmsTime + year.ToString();
+                    bmsTime = bmsTime + "-";
                     // Device time is zero-padded to two digits, for example "2024-03-05 07:04:09",
                     // unlike the history timestamps.
-                    str11 = str11 + buffer8[1].ToString("D2");
-                    str11 = str11 + "-";
-                    str11 = str11 + buffer8[2].ToString("D2");
-                    str11 = str11 + " ";
-                    str11 = str11 + buffer8[3].ToString("D2");
-                    str11 = str11 + ":";
-                    str11 = str11 + buffer8[4].ToString("D2");
-                    str11 = str11 + ":";
-                    str11 = str11 + buffer8[5].ToString("D2");
-                    BmsInstance.BMSTime = str11;
+                    bmsTime = bmsTime + _rpack.Bytes[1].ToString("D2");
+                    bmsTime = bmsTime + "-";
+                    bmsTime = bmsTime + _rpack.Bytes[2].ToString("D2");
+                    bmsTime = bmsTime + " ";
+                    bmsTime = bmsTime + _rpack.Bytes[3].ToString("D2");
+                    bmsTime = bmsTime + ":";
+                    bmsTime = bmsTime + _rpack.Bytes[4].ToString("D2");
+                    bmsTime = bmsTime + ":";
+                    bmsTime = bmsTime + _rpack.Bytes[5].ToString("D2");
+                    BmsInstance.BMSTime = bmsTime;
                     Task.Factory.StartNew(delegate
                     {
                         BmsInstance.ShowSuccess = true;
@@ -604,20 +598,19 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
-                    byte[] buffer9 = _rpack.Bytes;
                     int index = 0;
                     // Threshold block layout: an enable byte, then big-endian warning, protection
                     // and recovery values in thousandths, then a delay byte in units of 100. A raw
                     // 3650 becomes "3.650" and a delay byte of 20 becomes "2000".
-                    BmsInstance.FormCfg1[0].IsEnable = buffer9[index++] != 0;
-                    ushort num25 = (ushort)((buffer9[index++] << 8) + buffer9[index++]);
-                    BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round((double) (num25 / 1000.0), 3).ToString("F3"));
-                    ushort num26 = (ushort) ((buffer9[index++] << 8) + buffer9[index++]);
-                    BmsInstance.FormCfg1[0].SetProtectValue(Math.Round((double) (num26 / 1000.0), 3).ToString("F3"));
-                    ushort num27 = (ushort) ((buffer9[index++] << 8) + buffer9[index++]);
-                    BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round((double) (num27 / 1000.0), 3).ToString("F3"));
-                    byte num28 = buffer9[index++];
-                    BmsInstance.FormCfg1[0].SetProtectionDelayValue((num28 * 100).ToString());
+                    BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[index++] != 0;
+                    ushort warning = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                    ushort protect = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+                    ushort recovery = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                    byte delay = _rpack.Bytes[index++];
+                    BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
                 }
             }
             else if (cmd == 210)
@@ -654,17 +647,16 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
-                    byte[] buffer10 = _rpack.Bytes;
                     int index = 0;
-                    BmsInstance.FormCfg1[1].IsEnable = buffer10[index++] != 0;
-                    ushort num30 = (ushort) ((buffer10[index++] << 8) + buffer10[index++]);
-                    BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round((double) (num30 / 1000.0), 3).ToString("F3"));
-                    ushort num31 = (ushort) ((buffer10[index++] << 8) + buffer10[index++]);
-                    BmsInstance.FormCfg1[1].SetProtectValue(Math.Round((double) (num31 / 1000.0), 3).ToString("F3"));
-                    ushort num32 = (ushort) ((buffer10[index++] << 8) + buffer10[index++]);
-                    BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round((double) (num32 / 1000.0), 3).ToString("F3"));
-                    byte num33 = buffer10[index++];
-                    BmsInstance.FormCfg1[1].SetProtectionDelayValue((num33 * 100).ToString());
+                    BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[index++] != 0;
+                    ushort warning = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                    ushort protect = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+                    ushort recovery = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                    byte delay = _rpack.Bytes[index++];
+                    BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
                 }
             }
             else if (cmd == 0xd4)
@@ -701,17 +693,16 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
-                    byte[] buffer11 = _rpack.Bytes;
                     int index = 0;
-                    BmsInstance.FormCfg1[2].IsEnable = buffer11[index++] != 0;
-                    ushort num35 = (ushort)((buffer11[index++] << 8) + buffer11[index++]);
-                    BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round((double) (num35 / 1000.0), 3).ToString("F3"));
-                    ushort num36 = (ushort) ((buffer11[index++] << 8) + buffer11[index++]);
-                    BmsInstance.FormCfg1[2].SetProtectValue(Math.Round((double) (num36 / 1000.0), 3).ToString("F3"));
-                    ushort num37 = (ushort) ((buffer11[index++] << 8) + buffer11[index++]);
-                    BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round((double) (num37 / 1000.0), 3).ToString("F3"));
-                    byte num38 = buffer11[index++];
-                    BmsInstance.FormCfg1[2].SetProtectionDelayValue((num38 * 100).ToString());
+                    BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[index++] != 0;
+                    ushort warning = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                    ushort protect = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+                    ushort recovery = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                    byte delay = _rpack.Bytes[index++];
+                    BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
                 }
             }
             else if (cmd == 0xd6)
@@ -748,17 +739,16 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-                    byte[] buffer12 = _rpack.Bytes;
                     int index = 0;
-                    BmsInstance.FormCfg1[3].IsEnable = buffer12[index++] != 0;
-                    ushort num40 = (ushort) ((buffer12[index++] << 8) + buffer12[index++]);
-                    BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round((double) (num40 / 1000.0), 3).ToString("F3"));
-                    ushort num41 = (ushort) ((buffer12[index++] << 8) + buffer12[index++]);
-                    BmsInstance.FormCfg1[3].SetProtectValue(Math.Round((double) (num41 / 1000.0), 3).ToString("F3"));
-                    ushort num42 = (ushort) ((buffer12[index++] << 8) + buffer12[index++]);
-                    BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round((double) (num42 / 1000.0), 3).ToString("F3"));
-                    byte num43 = buffer12[index++];
-                    BmsInstance.FormCfg1[3].SetProtectionDelayValue((num43 * 100).ToString());
+                    BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[index++] != 0;
+                    ushort warning = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                    ushort protect = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+                    ushort recovery = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                    byte delay = _rpack.Bytes[index++];
+                    BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
                 }
             }
             else if (cmd == 0xd8)
@@ -795,17 +785,16 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-                    byte[] buffer13 = _rpack.Bytes;
                     int index = 0;
-                    BmsInstance.BmsCfgs[0].IsEnable = buffer13[index++] != 0;
-                    ushort num45 = (ushort) ((buffer13[index++] << 8) + buffer13[index++]);
+                    BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[index++] != 0;
+                    ushort warning = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                     // These values are passed on unscaled, except for the delay byte, which is
                     // multiplied by 100.
-                    BmsInstance.BmsCfgs[0].Configs[0].SetValue((double) num45);
-                    ushort num46 = (ushort) ((buffer13[index++] << 8) + buffer13[index++]);
-                    BmsInstance.BmsCfgs[0].Configs[1].SetValue((double) num46);
-                    byte num47 = buffer13[index++];
-                    BmsInstance.BmsCfgs[0].Configs[2].SetValue((double) (num47 * 100));
+                    BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
+                    ushort protect = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.BmsCfgs[0].Configs[1].SetValue(protect);
+                    byte delay = _rpack.Bytes[index++];
+                    BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
                 }
             }
             else if (cmd == 0xda)
@@ -842,17 +831,16 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-                    byte[] buffer14 = _rpack.Bytes;
                     int index = 0;
-                    BmsInstance.BmsCfgs[2].IsEnable = buffer14[index++] != 0;
+                    BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[index++] != 0;
                     // The values are signed on the wire, but their absolute values are stored, so
                     // a negative raw value shows as positive.
-                    short num49 = (short) ((buffer14[index++] << 8) + buffer14[index++]);
-                    BmsInstance.BmsCfgs[2].Configs[0].SetValue((double) Math.Abs(num49));
-                    short num50 = (short) ((buffer14[index++] << 8) + buffer14[index++]);
-                    BmsInstance.BmsCfgs[2].Configs[1].SetValue((double) Math.Abs(num50));
-                    byte num51 = buffer14[index++];
-                    BmsInstance.BmsCfgs[2].Configs[2].SetValue((double) (num51 * 100));
+                    short warning = (short) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
+                    short protect = (short) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protect));
+                    byte delay = _rpack.Bytes[index++];
+                    BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
                 }
             }
             else if (cmd == 220)
@@ -889,26 +877,25 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
-                    byte[] buffer15 = _rpack.Bytes;
                     int index = 0;
-                    BmsInstance.FormCfg2[0].IsEnable = buffer15[index++] != 0;
-                    ushort num53 = (ushort) ((buffer15[index++] << 8) + buffer15[index++]);
+                    BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[index++] != 0;
+                    ushort chargeHighWarning = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                     // Temperature thresholds are in tenths of a kelvin, with 273 subtracted after
                     // scaling: 2981 gives 298.1 - 273 = 25.10.
-                    BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round((double) (num53 / 10.0), 2) - 273.0).ToString("F2"));
-                    ushort num54 = (ushort) ((buffer15[index++] << 8) + buffer15[index++]);
-                    BmsInstance.FormCfg2[0].SetProtectValue((Math.Round((double) (num54 / 10.0), 2) - 273.0).ToString("F2"));
-                    ushort num55 = (ushort) ((buffer15[index++] << 8) + buffer15[index++]);
-                    BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round((double) (num55 / 10.0), 2) - 273.0).ToString("F2"));
+                    BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(chargeHighWarning / 10.0, 2) - 273.0).ToString("F2"));
+                    ushort chargeHighProtect = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(chargeHighProtect / 10.0, 2) - 273.0).ToString("F2"));
+                    ushort chargeHighRecovery = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(chargeHighRecovery / 10.0, 2) - 273.0).ToString("F2"));
                     // The second threshold group in this reply has no enable byte of its own and
                     // shares the first group's flag.
                     BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                    ushort num56 = (ushort) ((buffer15[index++] << 8) + buffer15[index++]);
-                    BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round((double) (num56 / 10.0), 2) - 273.0).ToString("F2"));
-                    ushort num57 = (ushort) ((buffer15[index++] << 8) + buffer15[index++]);
-                    BmsInstance.FormCfg2[2].SetProtectValue((Math.Round((double) (num57 / 10.0), 2) - 273.0).ToString("F2"));
-                    ushort num58 = (ushort) ((buffer15[index++] << 8) + buffer15[index++]);
-                    BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round((double) (num58 / 10.0), 2) - 273.0).ToString("F2"));
+                    ushort dischargeHighWarning = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(dischargeHighWarning / 10.0, 2) - 273.0).ToString("F2"));
+                    ushort dischargeHighProtect = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(dischargeHighProtect / 10.0, 2) - 273.0).ToString("F2"));
+                    ushort dischargeHighRecovery = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(dischargeHighRecovery / 10.0, 2) - 273.0).ToString("F2"));
                 }
             }
             else if (cmd == 0xde)
@@ -945,22 +932,21 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-                    byte[] buffer16 = _rpack.Bytes;
                     int index = 0;
-                    BmsInstance.FormCfg2[1].IsEnable = buffer16[index++] != 0;
-                    ushort num60 = (ushort) ((buffer16[index++] << 8) + buffer16[index++]);
-                    BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round((double) (num60 / 10.0), 2) - 273.0).ToString("F2"));
-                    ushort num61 = (ushort) ((buffer16[index++] << 8) + buffer16[index++]);
-                    BmsInstance.FormCfg2[1].SetProtectValue((Math.Round((double) (num61 / 10.0), 2) - 273.0).ToString("F2"));
-                    ushort num62 = (ushort) ((buffer16[index++] << 8) + buffer16[index++]);
-                    BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round((double) (num62 / 10.0), 2) - 273.0).ToString("F2"));
+                    BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[index++] != 0;
+                    ushort chargeLowWarning = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(chargeLowWarning / 10.0, 2) - 273.0).ToString("F2"));
+                    ushort chargeLowProtect = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(chargeLowProtect / 10.0, 2) - 273.0).ToString("F2"));
+                    ushort chargeLowRecovery = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(chargeLowRecovery / 10.0, 2) - 273.0).ToString("F2"));
                     BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                    ushort num63 = (ushort) ((buffer16[index++] << 8) + buffer16[index++]);
-                    BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round((double) (num63 / 10.0), 2) - 273.0).ToString("F2"));
-                    ushort num64 = (ushort) ((buffer16[index++] << 8) + buffer16[index++]);
-                    BmsInstance.FormCfg2[3].SetProtectValue((Math.Round((double) (num64 / 10.0), 2) - 273.0).ToString("F2"));
-                    ushort num65 = (ushort) ((buffer16[index++] << 8) + buffer16[index++]);
-                    BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round((double) (num65 / 10.0), 2) - 273.0).ToString("F2"));
+                    ushort dischargeLowWarning = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(dischargeLowWarning / 10.0, 2) - 273.0).ToString("F2"));
+                    ushort dischargeLowProtect = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(dischargeLowProtect / 10.0, 2) - 273.0).ToString("F2"));
+                    ushort dischargeLowRecovery = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(dischargeLowRecovery / 10.0, 2) - 273.0).ToString("F2"));
                 }
             }
             else if (cmd == 0xe2)
@@ -997,13 +983,12 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-                    byte[] buffer17 = _rpack.Bytes;
                     int index = 0;
-                    short num67 = (short) ((buffer17[index++] << 8) + buffer17[index++]);
-                    BmsInstance.BmsCfgs[2].Configs[3].SetValue((double) Math.Abs(num67));
-                    byte num68 = buffer17[index++];
+                    short dischargeCurrentProtect2 = (short) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(dischargeCurrentProtect2));
+                    byte dischargeCurrentDelay2 = _rpack.Bytes[index++];
                     // The delay byte is in units of 25, so 4 becomes 100.
-                    BmsInstance.BmsCfgs[2].Configs[4].SetValue((double) (num68 * 0x19));
+                    BmsInstance.BmsCfgs[2].Configs[4].SetValue(dischargeCurrentDelay2 * 0x19);
                 }
             }
             else if (cmd == 0xe4)
@@ -1040,11 +1025,9 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-                    byte[] buffer18 = _rpack.Bytes;
-                    int index = 0;
-                    num4 = buffer18[index];
+                    double shortCircuitDelay = _rpack.Bytes[0];
                     // Same unit of 25 as the delay in 0xE3.
-                    BmsInstance.BmsCfgs[2].Configs[5].SetValue(num4 * 25);
+                    BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
                 }
             }
             else if (cmd == 0xa8)
@@ -1081,13 +1064,12 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
-                    byte[] buffer19 = _rpack.Bytes;
                     int index = 0;
-                    ushort num69 = (ushort) ((buffer19[index++] << 8) + buffer19[index++]);
+                    ushort sleepVoltage = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                     // The first value is divided by 1000 and the second is stored as received.
-                    BmsInstance.BmsCfgs[3].Configs[2].SetValue((double) (num69 / 1000.0));
-                    ushort num70 = (ushort) ((buffer19[index++] << 8) + buffer19[index++]);
-                    BmsInstance.BmsCfgs[3].Configs[3].SetValue((double) num70);
+                    BmsInstance.BmsCfgs[3].Configs[2].SetValue(sleepVoltage / 1000.0);
+                    ushort sleepDelay = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
                 }
             }
             else if (cmd == 0xb5)
@@ -1124,12 +1106,11 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-                    byte[] buffer20 = _rpack.Bytes;
                     int index = 0;
-                    ushort num71 = (ushort) ((buffer20[index++] << 8) + buffer20[index++]);
-                    BmsInstance.BmsCfgs[3].Configs[0].SetValue((double) (num71 / 1000.0));
-                    ushort num72 = (ushort) ((buffer20[index++] << 8) + buffer20[index++]);
-                    BmsInstance.BmsCfgs[3].Configs[1].SetValue((double) num72);
+                    ushort balanceVoltage = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.BmsCfgs[3].Configs[0].SetValue(balanceVoltage / 1000.0);
+                    ushort balanceVoltageDiff = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
                 }
             }
             else if (cmd == 0xae)
@@ -1166,15 +1147,14 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-                    byte[] buffer21 = _rpack.Bytes;
                     int index = 0;
-                    ushort num73 = (ushort) ((buffer21[index++] << 8) + buffer21[index++]);
-                    BmsInstance.BmsCfgs[1].Configs[0].SetValue((double) (num73 / 1000.0));
-                    ushort num74 = (ushort) ((buffer21[index++] << 8) + buffer21[index++]);
-                    BmsInstance.BmsCfgs[1].Configs[1].SetValue((double) num74);
-                    byte num75 = buffer21[index++];
+                    ushort cutOffVoltage = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / 1000.0);
+                    ushort cutOffCurrent = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
+                    byte lowWarning = _rpack.Bytes[index++];
                     // The final byte is stored unscaled.
-                    BmsInstance.BmsCfgs[1].Configs[2].SetValue((double) num75);
+                    BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowWarning);
                 }
             }
             else if (cmd == 0xe0)
@@ -1211,15 +1191,14 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = LorlaTec.Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-                    byte[] buffer22 = _rpack.Bytes;
                     int index = 0;
-                    BmsInstance.FormCfg2[4].IsEnable = buffer22[index++] != 0;
-                    ushort num76 = (ushort) ((buffer22[index++] << 8) + buffer22[index++]);
-                    BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round((double) (num76 / 10.0), 2) - 273.0).ToString("F2"));
-                    ushort num77 = (ushort) ((buffer22[index++] << 8) + buffer22[index++]);
-                    BmsInstance.FormCfg2[4].SetProtectValue((Math.Round((double) (num77 / 10.0), 2) - 273.0).ToString("F2"));
-                    ushort num78 = (ushort) ((buffer22[index++] << 8) + buffer22[index++]);
-                    BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round((double) (num78 / 10.0), 2) - 273.0).ToString("F2"));
+                    BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[index++] != 0;
+                    ushort mosHighWarning = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(mosHighWarning / 10.0, 2) - 273.0).ToString("F2"));
+                    ushort mosHighProtect = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(mosHighProtect / 10.0, 2) - 273.0).ToString("F2"));
+                    ushort mosHighRecovery = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(mosHighRecovery / 10.0, 2) - 273.0).ToString("F2"));
                 }
             }
             else if (cmd == 230)
@@ -1259,24 +1238,23 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = string.Empty;
-                    byte[] buffer23 = _rpack.Bytes;
                     int index = 0;
-                    BmsInstance.FormCfg2[6].IsEnable = buffer23[index++] != 0;
-                    ushort num80 = (ushort) ((buffer23[index++] << 8) + buffer23[index++]);
-                    BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round((double) (num80 / 10.0), 2) - 273.0).ToString("F2"));
-                    ushort num81 = (ushort) ((buffer23[index++] << 8) + buffer23[index++]);
-                    BmsInstance.FormCfg2[6].SetProtectValue((Math.Round((double) (num81 / 10.0), 2) - 273.0).ToString("F2"));
-                    ushort num82 = (ushort) ((buffer23[index++] << 8) + buffer23[index++]);
-                    BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round((double) (num82 / 10.0), 2) - 273.0).ToString("F2"));
+                    BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[index++] != 0;
+                    ushort ambientHighWarning = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(ambientHighWarning / 10.0, 2) - 273.0).ToString("F2"));
+                    ushort ambientHighProtect = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(ambientHighProtect / 10.0, 2) - 273.0).ToString("F2"));
+                    ushort ambientHighRecovery = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(ambientHighRecovery / 10.0, 2) - 273.0).ToString("F2"));
                     // In this reply the group read second, FormCfg2[5], inherits the enable flag
                     // of the first, FormCfg2[6].
                     BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                    ushort num83 = (ushort) ((buffer23[index++] << 8) + buffer23[index++]);
-                    BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round((double) (num83 / 10.0), 2) - 273.0).ToString("F2"));
-                    ushort num84 = (ushort) ((buffer23[index++] << 8) + buffer23[index++]);
-                    BmsInstance.FormCfg2[5].SetProtectValue((Math.Round((double) (num84 / 10.0), 2) - 273.0).ToString("F2"));
-                    ushort num85 = (ushort) ((buffer23[index++] << 8) + buffer23[index++]);
-                    BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round((double) (num85 / 10.0), 2) - 273.0).ToString("F2"));
+                    ushort ambientLowWarning = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(ambientLowWarning / 10.0, 2) - 273.0).ToString("F2"));
+                    ushort ambientLowProtect = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(ambientLowProtect / 10.0, 2) - 273.0).ToString("F2"));
+                    ushort ambientLowRecovery = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(ambientLowRecovery / 10.0, 2) - 273.0).ToString("F2"));
                 }
             }
             else if (cmd == 0xa6)
@@ -1284,15 +1262,14 @@ namespace LorlaTec.Protocols._232Protocol
                 if (_rpack.Bytes != null)
                 {
                     GlobalMaster.RestoreStatus();
-                    byte[] buffer24 = _rpack.Bytes;
                     int index = 0;
-                    ushort num86 = (ushort) ((buffer24[index++] << 8) + buffer24[index++]);
+                    ushort remainingCapacity = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                     // All three values are multiplied by 10 before being stored.
-                    BmsInstance.SystemCfgs[5].Configs[0].SetValue =num86 * 10;
-                    ushort num87 = (ushort) ((buffer24[index++] << 8) + buffer24[index++]);
-                    BmsInstance.SystemCfgs[5].Configs[1].SetValue =num87 * 10;
-                    ushort num88 = (ushort) ((buffer24[index++] << 8) + buffer24[index++]);
-                    BmsInstance.SystemCfgs[5].Configs[2].SetValue =num88 * 10;
+                    BmsInstance.SystemCfgs[5].Configs[0].SetValue =remainingCapacity * 10;
+                    ushort fullCapacity = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.SystemCfgs[5].Configs[1].SetValue =fullCapacity * 10;
+                    ushort designCapacity = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.SystemCfgs[5].Configs[2].SetValue =designCapacity * 10;
                     Task.Factory.StartNew(delegate
                     {
                         BmsInstance.ShowSuccess = true;
@@ -1306,10 +1283,9 @@ namespace LorlaTec.Protocols._232Protocol
                 if (_rpack.Bytes != null)
                 {
                     GlobalMaster.RestoreStatus();
-                    byte[] buffer25 = _rpack.Bytes;
                     int index = 0;
-                    ushort num89 = (ushort) ((buffer25[index++] << 8) + buffer25[index++]);
-                    BmsInstance.SystemCfgs[3].Configs[0].SetValue =num89;
+                    ushort startUpCurrent = (ushort) ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                    BmsInstance.SystemCfgs[3].Configs[0].SetValue =startUpCurrent;
                     Task.Factory.StartNew(delegate
                     {
                         BmsInstance.ShowSuccess = true;
@@ -1323,15 +1299,14 @@ namespace LorlaTec.Protocols._232Protocol
                 if (_rpack.Bytes != null)
                 {
                     GlobalMaster.RestoreStatus();
-                    byte[] buffer26 = _rpack.Bytes;
                     int index = 0;
                     // Only an exact 3-byte reply sets the CAN, RS485 and mode selections. Any
                     // other length stores -1 in all three, so the view shows nothing selected.
-                    if (buffer26.Length == 3)
+                    if (_rpack.Bytes.Length == 3)
                     {
-                        BmsInstance.ProtocolSetting.CanProtocol = buffer26[index++];
-                        BmsInstance.ProtocolSetting.RS485Protocol = buffer26[index++];
-                        BmsInstance.ProtocolSetting.Mode = buffer26[index++];
+                        BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[index++];
+                        BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[index++];
+                        BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[index++];
                     }
                     else
                     {
@@ -1346,22 +1321,21 @@ namespace LorlaTec.Protocols._232Protocol
                 if (_rpack.Bytes != null)
                 {
                     GlobalMaster.RestoreStatus();
-                    byte[] buffer27 = _rpack.Bytes;
                     int index = 0;
-                    byte num90 = buffer27[index++];
-                    BmsInstance.CANProtocolNumber = num90;
+                    byte canCount = _rpack.Bytes[index++];
+                    BmsInstance.CANProtocolNumber = canCount;
                     // The layout is a CAN count followed by that many serial bytes, then an RS485
                     // count followed by that many serials. Items are appended to the existing
                     // lists.
-                    for (int k = 0; k < num90; k++)
+                    for (int k = 0; k < canCount; k++)
                     {
-                        BmsInstance.CANProtocolList.Add(new LorlaTec.Model.Setting.ProtocolItem(buffer27[index++]));
+                        BmsInstance.CANProtocolList.Add(new LorlaTec.Model.Setting.ProtocolItem(_rpack.Bytes[index++]));
                     }
-                    byte num92 = buffer27[index++];
-                    BmsInstance.RS485ProtocolNumber = num92;
-                    for (int k = 0; k < num92; k++)
+                    byte rs485Count = _rpack.Bytes[index++];
+                    BmsInstance.RS485ProtocolNumber = rs485Count;
+                    for (int k = 0; k < rs485Count; k++)
                     {
-                        BmsInstance.RS485ProtocolList.Add(new LorlaTec.Model.Setting.ProtocolItem(buffer27[index++]));
+                        BmsInstance.RS485ProtocolList.Add(new LorlaTec.Model.Setting.ProtocolItem(_rpack.Bytes[index++]));
                     }
                 }
             }
@@ -1370,64 +1344,63 @@ namespace LorlaTec.Protocols._232Protocol
                 if (_rpack.Bytes != null)
                 {
                     GlobalMaster.RestoreStatus();
-                    byte[] buffer28 = _rpack.Bytes;
-                    int Offset = 0;
-                    byte num93 = buffer28[Offset++];
+                    int offset = 0;
+                    byte nameCount = _rpack.Bytes[offset++];
                     // PACKCOMMAND from the request decides the decoding: element 0 being zero
                     // means plain ASCII names, element 1 equal to 1 selects the RS485 list, and
                     // element 2 must equal the returned count or the reply is ignored.
-                    bool flag6 = _rpack.PACKCOMMAND[0] == 0;
-                    if (num93 == _rpack.PACKCOMMAND[2])
+                    bool isAscii = _rpack.PACKCOMMAND[0] == 0;
+                    if (nameCount == _rpack.PACKCOMMAND[2])
                     {
-                        ObservableCollection<LorlaTec.Model.Setting.ProtocolItem> source = (_rpack.PACKCOMMAND[1] == 1) ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
-                        for (int k = 0; k < num93; k++)
+                        ObservableCollection<LorlaTec.Model.Setting.ProtocolItem> protocolList = (_rpack.PACKCOMMAND[1] == 1) ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
+                        for (int k = 0; k < nameCount; k++)
                         {
                             LorlaTec.Model.Setting.ProtocolItem protocol;
-                            byte num95 = buffer28[Offset++];
-                            string str14 = "";
-                            if (flag6)
+                            byte protocolNumber = _rpack.Bytes[offset++];
+                            string name = "";
+                            if (isAscii)
                             {
                                 // Each name is NUL-terminated and is preceded by its serial byte.
-                                while (Offset < buffer28.Length)
+                                while (offset < _rpack.Bytes.Length)
                                 {
-                                    string str15 = Encoding.ASCII.GetString(buffer28, Offset++, 1);
-                                    if (str15 == "\0")
+                                    string character = Encoding.ASCII.GetString(_rpack.Bytes, offset++, 1);
+                                    if (character == "\0")
                                     {
                                         break;
                                     }
-                                    str14 = str14 + str15;
+                                    name = name + character;
                                 }
                             }
                             else
                             {
-                                List<byte> list = new List<byte>();
-                                while (Offset < buffer28.Length)
+                                List<byte> nameBytes = new List<byte>();
+                                while (offset < _rpack.Bytes.Length)
                                 {
-                                    byte item = buffer28[Offset++];
-                                    if (item == 0)
+                                    byte nameByte = _rpack.Bytes[offset++];
+                                    if (nameByte == 0)
                                     {
                                         break;
                                     }
-                                    list.Add(item);
+                                    nameBytes.Add(nameByte);
                                 }
                                 // A first byte from 0xE0 to 0xEF is the lead of a three-byte UTF-8
                                 // sequence, so the name is decoded as UTF-8; otherwise it is
                                 // decoded as GB2312.
-                                if (BitConverter.ToString(list.ToArray()).Replace("-", "").StartsWith("E"))
+                                if (BitConverter.ToString(nameBytes.ToArray()).Replace("-", "").StartsWith("E"))
                                 {
-                                    str14 = Encoding.UTF8.GetString(list.ToArray());
+                                    name = Encoding.UTF8.GetString(nameBytes.ToArray());
                                 }
                                 else
                                 {
-                                    str14 = Encoding.GetEncoding("GB2312").GetString(list.ToArray());
+                                    name = Encoding.GetEncoding("GB2312").GetString(nameBytes.ToArray());
                                 }
                             }
                             // Names are matched to list items by serial. Serials not in the list,
                             // which is filled by 0x60, are ignored.
-                            protocol = source.FirstOrDefault<LorlaTec.Model.Setting.ProtocolItem>(n => (n.ProtocolSerial == num95));
+                            protocol = protocolList.FirstOrDefault<LorlaTec.Model.Setting.ProtocolItem>(n => (n.ProtocolSerial == protocolNumber));
                             if (protocol != null)
                             {
-                                protocol.ProtocolName = str14;
+                                protocol.ProtocolName = name;
                             }
                         }
                     }
@@ -1438,26 +1411,25 @@ namespace LorlaTec.Protocols._232Protocol
                 if (_rpack.Bytes != null)
                 {
                     GlobalMaster.RestoreStatus();
-                    byte[] buffer30 = _rpack.Bytes;
                     int index = 0;
-                    if (buffer30.Length == 2)
+                    if (_rpack.Bytes.Length == 2)
                     {
-                        byte num98 = buffer30[index++];
+                        byte canProtocol = _rpack.Bytes[index++];
                         // The selection stores the list position whose serial matches, not the
                         // serial itself. A serial with no match leaves the previous selection
                         // unchanged.
                         for (int k = 0; k < BmsInstance.CANProtocolList.Count<LorlaTec.Model.Setting.ProtocolItem>(); k++)
                         {
-                            if (BmsInstance.CANProtocolList[k].ProtocolSerial == num98)
+                            if (BmsInstance.CANProtocolList[k].ProtocolSerial == canProtocol)
                             {
                                 BmsInstance.ProtocolSetting.CanProtocol = k;
                                 break;
                             }
                         }
-                        byte num99 = buffer30[index++];
+                        byte rs485Protocol = _rpack.Bytes[index++];
                         for (int k = 0; k < BmsInstance.RS485ProtocolList.Count<LorlaTec.Model.Setting.ProtocolItem>(); k++)
                         {
-                            if (BmsInstance.RS485ProtocolList[k].ProtocolSerial == num99)
+                            if (BmsInstance.RS485ProtocolList[k].ProtocolSerial == rs485Protocol)
                             {
                                 BmsInstance.ProtocolSetting.RS485Protocol = k;
                                 break;
@@ -1482,17 +1454,16 @@ namespace LorlaTec.Protocols._232Protocol
                     GlobalMaster.RestoreStatus();
                     if (_rpack.num == 0)
                     {
-                        byte[] buffer31 = _rpack.Bytes;
                         // Success is reported only if the first 25 bytes equal the fixed prefix
                         // below. A reply starting with another byte, or one that is too short,
                         // shows neither flag.
-                        if ((buffer31[0] == 0xe5) && (buffer31.Length > 0x19))
+                        if ((_rpack.Bytes[0] == 0xe5) && (_rpack.Bytes.Length > 0x19))
                         {
                             byte[] second = new byte[] { 
                                 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 
                                 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a
                              };
-                            if (buffer31.Take<byte>(0x19).SequenceEqual<byte>(second))
+                            if (_rpack.Bytes.Take<byte>(0x19).SequenceEqual<byte>(second))
                             {
                                 Task.Factory.StartNew(delegate
                                 {
@@ -1521,13 +1492,12 @@ namespace LorlaTec.Protocols._232Protocol
                     GlobalMaster.RestoreStatus();
                     if (_rpack.num == 0)
                     {
-                        byte[] buffer32 = _rpack.Bytes;
-                        byte num103 = buffer32[0];
+                        byte num103 = _rpack.Bytes[0];
                         // A reply longer than one byte is stored as an ASCII string. A single byte
                         // of 0 means success and any other single byte means failure.
-                        if (buffer32.Length > 1)
+                        if (_rpack.Bytes.Length > 1)
                         {
-                            BmsInstance.SystemCfgs[8].Configs[0].SetStrValue = Encoding.ASCII.GetString(buffer32);
+                            BmsInstance.SystemCfgs[8].Configs[0].SetStrValue = Encoding.ASCII.GetString(_rpack.Bytes);
                             Task.Factory.StartNew(delegate
                             {
                                 BmsInstance.ShowSuccess = true;
@@ -1535,7 +1505,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 BmsInstance.ShowSuccess = false;
                             });
                         }
-                        else if (buffer32[0] == 0)
+                        else if (_rpack.Bytes[0] == 0)
                         {
                             Task.Factory.StartNew(delegate
                             {
