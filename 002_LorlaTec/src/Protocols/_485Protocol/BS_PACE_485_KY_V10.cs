@@ -60,16 +60,16 @@ namespace LorlaTec.Protocols._485Protocol
 					PACKAnalog packAnalog = new PACKAnalog(_rpack.Bytes, _rpack.PACKCOMMAND[0] == byte.MaxValue, _rpack.adr, _rpack.InfoLen);
 					if (packAnalog != null && packAnalog.packs[0] != null)
 					{
-						double num = 0.0;
+						double cellVoltageSum = 0.0;
 						foreach (double value in packAnalog.packs[0].SingleBatteryVoltages)
 						{
-							num += value;
+							cellVoltageSum += value;
 						}
 						// Plausibility check: the cell voltages must add up to within 80% to 120%
 						// of the reported pack voltage. For a total of 52000 the sum must lie
 						// between 41600 and 62400. If it does not, the whole frame is dropped and
 						// counted in errIndex, and no monitoring field is updated.
-						if (num < (double)packAnalog.packs[0].PackAllVoltage * 0.8 || num > (double)packAnalog.packs[0].PackAllVoltage * 1.2)
+						if (cellVoltageSum < packAnalog.packs[0].PackAllVoltage * 0.8 || cellVoltageSum > packAnalog.packs[0].PackAllVoltage * 1.2)
 						{
 							if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log == true)
 							{
@@ -81,8 +81,8 @@ namespace LorlaTec.Protocols._485Protocol
 						{
 							// The raw pack voltage is in thousandths and the current in
 							// hundredths, so 52000 becomes 52.0 and 1250 becomes 12.5.
-							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllVoltage = (double)packAnalog.packs[0].PackAllVoltage / 1000.0;
-							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = (double)packAnalog.packs[0].PackCurrent / 100.0;
+							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllVoltage = packAnalog.packs[0].PackAllVoltage / 1000.0;
+							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = packAnalog.packs[0].PackCurrent / 100.0;
 							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOH = packAnalog.packs[0].SOH;
 							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOC = packAnalog.packs[0].SOC;
 							BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Cycles = packAnalog.packs[0].Cycles;
@@ -102,17 +102,17 @@ namespace LorlaTec.Protocols._485Protocol
 										// list is at least as long as the new cell count.
 										// Otherwise every cell starts as normal and not balanced
 										// until the next alarm reply.
-										ObservableCollection<PACKData.AlarmEnum> observableCollection = new ObservableCollection<PACKData.AlarmEnum>();
-										ObservableCollection<bool> observableCollection2 = new ObservableCollection<bool>();
+										ObservableCollection<PACKData.AlarmEnum> oldAlarms = new ObservableCollection<PACKData.AlarmEnum>();
+										ObservableCollection<bool> oldBalanced = new ObservableCollection<bool>();
 										foreach (SingleBatteryVoltage singleBattery in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries)
 										{
-											observableCollection.Add(singleBattery.Alarm);
-											observableCollection2.Add(singleBattery.IsBalanced);
+											oldAlarms.Add(singleBattery.Alarm);
+											oldBalanced.Add(singleBattery.IsBalanced);
 										}
 										BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Clear();
 										for (int j = 0; j < packAnalog.packs[0].BatteryNum; j++)
 										{
-											BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(j + 1, packAnalog.packs[0].SingleBatteryVoltages[j], (packAnalog.packs[0].BatteryNum <= observableCollection.Count) ? observableCollection[j] : PACKData.AlarmEnum.正常, (packAnalog.packs[0].BatteryNum <= observableCollection2.Count) ? observableCollection2[j] : false, false));
+											BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(j + 1, packAnalog.packs[0].SingleBatteryVoltages[j], (packAnalog.packs[0].BatteryNum <= oldAlarms.Count) ? oldAlarms[j] : PACKData.AlarmEnum.正常, (packAnalog.packs[0].BatteryNum <= oldBalanced.Count) ? oldBalanced[j] : false, false));
 										}
 									}
 									else
@@ -145,10 +145,10 @@ namespace LorlaTec.Protocols._485Protocol
 								{
 									if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Count > 0)
 									{
-										ObservableCollection<PACKData.AlarmEnum> observableCollection = new ObservableCollection<PACKData.AlarmEnum>();
+										ObservableCollection<PACKData.AlarmEnum> oldAlarms = new ObservableCollection<PACKData.AlarmEnum>();
 										foreach (TemperatureInfo item in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures)
 										{
-											observableCollection.Add(item.Alarm);
+											oldAlarms.Add(item.Alarm);
 										}
 										BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Clear();
 										for (int j = 0; j < packAnalog.packs[0].TemperatureNum; j++)
@@ -160,15 +160,15 @@ namespace LorlaTec.Protocols._485Protocol
 											// 2730) * 0.1 = 25.0.
 											if (j < packAnalog.packs[0].TemperatureNum - 2)
 											{
-												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (j + 1), Math.Round(((double)packAnalog.packs[0].Temperatures[j] - 2730.0) * 0.1, 1), (j < observableCollection.Count()) ? observableCollection[j] : PACKData.AlarmEnum.正常));
+												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (j + 1), Math.Round((packAnalog.packs[0].Temperatures[j] - 2730.0) * 0.1, 1), (j < oldAlarms.Count()) ? oldAlarms[j] : PACKData.AlarmEnum.正常));
 											}
 											else if (j == packAnalog.packs[0].TemperatureNum - 2)
 											{
-												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round(((double)packAnalog.packs[0].Temperatures[j] - 2730.0) * 0.1, 1), (j < observableCollection.Count()) ? observableCollection[j] : PACKData.AlarmEnum.正常));
+												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((packAnalog.packs[0].Temperatures[j] - 2730.0) * 0.1, 1), (j < oldAlarms.Count()) ? oldAlarms[j] : PACKData.AlarmEnum.正常));
 											}
 											else if (j == packAnalog.packs[0].TemperatureNum - 1)
 											{
-												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round(((double)packAnalog.packs[0].Temperatures[j] - 2730.0) * 0.1, 1), (j < observableCollection.Count()) ? observableCollection[j] : PACKData.AlarmEnum.正常));
+												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((packAnalog.packs[0].Temperatures[j] - 2730.0) * 0.1, 1), (j < oldAlarms.Count()) ? oldAlarms[j] : PACKData.AlarmEnum.正常));
 											}
 										}
 									}
@@ -179,15 +179,15 @@ namespace LorlaTec.Protocols._485Protocol
 										{
 											if (i < packAnalog.packs[0].TemperatureNum - 2)
 											{
-												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1), Math.Round(((double)packAnalog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
+												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1), Math.Round((packAnalog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
 											}
 											else if (i == packAnalog.packs[0].TemperatureNum - 2)
 											{
-												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round(((double)packAnalog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
+												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((packAnalog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
 											}
 											else if (i == packAnalog.packs[0].TemperatureNum - 1)
 											{
-												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round(((double)packAnalog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
+												BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((packAnalog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
 											}
 										}
 									}
@@ -218,7 +218,7 @@ namespace LorlaTec.Protocols._485Protocol
 						if (packAlarms != null && packAlarms.packs[0] != null)
 						{
 							BmsInstance.VAlarm = packAlarms.packs[0].PACKAllVoltage;
-							bool[] array = BalancedStatus2Array(new byte[2] { packAlarms.packs[0].EqualisationStates1, packAlarms.packs[0].EqualisationStates2 });
+							bool[] balanced = BalancedStatus2Array(new byte[2] { packAlarms.packs[0].EqualisationStates1, packAlarms.packs[0].EqualisationStates2 });
 							// Per-cell alarms and balance bits are applied only when their count
 							// equals the number of cells shown. A mismatch skips them silently and
 							// keeps the old flags. The balance array comes from two status bytes,
@@ -228,7 +228,7 @@ namespace LorlaTec.Protocols._485Protocol
 								for (int i = 0; i < packAlarms.packs[0].SingleBatteryAlarms.Length; i++)
 								{
 									BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].Alarm = packAlarms.packs[0].SingleBatteryAlarms[i];
-									BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].IsBalanced = array[i];
+									BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].IsBalanced = balanced[i];
 								}
 							}
 							// Temperature alarms are likewise applied only when their count
@@ -286,11 +286,11 @@ namespace LorlaTec.Protocols._485Protocol
 							BootStrapper.Resolve<TaskManager>().errIndex++;
 						}
 					}
-					catch (Exception ex2)
+					catch (Exception ex)
 					{
 						if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log)
 						{
-							LogHelper.WriteLog("解析44命令失败,丢弃，" + ex2);
+							LogHelper.WriteLog("解析44命令失败,丢弃，" + ex);
 						}
 						BootStrapper.Resolve<TaskManager>().errIndex++;
 					}
@@ -313,37 +313,37 @@ namespace LorlaTec.Protocols._485Protocol
 					// InfoLen counts hex characters, so half of it is the byte count. The first 20
 					// bytes are the board text and the rest is the pack text. With an InfoLen of
 					// 80 that gives 40 bytes, split 20 and 20.
-					int num2 = _rpack.InfoLen / 2;
-					bool flag = false;
-					int num3 = num2 - 20;
-					string text = string.Empty;
-					string text2 = string.Empty;
-					for (int j = 0; j < num2; j++)
+					int byteCount = _rpack.InfoLen / 2;
+					bool hasPackInfo = false;
+					int packInfoLength = byteCount - 20;
+					string bmsInfo = string.Empty;
+					string packInfo = string.Empty;
+					for (int j = 0; j < byteCount; j++)
 					{
 						if (j <= 19)
 						{
-							string str = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(j, 1);
-							text += str;
+							string character = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(j, 1);
+							bmsInfo += character;
 						}
 						else
 						{
-							flag = true;
-							if (j - 20 < num3)
+							hasPackInfo = true;
+							if (j - 20 < packInfoLength)
 							{
-								string str = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(j, 1);
-								text2 += str;
+								string character = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(j, 1);
+								packInfo += character;
 							}
 						}
 					}
-					text = text.Replace("\0", "").Replace(" ", "");
+					bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
 					// PACKInfo changes only when the reply is longer than 20 bytes. BMSInfo is
 					// always replaced.
-					if (flag)
+					if (hasPackInfo)
 					{
-						text2 = text2.Replace("\0", "").Replace(" ", "");
-						BmsInstance.PACKInfo = text2;
+						packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+						BmsInstance.PACKInfo = packInfo;
 					}
-					BmsInstance.BMSInfo = text;
+					BmsInstance.BMSInfo = bmsInfo;
 				}
 				break;
 			case 161:
@@ -363,82 +363,81 @@ namespace LorlaTec.Protocols._485Protocol
 					{
 						try
 						{
-							byte[] bytes = _rpack.Bytes;
-							SinglePackData data2 = new SinglePackData();
-							data2.PackNo = BmsInstance.SelectPack;
-							int index2 = 0;
+							SinglePackData record = new SinglePackData();
+							record.PackNo = BmsInstance.SelectPack;
+							int offset = 0;
 							// Record layout: year offset from 2000, then month, day, hour, minute
 							// and second. These fields are not zero-padded here, unlike the clock
 							// reply in 177.
-							data2.DataTime = string.Empty + (bytes[index2++] + 2000) + "-" + bytes[index2++] + "-" + bytes[index2++] + " " + bytes[index2++] + ":" + bytes[index2++] + ":" + bytes[index2++];
+							record.DataTime = string.Empty + (_rpack.Bytes[offset++] + 2000) + "-" + _rpack.Bytes[offset++] + "-" + _rpack.Bytes[offset++] + " " + _rpack.Bytes[offset++] + ":" + _rpack.Bytes[offset++] + ":" + _rpack.Bytes[offset++];
 							// The sequence number comes from the count before this record is
 							// added. The add itself happens later on the UI thread.
-							data2.Index = BmsInstance.BoardData.Count() + 1;
-							int num = bytes[index2++];
-							for (int i = 0; i < num; i++)
+							record.Index = BmsInstance.BoardData.Count() + 1;
+							int cellCount = _rpack.Bytes[offset++];
+							for (int i = 0; i < cellCount; i++)
 							{
 								// Cell voltages are big-endian 16-bit values, preceded by a count
 								// byte. The temperature block after them has the same shape.
-								data2.SingleBMSVoltages.Add(((bytes[index2++] << 8) + bytes[index2++]));
+								record.SingleBMSVoltages.Add(((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]));
 							}
-							int num2 = bytes[index2++];
-							for (int i = 0; i < num2; i++)
+							int temperatureCount = _rpack.Bytes[offset++];
+							for (int i = 0; i < temperatureCount; i++)
 							{
-								double item2 = ((double)((bytes[index2++] << 8) + bytes[index2++]) - 2730.0) / 10.0;
-								data2.Temperatures.Add(item2);
+								double temperature = (((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) - 2730.0) / 10.0;
+								record.Temperatures.Add(temperature);
 							}
 							// Current is signed hundredths, so 0xFF38 gives -200 and then -2.00.
-							data2.Current = (short)((bytes[index2++] << 8) + bytes[index2++]) / 100.0;
-							data2.TotalVoltage = (double)((bytes[index2++] << 8) + bytes[index2++]) / 1000.0;
+							record.Current = (short)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) / 100.0;
+							record.TotalVoltage = ((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) / 1000.0;
 							// Capacities are stored in units of 10, so 520 gives 5200.
-							data2.RemainingCapacity = (double)((bytes[index2++] << 8) + bytes[index2++]) * 10.0;
-							data2.FullCapacity = (double)((bytes[index2++] << 8) + bytes[index2++]) * 10.0;
+							record.RemainingCapacity = ((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) * 10.0;
+							record.FullCapacity = ((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) * 10.0;
 							// SOC is derived from the two capacities rather than read from the
 							// record, and it is clamped to 0 to 100. For example, 2600 / 5200
 							// gives 50.
-							double num3 = Math.Round(data2.RemainingCapacity / data2.FullCapacity * 100.0, 0);
-							if (num3 > 100.0)
+							double soc = Math.Round(record.RemainingCapacity / record.FullCapacity * 100.0, 0);
+							if (soc > 100.0)
 							{
-								num3 = 100.0;
+								soc = 100.0;
 							}
-							if (num3 < 0.0)
+							if (soc < 0.0)
 							{
-								num3 = 0.0;
+								soc = 0.0;
 							}
-							data2.SOC = num3;
-							byte b = bytes[index2++];
-							byte b2 = bytes[index2++];
-							byte add = bytes[index2++];
-							byte adr = bytes[index2++];
-							byte alarmStates = bytes[index2++];
-							byte num4 = 0;
+							record.SOC = soc;
+							byte protectStates1 = _rpack.Bytes[offset++];
+							byte protectStates2 = _rpack.Bytes[offset++];
+							byte faultStates = _rpack.Bytes[offset++];
+							byte alarmStates1 = _rpack.Bytes[offset++];
+							byte alarmStates2 = _rpack.Bytes[offset++];
+							byte instructionStates = 0;
 							// The instruction-state byte is optional at the end of a record. When
 							// it is absent, 0 is used, so no instruction-based protection text is
 							// shown.
-							if (bytes.Count() >= index2 + 1)
+							if (_rpack.Bytes.Count() >= offset + 1)
 							{
-								num4 = bytes[index2++];
+								instructionStates = _rpack.Bytes[offset++];
 							}
 							// Max and Min throw on a record with zero cells. The catch below then
 							// ends the read loop.
-							data2.SingleMaxVoltage = data2.SingleBMSVoltages.Max();
-							data2.SingleMinVoltage = data2.SingleBMSVoltages.Min();
-							data2.SingleVoltageDiff = data2.SingleMaxVoltage - data2.SingleMinVoltage;
-							data2.ErrMsg = GetFaultStr(add);
-							data2.ProtectMsg = GetProtectStr(b, b2, num4);
-							data2.WarnningMsg = GetAlarmStr(adr, alarmStates);
+							record.SingleMaxVoltage = record.SingleBMSVoltages.Max();
+							record.SingleMinVoltage = record.SingleBMSVoltages.Min();
+							record.SingleVoltageDiff = record.SingleMaxVoltage - record.SingleMinVoltage;
+							record.ErrMsg = GetFaultStr(faultStates);
+							record.ProtectMsg = GetProtectStr(protectStates1, protectStates2, instructionStates);
+							record.WarnningMsg = GetAlarmStr(alarmStates1, alarmStates2);
 							// The message asks the view to build grid columns sized to this
 							// record's cell and temperature counts, as long as they have not been
 							// built yet.
 							if (!BmsInstance.isGenedSaveRecordsCloumn)
 							{
-								GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new DynamicBMSTEM(data2.SingleBMSVoltages.Count(), data2.Temperatures.Count()), "GenBoardColumn");
+								GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new DynamicBMSTEM(record.SingleBMSVoltages.Count(), record.Temperatures.Count()), "GenBoardColumn");
 							}
 							// BoardData is bound to the grid, so the add and the scroll-to-last
 							// message happen on the UI thread.
 							DispatcherHelper.CheckBeginInvokeOnUI(delegate
 							{
-								BmsInstance.BoardData.Add(data2);
+								BmsInstance.BoardData.Add(record);
 								GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new object(), "ScrollLast1");
 							});
 						}
@@ -453,10 +452,9 @@ namespace LorlaTec.Protocols._485Protocol
 				if (_rpack.Bytes != null)
 				{
 					GlobalMaster.RestoreStatus();
-					byte[] bytes = _rpack.Bytes;
 					// Each clock field is padded to two digits. For example, 24, 3, 5, 9, 7, 2
 					// gives 2024-03-05 09:07:02.
-					BmsInstance.BMSTime = string.Empty + (bytes[0] + 2000) + "-" + bytes[1].ToString("D2") + "-" + bytes[2].ToString("D2") + " " + bytes[3].ToString("D2") + ":" + bytes[4].ToString("D2") + ":" + bytes[5].ToString("D2");
+					BmsInstance.BMSTime = string.Empty + (_rpack.Bytes[0] + 2000) + "-" + _rpack.Bytes[1].ToString("D2") + "-" + _rpack.Bytes[2].ToString("D2") + " " + _rpack.Bytes[3].ToString("D2") + ":" + _rpack.Bytes[4].ToString("D2") + ":" + _rpack.Bytes[5].ToString("D2");
 					// The success flag is raised for one second on a pool thread so the view can
 					// show a short confirmation.
 					Task.Factory.StartNew(delegate
@@ -503,20 +501,19 @@ namespace LorlaTec.Protocols._485Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
-					byte[] bytes = _rpack.Bytes;
-					int index2 = 0;
+					int offset = 0;
 					// Frame layout: enable byte, then big-endian warning, protect and recovery
 					// values in millivolts, then a delay byte in units of 100 ms. 3650 shows as
 					// "3.650", and a delay byte of 5 shows as 500.
-					BmsInstance.FormCfg1[0].IsEnable = bytes[index2++] != 0;
-					int b = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round((double)b / 1000.0, 3).ToString("F3"));
-					int num = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg1[0].SetProtectValue(Math.Round((double)num / 1000.0, 3).ToString("F3"));
-					int num2 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round((double)num2 / 1000.0, 3).ToString("F3"));
-					byte b2 = bytes[index2++];
-					BmsInstance.FormCfg1[0].SetProtectionDelayValue((b2 * 100).ToString());
+					BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[offset++] != 0;
+					int warning = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+					int protect = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+					int recovery = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+					byte delay = _rpack.Bytes[offset++];
+					BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
 				}
 				break;
 			case 210:
@@ -551,17 +548,16 @@ namespace LorlaTec.Protocols._485Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
-					byte[] bytes = _rpack.Bytes;
-					int index2 = 0;
-					BmsInstance.FormCfg1[1].IsEnable = bytes[index2++] != 0;
-					int b = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round((double)b / 1000.0, 3).ToString("F3"));
-					int num = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg1[1].SetProtectValue(Math.Round((double)num / 1000.0, 3).ToString("F3"));
-					int num2 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round((double)num2 / 1000.0, 3).ToString("F3"));
-					byte b2 = bytes[index2++];
-					BmsInstance.FormCfg1[1].SetProtectionDelayValue((b2 * 100).ToString());
+					int offset = 0;
+					BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[offset++] != 0;
+					int warning = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+					int protect = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+					int recovery = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+					byte delay = _rpack.Bytes[offset++];
+					BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
 				}
 				break;
 			case 212:
@@ -596,17 +592,16 @@ namespace LorlaTec.Protocols._485Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
-					byte[] bytes = _rpack.Bytes;
-					int index2 = 0;
-					BmsInstance.FormCfg1[2].IsEnable = bytes[index2++] != 0;
-					int b = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round((double)b / 1000.0, 3).ToString("F3"));
-					int num = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg1[2].SetProtectValue(Math.Round((double)num / 1000.0, 3).ToString("F3"));
-					int num2 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round((double)num2 / 1000.0, 3).ToString("F3"));
-					byte b2 = bytes[index2++];
-					BmsInstance.FormCfg1[2].SetProtectionDelayValue((b2 * 100).ToString());
+					int offset = 0;
+					BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[offset++] != 0;
+					int warning = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+					int protect = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+					int recovery = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+					byte delay = _rpack.Bytes[offset++];
+					BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
 				}
 				break;
 			case 214:
@@ -641,17 +636,16 @@ namespace LorlaTec.Protocols._485Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-					byte[] bytes = _rpack.Bytes;
-					int index2 = 0;
-					BmsInstance.FormCfg1[3].IsEnable = bytes[index2++] != 0;
-					int b = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round((double)b / 1000.0, 3).ToString("F3"));
-					int num = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg1[3].SetProtectValue(Math.Round((double)num / 1000.0, 3).ToString("F3"));
-					int num2 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round((double)num2 / 1000.0, 3).ToString("F3"));
-					byte b2 = bytes[index2++];
-					BmsInstance.FormCfg1[3].SetProtectionDelayValue((b2 * 100).ToString());
+					int offset = 0;
+					BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[offset++] != 0;
+					int warning = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+					int protect = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+					int recovery = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+					byte delay = _rpack.Bytes[offset++];
+					BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
 				}
 				break;
 			case 216:
@@ -686,15 +680,14 @@ namespace LorlaTec.Protocols._485Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-					byte[] bytes = _rpack.Bytes;
-					int index2 = 0;
-					BmsInstance.BmsCfgs[0].IsEnable = bytes[index2++] != 0;
-					int value = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.BmsCfgs[0].Configs[0].SetValue(value);
-					int value2 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.BmsCfgs[0].Configs[1].SetValue(value2);
-					byte value3 = bytes[index2++];
-					BmsInstance.BmsCfgs[0].Configs[2].SetValue(value3 * 100);
+					int offset = 0;
+					BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[offset++] != 0;
+					int warning = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
+					int protect = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.BmsCfgs[0].Configs[1].SetValue(protect);
+					byte delay = _rpack.Bytes[offset++];
+					BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
 				}
 				break;
 			case 218:
@@ -729,18 +722,17 @@ namespace LorlaTec.Protocols._485Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-					byte[] bytes = _rpack.Bytes;
-					int index2 = 0;
-					BmsInstance.BmsCfgs[2].IsEnable = bytes[index2++] != 0;
+					int offset = 0;
+					BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[offset++] != 0;
 					// These values are signed 16-bit and shown without sign, so 0xFF38 (-200) is
 					// set as 200.
-					short num = (short)((bytes[index2++] << 8) + bytes[index2++]);
-					BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(num));
-					short num2 = (short)((bytes[index2++] << 8) + bytes[index2++]);
-					BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(num2));
+					short warning = (short)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
+					short protect = (short)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protect));
 					// The delay byte is in units of 100, the same as for the voltage thresholds.
-					byte b = bytes[index2++];
-					BmsInstance.BmsCfgs[2].Configs[2].SetValue(b * 100);
+					byte delay = _rpack.Bytes[offset++];
+					BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
 				}
 				break;
 			case 220:
@@ -775,26 +767,25 @@ namespace LorlaTec.Protocols._485Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
-					byte[] bytes = _rpack.Bytes;
-					int index2 = 0;
-					BmsInstance.FormCfg2[0].IsEnable = bytes[index2++] != 0;
-					int num = (bytes[index2++] << 8) + bytes[index2++];
+					int offset = 0;
+					BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[offset++] != 0;
+					int chargeWarning = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
 					// Temperature thresholds are tenths of a kelvin, offset by 273, so 3230 gives
 					// 323.0 - 273 = 50.00.
-					BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round((double)num / 10.0, 2) - 273.0).ToString("F2"));
-					int num2 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg2[0].SetProtectValue((Math.Round((double)num2 / 10.0, 2) - 273.0).ToString("F2"));
-					int num3 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round((double)num3 / 10.0, 2) - 273.0).ToString("F2"));
+					BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(chargeWarning / 10.0, 2) - 273.0).ToString("F2"));
+					int chargeProtect = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(chargeProtect / 10.0, 2) - 273.0).ToString("F2"));
+					int chargeRecovery = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(chargeRecovery / 10.0, 2) - 273.0).ToString("F2"));
 					// One enable byte governs two threshold groups. The second group copies the
 					// first group's enable flag and has none of its own in the frame.
 					BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-					int num4 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round((double)num4 / 10.0, 2) - 273.0).ToString("F2"));
-					int num5 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg2[2].SetProtectValue((Math.Round((double)num5 / 10.0, 2) - 273.0).ToString("F2"));
-					int num6 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round((double)num6 / 10.0, 2) - 273.0).ToString("F2"));
+					int dischargeWarning = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(dischargeWarning / 10.0, 2) - 273.0).ToString("F2"));
+					int dischargeProtect = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(dischargeProtect / 10.0, 2) - 273.0).ToString("F2"));
+					int dischargeRecovery = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(dischargeRecovery / 10.0, 2) - 273.0).ToString("F2"));
 				}
 				break;
 			case 222:
@@ -829,22 +820,21 @@ namespace LorlaTec.Protocols._485Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-					byte[] bytes = _rpack.Bytes;
-					int index2 = 0;
-					BmsInstance.FormCfg2[1].IsEnable = bytes[index2++] != 0;
-					int num = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round((double)num / 10.0, 2) - 273.0).ToString("F2"));
-					int num2 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg2[1].SetProtectValue((Math.Round((double)num2 / 10.0, 2) - 273.0).ToString("F2"));
-					int num3 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round((double)num3 / 10.0, 2) - 273.0).ToString("F2"));
+					int offset = 0;
+					BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[offset++] != 0;
+					int chargeWarning = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(chargeWarning / 10.0, 2) - 273.0).ToString("F2"));
+					int chargeProtect = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(chargeProtect / 10.0, 2) - 273.0).ToString("F2"));
+					int chargeRecovery = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(chargeRecovery / 10.0, 2) - 273.0).ToString("F2"));
 					BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-					int num4 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round((double)num4 / 10.0, 2) - 273.0).ToString("F2"));
-					int num5 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg2[3].SetProtectValue((Math.Round((double)num5 / 10.0, 2) - 273.0).ToString("F2"));
-					int num6 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round((double)num6 / 10.0, 2) - 273.0).ToString("F2"));
+					int dischargeWarning = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(dischargeWarning / 10.0, 2) - 273.0).ToString("F2"));
+					int dischargeProtect = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(dischargeProtect / 10.0, 2) - 273.0).ToString("F2"));
+					int dischargeRecovery = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(dischargeRecovery / 10.0, 2) - 273.0).ToString("F2"));
 				}
 				break;
 			case 226:
@@ -879,14 +869,13 @@ namespace LorlaTec.Protocols._485Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-					byte[] bytes = _rpack.Bytes;
-					int index2 = 0;
-					short num = (short)((bytes[index2++] << 8) + bytes[index2++]);
-					BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(num));
-					byte b = bytes[index2++];
+					int offset = 0;
+					short protect2 = (short)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+					BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(protect2));
+					byte delay2 = _rpack.Bytes[offset++];
 					// This byte and the one read in 229 are scaled by 25, not by 100 like the
 					// other delay bytes.
-					BmsInstance.BmsCfgs[2].Configs[4].SetValue(b * 25);
+					BmsInstance.BmsCfgs[2].Configs[4].SetValue(delay2 * 25);
 				}
 				break;
 			case 228:
@@ -921,11 +910,10 @@ namespace LorlaTec.Protocols._485Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-					byte[] bytes = _rpack.Bytes;
-					int index2 = 0;
-					// Only the first byte is used, and index2 is not advanced.
-					byte value = bytes[index2];
-					BmsInstance.BmsCfgs[2].Configs[5].SetValue(value * 25);
+					int offset = 0;
+					// Only the first byte is used, and offset is not advanced.
+					byte shortCircuitDelay = _rpack.Bytes[offset];
+					BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
 				}
 				break;
 			case 168:
@@ -960,14 +948,13 @@ namespace LorlaTec.Protocols._485Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
-					byte[] bytes = _rpack.Bytes;
-					int index2 = 0;
-					int num = (bytes[index2++] << 8) + bytes[index2++];
+					int offset = 0;
+					int sleepVoltage = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
 					// The first value is in thousandths and is passed as a double. The second is
 					// passed raw.
-					BmsInstance.BmsCfgs[3].Configs[2].SetValue((double)num / 1000.0);
-					int num2 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.BmsCfgs[3].Configs[3].SetValue(num2);
+					BmsInstance.BmsCfgs[3].Configs[2].SetValue(sleepVoltage / 1000.0);
+					int sleepDelay = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
 				}
 				break;
 			case 181:
@@ -1002,12 +989,11 @@ namespace LorlaTec.Protocols._485Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-					byte[] bytes = _rpack.Bytes;
-					int index2 = 0;
-					int num = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.BmsCfgs[3].Configs[0].SetValue((double)num / 1000.0);
-					int value = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.BmsCfgs[3].Configs[1].SetValue(value);
+					int offset = 0;
+					int balanceVoltage = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.BmsCfgs[3].Configs[0].SetValue(balanceVoltage / 1000.0);
+					int balanceVoltageDiff = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
 				}
 				break;
 			case 174:
@@ -1042,15 +1028,14 @@ namespace LorlaTec.Protocols._485Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-					byte[] bytes = _rpack.Bytes;
-					int index2 = 0;
-					int num = (bytes[index2++] << 8) + bytes[index2++];
+					int offset = 0;
+					int cutOffVoltage = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
 					// Unlike the neighbouring delay bytes, this trailing byte is passed unscaled.
-					BmsInstance.BmsCfgs[1].Configs[0].SetValue((double)num / 1000.0);
-					int value = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.BmsCfgs[1].Configs[1].SetValue(value);
-					byte value2 = bytes[index2++];
-					BmsInstance.BmsCfgs[1].Configs[2].SetValue(value2);
+					BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / 1000.0);
+					int cutOffCurrent = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
+					byte lowWarning = _rpack.Bytes[offset++];
+					BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowWarning);
 				}
 				break;
 			case 224:
@@ -1085,15 +1070,14 @@ namespace LorlaTec.Protocols._485Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-					byte[] bytes = _rpack.Bytes;
-					int index2 = 0;
-					BmsInstance.FormCfg2[4].IsEnable = bytes[index2++] != 0;
-					int num = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round((double)num / 10.0, 2) - 273.0).ToString("F2"));
-					int num2 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg2[4].SetProtectValue((Math.Round((double)num2 / 10.0, 2) - 273.0).ToString("F2"));
-					int num3 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round((double)num3 / 10.0, 2) - 273.0).ToString("F2"));
+					int offset = 0;
+					BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[offset++] != 0;
+					int warning = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273.0).ToString("F2"));
+					int protect = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(protect / 10.0, 2) - 273.0).ToString("F2"));
+					int recovery = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273.0).ToString("F2"));
 				}
 				break;
 			case 230:
@@ -1130,39 +1114,37 @@ namespace LorlaTec.Protocols._485Protocol
 						});
 					}
 					BmsInstance.ReadStatu = string.Empty;
-					byte[] bytes = _rpack.Bytes;
-					int index2 = 0;
-					BmsInstance.FormCfg2[6].IsEnable = bytes[index2++] != 0;
-					int num = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round((double)num / 10.0, 2) - 273.0).ToString("F2"));
-					int num2 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg2[6].SetProtectValue((Math.Round((double)num2 / 10.0, 2) - 273.0).ToString("F2"));
-					int num3 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round((double)num3 / 10.0, 2) - 273.0).ToString("F2"));
+					int offset = 0;
+					BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[offset++] != 0;
+					int highWarning = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(highWarning / 10.0, 2) - 273.0).ToString("F2"));
+					int highProtect = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(highProtect / 10.0, 2) - 273.0).ToString("F2"));
+					int highRecovery = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(highRecovery / 10.0, 2) - 273.0).ToString("F2"));
 					// The enable flag read for FormCfg2[6] is copied to FormCfg2[5]. The frame
 					// carries the threshold groups in the order 6, then 5.
 					BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-					int num4 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round((double)num4 / 10.0, 2) - 273.0).ToString("F2"));
-					int num5 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg2[5].SetProtectValue((Math.Round((double)num5 / 10.0, 2) - 273.0).ToString("F2"));
-					int num6 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round((double)num6 / 10.0, 2) - 273.0).ToString("F2"));
+					int lowWarning = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(lowWarning / 10.0, 2) - 273.0).ToString("F2"));
+					int lowProtect = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(lowProtect / 10.0, 2) - 273.0).ToString("F2"));
+					int lowRecovery = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(lowRecovery / 10.0, 2) - 273.0).ToString("F2"));
 				}
 				break;
 			case 166:
 				if (_rpack.Bytes != null)
 				{
 					GlobalMaster.RestoreStatus();
-					byte[] bytes = _rpack.Bytes;
-					int index2 = 0;
-					int num = (bytes[index2++] << 8) + bytes[index2++];
+					int offset = 0;
+					int remainingCapacity = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
 					// All three values are stored in units of 10, so a raw 520 becomes 5200.
-					BmsInstance.SystemCfgs[5].Configs[0].SetValue = num * 10;
-					int num2 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.SystemCfgs[5].Configs[1].SetValue = num2 * 10;
-					int num3 = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.SystemCfgs[5].Configs[2].SetValue = num3 * 10;
+					BmsInstance.SystemCfgs[5].Configs[0].SetValue = remainingCapacity * 10;
+					int fullCapacity = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.SystemCfgs[5].Configs[1].SetValue = fullCapacity * 10;
+					int designCapacity = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.SystemCfgs[5].Configs[2].SetValue = designCapacity * 10;
 					// Unlike the paged settings, a reply here only signals success and never
 					// signals an error.
 					Task.Factory.StartNew(delegate
@@ -1177,10 +1159,9 @@ namespace LorlaTec.Protocols._485Protocol
 				if (_rpack.Bytes != null)
 				{
 					GlobalMaster.RestoreStatus();
-					byte[] bytes = _rpack.Bytes;
-					int index2 = 0;
-					int num = (bytes[index2++] << 8) + bytes[index2++];
-					BmsInstance.SystemCfgs[3].Configs[0].SetValue = num;
+					int offset = 0;
+					int startUpCurrent = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+					BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
 					Task.Factory.StartNew(delegate
 					{
 						BmsInstance.ShowSuccess = true;
@@ -1193,16 +1174,15 @@ namespace LorlaTec.Protocols._485Protocol
 				if (_rpack.Bytes != null)
 				{
 					GlobalMaster.RestoreStatus();
-					byte[] bytes = _rpack.Bytes;
-					int index2 = 0;
+					int offset = 0;
 					// The reply must be exactly three bytes: CAN protocol, RS485 protocol and
 					// mode. Any other length sets all three to -1 so the view can show that they
 					// are unknown.
-					if (bytes.Length == 3)
+					if (_rpack.Bytes.Length == 3)
 					{
-						BmsInstance.ProtocolSetting.CanProtocol = bytes[index2++];
-						BmsInstance.ProtocolSetting.RS485Protocol = bytes[index2++];
-						BmsInstance.ProtocolSetting.Mode = bytes[index2];
+						BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[offset++];
+						BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[offset++];
+						BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[offset];
 					}
 					else
 					{
@@ -1216,11 +1196,10 @@ namespace LorlaTec.Protocols._485Protocol
 				if (_rpack.Bytes != null)
 				{
 					GlobalMaster.RestoreStatus();
-					byte[] bytes = _rpack.Bytes;
 					// An empty payload leaves the setting unchanged.
-					if (bytes.Length != 0)
+					if (_rpack.Bytes.Length != 0)
 					{
-						BmsInstance.SystemCfgs[7].Configs[2].SetValue = bytes[0];
+						BmsInstance.SystemCfgs[7].Configs[2].SetValue = _rpack.Bytes[0];
 					}
 				}
 				break;
@@ -1231,19 +1210,18 @@ namespace LorlaTec.Protocols._485Protocol
 					// A nonzero num gives no feedback at all in this branch.
 					if (_rpack.num == 0)
 					{
-						byte[] bytes = _rpack.Bytes;
 						// Only replies longer than 25 bytes whose first 25 bytes equal this fixed
 						// sequence count as success. Other long replies starting with 229 show an
 						// error, and shorter ones show nothing.
-						if (bytes[0] == 229 && bytes.Length > 25)
+						if (_rpack.Bytes[0] == 229 && _rpack.Bytes.Length > 25)
 						{
-							byte[] value4 = new byte[25]
+							byte[] successPrefix = new byte[25]
 							{
 								229, 164, 141, 228, 189, 141, 229, 175, 132, 229,
 								173, 152, 229, 153, 168, 231, 154, 132, 229, 128,
 								188, 230, 152, 175, 58
 							};
-							if (bytes.Take(25).SequenceEqual(value4))
+							if (_rpack.Bytes.Take(25).SequenceEqual(successPrefix))
 							{
 								Task.Factory.StartNew(delegate
 								{
