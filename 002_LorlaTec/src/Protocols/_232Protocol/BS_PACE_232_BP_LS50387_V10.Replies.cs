@@ -360,39 +360,38 @@ namespace LorlaTec.Protocols._232Protocol
                         // Half of InfoLen is taken as the character count. The first 20 characters
                         // form the BMS info. Anything after them forms the pack info, which is
                         // updated only when the reply is longer than 20.
-                        int l = _rpack.InfoLen / 2;
-                        byte[] bmsinfo = new byte[20];
-                        bool flag2 = false;
-                        int l2 = l - 20;
-                        string info = string.Empty;
-                        string info2 = string.Empty;
-                        byte[] packinfo = new byte[l2];
-                        for (int i = 0; i < l; i++)
+                        int charCount = _rpack.InfoLen / 2;
+                        bool hasPackInfo = false;
+                        int packInfoLength = charCount - 20;
+                        string bmsText = string.Empty;
+                        string packText = string.Empty;
+                        byte[] packinfo = new byte[packInfoLength];
+                        for (int i = 0; i < charCount; i++)
                         {
                             if (i <= 19)
                             {
-                                string n = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                info += n;
+                                string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                bmsText += character;
                             }
                             else
                             {
-                                flag2 = true;
-                                if (i - 20 < l2)
+                                hasPackInfo = true;
+                                if (i - 20 < packInfoLength)
                                 {
-                                    string n = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    info2 += n;
+                                    string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                    packText += character;
                                 }
                             }
                         }
-                        info = info.Replace("\0", "").Replace(" ", "");
+                        bmsText = bmsText.Replace("\0", "").Replace(" ", "");
                         // Pack info keeps its previous value when the reply carries 20 characters
                         // or fewer.
-                        if (flag2)
+                        if (hasPackInfo)
                         {
-                            info2 = info2.Replace("\0", "").Replace(" ", "");
-                            BmsInstance.PACKInfo = info2;
+                            packText = packText.Replace("\0", "").Replace(" ", "");
+                            BmsInstance.PACKInfo = packText;
                         }
-                        BmsInstance.BMSInfo = info;
+                        BmsInstance.BMSInfo = bmsText;
                     }
                     break;
                 case 0xa1: // 获取历史报警记录
@@ -410,50 +409,48 @@ namespace LorlaTec.Protocols._232Protocol
                             {
                                 try
                                 {
-                                    byte[] bytes = _rpack.Bytes;
                                     SinglePackData singleBMSData = new SinglePackData();
                                     singleBMSData.PackNo = 1;
                                     int pos = 0;
                                     string time = string.Empty;
-                                    string text = time;
                                     // The record time is six bytes: year offset by 2000, then
                                     // month, day, hour, minute and second. Unlike the 0xB1 clock,
                                     // these parts are not zero-padded.
-                                    int num = bytes[pos++] + 2000;
-                                    time = text + num.ToString();
+                                    int year = _rpack.Bytes[pos++] + 2000;
+                                    time += year.ToString();
                                     time += "-";
-                                    time += bytes[pos++].ToString();
+                                    time += _rpack.Bytes[pos++].ToString();
                                     time += "-";
-                                    time += bytes[pos++].ToString();
+                                    time += _rpack.Bytes[pos++].ToString();
                                     time += " ";
-                                    time += bytes[pos++].ToString();
+                                    time += _rpack.Bytes[pos++].ToString();
                                     time += ":";
-                                    time += bytes[pos++].ToString();
+                                    time += _rpack.Bytes[pos++].ToString();
                                     time += ":";
-                                    time += bytes[pos++].ToString();
+                                    time += _rpack.Bytes[pos++].ToString();
                                     singleBMSData.DataTime = time;
                                     singleBMSData.Index = BmsInstance.BoardData.Count() + 1;
-                                    byte b = bytes[pos++];
-                                    for (int i = 0; i < (int)b; i++)
+                                    byte cellCount = _rpack.Bytes[pos++];
+                                    for (int i = 0; i < cellCount; i++)
                                     {
                                         // Cell voltages are big-endian 16-bit values, stored
                                         // unscaled. The count comes from the preceding byte.
-                                        singleBMSData.SingleBMSVoltages.Add((double)(ushort)((int)bytes[pos++] << 8) + (double)(ushort)bytes[pos++]);
+                                        singleBMSData.SingleBMSVoltages.Add((ushort)(_rpack.Bytes[pos++] << 8) + _rpack.Bytes[pos++]);
                                     }
-                                    byte b2 = bytes[pos++];
-                                    for (int i = 0; i < (int)b2; i++)
+                                    byte temperatureCount = _rpack.Bytes[pos++];
+                                    for (int i = 0; i < temperatureCount; i++)
                                     {
-                                        double s = ((int)((ushort)((int)bytes[pos++] << 8) + (ushort)bytes[pos++]) - 2730) / 10.0;
-                                        singleBMSData.Temperatures.Add(s);
+                                        double temperature = ((ushort)(_rpack.Bytes[pos++] << 8) + _rpack.Bytes[pos++] - 2730) / 10.0;
+                                        singleBMSData.Temperatures.Add(temperature);
                                     }
                                     // Current is a signed big-endian value in hundredths of an
                                     // amp. For example, 0xFF9C is -100, which gives -1.00 A.
-                                    singleBMSData.Current = (double)((short)((int)bytes[pos++] << 8) + (int)((short)bytes[pos++])) / 100.0;
-                                    singleBMSData.TotalVoltage = (double) ((int)((ushort)((int)bytes[pos++] << 8) + (int)((ushort)bytes[pos++]))) / 1000.0;
+                                    singleBMSData.Current = ((short)(_rpack.Bytes[pos++] << 8) + _rpack.Bytes[pos++]) / 100.0;
+                                    singleBMSData.TotalVoltage = ((ushort)(_rpack.Bytes[pos++] << 8) + _rpack.Bytes[pos++]) / 1000.0;
                                     // Capacities are transmitted divided by 10. A raw 1000 becomes
                                     // 10000.
-                                    singleBMSData.RemainingCapacity = (double)((int)((ushort)((int)bytes[pos++] << 8) + (int)((ushort)bytes[pos++])) * 10);
-                                    singleBMSData.FullCapacity = (double)((int)((ushort)((int)bytes[pos++] << 8) + (int)((ushort)bytes[pos++])) * 10);
+                                    singleBMSData.RemainingCapacity = ((ushort)(_rpack.Bytes[pos++] << 8) + _rpack.Bytes[pos++]) * 10;
+                                    singleBMSData.FullCapacity = ((ushort)(_rpack.Bytes[pos++] << 8) + _rpack.Bytes[pos++]) * 10;
                                     // SOC is recomputed from remaining over full capacity, rounded
                                     // to a whole percent and clamped to 0 to 100.
                                     double per = Math.Round(singleBMSData.RemainingCapacity / singleBMSData.FullCapacity * 100.0, 0);
@@ -467,18 +464,18 @@ namespace LorlaTec.Protocols._232Protocol
                                     }
                                     singleBMSData.SOC = per;
 
-                                    byte alarmByte10 = bytes[pos++];
-                                    byte alarmByte11 = bytes[pos++];
-                                    byte alarmByte12 = bytes[pos++];
-                                    byte alarmByte13 = bytes[pos++];
+                                    byte protectStates1 = _rpack.Bytes[pos++];
+                                    byte protectStates2 = _rpack.Bytes[pos++];
+                                    byte faultStates = _rpack.Bytes[pos++];
+                                    byte alarmStates1 = _rpack.Bytes[pos++];
 
-                                    byte alarmByte14 = bytes[pos++];
+                                    byte alarmStates2 = _rpack.Bytes[pos++];
 
-                                    byte alarmByte15 = 0;
+                                    byte instructionStates = 0;
                                     //大版本兼容
-                                    if (bytes.Count() >= pos + 1)
+                                    if (_rpack.Bytes.Count() >= pos + 1)
                                     {
-                                        alarmByte15 = bytes[pos++];
+                                        instructionStates = _rpack.Bytes[pos++];
                                     }
 
                                     singleBMSData.SingleMaxVoltage = singleBMSData.SingleBMSVoltages.Max();
@@ -487,9 +484,9 @@ namespace LorlaTec.Protocols._232Protocol
 
                                     // The historical fault string uses only one fault byte; the
                                     // second is fixed at zero.
-                                    singleBMSData.ErrMsg = GetFaultStr(alarmByte12, 0x00);
-                                    singleBMSData.ProtectMsg = GetProtectStr(alarmByte10, alarmByte11, alarmByte15);
-                                    singleBMSData.WarnningMsg = GetAlarmStr(alarmByte13, alarmByte14);
+                                    singleBMSData.ErrMsg = GetFaultStr(faultStates, 0x00);
+                                    singleBMSData.ProtectMsg = GetProtectStr(protectStates1, protectStates2, instructionStates);
+                                    singleBMSData.WarnningMsg = GetAlarmStr(alarmStates1, alarmStates2);
 
                                     // The grid columns depend on the cell and temperature counts
                                     // of the first record. The column layout is requested from the
@@ -529,24 +526,22 @@ namespace LorlaTec.Protocols._232Protocol
                         {
 
                             GlobalMaster.RestoreStatus();
-                            byte[] data = _rpack.Bytes;
-                            string text = "";
-                            string text2 = text;
+                            string time = "";
                             // The clock reply formats each part as two digits, giving a
                             // "yyyy-MM-dd HH:mm:ss" style string.
-                            int num = data[0] + 2000;
-                            text = text2 + num.ToString();
-                            text += "-";
-                            text += data[1].ToString("D2");
-                            text += "-";
-                            text += data[2].ToString("D2");
-                            text += " ";
-                            text += data[3].ToString("D2");
-                            text += ":";
-                            text += data[4].ToString("D2");
-                            text += ":";
-                            text += data[5].ToString("D2");
-                            BmsInstance.BMSTime = text;
+                            int year = _rpack.Bytes[0] + 2000;
+                            time += year.ToString();
+                            time += "-";
+                            time += _rpack.Bytes[1].ToString("D2");
+                            time += "-";
+                            time += _rpack.Bytes[2].ToString("D2");
+                            time += " ";
+                            time += _rpack.Bytes[3].ToString("D2");
+                            time += ":";
+                            time += _rpack.Bytes[4].ToString("D2");
+                            time += ":";
+                            time += _rpack.Bytes[5].ToString("D2");
+                            BmsInstance.BMSTime = time;
                             // The success flag is raised for one second on a background task. The
                             // handler therefore returns immediately, and the flag drops by itself.
                             Task.Factory.StartNew(() =>
@@ -597,21 +592,20 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
-                        byte[] bytes = _rpack.Bytes;
                         int i = 0;
                         // Layout: an enable byte, then three big-endian millivolt thresholds
                         // (warning, protect, recovery), then a delay byte. Values are shown in
                         // volts with three decimals, so 3650 becomes "3.650". The delay is scaled
                         // by 100, so 5 becomes 500.
-                        BmsInstance.FormCfg1[0].IsEnable = bytes[i++] != 0;
-                        int v1 = (ushort)(bytes[i++] << 8) + bytes[i++];
-                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(v1 / 1000.0, 3).ToString("F3"));
-                        int v2 = (ushort)(bytes[i++] << 8) + bytes[i++];
-                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(v2 / 1000.0, 3).ToString("F3"));
-                        int v3 = (ushort)(bytes[i++] << 8) + bytes[i++];
-                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(v3 / 1000.0, 3).ToString("F3"));
-                        byte b = bytes[i++];
-                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((b * 100).ToString());
+                        BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[i++] != 0;
+                        int warning = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
+                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        int protect = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
+                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+                        int recovery = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
+                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        byte delay = _rpack.Bytes[i++];
+                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xD2:
@@ -648,17 +642,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
-                        byte[] bytes = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.FormCfg1[1].IsEnable = bytes[i++] != 0;
-                        int v1 = (ushort)(bytes[i++] << 8) + bytes[i++];
-                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(v1 / 1000.0, 3).ToString("F3"));
-                        int v2 = (ushort)(bytes[i++] << 8) + bytes[i++];
-                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(v2 / 1000.0, 3).ToString("F3"));
-                        int v3 = (ushort)(bytes[i++] << 8) + bytes[i++];
-                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(v3 / 1000.0, 3).ToString("F3"));
-                        byte b = bytes[i++];
-                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((b * 100).ToString());
+                        BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[i++] != 0;
+                        int warning = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
+                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        int protect = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
+                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+                        int recovery = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
+                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        byte delay = _rpack.Bytes[i++];
+                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xD4:
@@ -693,17 +686,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
-                        byte[] bytes = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.FormCfg1[2].IsEnable = bytes[i++] != 0;
-                        int v1 = (ushort)(bytes[i++] << 8) + bytes[i++];
-                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(v1 / 1000.0, 3).ToString("F3"));
-                        int v2 = (ushort)(bytes[i++] << 8) + bytes[i++];
-                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(v2 / 1000.0, 3).ToString("F3"));
-                        int v3 = (ushort)(bytes[i++] << 8) + bytes[i++];
-                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(v3 / 1000.0, 3).ToString("F3"));
-                        byte b = bytes[i++];
-                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((b * 100).ToString());
+                        BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[i++] != 0;
+                        int warning = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
+                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        int protect = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
+                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+                        int recovery = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
+                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        byte delay = _rpack.Bytes[i++];
+                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xD6:
@@ -738,17 +730,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-                        byte[] bytes = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.FormCfg1[3].IsEnable = bytes[i++] != 0;
-                        int v1 = (ushort)(bytes[i++] << 8) + bytes[i++];
-                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(v1 / 1000.0, 3).ToString("F3"));
-                        int v2 = (ushort)(bytes[i++] << 8) + bytes[i++];
-                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(v2 / 1000.0, 3).ToString("F3"));
-                        int v3 = (ushort)(bytes[i++] << 8) + bytes[i++];
-                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(v3 / 1000.0, 3).ToString("F3"));
-                        byte b = bytes[i++];
-                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((b * 100).ToString());
+                        BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[i++] != 0;
+                        int warning = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
+                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        int protect = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
+                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+                        int recovery = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
+                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        byte delay = _rpack.Bytes[i++];
+                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xD8:
@@ -783,16 +774,15 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-                        byte[] bytes = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.BmsCfgs[0].IsEnable = bytes[i++] != 0;
-                        ushort v1 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(v1);
-                        ushort v2 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(v2);
-                        ushort v3 = (ushort)((bytes[i++] << 8) + bytes[i++]);
+                        BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[i++] != 0;
+                        ushort warning = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
+                        ushort protect = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(protect);
+                        ushort delay = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         // The third value is transmitted divided by 100 and scaled back here.
-                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(v3 * 100);
+                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
                     }
                     break;
                 case 0xDA:
@@ -827,23 +817,22 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-                        byte[] bytes = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.BmsCfgs[2].IsEnable = bytes[i++] != 0;
+                        BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[i++] != 0;
                         // Values are signed 16-bit, and only the magnitude is shown. For example,
                         // 0xFF38 is -200, which is displayed as 200.
-                        short v1 = (short)((bytes[i++] << 8) + bytes[i++]);
+                        short warning = (short)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         // 高字节保存为负
-                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(v1));
-                        short v2 = (short)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(v2));
-                        short v3 = (short)((bytes[i++] << 8) + bytes[i++]);
+                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
+                        short protect = (short)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protect));
+                        short delay = (short)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         // Scaled by 100 without taking the magnitude, so the sign is kept here.
-                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(v3 * 100);
-                        short v4 = (short)((bytes[i++] << 8) + bytes[i++]);
-                        GlobalMaster.GetBmsConfig("ParaConfig_DisChargeCurrentOverCurrentAutoRecoveryDelay").SetValue(v4);
-                        short v5 = (short)((bytes[i++] << 8) + bytes[i++]);
-                        GlobalMaster.GetBmsConfig("ParaConfig_DisChargeCurrentOverCurrentLockedNumberTimes").SetValue(v5);
+                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
+                        short autoRecoveryDelay = (short)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        GlobalMaster.GetBmsConfig("ParaConfig_DisChargeCurrentOverCurrentAutoRecoveryDelay").SetValue(autoRecoveryDelay);
+                        short lockedTimes = (short)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        GlobalMaster.GetBmsConfig("ParaConfig_DisChargeCurrentOverCurrentLockedNumberTimes").SetValue(lockedTimes);
                     }
                     break;
                 case 0xDC:
@@ -878,28 +867,27 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
-                        byte[] bytes = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.FormCfg2[(int)FormCfg2.ChargeLowTemp].IsEnable = bytes[i++] != 0;
-                        int v1 = (ushort)(bytes[i++] << 8) + bytes[i++];
+                        BmsInstance.FormCfg2[(int)FormCfg2.ChargeLowTemp].IsEnable = _rpack.Bytes[i++] != 0;
+                        int lowWarning = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
                         // Temperature thresholds are tenths of a kelvin. Dividing by 10 and
                         // subtracting 273 gives °C with two decimals; for example, 2980 becomes
                         // "25.00".
-                        BmsInstance.FormCfg2[(int)FormCfg2.ChargeLowTemp].SetWarnningValue((Math.Round(v1 / 10.0, 2) - 273).ToString("F2"));
-                        int v2 = (ushort)(bytes[i++] << 8) + bytes[i++];
-                        BmsInstance.FormCfg2[(int)FormCfg2.ChargeLowTemp].SetProtectValue((Math.Round(v2 / 10.0, 2) - 273).ToString("F2"));
-                        int v3 = (ushort)(bytes[i++] << 8) + bytes[i++];
-                        BmsInstance.FormCfg2[(int)FormCfg2.ChargeLowTemp].SetProtectionRecoveryValue((Math.Round(v3 / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[(int)FormCfg2.ChargeLowTemp].SetWarnningValue((Math.Round(lowWarning / 10.0, 2) - 273).ToString("F2"));
+                        int lowProtect = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
+                        BmsInstance.FormCfg2[(int)FormCfg2.ChargeLowTemp].SetProtectValue((Math.Round(lowProtect / 10.0, 2) - 273).ToString("F2"));
+                        int lowRecovery = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
+                        BmsInstance.FormCfg2[(int)FormCfg2.ChargeLowTemp].SetProtectionRecoveryValue((Math.Round(lowRecovery / 10.0, 2) - 273).ToString("F2"));
 
                         // The reply carries one enable byte for the low/high pair, and the
                         // high-temperature entry takes the same flag.
                         BmsInstance.FormCfg2[(int)FormCfg2.ChargeHighTemp].IsEnable = BmsInstance.FormCfg2[(int)FormCfg2.ChargeLowTemp].IsEnable;
-                        int v4 = (ushort)(bytes[i++] << 8) + bytes[i++];
-                        BmsInstance.FormCfg2[(int)FormCfg2.ChargeHighTemp].SetWarnningValue((Math.Round(v4 / 10.0, 2) - 273).ToString("F2"));
-                        int v5 = (ushort)(bytes[i++] << 8) + bytes[i++];
-                        BmsInstance.FormCfg2[(int)FormCfg2.ChargeHighTemp].SetProtectValue((Math.Round(v5 / 10.0, 2) - 273).ToString("F2"));
-                        int v6 = (ushort)(bytes[i++] << 8) + bytes[i++];
-                        BmsInstance.FormCfg2[(int)FormCfg2.ChargeHighTemp].SetProtectionRecoveryValue((Math.Round(v6 / 10.0, 2) - 273).ToString("F2"));
+                        int highWarning = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
+                        BmsInstance.FormCfg2[(int)FormCfg2.ChargeHighTemp].SetWarnningValue((Math.Round(highWarning / 10.0, 2) - 273).ToString("F2"));
+                        int highProtect = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
+                        BmsInstance.FormCfg2[(int)FormCfg2.ChargeHighTemp].SetProtectValue((Math.Round(highProtect / 10.0, 2) - 273).ToString("F2"));
+                        int highRecovery = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
+                        BmsInstance.FormCfg2[(int)FormCfg2.ChargeHighTemp].SetProtectionRecoveryValue((Math.Round(highRecovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xDE:
@@ -935,23 +923,22 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-                        byte[] bytes = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.FormCfg2[(int)FormCfg2.DisChangeLowTemp].IsEnable = bytes[i++] != 0;
-                        int v1 = (ushort)(bytes[i++] << 8) + bytes[i++];
-                        BmsInstance.FormCfg2[(int)FormCfg2.DisChangeLowTemp].SetWarnningValue((Math.Round(v1 / 10.0, 2) - 273).ToString("F2"));
-                        int v2 = (ushort)(bytes[i++] << 8) + bytes[i++];
-                        BmsInstance.FormCfg2[(int)FormCfg2.DisChangeLowTemp].SetProtectValue((Math.Round(v2 / 10.0, 2) - 273).ToString("F2"));
-                        int v3 = (ushort)(bytes[i++] << 8) + bytes[i++];
-                        BmsInstance.FormCfg2[(int)FormCfg2.DisChangeLowTemp].SetProtectionRecoveryValue((Math.Round(v3 / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[(int)FormCfg2.DisChangeLowTemp].IsEnable = _rpack.Bytes[i++] != 0;
+                        int lowWarning = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
+                        BmsInstance.FormCfg2[(int)FormCfg2.DisChangeLowTemp].SetWarnningValue((Math.Round(lowWarning / 10.0, 2) - 273).ToString("F2"));
+                        int lowProtect = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
+                        BmsInstance.FormCfg2[(int)FormCfg2.DisChangeLowTemp].SetProtectValue((Math.Round(lowProtect / 10.0, 2) - 273).ToString("F2"));
+                        int lowRecovery = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
+                        BmsInstance.FormCfg2[(int)FormCfg2.DisChangeLowTemp].SetProtectionRecoveryValue((Math.Round(lowRecovery / 10.0, 2) - 273).ToString("F2"));
 
                         BmsInstance.FormCfg2[(int)FormCfg2.DisChangeHighTemp].IsEnable = BmsInstance.FormCfg2[(int)FormCfg2.DisChangeLowTemp].IsEnable;
-                        int v4 = (ushort)(bytes[i++] << 8) + bytes[i++];
-                        BmsInstance.FormCfg2[(int)FormCfg2.DisChangeHighTemp].SetWarnningValue((Math.Round(v4 / 10.0, 2) - 273).ToString("F2"));
-                        int v5 = (ushort)(bytes[i++] << 8) + bytes[i++];
-                        BmsInstance.FormCfg2[(int)FormCfg2.DisChangeHighTemp].SetProtectValue((Math.Round(v5 / 10.0, 2) - 273).ToString("F2"));
-                        int v6 = (ushort)(bytes[i++] << 8) + bytes[i++];
-                        BmsInstance.FormCfg2[(int)FormCfg2.DisChangeHighTemp].SetProtectionRecoveryValue((Math.Round(v6 / 10.0, 2) - 273).ToString("F2"));
+                        int highWarning = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
+                        BmsInstance.FormCfg2[(int)FormCfg2.DisChangeHighTemp].SetWarnningValue((Math.Round(highWarning / 10.0, 2) - 273).ToString("F2"));
+                        int highProtect = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
+                        BmsInstance.FormCfg2[(int)FormCfg2.DisChangeHighTemp].SetProtectValue((Math.Round(highProtect / 10.0, 2) - 273).ToString("F2"));
+                        int highRecovery = (ushort)(_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++];
+                        BmsInstance.FormCfg2[(int)FormCfg2.DisChangeHighTemp].SetProtectionRecoveryValue((Math.Round(highRecovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xE2:
@@ -986,19 +973,18 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-                        byte[] bytes = _rpack.Bytes;
                         int i = 0;
                         // 高字节保存为负
-                        short v1 = (short)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(v1));
-                        byte v2 = bytes[i++];
+                        short dischargeProtect2 = (short)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(dischargeProtect2));
+                        byte dischargeDelay2 = _rpack.Bytes[i++];
                         // The single-byte values are transmitted divided by 25. A raw 4 becomes
                         // 100.
-                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(v2 * 25);
-                        short v3 = (short)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.BmsCfgs[0].Configs[3].SetValue(Math.Abs(v3));
-                        byte v4 = bytes[i++];
-                        BmsInstance.BmsCfgs[0].Configs[4].SetValue(v4 * 25);
+                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(dischargeDelay2 * 25);
+                        short chargeProtect2 = (short)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.BmsCfgs[0].Configs[3].SetValue(Math.Abs(chargeProtect2));
+                        byte chargeDelay2 = _rpack.Bytes[i++];
+                        BmsInstance.BmsCfgs[0].Configs[4].SetValue(chargeDelay2 * 25);
                     }
                     break;
                 case 0xE4:
@@ -1033,15 +1019,14 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-                        byte[] bytes = _rpack.Bytes;
                         int i = 0;
-                        byte v1 = bytes[i++];
+                        byte shortCircuitDelay = _rpack.Bytes[i++];
                         // The single-byte value is transmitted divided by 50.
-                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(v1 * 50);
-                        short v2 = (short)((bytes[i++] << 8) + bytes[i++]);
-                        GlobalMaster.GetBmsConfig("ParaConfig_BalancedSleepVoltageSettingCellFailureVoltageDiff").SetValue(v2);
-                        short v3 = (short)((bytes[i++] << 8) + bytes[i++]);
-                        GlobalMaster.GetBmsConfig("ParaConfig_BalancedSleepVoltageSettingCellRecoveryVoltageDiff").SetValue(v3);
+                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 50);
+                        short cellFailureVoltageDiff = (short)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        GlobalMaster.GetBmsConfig("ParaConfig_BalancedSleepVoltageSettingCellFailureVoltageDiff").SetValue(cellFailureVoltageDiff);
+                        short cellRecoveryVoltageDiff = (short)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        GlobalMaster.GetBmsConfig("ParaConfig_BalancedSleepVoltageSettingCellRecoveryVoltageDiff").SetValue(cellRecoveryVoltageDiff);
                     }
                     break;
                 case 0xA8:
@@ -1078,15 +1063,14 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
-                        byte[] bytes = _rpack.Bytes;
                         int i = 0;
-                        ushort v1 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(v1 / 1000.0);
-                        ushort v2 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(v2);
-                        ushort v3 = (ushort)((bytes[i++] << 8) + bytes[i++]);
+                        ushort sleepVoltage = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(sleepVoltage / 1000.0);
+                        ushort sleepDelay = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
+                        ushort standbySleepDelay = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         // The delay is in tenths. A raw 30 becomes 3.0.
-                        GlobalMaster.GetBmsConfig("ParaConfig_BalancedSleepVoltageSettingStandbySleepDelay").SetValue(v3 * 0.1);
+                        GlobalMaster.GetBmsConfig("ParaConfig_BalancedSleepVoltageSettingStandbySleepDelay").SetValue(standbySleepDelay * 0.1);
                     }
                     break;
                 case 0xB5:
@@ -1123,24 +1107,23 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-                        byte[] bytes = _rpack.Bytes;
                         int i = 0;
-                        ushort v1 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.BmsCfgs[3].Configs[0].SetValue((double)v1 / 1000.0);
-                        ushort v2 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(v2);
+                        ushort balanceVoltage = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(balanceVoltage / 1000.0);
+                        ushort balanceVoltageDiff = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
 
-                        ushort v5 = (ushort)((bytes[i++] << 8) + bytes[i++]);
+                        ushort v5 = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.BmsCfgs[3].Configs[4].SetValue(v5);
 
                         // Balance temperature limits use the same 2730 offset in tenths of a
                         // kelvin as the live temperatures.
-                        double h = ((int)(ushort)((bytes[i++] << 8) + bytes[i++]) - 2730) * 0.1;
-                        GlobalMaster.GetBmsConfig("ParaConfig_BalancedSleepVoltageSettingMO_BatteryBalancedHighTemperatureProhibit").SetValue(h);
-                        double  l = ((int)(ushort)((bytes[i++] << 8) + bytes[i++]) - 2730)*0.1;
-                        GlobalMaster.GetBmsConfig("ParaConfig_BalancedSleepVoltageSettingMO_BatteryBalancedLowTemperatureProhibit").SetValue(l);
-                        double p = ((int)(ushort)((bytes[i++] << 8) + bytes[i++]));
-                        GlobalMaster.GetBmsConfig("ParaConfig_BalancedSleepVoltageSettingStaticMO_BatteryBalancedTimed").SetValue(p*0.1);
+                        double highTemperature = ((ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]) - 2730) * 0.1;
+                        GlobalMaster.GetBmsConfig("ParaConfig_BalancedSleepVoltageSettingMO_BatteryBalancedHighTemperatureProhibit").SetValue(highTemperature);
+                        double  lowTemperature = ((ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]) - 2730)*0.1;
+                        GlobalMaster.GetBmsConfig("ParaConfig_BalancedSleepVoltageSettingMO_BatteryBalancedLowTemperatureProhibit").SetValue(lowTemperature);
+                        double balanceTime = ((ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]));
+                        GlobalMaster.GetBmsConfig("ParaConfig_BalancedSleepVoltageSettingStaticMO_BatteryBalancedTimed").SetValue(balanceTime*0.1);
                     }
                     break;
                 case 0xAE:
@@ -1176,14 +1159,13 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-                        byte[] bytes = _rpack.Bytes;
                         int i = 0;
-                        ushort v1 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.BmsCfgs[1].Configs[0].SetValue((double)v1 / 1000.0);
-                        ushort v2 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(v2);
-                        byte b = bytes[i++];
-                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(b);
+                        ushort cutOffVoltage = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / 1000.0);
+                        ushort cutOffCurrent = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
+                        byte lowWarning = _rpack.Bytes[i++];
+                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowWarning);
                     }
                     break;
                 case 0xE0:
@@ -1220,15 +1202,14 @@ namespace LorlaTec.Protocols._232Protocol
 
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-                        byte[] bytes = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.FormCfg2[(int)FormCfg2.BMSHighTemp].IsEnable = bytes[i++] != 0;
-                        int v1 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.FormCfg2[(int)FormCfg2.BMSHighTemp].SetWarnningValue((Math.Round(v1 / 10.0, 2) - 273).ToString("F2"));
-                        int v2 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.FormCfg2[(int)FormCfg2.BMSHighTemp].SetProtectValue((Math.Round(v2 / 10.0, 2) - 273).ToString("F2"));
-                        int v3 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.FormCfg2[(int)FormCfg2.BMSHighTemp].SetProtectionRecoveryValue((Math.Round(v3 / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[(int)FormCfg2.BMSHighTemp].IsEnable = _rpack.Bytes[i++] != 0;
+                        int warning = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.FormCfg2[(int)FormCfg2.BMSHighTemp].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                        int protect = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.FormCfg2[(int)FormCfg2.BMSHighTemp].SetProtectValue((Math.Round(protect / 10.0, 2) - 273).ToString("F2"));
+                        int recovery = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.FormCfg2[(int)FormCfg2.BMSHighTemp].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xE6:
@@ -1266,25 +1247,24 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = string.Empty;
-                        byte[] bytes = _rpack.Bytes;
                         int i = 0;
                         // Slots 6 and 5 of FormCfg2 are a low/high temperature pair sharing one
                         // enable byte, in the same way as the named pairs.
-                        BmsInstance.FormCfg2[6].IsEnable = bytes[i++] != 0;
-                        int v1 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(v1 / 10.0, 2) - 273).ToString("F2"));
-                        int v2 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(v2 / 10.0, 2) - 273).ToString("F2"));
-                        int v3 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(v3 / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[i++] != 0;
+                        int highWarning = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(highWarning / 10.0, 2) - 273).ToString("F2"));
+                        int highProtect = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(highProtect / 10.0, 2) - 273).ToString("F2"));
+                        int highRecovery = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(highRecovery / 10.0, 2) - 273).ToString("F2"));
 
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                        int v4 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(v4 / 10.0, 2) - 273).ToString("F2"));
-                        int v5 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(v5 / 10.0, 2) - 273).ToString("F2"));
-                        int v6 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(v6 / 10.0, 2) - 273).ToString("F2"));
+                        int lowWarning = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(lowWarning / 10.0, 2) - 273).ToString("F2"));
+                        int lowProtect = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(lowProtect / 10.0, 2) - 273).ToString("F2"));
+                        int lowRecovery = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(lowRecovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xE8:
@@ -1321,44 +1301,43 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = string.Empty;
-                        byte[] bytes = _rpack.Bytes;
                         int i = 0;
                         // 均衡压差电压、总电压等告警恢复值
-                        int v1 = (ushort)((bytes[i++] << 8) + bytes[i++]);
+                        int cellOverChargeRecovery = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         // Recovery values are assigned in the reply's field order, which puts
                         // FormCfg1 entries 0, 2, 1, 3 in that sequence. Unlike the threshold
                         // replies, they are formatted with plain ToString, not "F3"/"F2".
-                        BmsInstance.FormCfg1[0].SetWarnningRecoveryValue(Math.Round(v1 / 1000.0, 3).ToString());
-                        int v2 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.FormCfg1[2].SetWarnningRecoveryValue(Math.Round(v2 / 1000.0, 3).ToString());
-                        int v3 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.FormCfg1[1].SetWarnningRecoveryValue(Math.Round(v3 / 1000.0, 3).ToString());
-                        int v4 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.FormCfg1[3].SetWarnningRecoveryValue(Math.Round(v4 / 1000.0, 3).ToString());
-                        ushort v5 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.BmsCfgs[0].Configs[5].SetValue(v5);
-                        short v8 = (short)((bytes[i++] << 8) + bytes[i++]);
+                        BmsInstance.FormCfg1[0].SetWarnningRecoveryValue(Math.Round(cellOverChargeRecovery / 1000.0, 3).ToString());
+                        int totalOverDischargeRecovery = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.FormCfg1[2].SetWarnningRecoveryValue(Math.Round(totalOverDischargeRecovery / 1000.0, 3).ToString());
+                        int cellOverDischargeRecovery = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.FormCfg1[1].SetWarnningRecoveryValue(Math.Round(cellOverDischargeRecovery / 1000.0, 3).ToString());
+                        int totalOverChargeRecovery = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.FormCfg1[3].SetWarnningRecoveryValue(Math.Round(totalOverChargeRecovery / 1000.0, 3).ToString());
+                        ushort chargeCurrentRecovery = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.BmsCfgs[0].Configs[5].SetValue(chargeCurrentRecovery);
+                        short dischargeCurrentRecovery = (short)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         // Signed value, stored as its magnitude like the other signed current
                         // settings.
-                        BmsInstance.BmsCfgs[2].Configs[6].SetValue(Math.Abs(v8));
+                        BmsInstance.BmsCfgs[2].Configs[6].SetValue(Math.Abs(dischargeCurrentRecovery));
                         // 温度告警恢复值
-                        int v11 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.FormCfg2[(int)FormCfg2.BMSHighTemp].SetWarnningRecoveryValue((Math.Round(v11 / 10.0, 2) - 273).ToString());
-                        int v12 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.FormCfg2[(int)FormCfg2.ChargeLowTemp].SetWarnningRecoveryValue((Math.Round(v12 / 10.0, 2) - 273).ToString());
-                        int v13 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.FormCfg2[(int)FormCfg2.ChargeHighTemp].SetWarnningRecoveryValue((Math.Round(v13 / 10.0, 2) - 273).ToString());
-                        int v14 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.FormCfg2[(int)FormCfg2.DisChangeLowTemp].SetWarnningRecoveryValue((Math.Round(v14 / 10.0, 2) - 273).ToString());
-                        int v15 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.FormCfg2[(int)FormCfg2.DisChangeHighTemp].SetWarnningRecoveryValue((Math.Round(v15 / 10.0, 2) - 273).ToString());
-                        int v16 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.FormCfg2[5].SetWarnningRecoveryValue((Math.Round(v16 / 10.0, 2) - 273).ToString());
-                        int v17 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.FormCfg2[6].SetWarnningRecoveryValue((Math.Round(v17 / 10.0, 2) - 273).ToString());
-                        ushort v18 = (ushort)((bytes[i++] << 8) + bytes[i++]);
+                        int bmsHighTempRecovery = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.FormCfg2[(int)FormCfg2.BMSHighTemp].SetWarnningRecoveryValue((Math.Round(bmsHighTempRecovery / 10.0, 2) - 273).ToString());
+                        int chargeLowTempRecovery = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.FormCfg2[(int)FormCfg2.ChargeLowTemp].SetWarnningRecoveryValue((Math.Round(chargeLowTempRecovery / 10.0, 2) - 273).ToString());
+                        int chargeHighTempRecovery = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.FormCfg2[(int)FormCfg2.ChargeHighTemp].SetWarnningRecoveryValue((Math.Round(chargeHighTempRecovery / 10.0, 2) - 273).ToString());
+                        int dischargeLowTempRecovery = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.FormCfg2[(int)FormCfg2.DisChangeLowTemp].SetWarnningRecoveryValue((Math.Round(dischargeLowTempRecovery / 10.0, 2) - 273).ToString());
+                        int dischargeHighTempRecovery = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.FormCfg2[(int)FormCfg2.DisChangeHighTemp].SetWarnningRecoveryValue((Math.Round(dischargeHighTempRecovery / 10.0, 2) - 273).ToString());
+                        int ambientLowTempRecovery = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.FormCfg2[5].SetWarnningRecoveryValue((Math.Round(ambientLowTempRecovery / 10.0, 2) - 273).ToString());
+                        int ambientHighTempRecovery = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.FormCfg2[6].SetWarnningRecoveryValue((Math.Round(ambientHighTempRecovery / 10.0, 2) - 273).ToString());
+                        ushort v18 = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.BmsCfgs[4].Configs[0].SetValue(v18);
-                        ushort v19 = (ushort)((bytes[i++] << 8) + bytes[i++]);
+                        ushort v19 = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.BmsCfgs[4].Configs[1].SetValue(v19);
                     }
                     break;
@@ -1366,17 +1345,16 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] bytes = _rpack.Bytes;
                         int i = 0;
-                        int speed1 = (ushort)((bytes[i++] << 8) + bytes[i++]);
+                        int remainingCapacity = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         // The three values are transmitted divided by 10.
-                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = speed1 * 10;
+                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = remainingCapacity * 10;
 
-                        int speed2 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = speed2 * 10;
+                        int fullCapacity = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = fullCapacity * 10;
 
-                        int speed3 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = speed3 * 10;
+                        int designCapacity = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = designCapacity * 10;
 
                         Task.Factory.StartNew(() =>
                         {
@@ -1390,14 +1368,13 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] bytes = _rpack.Bytes;
                         int i = 0;
-                        ushort value1 = (ushort)((bytes[i++] << 8) + bytes[i++]);
-                        ushort value2 = (ushort)((bytes[i++] << 8) + bytes[i++]);
+                        ushort startUpCurrent = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        ushort intervalTime = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         // The first field feeds SystemCfgs[3] and the second feeds the
                         // interval-time setting; assignment order does not matter.
-                        GlobalMaster.GetSystemConfig("SysConfig_StartUpCurrentSettingIntervalTime").SetValue = value2;
-                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = value1;
+                        GlobalMaster.GetSystemConfig("SysConfig_StartUpCurrentSettingIntervalTime").SetValue = intervalTime;
+                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
 
                         Task.Factory.StartNew(() =>
                         {
@@ -1411,17 +1388,16 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] bytes = _rpack.Bytes;
                         int i = 0;
                         // Only a three-byte reply (CAN code, RS485 code, mode) is accepted. The
                         // codes are stored as indexes into the known code lists, and if a code
                         // appears twice the last match wins. An unknown code leaves that index
                         // unchanged. Any other length sets all three fields to -1.
-                        if(bytes.Length == 3)
+                        if(_rpack.Bytes.Length == 3)
                         {
-                            var cantype = bytes[i++];
-                            var rstype = bytes[i++];
-                            BmsInstance.ProtocolSetting.Mode = bytes[i++];
+                            var cantype = _rpack.Bytes[i++];
+                            var rstype = _rpack.Bytes[i++];
+                            BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[i++];
                             for (int j = 0;j < CANProtocolCodes.Count();j++)
                             {
                                 if(CANProtocolCodes[j].Code == cantype)
@@ -1447,16 +1423,15 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] bytes = _rpack.Bytes;
                         // Heating values are parsed only on a success reply. The message window
                         // reports the result in either case.
                         if (_rpack.num == 0)
                         {
-                            GlobalMaster.GetSystemConfig("MO_HeatingMO_HeatingStatus").BValue = bytes[0] == 1;
+                            GlobalMaster.GetSystemConfig("MO_HeatingMO_HeatingStatus").BValue = _rpack.Bytes[0] == 1;
                             // Open and close temperatures use the 2730 offset in tenths of a
                             // kelvin; for example, 2830 becomes 10.0 °C.
-                            GlobalMaster.GetSystemConfig("MO_HeatingOpenTemperature").SetValue = (GlobalMaster.ByteArray2Int(new byte[] { bytes[1], bytes[2] }) - 2730) * 0.1;
-                            GlobalMaster.GetSystemConfig("MO_HeatingCloseTemperature").SetValue = (GlobalMaster.ByteArray2Int(new byte[] { bytes[3], bytes[4] }) - 2730) * 0.1;
+                            GlobalMaster.GetSystemConfig("MO_HeatingOpenTemperature").SetValue = (GlobalMaster.ByteArray2Int(new byte[] { _rpack.Bytes[1], _rpack.Bytes[2] }) - 2730) * 0.1;
+                            GlobalMaster.GetSystemConfig("MO_HeatingCloseTemperature").SetValue = (GlobalMaster.ByteArray2Int(new byte[] { _rpack.Bytes[3], _rpack.Bytes[4] }) - 2730) * 0.1;
                         }
                         GlobalMaster.MessageWindowInfo(_rpack.num == 0);
                     }
