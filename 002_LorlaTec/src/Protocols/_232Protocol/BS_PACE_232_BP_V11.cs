@@ -383,10 +383,10 @@ namespace LorlaTec.Protocols._232Protocol
                         // 39 the pack name. infoLen must be at least 20, otherwise the array size
                         // below is negative and the allocation throws.
                         int infoLen = _rpack.InfoLen / 2;
-                        Array bes = new byte[infoLen - 20];
+                        Array packInfo = new byte[infoLen - 20];
                         var name = string.Empty;
-                        var pname = string.Empty;
-                        var book = false;
+                        var packName = string.Empty;
+                        var hasPackName = false;
                         for (int i = 0; i < infoLen; i++)
                         {
                             if (i <= 19)
@@ -394,26 +394,26 @@ namespace LorlaTec.Protocols._232Protocol
                               // Each character is taken from a fresh decode of the whole buffer,
                               // so the buffer must be at least infoLen bytes long, or Substring
                               // throws.
-                              string w=  Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                name +=  w;
+                              string character=  Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                name +=  character;
                             }
                             else
                             {
-                                book = true;
-                                if (i - 20 < bes.Length)
+                                hasPackName = true;
+                                if (i - 20 < packInfo.Length)
                                 {
-                                    pname +=Encoding.ASCII.GetString(_rpack.Bytes).Substring(i,1);
+                                    packName +=Encoding.ASCII.GetString(_rpack.Bytes).Substring(i,1);
                                 }
                             }
                         }
                         name = name.Replace("\0", "").Replace(" ", "");
                         // PACKInfo is updated only when the payload runs past the 20-byte name
                         // field; a shorter reply leaves the previous pack name in place.
-                        if (book)
+                        if (hasPackName)
                         {
-                            pname = pname.Replace("\0", "").Replace(" ", "");
+                            packName = packName.Replace("\0", "").Replace(" ", "");
 
-                            BmsInstance.PACKInfo = pname;
+                            BmsInstance.PACKInfo = packName;
                         }
                         BmsInstance.BMSInfo = name;
                     }
@@ -434,22 +434,22 @@ namespace LorlaTec.Protocols._232Protocol
                             SinglePackData data = new SinglePackData();
                             data.PackNo = 1;
                             var index = 0;
-                            var str = string.Empty;
+                            var time = string.Empty;
                             // The record timestamp has a year offset of 2000 and fields that are
                             // not zero-padded. Example: bytes 24,3,5,9,7,2 give "2024-3-5 9:7:2".
                             // The clock reply (0xB1) pads with D2 instead.
-                            str += (_rpack.Bytes[index++] + 2000);
-                            str += "-";
-                            str += _rpack.Bytes[index++];
-                            str += "-";
-                            str += _rpack.Bytes[index++];
-                            str += " ";
-                            str += _rpack.Bytes[index++];
-                            str += ":";
-                            str += _rpack.Bytes[index++];
-                            str += ":";
-                            str += _rpack.Bytes[index++];
-                            data.DataTime = str;
+                            time += (_rpack.Bytes[index++] + 2000);
+                            time += "-";
+                            time += _rpack.Bytes[index++];
+                            time += "-";
+                            time += _rpack.Bytes[index++];
+                            time += " ";
+                            time += _rpack.Bytes[index++];
+                            time += ":";
+                            time += _rpack.Bytes[index++];
+                            time += ":";
+                            time += _rpack.Bytes[index++];
+                            data.DataTime = time;
                             // The record number is 1-based and is taken from the count before the
                             // UI-thread Add below has run.
                             data.Index = BmsInstance.BoardData.Count() + 1;
@@ -457,26 +457,26 @@ namespace LorlaTec.Protocols._232Protocol
                             // temperature count and 2 bytes per probe, then current, total
                             // voltage, remaining and full capacity (2 bytes each), then five
                             // status bytes and an optional breaker byte.
-                            var v = _rpack.Bytes[index++];
-                            for (int i = 0; i < v; i++)
+                            var cellCount = _rpack.Bytes[index++];
+                            for (int i = 0; i < cellCount; i++)
                             {
-                                data.SingleBMSVoltages.Add((((uint)_rpack.Bytes[index++] << 8) + (uint)_rpack.Bytes[index++]));
+                                data.SingleBMSVoltages.Add((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                             }
-                            var v2 = _rpack.Bytes[index++];
-                            for (int i = 0; i < v2; i++)
+                            var temperatureCount = _rpack.Bytes[index++];
+                            for (int i = 0; i < temperatureCount; i++)
                             {
                                 // Probe values use the same 2730 offset and tenth-degree scale as
                                 // live data. Example: 2980 gives 25.0.
-                                var t = ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++] - 2730) / 10.0;
-                                data.Temperatures.Add(t);
+                                var temperature = ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++] - 2730) / 10.0;
+                                data.Temperatures.Add(temperature);
                             }
                             // The cast to short makes the current signed before scaling. Example:
                             // 0xFB1E is -1250, which gives -12.5.
-                            data.Current = ((short)(((uint)_rpack.Bytes[index++] << 8) + (uint)_rpack.Bytes[index++])) / 100.0;
-                            data.TotalVoltage = (((uint)_rpack.Bytes[index++] << 8) + (uint)_rpack.Bytes[index++]) / 1000.0;
+                            data.Current = ((short)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++])) / 100.0;
+                            data.TotalVoltage = ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) / 1000.0;
                             // Capacities are stored as raw × 10. Example: 500 becomes 5000.
-                            data.RemainingCapacity = (((uint)_rpack.Bytes[index++] << 8) + (uint)_rpack.Bytes[index++]) * 10;
-                            data.FullCapacity = (((uint)_rpack.Bytes[index++] << 8) + (uint)_rpack.Bytes[index++]) * 10;
+                            data.RemainingCapacity = ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) * 10;
+                            data.FullCapacity = ((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) * 10;
                             // SOC is derived from the two capacities, rounded to a whole percent
                             // and clamped to 0–100. Example: 5000 of 10000 gives 50.
                             var soc = Math.Round(data.RemainingCapacity / data.FullCapacity * 100.0, 0);
@@ -489,11 +489,11 @@ namespace LorlaTec.Protocols._232Protocol
                                 soc = 0;
                             }
                             data.SOC = soc;
-                            var ProtectStates1 = _rpack.Bytes[index++];
-                            var ProtectStates2 = _rpack.Bytes[index++];
-                            var FailureStates = _rpack.Bytes[index++];
-                            var AlarmStates1 = _rpack.Bytes[index++];
-                            var AlarmStates2 = _rpack.Bytes[index++];
+                            var protectStates1 = _rpack.Bytes[index++];
+                            var protectStates2 = _rpack.Bytes[index++];
+                            var failureStates = _rpack.Bytes[index++];
+                            var alarmStates1 = _rpack.Bytes[index++];
+                            var alarmStates2 = _rpack.Bytes[index++];
                             byte breakerState = 0;
                             // The breaker byte is optional. When it is absent, 0 is passed in the
                             // slot that the live 0x44 path fills with the instruction byte.
@@ -506,9 +506,9 @@ namespace LorlaTec.Protocols._232Protocol
                             data.SingleMaxVoltage = data.SingleBMSVoltages.Max();
                             data.SingleMinVoltage = data.SingleBMSVoltages.Min();
                             data.SingleVoltageDiff = data.SingleMaxVoltage - data.SingleMinVoltage;
-                            data.ErrMsg = GetFaultStr(FailureStates);
-                            data.ProtectMsg = GetProtectStr(ProtectStates1, ProtectStates2, breakerState);
-                            data.WarnningMsg = GetAlarmStr(AlarmStates1, AlarmStates2);
+                            data.ErrMsg = GetFaultStr(failureStates);
+                            data.ProtectMsg = GetProtectStr(protectStates1, protectStates2, breakerState);
+                            data.WarnningMsg = GetAlarmStr(alarmStates1, alarmStates2);
                             // The column-generation message is sent for every record until
                             // isGenedSaveRecordsCloumn is set; column counts come from this
                             // record.
@@ -604,21 +604,20 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
-                        var addr = _rpack.Bytes;
-                        int adrs = 0;
+                        int offset = 0;
 
-                        BmsInstance.FormCfg1[0].IsEnable = addr[adrs++] != 0x00;
+                        BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[offset++] != 0x00;
                         // Voltage thresholds are big-endian ushorts in thousandths, shown with
                         // three decimals. Example: 3650 gives "3.650".
-                        var b1 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg1[0].SetWarnningValue((Math.Round(b1 / 1000.0, 3).ToString("F3")));
-                        var b2 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg1[0].SetProtectValue((Math.Round(b2 / 1000.0, 3).ToString("F3")));
-                        var b3 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue((Math.Round(b3 / 1000.0, 3).ToString("F3")));
+                        var warning = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[0].SetWarnningValue((Math.Round(warning / 1000.0, 3).ToString("F3")));
+                        var protect = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[0].SetProtectValue((Math.Round(protect / 1000.0, 3).ToString("F3")));
+                        var recovery = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue((Math.Round(recovery / 1000.0, 3).ToString("F3")));
                         // The delay byte is scaled ×100. Example: 20 gives 2000.
-                        var b4 = addr[adrs++];
-                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((b4 * 100).ToString());
+                        var delay = _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xD2:
@@ -653,18 +652,17 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
-                        var addr = _rpack.Bytes;
-                        int adrs = 0;
+                        int offset = 0;
 
-                        BmsInstance.FormCfg1[1].IsEnable = addr[adrs++] != 0x00;
-                        var b1 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg1[1].SetWarnningValue((Math.Round(b1 / 1000.0, 3).ToString("F3")));
-                        var b2 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg1[1].SetProtectValue((Math.Round(b2 / 1000.0, 3).ToString("F3")));
-                        var b3 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue((Math.Round(b3 / 1000.0, 3).ToString("F3")));
-                        var b4 = addr[adrs++];
-                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((b4 * 100).ToString());
+                        BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[offset++] != 0x00;
+                        var warning = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[1].SetWarnningValue((Math.Round(warning / 1000.0, 3).ToString("F3")));
+                        var protect = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[1].SetProtectValue((Math.Round(protect / 1000.0, 3).ToString("F3")));
+                        var recovery = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue((Math.Round(recovery / 1000.0, 3).ToString("F3")));
+                        var delay = _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xD4:
@@ -699,18 +697,17 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
-                        var addr = _rpack.Bytes;
-                        int adrs = 0;
+                        int offset = 0;
 
-                        BmsInstance.FormCfg1[2].IsEnable = addr[adrs++] != 0x00;
-                        var b1 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg1[2].SetWarnningValue((Math.Round(b1 / 1000.0, 3).ToString("F3")));
-                        var b2 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg1[2].SetProtectValue((Math.Round(b2 / 1000.0, 3).ToString("F3")));
-                        var b3 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue((Math.Round(b3 / 1000.0, 3).ToString("F3")));
-                        var b4 = addr[adrs++];
-                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((b4 * 100).ToString());
+                        BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[offset++] != 0x00;
+                        var warning = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[2].SetWarnningValue((Math.Round(warning / 1000.0, 3).ToString("F3")));
+                        var protect = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[2].SetProtectValue((Math.Round(protect / 1000.0, 3).ToString("F3")));
+                        var recovery = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue((Math.Round(recovery / 1000.0, 3).ToString("F3")));
+                        var delay = _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xD6:
@@ -745,18 +742,17 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-                        var addr = _rpack.Bytes;
-                        int adrs = 0;
+                        int offset = 0;
 
-                        BmsInstance.FormCfg1[3].IsEnable = addr[adrs++] != 0x00;
-                        var b1 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg1[3].SetWarnningValue((Math.Round(b1 / 1000.0, 3).ToString("F3")));
-                        var b2 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg1[3].SetProtectValue((Math.Round(b2 / 1000.0, 3).ToString("F3")));
-                        var b3 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue((Math.Round(b3 / 1000.0, 3).ToString("F3")));
-                        var b4 = addr[adrs++];
-                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((b4 * 100).ToString());
+                        BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[offset++] != 0x00;
+                        var warning = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[3].SetWarnningValue((Math.Round(warning / 1000.0, 3).ToString("F3")));
+                        var protect = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[3].SetProtectValue((Math.Round(protect / 1000.0, 3).ToString("F3")));
+                        var recovery = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue((Math.Round(recovery / 1000.0, 3).ToString("F3")));
+                        var delay = _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xD8:
@@ -791,18 +787,17 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-                        var addr = _rpack.Bytes;
-                        int adrs = 0;
+                        int offset = 0;
 
                         // These values go to SetValue unscaled, except the delay byte, which is
                         // ×100.
-                        BmsInstance.BmsCfgs[0].IsEnable = addr[adrs++] != 0x00;
-                        var b1 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(b1);
-                        var b2 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(b2);
-                        var b3 = addr[adrs++];
-                        BmsInstance.BmsCfgs[0].Configs[2].SetValue((b3 * 100));
+                        BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[offset++] != 0x00;
+                        var warning = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
+                        var protect = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(protect);
+                        var delay = _rpack.Bytes[offset++];
+                        BmsInstance.BmsCfgs[0].Configs[2].SetValue((delay * 100));
                     }
                     break;
                 case 0xDA:
@@ -837,19 +832,18 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-                        var addr = _rpack.Bytes;
-                        int adrs = 0;
+                        int offset = 0;
 
-                        BmsInstance.BmsCfgs[2].IsEnable = addr[adrs++] != 0x00;
+                        BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[offset++] != 0x00;
                         // The high byte is cast to short before the low byte is added, so the
                         // 16-bit value is signed, and Math.Abs drops the sign. Example: 0xFC, 0x18
                         // gives -1024 + 24 = -1000, which is stored as 1000.
-                        var b1 = ((short)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(b1));
-                        var b2 = ((short)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(b2));
-                        var b3 = addr[adrs++];
-                        BmsInstance.BmsCfgs[2].Configs[2].SetValue((b3 * 100));
+                        var warning = ((short)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
+                        var protect = ((short)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protect));
+                        var delay = _rpack.Bytes[offset++];
+                        BmsInstance.BmsCfgs[2].Configs[2].SetValue((delay * 100));
                     }
                     break;
                 case 0xDC:
@@ -884,28 +878,27 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
-                        var addr = _rpack.Bytes;
-                        int adrs = 0;
+                        int offset = 0;
 
-                        BmsInstance.FormCfg2[0].IsEnable = addr[adrs++] != 0x00;
-                        var b1 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
+                        BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[offset++] != 0x00;
+                        var chargeWarning = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         // Temperature thresholds are tenths of a kelvin minus 273, shown with two
                         // decimals. Example: 3230 gives 323.0 - 273 = "50.00".
-                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(b1 / 10.0, 2) - 273).ToString("F2"));
-                        var b2 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(b2 / 10.0, 2) - 273).ToString("F2"));
-                        var b3 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(b3 / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(chargeWarning / 10.0, 2) - 273).ToString("F2"));
+                        var chargeProtect = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(chargeProtect / 10.0, 2) - 273).ToString("F2"));
+                        var chargeRecovery = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(chargeRecovery / 10.0, 2) - 273).ToString("F2"));
 
                         // One payload carries two threshold groups. The second group has no enable
                         // byte of its own and mirrors the first group's flag.
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                        var b4 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(b4 / 10.0, 2) - 273).ToString("F2"));
-                        var b5 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(b5 / 10.0, 2) - 273).ToString("F2"));
-                        var b6 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(b6 / 10.0, 2) - 273).ToString("F2"));
+                        var dischargeWarning = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(dischargeWarning / 10.0, 2) - 273).ToString("F2"));
+                        var dischargeProtect = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(dischargeProtect / 10.0, 2) - 273).ToString("F2"));
+                        var dischargeRecovery = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(dischargeRecovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xDE:
@@ -940,26 +933,25 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-                        var addr = _rpack.Bytes;
-                        int adrs = 0;
+                        int offset = 0;
 
-                        BmsInstance.FormCfg2[1].IsEnable = addr[adrs++] != 0x00;
-                        var b1 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(b1 / 10.0, 2) - 273).ToString("F2"));
-                        var b2 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(b2 / 10.0, 2) - 273).ToString("F2"));
-                        var b3 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(b3 / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[offset++] != 0x00;
+                        var chargeWarning = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(chargeWarning / 10.0, 2) - 273).ToString("F2"));
+                        var chargeProtect = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(chargeProtect / 10.0, 2) - 273).ToString("F2"));
+                        var chargeRecovery = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(chargeRecovery / 10.0, 2) - 273).ToString("F2"));
 
                         // Same paired layout as 0xDD: the group at index 3 inherits the enable
                         // flag of index 1.
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                        var b4 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(b4 / 10.0, 2) - 273).ToString("F2"));
-                        var b5 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(b5 / 10.0, 2) - 273).ToString("F2"));
-                        var b6 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(b6 / 10.0, 2) - 273).ToString("F2"));
+                        var dischargeWarning = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(dischargeWarning / 10.0, 2) - 273).ToString("F2"));
+                        var dischargeProtect = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(dischargeProtect / 10.0, 2) - 273).ToString("F2"));
+                        var dischargeRecovery = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(dischargeRecovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xE2:
@@ -994,17 +986,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-                        var addr = _rpack.Bytes;
-                        int adrs = 0;
+                        int offset = 0;
                         // The signed 16-bit value is decoded as in 0xDB and stored as its
                         // magnitude.
-                        var b1 = ((short)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(b1));
+                        var protect2 = ((short)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(protect2));
 
 
-                        var b2 = addr[adrs++];
+                        var delay2 = _rpack.Bytes[offset++];
                         // This byte is scaled ×25. Example: 4 gives 100.
-                        BmsInstance.BmsCfgs[2].Configs[4].SetValue((b2 * 25));
+                        BmsInstance.BmsCfgs[2].Configs[4].SetValue((delay2 * 25));
                     }
                     break;
                 case 0xE4:
@@ -1039,11 +1030,10 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-                        var addr = _rpack.Bytes;
-                        int adrs = 0;
-                        var b1 = addr[adrs++];
+                        int offset = 0;
+                        var shortCircuitDelay = _rpack.Bytes[offset++];
                         // Single byte scaled ×25, as in 0xE3.
-                        BmsInstance.BmsCfgs[2].Configs[5].SetValue((b1 * 25));
+                        BmsInstance.BmsCfgs[2].Configs[5].SetValue((shortCircuitDelay * 25));
                     }
                     break;
                 case 0xA8:
@@ -1078,13 +1068,12 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
-                        var addr = _rpack.Bytes;
-                        int adrs = 0;
-                        var b1 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
+                        int offset = 0;
+                        var sleepVoltage = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         // The first word is scaled by 1/1000; the second is stored raw.
-                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(b1 / 1000.0);
-                        var b2 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(b2);
+                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(sleepVoltage / 1000.0);
+                        var sleepDelay = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
                     }
                     break;
                 case 0xB5:
@@ -1119,12 +1108,11 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-                        var addr = _rpack.Bytes;
-                        int adrs = 0;
-                        var b1 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(b1 / 1000.0);
-                        var b2 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(b2);
+                        int offset = 0;
+                        var balanceVoltage = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(balanceVoltage / 1000.0);
+                        var balanceVoltageDiff = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
                     }
                     break;
                 case 0xAE:
@@ -1159,17 +1147,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-                        var addr = _rpack.Bytes;
-                        int adrs = 0;
+                        int offset = 0;
 
-                        var b1 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(b1 / 1000.0);
-                        var b2 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(b2);
+                        var cutOffVoltage = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / 1000.0);
+                        var cutOffCurrent = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
                         // This byte is stored unscaled, unlike the ×100 delay bytes of other
                         // groups.
-                        var b3 = addr[adrs++];
-                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(b3);
+                        var lowWarning = _rpack.Bytes[offset++];
+                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowWarning);
                     }
                     break;
                 case 0xE0:
@@ -1205,16 +1192,15 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
 
-                        var addr = _rpack.Bytes;
-                        int adrs = 0;
+                        int offset = 0;
 
-                        BmsInstance.FormCfg2[4].IsEnable = addr[adrs++] != 0x00;
-                        var b1 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(b1 / 10.0, 2) - 273).ToString("F2"));
-                        var b2 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(b2 / 10.0, 2) - 273).ToString("F2"));
-                        var b3 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(b3 / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[offset++] != 0x00;
+                        var warning = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                        var protect = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(protect / 10.0, 2) - 273).ToString("F2"));
+                        var recovery = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xE6:
@@ -1252,42 +1238,40 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         BmsInstance.ReadStatu = string.Empty;
 
-                        var addr = _rpack.Bytes;
-                        int adrs = 0;
+                        int offset = 0;
 
                         // The payload fills index 6 first and then index 5, which inherits index
                         // 6's enable flag.
-                        BmsInstance.FormCfg2[6].IsEnable = addr[adrs++] != 0x00;
-                        var b1 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(b1 / 10.0, 2) - 273).ToString("F2"));
-                        var b2 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(b2 / 10.0, 2) - 273).ToString("F2"));
-                        var b3 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(b3 / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[offset++] != 0x00;
+                        var highWarning = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(highWarning / 10.0, 2) - 273).ToString("F2"));
+                        var highProtect = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(highProtect / 10.0, 2) - 273).ToString("F2"));
+                        var highRecovery = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(highRecovery / 10.0, 2) - 273).ToString("F2"));
 
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                        var b4 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(b4 / 10.0, 2) - 273).ToString("F2"));
-                        var b5 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(b5 / 10.0, 2) - 273).ToString("F2"));
-                        var b6 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(b6 / 10.0, 2) - 273).ToString("F2"));
+                        var lowWarning = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(lowWarning / 10.0, 2) - 273).ToString("F2"));
+                        var lowProtect = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(lowProtect / 10.0, 2) - 273).ToString("F2"));
+                        var lowRecovery = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(lowRecovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xA6:  //读取系统配置界面二
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var addr = _rpack.Bytes;
-                        int adrs = 0;
-                        var b1 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
+                        int offset = 0;
+                        var remainingCapacity = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         // These values are assigned as a property and scaled ×10. Example: 150
                         // gives 1500.
-                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = b1 * 10;
-                        var b2 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = b2 * 10;
-                        var b3 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = b3 * 10;
+                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = remainingCapacity * 10;
+                        var fullCapacity = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = fullCapacity * 10;
+                        var designCapacity = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = designCapacity * 10;
 
                         // These reads raise the one-second success indicator themselves, since no
                         // progress step tracks them.
@@ -1303,10 +1287,9 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var addr = _rpack.Bytes;
-                        int adrs = 0;
-                        var b1 = ((ushort)(addr[adrs++] << 8) + addr[adrs++]);
-                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = b1;
+                        int offset = 0;
+                        var startUpCurrent = ((ushort)(_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1319,30 +1302,29 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var addr = _rpack.Bytes;
-                        int adrs = 0;
+                        int offset = 0;
 
                         // Only a 3-byte payload is decoded: CAN code, RS-485 code, then mode. Any
                         // other length resets all three settings to -1.
-                        if (addr.Length == 3)
+                        if (_rpack.Bytes.Length == 3)
                         {
                             //读取协议
-                            var b1 = addr[adrs++];
-                            var reso = addr[adrs++];
-                            BmsInstance.ProtocolSetting.Mode = addr[adrs++];
+                            var canCode = _rpack.Bytes[offset++];
+                            var rs485Code = _rpack.Bytes[offset++];
+                            BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[offset++];
                             // Codes are mapped to their list index for the selectors. An unknown
                             // code leaves the previous selection unchanged, and with duplicate
                             // codes the last match wins.
                             for (int i = 0; i < CANProtocolCodes.Count(); i++)
                             {
-                                if (CANProtocolCodes[i].Code == b1)
+                                if (CANProtocolCodes[i].Code == canCode)
                                 {
                                     BmsInstance.ProtocolSetting.CanProtocol = i;
                                 }
                             }
                             for (int i = 0; i < RS485ProtocolCodes.Count(); i++)
                             {
-                                if (RS485ProtocolCodes[i].Code == reso)
+                                if (RS485ProtocolCodes[i].Code == rs485Code)
                                 {
                                     BmsInstance.ProtocolSetting.RS485Protocol = i;
                                 }
@@ -1366,11 +1348,10 @@ namespace LorlaTec.Protocols._232Protocol
                         // replies show no feedback.
                         if (_rpack.num == 0)
                         {
-                            byte[] msg = _rpack.Bytes;
-                            if (msg[0] == 0xE5 && msg.Length > 25)
+                            if (_rpack.Bytes[0] == 0xE5 && _rpack.Bytes.Length > 25)
                             {
                                 byte[] success = { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
-                                if(((IEnumerable<byte>)msg).Take(25).SequenceEqual(success))
+                                if(_rpack.Bytes.Take(25).SequenceEqual(success))
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
