@@ -164,22 +164,22 @@ namespace LorlaTec.Protocols._485Protocol
                                             oBalanced.Add(item.IsBalanced);
                                         }
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Clear();
-                                        for (int num1 = 0; num1 < pACKData.packs[0].BatteryNum; num1++)
+                                        for (int i = 0; i < pACKData.packs[0].BatteryNum; i++)
                                         {
                                             // The carry-over test compares BatteryNum with the old
-                                            // count, so any num1 below BatteryNum is a valid index
+                                            // count, so any i below BatteryNum is a valid index
                                             // into oAlarms and oBalanced. Cells are numbered from
                                             // 1.
-                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(num1 + 1, pACKData.packs[0].SingleBatteryVoltages[num1],
-                                                 (AlarmEnum)(pACKData.packs[0].BatteryNum <= oAlarms.Count ? (int)oAlarms[num1] : 0), pACKData.packs[0].BatteryNum <= oBalanced.Count ? oBalanced[num1] : false));
+                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(i + 1, pACKData.packs[0].SingleBatteryVoltages[i],
+                                                 (AlarmEnum)(pACKData.packs[0].BatteryNum <= oAlarms.Count ? (int)oAlarms[i] : 0), pACKData.packs[0].BatteryNum <= oBalanced.Count ? oBalanced[i] : false));
                                         }
                                     }
                                     else
                                     {
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Clear();
-                                        for (int num1 = 0; num1 < pACKData.packs[0].BatteryNum; num1++)
+                                        for (int i = 0; i < pACKData.packs[0].BatteryNum; i++)
                                         {
-                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(num1 + 1, pACKData.packs[0].SingleBatteryVoltages[num1]));
+                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(i + 1, pACKData.packs[0].SingleBatteryVoltages[i]));
                                         }
                                     }
                                 });
@@ -210,7 +210,7 @@ namespace LorlaTec.Protocols._485Protocol
                                             oAlarms.Add(item.Alarm);
                                         }
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Clear();
-                                        for (int num1 = 0; num1 < pACKData.packs[0].TemperatureNum; num1++)
+                                        for (int i = 0; i < pACKData.packs[0].TemperatureNum; i++)
 
                                         {
                                             // The last two temperature channels are fixed as MOS
@@ -220,41 +220,41 @@ namespace LorlaTec.Protocols._485Protocol
                                             // and index 5 is environment. With fewer than two
                                             // channels, the numbered branch never matches and the
                                             // labels shift.
-                                            if (num1 < pACKData.packs[0].TemperatureNum - 2)
+                                            if (i < pACKData.packs[0].TemperatureNum - 2)
                                             {
                                                 // Raw value is in tenths of a kelvin, offset by
                                                 // 2730. For example, 2980 gives (2980 - 2730) * 0.1
                                                 // = 25.0. Unlike the cell loop, the previous alarm
                                                 // is kept per index whenever that index existed,
                                                 // even if the count changed.
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (num1 + 1).ToString(), Math.Round((pACKData.packs[0].Temperatures[num1] - 2730) * 0.1, 1), (AlarmEnum)(num1 < oAlarms.Count() ? (int)oAlarms[num1] : 0)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1).ToString(), Math.Round((pACKData.packs[0].Temperatures[i] - 2730) * 0.1, 1), (AlarmEnum)(i < oAlarms.Count() ? (int)oAlarms[i] : 0)));
                                             }
-                                            else if (num1 == pACKData.packs[0].TemperatureNum - 2)
+                                            else if (i == pACKData.packs[0].TemperatureNum - 2)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((pACKData.packs[0].Temperatures[num1] - 2730) * 0.1, 1), (AlarmEnum)(num1 < oAlarms.Count() ? (int)oAlarms[num1] : 0)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((pACKData.packs[0].Temperatures[i] - 2730) * 0.1, 1), (AlarmEnum)(i < oAlarms.Count() ? (int)oAlarms[i] : 0)));
                                             }
-                                            else if (num1 == pACKData.packs[0].TemperatureNum - 1)
+                                            else if (i == pACKData.packs[0].TemperatureNum - 1)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((pACKData.packs[0].Temperatures[num1] - 2730) * 0.1, 1), (AlarmEnum)(num1 < oAlarms.Count() ? (int)oAlarms[num1] : 0)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((pACKData.packs[0].Temperatures[i] - 2730) * 0.1, 1), (AlarmEnum)(i < oAlarms.Count() ? (int)oAlarms[i] : 0)));
                                             }
                                         }
                                     }
                                     else
                                     {
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Clear();
-                                        for (int num1 = 0; num1 < pACKData.packs[0].TemperatureNum; num1++)
+                                        for (int i = 0; i < pACKData.packs[0].TemperatureNum; i++)
                                         {
-                                            if (num1 < pACKData.packs[0].TemperatureNum - 2)
+                                            if (i < pACKData.packs[0].TemperatureNum - 2)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (num1 + 1).ToString(), Math.Round((pACKData.packs[0].Temperatures[num1] - 2730) * 0.1, 1)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1).ToString(), Math.Round((pACKData.packs[0].Temperatures[i] - 2730) * 0.1, 1)));
                                             }
-                                            else if (num1 == pACKData.packs[0].TemperatureNum - 2)
+                                            else if (i == pACKData.packs[0].TemperatureNum - 2)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), System.Math.Round((pACKData.packs[0].Temperatures[num1] - 2730) * 0.1, 1)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), System.Math.Round((pACKData.packs[0].Temperatures[i] - 2730) * 0.1, 1)));
                                             }
-                                            else if (num1 == pACKData.packs[0].TemperatureNum - 1)
+                                            else if (i == pACKData.packs[0].TemperatureNum - 1)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), System.Math.Round((pACKData.packs[0].Temperatures[num1] - 2730) * 0.1, 1)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), System.Math.Round((pACKData.packs[0].Temperatures[i] - 2730) * 0.1, 1)));
                                             }
                                         }
                                     }
@@ -411,11 +411,11 @@ namespace LorlaTec.Protocols._485Protocol
                         // fewer than 10 bytes, nothing is shown.
                         if (_rpack.Bytes.Length < 10)
                             break;
-                        int len1 = _rpack.Bytes.Length - 10;
-                        string _PACEboardno = Encoding.ASCII.GetString(_rpack.Bytes, 0, len1).Replace(char.MinValue.ToString(), "").Replace(" ", "");
+                        int softwareLength = _rpack.Bytes.Length - 10;
+                        string _PACEboardno = Encoding.ASCII.GetString(_rpack.Bytes, 0, softwareLength).Replace(char.MinValue.ToString(), "").Replace(" ", "");
                         BmsInstance.PACESoftWareVersion = _PACEboardno; //x.x
 
-                        string _hardversion = Encoding.ASCII.GetString(_rpack.Bytes, len1, 10).Replace(char.MinValue.ToString(), "").Replace(" ", "");
+                        string _hardversion = Encoding.ASCII.GetString(_rpack.Bytes, softwareLength, 10).Replace(char.MinValue.ToString(), "").Replace(" ", "");
                         BmsInstance.HardwareVersion = _hardversion; // x.x
                     }
                     break;
@@ -428,40 +428,38 @@ namespace LorlaTec.Protocols._485Protocol
                         // what actually arrived. The first 20 bytes are the BMS text and the rest
                         // is the pack text. With 40 bytes, 20 go to BMSInfo and 20 to PACKInfo.
                         // With 20 bytes or fewer, PACKInfo keeps its previous value.
-                        int len2 = Math.Min(_rpack.InfoLen / 2, _rpack.Bytes.Length);
-                        byte[] str1 = new byte[20];
-                        bool _isEx = false;
-                        int leng = Math.Max(len2 - 20, 0);
-                        byte[] str2 = new byte[leng];
-                        string _Hardwareversion = String.Empty;
-                        string _EXHardwareversion = String.Empty;
-                        for (int i = 0; i < len2; i++)
+                        int byteCount = Math.Min(_rpack.InfoLen / 2, _rpack.Bytes.Length);
+                        bool _hasPackInfo = false;
+                        int packInfoLength = Math.Max(byteCount - 20, 0);
+                        string _bmsInfo = String.Empty;
+                        string _packInfo = String.Empty;
+                        for (int i = 0; i < byteCount; i++)
                         {
                             if (i <= 19)
                             {
                                 // Decodes the whole buffer on every character and takes index i.
                                 // Index i must therefore exist in the decoded string, which holds
-                                // because len2 never exceeds Bytes.Length.
-                                string str = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                _Hardwareversion += str;
+                                // because byteCount never exceeds Bytes.Length.
+                                string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                _bmsInfo += character;
                             }
                             else
                             {
-                                _isEx = true;
-                                if (i - 20 < leng)
+                                _hasPackInfo = true;
+                                if (i - 20 < packInfoLength)
                                 {
-                                    string str = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    _EXHardwareversion += str;
+                                    string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                    _packInfo += character;
                                 }
                             }
                         }
-                        _Hardwareversion = _Hardwareversion.Replace("\0", "").Replace(" ", "");
-                        if (_isEx)
+                        _bmsInfo = _bmsInfo.Replace("\0", "").Replace(" ", "");
+                        if (_hasPackInfo)
                         {
-                            _EXHardwareversion = _EXHardwareversion.Replace("\0", "").Replace(" ", "");
-                            BmsInstance.PACKInfo = _EXHardwareversion;
+                            _packInfo = _packInfo.Replace("\0", "").Replace(" ", "");
+                            BmsInstance.PACKInfo = _packInfo;
                         }
-                        BmsInstance.BMSInfo = _Hardwareversion;
+                        BmsInstance.BMSInfo = _bmsInfo;
                     }
                     break;
                 case 0xA1://0xA1
@@ -478,10 +476,9 @@ namespace LorlaTec.Protocols._485Protocol
                         {
                             try
                             {
-                                byte[] hex = _rpack.Bytes;
                                 SinglePackData _pda = new SinglePackData();
                                 _pda.PackNo = BmsInstance.SelectPack;
-                                int _mcI = 0;
+                                int _mOffset = 0;
                                 string _dTime = String.Empty;
                                 // Record layout: six date bytes (year offset from 2000), then a
                                 // cell count followed by 16-bit big-endian voltages. A temperature
@@ -489,79 +486,79 @@ namespace LorlaTec.Protocols._485Protocol
                                 // remaining and full capacity, and finally the status bytes. Date
                                 // parts are not zero-padded here, so bytes 24, 3, 7 read as
                                 // 2024-3-7, unlike the padded 0xB1 time.
-                                _dTime += (hex[_mcI++] + 2000).ToString();
+                                _dTime += (_rpack.Bytes[_mOffset++] + 2000).ToString();
                                 _dTime += "-";
-                                _dTime += hex[_mcI++];
+                                _dTime += _rpack.Bytes[_mOffset++];
                                 _dTime += "-";
-                                _dTime += hex[_mcI++];
+                                _dTime += _rpack.Bytes[_mOffset++];
                                 _dTime += " ";
-                                _dTime += hex[_mcI++];
+                                _dTime += _rpack.Bytes[_mOffset++];
                                 _dTime += ":";
-                                _dTime += hex[_mcI++];
+                                _dTime += _rpack.Bytes[_mOffset++];
                                 _dTime += ":";
-                                _dTime += hex[_mcI++];
+                                _dTime += _rpack.Bytes[_mOffset++];
                                 _pda.DataTime = _dTime;
                                 // The sequence number is taken from BoardData before the queued
                                 // Add below. Two records parsed before the UI thread runs would
                                 // get the same number.
                                 _pda.Index = BmsInstance.BoardData.Count() + 1;
 
-                                int _mcCnt2 = hex[_mcI++];
-                                for (int i = 0; i < _mcCnt2; i++)
+                                int _mCellCount = _rpack.Bytes[_mOffset++];
+                                for (int i = 0; i < _mCellCount; i++)
                                 {
-                                    _pda.SingleBMSVoltages.Add((UInt16)((hex[_mcI++] << 8) + (hex[_mcI++])));
+                                    _pda.SingleBMSVoltages.Add((UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++])));
                                 }
-                                int _mcCnt3 = hex[_mcI++];
-                                for (int i = 0; i < _mcCnt3; i++)
+                                int _mTempCount = _rpack.Bytes[_mOffset++];
+                                for (int i = 0; i < _mTempCount; i++)
                                 {
                                     // Temperature in tenths of a kelvin with a 2730 offset. For
                                     // example, 2981 gives 25.1.
-                                    double _mtmp = ((UInt16)((hex[_mcI++] << 8) + (hex[_mcI++])) - 2730) / 10.0;
-                                    _pda.Temperatures.Add(_mtmp);
+                                    double _mTemperature = ((UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++])) - 2730) / 10.0;
+                                    _pda.Temperatures.Add(_mTemperature);
                                 }
                                 // Current is signed, in hundredths: 0xFF38 is -200, which becomes
                                 // -2.00. Voltage is divided by 1000, and both capacities are
                                 // multiplied by 10.
-                                _pda.Current = (Int16)(hex[_mcI++] << 8) + (hex[_mcI++]);
+                                _pda.Current = (Int16)(_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]);
                                 _pda.Current /= 100.0;
-                                _pda.TotalVoltage = (UInt16)(hex[_mcI++] << 8) + (hex[_mcI++]);
+                                _pda.TotalVoltage = (UInt16)(_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]);
                                 _pda.TotalVoltage /= 1000.0;
-                                _pda.RemainingCapacity = (UInt16)(hex[_mcI++] << 8) + (hex[_mcI++]);
+                                _pda.RemainingCapacity = (UInt16)(_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]);
                                 _pda.RemainingCapacity *= 10;
-                                _pda.FullCapacity = (UInt16)(hex[_mcI++] << 8) + (hex[_mcI++]);
+                                _pda.FullCapacity = (UInt16)(_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]);
                                 _pda.FullCapacity *= 10;
                                 // SOC is derived from the two capacities and clamped to 0 to 100.
                                 // For example, 5000 of 4800 rounds to 104 and is shown as 100.
-                                double _mtmp1 = Math.Round(_pda.RemainingCapacity / _pda.FullCapacity * 100, 0);
-                                if (_mtmp1 > 100)
+                                double _mSoc = Math.Round(_pda.RemainingCapacity / _pda.FullCapacity * 100, 0);
+                                if (_mSoc > 100)
                                 {
-                                    _mtmp1 = 100;
+                                    _mSoc = 100;
                                 }
-                                if (_mtmp1 < 0)
+                                if (_mSoc < 0)
                                 {
-                                    _mtmp1 = 0;
+                                    _mSoc = 0;
                                 }
-                                _pda.SOC = _mtmp1;
+                                _pda.SOC = _mSoc;
                                 // These five status bytes feed the fault, protection and warning
                                 // texts in the order passed below. Two bytes are then skipped. The
                                 // last two bytes are optional: if the record is shorter, they stay
                                 // 0x00.
-                                byte _mRsv1 = hex[_mcI++];
-                                byte _mRsv2 = hex[_mcI++];
-                                byte _mbmsErr = hex[_mcI++];
-                                byte _mcanErr = hex[_mcI++];
-                                byte _mChk = hex[_mcI++];
-                                byte _mCMD = 0x00;
-                                if ((hex.Count() >= _mcI + 1))
+                                byte _mProtect1 = _rpack.Bytes[_mOffset++];
+                                byte _mProtect2 = _rpack.Bytes[_mOffset++];
+                                byte _mFault1 = _rpack.Bytes[_mOffset++];
+                                byte _mAlarm1 = _rpack.Bytes[_mOffset++];
+                                byte _mAlarm2 = _rpack.Bytes[_mOffset++];
+                                byte _mInstruction = 0x00;
+                                if ((_rpack.Bytes.Count() >= _mOffset + 1))
                                 {
-                                    _mCMD = hex[_mcI++];
+                                    _mInstruction = _rpack.Bytes[_mOffset++];
                                 }
-                                _mcI++;
-                                _mcI++;
-                                byte _mEnd = 0x00;
-                                if ((hex.Count() >= _mcI + 1))
+                                _mOffset++;
+                                _mOffset++;
+                                byte _mFault2 = 0x00;
+                                if ((_rpack.Bytes.Count() >= _mOffset + 1))
                                 {
-                                    _mEnd = hex[_mcI++];
+                                    _mFault2 = _rpack.Bytes[_mOffset++];
                                 }
 
                                 // An empty voltage list makes Max throw. A record shorter than its
@@ -570,9 +567,9 @@ namespace LorlaTec.Protocols._485Protocol
                                 _pda.SingleMaxVoltage = _pda.SingleBMSVoltages.Max();
                                 _pda.SingleMinVoltage = _pda.SingleBMSVoltages.Min();
                                 _pda.SingleVoltageDiff = _pda.SingleMaxVoltage - _pda.SingleMinVoltage;
-                                _pda.ErrMsg = GetFaultStr(_mbmsErr, _mEnd);
-                                _pda.ProtectMsg = GetProtectStr(_mRsv1, _mRsv2, 0x00, _mCMD);
-                                _pda.WarnningMsg = GetAlarmStr(_mcanErr, _mChk);
+                                _pda.ErrMsg = GetFaultStr(_mFault1, _mFault2);
+                                _pda.ProtectMsg = GetProtectStr(_mProtect1, _mProtect2, 0x00, _mInstruction);
+                                _pda.WarnningMsg = GetAlarmStr(_mAlarm1, _mAlarm2);
                                 // The grid columns are sized from the first record's cell and
                                 // temperature counts before the row is added. The flag is cleared
                                 // or set outside this method.
@@ -604,23 +601,22 @@ namespace LorlaTec.Protocols._485Protocol
                     {
                         GlobalMaster.RestoreStatus();
 
-                        byte[] hex = _rpack.Bytes;
-                        if (hex.Length < 6)
+                        if (_rpack.Bytes.Length < 6)
                             break;
                         string _dateTime = string.Empty;
                         // Time fields are zero-padded to two digits. Bytes 24, 3, 7, 9, 5, 0 show
                         // as 2024-03-07 09:05:00.
-                        _dateTime += (hex[0] + 2000);
+                        _dateTime += (_rpack.Bytes[0] + 2000);
                         _dateTime += "-";
-                        _dateTime += hex[1].ToString("D2");
+                        _dateTime += _rpack.Bytes[1].ToString("D2");
                         _dateTime += "-";
-                        _dateTime += hex[2].ToString("D2");
+                        _dateTime += _rpack.Bytes[2].ToString("D2");
                         _dateTime += " ";
-                        _dateTime += hex[3].ToString("D2");
+                        _dateTime += _rpack.Bytes[3].ToString("D2");
                         _dateTime += ":";
-                        _dateTime += hex[4].ToString("D2");
+                        _dateTime += _rpack.Bytes[4].ToString("D2");
                         _dateTime += ":";
-                        _dateTime += hex[5].ToString("D2");
+                        _dateTime += _rpack.Bytes[5].ToString("D2");
                         BmsInstance.BMSTime = _dateTime;
 
                         Task.Factory.StartNew(() =>
@@ -671,8 +667,7 @@ namespace LorlaTec.Protocols._485Protocol
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)"; //读取中
 
-                        byte[] hex = _rpack.Bytes;
-                        if (hex.Length < 8)
+                        if (_rpack.Bytes.Length < 8)
                             break;
                         // Layout: an enable byte, three 16-bit big-endian thresholds (warning,
                         // protection, recovery), then a delay byte. That is 8 bytes in total.
@@ -680,15 +675,15 @@ namespace LorlaTec.Protocols._485Protocol
                         // counts 100 ms steps, so 20 becomes "2000".
                         int _mOffset = 0;
 
-                        BmsInstance.FormCfg1[0].IsEnable = hex[_mOffset++] != 0;
-                        UInt16 warn = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[_mOffset++] != 0;
+                        UInt16 warn = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg1[0].SetWarnningValue((Math.Round(warn / 1000.0, 3)).ToString("F3"));
-                        UInt16 protc = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        UInt16 protc = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg1[0].SetProtectValue((Math.Round(protc / 1000.0, 3)).ToString("F3"));
-                        UInt16 revc = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        UInt16 revc = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg1[0].SetProtectionRecoveryValue((Math.Round(revc / 1000.0, 3)).ToString("F3"));
-                        var sdv = hex[_mOffset++];
-                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((sdv * 100).ToString());
+                        var delay = _rpack.Bytes[_mOffset++];
+                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xD2:
@@ -723,20 +718,19 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)"; //读取中
-                        byte[] hex = _rpack.Bytes;
-                        if (hex.Length < 8)
+                        if (_rpack.Bytes.Length < 8)
                             break;
                         int _mOffset = 0;
 
-                        BmsInstance.FormCfg1[1].IsEnable = hex[_mOffset++] != 0;
-                        UInt16 warn = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[_mOffset++] != 0;
+                        UInt16 warn = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg1[1].SetWarnningValue((Math.Round(warn / 1000.0, 3)).ToString("F3"));
-                        UInt16 protc = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        UInt16 protc = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg1[1].SetProtectValue((Math.Round(protc / 1000.0, 3)).ToString("F3"));
-                        UInt16 revc = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        UInt16 revc = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg1[1].SetProtectionRecoveryValue((Math.Round(revc / 1000.0, 3)).ToString("F3"));
-                        var crp = hex[_mOffset++];
-                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((crp * 100).ToString());
+                        var delay = _rpack.Bytes[_mOffset++];
+                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xD4:
@@ -771,19 +765,18 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";//读取中
-                        byte[] hex = _rpack.Bytes;
-                        if (hex.Length < 8)
+                        if (_rpack.Bytes.Length < 8)
                             break;
                         int _mOffset = 0;
-                        BmsInstance.FormCfg1[2].IsEnable = hex[_mOffset++] != 0;
-                        UInt16 warn = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[_mOffset++] != 0;
+                        UInt16 warn = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg1[2].SetWarnningValue((Math.Round(warn / 1000.0, 3)).ToString("F3"));
-                        UInt16 protc = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        UInt16 protc = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg1[2].SetProtectValue((Math.Round(protc / 1000.0, 3)).ToString("F3"));
-                        UInt16 revc = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        UInt16 revc = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg1[2].SetProtectionRecoveryValue((Math.Round(revc / 1000.0, 3)).ToString("F3"));
-                        var oDlay = hex[_mOffset++];
-                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((oDlay * 100).ToString());
+                        var delay = _rpack.Bytes[_mOffset++];
+                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xD6:
@@ -818,19 +811,18 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";//读取中
-                        byte[] hex = _rpack.Bytes;
-                        if (hex.Length < 8)
+                        if (_rpack.Bytes.Length < 8)
                             break;
                         int _mOffset = 0;
-                        BmsInstance.FormCfg1[3].IsEnable = hex[_mOffset++] != 0;
-                        UInt16 warn = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[_mOffset++] != 0;
+                        UInt16 warn = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg1[3].SetWarnningValue((Math.Round(warn / 1000.0, 3)).ToString("F3"));
-                        UInt16 protc = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        UInt16 protc = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg1[3].SetProtectValue((Math.Round(protc / 1000.0, 3)).ToString("F3"));
-                        UInt16 revc = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        UInt16 revc = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg1[3].SetProtectionRecoveryValue((Math.Round(revc / 1000.0, 3)).ToString("F3"));
-                        var recodv = hex[_mOffset++];
-                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((recodv * 100).ToString());
+                        var delay = _rpack.Bytes[_mOffset++];
+                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xD8:
@@ -865,23 +857,22 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";//读取中
-                        byte[] hex = _rpack.Bytes;
-                        if (hex.Length < 6)
+                        if (_rpack.Bytes.Length < 6)
                             break;
-                        int num1 = 0;
+                        int _mOffset = 0;
 
-                        BmsInstance.BmsCfgs[0].IsEnable = hex[num1++] != 0;
+                        BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[_mOffset++] != 0;
 
                         // Same enable-then-values layout, but the two 16-bit values are passed on
                         // unscaled. Only the trailing delay byte is multiplied by 100.
-                        UInt16 a = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
-                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(a);
+                        UInt16 warn = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
+                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(warn);
 
-                        UInt16 b = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
-                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(b);
+                        UInt16 protc = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
+                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(protc);
 
-                        var c = hex[num1++];
-                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(c * 100);
+                        var delay = _rpack.Bytes[_mOffset++];
+                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
                     }
                     break;
                 case 0xDA:
@@ -916,23 +907,22 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";//读取中
-                        byte[] hex = _rpack.Bytes;
-                        if (hex.Length < 6)
+                        if (_rpack.Bytes.Length < 6)
                             break;
-                        int num1 = 0;
+                        int _mOffset = 0;
 
-                        BmsInstance.BmsCfgs[2].IsEnable = hex[num1++] != 0;
+                        BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[_mOffset++] != 0;
 
                         // The values are signed 16-bit, and only their magnitude is kept: a raw
                         // 0xFED4 (-300) is stored as 300.
-                        Int16 a = (Int16)((hex[num1++] << 8) + (hex[num1++]));
-                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(a));
+                        Int16 warn = (Int16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
+                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warn));
 
-                        Int16 b = (Int16)((hex[num1++] << 8) + (hex[num1++]));
-                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(b));
+                        Int16 protc = (Int16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
+                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protc));
 
-                        var c = hex[num1++];
-                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(c * 100);
+                        var delay = _rpack.Bytes[_mOffset++];
+                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
                     }
                     break;
                 case 0xDC:
@@ -968,29 +958,28 @@ namespace LorlaTec.Protocols._485Protocol
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";//读取中
 
-                        byte[] hex = _rpack.Bytes;
                         // Thirteen bytes: one enable byte shared by two temperature groups, then
                         // six 16-bit values, three per group. Raw tenths of a kelvin are shown as
                         // Celsius with an offset of 273: 2981 becomes 298.1 - 273 = "25.10".
-                        if (hex.Length < 13)
+                        if (_rpack.Bytes.Length < 13)
                             break;
                         int _mOffset = 00;
-                        BmsInstance.FormCfg2[0].IsEnable = hex[_mOffset++] != 0;
-                        UInt16 warn = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[_mOffset++] != 0;
+                        UInt16 warn = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(warn / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 protc = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        UInt16 protc = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(protc / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 revc = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        UInt16 revc = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(revc / 10.0, 2) - 273).ToString("F2"));
 
                         // The second group has no enable byte of its own and always follows the
                         // first group's enable.
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                        UInt16 warn2 = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        UInt16 warn2 = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(warn2 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 protc2 = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        UInt16 protc2 = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(protc2 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 revc2 = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        UInt16 revc2 = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(revc2 / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
@@ -1027,24 +1016,23 @@ namespace LorlaTec.Protocols._485Protocol
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";//读取中
 
-                        byte[] hex = _rpack.Bytes;
-                        if (hex.Length < 13)
+                        if (_rpack.Bytes.Length < 13)
                             break;
                         int _mOffset = 00;
-                        BmsInstance.FormCfg2[1].IsEnable = hex[_mOffset++] != 0;
-                        UInt16 warn = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[_mOffset++] != 0;
+                        UInt16 warn = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(warn / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 protc = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        UInt16 protc = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(protc / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 revc = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        UInt16 revc = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(revc / 10.0, 2) - 273).ToString("F2"));
 
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                        UInt16 warn2 = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        UInt16 warn2 = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(warn2 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 protc2 = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        UInt16 protc2 = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(protc2 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 revc2 = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        UInt16 revc2 = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(revc2 / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
@@ -1080,17 +1068,16 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)"; //读取中
-                        byte[] hex = _rpack.Bytes;
-                        if (hex.Length < 3)
+                        if (_rpack.Bytes.Length < 3)
                             break;
-                        int num1 = 0;
+                        int _mOffset = 0;
 
-                        Int16 a = (Int16)((hex[num1++] << 8) + (hex[num1++]));
-                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(a));
+                        Int16 protect2 = (Int16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
+                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(protect2));
 
-                        var c = hex[num1++];
+                        var delay2 = _rpack.Bytes[_mOffset++];
                         // The trailing byte is in steps of 25. For example, 4 gives 100.
-                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(c * 25);
+                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(delay2 * 25);
                     }
                     break;
                 case 0xE4:
@@ -1125,14 +1112,13 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)"; //读取中
-                        byte[] hex = _rpack.Bytes;
                         // A single-byte payload. Its value is stored in steps of 25.
-                        if (hex.Length < 1)
+                        if (_rpack.Bytes.Length < 1)
                             break;
-                        int num1 = 0;
+                        int _mOffset = 0;
 
-                        byte w = (byte)(hex[num1]);
-                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(w * 25);
+                        byte shortCircuitDelay = _rpack.Bytes[_mOffset];
+                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
 
                     }
                     break;
@@ -1169,18 +1155,17 @@ namespace LorlaTec.Protocols._485Protocol
                         }
 
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";//读取中
-                        byte[] hex = _rpack.Bytes;
-                        if (hex.Length < 4)
+                        if (_rpack.Bytes.Length < 4)
                             break;
-                        int num1 = 0;
+                        int _mOffset = 0;
 
-                        UInt16 b = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 sleepVoltage = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         // The first value is in thousandths and the second is kept raw. For
                         // example, 3400 and 10 give 3.4 and 10.
-                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(b / 1000.0);
+                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(sleepVoltage / 1000.0);
 
-                        UInt16 c = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
-                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(c);
+                        UInt16 sleepDelay = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
+                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
                     }
                     break;
                 case 0xB5:
@@ -1215,14 +1200,13 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";//读取中
-                        byte[] hex = _rpack.Bytes;
-                        if (hex.Length < 4)
+                        if (_rpack.Bytes.Length < 4)
                             break;
-                        int num1 = 0;
-                        UInt16 a = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
-                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(a / 1000.0);
-                        UInt16 b = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
-                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(b);
+                        int _mOffset = 0;
+                        UInt16 balanceVoltage = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
+                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(balanceVoltage / 1000.0);
+                        UInt16 balanceVoltageDiff = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
+                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
                     }
                     break;
                 case 0xAE:
@@ -1257,21 +1241,20 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";//读取中
-                        byte[] hex = _rpack.Bytes;
                         // Five bytes: two 16-bit values (the first in thousandths) and one raw
                         // byte.
-                        if (hex.Length < 5)
+                        if (_rpack.Bytes.Length < 5)
                             break;
-                        int num1 = 0;
+                        int _mOffset = 0;
 
-                        UInt16 a = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
-                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(a / 1000.0);
+                        UInt16 cutOffVoltage = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
+                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / 1000.0);
 
-                        UInt16 b = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
-                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(b);
+                        UInt16 cutOffCurrent = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
+                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
 
-                        var c = hex[num1++];
-                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(c);
+                        var lowWarning = _rpack.Bytes[_mOffset++];
+                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowWarning);
                     }
                     break;
                 case 0xE0:
@@ -1306,19 +1289,18 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";//读取中
-                        byte[] hex = _rpack.Bytes;
                         // A single group: enable byte and three temperatures, 7 bytes, using the
                         // same 273 offset as above.
-                        if (hex.Length < 7)
+                        if (_rpack.Bytes.Length < 7)
                             break;
-                        int num1 = 0;
+                        int _mOffset = 0;
 
-                        BmsInstance.FormCfg2[4].IsEnable = hex[num1++] != 0;
-                        UInt16 warn = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[_mOffset++] != 0;
+                        UInt16 warn = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(warn / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 protc = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 protc = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(protc / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 revc = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 revc = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(revc / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
@@ -1357,27 +1339,26 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = String.Empty;
-                        byte[] hex = _rpack.Bytes;
-                        if (hex.Length < 13)
+                        if (_rpack.Bytes.Length < 13)
                             break;
-                        int num1 = 0;
+                        int _mOffset = 0;
 
                         // Like 0xDD, one enable byte covers two groups. Here the group read first
                         // goes to index 6 and the second to index 5.
-                        BmsInstance.FormCfg2[6].IsEnable = hex[num1++] != 0;
-                        UInt16 warn = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[_mOffset++] != 0;
+                        UInt16 warn = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(warn / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 protc = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 protc = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(protc / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 revc = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 revc = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(revc / 10.0, 2) - 273).ToString("F2"));
 
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                        UInt16 warn2 = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 warn2 = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(warn2 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 protc2 = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 protc2 = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(protc2 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 revc2 = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 revc2 = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(revc2 / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
@@ -1386,17 +1367,16 @@ namespace LorlaTec.Protocols._485Protocol
                     {
                         GlobalMaster.RestoreStatus();
 
-                        byte[] hex = _rpack.Bytes;
-                        if (hex.Length < 6)
+                        if (_rpack.Bytes.Length < 6)
                             break;
                         int _mOffset = 0;
-                        UInt16 _mhs = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
+                        UInt16 _mRemainingCapacity = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         // Three 16-bit values, each stored times 10. For example, 30 becomes 300.
-                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = _mhs * 10;
-                        UInt16 _mon = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
-                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = _mon * 10;
-                        UInt16 _tval = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
-                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = _tval * 10;
+                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = _mRemainingCapacity * 10;
+                        UInt16 _mFullCapacity = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
+                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = _mFullCapacity * 10;
+                        UInt16 _mDesignCapacity = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
+                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = _mDesignCapacity * 10;
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1410,12 +1390,11 @@ namespace LorlaTec.Protocols._485Protocol
                     {
                         GlobalMaster.RestoreStatus();
 
-                        byte[] hex = _rpack.Bytes;
-                        if (hex.Length < 2)
+                        if (_rpack.Bytes.Length < 2)
                             break;
                         int _mOffset = 00;
-                        UInt16 _mlim = (UInt16)((hex[_mOffset++] << 8) + (hex[_mOffset++]));
-                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = _mlim;
+                        UInt16 _mStartUpCurrent = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
+                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = _mStartUpCurrent;
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1429,15 +1408,14 @@ namespace LorlaTec.Protocols._485Protocol
                     {
                         GlobalMaster.RestoreStatus();
 
-                        byte[] hex = _rpack.Bytes;
                         int _mOffset = 0;
                         // Only an exact 3-byte reply is accepted. Anything else sets all three
                         // fields to -1, which marks them as unknown.
-                        if (hex.Length == 3)
+                        if (_rpack.Bytes.Length == 3)
                         {
-                            BmsInstance.ProtocolSetting.CanProtocol = hex[_mOffset++];
-                            BmsInstance.ProtocolSetting.RS485Protocol = hex[_mOffset++];
-                            BmsInstance.ProtocolSetting.Mode = hex[_mOffset++];
+                            BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[_mOffset++];
+                            BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[_mOffset++];
+                            BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[_mOffset++];
                         }
                         else
                         {
@@ -1452,30 +1430,29 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] hex = _rpack.Bytes;
                         int _mOffset = 0;
 
                         //can的
-                        if (hex.Length < 1)
+                        if (_rpack.Bytes.Length < 1)
                             break;
-                        byte canNumber = hex[_mOffset++];
+                        byte canNumber = _rpack.Bytes[_mOffset++];
                         BmsInstance.CANProtocolNumber = canNumber;
                         // Protocol serials are appended to the lists. Both loops stop at the
                         // declared count or at the end of the buffer, whichever comes first. A
                         // truncated reply therefore yields a shorter list and no RS485 part. The
                         // lists are not cleared here.
-                        for (int i = 0; i < canNumber && _mOffset < hex.Length; i++)
+                        for (int i = 0; i < canNumber && _mOffset < _rpack.Bytes.Length; i++)
                         {
-                            BmsInstance.CANProtocolList.Add(new ProtocolItem(Convert.ToByte(hex[_mOffset++])));
+                            BmsInstance.CANProtocolList.Add(new ProtocolItem(Convert.ToByte(_rpack.Bytes[_mOffset++])));
                         }
                         //485个数
-                        if (_mOffset >= hex.Length)
+                        if (_mOffset >= _rpack.Bytes.Length)
                             break;
-                        byte num485 = hex[_mOffset++];
-                        BmsInstance.RS485ProtocolNumber = num485;
-                        for (int i = 0; i < num485 && _mOffset < hex.Length; i++)
+                        byte rs485Number = _rpack.Bytes[_mOffset++];
+                        BmsInstance.RS485ProtocolNumber = rs485Number;
+                        for (int i = 0; i < rs485Number && _mOffset < _rpack.Bytes.Length; i++)
                         {
-                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(Convert.ToByte(hex[_mOffset++])));
+                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(Convert.ToByte(_rpack.Bytes[_mOffset++])));
                         }
                     }
                     break;
@@ -1484,70 +1461,69 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] hex = _rpack.Bytes;
                         int _mOffset = 0;
 
-                        if (hex.Length < 1)
+                        if (_rpack.Bytes.Length < 1)
                             break;
-                        byte num = hex[_mOffset++];
+                        byte count = _rpack.Bytes[_mOffset++];
                         // The request that produced this reply decides how it is read. Byte 0
                         // selects ASCII names when it is 0; byte 1 picks the RS485 list when it is
                         // 1, otherwise the CAN list; byte 2 is the expected count. A reply whose
                         // count differs from the request is ignored.
-                        bool flag = _rpack.PACKCOMMAND[0] == 0;
-                        if (num == _rpack.PACKCOMMAND[2])
+                        bool isAscii = _rpack.PACKCOMMAND[0] == 0;
+                        if (count == _rpack.PACKCOMMAND[2])
                         {
-                            ObservableCollection<ProtocolItem> model = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
-                            for (int i = 0; i < num; ++i)
+                            ObservableCollection<ProtocolItem> protocolList = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
+                            for (int i = 0; i < count; ++i)
                             {
-                                if (_mOffset >= hex.Length)
+                                if (_mOffset >= _rpack.Bytes.Length)
                                     break;
-                                byte ID = hex[_mOffset++];
-                                string test = "";
-                                if (flag == true)
+                                byte ID = _rpack.Bytes[_mOffset++];
+                                string name = "";
+                                if (isAscii == true)
                                 {
                                     // Each name ends at a NUL byte or at the end of the buffer.
                                     // The next ID byte follows directly after that NUL.
-                                    while (_mOffset < hex.Length)
+                                    while (_mOffset < _rpack.Bytes.Length)
                                     {
-                                        string tmp = System.Text.Encoding.ASCII.GetString(hex, _mOffset++, 1);
-                                        if (tmp == '\0'.ToString())//结束
+                                        string character = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, _mOffset++, 1);
+                                        if (character == '\0'.ToString())//结束
                                         {
                                             break;
                                         }
-                                        test += tmp;
+                                        name += character;
                                     }
                                 }
                                 else
                                 {
-                                    List<byte> mystring = new List<byte>();
-                                    while (_mOffset < hex.Length)
+                                    List<byte> nameBytes = new List<byte>();
+                                    while (_mOffset < _rpack.Bytes.Length)
                                     {
-                                        byte tmp = hex[_mOffset++];
-                                        if (tmp == '\0')//结束
+                                        byte character = _rpack.Bytes[_mOffset++];
+                                        if (character == '\0')//结束
                                         {
                                             break;
                                         }
-                                        mystring.Add(tmp);
+                                        nameBytes.Add(character);
                                     }
                                     // A first byte in 0xE0 to 0xEF is taken as the start of a
                                     // UTF-8 text; anything else is decoded as GB2312. An empty
                                     // name fails the test and decodes to an empty string.
-                                    if (BitConverter.ToString(mystring.ToArray()).Replace("-", "").StartsWith("E"))//utf8
+                                    if (BitConverter.ToString(nameBytes.ToArray()).Replace("-", "").StartsWith("E"))//utf8
                                     {
-                                        test = Encoding.UTF8.GetString(mystring.ToArray());
+                                        name = Encoding.UTF8.GetString(nameBytes.ToArray());
                                     }
                                     else//尝试gb2312
                                     {
-                                        test = Encoding.GetEncoding("GB2312").GetString(mystring.ToArray());
+                                        name = Encoding.GetEncoding("GB2312").GetString(nameBytes.ToArray());
                                     }
                                 }
                                 // Names are attached only to serials already listed by 0x60. IDs
                                 // not found in the list are skipped.
-                                var p1 = model.FirstOrDefault(n => n.ProtocolSerial == ID);
-                                if (p1 != null)
+                                var protocol = protocolList.FirstOrDefault(n => n.ProtocolSerial == ID);
+                                if (protocol != null)
                                 {
-                                    p1.ProtocolName = test;
+                                    protocol.ProtocolName = name;
                                 }
                             }
                         }
@@ -1558,16 +1534,15 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] hex = _rpack.Bytes;
                         int _mOffset = 0;
 
                         // The reply carries protocol serials, which are turned into list
                         // positions. A serial not found in its list leaves the previous position
                         // unchanged. Mode -2 marks that these values came from this reply rather
                         // than 0xEB.
-                        if (hex.Length == 2)
+                        if (_rpack.Bytes.Length == 2)
                         {
-                            byte can = hex[_mOffset++];
+                            byte can = _rpack.Bytes[_mOffset++];
                             for (int count = 0; count < BmsInstance.CANProtocolList.Count(); count++)
                             {
                                 if (BmsInstance.CANProtocolList[count].ProtocolSerial == can)
@@ -1576,7 +1551,7 @@ namespace LorlaTec.Protocols._485Protocol
                                     break;
                                 }
                             }
-                            byte rs = hex[_mOffset++];
+                            byte rs = _rpack.Bytes[_mOffset++];
                             for (int count = 0; count < BmsInstance.RS485ProtocolList.Count(); count++)
                             {
                                 if (BmsInstance.RS485ProtocolList[count].ProtocolSerial == rs)
@@ -1602,14 +1577,13 @@ namespace LorlaTec.Protocols._485Protocol
                     {
                         GlobalMaster.RestoreStatus();
 
-                        byte[] hex = _rpack.Bytes;
-                        int num1 = 0;
+                        int _mOffset = 0;
                         // The fixed summary layout is exactly 79 bytes. Shorter replies are
                         // ignored whole.
-                        if (hex.Length < 79)
+                        if (_rpack.Bytes.Length < 79)
                             break;
 
-                        byte _mNum = hex[num1++];
+                        byte _mNum = _rpack.Bytes[_mOffset++];
                         BmsInstance.SummaryData.ModuleNum = _mNum;
                         // The pack list is rebuilt only on the first summary, or when the module
                         // count changes, so repeated summaries do not reset the per-pack state.
@@ -1618,104 +1592,104 @@ namespace LorlaTec.Protocols._485Protocol
                             BootStrapper.Resolve<TaskManager>().IsInitPack = true;
                             BootStrapper.Resolve<SerialConnectViewModel>().UpdatePackNum(_mNum);
                         }
-                        UInt16 _mVSum = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 _mVSum = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.SummaryData.SystemVoltage = _mVSum;
                         // Four big-endian bytes. The int shift wraps, so the value reads as
                         // signed: 0xFFFFFF38 is -200, which becomes -2.00. Capacities are
                         // multiplied by 10.
-                        Int32 _mCurr = (int)((hex[num1++] << 24) + (hex[num1++] << 16) + (hex[num1++] << 8) + (hex[num1++]));
+                        Int32 _mCurr = ((_rpack.Bytes[_mOffset++] << 24) + (_rpack.Bytes[_mOffset++] << 16) + (_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.SummaryData.SystemCurrent = _mCurr / 100.0;
-                        Int32 _mCapacity = (int)((hex[num1++] << 24) + (hex[num1++] << 16) + (hex[num1++] << 8) + (hex[num1++]));
+                        Int32 _mCapacity = ((_rpack.Bytes[_mOffset++] << 24) + (_rpack.Bytes[_mOffset++] << 16) + (_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.SummaryData.SystemRemainCapacity = _mCapacity * 10;
-                        Int32 _mFullCapacity = (int)((hex[num1++] << 24) + (hex[num1++] << 16) + (hex[num1++] << 8) + (hex[num1++]));
+                        Int32 _mFullCapacity = ((_rpack.Bytes[_mOffset++] << 24) + (_rpack.Bytes[_mOffset++] << 16) + (_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.SummaryData.SystemFullyCapacity = _mFullCapacity * 10;
-                        Int32 _mDesignCapacity = (int)((hex[num1++] << 24) + (hex[num1++] << 16) + (hex[num1++] << 8) + (hex[num1++]));
+                        Int32 _mDesignCapacity = ((_rpack.Bytes[_mOffset++] << 24) + (_rpack.Bytes[_mOffset++] << 16) + (_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.SummaryData.SystemDesignCapacity = _mDesignCapacity * 10;
                         // Requested currents are signed tenths, so -500 becomes -50.0. Requested
                         // voltages are multiplied by 100.
-                        Int16 _mCCur = (Int16)((hex[num1++] << 8) + (hex[num1++]));
+                        Int16 _mCCur = (Int16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.SummaryData.RequestCHGCurrent = _mCCur / 10.0;
-                        UInt16 _mCV = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 _mCV = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.SummaryData.RequestCHGVoltage = _mCV * 100;
-                        Int16 _mDCur = (Int16)((hex[num1++] << 8) + (hex[num1++]));
+                        Int16 _mDCur = (Int16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.SummaryData.RequestDSGCurrent = _mDCur / 10.0;
-                        UInt16 _mDV = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 _mDV = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.SummaryData.RequestDSGVoltage = _mDV * 100;
-                        BmsInstance.SummaryData.InscByte = GetChargeCMDStr(hex[num1++], hex[num1++]);
-                        // Despite the local names, these four bytes are the SOC extremes and their
+                        BmsInstance.SummaryData.InscByte = GetChargeCMDStr(_rpack.Bytes[_mOffset++], _rpack.Bytes[_mOffset++]);
+                        // These four bytes are the SOC extremes and their
                         // addresses. The next four are the SOH extremes.
-                        byte _mMaxSOH = hex[num1++];
-                        BmsInstance.SummaryData.MAXSOC = _mMaxSOH;
-                        byte _mMaxSOHAdr = hex[num1++];
-                        BmsInstance.SummaryData.MAXSOCAdr = _mMaxSOHAdr;
-                        byte _mMinSOH = hex[num1++];
-                        BmsInstance.SummaryData.MINSOC = _mMinSOH;
-                        byte _mMinSOHAdr = hex[num1++];
-                        BmsInstance.SummaryData.MINSOCAdr = _mMinSOHAdr;
-                        byte _mMaxHSOH = hex[num1++];
-                        BmsInstance.SummaryData.MAXSOH = _mMaxHSOH;
-                        byte _mMaxHSOHAdr = hex[num1++];
-                        BmsInstance.SummaryData.MAXSOHAdr = _mMaxHSOHAdr;
-                        byte _mMinHSOH = hex[num1++];
-                        BmsInstance.SummaryData.MINSOH = _mMinHSOH;
-                        byte _mMinHSOHAdr = hex[num1++];
-                        BmsInstance.SummaryData.MINSOHAdr = _mMinHSOHAdr;
-                        UInt16 _mMaxCycles = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        byte _mMaxSOC = _rpack.Bytes[_mOffset++];
+                        BmsInstance.SummaryData.MAXSOC = _mMaxSOC;
+                        byte _mMaxSOCAdr = _rpack.Bytes[_mOffset++];
+                        BmsInstance.SummaryData.MAXSOCAdr = _mMaxSOCAdr;
+                        byte _mMinSOC = _rpack.Bytes[_mOffset++];
+                        BmsInstance.SummaryData.MINSOC = _mMinSOC;
+                        byte _mMinSOCAdr = _rpack.Bytes[_mOffset++];
+                        BmsInstance.SummaryData.MINSOCAdr = _mMinSOCAdr;
+                        byte _mMaxSOH = _rpack.Bytes[_mOffset++];
+                        BmsInstance.SummaryData.MAXSOH = _mMaxSOH;
+                        byte _mMaxSOHAdr = _rpack.Bytes[_mOffset++];
+                        BmsInstance.SummaryData.MAXSOHAdr = _mMaxSOHAdr;
+                        byte _mMinSOH = _rpack.Bytes[_mOffset++];
+                        BmsInstance.SummaryData.MINSOH = _mMinSOH;
+                        byte _mMinSOHAdr = _rpack.Bytes[_mOffset++];
+                        BmsInstance.SummaryData.MINSOHAdr = _mMinSOHAdr;
+                        UInt16 _mMaxCycles = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.SummaryData.MAXCycles = _mMaxCycles;
-                        byte _mMaxCycleAdr = hex[num1++];
+                        byte _mMaxCycleAdr = _rpack.Bytes[_mOffset++];
                         BmsInstance.SummaryData.MAXCyclesAdr = _mMaxCycleAdr;
-                        UInt16 _mMinCycles = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 _mMinCycles = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.SummaryData.MINCycles = _mMinCycles;
-                        byte _mMinCycleAdr = hex[num1++];
+                        byte _mMinCycleAdr = _rpack.Bytes[_mOffset++];
                         BmsInstance.SummaryData.MINCyclesAdr = _mMinCycleAdr;
-                        UInt16 _mMaxMOSTemp = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 _mMaxMOSTemp = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         // Temperatures in tenths of a kelvin are shown as Celsius with an offset
                         // of 273. For example, 2981 becomes 25.1.
                         BmsInstance.SummaryData.MAXMOSTemp = Math.Round(_mMaxMOSTemp / 10.0, 1) - 273;
-                        byte _mMaxMOSTempAdr = hex[num1++];
+                        byte _mMaxMOSTempAdr = _rpack.Bytes[_mOffset++];
                         BmsInstance.SummaryData.MAXMOSTempAdr = _mMaxMOSTempAdr;
-                        UInt16 _mMinMOSTemp = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 _mMinMOSTemp = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.SummaryData.MINMOSTemp = Math.Round(_mMinMOSTemp / 10.0, 1) - 273;
-                        byte _mMinMOSTempAdr = hex[num1++];
+                        byte _mMinMOSTempAdr = _rpack.Bytes[_mOffset++];
                         BmsInstance.SummaryData.MINMOSTempAdr = _mMinMOSTempAdr;
-                        UInt16 _mMaxENVTemp = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 _mMaxENVTemp = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.SummaryData.MAXENVTemp = Math.Round(_mMaxENVTemp / 10.0, 1) - 273;
-                        byte _mMaxENVTempAdr = hex[num1++];
+                        byte _mMaxENVTempAdr = _rpack.Bytes[_mOffset++];
                         BmsInstance.SummaryData.MAXENVTempAdr = _mMaxENVTempAdr;
-                        UInt16 _mMinENVTemp = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 _mMinENVTemp = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.SummaryData.MINENVTemp = Math.Round(_mMinENVTemp / 10.0, 1) - 273;
-                        byte _mMinENVTempAdr = hex[num1++];
+                        byte _mMinENVTempAdr = _rpack.Bytes[_mOffset++];
                         BmsInstance.SummaryData.MINENVTempAdr = _mMinENVTempAdr;
                         // Cell extremes use 16-bit values for both the value and the address,
                         // unlike the 8-bit addresses earlier in the layout.
-                        UInt16 _mMaxSCells = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 _mMaxSCells = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.SummaryData.MAXVoltage = _mMaxSCells;
-                        UInt16 _mMaxSCellAdr = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 _mMaxSCellAdr = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.SummaryData.MAXVoltageAdr = _mMaxSCellAdr;
-                        UInt16 _mMinSCells = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 _mMinSCells = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.SummaryData.MINVoltage = _mMinSCells;
-                        UInt16 _mMinSCellAdr = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 _mMinSCellAdr = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.SummaryData.MINVoltageAdr = _mMinSCellAdr;
-                        UInt16 _mMaxCCell = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 _mMaxCCell = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.SummaryData.MAXCellTemp = Math.Round(_mMaxCCell / 10.0, 1) - 273;
-                        UInt16 _mMaxCCellAdr = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 _mMaxCCellAdr = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.SummaryData.MAXCellTempAdr = _mMaxCCellAdr;
-                        UInt16 _mMinCCell = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 _mMinCCell = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.SummaryData.MINCellTemp = Math.Round(_mMinCCell / 10.0, 1) - 273;
-                        UInt16 _mMinCCellAdr = (UInt16)((hex[num1++] << 8) + (hex[num1++]));
+                        UInt16 _mMinCCellAdr = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));
                         BmsInstance.SummaryData.MINCellTempAdr = _mMinCCellAdr;
-                        byte _mAverageSOC = hex[num1++];
+                        byte _mAverageSOC = _rpack.Bytes[_mOffset++];
                         BmsInstance.SummaryData.AverageSOC = _mAverageSOC;
-                        byte _mAverageSOH = hex[num1++];
+                        byte _mAverageSOH = _rpack.Bytes[_mOffset++];
                         BmsInstance.SummaryData.AverageSOH = _mAverageSOH;
-                        UInt16 ACELL = (UInt16)((hex[num1++] << 8) + (hex[num1++]));//平均电芯温度
-                        BmsInstance.SummaryData.AverageCellTemp = Math.Round(ACELL / 10.0, 1) - 273;
+                        UInt16 _mAverageCellTemp = (UInt16)((_rpack.Bytes[_mOffset++] << 8) + (_rpack.Bytes[_mOffset++]));//平均电芯温度
+                        BmsInstance.SummaryData.AverageCellTemp = Math.Round(_mAverageCellTemp / 10.0, 1) - 273;
                         // The last four bytes are the protection and warning summaries, decoded to
                         // text.
-                        BmsInstance.SummaryData.Protect1 = GetProtect1Str(hex[num1++]);
-                        BmsInstance.SummaryData.Protect2 = GetProtect2Str(hex[num1++]);
-                        BmsInstance.SummaryData.Warning1 = GetWarning1Str(hex[num1++]);
-                        BmsInstance.SummaryData.Warning2 = GetWarning2Str(hex[num1++]);
+                        BmsInstance.SummaryData.Protect1 = GetProtect1Str(_rpack.Bytes[_mOffset++]);
+                        BmsInstance.SummaryData.Protect2 = GetProtect2Str(_rpack.Bytes[_mOffset++]);
+                        BmsInstance.SummaryData.Warning1 = GetWarning1Str(_rpack.Bytes[_mOffset++]);
+                        BmsInstance.SummaryData.Warning2 = GetWarning2Str(_rpack.Bytes[_mOffset++]);
                     }
                     break;
                 #endregion
@@ -1727,18 +1701,17 @@ namespace LorlaTec.Protocols._485Protocol
                         GlobalMaster.RestoreStatus();
                         if (_rpack.num == 0)
                         {
-                            byte[] buffer = _rpack.Bytes;
                             // Feedback is judged only when there are more than 25 bytes and the
                             // first byte equals the prefix's first byte. Any other payload, or a
                             // nonzero num, changes no indicator.
-                            if (buffer.Length > 25 && buffer[0] == 0xE5)
+                            if (_rpack.Bytes.Length > 25 && _rpack.Bytes[0] == 0xE5)
                             {
                                 // Fixed 25-byte prefix that a successful upgrade reply starts
                                 // with, as described by the comment below. Only an exact match of
                                 // the first 25 bytes counts as success.
                                 byte[] PreResidDevice = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 // "复位寄存器的值是:"
-                                if (buffer.Take(25).SequenceEqual(PreResidDevice))
+                                if (_rpack.Bytes.Take(25).SequenceEqual(PreResidDevice))
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
