@@ -86,12 +86,12 @@ namespace LorlaTec.Protocols._232Protocol
                             PACKAnalog pACKAnalog = new PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
                             if (pACKAnalog != null && pACKAnalog.packs[0] != null)
                             {
-                                double calculDifVol = 0;
+                                double cellVoltageSum = 0;
                                 {
                                     BmsInstance.CurrentAdr = _rpack.adr;
                                     foreach (double sbv in pACKAnalog.packs[0].SingleBatteryVoltages)
                                     {
-                                        calculDifVol += sbv;
+                                        cellVoltageSum += sbv;
                                     }
                                     // The pack voltage arrives in thousandths and the current in
                                     // hundredths. For example, 53250 gives 53.25 and -1250 gives
@@ -124,11 +124,11 @@ namespace LorlaTec.Protocols._232Protocol
                                                 // Alarm and balance states come only from 0x44
                                                 // replies. They are saved here so that rebuilding
                                                 // the cells for new voltages does not wipe them.
-                                                ObservableCollection<PACKData.AlarmEnum> m_Alarms = new ObservableCollection<PACKData.AlarmEnum>();
+                                                ObservableCollection<PACKData.AlarmEnum> oldAlarms = new ObservableCollection<PACKData.AlarmEnum>();
                                                 ObservableCollection<bool> balanceds = new ObservableCollection<bool>();
                                                 foreach (var item in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries)
                                                 {
-                                                    m_Alarms.Add(item.Alarm);
+                                                    oldAlarms.Add(item.Alarm);
                                                     balanceds.Add(item.IsBalanced);
                                                 }
                                                 BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Clear();
@@ -139,7 +139,7 @@ namespace LorlaTec.Protocols._232Protocol
                                                     // reports more cells than before, every cell
                                                     // restarts with alarm 0 and unbalanced until the
                                                     // next 0x44 reply.
-                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(i + 1, pACKAnalog.packs[0].SingleBatteryVoltages[i], pACKAnalog.packs[0].BatteryNum <= m_Alarms.Count ? m_Alarms[i] : 0, pACKAnalog.packs[0].BatteryNum <= balanceds.Count ? balanceds[i] : false));
+                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(i + 1, pACKAnalog.packs[0].SingleBatteryVoltages[i], pACKAnalog.packs[0].BatteryNum <= oldAlarms.Count ? oldAlarms[i] : 0, pACKAnalog.packs[0].BatteryNum <= balanceds.Count ? balanceds[i] : false));
                                                 }
                                             }
                                             else
@@ -182,11 +182,11 @@ namespace LorlaTec.Protocols._232Protocol
                                             // cleared, so that the rebuilt entries keep the states
                                             // set by the last 0x44 reply. A new channel beyond the
                                             // old count starts with alarm 0.
-                                            ObservableCollection<PACKData.AlarmEnum> m_Alarms = new ObservableCollection<PACKData.AlarmEnum>();
+                                            ObservableCollection<PACKData.AlarmEnum> oldAlarms = new ObservableCollection<PACKData.AlarmEnum>();
 
                                             foreach (var item in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures)
                                             {
-                                                m_Alarms.Add(item.Alarm);
+                                                oldAlarms.Add(item.Alarm);
                                             }
                                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Clear();
                                             for (int i = 0; i < pACKAnalog.packs[0].TemperatureNum; i++)
@@ -201,15 +201,15 @@ namespace LorlaTec.Protocols._232Protocol
                                                     // Raw temperatures are in tenths of a kelvin with
                                                     // 273.0 K as zero. For example, 2980 gives (2980 -
                                                     // 2730) * 0.1 = 25.0 °C, rounded to one decimal.
-                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1).ToString(), Math.Round((pACKAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1), i < m_Alarms.Count() ? m_Alarms[i] : 0));
+                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1).ToString(), Math.Round((pACKAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1), i < oldAlarms.Count() ? oldAlarms[i] : 0));
                                                 }
                                                 else if (i == pACKAnalog.packs[0].TemperatureNum - 2)
                                                 {
-                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((pACKAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1), i < m_Alarms.Count() ? m_Alarms[i] : 0));
+                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((pACKAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1), i < oldAlarms.Count() ? oldAlarms[i] : 0));
                                                 }
                                                 else if (i == pACKAnalog.packs[0].TemperatureNum - 1)
                                                 {
-                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((pACKAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1), i < m_Alarms.Count() ? m_Alarms[i] : 0));
+                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((pACKAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1), i < oldAlarms.Count() ? oldAlarms[i] : 0));
                                                 }
                                             }
                                         }
@@ -341,11 +341,11 @@ namespace LorlaTec.Protocols._232Protocol
                                 BootStrapper.Resolve<TaskManager>().errIndex++;
                             }
                         }
-                        catch (Exception t)
+                        catch (Exception ex)
                         {
                             if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log)
                             {
-                                LogHelper.WriteLog("解析44命令失败,丢弃，" + t?.ToString());
+                                LogHelper.WriteLog("解析44命令失败,丢弃，" + ex?.ToString());
                             }
                             BootStrapper.Resolve<TaskManager>().errIndex++;
                         }
@@ -358,8 +358,8 @@ namespace LorlaTec.Protocols._232Protocol
                             GlobalMaster.RestoreStatus();
                             // Only the first 20 bytes form the version. The payload must hold at
                             // least 20 bytes, or GetString throws.
-                            string sDevMode = (System.Text.Encoding.ASCII.GetString(_rpack.Bytes, 0, 20) ?? "").Replace("\0", "").Replace(" ", "");
-                            BmsInstance.SoftWareVersion = sDevMode;
+                            string softwareVersion = (System.Text.Encoding.ASCII.GetString(_rpack.Bytes, 0, 20) ?? "").Replace("\0", "").Replace(" ", "");
+                            BmsInstance.SoftWareVersion = softwareVersion;
                         }
                         break;
                     }
@@ -371,11 +371,11 @@ namespace LorlaTec.Protocols._232Protocol
                             // The last 10 bytes are the hardware version and everything before
                             // them is the software version. For example, a 30-byte payload splits
                             // into 20 and 10.
-                            int appTypeLen = _rpack.Bytes.Length - 10;
-                            string sDevMode = (System.Text.Encoding.ASCII.GetString(_rpack.Bytes, 0, appTypeLen) ?? "").Replace("\0", "").Replace(" ", "");
-                            BmsInstance.PACESoftWareVersion = sDevMode;
-                            string sDevModeb = (System.Text.Encoding.ASCII.GetString(_rpack.Bytes, appTypeLen, 10) ?? "").Replace("\0", "").Replace(" ", "");
-                            BmsInstance.HardwareVersion = sDevModeb;
+                            int softwareVersionLength = _rpack.Bytes.Length - 10;
+                            string softwareVersion = (System.Text.Encoding.ASCII.GetString(_rpack.Bytes, 0, softwareVersionLength) ?? "").Replace("\0", "").Replace(" ", "");
+                            BmsInstance.PACESoftWareVersion = softwareVersion;
+                            string hardwareVersion = (System.Text.Encoding.ASCII.GetString(_rpack.Bytes, softwareVersionLength, 10) ?? "").Replace("\0", "").Replace(" ", "");
+                            BmsInstance.HardwareVersion = hardwareVersion;
                         }
                         break;
                     }
@@ -387,29 +387,28 @@ namespace LorlaTec.Protocols._232Protocol
                             // InfoLen counts two units per payload byte, so half of it is the byte
                             // count. The first 20 bytes are the BMS name and the rest is the pack
                             // name. For example, InfoLen 80 gives 40 bytes: 20 for each name.
-                            int iLen = _rpack.InfoLen / 2;
-                            byte[] bmsBytes = new byte[20];
+                            int byteCount = _rpack.InfoLen / 2;
                             bool havePACKName = false;
-                            int packNameLen = iLen - 20;
+                            int packNameLen = byteCount - 20;
                             byte[] packBytes = new byte[packNameLen];
                             string bmsNameStr = string.Empty;
                             string packNameStr = string.Empty;
-                            for (int i = 0; i < iLen; i++)
+                            for (int i = 0; i < byteCount; i++)
                             {
                                 if (i <= 19)
                                 {
                                     // Each character is taken from the full ASCII decoding of the
                                     // payload by position, so the position matches the byte index.
-                                    string str1 = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    bmsNameStr += str1;
+                                    string character = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                    bmsNameStr += character;
                                 }
                                 else
                                 {
                                     havePACKName = true;
                                     if (i - 20 < packNameLen)
                                     {
-                                        string str2 = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                        packNameStr += str2;
+                                        string character = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                        packNameStr += character;
                                     }
                                 }
                             }
@@ -440,7 +439,6 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             try
                             {
-                                byte[] hex = _rpack.Bytes;
                                 SinglePackData data = new SinglePackData();
                                 data.PackNo = 1;
                                 int ptr = 0;
@@ -449,17 +447,17 @@ namespace LorlaTec.Protocols._232Protocol
                                 // 2000, then month, day, hour, minute and second. They are not
                                 // zero-padded here, unlike the 0xB1 clock below. For example, 24 3
                                 // 7 9 5 0 gives "2024-3-7 9:5:0".
-                                timeStr += hex[ptr++] + 2000;
+                                timeStr += _rpack.Bytes[ptr++] + 2000;
                                 timeStr += "-";
-                                timeStr += hex[ptr++];
+                                timeStr += _rpack.Bytes[ptr++];
                                 timeStr += "-";
-                                timeStr += hex[ptr++];
+                                timeStr += _rpack.Bytes[ptr++];
                                 timeStr += " ";
-                                timeStr += hex[ptr++];
+                                timeStr += _rpack.Bytes[ptr++];
                                 timeStr += ":";
-                                timeStr += hex[ptr++];
+                                timeStr += _rpack.Bytes[ptr++];
                                 timeStr += ":";
-                                timeStr += hex[ptr++];
+                                timeStr += _rpack.Bytes[ptr++];
                                 data.DataTime = timeStr;
                                 data.Index = BmsInstance.BoardData.Count + 1;
 
@@ -468,62 +466,59 @@ namespace LorlaTec.Protocols._232Protocol
                                 // temperatures. Each value is two bytes, high byte first. C#
                                 // evaluates the operands left to right, so the first ptr++ is the
                                 // high byte.
-                                int n = hex[ptr++];
-                                for (int j = 0; j < n; j++)
+                                int count = _rpack.Bytes[ptr++];
+                                for (int j = 0; j < count; j++)
                                 {
-                                    data.SingleBMSVoltages.Add((UInt16)(hex[ptr++] << 8) + (UInt16)(hex[ptr++]));
+                                    data.SingleBMSVoltages.Add((UInt16)(_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
                                 }
-                                n = hex[ptr++];
-                                for (int i = 0; i < n; i++)
+                                count = _rpack.Bytes[ptr++];
+                                for (int i = 0; i < count; i++)
                                 {
                                     // Record temperatures use the same tenths-of-a-kelvin format
                                     // as the 0x42 branch. For example, 3030 gives 30.0.
-                                    double temper = (((UInt16)(hex[ptr++] << 8) + (UInt16)(hex[ptr++])) - 2730) / 10.00;
-                                    data.Temperatures.Add(temper);
+                                    double temperature = (((UInt16)(_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]) - 2730) / 10.00;
+                                    data.Temperatures.Add(temperature);
                                 }
                                 // The cast to Int16 makes the current signed. For example, 0xFB
                                 // 0x1E is 0xFB1E, which is -1250, giving -12.5.
-                                data.Current = (Int16)((hex[ptr++] << 8) + (Int16)(hex[ptr++])) / 100.00;
-                                data.TotalVoltage = ((UInt16)(hex[ptr++] << 8) + (UInt16)(hex[ptr++])) / 1000.00;
+                                data.Current = (Int16)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]) / 100.00;
+                                data.TotalVoltage = ((UInt16)(_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]) / 1000.00;
                                 // Capacities are stored in units of 10. For example, 0x00 0x64
                                 // gives 100 * 10 = 1000.
-                                data.RemainingCapacity = ((UInt16)(hex[ptr++] << 8) + (UInt16)(hex[ptr++])) * 10;
-                                data.FullCapacity = ((UInt16)(hex[ptr++] << 8) + (UInt16)(hex[ptr++])) * 10;
+                                data.RemainingCapacity = ((UInt16)(_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]) * 10;
+                                data.FullCapacity = ((UInt16)(_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]) * 10;
                                 // SOC is derived from the remaining and full capacity and clamped
                                 // to 0..100. For example, 1000 / 2000 gives 50.
-                                double socRet = Math.Round((data.RemainingCapacity / data.FullCapacity) * 100d);
-                                if (socRet > 100)
+                                double soc = Math.Round((data.RemainingCapacity / data.FullCapacity) * 100d);
+                                if (soc > 100)
                                 {
-                                    socRet = 100;
+                                    soc = 100;
                                 }
-                                if (socRet < 0)
+                                if (soc < 0)
                                 {
-                                    socRet = 0;
+                                    soc = 0;
                                 }
-                                data.SOC = socRet;
-                                // Despite their names, these five bytes feed the status texts. bms
-                                // is the fault byte, adr and @internal are protection bytes, and
-                                // can and chk are alarm bytes.
-                                byte adr = hex[ptr++];
-                                byte @internal = hex[ptr++];
-                                byte bms = hex[ptr++];
-                                byte can = hex[ptr++];
-                                byte chk = hex[ptr++];
-                                byte cmd = 0;
+                                data.SOC = soc;
+                                byte protectStates1 = _rpack.Bytes[ptr++];
+                                byte protectStates2 = _rpack.Bytes[ptr++];
+                                byte faultStates = _rpack.Bytes[ptr++];
+                                byte alarmStates1 = _rpack.Bytes[ptr++];
+                                byte alarmStates2 = _rpack.Bytes[ptr++];
+                                byte instructionStates = 0;
                                 // The last protection byte is optional. When the record ends after
-                                // chk, cmd stays 0.
-                                if (hex.Count() >= ptr + 1)
+                                // alarmStates2, instructionStates stays 0.
+                                if (_rpack.Bytes.Count() >= ptr + 1)
                                 {
-                                    cmd = hex[ptr++];
+                                    instructionStates = _rpack.Bytes[ptr++];
                                 }
                                 // Max and Min throw on an empty voltage list. A record with a zero
                                 // cell count lands in the catch and stops the reading.
                                 data.SingleMaxVoltage = data.SingleBMSVoltages.Max();
                                 data.SingleMinVoltage = data.SingleBMSVoltages.Min();
                                 data.SingleVoltageDiff = data.SingleMaxVoltage - data.SingleMinVoltage;
-                                data.ErrMsg = GetFaultStr(bms, 0);
-                                data.ProtectMsg = GetProtectStr(adr, @internal, cmd);
-                                data.WarnningMsg = GetAlarmStr(can, chk);
+                                data.ErrMsg = GetFaultStr(faultStates, 0);
+                                data.ProtectMsg = GetProtectStr(protectStates1, protectStates2, instructionStates);
+                                data.WarnningMsg = GetAlarmStr(alarmStates1, alarmStates2);
 
                                 // The column layout is sized from the first record that arrives
                                 // while the flag is unset, using its cell and temperature counts.
@@ -556,22 +551,21 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            byte[] hex = _rpack.Bytes;
                             string timeStr = string.Empty;
 
                             // The clock uses two-digit fields. For example, 24 3 7 9 5 0 gives
                             // "2024-03-07 09:05:00".
-                            timeStr += hex[0] + 2000;
+                            timeStr += _rpack.Bytes[0] + 2000;
                             timeStr += "-";
-                            timeStr += hex[1].ToString("D2");
+                            timeStr += _rpack.Bytes[1].ToString("D2");
                             timeStr += "-";
-                            timeStr += hex[2].ToString("D2");
+                            timeStr += _rpack.Bytes[2].ToString("D2");
                             timeStr += " ";
-                            timeStr += hex[3].ToString("D2");
+                            timeStr += _rpack.Bytes[3].ToString("D2");
                             timeStr += ":";
-                            timeStr += hex[4].ToString("D2");
+                            timeStr += _rpack.Bytes[4].ToString("D2");
                             timeStr += ":";
-                            timeStr += hex[5].ToString("D2");
+                            timeStr += _rpack.Bytes[5].ToString("D2");
                             BmsInstance.BMSTime = timeStr;
                             Task.Factory.StartNew(() =>
                             {
@@ -624,22 +618,21 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(1/15)";
-                            byte[] bytes = _rpack.Bytes;
-                            int g = 0;
+                            int offset = 0;
                             // The payload is an enable byte, three two-byte values (warning,
                             // protection and recovery) in thousandths, then a delay byte in units
                             // of 100. For example, 0x0E 0x42 gives 3650, shown as "3.650", and a
                             // delay byte of 30 gives 3000.
-                            BmsInstance.FormCfg1[0].IsEnable = bytes[g++] != 0;
-                            UInt16 num1 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                            BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(num1 / 1000.0, 3).ToString("F3"));
-                            UInt16 num2 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                            BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(num2 / 1000.0, 3).ToString("F3"));
-                            UInt16 num3 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                            BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(num3 / 1000.0, 3).ToString("F3"));
+                            BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[offset++] != 0;
+                            UInt16 warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                            BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                            UInt16 protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                            BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+                            UInt16 recovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                            BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
 
-                            byte num4 = bytes[g++];
-                            BmsInstance.FormCfg1[0].SetProtectionDelayValue("" + (num4 * 100));
+                            byte delay = _rpack.Bytes[offset++];
+                            BmsInstance.FormCfg1[0].SetProtectionDelayValue("" + (delay * 100));
                         }
                         break;
                     }
@@ -678,18 +671,17 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(2/15)";
-                            byte[] bytes = _rpack.Bytes;
-                            int g = 0;
-                            BmsInstance.FormCfg1[1].IsEnable = bytes[g++] != 0;
-                            UInt16 num1 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                            BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(num1 / 1000.0, 3).ToString("F3"));
-                            UInt16 num2 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                            BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(num2 / 1000.0, 3).ToString("F3"));
-                            UInt16 num3 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                            BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(num3 / 1000.0, 3).ToString("F3"));
+                            int offset = 0;
+                            BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[offset++] != 0;
+                            UInt16 warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                            BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                            UInt16 protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                            BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+                            UInt16 recovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                            BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
 
-                            byte num4 = bytes[g++];
-                            BmsInstance.FormCfg1[1].SetProtectionDelayValue("" + (num4 * 100));
+                            byte delay = _rpack.Bytes[offset++];
+                            BmsInstance.FormCfg1[1].SetProtectionDelayValue("" + (delay * 100));
                         }
                         break;
                     }
@@ -727,17 +719,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(4/15)";
-                        byte[] bytes = _rpack.Bytes;
-                        int g = 0;
-                        BmsInstance.FormCfg1[2].IsEnable = bytes[g++] != 0;
-                        UInt16 num1 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(num1 / 1000.0, 3).ToString("F3"));
-                        UInt16 num2 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(num2 / 1000.0, 3).ToString("F3"));
-                        UInt16 num3 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(num3 / 1000.0, 3).ToString("F3"));
-                        byte num4 = bytes[g++];
-                        BmsInstance.FormCfg1[2].SetProtectionDelayValue("" + (num4 * 100));
+                        int offset = 0;
+                        BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[offset++] != 0;
+                        UInt16 warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        UInt16 protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+                        UInt16 recovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        byte delay = _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[2].SetProtectionDelayValue("" + (delay * 100));
                     }
                     break;
                 case 0xD6:
@@ -772,17 +763,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(3/15)";
-                        byte[] bytes = _rpack.Bytes;
-                        int g = 0;
-                        BmsInstance.FormCfg1[3].IsEnable = bytes[g++] != 0;
-                        UInt16 num1 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(num1 / 1000.0, 3).ToString("F3"));
-                        UInt16 num2 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(num2 / 1000.0, 3).ToString("F3"));
-                        UInt16 num3 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(num3 / 1000.0, 3).ToString("F3"));
-                        byte num4 = bytes[g++];
-                        BmsInstance.FormCfg1[3].SetProtectionDelayValue("" + (num4 * 100));
+                        int offset = 0;
+                        BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[offset++] != 0;
+                        UInt16 warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        UInt16 protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+                        UInt16 recovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        byte delay = _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[3].SetProtectionDelayValue("" + (delay * 100));
                     }
                     break;
                 case 0xD8:
@@ -818,17 +808,16 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(5/15)";
 
-                        byte[] bytes = _rpack.Bytes;
-                        int g = 0;
+                        int offset = 0;
                         // The same layout is used here, but the two-byte values are passed on
                         // unscaled. Only the delay byte is multiplied by 100.
-                        BmsInstance.BmsCfgs[0].IsEnable = bytes[g++] != 0;
-                        UInt16 num1 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(num1);
-                        UInt16 num2 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(num2);
-                        byte num3 = bytes[g++];
-                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(num3 * 100);
+                        BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[offset++] != 0;
+                        UInt16 warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
+                        UInt16 protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(protect);
+                        byte delay = _rpack.Bytes[offset++];
+                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
                     }
                     break;
                 case 0xDA:
@@ -865,17 +854,16 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(6/15)";
 
-                        byte[] bytes = _rpack.Bytes;
-                        int g = 0;
-                        BmsInstance.BmsCfgs[2].IsEnable = bytes[g++] != 0;
+                        int offset = 0;
+                        BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[offset++] != 0;
                         // These values are read as signed and stored as magnitudes. For example,
                         // 0xFF 0x38 is -200 and is stored as 200.
-                        short num1 = (short)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(num1));
-                        short num2 = (short)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(num2));
-                        byte num3 = bytes[g++];
-                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(num3 * 100);
+                        short warning = (short)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
+                        short protect = (short)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protect));
+                        byte delay = _rpack.Bytes[offset++];
+                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
                     }
                     break;
                 case 0xDC:
@@ -912,27 +900,26 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(9/15)";
-                        byte[] bytes = _rpack.Bytes;
-                        int g = 0;
-                        BmsInstance.FormCfg2[0].IsEnable = bytes[g++] != 0;
-                        UInt16 num1 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
+                        int offset = 0;
+                        BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[offset++] != 0;
+                        UInt16 chargeWarning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         // Temperature thresholds arrive in tenths of a kelvin, and 273 is
                         // subtracted after rounding. For example, 3230 gives 323.0 - 273 = 50.00.
-                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(num1 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 num2 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(num2 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 num3 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(num3 / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(chargeWarning / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 chargeProtect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(chargeProtect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 chargeRecovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(chargeRecovery / 10.0, 2) - 273).ToString("F2"));
 
                         // One reply carries two threshold groups that share a single enable byte.
                         // The second group takes the flag just read for the first.
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                        UInt16 num4 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(num4 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 num5 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(num5 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 num6 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(num6 / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 dischargeWarning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(dischargeWarning / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 dischargeProtect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(dischargeProtect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 dischargeRecovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(dischargeRecovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xDE:
@@ -968,25 +955,24 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(10/15)";
-                        byte[] bytes = _rpack.Bytes;
-                        int g = 0;
-                        BmsInstance.FormCfg2[1].IsEnable = bytes[g++] != 0;
-                        UInt16 num1 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(num1 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 num2 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(num2 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 num3 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(num3 / 10.0, 2) - 273).ToString("F2"));
+                        int offset = 0;
+                        BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[offset++] != 0;
+                        UInt16 chargeWarning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(chargeWarning / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 chargeProtect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(chargeProtect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 chargeRecovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(chargeRecovery / 10.0, 2) - 273).ToString("F2"));
 
                         // These are paired in the same way, with FormCfg2[3] following the enable
                         // flag of FormCfg2[1].
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                        UInt16 num4 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(num4 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 num5 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(num5 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 num6 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(num6 / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 dischargeWarning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(dischargeWarning / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 dischargeProtect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(dischargeProtect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 dischargeRecovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(dischargeRecovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xE2:
@@ -1023,14 +1009,13 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(7/15)";
 
-                        byte[] bytes = _rpack.Bytes;
-                        int g = 0;
+                        int offset = 0;
                         // There is no enable byte here. A signed value is stored as its magnitude,
                         // then a byte is scaled by 25. For example, 4 gives 100.
-                        short num1 = (short)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(num1));
-                        byte num2 = bytes[g++];
-                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(num2 * 25);
+                        short protect2 = (short)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(protect2));
+                        byte delay2 = _rpack.Bytes[offset++];
+                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(delay2 * 25);
                     }
                     break;
                 case 0xE4:
@@ -1067,11 +1052,10 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(11/15)";
 
-                        byte[] bytes = _rpack.Bytes;
-                        int g = 0;
+                        int offset = 0;
                         // Only the first byte is read, scaled by 25.
-                        byte num = bytes[g];
-                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(num * 25);
+                        byte shortCircuitDelay = _rpack.Bytes[offset];
+                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
                     }
                     break;
                 case 0xA8:
@@ -1107,14 +1091,13 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(13/15)";
-                        byte[] bytes = _rpack.Bytes;
-                        int g = 0;
+                        int offset = 0;
                         // The first value is in thousandths and the second is passed as is. For
                         // example, 3200 gives 3.2.
-                        UInt16 num1 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(num1 / 1000.0);
-                        UInt16 num2 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(num2);
+                        UInt16 sleepVoltage = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(sleepVoltage / 1000.0);
+                        UInt16 sleepDelay = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
                     }
                     break;
                 case 0xB5:
@@ -1152,12 +1135,11 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(12/15)";
 
-                        byte[] bytes = _rpack.Bytes;
-                        int g = 0;
-                        UInt16 num1 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(num1 / 1000.0);
-                        UInt16 num2 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(num2);
+                        int offset = 0;
+                        UInt16 balanceVoltage = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(balanceVoltage / 1000.0);
+                        UInt16 balanceVoltageDiff = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
                     }
                     break;
                 case 0xAE:
@@ -1195,15 +1177,14 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(8/15)";
 
-                        byte[] bytes = _rpack.Bytes;
-                        int g = 0;
-                        UInt16 num1 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(num1 / 1000.0);
-                        UInt16 num2 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(num2);
+                        int offset = 0;
+                        UInt16 cutOffVoltage = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / 1000.0);
+                        UInt16 cutOffCurrent = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
                         // Unlike the other delay bytes, this byte is stored unscaled.
-                        byte num3 = bytes[g++];
-                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(num3);
+                        byte lowWarning = _rpack.Bytes[offset++];
+                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowWarning);
                     }
                     break;
                 case 0xE0:
@@ -1240,15 +1221,14 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(14/15)";
-                        byte[] bytes = _rpack.Bytes;
-                        int g = 0;
-                        BmsInstance.FormCfg2[4].IsEnable = bytes[g++] != 0;
-                        UInt16 num1 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(num1 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 num2 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(num2 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 num3 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(num3 / 10.0, 2) - 273).ToString("F2"));
+                        int offset = 0;
+                        BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[offset++] != 0;
+                        UInt16 warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(protect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 recovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xE6:
@@ -1288,25 +1268,24 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = string.Empty;
-                        byte[] bytes = _rpack.Bytes;
-                        int g = 0;
-                        BmsInstance.FormCfg2[6].IsEnable = bytes[g++] != 0;
-                        UInt16 num1 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(num1 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 num2 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(num2 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 num3 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(num3 / 10.0, 2) - 273).ToString("F2"));
+                        int offset = 0;
+                        BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[offset++] != 0;
+                        UInt16 highWarning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(highWarning / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 highProtect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(highProtect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 highRecovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(highRecovery / 10.0, 2) - 273).ToString("F2"));
 
                         // This group is paired in reverse order: FormCfg2[5] follows the flag of
                         // FormCfg2[6], which is read first.
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                        UInt16 num4 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(num4 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 num5 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(num5 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 num6 = (UInt16)((bytes[g++] << 8) + bytes[g++]);
-                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(num6 / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 lowWarning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(lowWarning / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 lowProtect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(lowProtect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 lowRecovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(lowRecovery / 10.0, 2) - 273).ToString("F2"));
 
                     }
                     break;
@@ -1369,15 +1348,15 @@ namespace LorlaTec.Protocols._232Protocol
                         // The payload layout is a CAN count, then that many one-byte serials, then
                         // an RS485 count and its serials. For example, 02 05 07 01 03 gives CAN
                         // serials 5 and 7 and RS485 serial 3.
-                        var cnt = _rpack.Bytes[idx++];
-                        BmsInstance.CANProtocolNumber = cnt;
-                        for (int i = 0; i < cnt; i++)
+                        var canCount = _rpack.Bytes[idx++];
+                        BmsInstance.CANProtocolNumber = canCount;
+                        for (int i = 0; i < canCount; i++)
                         {
                             BmsInstance.CANProtocolList.Add(new ProtocolItem(_rpack.Bytes[idx++]));
                         }
-                        var cnt_485 = _rpack.Bytes[idx++];
-                        BmsInstance.RS485ProtocolNumber = cnt_485;
-                        for (int i = 0; i < cnt_485; i++)
+                        var rs485Count = _rpack.Bytes[idx++];
+                        BmsInstance.RS485ProtocolNumber = rs485Count;
+                        for (int i = 0; i < rs485Count; i++)
                         {
                             BmsInstance.RS485ProtocolList.Add(new ProtocolItem(_rpack.Bytes[idx++]));
                         }
@@ -1393,31 +1372,31 @@ namespace LorlaTec.Protocols._232Protocol
                         // to 0 means the names are plain ASCII. Index 1 equal to 1 targets the
                         // RS485 list, and any other value targets the CAN list. Index 2 is the
                         // count the request asked for.
-                        var isMom = _rpack.PACKCOMMAND[0] == 0;
+                        var isAscii = _rpack.PACKCOMMAND[0] == 0;
                         // When the count in the reply differs from the count requested, the whole
                         // reply is dropped and no names are changed.
                         if (currentCount == _rpack.PACKCOMMAND[2])
                         {
-                            var currents = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
+                            var protocolList = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
                             for (int i = 0; i < currentCount; i++)
                             {
                                 var protocolNumber = _rpack.Bytes[idx++];
-                                string tempName = "";
-                                if (isMom)
+                                string name = "";
+                                if (isAscii)
                                 {
                                     // In the ASCII case each name runs until a zero byte or the
                                     // end of the payload. The zero byte is consumed, so idx lands
                                     // on the next protocol number.
                                     while (idx < _rpack.Bytes.Length)
                                     {
-                                        var t = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, idx++, 1);
-                                        if (t == "\0")
+                                        var character = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, idx++, 1);
+                                        if (character == "\0")
                                         {
                                             break;
                                         }
                                         else
                                         {
-                                            tempName += t;
+                                            name += character;
                                         }
                                     }
                                 }
@@ -1426,17 +1405,17 @@ namespace LorlaTec.Protocols._232Protocol
                                     // In the non-ASCII case the raw bytes are collected up to the
                                     // zero terminator, so that the encoding can be chosen from the
                                     // first byte before decoding.
-                                    List<byte> eBytes = new List<byte>();
+                                    List<byte> nameBytes = new List<byte>();
                                     while (idx < _rpack.Bytes.Length)
                                     {
-                                        var t = _rpack.Bytes[idx++];
-                                        if (t == 0)
+                                        var character = _rpack.Bytes[idx++];
+                                        if (character == 0)
                                         {
                                             break;
                                         }
                                         else
                                         {
-                                            eBytes.Add(t);
+                                            nameBytes.Add(character);
                                         }
                                     }
                                     // BitConverter gives uppercase hex pairs, so a leading "E"
@@ -1444,23 +1423,23 @@ namespace LorlaTec.Protocols._232Protocol
                                     // are decoded as UTF-8 and all others as GB2312. For example,
                                     // bytes 0xE5 0x90 ... become "E590..." and take the UTF-8
                                     // path.
-                                    string asciiString = BitConverter.ToString(eBytes.ToArray()).Replace("-", "");
-                                    if (asciiString.StartsWith("E"))
+                                    string hexString = BitConverter.ToString(nameBytes.ToArray()).Replace("-", "");
+                                    if (hexString.StartsWith("E"))
                                     {
-                                        tempName = System.Text.Encoding.UTF8.GetString(eBytes.ToArray());
+                                        name = System.Text.Encoding.UTF8.GetString(nameBytes.ToArray());
                                     }
                                     else
                                     {
-                                        tempName = System.Text.Encoding.GetEncoding("GB2312").GetString(eBytes.ToArray());
+                                        name = System.Text.Encoding.GetEncoding("GB2312").GetString(nameBytes.ToArray());
                                     }
                                 }
                                 // First throws when no entry has this serial. The protocol lists
                                 // from the 0x60 reply must therefore already contain every serial
                                 // named here. The null check after it never sees a missing entry.
-                                var item = currents.First(n => n.ProtocolSerial == protocolNumber);
+                                var item = protocolList.First(n => n.ProtocolSerial == protocolNumber);
                                 if (item != null)
                                 {
-                                    item.ProtocolName = tempName;
+                                    item.ProtocolName = name;
                                 }
                             }
                         }
@@ -1528,15 +1507,14 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            var bytes = _rpack.Bytes;
                             int idx = 0;
-                            var cnt = bytes[idx++];
+                            var moduleCount = _rpack.Bytes[idx++];
                             // A count of 1 means a module is present. The layout is a state byte,
                             // 6 MAC bytes, then length-prefixed cloud address and SSID, a signal
                             // byte, then length-prefixed report and strength strings.
-                            if (cnt == 1)//有设备
+                            if (moduleCount == 1)//有设备
                             {
-                                var state = bytes[idx++];
+                                var state = _rpack.Bytes[idx++];
                                 switch (state)
                                 {
                                     case 0:   // 离线
@@ -1575,7 +1553,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 string macAddress = BitConverter.ToString(macBytes).Replace("-", "");
                                 BmsInstance.SystemCfgs[8].Configs[1].SetStrValue = macAddress;
                                 idx += 6;
-                                var cloudLen = bytes[idx++]; //云端地址长度
+                                var cloudLen = _rpack.Bytes[idx++]; //云端地址长度
                                 // Each text uses its own length byte. GetString throws if the
                                 // length runs past the payload, which stops the rest of this
                                 // branch.
@@ -1583,22 +1561,22 @@ namespace LorlaTec.Protocols._232Protocol
                                 BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = cloud;
                                 idx += cloudLen;
 
-                                var ssidLen = bytes[idx++];
+                                var ssidLen = _rpack.Bytes[idx++];
                                 string ssid = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, idx, ssidLen).Replace("\0", "").Replace(" ", "");
                                 BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = ssid;
                                 idx += ssidLen;
 
-                                var signal = bytes[idx++];
+                                var signal = _rpack.Bytes[idx++];
                                 BmsInstance.SystemCfgs[8].Configs[4].SetStrValue = signal.ToString();
 
-                                var repLen = bytes[idx++];
-                                string report = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, idx, repLen).Replace("\0", "").Replace(" ", "");
+                                var reportLength = _rpack.Bytes[idx++];
+                                string report = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, idx, reportLength).Replace("\0", "").Replace(" ", "");
                                 BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = report;
-                                idx += repLen;
+                                idx += reportLength;
 
-                                var sstrengLen = bytes[idx++];
-                                string sstreng = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, idx, sstrengLen).Replace("\0", "").Replace(" ", "");
-                                BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = sstreng;
+                                var strengthLength = _rpack.Bytes[idx++];
+                                string strength = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, idx, strengthLength).Replace("\0", "").Replace(" ", "");
+                                BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = strength;
 
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1611,7 +1589,7 @@ namespace LorlaTec.Protocols._232Protocol
                             {
                                 // With no module present, a next byte of 0 means the feature is
                                 // unsupported. Any other value is shown as an error.
-                                if (bytes[idx++] == 0)//不支持
+                                if (_rpack.Bytes[idx++] == 0)//不支持
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1650,12 +1628,11 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            var bytes = _rpack.Bytes;
                             int idx = 0;
-                            var state = bytes[idx++];
+                            var state = _rpack.Bytes[idx++];
                             if (state == 1)//可读取wifi名字
                             {
-                                var wifiLen = bytes[idx++];
+                                var wifiLen = _rpack.Bytes[idx++];
                                 string wifiString = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, idx, wifiLen).Replace("\0", "").Replace(" ", "");
                                 BmsInstance.SystemCfgs[9].Configs[0].SetStrValue = wifiString;
 
@@ -1666,7 +1643,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (bytes[idx++] == 0)
+                            else if (_rpack.Bytes[idx++] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1704,13 +1681,12 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            var bytes = _rpack.Bytes;
                             // The sub-command is bytes 3 and 4, high byte first, and byte 5 is the
                             // result: 0 means done and 1 means unsupported.
-                            int state = (bytes[3] << 8) + bytes[4];
-                            if (bytes[5] == 0)
+                            int subCommand = (_rpack.Bytes[3] << 8) + _rpack.Bytes[4];
+                            if (_rpack.Bytes[5] == 0)
                             {
-                                switch (state)
+                                switch (subCommand)
                                 {
                                     case 0x0F03:
                                         Task.Factory.StartNew(() =>
@@ -1725,10 +1701,10 @@ namespace LorlaTec.Protocols._232Protocol
                                             // Byte 8 is the signal magnitude, and the view shows
                                             // it with "dbm*(-1)". For example, 65 stands for -65
                                             // dBm. A value of 0 is treated as a read error.
-                                            var bytestrings = bytes[8];
-                                            if (bytestrings > 0)
+                                            var signal = _rpack.Bytes[8];
+                                            if (signal > 0)
                                             {
-                                                BmsInstance.SystemCfgs[10].Configs[1].SetStrValue = bytestrings.ToString() + " dbm*(-1)";
+                                                BmsInstance.SystemCfgs[10].Configs[1].SetStrValue = signal.ToString() + " dbm*(-1)";
                                                 Task.Factory.StartNew(() =>
                                                 {
                                                     BmsInstance.ShowSuccess = true;
@@ -1751,10 +1727,10 @@ namespace LorlaTec.Protocols._232Protocol
                                         }
                                     case 0x0F05:
                                         {
-                                            var bytestrings = bytes[8];
-                                            if (bytestrings > 0)
+                                            var signal = _rpack.Bytes[8];
+                                            if (signal > 0)
                                             {
-                                                BmsInstance.SystemCfgs[11].Configs[1].SetStrValue = bytestrings.ToString() + " dbm*(-1)";
+                                                BmsInstance.SystemCfgs[11].Configs[1].SetStrValue = signal.ToString() + " dbm*(-1)";
                                                 Task.Factory.StartNew(() =>
                                                 {
                                                     BmsInstance.ShowSuccess = true;
@@ -1784,7 +1760,7 @@ namespace LorlaTec.Protocols._232Protocol
                                         break;
                                 }
                             }
-                            else if (bytes[5] == 1)
+                            else if (_rpack.Bytes[5] == 1)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1837,16 +1813,15 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            var bytes = _rpack.Bytes;
                             int idx = 0;
                             // A first byte of 0 means an external clock source. A second byte of 0
                             // means normal.
-                            BmsInstance.MCUFreqClockType = bytes[idx++] == 0 ? ResourceManager.Current.GetStringResourceByKey("external") : ResourceManager.Current.GetStringResourceByKey("internal");
-                            BmsInstance.AbnormalStatusOfMCU = bytes[idx++] == 0 ? ResourceManager.Current.GetStringResourceByKey("normal") : ResourceManager.Current.GetStringResourceByKey("abnormal");
+                            BmsInstance.MCUFreqClockType = _rpack.Bytes[idx++] == 0 ? ResourceManager.Current.GetStringResourceByKey("external") : ResourceManager.Current.GetStringResourceByKey("internal");
+                            BmsInstance.AbnormalStatusOfMCU = _rpack.Bytes[idx++] == 0 ? ResourceManager.Current.GetStringResourceByKey("normal") : ResourceManager.Current.GetStringResourceByKey("abnormal");
                             // The operating time is two bytes, high byte first. For example, 0x01
                             // 0x2C gives 300.
-                            UInt16 num1 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
-                            BmsInstance.InternalMCUOperatingTime = num1.ToString();
+                            UInt16 operatingTime = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
+                            BmsInstance.InternalMCUOperatingTime = operatingTime.ToString();
 
                             Task.Factory.StartNew(() =>
                             {
@@ -1882,14 +1857,13 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         if (_rpack.num == 0)
                         {
-                            byte[] retBytes = _rpack.Bytes;
                             // The check needs more than 0x19 (25) bytes, so Take(0x19) below
                             // always yields a full 25 bytes to compare against the table.
-                            if (retBytes[0] == 0xe5 && retBytes.Length > 0x19)
+                            if (_rpack.Bytes[0] == 0xe5 && _rpack.Bytes.Length > 0x19)
                             {
                                 // This is a fixed comparison table. It is only ever compared byte
                                 // for byte and is never turned into text.
-                                byte[] erroBytes = new byte[]
+                                byte[] successPrefix = new byte[]
                                 {
                                     0xe5,
                                     0xa4,
@@ -1922,7 +1896,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // lead byte shows the error indicator. A reply whose first byte is
                                 // not 0xe5, or that has 25 bytes or fewer, shows neither
                                 // indicator, although the status is still restored.
-                                if (retBytes.Take(0x19).SequenceEqual(erroBytes))
+                                if (_rpack.Bytes.Take(0x19).SequenceEqual(successPrefix))
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
