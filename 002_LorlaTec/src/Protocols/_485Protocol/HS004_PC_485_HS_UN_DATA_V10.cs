@@ -45,8 +45,8 @@ namespace LorlaTec.Protocols._485Protocol
                             if (_rpack.Bytes.Length < 20) break;
 
                             GlobalMaster.RestoreStatus();
-                            string ss = Encoding.ASCII.GetString(_rpack.Bytes, 0, _rpack.Bytes.Length); ;
-                            BmsInstance.OldProtocol = ss.Replace("\0", "").Replace(" ", "");
+                            string text = Encoding.ASCII.GetString(_rpack.Bytes, 0, _rpack.Bytes.Length); ;
+                            BmsInstance.OldProtocol = text.Replace("\0", "").Replace(" ", "");
                         }
                     }
                     break;
@@ -77,28 +77,28 @@ namespace LorlaTec.Protocols._485Protocol
 
                             if (data != null && data.packs != null && data.packs[0] != null)
                             {
-                                double packTotalVoltage = 0;
+                                double cellVoltageSum = 0;
                                 // Every value below is written to the slot for SelectPack, not to
                                 // a slot for the reply address. The address is only recorded in
                                 // CurrentAdr.
                                 BmsInstance.CurrentAdr = _rpack.adr;   
                                 foreach (var item in data.packs[0].SingleBatteryVoltages)
                                 {
-                                    packTotalVoltage += item;
+                                    cellVoltageSum += item;
                                 }
                                             
                                 // Pack voltage is in thousandths and current in hundredths. For
                                 // example, 52000 gives 52.0, and -1500 gives -15.00, where a
                                 // negative value means discharge.
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllVoltage = data.packs[0].PackAllVoltage / (double)1000;
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = data.packs[0].PackCurrent / (double)100;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllVoltage = data.packs[0].PackAllVoltage / 1000;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = data.packs[0].PackCurrent / 100;
                                 BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOH = data.packs[0].SOH;
                                 BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOC = data.packs[0].SOC;
                                 BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Cycles = data.packs[0].Cycles;
                                 BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].RemainingCapacity = data.packs[0].PackRemainingCapacity;
                                 BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].FullCapacity = data.packs[0].PackFullyCapacity;
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentVoltage = data.packs[0].IndependentVoltage / (double)1000;
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentCurrent = data.packs[0].IndependentCurrent / (double)100;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentVoltage = data.packs[0].IndependentVoltage / 1000;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentCurrent = data.packs[0].IndependentCurrent / 100;
                                 
 
                                 // With a cell count of zero, the cell list and the extremes keep
@@ -116,18 +116,18 @@ namespace LorlaTec.Protocols._485Protocol
                                         if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Count > 0)
                                         {
                                             var alarmCache = new ObservableCollection<LorlaTec.Interface.PACKData.AlarmEnum>();
-                                            var balanacedCache = new System.Collections.ObjectModel.ObservableCollection<bool>();
+                                            var balancedCache = new System.Collections.ObjectModel.ObservableCollection<bool>();
                                             foreach (var val in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries)
                                             {
                                                 alarmCache.Add(val.Alarm);
-                                                balanacedCache.Add(val.IsBalanced);
+                                                balancedCache.Add(val.IsBalanced);
                                             }
                                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Clear();
                                             for (int i = 0; i < data.packs[0].BatteryNum; i++)
                                             {
                                                 BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(
                                                       new LorlaTec.Model.Monitoring.SingleBatteryVoltage(i + 1, data.packs[0].SingleBatteryVoltages[i],
-                                                      data.packs[0].BatteryNum <= alarmCache.Count ? alarmCache[i] : LorlaTec.Interface.PACKData.AlarmEnum.None, data.packs[0].BatteryNum <= balanacedCache.Count ? balanacedCache[i] : false, false));
+                                                      data.packs[0].BatteryNum <= alarmCache.Count ? alarmCache[i] : LorlaTec.Interface.PACKData.AlarmEnum.None, data.packs[0].BatteryNum <= balancedCache.Count ? balancedCache[i] : false, false));
 
                                                     }
                                             
@@ -372,9 +372,9 @@ namespace LorlaTec.Protocols._485Protocol
                             GlobalMaster.RestoreStatus();
                             // Exactly 20 bytes are decoded whatever the payload length, so the
                             // payload must hold at least 20.
-                            var ss = Encoding.ASCII.GetString(_rpack.Bytes, 0, 20);
-                            string g = ss.Replace("\0", "").Replace(" ", "");
-                            BmsInstance.SoftWareVersion = g;
+                            var text = Encoding.ASCII.GetString(_rpack.Bytes, 0, 20);
+                            string softwareVersion = text.Replace("\0", "").Replace(" ", "");
+                            BmsInstance.SoftWareVersion = softwareVersion;
                         }
                         break;
                     }
@@ -387,14 +387,14 @@ namespace LorlaTec.Protocols._485Protocol
                             // them the software version. For example, a 30-byte payload gives
                             // bytes 0 to 19 and 20 to 29, so the payload must be at least 10 bytes
                             // long.
-                            int pos = _rpack.Bytes.Length - 10;
-                            var ss = Encoding.ASCII.GetString(_rpack.Bytes, 0, pos);
-                            string g = ss.Replace("\0", "").Replace(" ", "");
-                            BmsInstance.PACESoftWareVersion = g;
+                            int softwareVersionLength = _rpack.Bytes.Length - 10;
+                            var softwareText = Encoding.ASCII.GetString(_rpack.Bytes, 0, softwareVersionLength);
+                            string softwareVersion = softwareText.Replace("\0", "").Replace(" ", "");
+                            BmsInstance.PACESoftWareVersion = softwareVersion;
 
-                            var ss2 = Encoding.ASCII.GetString(_rpack.Bytes, pos, 10);
-                            string g2 = ss2.Replace("\0", "").Replace(" ", "");
-                            BmsInstance.HardwareVersion = g2;
+                            var hardwareText = Encoding.ASCII.GetString(_rpack.Bytes, softwareVersionLength, 10);
+                            string hardwareVersion = hardwareText.Replace("\0", "").Replace(" ", "");
+                            BmsInstance.HardwareVersion = hardwareVersion;
                         }
                         break;
                     }
@@ -404,42 +404,41 @@ namespace LorlaTec.Protocols._485Protocol
                         {
                             GlobalMaster.RestoreStatus();
                             // Half of InfoLen is taken as the byte count. The first 20 bytes are
-                            // BMS information and the rest is PACK information, so pos must be at
-                            // least 20 because packBytes is sized pos - 20.
-                            int pos = _rpack.InfoLen / 2;
-                            var bmsBytes = new byte[20];
-                            var b = false;
-                            int pos2 = pos - 20;
-                            var packBytes = new byte[pos2];
-                            var s = string.Empty;
-                            var s2 = string.Empty;
-                            for (int k = 0; k < pos; k++)
+                            // BMS information and the rest is PACK information, so byteCount must be at
+                            // least 20 because packBytes is sized byteCount - 20.
+                            int byteCount = _rpack.InfoLen / 2;
+                            var hasPackInfo = false;
+                            int packInfoLength = byteCount - 20;
+                            var packBytes = new byte[packInfoLength];
+                            var bmsInfo = string.Empty;
+                            var packInfo = string.Empty;
+                            for (int k = 0; k < byteCount; k++)
                             {
                                 if (k <= 19)
                                 {
                                     // The whole payload is decoded again for every character; only
                                     // the character at position k is kept.
-                                    string temp = Encoding.ASCII.GetString(_rpack.Bytes).Substring(k, 1);
-                                    s += temp;
+                                    string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(k, 1);
+                                    bmsInfo += character;
                                     continue;
                                 }
-                                b = true;
-                                if (k - 20 < pos2)
+                                hasPackInfo = true;
+                                if (k - 20 < packInfoLength)
                                 {
-                                    string temp = Encoding.ASCII.GetString(_rpack.Bytes).Substring(k, 1);
-                                    s2 += temp;
+                                    string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(k, 1);
+                                    packInfo += character;
                                 }
 
                             }
-                            s = s.Replace("\0", "").Replace(" ", "");
+                            bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
                             // PACKInfo is replaced only when the reply is longer than 20 bytes. A
                             // shorter reply leaves the previous PACKInfo in place.
-                            if (b)
+                            if (hasPackInfo)
                             {
-                                s2 = s2.Replace("\0", "").Replace(" ", "");
-                                BmsInstance.PACKInfo = s2;
+                                packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                                BmsInstance.PACKInfo = packInfo;
                             }
-                            BmsInstance.BMSInfo = s;
+                            BmsInstance.BMSInfo = bmsInfo;
                         }
                         break;
                     }
@@ -457,60 +456,59 @@ namespace LorlaTec.Protocols._485Protocol
                             }
                             try
                             {
-                                var arr = _rpack.Bytes;
 
-                                var img = new SinglePackData();
-                                img.PackNo = BmsInstance.SelectPack;
-                                int num = 0;
-                                string str = string.Empty;
+                                var record = new SinglePackData();
+                                record.PackNo = BmsInstance.SelectPack;
+                                int offset = 0;
+                                string time = string.Empty;
                                 // A record starts with six bytes: year offset from 2000, month,
                                 // day, hour, minute, second. Unlike command 0xB1, the fields here
                                 // are not zero-padded.
-                                str += (arr[num++] + 2000).ToString();
-                                str += "-";
-                                str += arr[num++].ToString();
-                                str += "-";
-                                str += arr[num++].ToString();
-                                str += " ";
-                                str += arr[num++].ToString();
-                                str += ":";
-                                str += arr[num++].ToString();
-                                str += ":";
-                                str += arr[num++].ToString();
-                                img.DataTime = str;
+                                time += (_rpack.Bytes[offset++] + 2000).ToString();
+                                time += "-";
+                                time += _rpack.Bytes[offset++].ToString();
+                                time += "-";
+                                time += _rpack.Bytes[offset++].ToString();
+                                time += " ";
+                                time += _rpack.Bytes[offset++].ToString();
+                                time += ":";
+                                time += _rpack.Bytes[offset++].ToString();
+                                time += ":";
+                                time += _rpack.Bytes[offset++].ToString();
+                                record.DataTime = time;
                                 // Index is taken from the count before this record is queued for
                                 // Add. Two records decoded before the UI thread adds either one
                                 // can get the same index.
-                                img.Index = BmsInstance.BoardData.Count() + 1;
+                                record.Index = BmsInstance.BoardData.Count() + 1;
                                 // This count byte is followed by that many big-endian 16-bit cell
                                 // voltages.
-                                int cellTemperatureLength = arr[num++];
-                                for (int k = 0; k < cellTemperatureLength; k++)
+                                int cellCount = _rpack.Bytes[offset++];
+                                for (int k = 0; k < cellCount; k++)
                                 {
-                                    img.SingleBMSVoltages.Add((ushort)((arr[num++] << 8) + arr[num++]));
+                                    record.SingleBMSVoltages.Add((ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]));
                                 }
 
-                                int temperatureLength = arr[num++];
-                                for (int k = 0; k < temperatureLength; k++)
+                                int temperatureCount = _rpack.Bytes[offset++];
+                                for (int k = 0; k < temperatureCount; k++)
                                 {
                                     // Record temperatures use the same tenths-of-kelvin encoding.
                                     // For example, raw 3030 gives (3030 - 2730) / 10 = 30.0.
-                                    double t = ((ushort)((arr[num++] << 8) + arr[num++]) - 2730) / (double)10;
-                                    img.Temperatures.Add(t);
+                                    double temperature = ((ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) - 2730) / (double)10;
+                                    record.Temperatures.Add(temperature);
                                 }
 
                                 // Current is a signed 16-bit value in hundredths. For example,
                                 // 0xFF38 is -200, which gives -2.00.
-                                img.Current = (Int16)((arr[num++] << 8) + arr[num++]) / (double)100;
+                                record.Current = (Int16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) / (double)100;
                                 // Total voltage is a big-endian 32-bit value in thousandths. For
                                 // example, 0x0000CB20 is 52000, which gives 52.000.
-                                img.TotalVoltage = ((arr[num++] << 24) + (arr[num++] << 16) + (arr[num++] << 8) + arr[num++]) / (double)1000;
+                                record.TotalVoltage = ((_rpack.Bytes[offset++] << 24) + (_rpack.Bytes[offset++] << 16) + (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) / (double)1000;
                                 // Both capacities are stored at ten times the raw 16-bit value.
-                                img.RemainingCapacity = (ushort)((arr[num++] << 8) + arr[num++]) * 10;
-                                img.FullCapacity = (ushort)((arr[num++] << 8) + arr[num++]) * 10;
+                                record.RemainingCapacity = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) * 10;
+                                record.FullCapacity = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) * 10;
                                 // SOC is rounded to a whole percent and clamped to 0 to 100
                                 // whatever the stored capacities are.
-                                var soc = Math.Round(img.RemainingCapacity / img.FullCapacity * 100, 0);
+                                var soc = Math.Round(record.RemainingCapacity / record.FullCapacity * 100, 0);
                                 if (soc > 100)
                                 {
                                     soc = 100;
@@ -519,42 +517,42 @@ namespace LorlaTec.Protocols._485Protocol
                                 {
                                     soc = 0;
                                 }
-                                img.SOC = soc;
-                                byte packState1 = arr[num++];
-                                byte packState2 = arr[num++];
-                                byte bmsState = arr[num++];
-                                byte can = arr[num++];
-                                byte chk = arr[num++];
-                                byte cmd = 0;
+                                record.SOC = soc;
+                                byte protectStates1 = _rpack.Bytes[offset++];
+                                byte protectStates2 = _rpack.Bytes[offset++];
+                                byte faultStates = _rpack.Bytes[offset++];
+                                byte alarmStates1 = _rpack.Bytes[offset++];
+                                byte alarmStates2 = _rpack.Bytes[offset++];
+                                byte instructionStates = 0;
                                 // The final byte is optional: a record without it passes 0 as the
                                 // third protection argument.
-                                if (arr.Count() >= num + 1)
+                                if (_rpack.Bytes.Count() >= offset + 1)
                                 {
-                                    cmd = arr[num++];
+                                    instructionStates = _rpack.Bytes[offset++];
                                 }
                                 // Max and Min throw on a record with no cell voltages. The catch
                                 // below then ends board record reading.
-                                img.SingleMaxVoltage = img.SingleBMSVoltages.Max();
-                                img.SingleMinVoltage = img.SingleBMSVoltages.Min();
-                                img.SingleVoltageDiff = img.SingleMaxVoltage - img.SingleMinVoltage;
+                                record.SingleMaxVoltage = record.SingleBMSVoltages.Max();
+                                record.SingleMinVoltage = record.SingleBMSVoltages.Min();
+                                record.SingleVoltageDiff = record.SingleMaxVoltage - record.SingleMinVoltage;
                                 // The record's state bytes are mapped to the same fault,
                                 // protection and alarm text decoders used for the live 0x44 data.
-                                img.ErrMsg = GetFaultStr(bmsState, 0);
-                                img.ProtectMsg = GetProtectStr(packState1, packState2, cmd);
-                                img.WarnningMsg = GetAlarmStr(can, chk);
+                                record.ErrMsg = GetFaultStr(faultStates, 0);
+                                record.ProtectMsg = GetProtectStr(protectStates1, protectStates2, instructionStates);
+                                record.WarnningMsg = GetAlarmStr(alarmStates1, alarmStates2);
 
                                 // The board table's columns depend on the cell and temperature
                                 // counts of a record, so the column request is sent from here.
                                 if (!BmsInstance.isGenedSaveRecordsCloumn)
                                 {
-                                    Messenger.Default.Send<DynamicBMSTEM>(new DynamicBMSTEM(img.SingleBMSVoltages.Count(), img.Temperatures.Count()), "GenBoardColumn");
+                                    Messenger.Default.Send<DynamicBMSTEM>(new DynamicBMSTEM(record.SingleBMSVoltages.Count(), record.Temperatures.Count()), "GenBoardColumn");
                                 }
                                 // BoardData is bound to the UI, so records are added on the
                                 // dispatcher. The scroll message follows each add to keep the
                                 // newest record in view.
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
-                                    BmsInstance.BoardData.Add(img);
+                                    BmsInstance.BoardData.Add(record);
                                     Messenger.Default.Send(new object(), "ScrollLast1");
                                 });
 
@@ -577,23 +575,22 @@ namespace LorlaTec.Protocols._485Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            var arr = _rpack.Bytes;
-                            int num = 0;
-                            string str = string.Empty;
-                            str += (arr[num++] + 2000).ToString();
-                            str += "-";
+                            int offset = 0;
+                            string time = string.Empty;
+                            time += (_rpack.Bytes[offset++] + 2000).ToString();
+                            time += "-";
                             // Clock fields are zero-padded to two digits. For example, month 3
                             // becomes "03".
-                            str += arr[num++].ToString("D2");
-                            str += "-";
-                            str += arr[num++].ToString("D2");
-                            str += " ";
-                            str += arr[num++].ToString("D2");
-                            str += ":";
-                            str += arr[num++].ToString("D2");
-                            str += ":";
-                            str += arr[num++].ToString("D2");
-                            BmsInstance.BMSTime = str;
+                            time += _rpack.Bytes[offset++].ToString("D2");
+                            time += "-";
+                            time += _rpack.Bytes[offset++].ToString("D2");
+                            time += " ";
+                            time += _rpack.Bytes[offset++].ToString("D2");
+                            time += ":";
+                            time += _rpack.Bytes[offset++].ToString("D2");
+                            time += ":";
+                            time += _rpack.Bytes[offset++].ToString("D2");
+                            BmsInstance.BMSTime = time;
 
                             // The success flag is shown for 1 s on a worker thread so the receive
                             // path is not blocked.
@@ -650,25 +647,24 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
-                            var arr = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
 
                             // Any nonzero first byte counts as enabled. The threshold words follow
                             // it big-endian in the order warning, protection, recovery, then a
                             // one-byte delay.
-                            BmsInstance.FormCfg1[0].IsEnable = arr[num++] != 0;   //开关状态
-                            var v1 = (ushort)((arr[num++] << 8) + arr[num++]);     //预警电压
+                            BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[offset++] != 0;   //开关状态
+                            var warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //预警电压
                             // Voltage thresholds arrive in thousandths. For example, raw 3650 is
                             // shown as "3.650".
-                            BmsInstance.FormCfg1[0].SetWarnningValue((Math.Round(v1 / (double)1000, 3)).ToString("F3"));
-                            var v2 = (ushort)((arr[num++] << 8) + arr[num++]);     //保护电压
-                            BmsInstance.FormCfg1[0].SetProtectValue((Math.Round(v2 / (double)1000, 3)).ToString("F3"));
-                            var v3 = (ushort)((arr[num++] << 8) + arr[num++]);     //解除电压
-                            BmsInstance.FormCfg1[0].SetProtectionRecoveryValue((Math.Round(v3 / (double)1000, 3)).ToString("F3"));
-                            var t = arr[num++];                                //保护延时
+                            BmsInstance.FormCfg1[0].SetWarnningValue((Math.Round(warning / (double)1000, 3)).ToString("F3"));
+                            var protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //保护电压
+                            BmsInstance.FormCfg1[0].SetProtectValue((Math.Round(protect / (double)1000, 3)).ToString("F3"));
+                            var recovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //解除电压
+                            BmsInstance.FormCfg1[0].SetProtectionRecoveryValue((Math.Round(recovery / (double)1000, 3)).ToString("F3"));
+                            var delay = _rpack.Bytes[offset++];                                //保护延时
                             // The delay byte counts steps of 100. For example, 30 is shown as
                             // "3000".
-                            BmsInstance.FormCfg1[0].SetProtectionDelayValue((t * 100).ToString());
+                            BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
                         }
                         break;
                     }
@@ -707,18 +703,17 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
-                            var arr = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
 
-                            BmsInstance.FormCfg1[1].IsEnable = arr[num++] != 0;   //开关状态
-                            var v1 = (ushort)((arr[num++] << 8) + arr[num++]);     //预警电压
-                            BmsInstance.FormCfg1[1].SetWarnningValue((Math.Round(v1 / (double)1000, 3)).ToString("F3"));
-                            var v2 = (ushort)((arr[num++] << 8) + arr[num++]);     //保护电压
-                            BmsInstance.FormCfg1[1].SetProtectValue((Math.Round(v2 / (double)1000, 3)).ToString("F3"));
-                            var v3 = (ushort)((arr[num++] << 8) + arr[num++]);     //解除电压
-                            BmsInstance.FormCfg1[1].SetProtectionRecoveryValue((Math.Round(v3 / (double)1000, 3)).ToString("F3"));
-                            var t = arr[num++];                                //保护延时
-                            BmsInstance.FormCfg1[1].SetProtectionDelayValue((t * 100).ToString());
+                            BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[offset++] != 0;   //开关状态
+                            var warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //预警电压
+                            BmsInstance.FormCfg1[1].SetWarnningValue((Math.Round(warning / (double)1000, 3)).ToString("F3"));
+                            var protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //保护电压
+                            BmsInstance.FormCfg1[1].SetProtectValue((Math.Round(protect / (double)1000, 3)).ToString("F3"));
+                            var recovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //解除电压
+                            BmsInstance.FormCfg1[1].SetProtectionRecoveryValue((Math.Round(recovery / (double)1000, 3)).ToString("F3"));
+                            var delay = _rpack.Bytes[offset++];                                //保护延时
+                            BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
                         }
                         break;
                     }
@@ -760,18 +755,17 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
-                            var arr = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
 
-                            BmsInstance.FormCfg1[2].IsEnable = arr[num++] != 0;   //开关状态
-                            var v1 = (ushort)((arr[num++] << 8) + arr[num++]);     //预警电压
-                            BmsInstance.FormCfg1[2].SetWarnningValue((Math.Round(v1 / (double)1000, 3)).ToString("F3"));
-                            var v2 = (ushort)((arr[num++] << 8) + arr[num++]);     //保护电压
-                            BmsInstance.FormCfg1[2].SetProtectValue((Math.Round(v2 / (double)1000, 3)).ToString("F3"));
-                            var v3 = (ushort)((arr[num++] << 8) + arr[num++]);     //解除电压
-                            BmsInstance.FormCfg1[2].SetProtectionRecoveryValue((Math.Round(v3 / (double)1000, 3)).ToString("F3"));
-                            var t = arr[num++];                                //保护延时
-                            BmsInstance.FormCfg1[2].SetProtectionDelayValue((t * 100).ToString());
+                            BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[offset++] != 0;   //开关状态
+                            var warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //预警电压
+                            BmsInstance.FormCfg1[2].SetWarnningValue((Math.Round(warning / (double)1000, 3)).ToString("F3"));
+                            var protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //保护电压
+                            BmsInstance.FormCfg1[2].SetProtectValue((Math.Round(protect / (double)1000, 3)).ToString("F3"));
+                            var recovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //解除电压
+                            BmsInstance.FormCfg1[2].SetProtectionRecoveryValue((Math.Round(recovery / (double)1000, 3)).ToString("F3"));
+                            var delay = _rpack.Bytes[offset++];                                //保护延时
+                            BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
                         }
                         break;
                     }
@@ -810,18 +804,17 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-                            var arr = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
 
-                            BmsInstance.FormCfg1[3].IsEnable = arr[num++] != 0;   //开关状态
-                            var v1 = (ushort)((arr[num++] << 8) + arr[num++]);     //预警电压
-                            BmsInstance.FormCfg1[3].SetWarnningValue((Math.Round(v1 / (double)1000, 3)).ToString("F3"));
-                            var v2 = (ushort)((arr[num++] << 8) + arr[num++]);     //保护电压
-                            BmsInstance.FormCfg1[3].SetProtectValue((Math.Round(v2 / (double)1000, 3)).ToString("F3"));
-                            var v3 = (ushort)((arr[num++] << 8) + arr[num++]);     //解除电压
-                            BmsInstance.FormCfg1[3].SetProtectionRecoveryValue((Math.Round(v3 / (double)1000, 3)).ToString("F3"));
-                            var t = arr[num++];                                //保护延时
-                            BmsInstance.FormCfg1[3].SetProtectionDelayValue((t * 100).ToString());
+                            BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[offset++] != 0;   //开关状态
+                            var warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //预警电压
+                            BmsInstance.FormCfg1[3].SetWarnningValue((Math.Round(warning / (double)1000, 3)).ToString("F3"));
+                            var protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //保护电压
+                            BmsInstance.FormCfg1[3].SetProtectValue((Math.Round(protect / (double)1000, 3)).ToString("F3"));
+                            var recovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //解除电压
+                            BmsInstance.FormCfg1[3].SetProtectionRecoveryValue((Math.Round(recovery / (double)1000, 3)).ToString("F3"));
+                            var delay = _rpack.Bytes[offset++];                                //保护延时
+                            BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
                         }
                         break;
                     }
@@ -861,17 +854,16 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-                            var arr = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
 
-                            BmsInstance.BmsCfgs[0].IsEnable = arr[num++] != 0;   //开关状态
-                            var v1 = (ushort)((arr[num++] << 8) + arr[num++]);     //充电限流值
-                            BmsInstance.BmsCfgs[0].Configs[0].SetValue(v1);
-                            var v2 = (ushort)((arr[num++] << 8) + arr[num++]);     //充电过流告警延时
-                            BmsInstance.BmsCfgs[0].Configs[1].SetValue(v2);
-                            var v3 = arr[num++];     //均衡开启电压差
+                            BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[offset++] != 0;   //开关状态
+                            var warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //充电限流值
+                            BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
+                            var protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //充电过流告警延时
+                            BmsInstance.BmsCfgs[0].Configs[1].SetValue(protect);
+                            var delay = _rpack.Bytes[offset++];     //均衡开启电压差
                             // This byte is stored at 100 times its raw value.
-                            BmsInstance.BmsCfgs[0].Configs[2].SetValue(v3 * 100);
+                            BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
 
                         }
                         break;
@@ -911,18 +903,17 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-                            var arr = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
 
-                            BmsInstance.BmsCfgs[2].IsEnable = arr[num++] != 0;   //开关状态
+                            BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[offset++] != 0;   //开关状态
                             // These two words are read as signed 16-bit, and their absolute value
                             // is stored. For example, 0xFFCE is -50 and is stored as 50.
-                            var v1 = (short)((arr[num++] << 8) + arr[num++]);     //充放电输入限流
-                            BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(v1));
-                            var v2 = (short)((arr[num++] << 8) + arr[num++]);     //保存数据之间时间
-                            BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(v2));
-                            var v3 = arr[num++];     //延时10
-                            BmsInstance.BmsCfgs[2].Configs[2].SetValue(v3 * 100);
+                            var warning = (short)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //充放电输入限流
+                            BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
+                            var protect = (short)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //保存数据之间时间
+                            BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protect));
+                            var delay = _rpack.Bytes[offset++];     //延时10
+                            BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
 
                         }
                         break;
@@ -962,28 +953,27 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
-                            var arr = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
 
-                            BmsInstance.FormCfg2[0].IsEnable = arr[num++] != 0;   //开关状态
-                            var v1 = (ushort)((arr[num++] << 8) + arr[num++]);     //预警温度
+                            BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[offset++] != 0;   //开关状态
+                            var chargeWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //预警温度
                             // Temperature thresholds are tenths of a kelvin with a 273 offset. For
                             // example, raw 3231 gives 323.1 - 273 = "50.10".
-                            BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(v1 / 10d, 2) - 273).ToString("F2"));
-                            var v2 = (ushort)((arr[num++] << 8) + arr[num++]);     //保护温度
-                            BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(v2 / 10d, 2) - 273).ToString("F2"));
-                            var v3 = (ushort)((arr[num++] << 8) + arr[num++]);     //解除温度
-                            BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(v3 / 10d, 2) - 273).ToString("F2"));
+                            BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(chargeWarning / 10d, 2) - 273).ToString("F2"));
+                            var chargeProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //保护温度
+                            BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(chargeProtect / 10d, 2) - 273).ToString("F2"));
+                            var chargeRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //解除温度
+                            BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(chargeRecovery / 10d, 2) - 273).ToString("F2"));
                             // One enable byte covers two threshold groups. FormCfg2[2] takes the
                             // switch from FormCfg2[0], and a second set of three words follows for
                             // it.
                             BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                            var v4 = (ushort)((arr[num++] << 8) + arr[num++]);     //预警温度
-                            BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(v4 / 10d, 2) - 273).ToString("F2"));
-                            var v5 = (ushort)((arr[num++] << 8) + arr[num++]);     //保护温度
-                            BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(v5 / 10d, 2) - 273).ToString("F2"));
-                            var v6 = (ushort)((arr[num++] << 8) + arr[num++]);     //解除温度
-                            BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(v6 / 10d, 2) - 273).ToString("F2"));
+                            var dischargeWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //预警温度
+                            BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(dischargeWarning / 10d, 2) - 273).ToString("F2"));
+                            var dischargeProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //保护温度
+                            BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(dischargeProtect / 10d, 2) - 273).ToString("F2"));
+                            var dischargeRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //解除温度
+                            BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(dischargeRecovery / 10d, 2) - 273).ToString("F2"));
                         }
                         break;
                     }
@@ -1022,25 +1012,24 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-                            var arr = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
 
-                            BmsInstance.FormCfg2[1].IsEnable = arr[num++] != 0;   //开关状态
-                            var v1 = (ushort)((arr[num++] << 8) + arr[num++]);     //预警温度
-                            BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(v1 / 10d, 2) - 273).ToString("F2"));
-                            var v2 = (ushort)((arr[num++] << 8) + arr[num++]);     //保护温度
-                            BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(v2 / 10d, 2) - 273).ToString("F2"));
-                            var v3 = (ushort)((arr[num++] << 8) + arr[num++]);     //解除温度
-                            BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(v3 / 10d, 2) - 273).ToString("F2"));
+                            BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[offset++] != 0;   //开关状态
+                            var chargeWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //预警温度
+                            BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(chargeWarning / 10d, 2) - 273).ToString("F2"));
+                            var chargeProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //保护温度
+                            BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(chargeProtect / 10d, 2) - 273).ToString("F2"));
+                            var chargeRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //解除温度
+                            BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(chargeRecovery / 10d, 2) - 273).ToString("F2"));
                             // FormCfg2[3] shares the switch read for FormCfg2[1], in the same
                             // layout as command 0xDD.
                             BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                            var v4 = (ushort)((arr[num++] << 8) + arr[num++]);     //预警温度
-                            BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(v4 / 10d, 2) - 273).ToString("F2"));
-                            var v5 = (ushort)((arr[num++] << 8) + arr[num++]);     //保护温度
-                            BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(v5 / 10d, 2) - 273).ToString("F2"));
-                            var v6 = (ushort)((arr[num++] << 8) + arr[num++]);     //解除温度
-                            BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(v6 / 10d, 2) - 273).ToString("F2"));
+                            var dischargeWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //预警温度
+                            BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(dischargeWarning / 10d, 2) - 273).ToString("F2"));
+                            var dischargeProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //保护温度
+                            BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(dischargeProtect / 10d, 2) - 273).ToString("F2"));
+                            var dischargeRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //解除温度
+                            BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(dischargeRecovery / 10d, 2) - 273).ToString("F2"));
                         }
                         break;
                     }
@@ -1079,14 +1068,13 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-                            var arr = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
 
-                            var v1 = (short)((arr[num++] << 8) + arr[num++]);     //保存数据之间时间
-                            BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(v1));
-                            var v2 = arr[num++];     //补偿时间
+                            var protect2 = (short)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //保存数据之间时间
+                            BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(protect2));
+                            var delay2 = _rpack.Bytes[offset++];     //补偿时间
                             // This byte counts steps of 25. For example, 4 is stored as 100.
-                            BmsInstance.BmsCfgs[2].Configs[4].SetValue(v2 * 25);
+                            BmsInstance.BmsCfgs[2].Configs[4].SetValue(delay2 * 25);
                         }
                         break;
                     }
@@ -1125,12 +1113,11 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-                            var arr = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
 
-                            // Only one byte is read here, and num is not advanced.
-                            var v1 = arr[num];     //保存数据之间时间
-                            BmsInstance.BmsCfgs[2].Configs[5].SetValue(v1 * 25);
+                            // Only one byte is read here, and offset is not advanced.
+                            var shortCircuitDelay = _rpack.Bytes[offset];     //保存数据之间时间
+                            BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
                         }
                         break;
                     }
@@ -1169,14 +1156,13 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
-                            var arr = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
 
                             // This word is stored in thousandths. For example, 3400 becomes 3.4.
-                            var v2 = (ushort)((arr[num++] << 8) + arr[num++])/1000d;     //保护温度
-                            BmsInstance.BmsCfgs[3].Configs[2].SetValue(v2);
-                            var v3 = (ushort)((arr[num++] << 8) + arr[num++]);     //处理时间 CAN唤醒的时间关闭时间
-                            BmsInstance.BmsCfgs[3].Configs[3].SetValue(v3);
+                            var sleepVoltage = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++])/1000d;     //保护温度
+                            BmsInstance.BmsCfgs[3].Configs[2].SetValue(sleepVoltage);
+                            var sleepDelay = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //处理时间 CAN唤醒的时间关闭时间
+                            BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
                         }
                         break;
                     }
@@ -1215,13 +1201,12 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-                            var arr = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
 
-                            var v2 = (ushort)((arr[num++] << 8) + arr[num++]);     //保护温度
-                            BmsInstance.BmsCfgs[3].Configs[0].SetValue(v2 / (double)1000);
-                            var v3 = (ushort)((arr[num++] << 8) + arr[num++]);     //处理时间
-                            BmsInstance.BmsCfgs[3].Configs[1].SetValue(v3);
+                            var balanceVoltage = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //保护温度
+                            BmsInstance.BmsCfgs[3].Configs[0].SetValue(balanceVoltage / (double)1000);
+                            var balanceVoltageDiff = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //处理时间
+                            BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
                         }
                         break;
                     }
@@ -1260,17 +1245,16 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-                            var arr = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
 
-                            var v2 = (ushort)((arr[num++] << 8) + arr[num++]);     //保护温度
-                            BmsInstance.BmsCfgs[1].Configs[0].SetValue(v2 / (double)1000);
-                            var v3 = (ushort)((arr[num++] << 8) + arr[num++]);     //处理时间
-                            BmsInstance.BmsCfgs[1].Configs[1].SetValue(v3);
-                            var delay = arr[num++];                                //保护延时
+                            var cutOffVoltage = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //保护温度
+                            BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / (double)1000);
+                            var cutOffCurrent = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //处理时间
+                            BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
+                            var lowWarning = _rpack.Bytes[offset++];                                //保护延时
                             // The delay byte is stored raw, unlike the steps-of-100 delays in the
                             // D-range replies.
-                            BmsInstance.BmsCfgs[1].Configs[2].SetValue(delay);
+                            BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowWarning);
                         }
                         break;
                     }
@@ -1311,18 +1295,17 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-                            var arr = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
 
                             // Despite the voltage labels, these words are decoded with the
                             // temperature formula (raw / 10 - 273).
-                            BmsInstance.FormCfg2[4].IsEnable = arr[num++] != 0;   //开关状态
-                            var v1 = (ushort)((arr[num++] << 8) + arr[num++]);     //预警电压
-                            BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(v1 / 10d, 2) - 273).ToString("F2"));
-                            var v2 = (ushort)((arr[num++] << 8) + arr[num++]);     //保护电压
-                            BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(v2 / 10d, 2) - 273).ToString("F2"));
-                            var v3 = (ushort)((arr[num++] << 8) + arr[num++]);     //解除电压
-                            BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(v3 / 10d, 2) - 273).ToString("F2"));
+                            BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[offset++] != 0;   //开关状态
+                            var warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //预警电压
+                            BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(warning / 10d, 2) - 273).ToString("F2"));
+                            var protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //保护电压
+                            BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(protect / 10d, 2) - 273).ToString("F2"));
+                            var recovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //解除电压
+                            BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(recovery / 10d, 2) - 273).ToString("F2"));
                         }
                         break;
                     }
@@ -1366,25 +1349,24 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = String.Empty;
-                            var arr = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
 
-                            BmsInstance.FormCfg2[6].IsEnable = arr[num++] != 0;   //开关状态
-                            var v1 = (ushort)((arr[num++] << 8) + arr[num++]);     //预警电压
-                            BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(v1 / 10d, 2) - 273).ToString("F2"));
-                            var v2 = (ushort)((arr[num++] << 8) + arr[num++]);     //保护电压
-                            BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(v2 / 10d, 2) - 273).ToString("F2"));
-                            var v3 = (ushort)((arr[num++] << 8) + arr[num++]);     //解除电压
-                            BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(v3 / 10d, 2) - 273).ToString("F2"));
+                            BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[offset++] != 0;   //开关状态
+                            var highWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //预警电压
+                            BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(highWarning / 10d, 2) - 273).ToString("F2"));
+                            var highProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //保护电压
+                            BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(highProtect / 10d, 2) - 273).ToString("F2"));
+                            var highRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //解除电压
+                            BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(highRecovery / 10d, 2) - 273).ToString("F2"));
                             // Here the order is the other way round: the switch is read for slot 6
                             // and copied to slot 5.
                             BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                            var v4 = (ushort)((arr[num++] << 8) + arr[num++]);     //预警电压
-                            BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(v4 / 10d, 2) - 273).ToString("F2"));
-                            var v5 = (ushort)((arr[num++] << 8) + arr[num++]);     //保护电压
-                            BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(v5 / 10d, 2) - 273).ToString("F2"));
-                            var v6 = (ushort)((arr[num++] << 8) + arr[num++]);     //解除电压
-                            BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(v6 / 10d, 2) - 273).ToString("F2"));
+                            var lowWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //预警电压
+                            BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(lowWarning / 10d, 2) - 273).ToString("F2"));
+                            var lowProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //保护电压
+                            BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(lowProtect / 10d, 2) - 273).ToString("F2"));
+                            var lowRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //解除电压
+                            BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(lowRecovery / 10d, 2) - 273).ToString("F2"));
                         }
                         break;
                     }
@@ -1393,16 +1375,15 @@ namespace LorlaTec.Protocols._485Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            var arr = _rpack.Bytes;
-                            int num = 0;
-                            var v1 = (ushort)((arr[num++] << 8) + arr[num++]);     //充电预警电压
+                            int offset = 0;
+                            var remainingCapacity = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //充电预警电压
                             // Each value is stored at ten times the raw word. For example, 5600
                             // becomes 56000.
-                            BmsInstance.SystemCfgs[5].Configs[0].SetValue = v1 * 10;
-                            var v2 = (ushort)((arr[num++] << 8) + arr[num++]);     //充电保护电压
-                            BmsInstance.SystemCfgs[5].Configs[1].SetValue = v2 * 10;
-                            var v3 = (ushort)((arr[num++] << 8) + arr[num++]);     //充电保护解除电压
-                            BmsInstance.SystemCfgs[5].Configs[2].SetValue = v3 * 10;
+                            BmsInstance.SystemCfgs[5].Configs[0].SetValue = remainingCapacity * 10;
+                            var fullCapacity = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //充电保护电压
+                            BmsInstance.SystemCfgs[5].Configs[1].SetValue = fullCapacity * 10;
+                            var designCapacity = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //充电保护解除电压
+                            BmsInstance.SystemCfgs[5].Configs[2].SetValue = designCapacity * 10;
                             Task.Factory.StartNew(() =>
                             {
                                 BmsInstance.ShowSuccess = true;
@@ -1419,11 +1400,10 @@ namespace LorlaTec.Protocols._485Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            var arr = _rpack.Bytes;
-                            int num = 0;
-                            var v1 = (ushort)((arr[num++] << 8) + arr[num++]);     //充电预警电压
+                            int offset = 0;
+                            var startUpCurrent = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);     //充电预警电压
                             // The raw word is stored without scaling.
-                            BmsInstance.SystemCfgs[3].Configs[0].SetValue = v1;
+                            BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
                             Task.Factory.StartNew(() =>
                             {
                                 BmsInstance.ShowSuccess = true;
@@ -1440,16 +1420,15 @@ namespace LorlaTec.Protocols._485Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            var arr = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
                             // Only a payload of exactly three bytes is read as CAN protocol, RS485
                             // protocol and mode. Any other length sets all three to -1.
-                            if (arr.Length == 3)
+                            if (_rpack.Bytes.Length == 3)
                             {
                                 //协议类型读取
-                                BmsInstance.ProtocolSetting.CanProtocol = arr[num++];
-                                BmsInstance.ProtocolSetting.RS485Protocol = arr[num++];
-                                BmsInstance.ProtocolSetting.Mode = arr[num++];
+                                BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[offset++];
+                                BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[offset++];
+                                BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[offset++];
                             }
                             else
                             {
@@ -1466,22 +1445,21 @@ namespace LorlaTec.Protocols._485Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            var arr = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
                             // The payload is a count of CAN serials, then those serials, then a
                             // count of RS485 serials, then those serials. Entries are appended,
                             // and the lists are not cleared here.
-                            var an = arr[num++];
-                            BmsInstance.CANProtocolNumber = an;
-                            for (int k = 0; k < an; k++)
+                            var canCount = _rpack.Bytes[offset++];
+                            BmsInstance.CANProtocolNumber = canCount;
+                            for (int k = 0; k < canCount; k++)
                             {
-                                BmsInstance.CANProtocolList.Add(new LorlaTec.Model.Setting.ProtocolItem(arr[num++]));
+                                BmsInstance.CANProtocolList.Add(new LorlaTec.Model.Setting.ProtocolItem(_rpack.Bytes[offset++]));
                             }
-                            var bn = arr[num++];
-                            BmsInstance.RS485ProtocolNumber = bn;
-                            for (int k = 0; k < bn; k++)
+                            var rs485Count = _rpack.Bytes[offset++];
+                            BmsInstance.RS485ProtocolNumber = rs485Count;
+                            for (int k = 0; k < rs485Count; k++)
                             {
-                                BmsInstance.RS485ProtocolList.Add(new LorlaTec.Model.Setting.ProtocolItem(arr[num++]));
+                                BmsInstance.RS485ProtocolList.Add(new LorlaTec.Model.Setting.ProtocolItem(_rpack.Bytes[offset++]));
                             }
                         }
                         break;
@@ -1491,52 +1469,50 @@ namespace LorlaTec.Protocols._485Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            var arr = _rpack.Bytes;
-                            int num = 0;
-                            string name = string.Empty;
-                            var type = arr[num++];
+                            int offset = 0;
+                            var count = _rpack.Bytes[offset++];
                             // The first byte of the sent command picks the decoding. A zero means
                             // each name is read one ASCII byte at a time up to a NUL. Any other
                             // value collects the raw bytes and picks UTF-8 or GB2312 below.
-                            var cover = _rpack.PACKCOMMAND[0] == 0 ? true : false;
+                            var isAscii = _rpack.PACKCOMMAND[0] == 0 ? true : false;
                             // The reply is used only when its first byte equals the third byte of
                             // the request. That same byte is also the number of serial-and-name
                             // entries that follow.
-                            if (type == _rpack.PACKCOMMAND[2])
+                            if (count == _rpack.PACKCOMMAND[2])
                             {
                                 // A second request byte of 1 sends the names to the RS485 list;
                                 // any other value sends them to the CAN list.
-                                var element = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
-                                for (int k = 0; k < type; k++)
+                                var protocolList = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
+                                for (int k = 0; k < count; k++)
                                 {
-                                    var serial = arr[num++];
-                                    var protocalStr = "";
-                                    if (cover)
+                                    var serial = _rpack.Bytes[offset++];
+                                    var name = "";
+                                    if (isAscii)
                                     {
                                         // Each name ends at a NUL byte or at the end of the
                                         // payload, whichever comes first. The next entry's serial
                                         // byte is read right after that NUL.
-                                        while (num < arr.Length)
+                                        while (offset < _rpack.Bytes.Length)
                                         {
-                                            string character = Encoding.ASCII.GetString(arr, num++, 1);
+                                            string character = Encoding.ASCII.GetString(_rpack.Bytes, offset++, 1);
                                             if (character == "\0")
                                             {
                                                 break;
                                             }
-                                            protocalStr += character;
+                                            name += character;
                                         }
                                     }
                                     else
                                     {
-                                        List<byte> buffer = new List<byte>();
-                                        while (num < arr.Length)
+                                        List<byte> nameBytes = new List<byte>();
+                                        while (offset < _rpack.Bytes.Length)
                                         {
-                                            byte character = arr[num++];
+                                            byte character = _rpack.Bytes[offset++];
                                             if (character == 0)
                                             {
                                                 break;
                                             };
-                                            buffer.Add(character);
+                                            nameBytes.Add(character);
                                         }
                                         // A first byte of 0xE0 to 0xEF gives a hex string starting
                                         // with "E", and the name is then decoded as UTF-8; any
@@ -1544,22 +1520,22 @@ namespace LorlaTec.Protocols._485Protocol
                                         // starting 0xE5 is read as UTF-8 and one starting 0xB5 as
                                         // GB2312. A GB2312 name whose first byte falls in 0xE0 to
                                         // 0xEF is therefore also read as UTF-8.
-                                        if (BitConverter.ToString(buffer.ToArray()).Replace("-", "").StartsWith("E"))
+                                        if (BitConverter.ToString(nameBytes.ToArray()).Replace("-", "").StartsWith("E"))
                                         {
-                                            protocalStr = Encoding.UTF8.GetString(buffer.ToArray());
+                                            name = Encoding.UTF8.GetString(nameBytes.ToArray());
                                         }
                                         else
                                         {
-                                            protocalStr = Encoding.GetEncoding("GB2312").GetString(buffer.ToArray());
+                                            name = Encoding.GetEncoding("GB2312").GetString(nameBytes.ToArray());
                                         }
                                     }
                                     // First throws when no entry has this serial, so the list must
                                     // already hold the serials read by command 0x60. The null
                                     // check after it never sees a missing match.
-                                    var can = element.First(n => n.ProtocolSerial == serial);
-                                    if (can != null)
+                                    var protocol = protocolList.First(n => n.ProtocolSerial == serial);
+                                    if (protocol != null)
                                     {
-                                        can.ProtocolName = protocalStr;
+                                        protocol.ProtocolName = name;
                                     }
                                 }
                             }
@@ -1571,17 +1547,16 @@ namespace LorlaTec.Protocols._485Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            var arr = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
                             // Only a payload of exactly two bytes, the CAN serial then the RS485
                             // serial, is used. Any other length sets both protocols to -1.
-                            if (arr.Length == 2)
+                            if (_rpack.Bytes.Length == 2)
                             {
                                 //协议类型读取
-                                byte c = arr[num++];
+                                byte canSerial = _rpack.Bytes[offset++];
                                 for (int i = 0; i < BmsInstance.CANProtocolList.Count(); i++)
                                 {
-                                    if (BmsInstance.CANProtocolList[i].ProtocolSerial == c)
+                                    if (BmsInstance.CANProtocolList[i].ProtocolSerial == canSerial)
                                     {
                                         // The index of the matching list entry is stored, not the
                                         // serial. A serial not in the list leaves the previous
@@ -1590,10 +1565,10 @@ namespace LorlaTec.Protocols._485Protocol
                                         break;
                                     }
                                 }
-                                byte r = arr[num++];
+                                byte rs485Serial = _rpack.Bytes[offset++];
                                 for (int i = 0; i < BmsInstance.RS485ProtocolList.Count(); i++)
                                 {
-                                    if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == r)
+                                    if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == rs485Serial)
                                     {
                                         BmsInstance.ProtocolSetting.RS485Protocol = i;
                                         break;
@@ -1622,18 +1597,17 @@ namespace LorlaTec.Protocols._485Protocol
                             // case.
                             if (_rpack.num == 0)
                             {
-                                var arr = _rpack.Bytes;
                                 // Replies whose first byte is not 0xE5, or which are 25 bytes or
-                                // shorter, show neither flag. arr[0] is read before the length
+                                // shorter, show neither flag. _rpack.Bytes[0] is read before the length
                                 // test, so the payload must hold at least one byte.
-                                if (arr[0] == 0xE5 && arr.Length > 25)
+                                if (_rpack.Bytes[0] == 0xE5 && _rpack.Bytes.Length > 25)
                                 {
-                                    var temp = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3a };
+                                    var successPrefix = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3a };
 
                                     // Only the first 25 bytes are compared with this fixed prefix.
                                     // A match shows the success flag for 1 s, and anything else
                                     // shows the error flag for 2 s.
-                                    if (arr.Take(25).SequenceEqual(temp))
+                                    if (_rpack.Bytes.Take(25).SequenceEqual(successPrefix))
                                     {
                                         Task.Factory.StartNew(() =>
                                         {
