@@ -458,9 +458,9 @@ namespace LorlaTec.Protocols._232Protocol
                                 int numberOfTemperature = content[index++];
                                 for (int i = 0; i < numberOfTemperature; i++)
                                 {
-                                    int t = (content[index++] << 8) + content[index++];
-                                    double d = (t - 2730) / 10.0;
-                                    item.Temperatures.Add(d);
+                                    int rawTemperature = (content[index++] << 8) + content[index++];
+                                    double temperature = (rawTemperature - 2730) / 10.0;
+                                    item.Temperatures.Add(temperature);
                                 }
                             }
                             //电流
@@ -635,20 +635,20 @@ namespace LorlaTec.Protocols._232Protocol
                         // values (warning, protection, recovery) and one delay byte.
                         BmsInstance.FormCfg1[0].IsEnable = content[index++] != 0;
 
-                        int v1 = (content[index++] << 8) + content[index++];
+                        int warning = (content[index++] << 8) + content[index++];
                         // Thresholds are divided by 1000 and shown with three decimals. For
                         // example, 3650 becomes "3.650".
-                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(v1 / 1000.0, 3).ToString("F3"));
+                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
 
-                        int v2 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(v2 / 1000.0, 3).ToString("F3"));
+                        int protection = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
 
-                        int v3 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(v3 / 1000.0, 3).ToString("F3"));
+                        int recovery = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
 
-                        byte v4 = content[index++];
+                        byte delay = content[index++];
                         // The delay byte is multiplied by 100. For example, 5 becomes "500".
-                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((v4 * 100).ToString());
+                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xd2:
@@ -688,17 +688,17 @@ namespace LorlaTec.Protocols._232Protocol
                         int index = 0;
                         BmsInstance.FormCfg1[1].IsEnable = content[index++] != 0;
 
-                        int v1 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(v1 / 1000.0, 3).ToString("F3"));
+                        int warning = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
 
-                        int v2 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(v2 / 1000.0, 3).ToString("F3"));
+                        int protection = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
 
-                        int v3 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(v3 / 1000.0, 3).ToString("F3"));
+                        int recovery = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
 
-                        byte v4 = content[index++];
-                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((v4 * 100).ToString());
+                        byte delay = content[index++];
+                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
 
                     }
                     break;
@@ -740,17 +740,17 @@ namespace LorlaTec.Protocols._232Protocol
                         int index = 0;
                         BmsInstance.FormCfg1[2].IsEnable = content[index++] != 0;
 
-                        int v1 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(v1 / 1000.0, 3).ToString("F3"));
+                        int warning = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
 
-                        int v2 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(v2 / 1000.0, 3).ToString("F3"));
+                        int protection = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
 
-                        int v3 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(v3 / 1000.0, 3).ToString("F3"));
+                        int recovery = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
 
-                        byte v4 = content[index++];
-                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((v4 * 100).ToString());
+                        byte delay = content[index++];
+                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xd6:
@@ -789,17 +789,17 @@ namespace LorlaTec.Protocols._232Protocol
                         int index = 0;
                         BmsInstance.FormCfg1[3].IsEnable = content[index++] != 0;
 
-                        int v1 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(v1 / 1000.0, 3).ToString("F3"));
+                        int warning = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
 
-                        int v2 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(v2 / 1000.0, 3).ToString("F3"));
+                        int protection = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
 
-                        int v3 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(v3 / 1000.0, 3).ToString("F3"));
+                        int recovery = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
 
-                        byte v4 = content[index++];
-                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((v4 * 100).ToString());
+                        byte delay = content[index++];
+                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xd8:
@@ -840,17 +840,17 @@ namespace LorlaTec.Protocols._232Protocol
                         int index = 0;
                         BmsInstance.BmsCfgs[0].IsEnable = content[index++] != 0;
 
-                        int v1 = (content[index++] << 8) + content[index++];
-                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(v1);
+                        int warning = (content[index++] << 8) + content[index++];
+                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
 
-                        int v2 = (content[index++] << 8) + content[index++];
-                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(v2);
+                        int protection = (content[index++] << 8) + content[index++];
+                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(protection);
 
-                        byte v3 = content[index++];
+                        byte delay = content[index++];
 
                         // The last byte is scaled by 100 in the same way as the delay byte in the
                         // threshold replies.
-                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(v3 * 100);
+                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
                     }
                     break;
                 case 0xda:
@@ -893,15 +893,15 @@ namespace LorlaTec.Protocols._232Protocol
 
                         // These values are signed 16-bit numbers, but only the magnitude is
                         // stored. For example, 0xFF9C is -100 and is stored as 100.
-                        short v1 = (short)((content[index++] << 8) + content[index++]);
-                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(v1));
+                        short warning = (short)((content[index++] << 8) + content[index++]);
+                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
 
-                        short v2 = (short)((content[index++] << 8) + content[index++]);
-                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(v2));
+                        short protection = (short)((content[index++] << 8) + content[index++]);
+                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protection));
 
-                        byte v3 = content[index++];
+                        byte delay = content[index++];
 
-                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(v3 * 100);
+                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
                     }
                     break;
                 case 0xdc:
@@ -941,30 +941,30 @@ namespace LorlaTec.Protocols._232Protocol
                         int index = 0;
                         BmsInstance.FormCfg2[0].IsEnable = content[index++] != 0;
 
-                        int v1 = (content[index++] << 8) + content[index++];
+                        int warning = (content[index++] << 8) + content[index++];
                         // Temperature thresholds are raw / 10 - 273, shown with two decimals. For
                         // example, 3231 becomes "50.10".
-                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(v1 / 10.0, 2) - 273.0).ToString("F2"));
+                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273.0).ToString("F2"));
 
-                        int v2 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(v2 / 10.0, 2) - 273.0).ToString("F2"));
+                        int protection = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(protection / 10.0, 2) - 273.0).ToString("F2"));
 
-                        int v3 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(v3 / 10.0, 2) - 273.0).ToString("F2"));
+                        int recovery = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273.0).ToString("F2"));
 
 
                         // One enable byte controls two threshold groups, so the second group
                         // copies the first group's flag.
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
 
-                        int v4 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(v4 / 10.0, 2) - 273.0).ToString("F2"));
+                        int secondWarning = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(secondWarning / 10.0, 2) - 273.0).ToString("F2"));
 
-                        int v5 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(v5 / 10.0, 2) - 273.0).ToString("F2"));
+                        int secondProtection = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(secondProtection / 10.0, 2) - 273.0).ToString("F2"));
 
-                        int v6 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(v6 / 10.0, 2) - 273.0).ToString("F2"));
+                        int secondRecovery = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(secondRecovery / 10.0, 2) - 273.0).ToString("F2"));
 
                     }
                     break;
@@ -1004,25 +1004,25 @@ namespace LorlaTec.Protocols._232Protocol
                         int index = 0;
                         BmsInstance.FormCfg2[1].IsEnable = content[index++] != 0;
 
-                        int v1 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(v1 / 10.0, 2) - 273.0).ToString("F2"));
+                        int warning = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273.0).ToString("F2"));
 
-                        int v2 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(v2 / 10.0, 2) - 273.0).ToString("F2"));
+                        int protection = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(protection / 10.0, 2) - 273.0).ToString("F2"));
 
-                        int v3 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(v3 / 10.0, 2) - 273.0).ToString("F2"));
+                        int recovery = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273.0).ToString("F2"));
 
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
 
-                        int v4 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(v4 / 10.0, 2) - 273.0).ToString("F2"));
+                        int secondWarning = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(secondWarning / 10.0, 2) - 273.0).ToString("F2"));
 
-                        int v5 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(v5 / 10.0, 2) - 273.0).ToString("F2"));
+                        int secondProtection = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(secondProtection / 10.0, 2) - 273.0).ToString("F2"));
 
-                        int v6 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(v6 / 10.0, 2) - 273.0).ToString("F2"));
+                        int secondRecovery = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(secondRecovery / 10.0, 2) - 273.0).ToString("F2"));
                     }
                     break;
                 case 0xe2:
@@ -1063,13 +1063,13 @@ namespace LorlaTec.Protocols._232Protocol
                         int index = 0;
 
 
-                        short v1 = (short)((content[index++] << 8) + content[index++]);
-                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(v1));
+                        short protection = (short)((content[index++] << 8) + content[index++]);
+                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(protection));
 
-                        byte v2 = content[index++];
+                        byte delay = content[index++];
 
                         // This byte is scaled by 25. For example, 4 becomes 100.
-                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(v2 * 25);
+                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(delay * 25);
                     }
                     break;
                 case 0xe4:
@@ -1106,8 +1106,8 @@ namespace LorlaTec.Protocols._232Protocol
 
                         var content = _rpack.Bytes;
                         int index = 0;
-                        byte vreco = content[index];
-                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(vreco * 25);
+                        byte shortCircuitDelay = content[index];
+                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
                     }
                     break;
                 case 0xa8:
@@ -1144,11 +1144,11 @@ namespace LorlaTec.Protocols._232Protocol
 
                         var content = _rpack.Bytes;
                         int index = 0;
-                        int u1 = (content[index++] << 8) + content[index++];
-                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(u1 / 1000.0);
+                        int sleepVoltage = (content[index++] << 8) + content[index++];
+                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(sleepVoltage / 1000.0);
 
-                        int u2 = (content[index++] << 8) + content[index++];
-                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(u2);
+                        int sleepDelay = (content[index++] << 8) + content[index++];
+                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
                     }
                     break;
                 case 0xb5:
@@ -1185,11 +1185,11 @@ namespace LorlaTec.Protocols._232Protocol
 
                         var content = _rpack.Bytes;
                         int index = 0;
-                        int u1 = (content[index++] << 8) + content[index++];
-                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(u1 / 1000.0);
+                        int balanceStartVoltage = (content[index++] << 8) + content[index++];
+                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(balanceStartVoltage / 1000.0);
 
-                        int u2 = (content[index++] << 8) + content[index++];
-                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(u2);
+                        int balanceVoltageDiff = (content[index++] << 8) + content[index++];
+                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
                     }
                     break;
                 case 0xae:
@@ -1226,14 +1226,14 @@ namespace LorlaTec.Protocols._232Protocol
 
                         var content = _rpack.Bytes;
                         int index = 0;
-                        int u1 = (content[index++] << 8) + content[index++];
-                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(u1 / 1000.0);
+                        int cutOffVoltage = (content[index++] << 8) + content[index++];
+                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / 1000.0);
 
-                        int u2 = (content[index++] << 8) + content[index++];
-                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(u2);
+                        int cutOffCurrent = (content[index++] << 8) + content[index++];
+                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
 
-                        int u3 = content[index++];
-                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(u3);
+                        int lowSocWarning = content[index++];
+                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowSocWarning);
                     }
                     break;
                 case 0xe0:
@@ -1272,14 +1272,14 @@ namespace LorlaTec.Protocols._232Protocol
                         int index = 0;
                         BmsInstance.FormCfg2[4].IsEnable = content[index++] != 0;
 
-                        int v1 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(v1 / 10.0, 2) - 273.0).ToString("F2"));
+                        int warning = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273.0).ToString("F2"));
 
-                        int v2 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(v2 / 10.0, 2) - 273.0).ToString("F2"));
+                        int protection = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(protection / 10.0, 2) - 273.0).ToString("F2"));
 
-                        int v3 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(v3 / 10.0, 2) - 273.0).ToString("F2"));
+                        int recovery = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273.0).ToString("F2"));
                     }
                     break;
                 case 0xe6:
@@ -1324,26 +1324,26 @@ namespace LorlaTec.Protocols._232Protocol
                         int index = 0;
                         BmsInstance.FormCfg2[6].IsEnable = content[index++] != 0;
 
-                        int v1 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(v1 / 10.0, 2) - 273.0).ToString("F2"));
+                        int warning = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273.0).ToString("F2"));
 
-                        int v2 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(v2 / 10.0, 2) - 273.0).ToString("F2"));
+                        int protection = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(protection / 10.0, 2) - 273.0).ToString("F2"));
 
-                        int v3 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(v3 / 10.0, 2) - 273.0).ToString("F2"));
+                        int recovery = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273.0).ToString("F2"));
 
 
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
 
-                        int v4 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(v4 / 10.0, 2) - 273.0).ToString("F2"));
+                        int secondWarning = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(secondWarning / 10.0, 2) - 273.0).ToString("F2"));
 
-                        int v5 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(v5 / 10.0, 2) - 273.0).ToString("F2"));
+                        int secondProtection = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(secondProtection / 10.0, 2) - 273.0).ToString("F2"));
 
-                        int v6 = (content[index++] << 8) + content[index++];
-                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(v6 / 10.0, 2) - 273.0).ToString("F2"));
+                        int secondRecovery = (content[index++] << 8) + content[index++];
+                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(secondRecovery / 10.0, 2) - 273.0).ToString("F2"));
                     }
                     break;
 
@@ -1355,13 +1355,13 @@ namespace LorlaTec.Protocols._232Protocol
 
                         var content = _rpack.Bytes;
                         int index = 0;
-                        int v4 = (content[index++] << 8) + content[index++];
+                        int remainingCapacity = (content[index++] << 8) + content[index++];
                         // All three values are 16-bit big-endian numbers multiplied by 10.
-                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = (v4 * 10);
-                        int v5 = (content[index++] << 8) + content[index++];
-                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = (v5 * 10);
-                        int v6 = (content[index++] << 8) + content[index++];
-                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = (v6 * 10);
+                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = (remainingCapacity * 10);
+                        int fullCapacity = (content[index++] << 8) + content[index++];
+                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = (fullCapacity * 10);
+                        int designCapacity = (content[index++] << 8) + content[index++];
+                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = (designCapacity * 10);
                         Task.Factory.StartNew(() => {
                             BmsInstance.ShowSuccess = true;
                             Thread.Sleep(1000);
@@ -1376,8 +1376,8 @@ namespace LorlaTec.Protocols._232Protocol
 
                         var content = _rpack.Bytes;
                         int index = 0;
-                        int v1 = (content[index++] << 8) + content[index++];
-                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = v1;
+                        int startUpCurrent = (content[index++] << 8) + content[index++];
+                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
                         Task.Factory.StartNew(() => {
                             BmsInstance.ShowSuccess = true;
                             Thread.Sleep(1000);
@@ -2126,8 +2126,8 @@ namespace LorlaTec.Protocols._232Protocol
                             BmsInstance.MCUFreqClockType = content[index++] == 0x00 ? ResourceManager.Current.GetStringResourceByKey("external") : ResourceManager.Current.GetStringResourceByKey("internal");
                             BmsInstance.AbnormalStatusOfMCU = content[index++] == 0x00 ? ResourceManager.Current.GetStringResourceByKey("normal") : ResourceManager.Current.GetStringResourceByKey("abnormal");
                             // The operating time is an unsigned big-endian 16-bit value.
-                            ushort t1 = (ushort)((content[index++] << 8) + content[index++]);
-                            BmsInstance.InternalMCUOperatingTime = t1.ToString();
+                            ushort operatingTime = (ushort)((content[index++] << 8) + content[index++]);
+                            BmsInstance.InternalMCUOperatingTime = operatingTime.ToString();
                             Task.Factory.StartNew(() => {
                                 BmsInstance.ShowSuccess = true;
                                 Thread.Sleep(1000);
