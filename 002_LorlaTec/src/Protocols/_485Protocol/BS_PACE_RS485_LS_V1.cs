@@ -602,14 +602,14 @@ namespace LorlaTec.Protocols._485Protocol
                         // gives "500".
                         BmsInstance.FormCfg1[0].IsEnable = _bytes[_index++] == 0 ? false : true;
 
-                        var v1 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg1[0].SetWarnningValue((Math.Round(v1 / 1000.0, 3).ToString("F3")));
-                        var v2 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg1[0].SetProtectValue((Math.Round(v2 / 1000.0, 3).ToString("F3")));
-                        var v3 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue((Math.Round(v3 / 1000.0, 3).ToString("F3")));
-                        byte v4 = _bytes[_index++];
-                        BmsInstance.FormCfg1[0].SetProtectionDelayValue($"{v4 * 100}");
+                        var warning = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg1[0].SetWarnningValue((Math.Round(warning / 1000.0, 3).ToString("F3")));
+                        var protection = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg1[0].SetProtectValue((Math.Round(protection / 1000.0, 3).ToString("F3")));
+                        var recovery = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue((Math.Round(recovery / 1000.0, 3).ToString("F3")));
+                        byte delay = _bytes[_index++];
+                        BmsInstance.FormCfg1[0].SetProtectionDelayValue($"{delay * 100}");
                     }
                     break;
                 case 0xD2:
@@ -657,14 +657,14 @@ namespace LorlaTec.Protocols._485Protocol
 
                         BmsInstance.FormCfg1[1].IsEnable = _bytes[_index++] == 0 ? false : true;
 
-                        var v1 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg1[1].SetWarnningValue((Math.Round(v1 / 1000.0, 3).ToString("F3")));
-                        var v2 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg1[1].SetProtectValue((Math.Round(v2 / 1000.0, 3).ToString("F3")));
-                        var v3 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue((Math.Round(v3 / 1000.0, 3).ToString("F3")));
-                        byte v4 = _bytes[_index++];
-                        BmsInstance.FormCfg1[1].SetProtectionDelayValue($"{v4 * 100}");
+                        var warning = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg1[1].SetWarnningValue((Math.Round(warning / 1000.0, 3).ToString("F3")));
+                        var protection = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg1[1].SetProtectValue((Math.Round(protection / 1000.0, 3).ToString("F3")));
+                        var recovery = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue((Math.Round(recovery / 1000.0, 3).ToString("F3")));
+                        byte delay = _bytes[_index++];
+                        BmsInstance.FormCfg1[1].SetProtectionDelayValue($"{delay * 100}");
 
                     }
                     break;
@@ -714,14 +714,14 @@ namespace LorlaTec.Protocols._485Protocol
 
                         BmsInstance.FormCfg1[2].IsEnable = _bytes[_index++] == 0 ? false : true;
 
-                        var v1 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg1[2].SetWarnningValue((Math.Round(v1 / 1000.0, 3).ToString("F3")));
-                        var v2 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg1[2].SetProtectValue((Math.Round(v2 / 1000.0, 3).ToString("F3")));
-                        var v3 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue((Math.Round(v3 / 1000.0, 3).ToString("F3")));
-                        byte v4 = _bytes[_index++];
-                        BmsInstance.FormCfg1[2].SetProtectionDelayValue($"{v4 * 100}");
+                        var warning = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg1[2].SetWarnningValue((Math.Round(warning / 1000.0, 3).ToString("F3")));
+                        var protection = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg1[2].SetProtectValue((Math.Round(protection / 1000.0, 3).ToString("F3")));
+                        var recovery = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue((Math.Round(recovery / 1000.0, 3).ToString("F3")));
+                        byte delay = _bytes[_index++];
+                        BmsInstance.FormCfg1[2].SetProtectionDelayValue($"{delay * 100}");
 
                     }
                     break;
@@ -771,14 +771,14 @@ namespace LorlaTec.Protocols._485Protocol
 
                         BmsInstance.FormCfg1[3].IsEnable = _bytes[_index++] == 0 ? false : true;
 
-                        var v1 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg1[3].SetWarnningValue((Math.Round(v1 / 1000.0, 3).ToString("F3")));
-                        var v2 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg1[3].SetProtectValue((Math.Round(v2 / 1000.0, 3).ToString("F3")));
-                        var v3 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue((Math.Round(v3 / 1000.0, 3).ToString("F3")));
-                        byte v4 = _bytes[_index++];
-                        BmsInstance.FormCfg1[3].SetProtectionDelayValue($"{v4 * 100}");
+                        var warning = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg1[3].SetWarnningValue((Math.Round(warning / 1000.0, 3).ToString("F3")));
+                        var protection = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg1[3].SetProtectValue((Math.Round(protection / 1000.0, 3).ToString("F3")));
+                        var recovery = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue((Math.Round(recovery / 1000.0, 3).ToString("F3")));
+                        byte delay = _bytes[_index++];
+                        BmsInstance.FormCfg1[3].SetProtectionDelayValue($"{delay * 100}");
 
                     }
                     break;
@@ -827,13 +827,13 @@ namespace LorlaTec.Protocols._485Protocol
 
                         BmsInstance.BmsCfgs[0].IsEnable = _bytes[_index++] == 0 ? false : true;
 
-                        var v1 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        var warning = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
 
-                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(v1);
-                        var v3 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(v3);
-                        byte v4 = _bytes[_index++];
-                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(v4 * 100);
+                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
+                        var protection = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(protection);
+                        byte delay = _bytes[_index++];
+                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
 
                     }
                     break;
@@ -884,12 +884,12 @@ namespace LorlaTec.Protocols._485Protocol
 
                         // Read as signed, then Math.Abs, so a value with the top bit set is shown
                         // as its magnitude.
-                        var v2 = (short)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(v2)); //过压
-                        var v1 = (short)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(v1)); //恢复值
-                        byte v4 = _bytes[_index++];
-                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(v4 * 100); //延时
+                        var warning = (short)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning)); //过压
+                        var protection = (short)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protection)); //恢复值
+                        byte delay = _bytes[_index++];
+                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100); //延时
                     }
                     break;
                 case 0xDC:
@@ -938,14 +938,14 @@ namespace LorlaTec.Protocols._485Protocol
 
                         BmsInstance.FormCfg2[0].IsEnable = _bytes[_index++] == 0 ? false : true;
 
-                        var v1 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        var warning = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
                         // Temperature thresholds are in tenths of a kelvin. Example: 3230 gives
                         // 323.0 - 273 = "50.00".
-                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(v1 / 10.0, 2) - 273.0).ToString("F2"));
-                        var v2 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(v2 / 10.0, 2) - 273.0).ToString("F2"));
-                        var v3 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(v3 / 10.0, 2) - 273.0).ToString("F2"));
+                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273.0).ToString("F2"));
+                        var protection = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(protection / 10.0, 2) - 273.0).ToString("F2"));
+                        var recovery = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273.0).ToString("F2"));
 
 
                         // One enable byte covers both threshold groups in this reply, so
@@ -953,12 +953,12 @@ namespace LorlaTec.Protocols._485Protocol
                         // pairs.
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable; //报警和保护阈值时 连个值一致只使能其中一个 
 
-                        var _v1 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(_v1 / 10.0, 2) - 273.0).ToString("F2"));
-                        var _v2 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(_v2 / 10.0, 2) - 273.0).ToString("F2"));
-                        var _v3 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(_v3 / 10.0, 2) - 273.0).ToString("F2"));
+                        var secondWarning = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(secondWarning / 10.0, 2) - 273.0).ToString("F2"));
+                        var secondProtection = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(secondProtection / 10.0, 2) - 273.0).ToString("F2"));
+                        var secondRecovery = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(secondRecovery / 10.0, 2) - 273.0).ToString("F2"));
                     }
                     break;
                 case 0xDE:
@@ -1005,21 +1005,21 @@ namespace LorlaTec.Protocols._485Protocol
                         var _bytes = _rpack.Bytes;
                         int _index = 0;
                         BmsInstance.FormCfg2[1].IsEnable = _bytes[_index++] == 0 ? false : true;
-                        var v1 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(v1 / 10.0, 2) - 273.0).ToString("F2"));
-                        var v2 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(v2 / 10.0, 2) - 273.0).ToString("F2"));
-                        var v3 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(v3 / 10.0, 2) - 273.0).ToString("F2"));
+                        var warning = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273.0).ToString("F2"));
+                        var protection = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(protection / 10.0, 2) - 273.0).ToString("F2"));
+                        var recovery = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273.0).ToString("F2"));
 
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable; //报警和保护阈值时 连个值一致只使能其中一个 
 
-                        var _v1 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(_v1 / 10.0, 2) - 273.0).ToString("F2"));
-                        var _v2 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(_v2 / 10.0, 2) - 273.0).ToString("F2"));
-                        var _v3 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(_v3 / 10.0, 2) - 273.0).ToString("F2"));
+                        var secondWarning = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(secondWarning / 10.0, 2) - 273.0).ToString("F2"));
+                        var secondProtection = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(secondProtection / 10.0, 2) - 273.0).ToString("F2"));
+                        var secondRecovery = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(secondRecovery / 10.0, 2) - 273.0).ToString("F2"));
 
                     }
                     break;
@@ -1066,11 +1066,11 @@ namespace LorlaTec.Protocols._485Protocol
                         var _bytes = _rpack.Bytes;
                         int _index = 0;
 
-                        var v1 = (short)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(v1));
-                        byte v4 = _bytes[_index++];
+                        var protection = (short)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(protection));
+                        byte delay = _bytes[_index++];
                         // The delay byte is in units of 25. Example: 4 gives 100.
-                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(v4 * 25);
+                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(delay * 25);
                     }
                     break;
                 case 0xE4:
@@ -1118,8 +1118,8 @@ namespace LorlaTec.Protocols._485Protocol
                         int _index = 0;
                         // Only the first byte is read. _index is not advanced because nothing
                         // follows it.
-                        byte v1 = _bytes[_index];
-                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(v1 * 25);
+                        byte shortCircuitDelay = _bytes[_index];
+                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
                     }
                     break;
                 case 0xA8:
@@ -1166,12 +1166,12 @@ namespace LorlaTec.Protocols._485Protocol
                         var _bytes = _rpack.Bytes;
                         int _index = 0;
 
-                        var v1 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        var sleepVoltage = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
                         // The voltage is in mV, shown in volts. The second field is passed through
                         // unscaled.
-                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(v1 / 1000.0);
-                        var v3 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(v3);
+                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(sleepVoltage / 1000.0);
+                        var sleepDelay = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
                     }
                     #endregion
                     break;
@@ -1219,10 +1219,10 @@ namespace LorlaTec.Protocols._485Protocol
                         var _bytes = _rpack.Bytes;
                         int _index = 0;
 
-                        var v1 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(v1 / 1000.0);
-                        var v3 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(v3);
+                        var balanceStartVoltage = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(balanceStartVoltage / 1000.0);
+                        var balanceVoltageDiff = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
                     }
                     #endregion
                     break;
@@ -1269,13 +1269,13 @@ namespace LorlaTec.Protocols._485Protocol
                         var _bytes = _rpack.Bytes;
                         int _index = 0;
 
-                        var v1 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(v1 / 1000.0);
-                        var v3 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(v3);
-                        byte v4 = _bytes[_index++];
+                        var cutOffVoltage = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / 1000.0);
+                        var cutOffCurrent = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
+                        byte lowSocWarning = _bytes[_index++];
                         // Unlike the other delay bytes, this one is stored raw with no multiplier.
-                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(v4);
+                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowSocWarning);
                     }
                     break;
                 case 0xE0:
@@ -1324,12 +1324,12 @@ namespace LorlaTec.Protocols._485Protocol
 
                         BmsInstance.FormCfg2[4].IsEnable = _bytes[_index++] == 0 ? false : true;
 
-                        var v1 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(v1 / 10.0, 2) - 273.0).ToString("F2"));
-                        var v2 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(v2 / 10.0, 2) - 273.0).ToString("F2"));
-                        var v3 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(v3 / 10.0, 2) - 273.0).ToString("F2"));
+                        var warning = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273.0).ToString("F2"));
+                        var protection = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(protection / 10.0, 2) - 273.0).ToString("F2"));
+                        var recovery = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273.0).ToString("F2"));
                     }
                     break;
                 case 0xE6:
@@ -1377,21 +1377,21 @@ namespace LorlaTec.Protocols._485Protocol
 
                         BmsInstance.FormCfg2[6].IsEnable = _bytes[_index++] == 0 ? false : true;
 
-                        var v1 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(v1 / 10.0, 2) - 273.0).ToString("F2"));
-                        var v2 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(v2 / 10.0, 2) - 273.0).ToString("F2"));
-                        var v3 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(v3 / 10.0, 2) - 273.0).ToString("F2"));
+                        var warning = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273.0).ToString("F2"));
+                        var protection = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(protection / 10.0, 2) - 273.0).ToString("F2"));
+                        var recovery = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273.0).ToString("F2"));
 
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable; //报警和保护阈值时 连个值一致只使能其中一个 
 
-                        var _v1 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(_v1 / 10.0, 2) - 273.0).ToString("F2"));
-                        var _v2 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(_v2 / 10.0, 2) - 273.0).ToString("F2"));
-                        var _v3 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(_v3 / 10.0, 2) - 273.0).ToString("F2"));
+                        var secondWarning = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(secondWarning / 10.0, 2) - 273.0).ToString("F2"));
+                        var secondProtection = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(secondProtection / 10.0, 2) - 273.0).ToString("F2"));
+                        var secondRecovery = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(secondRecovery / 10.0, 2) - 273.0).ToString("F2"));
                     }
                     break;
                 case 0xA6://读 高级保护参数(单体压差)
@@ -1404,13 +1404,13 @@ namespace LorlaTec.Protocols._485Protocol
                         var _bytes = _rpack.Bytes;
                         int _index = 0;
 
-                        var v1 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        var remainingCapacity = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
                         // Raw values are in units of 10. Example: 0x00 0x32 = 50 gives 500.
-                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = v1 * 10; //告警
-                        var v2 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = v2 * 10; //保护
-                        var v3 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = v3 * 10; //恢复
+                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = remainingCapacity * 10; //告警
+                        var fullCapacity = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = fullCapacity * 10; //保护
+                        var designCapacity = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = designCapacity * 10; //恢复
 
                         var task = System.Threading.Tasks.Task.Factory.StartNew(() =>
                         {
@@ -1429,8 +1429,8 @@ namespace LorlaTec.Protocols._485Protocol
 
                         var _bytes = _rpack.Bytes;
                         int _index = 0;
-                        var v1 = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
-                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = v1;
+                        var startUpCurrent = (ushort)((_bytes[_index++] << 8) + _bytes[_index++]);
+                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
 
                         var task = System.Threading.Tasks.Task.Factory.StartNew(() =>
                         {
