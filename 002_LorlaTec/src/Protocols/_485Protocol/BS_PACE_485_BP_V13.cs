@@ -371,12 +371,11 @@ namespace LorlaTec.Protocols._485Protocol
                         // beyond the first 20 characters becomes PACKInfo. With no extra
                         // characters, PACKInfo is left unchanged.
                         int _length = _rpack.InfoLen / 2;
-                        var bms_EquipmentName = new Byte[20];
-                        Boolean haveint = false;
-                        int myint = _length - 20;
-                        var my = new Byte[myint];
+                        Boolean hasPackInfo = false;
+                        int packInfoLength = _length - 20;
+                        var packInfoBytes = new Byte[packInfoLength];
                         string bms_EquipmentName_String = string.Empty;
-                        string intstring = string.Empty;
+                        string packInfo = string.Empty;
                         for (var i = 0; i < _length; i++)
                         {
                             if (i <= 19)
@@ -388,20 +387,20 @@ namespace LorlaTec.Protocols._485Protocol
                             }
                             else
                             {
-                                haveint = true;
-                                if ((i - 20) < myint)
+                                hasPackInfo = true;
+                                if ((i - 20) < packInfoLength)
                                 {
                                     string str = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    intstring += str;
+                                    packInfo += str;
                                 }
                             }
                         }
 
                         bms_EquipmentName_String = bms_EquipmentName_String.Replace("\0", "").Replace(" ", "");
-                        if (haveint)
+                        if (hasPackInfo)
                         {
-                            intstring = intstring.Replace("\0", "").Replace(" ", "");
-                            BmsInstance.PACKInfo = intstring;
+                            packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                            BmsInstance.PACKInfo = packInfo;
                         }
                         BmsInstance.BMSInfo = bms_EquipmentName_String;
                     }
@@ -414,10 +413,10 @@ namespace LorlaTec.Protocols._485Protocol
                         // The payload ends with a 10-byte hardware version field. Everything
                         // before it is the software version. Example: with 30 bytes, bytes 0–19
                         // are software and bytes 20–29 are hardware.
-                        var temByte = _rpack.Bytes.Length - 10;
-                        var version = Encoding.ASCII.GetString(_rpack.Bytes, 0, temByte).Replace("\0", "").Replace(" ", "");
+                        var softwareVersionLength = _rpack.Bytes.Length - 10;
+                        var version = Encoding.ASCII.GetString(_rpack.Bytes, 0, softwareVersionLength).Replace("\0", "").Replace(" ", "");
                         BmsInstance.PACESoftWareVersion = version;
-                        var hardwareVersion = Encoding.ASCII.GetString(_rpack.Bytes, temByte, 10).Replace("\0", "").Replace(" ", "");
+                        var hardwareVersion = Encoding.ASCII.GetString(_rpack.Bytes, softwareVersionLength, 10).Replace("\0", "").Replace(" ", "");
                         BmsInstance.HardwareVersion = hardwareVersion;
                     }
                     break;
@@ -483,8 +482,8 @@ namespace LorlaTec.Protocols._485Protocol
                                 {
                                     // Same temperature encoding as the live data: raw minus 2730,
                                     // in tenths of a degree.
-                                    var temper = ((resdata[i++] << 8) + resdata[i++] - 2730) / 10d;
-                                    model.Temperatures.Add(temper);
+                                    var temperature = ((resdata[i++] << 8) + resdata[i++] - 2730) / 10d;
+                                    model.Temperatures.Add(temperature);
                                 }
 
                                 // Current is signed. The 16-bit value is cast to short before
@@ -510,18 +509,17 @@ namespace LorlaTec.Protocols._485Protocol
                                 model.SOC = soc;
 
                                 // The five status bytes are handed by position into the fault,
-                                // protection and alarm text builders below. The local names do not
-                                // describe their contents. The sixth byte is present only in
-                                // longer records and otherwise stays 0.
-                                byte adr = resdata[i++];
-                                byte alarm1 = resdata[i++];
-                                byte alarm2 = resdata[i++];
-                                byte can = resdata[i++];
-                                byte chk = resdata[i++];
-                                byte cmdByte = 0;
+                                // protection and alarm text builders below. The sixth byte is
+                                // present only in longer records and otherwise stays 0.
+                                byte protectState1 = resdata[i++];
+                                byte protectState2 = resdata[i++];
+                                byte faultState = resdata[i++];
+                                byte alarmState1 = resdata[i++];
+                                byte alarmState2 = resdata[i++];
+                                byte instructionState = 0;
                                 if (resdata.Count() >= i + 1)
                                 {
-                                    cmdByte = resdata[i++];
+                                    instructionState = resdata[i++];
                                 }
 
                                 // Max and Min throw on a record with no cells. That exception
@@ -529,9 +527,9 @@ namespace LorlaTec.Protocols._485Protocol
                                 model.SingleMaxVoltage = model.SingleBMSVoltages.Max();
                                 model.SingleMinVoltage = model.SingleBMSVoltages.Min();
                                 model.SingleVoltageDiff = model.SingleMaxVoltage - model.SingleMinVoltage;
-                                model.ErrMsg = GetFaultStr(alarm2, 0);
-                                model.ProtectMsg = GetProtectStr(adr, alarm1, cmdByte);
-                                model.WarnningMsg = GetAlarmStr(can, chk);
+                                model.ErrMsg = GetFaultStr(faultState, 0);
+                                model.ProtectMsg = GetProtectStr(protectState1, protectState2, instructionState);
+                                model.WarnningMsg = GetAlarmStr(alarmState1, alarmState2);
                                 // The dynamic grid columns are built once from the first record's
                                 // cell and temperature counts.
                                 if (!BmsInstance.isGenedSaveRecordsCloumn)
@@ -631,12 +629,12 @@ namespace LorlaTec.Protocols._485Protocol
                         // mV (2 bytes each, big-endian), then a delay byte in units of 100.
                         // Example: 3650 becomes "3.650", and a delay of 30 becomes 3000.
                         BmsInstance.FormCfg1[0].IsEnable = (resdata[i++] != 0) ? true : false;
-                        var v1 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg1[0].SetWarnningValue((Math.Round(v1 / 1000d, 3)).ToString("F3"));
-                        var v2 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg1[0].SetProtectValue((Math.Round(v2 / 1000d, 3)).ToString("F3"));
-                        var v3 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue((Math.Round(v3 / 1000d, 3)).ToString("F3"));
+                        var warning = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg1[0].SetWarnningValue((Math.Round(warning / 1000d, 3)).ToString("F3"));
+                        var protection = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg1[0].SetProtectValue((Math.Round(protection / 1000d, 3)).ToString("F3"));
+                        var recovery = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue((Math.Round(recovery / 1000d, 3)).ToString("F3"));
                         byte delay = resdata[i++];
                         BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
                     }
@@ -680,12 +678,12 @@ namespace LorlaTec.Protocols._485Protocol
                         var resdata = _rpack.Bytes;
                         int i = 0;
                         BmsInstance.FormCfg1[1].IsEnable = (resdata[i++] != 0) ? true : false;
-                        var v1 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg1[1].SetWarnningValue((Math.Round(v1 / 1000d, 3)).ToString("F3"));
-                        var v2 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg1[1].SetProtectValue((Math.Round(v2 / 1000d, 3)).ToString("F3"));
-                        var v3 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue((Math.Round(v3 / 1000d, 3)).ToString("F3"));
+                        var warning = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg1[1].SetWarnningValue((Math.Round(warning / 1000d, 3)).ToString("F3"));
+                        var protection = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg1[1].SetProtectValue((Math.Round(protection / 1000d, 3)).ToString("F3"));
+                        var recovery = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue((Math.Round(recovery / 1000d, 3)).ToString("F3"));
                         byte delay = resdata[i++];
                         BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
                     }
@@ -729,12 +727,12 @@ namespace LorlaTec.Protocols._485Protocol
                         var resdata = _rpack.Bytes;
                         int i = 0;
                         BmsInstance.FormCfg1[2].IsEnable = (resdata[i++] != 0) ? true : false;
-                        var v1 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg1[2].SetWarnningValue((Math.Round(v1 / 1000d, 3)).ToString("F3"));
-                        var v2 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg1[2].SetProtectValue((Math.Round(v2 / 1000d, 3)).ToString("F3"));
-                        var v3 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue((Math.Round(v3 / 1000d, 3)).ToString("F3"));
+                        var warning = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg1[2].SetWarnningValue((Math.Round(warning / 1000d, 3)).ToString("F3"));
+                        var protection = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg1[2].SetProtectValue((Math.Round(protection / 1000d, 3)).ToString("F3"));
+                        var recovery = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue((Math.Round(recovery / 1000d, 3)).ToString("F3"));
                         byte delay = resdata[i++];
                         BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
                     }
@@ -778,12 +776,12 @@ namespace LorlaTec.Protocols._485Protocol
                         var resdata = _rpack.Bytes;
                         int i = 0;
                         BmsInstance.FormCfg1[3].IsEnable = (resdata[i++] != 0) ? true : false;
-                        var v1 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg1[3].SetWarnningValue((Math.Round(v1 / 1000d, 3)).ToString("F3"));
-                        var v2 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg1[3].SetProtectValue((Math.Round(v2 / 1000d, 3)).ToString("F3"));
-                        var v3 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue((Math.Round(v3 / 1000d, 3)).ToString("F3"));
+                        var warning = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg1[3].SetWarnningValue((Math.Round(warning / 1000d, 3)).ToString("F3"));
+                        var protection = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg1[3].SetProtectValue((Math.Round(protection / 1000d, 3)).ToString("F3"));
+                        var recovery = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue((Math.Round(recovery / 1000d, 3)).ToString("F3"));
                         byte delay = resdata[i++];
                         BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
                     }
@@ -829,10 +827,10 @@ namespace LorlaTec.Protocols._485Protocol
                         // Pack over-voltage has no warning field. The layout is enable, protect,
                         // recovery, then a delay byte × 100. The values are passed unscaled.
                         BmsInstance.BmsCfgs[0].IsEnable = resdata[i++] != 0;
-                        var v1 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(v1);
-                        var v2 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(v2);
+                        var warning = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
+                        var protection = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(protection);
                         byte delay = resdata[i++];
                         BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
                     }
@@ -878,10 +876,10 @@ namespace LorlaTec.Protocols._485Protocol
                         BmsInstance.BmsCfgs[2].IsEnable = resdata[i++] != 0;
                         // These thresholds are read as signed 16-bit values, and their magnitude
                         // is stored. Example: 0xFF38 is stored as 200.
-                        var v1 = (short)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(v1));
-                        var v2 = (short)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(v2));
+                        var warning = (short)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
+                        var protection = (short)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protection));
                         byte delay = resdata[i++];
                         BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
                     }
@@ -925,24 +923,24 @@ namespace LorlaTec.Protocols._485Protocol
                         var resdata = _rpack.Bytes;
                         int i = 0;
                         BmsInstance.FormCfg2[0].IsEnable = resdata[i++] != 0;
-                        var v1 = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        var warning = (ushort)((resdata[i++] << 8) + resdata[i++]);
                         // Temperature thresholds are in tenths of a kelvin with 273 subtracted.
                         // Example: 3230 becomes 323.0 − 273 = "50.00". One frame holds two groups
                         // of three. The second group gets the same enable flag as the first.
-                        BmsInstance.FormCfg2[0].SetWarnningValue(((Math.Round(v1 / 10d, 2)) - 273d).ToString("F2"));
-                        var v2 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg2[0].SetProtectValue(((Math.Round(v2 / 10d, 2)) - 273d).ToString("F2"));
-                        var v3 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue(((Math.Round(v3 / 10d, 2)) - 273d).ToString("F2"));
+                        BmsInstance.FormCfg2[0].SetWarnningValue(((Math.Round(warning / 10d, 2)) - 273d).ToString("F2"));
+                        var protection = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg2[0].SetProtectValue(((Math.Round(protection / 10d, 2)) - 273d).ToString("F2"));
+                        var recovery = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue(((Math.Round(recovery / 10d, 2)) - 273d).ToString("F2"));
                         // FormCfg2 slot 2 takes the second triple of this frame, and it shares
                         // slot 0's enable byte because the frame sends only one.
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                        var v4 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg2[2].SetWarnningValue(((Math.Round(v4 / 10d, 2)) - 273d).ToString("F2"));
-                        var v5 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg2[2].SetProtectValue(((Math.Round(v5 / 10d, 2)) - 273d).ToString("F2"));
-                        var v6 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue(((Math.Round(v6 / 10d, 2)) - 273d).ToString("F2"));
+                        var secondWarning = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg2[2].SetWarnningValue(((Math.Round(secondWarning / 10d, 2)) - 273d).ToString("F2"));
+                        var secondProtection = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg2[2].SetProtectValue(((Math.Round(secondProtection / 10d, 2)) - 273d).ToString("F2"));
+                        var secondRecovery = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue(((Math.Round(secondRecovery / 10d, 2)) - 273d).ToString("F2"));
                     }
                     break;
 
@@ -982,20 +980,20 @@ namespace LorlaTec.Protocols._485Protocol
                         var resdata = _rpack.Bytes;
                         int i = 0;
                         BmsInstance.FormCfg2[1].IsEnable = (resdata[i++] != 0) ? true : false;
-                        var v1 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg2[1].SetWarnningValue(((Math.Round(v1 / 10d, 2)) - 273d).ToString("F2"));
-                        var v2 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg2[1].SetProtectValue(((Math.Round(v2 / 10d, 2)) - 273d).ToString("F2"));
-                        var v3 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue(((Math.Round(v3 / 10d, 2)) - 273d).ToString("F2"));
+                        var warning = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg2[1].SetWarnningValue(((Math.Round(warning / 10d, 2)) - 273d).ToString("F2"));
+                        var protection = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg2[1].SetProtectValue(((Math.Round(protection / 10d, 2)) - 273d).ToString("F2"));
+                        var recovery = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue(((Math.Round(recovery / 10d, 2)) - 273d).ToString("F2"));
                         // Slot 3 shares slot 1's enable byte in the same way.
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                        var v4 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg2[3].SetWarnningValue(((Math.Round(v4 / 10d, 2)) - 273d).ToString("F2"));
-                        var v5 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg2[3].SetProtectValue(((Math.Round(v5 / 10d, 2)) - 273d).ToString("F2"));
-                        var v6 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue(((Math.Round(v6 / 10d, 2)) - 273d).ToString("F2"));
+                        var secondWarning = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg2[3].SetWarnningValue(((Math.Round(secondWarning / 10d, 2)) - 273d).ToString("F2"));
+                        var secondProtection = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg2[3].SetProtectValue(((Math.Round(secondProtection / 10d, 2)) - 273d).ToString("F2"));
+                        var secondRecovery = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue(((Math.Round(secondRecovery / 10d, 2)) - 273d).ToString("F2"));
                     }
                     break;
 
@@ -1036,8 +1034,8 @@ namespace LorlaTec.Protocols._485Protocol
                         BmsInstance.ReadStatu = string.Concat(ResourceManager.Current.GetStringResourceByKey("Reading"), "(7/15)");
                         var resdata = _rpack.Bytes;
                         int i = 0;
-                        var v1 = (short)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(v1));
+                        var protection = (short)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(protection));
                         byte delay = resdata[i++];
                         // This delay is in units of 25, unlike the ×100 delays of the voltage
                         // groups. Example: 8 becomes 200.
@@ -1082,9 +1080,9 @@ namespace LorlaTec.Protocols._485Protocol
                         BmsInstance.ReadStatu = string.Concat(ResourceManager.Current.GetStringResourceByKey("Reading"), "(11/15)");
                         var resdata = _rpack.Bytes;
                         int i = 0;
-                        var v = resdata[i];
+                        var shortCircuitDelay = resdata[i];
                         // A single byte in units of 25.
-                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(v * 25);
+                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
                     }
                     break;
 
@@ -1123,11 +1121,11 @@ namespace LorlaTec.Protocols._485Protocol
                         BmsInstance.ReadStatu = string.Concat(ResourceManager.Current.GetStringResourceByKey("Reading"), "(13/15)");
                         var resdata = _rpack.Bytes;
                         int i = 0;
-                        var v1 = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        var sleepVoltage = (ushort)((resdata[i++] << 8) + resdata[i++]);
                         // The first value is scaled by 1/1000, and the second value is kept raw.
-                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(v1 / 1000d);
-                        var v2 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(v2);
+                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(sleepVoltage / 1000d);
+                        var sleepDelay = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
                     }
                     break;
 
@@ -1166,10 +1164,10 @@ namespace LorlaTec.Protocols._485Protocol
                         BmsInstance.ReadStatu = string.Concat(ResourceManager.Current.GetStringResourceByKey("Reading"), "(12/15)");
                         var resdata = _rpack.Bytes;
                         int i = 0;
-                        var v1 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(v1 / 1000d);
-                        var v2 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(v2);
+                        var balanceStartVoltage = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(balanceStartVoltage / 1000d);
+                        var balanceVoltageDiff = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
                     }
                     break;
 
@@ -1208,10 +1206,10 @@ namespace LorlaTec.Protocols._485Protocol
                         BmsInstance.ReadStatu = string.Concat(ResourceManager.Current.GetStringResourceByKey("Reading"), "(8/15)");
                         var resdata = _rpack.Bytes;
                         int i = 0;
-                        var v1 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(v1 / 1000d);
-                        var v2 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(v2);
+                        var cutOffVoltage = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / 1000d);
+                        var cutOffCurrent = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
                         byte delay = resdata[i++];
                         // This delay byte is stored raw, with no multiplier.
                         BmsInstance.BmsCfgs[1].Configs[2].SetValue(delay);
@@ -1254,12 +1252,12 @@ namespace LorlaTec.Protocols._485Protocol
                         var resdata = _rpack.Bytes;
                         int i = 0;
                         BmsInstance.FormCfg2[4].IsEnable = (resdata[i++] != 0) ? true : false;
-                        var v1 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg2[4].SetWarnningValue(((Math.Round(v1 / 10d, 2)) - 273d).ToString("F2"));
-                        var v2 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg2[4].SetProtectValue(((Math.Round(v2 / 10d, 2)) - 273d).ToString("F2"));
-                        var v3 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue(((Math.Round(v3 / 10d, 2)) - 273d).ToString("F2"));
+                        var warning = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg2[4].SetWarnningValue(((Math.Round(warning / 10d, 2)) - 273d).ToString("F2"));
+                        var protection = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg2[4].SetProtectValue(((Math.Round(protection / 10d, 2)) - 273d).ToString("F2"));
+                        var recovery = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue(((Math.Round(recovery / 10d, 2)) - 273d).ToString("F2"));
                     }
                     break;
 
@@ -1303,19 +1301,19 @@ namespace LorlaTec.Protocols._485Protocol
                         // Slot 6 is read first and slot 5 second. Slot 5 reuses slot 6's enable
                         // byte.
                         BmsInstance.FormCfg2[6].IsEnable = (resdata[i++] != 0) ? true : false;
-                        var v1 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg2[6].SetWarnningValue(((Math.Round(v1 / 10d, 2)) - 273d).ToString("F2"));
-                        var v2 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg2[6].SetProtectValue(((Math.Round(v2 / 10d, 2)) - 273d).ToString("F2"));
-                        var v3 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue(((Math.Round(v3 / 10d, 2)) - 273d).ToString("F2"));
+                        var warning = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg2[6].SetWarnningValue(((Math.Round(warning / 10d, 2)) - 273d).ToString("F2"));
+                        var protection = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg2[6].SetProtectValue(((Math.Round(protection / 10d, 2)) - 273d).ToString("F2"));
+                        var recovery = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue(((Math.Round(recovery / 10d, 2)) - 273d).ToString("F2"));
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                        var v4 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg2[5].SetWarnningValue(((Math.Round(v4 / 10d, 2)) - 273d).ToString("F2"));
-                        var v5 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg2[5].SetProtectValue(((Math.Round(v5 / 10d, 2)) - 273d).ToString("F2"));
-                        var v6 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue(((Math.Round(v6 / 10d, 2)) - 273d).ToString("F2"));
+                        var secondWarning = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg2[5].SetWarnningValue(((Math.Round(secondWarning / 10d, 2)) - 273d).ToString("F2"));
+                        var secondProtection = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg2[5].SetProtectValue(((Math.Round(secondProtection / 10d, 2)) - 273d).ToString("F2"));
+                        var secondRecovery = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue(((Math.Round(secondRecovery / 10d, 2)) - 273d).ToString("F2"));
                     }
                     break;
 
@@ -1325,13 +1323,13 @@ namespace LorlaTec.Protocols._485Protocol
                         GlobalMaster.RestoreStatus();
                         var resdata = _rpack.Bytes;
                         int i = 0;
-                        var p1 = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        var remainingCapacity = (ushort)((resdata[i++] << 8) + resdata[i++]);
                         // Each of the three values is a 16-bit word stored × 10.
-                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = p1 * 10;
-                        var p2 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = p2 * 10;
-                        var p3 = (ushort)((resdata[i++] << 8) + resdata[i++]);
-                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = p3 * 10;
+                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = remainingCapacity * 10;
+                        var fullCapacity = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = fullCapacity * 10;
+                        var designCapacity = (ushort)((resdata[i++] << 8) + resdata[i++]);
+                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = designCapacity * 10;
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
