@@ -396,8 +396,8 @@ namespace LorlaTec.Protocols._485Protocol
                             // 80 there are 40 characters, split 20 and 20. PACKInfo is only
                             // updated when the reply goes past 20 characters.
                             int len = _rpack.InfoLen / 2;
-                            bool flag = false;
-                            int bmsLen = len - 20;
+                            bool hasPackInfo = false;
+                            int packInfoLength = len - 20;
                             string strBMS = string.Empty;
                             string strPACK = string.Empty;
                             for (int i = 0; i < len; i++)
@@ -406,22 +406,22 @@ namespace LorlaTec.Protocols._485Protocol
                                 {
                                     // The payload is decoded again for each character. An index
                                     // past the decoded string length throws.
-                                    var a = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    strBMS += a;
+                                    var character = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                    strBMS += character;
                                 }
                                 else
                                 {
-                                    flag = true;
-                                    if (i - 20 < bmsLen)
+                                    hasPackInfo = true;
+                                    if (i - 20 < packInfoLength)
                                     {
-                                        var a = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                        strPACK += a;
+                                        var character = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                        strPACK += character;
                                     }
                                 }
 
                             }
                             strBMS = strBMS.Replace("\0", "").Replace(" ", "");
-                            if (flag == true)
+                            if (hasPackInfo == true)
                             {
                                 strPACK = strPACK.Replace("\0", "").Replace(" ", "");
                                 BmsInstance.PACKInfo = strPACK;
@@ -474,17 +474,17 @@ namespace LorlaTec.Protocols._485Protocol
                                 int bmsVoltageLen = _bytes[index++];
                                 for (int i = 0; i < bmsVoltageLen; i++)
                                 {
-                                    ushort V = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                                    data.SingleBMSVoltages.Add(V);
+                                    ushort cellVoltage = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                                    data.SingleBMSVoltages.Add(cellVoltage);
                                 }
 
                                 int tempLen = _bytes[index++];
                                 for (int i = 0; i < tempLen; i++)
                                 {
-                                    double T =
+                                    double temperature =
                                         (((ushort)((_bytes[index++] << 8) + _bytes[index++])) - 2730) /
                                         10.0;
-                                    data.Temperatures.Add(T);
+                                    data.Temperatures.Add(temperature);
                                 }
 
                                 // Current is signed 16-bit: 0xFF,0x9C gives -100, shown as -1.00.
@@ -510,15 +510,15 @@ namespace LorlaTec.Protocols._485Protocol
                                 data.SOC = percentValue;
                                 byte protectByte1 = _bytes[index++];
                                 byte protectByte2 = _bytes[index++];
-                                byte robberyByte = _bytes[index++];
-                                byte ellectlyByte = _bytes[index++];
-                                byte ellectlyByte2 = _bytes[index++];
-                                byte bmsByte = 0;
+                                byte faultByte = _bytes[index++];
+                                byte alarmByte1 = _bytes[index++];
+                                byte alarmByte2 = _bytes[index++];
+                                byte instructionByte = 0;
                                 // The last status byte is optional. Without it, 0 is passed to
                                 // GetProtectStr.
                                 if (_bytes.Count() >= index + 1)
                                 {
-                                    bmsByte = _bytes[index++];
+                                    instructionByte = _bytes[index++];
                                 }
 
                                 // Max and Min throw on an empty voltage list. With a zero cell
@@ -529,9 +529,9 @@ namespace LorlaTec.Protocols._485Protocol
                                 // GetFaultStr receives the single fault byte with 0 as its second
                                 // byte. GetProtectStr takes this byte in the position where 0x44
                                 // passes InstructionsStates.
-                                data.ErrMsg = GetFaultStr(robberyByte, 0);
-                                data.ProtectMsg = GetProtectStr(protectByte1, protectByte2, bmsByte);
-                                data.WarnningMsg = GetAlarmStr(ellectlyByte, ellectlyByte2);
+                                data.ErrMsg = GetFaultStr(faultByte, 0);
+                                data.ProtectMsg = GetProtectStr(protectByte1, protectByte2, instructionByte);
+                                data.WarnningMsg = GetAlarmStr(alarmByte1, alarmByte2);
 
                                 // The column layout is requested from the first record's cell and
                                 // sensor counts, while isGenedSaveRecordsCloumn is false.
@@ -644,14 +644,14 @@ namespace LorlaTec.Protocols._485Protocol
                             // 2-byte values divided by 1000 and shown with 3 decimals, then one
                             // delay byte ×100. A delay byte of 30 gives 3000.
                             BmsInstance.FormCfg1[0].IsEnable = _bytes[index++] != 0;
-                            ushort v1 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(v1 / 1000.0, 3).ToString("F3"));
-                            ushort v2 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(v2 / 1000.0, 3).ToString("F3"));
-                            ushort v3 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(v3 / 1000.0, 3).ToString("F3"));
-                            byte d = _bytes[index++];
-                            BmsInstance.FormCfg1[0].SetProtectionDelayValue((d * 100).ToString());
+                            ushort warning = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                            ushort protection = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
+                            ushort recovery = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                            byte delay = _bytes[index++];
+                            BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
                         }
 
                     }
@@ -696,14 +696,14 @@ namespace LorlaTec.Protocols._485Protocol
                             var _bytes = _rpack.Bytes;
                             int index = 0;
                             BmsInstance.FormCfg1[1].IsEnable = _bytes[index++] != 0;
-                            ushort v1 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(v1 / 1000.0, 3).ToString("F3"));
-                            ushort v2 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(v2 / 1000.0, 3).ToString("F3"));
-                            ushort v3 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(v3 / 1000.0, 3).ToString("F3"));
-                            byte d = _bytes[index++];
-                            BmsInstance.FormCfg1[1].SetProtectionDelayValue((d * 100).ToString());
+                            ushort warning = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                            ushort protection = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
+                            ushort recovery = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                            byte delay = _bytes[index++];
+                            BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
                         }
 
                     }
@@ -748,14 +748,14 @@ namespace LorlaTec.Protocols._485Protocol
                             var _bytes = _rpack.Bytes;
                             int index = 0;
                             BmsInstance.FormCfg1[2].IsEnable = _bytes[index++] != 0;
-                            ushort v1 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(v1 / 1000.0, 3).ToString("F3"));
-                            ushort v2 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(v2 / 1000.0, 3).ToString("F3"));
-                            ushort v3 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(v3 / 1000.0, 3).ToString("F3"));
-                            byte d = _bytes[index++];
-                            BmsInstance.FormCfg1[2].SetProtectionDelayValue((d * 100).ToString());
+                            ushort warning = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                            ushort protection = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
+                            ushort recovery = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                            byte delay = _bytes[index++];
+                            BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
                         }
 
                     }
@@ -819,14 +819,14 @@ namespace LorlaTec.Protocols._485Protocol
                             var _bytes = _rpack.Bytes;
                             int index = 0;
                             BmsInstance.FormCfg1[3].IsEnable = _bytes[index++] != 0;
-                            ushort v1 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(v1 / 1000.0, 3).ToString("F3"));
-                            ushort v2 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(v2 / 1000.0, 3).ToString("F3"));
-                            ushort v3 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(v3 / 1000.0, 3).ToString("F3"));
-                            byte d = _bytes[index++];
-                            BmsInstance.FormCfg1[3].SetProtectionDelayValue((d * 100).ToString());
+                            ushort warning = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                            ushort protection = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
+                            ushort recovery = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                            byte delay = _bytes[index++];
+                            BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
                         }
 
                     }
@@ -874,12 +874,12 @@ namespace LorlaTec.Protocols._485Protocol
                             // values in BmsCfgs[0] rather than scaled strings. The delay byte is
                             // still ×100.
                             BmsInstance.BmsCfgs[0].IsEnable = _bytes[index++] != 0;
-                            ushort v1 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.BmsCfgs[0].Configs[0].SetValue(v1);
-                            ushort v2 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.BmsCfgs[0].Configs[1].SetValue(v2);
-                            byte d = _bytes[index++];
-                            BmsInstance.BmsCfgs[0].Configs[2].SetValue(d * 100);
+                            ushort warning = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
+                            ushort protection = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.BmsCfgs[0].Configs[1].SetValue(protection);
+                            byte delay = _bytes[index++];
+                            BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
                         }
 
                     }
@@ -927,12 +927,12 @@ namespace LorlaTec.Protocols._485Protocol
                             BmsInstance.BmsCfgs[2].IsEnable = _bytes[index++] != 0;
                             // Read as signed, and only the magnitude is kept: 0xFF,0x38 is -200,
                             // stored as 200.
-                            short v1 = (short)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(v1));
-                            short v2 = (short)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(v2));
-                            byte d = _bytes[index++];
-                            BmsInstance.BmsCfgs[2].Configs[2].SetValue(d * 100);
+                            short warning = (short)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
+                            short protection = (short)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protection));
+                            byte delay = _bytes[index++];
+                            BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
                         }
 
                     }
@@ -977,26 +977,26 @@ namespace LorlaTec.Protocols._485Protocol
                             var _bytes = _rpack.Bytes;
                             int index = 0;
                             BmsInstance.FormCfg2[0].IsEnable = _bytes[index++] != 0;
-                            ushort v1 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            ushort warning = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
                             // Temperature settings are tenths of a kelvin minus 273: 2981 gives
                             // 298.1 - 273 = 25.10.
                             BmsInstance.FormCfg2[0].SetWarnningValue(
-                                ((Math.Round(v1 / 10.0, 2) - 273.0).ToString("F2"))
+                                ((Math.Round(warning / 10.0, 2) - 273.0).ToString("F2"))
                                 );
-                            ushort v2 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg2[0].SetProtectValue(((Math.Round(v2 / 10.0, 2) - 273.0).ToString("F2")));
-                            ushort v3 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg2[0].SetProtectionRecoveryValue(((Math.Round(v3 / 10.0, 2) - 273.0).ToString("F2")));
+                            ushort protection = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg2[0].SetProtectValue(((Math.Round(protection / 10.0, 2) - 273.0).ToString("F2")));
+                            ushort recovery = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg2[0].SetProtectionRecoveryValue(((Math.Round(recovery / 10.0, 2) - 273.0).ToString("F2")));
                             // A single enable byte covers both the FormCfg2[0] and FormCfg2[2]
                             // settings. Six 2-byte values follow, the last three for FormCfg2[2].
                             BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                            ushort v2_1 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(v2_1 / 10.0, 2) - 273.0).ToString("F2")
+                            ushort secondWarning = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(secondWarning / 10.0, 2) - 273.0).ToString("F2")
                             );
-                            ushort v2_2 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg2[2].SetProtectValue(((Math.Round(v2_2 / 10.0, 2) - 273.0).ToString("F2")));
-                            ushort v2_3 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg2[2].SetProtectionRecoveryValue(((Math.Round(v2_3 / 10.0, 2) - 273.0).ToString("F2")));
+                            ushort secondProtection = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg2[2].SetProtectValue(((Math.Round(secondProtection / 10.0, 2) - 273.0).ToString("F2")));
+                            ushort secondRecovery = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg2[2].SetProtectionRecoveryValue(((Math.Round(secondRecovery / 10.0, 2) - 273.0).ToString("F2")));
 
                         }
 
@@ -1042,21 +1042,21 @@ namespace LorlaTec.Protocols._485Protocol
                             var _bytes = _rpack.Bytes;
                             int index = 0;
                             BmsInstance.FormCfg2[1].IsEnable = _bytes[index++] != 0;
-                            ushort v1 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(v1 / 10.0, 2) - 273.0).ToString("F2"));
-                            ushort v2 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg2[1].SetProtectValue(((Math.Round(v2 / 10.0, 2) - 273.0).ToString("F2")));
-                            ushort v3 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg2[1].SetProtectionRecoveryValue(((Math.Round(v3 / 10.0, 2) - 273.0).ToString("F2")));
+                            ushort warning = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273.0).ToString("F2"));
+                            ushort protection = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg2[1].SetProtectValue(((Math.Round(protection / 10.0, 2) - 273.0).ToString("F2")));
+                            ushort recovery = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg2[1].SetProtectionRecoveryValue(((Math.Round(recovery / 10.0, 2) - 273.0).ToString("F2")));
                             // Same pairing: FormCfg2[3] takes its enable from FormCfg2[1].
                             BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                            ushort v2_1 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(v2_1 / 10.0, 2) - 273.0).ToString("F2")
+                            ushort secondWarning = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(secondWarning / 10.0, 2) - 273.0).ToString("F2")
                             );
-                            ushort v2_2 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg2[3].SetProtectValue(((Math.Round(v2_2 / 10.0, 2) - 273.0).ToString("F2")));
-                            ushort v2_3 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg2[3].SetProtectionRecoveryValue(((Math.Round(v2_3 / 10.0, 2) - 273.0).ToString("F2")));
+                            ushort secondProtection = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg2[3].SetProtectValue(((Math.Round(secondProtection / 10.0, 2) - 273.0).ToString("F2")));
+                            ushort secondRecovery = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg2[3].SetProtectionRecoveryValue(((Math.Round(secondRecovery / 10.0, 2) - 273.0).ToString("F2")));
 
                         }
 
@@ -1104,10 +1104,10 @@ namespace LorlaTec.Protocols._485Protocol
 
                             // This reply has no enable byte. A signed value comes first, stored as
                             // its magnitude, then a byte scaled ×25.
-                            short v1 = (short)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(v1));
-                            byte d = _bytes[index++];
-                            BmsInstance.BmsCfgs[2].Configs[4].SetValue(d * 25);
+                            short protection = (short)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(protection));
+                            byte delay = _bytes[index++];
+                            BmsInstance.BmsCfgs[2].Configs[4].SetValue(delay * 25);
                         }
 
                     }
@@ -1152,8 +1152,8 @@ namespace LorlaTec.Protocols._485Protocol
                             var _bytes = _rpack.Bytes;
                             int index = 0;
                             // Only the first byte is used, scaled ×25: 4 gives 100.
-                            byte d = _bytes[index];
-                            BmsInstance.BmsCfgs[2].Configs[5].SetValue(d * 25);
+                            byte shortCircuitDelay = _bytes[index];
+                            BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
                         }
 
                     }
@@ -1199,10 +1199,10 @@ namespace LorlaTec.Protocols._485Protocol
                             var _bytes = _rpack.Bytes;
                             int index = 0;
                             // The first value is divided by 1000, the second is stored raw.
-                            ushort v1 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.BmsCfgs[3].Configs[2].SetValue(v1 / 1000.0);
-                            ushort v2 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.BmsCfgs[3].Configs[3].SetValue(v2);
+                            ushort sleepVoltage = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.BmsCfgs[3].Configs[2].SetValue(sleepVoltage / 1000.0);
+                            ushort sleepDelay = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
                         }
 
                     }
@@ -1248,10 +1248,10 @@ namespace LorlaTec.Protocols._485Protocol
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
                             var _bytes = _rpack.Bytes;
                             int index = 0;
-                            ushort v1 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.BmsCfgs[3].Configs[0].SetValue(v1 / 1000.0);
-                            ushort v2 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.BmsCfgs[3].Configs[1].SetValue(v2);
+                            ushort balanceStartVoltage = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.BmsCfgs[3].Configs[0].SetValue(balanceStartVoltage / 1000.0);
+                            ushort balanceVoltageDiff = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
 
                         }
 
@@ -1296,13 +1296,13 @@ namespace LorlaTec.Protocols._485Protocol
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
                             var _bytes = _rpack.Bytes;
                             int index = 0;
-                            ushort v1 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.BmsCfgs[1].Configs[0].SetValue(v1 / 1000.0);
-                            ushort v2 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.BmsCfgs[1].Configs[1].SetValue(v2);
+                            ushort cutOffVoltage = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / 1000.0);
+                            ushort cutOffCurrent = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
                             // The single byte is stored unscaled.
-                            byte v3 = _bytes[index++];
-                            BmsInstance.BmsCfgs[1].Configs[2].SetValue(v3);
+                            byte lowSocWarning = _bytes[index++];
+                            BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowSocWarning);
                         }
 
                     }
@@ -1348,14 +1348,12 @@ namespace LorlaTec.Protocols._485Protocol
                             var _bytes = _rpack.Bytes;
                             int index = 0;
                             BmsInstance.FormCfg2[4].IsEnable = _bytes[index++] != 0;
-                            ushort v1 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(v1 / 10.0, 2) - 273.0).ToString("F2"));
-                            // The variable names are out of order, but the wire order is warning,
-                            // protect, recovery.
-                            ushort v3 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg2[4].SetProtectValue(((Math.Round(v3 / 10.0, 2) - 273.0).ToString("F2")));
-                            ushort v2 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg2[4].SetProtectionRecoveryValue(((Math.Round(v2 / 10.0, 2) - 273.0).ToString("F2")));
+                            ushort warning = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273.0).ToString("F2"));
+                            ushort protection = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg2[4].SetProtectValue(((Math.Round(protection / 10.0, 2) - 273.0).ToString("F2")));
+                            ushort recovery = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg2[4].SetProtectionRecoveryValue(((Math.Round(recovery / 10.0, 2) - 273.0).ToString("F2")));
 
                         }
 
@@ -1404,22 +1402,22 @@ namespace LorlaTec.Protocols._485Protocol
                             var _bytes = _rpack.Bytes;
                             int index = 0;
                             BmsInstance.FormCfg2[6].IsEnable = _bytes[index++] != 0;
-                            ushort v1 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(v1 / 10.0, 2) - 273.0).ToString("F2"));
-                            ushort v2 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg2[6].SetProtectValue(((Math.Round(v2 / 10.0, 2) - 273.0).ToString("F2")));
-                            ushort v3 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg2[6].SetProtectionRecoveryValue(((Math.Round(v3 / 10.0, 2) - 273.0).ToString("F2")));
+                            ushort warning = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273.0).ToString("F2"));
+                            ushort protection = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg2[6].SetProtectValue(((Math.Round(protection / 10.0, 2) - 273.0).ToString("F2")));
+                            ushort recovery = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg2[6].SetProtectionRecoveryValue(((Math.Round(recovery / 10.0, 2) - 273.0).ToString("F2")));
                             // FormCfg2[5] takes its enable from the same byte as FormCfg2[6]. Its
                             // three values follow those of FormCfg2[6].
                             BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                            ushort v2_1 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(v2_1 / 10.0, 2) - 273.0).ToString("F2")
+                            ushort secondWarning = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(secondWarning / 10.0, 2) - 273.0).ToString("F2")
                             );
-                            ushort v2_2 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg2[5].SetProtectValue(((Math.Round(v2_2 / 10.0, 2) - 273.0).ToString("F2")));
-                            ushort v2_3 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.FormCfg2[5].SetProtectionRecoveryValue(((Math.Round(v2_3 / 10.0, 2) - 273.0).ToString("F2")));
+                            ushort secondProtection = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg2[5].SetProtectValue(((Math.Round(secondProtection / 10.0, 2) - 273.0).ToString("F2")));
+                            ushort secondRecovery = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.FormCfg2[5].SetProtectionRecoveryValue(((Math.Round(secondRecovery / 10.0, 2) - 273.0).ToString("F2")));
                         }
                     }
                     break;
@@ -1457,8 +1455,8 @@ namespace LorlaTec.Protocols._485Protocol
                             GlobalMaster.RestoreStatus();
                             var _bytes = _rpack.Bytes;
                             int index = 0;
-                            ushort v1 = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
-                            BmsInstance.SystemCfgs[3].Configs[0].SetValue = v1;
+                            ushort startUpCurrent = (ushort)((_bytes[index++] << 8) + _bytes[index++]);
+                            BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
                             Task.Factory.StartNew(() =>
                             {
                                 BmsInstance.ShowSuccess = true;
@@ -1520,16 +1518,16 @@ namespace LorlaTec.Protocols._485Protocol
                                 var _bytes = _rpack.Bytes;
                                 if (_bytes[0] == 0xe5 && _bytes.Length > 25)
                                 {
-                                    byte[] F0 = new byte[]
+                                    byte[] expectedPrefix = new byte[]
                                     {
                                         0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad,
                                         0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6,
                                         0x98, 0xaf, 0x3a
 
                                     };
-                                    // Success requires the first 25 bytes to match F0 exactly. Any
-                                    // other prefix shows the error banner.
-                                    if (_bytes.Take(25).SequenceEqual(F0))
+                                    // Success requires the first 25 bytes to match expectedPrefix
+                                    // exactly. Any other prefix shows the error banner.
+                                    if (_bytes.Take(25).SequenceEqual(expectedPrefix))
                                     {
                                         Task.Factory.StartNew(() =>
                                         {
