@@ -72,17 +72,17 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                     if (_comInfo != null && _comInfo.packs != null && _comInfo.packs.Length > packindex && _comInfo.packs[packindex] != null)
                     {
                         BmsInstance.CurrentAdr = _rpack.adr;
-                        var all = 0.0;
+                        var cellVoltageSum = 0.0;
                         foreach (var item in _comInfo.packs[packindex].SingleBatteryVoltages)
                         {
-                            all += item;
+                            cellVoltageSum += item;
                         }
 
                         // This is a plausibility check. The sum of the cell voltages must lie
                         // within 80% to 120% of the reported pack voltage. For example, a pack
                         // value of 52000 accepts sums from 41600 to 62400. Outside that range, the
                         // reply is discarded.
-                        if (all < _comInfo.packs[packindex].PackAllVoltage * 0.8 || all > _comInfo.packs[packindex].PackAllVoltage * 1.2)
+                        if (cellVoltageSum < _comInfo.packs[packindex].PackAllVoltage * 0.8 || cellVoltageSum > _comInfo.packs[packindex].PackAllVoltage * 1.2)
                         {
                             if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log == true)
                             {
@@ -373,9 +373,9 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                 {
                     GlobalMaster.RestoreStatus();
                     // NUL padding and spaces are removed from the fixed 20-byte field.
-                    var val = (System.Text.Encoding.ASCII.GetString(_rpack.Bytes, 0, 20) ?? "").Replace("\0", "").Replace(" ", "");
+                    var softwareVersion = (System.Text.Encoding.ASCII.GetString(_rpack.Bytes, 0, 20) ?? "").Replace("\0", "").Replace(" ", "");
 
-                    BmsInstance.SoftWareVersion = val;
+                    BmsInstance.SoftWareVersion = softwareVersion;
                     BmsInstance.CurrentAdr = _rpack.adr;
                 }
 
@@ -390,12 +390,11 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                     // count. The first 20 bytes are BMS info and the rest is pack info. For
                     // example, InfoLen 80 gives 40 bytes: 20 for each field.
                     int slen = _rpack.InfoLen / 2;
-                    byte[] data1 = new byte[20];
                     var haspackinfo = false;
                     var packInfoLen = slen - 20;
-                    byte[] data2 = new byte[packInfoLen];
-                    var data11 = string.Empty;
-                    var data22 = string.Empty;
+                    byte[] packInfoBytes = new byte[packInfoLen];
+                    var bmsInfo = string.Empty;
+                    var packInfo = string.Empty;
 
 
                     // Characters are taken one by one by position. Position 19 and below go to the
@@ -404,30 +403,30 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                     {
                         if (i <= 19)
                         {
-                            string s = (System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1));
-                            data11 += s;
+                            string character = (System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1));
+                            bmsInfo += character;
                         }
                         else
                         {
                             haspackinfo = true;
                             if ((i - 20) < packInfoLen)
                             {
-                                string s = (System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1));
-                                data22 += s;
+                                string character = (System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1));
+                                packInfo += character;
                             }
                         }
                     }
 
-                    data11 = data11.Replace("\0", "").Replace(" ", "");
+                    bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
                     // PACKInfo is replaced only when the reply went past 20 bytes. Otherwise the
                     // previous pack info is kept.
                     if (haspackinfo)
                     {
-                        data22 = data22.Replace("\0", "").Replace(" ", "");
-                        BmsInstance.PACKInfo = data22;
+                        packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                        BmsInstance.PACKInfo = packInfo;
                     }
 
-                    BmsInstance.BMSInfo = data11;
+                    BmsInstance.BMSInfo = bmsInfo;
                 }
                 break;
 
@@ -450,44 +449,44 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                             data.PackNo = 1;//不显示组号
                             int i = 0;
 
-                            var recordIndex = string.Empty;
+                            var recordTime = string.Empty;
                             // The record time is year - 2000, month, day, hour, minute and second,
                             // each one byte. Fields are not zero-padded. For example, 24, 3, 5, 8,
                             // 7, 9 gives "2024-3-5 8:7:9".
-                            recordIndex += recivedatas[i++] + 2000;
-                            recordIndex += "-";
-                            recordIndex += recivedatas[i++].ToString();
-                            recordIndex += "-";
-                            recordIndex += recivedatas[i++].ToString();
-                            recordIndex += " ";
-                            recordIndex += recivedatas[i++].ToString();
-                            recordIndex += ":";
-                            recordIndex += recivedatas[i++].ToString();
-                            recordIndex += ":";
-                            recordIndex += recivedatas[i++].ToString();
-                            data.DataTime = recordIndex;
+                            recordTime += recivedatas[i++] + 2000;
+                            recordTime += "-";
+                            recordTime += recivedatas[i++].ToString();
+                            recordTime += "-";
+                            recordTime += recivedatas[i++].ToString();
+                            recordTime += " ";
+                            recordTime += recivedatas[i++].ToString();
+                            recordTime += ":";
+                            recordTime += recivedatas[i++].ToString();
+                            recordTime += ":";
+                            recordTime += recivedatas[i++].ToString();
+                            data.DataTime = recordTime;
                             // The row number is 1-based and comes from the current row count.
                             data.Index = BmsInstance.BoardData.Count() + 1;
 
-                            int tMax;
+                            int cellCount;
                             // This count byte gives the number of cell voltages that follow, each
                             // two bytes big-endian. C# evaluates operands left to right, so the
                             // first i++ reads the high byte.
-                            tMax = recivedatas[i++];
-                            for (var nLoop = 0; nLoop < tMax; nLoop++)
+                            cellCount = recivedatas[i++];
+                            for (var nLoop = 0; nLoop < cellCount; nLoop++)
                             {
                                 data.SingleBMSVoltages.Add((ushort)((recivedatas[i++] << 8) + recivedatas[i++]));
                             }
 
-                            int vMax;
+                            int temperatureCount;
                             // This count byte gives the number of temperatures. Each is two bytes
                             // in tenths of a kelvin, with 2730 as the offset. For example, 2981
                             // gives 25.1.
-                            vMax = recivedatas[i++];
-                            for (var nLoop = 0; nLoop < vMax; nLoop++)
+                            temperatureCount = recivedatas[i++];
+                            for (var nLoop = 0; nLoop < temperatureCount; nLoop++)
                             {
-                                var t = ((ushort)((recivedatas[i++] << 8) + recivedatas[i++]) - 2730) / 10.0;
-                                data.Temperatures.Add(t);
+                                var temperature = ((ushort)((recivedatas[i++] << 8) + recivedatas[i++]) - 2730) / 10.0;
+                                data.Temperatures.Add(temperature);
                             }
                             // Current is cast to short, so it is signed. For example, 0xFB 0x1E
                             // gives -1250, which becomes -12.5.
@@ -514,12 +513,12 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                             var err = recivedatas[i++];
                             var alm0 = recivedatas[i++];
                             var alm1 = recivedatas[i++];
-                            byte slave = 0x00;
+                            byte instructionState = 0x00;
                             // The last byte is optional. Without it, 0 is passed where the 0x44
                             // handler passes the instruction byte.
-                            if ((((int)(recivedatas.Count())) >= i + 1))
+                            if (recivedatas.Count() >= i + 1)
                             {
-                                slave = recivedatas[i++];
+                                instructionState = recivedatas[i++];
                             }
 
                             // Max and Min throw on an empty cell list. In that case the catch
@@ -530,7 +529,7 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                             // A record carries only one fault byte, so the second fault byte is
                             // given as 0.
                             data.ErrMsg = GetFaultStr(err, 0);
-                            data.ProtectMsg = GetProtectStr(protect0, protect1, slave);
+                            data.ProtectMsg = GetProtectStr(protect0, protect1, instructionState);
                             data.WarnningMsg = GetAlarmStr(alm0, alm1);
                             // Grid columns are generated from this record's cell and temperature
                             // counts while isGenedSaveRecordsCloumn is false.
@@ -636,14 +635,14 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                     int i = 0;
                     // Any non-zero enable byte counts as enabled.
                     BmsInstance.FormCfg1[0].IsEnable = datas[i++] != 0x00;
-                    ushort val = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round((val / 1000.0), 3).ToString("F3"));
-                    ushort tmpv = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg1[0].SetProtectValue(Math.Round((tmpv / 1000.0), 3).ToString("F3"));
-                    ushort tmpv1 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round((tmpv1 / 1000.0), 3).ToString("F3"));
-                    var tmpv2 = datas[i++];
-                    BmsInstance.FormCfg1[0].SetProtectionDelayValue((tmpv2 * 100).ToString());
+                    ushort warning = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round((warning / 1000.0), 3).ToString("F3"));
+                    ushort protection = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg1[0].SetProtectValue(Math.Round((protection / 1000.0), 3).ToString("F3"));
+                    ushort recovery = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round((recovery / 1000.0), 3).ToString("F3"));
+                    var delay = datas[i++];
+                    BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
                 }
                 break;
 
@@ -684,14 +683,14 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                     var datas = _rpack.Bytes;
                     int i = 0;
                     BmsInstance.FormCfg1[1].IsEnable = datas[i++] != 0x00;
-                    ushort val = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round((val / 1000.0), 3).ToString("F3"));
-                    ushort tmpv = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg1[1].SetProtectValue(Math.Round((tmpv / 1000.0), 3).ToString("F3"));
-                    ushort tmpv1 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round((tmpv1 / 1000.0), 3).ToString("F3"));
-                    var tmpv2 = datas[i++];
-                    BmsInstance.FormCfg1[1].SetProtectionDelayValue((tmpv2 * 100).ToString());
+                    ushort warning = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round((warning / 1000.0), 3).ToString("F3"));
+                    ushort protection = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg1[1].SetProtectValue(Math.Round((protection / 1000.0), 3).ToString("F3"));
+                    ushort recovery = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round((recovery / 1000.0), 3).ToString("F3"));
+                    var delay = datas[i++];
+                    BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
                 }
                 break;
 
@@ -732,14 +731,14 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                     var datas = _rpack.Bytes;
                     int i = 0;
                     BmsInstance.FormCfg1[2].IsEnable = datas[i++] != 0x00;
-                    ushort val = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round((val / 1000.0), 3).ToString("F3"));
-                    ushort tmpv = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg1[2].SetProtectValue(Math.Round((tmpv / 1000.0), 3).ToString("F3"));
-                    ushort tmpv1 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round((tmpv1 / 1000.0), 3).ToString("F3"));
-                    var tmpv2 = datas[i++];
-                    BmsInstance.FormCfg1[2].SetProtectionDelayValue((tmpv2 * 100).ToString());
+                    ushort warning = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round((warning / 1000.0), 3).ToString("F3"));
+                    ushort protection = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg1[2].SetProtectValue(Math.Round((protection / 1000.0), 3).ToString("F3"));
+                    ushort recovery = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round((recovery / 1000.0), 3).ToString("F3"));
+                    var delay = datas[i++];
+                    BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
                 }
                 break;
 
@@ -780,14 +779,14 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                     var datas = _rpack.Bytes;
                     int i = 0;
                     BmsInstance.FormCfg1[3].IsEnable = datas[i++] != 0x00;
-                    ushort val = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round((val / 1000.0), 3).ToString("F3"));
-                    ushort tmpv = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg1[3].SetProtectValue(Math.Round((tmpv / 1000.0), 3).ToString("F3"));
-                    ushort tmpv1 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round((tmpv1 / 1000.0), 3).ToString("F3"));
-                    var tmpv2 = datas[i++];
-                    BmsInstance.FormCfg1[3].SetProtectionDelayValue((tmpv2 * 100).ToString());
+                    ushort warning = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round((warning / 1000.0), 3).ToString("F3"));
+                    ushort protection = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg1[3].SetProtectValue(Math.Round((protection / 1000.0), 3).ToString("F3"));
+                    ushort recovery = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round((recovery / 1000.0), 3).ToString("F3"));
+                    var delay = datas[i++];
+                    BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
                 }
                 break;
 
@@ -831,12 +830,12 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                     // Layout: an enable byte, two raw words passed on unscaled, then a delay byte
                     // times 100.
                     BmsInstance.BmsCfgs[0].IsEnable = datas[i++] != 0x00;
-                    ushort val = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.BmsCfgs[0].Configs[0].SetValue(val);
-                    ushort tmpv = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.BmsCfgs[0].Configs[1].SetValue(tmpv);
-                    var tmpv2 = datas[i++];
-                    BmsInstance.BmsCfgs[0].Configs[2].SetValue(tmpv2 * 100);
+                    ushort warning = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
+                    ushort protection = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.BmsCfgs[0].Configs[1].SetValue(protection);
+                    var delay = datas[i++];
+                    BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
                 }
                 break;
 
@@ -880,12 +879,12 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
 
                     // These words are signed, and only the magnitude is kept. For example, 0xFF
                     // 0x38 gives -200, which is shown as 200.
-                    var val = (short)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(val));
-                    var tmpv = (short)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(tmpv));
-                    var tmpv2 = datas[i++];
-                    BmsInstance.BmsCfgs[2].Configs[2].SetValue(tmpv2 * 100);
+                    var warning = (short)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
+                    var protection = (short)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protection));
+                    var delay = datas[i++];
+                    BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
                 }
                 break;
 
@@ -928,24 +927,24 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                     // Layout: one enable byte, then two groups of three words in tenths of a
                     // kelvin. The first group fills slot 0 and the second fills slot 2.
                     BmsInstance.FormCfg2[0].IsEnable = datas[i++] != 0x00;
-                    ushort v1 = (ushort)((datas[i++] << 8) + datas[i++]);
+                    ushort warning = (ushort)((datas[i++] << 8) + datas[i++]);
                     // Temperature: the raw value divided by 10, minus 273, shown with two
                     // decimals. For example, 3231 gives 323.1 - 273, which is "50.10".
-                    BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round((v1 / 10.0), 2) - 273).ToString("F2"));
-                    ushort v2 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg2[0].SetProtectValue((Math.Round((v2 / 10.0), 2) - 273).ToString("F2"));
-                    ushort v3 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round((v3 / 10.0), 2) - 273).ToString("F2"));
+                    BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round((warning / 10.0), 2) - 273).ToString("F2"));
+                    ushort protection = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg2[0].SetProtectValue((Math.Round((protection / 10.0), 2) - 273).ToString("F2"));
+                    ushort recovery = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round((recovery / 10.0), 2) - 273).ToString("F2"));
 
                     // The second group has no enable byte of its own. It takes the first group's
                     // flag.
                     BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                    ushort v4 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round((v4 / 10.0), 2) - 273).ToString("F2"));
-                    ushort v5 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg2[2].SetProtectValue((Math.Round((v5 / 10.0), 2) - 273).ToString("F2"));
-                    ushort v6 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round((v6 / 10.0), 2) - 273).ToString("F2"));
+                    ushort secondWarning = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round((secondWarning / 10.0), 2) - 273).ToString("F2"));
+                    ushort secondProtection = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg2[2].SetProtectValue((Math.Round((secondProtection / 10.0), 2) - 273).ToString("F2"));
+                    ushort secondRecovery = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round((secondRecovery / 10.0), 2) - 273).ToString("F2"));
 
 
                 }
@@ -988,21 +987,21 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                     var datas = _rpack.Bytes;
                     int i = 0;
                     BmsInstance.FormCfg2[1].IsEnable = datas[i++] != 0x00;
-                    ushort v1 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round((v1 / 10.0), 2) - 273).ToString("F2"));
-                    ushort v2 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg2[1].SetProtectValue((Math.Round((v2 / 10.0), 2) - 273).ToString("F2"));
-                    ushort v3 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round((v3 / 10.0), 2) - 273).ToString("F2"));
+                    ushort warning = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round((warning / 10.0), 2) - 273).ToString("F2"));
+                    ushort protection = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg2[1].SetProtectValue((Math.Round((protection / 10.0), 2) - 273).ToString("F2"));
+                    ushort recovery = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round((recovery / 10.0), 2) - 273).ToString("F2"));
 
                     // The second group shares the first group's enable flag, as with 0xdd.
                     BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                    ushort v4 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round((v4 / 10.0), 2) - 273).ToString("F2"));
-                    ushort v5 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg2[3].SetProtectValue((Math.Round((v5 / 10.0), 2) - 273).ToString("F2"));
-                    ushort v6 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round((v6 / 10.0), 2) - 273).ToString("F2"));
+                    ushort secondWarning = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round((secondWarning / 10.0), 2) - 273).ToString("F2"));
+                    ushort secondProtection = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg2[3].SetProtectValue((Math.Round((secondProtection / 10.0), 2) - 273).ToString("F2"));
+                    ushort secondRecovery = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round((secondRecovery / 10.0), 2) - 273).ToString("F2"));
                 }
                 break;
             case 0xe2:
@@ -1043,10 +1042,10 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                     int i = 0;
                     // A signed word with its magnitude kept, then a byte scaled by 25. For
                     // example, 4 gives 100.
-                    var val = (short)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(val));
-                    var tmpv2 = datas[i++];
-                    BmsInstance.BmsCfgs[2].Configs[4].SetValue(tmpv2 * 25);
+                    var protection = (short)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(protection));
+                    var delay = datas[i++];
+                    BmsInstance.BmsCfgs[2].Configs[4].SetValue(delay * 25);
                 }
                 break;
 
@@ -1087,8 +1086,8 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                     var datas = _rpack.Bytes;
                     int i = 0;
                     // A single byte scaled by 25. For example, 8 gives 200.
-                    var val = datas[i];
-                    BmsInstance.BmsCfgs[2].Configs[5].SetValue(val * 25);
+                    var shortCircuitDelay = datas[i];
+                    BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
                 }
                 break;
             #endregion
@@ -1133,10 +1132,10 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
 
                     // The first word is divided by 1000. For example, 3000 gives 3.0. The second
                     // word is passed on raw.
-                    var v1 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.BmsCfgs[3].Configs[2].SetValue(v1 / 1000.0);
-                    var v2 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.BmsCfgs[3].Configs[3].SetValue(v2);
+                    var sleepVoltage = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.BmsCfgs[3].Configs[2].SetValue(sleepVoltage / 1000.0);
+                    var sleepDelay = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
                 }
                 break;
 
@@ -1178,10 +1177,10 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                     var datas = _rpack.Bytes;
                     int i = 0;
 
-                    var v1 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.BmsCfgs[3].Configs[0].SetValue(v1 / 1000.0);
-                    var v2 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.BmsCfgs[3].Configs[1].SetValue(v2);
+                    var balanceStartVoltage = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.BmsCfgs[3].Configs[0].SetValue(balanceStartVoltage / 1000.0);
+                    var balanceVoltageDiff = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
                 }
                 break;
 
@@ -1223,13 +1222,13 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                     var datas = _rpack.Bytes;
                     int i = 0;
 
-                    var v1 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.BmsCfgs[1].Configs[0].SetValue(v1 / 1000.0);
-                    var v2 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.BmsCfgs[1].Configs[1].SetValue(v2);
+                    var cutOffVoltage = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / 1000.0);
+                    var cutOffCurrent = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
                     // The third value is a single byte, passed on unscaled.
-                    var v3 = datas[i++];
-                    BmsInstance.BmsCfgs[1].Configs[2].SetValue(v3);
+                    var lowSocWarning = datas[i++];
+                    BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowSocWarning);
 
                 }
                 break;
@@ -1272,12 +1271,12 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                     var datas = _rpack.Bytes;
                     int i = 0;
                     BmsInstance.FormCfg2[4].IsEnable = datas[i++] != 0x00;
-                    ushort v1 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round((v1 / 10.0), 2) - 273).ToString("F2"));
-                    ushort v2 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg2[4].SetProtectValue((Math.Round((v2 / 10.0), 2) - 273).ToString("F2"));
-                    ushort v3 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round((v3 / 10.0), 2) - 273).ToString("F2"));
+                    ushort warning = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round((warning / 10.0), 2) - 273).ToString("F2"));
+                    ushort protection = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg2[4].SetProtectValue((Math.Round((protection / 10.0), 2) - 273).ToString("F2"));
+                    ushort recovery = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round((recovery / 10.0), 2) - 273).ToString("F2"));
 
                 }
                 break;
@@ -1324,20 +1323,20 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                     // Slot 6 is filled first and slot 5 takes its enable flag. This is the reverse
                     // of the order used for 0xdd and 0xdf.
                     BmsInstance.FormCfg2[6].IsEnable = datas[i++] != 0x00;
-                    ushort v1 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round((v1 / 10.0), 2) - 273).ToString("F2"));
-                    ushort v2 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg2[6].SetProtectValue((Math.Round((v2 / 10.0), 2) - 273).ToString("F2"));
-                    ushort v3 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round((v3 / 10.0), 2) - 273).ToString("F2"));
+                    ushort warning = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round((warning / 10.0), 2) - 273).ToString("F2"));
+                    ushort protection = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg2[6].SetProtectValue((Math.Round((protection / 10.0), 2) - 273).ToString("F2"));
+                    ushort recovery = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round((recovery / 10.0), 2) - 273).ToString("F2"));
 
                     BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                    ushort v4 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round((v4 / 10.0), 2) - 273).ToString("F2"));
-                    ushort v5 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg2[5].SetProtectValue((Math.Round((v5 / 10.0), 2) - 273).ToString("F2"));
-                    ushort v6 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round((v6 / 10.0), 2) - 273).ToString("F2"));
+                    ushort secondWarning = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round((secondWarning / 10.0), 2) - 273).ToString("F2"));
+                    ushort secondProtection = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg2[5].SetProtectValue((Math.Round((secondProtection / 10.0), 2) - 273).ToString("F2"));
+                    ushort secondRecovery = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round((secondRecovery / 10.0), 2) - 273).ToString("F2"));
 
                 }
                 break;
@@ -1350,14 +1349,14 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                     GlobalMaster.RestoreStatus();
                     var datas = _rpack.Bytes;
                     int i = 0;
-                    ushort v1 = (ushort)((datas[i++] << 8) + datas[i++]);
+                    ushort remainingCapacity = (ushort)((datas[i++] << 8) + datas[i++]);
                     // Here SetValue is assigned as a property, not called as a method. The three
                     // words are each scaled by 10. For example, 150 gives 1500.
-                    BmsInstance.SystemCfgs[5].Configs[0].SetValue = v1 * 10;
-                    ushort v2 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.SystemCfgs[5].Configs[1].SetValue = v2 * 10;
-                    ushort v3 = (ushort)((datas[i++] << 8) + datas[i++]);
-                    BmsInstance.SystemCfgs[5].Configs[2].SetValue = v3 * 10;
+                    BmsInstance.SystemCfgs[5].Configs[0].SetValue = remainingCapacity * 10;
+                    ushort fullCapacity = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.SystemCfgs[5].Configs[1].SetValue = fullCapacity * 10;
+                    ushort designCapacity = (ushort)((datas[i++] << 8) + datas[i++]);
+                    BmsInstance.SystemCfgs[5].Configs[2].SetValue = designCapacity * 10;
 
                     Task.Factory.StartNew(() =>
                     {
@@ -1373,9 +1372,9 @@ public partial class BS_PACE_232_BP_V14 : RS232Protocal
                     GlobalMaster.RestoreStatus();
                     var datas = _rpack.Bytes;
                     int i = 0;
-                    ushort v1 = (ushort)((datas[i++] << 8) + datas[i++]);
+                    ushort startUpCurrent = (ushort)((datas[i++] << 8) + datas[i++]);
                     // A single word, passed on raw.
-                    BmsInstance.SystemCfgs[3].Configs[0].SetValue = v1;
+                    BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
 
                     Task.Factory.StartNew(() =>
                     {
