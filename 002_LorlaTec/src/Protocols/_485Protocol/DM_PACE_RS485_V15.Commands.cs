@@ -17,85 +17,55 @@ namespace LorlaTec.Protocols._485Protocol
         #region 参数配置设置
         public override void SetParamSetting()
         {
-            var Task = BootStrapper.Resolve<TaskManager>();
+            var taskManager = BootStrapper.Resolve<TaskManager>();
 
             // The progress counter starts at 0/15, matching the fifteen packets enqueued below.
             BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Writing")}(0/15)";
 
             // Packets are queued in this order, and replies are matched to requests through each
             // SendPack's Cmd.
-            var packs = SetSingleOverChargeParameters(BmsInstance);
-            Task.Transfer_Enqueue(packs);
-            var packs1 = SetSingleOverDisChargeParameters(BmsInstance);
-            Task.Transfer_Enqueue(packs1);
-            var packs2 = SetTotalOverChargeParameters(BmsInstance);
-            Task.Transfer_Enqueue(packs2);
-            var packs3 = SetTotalOverDisChargeParameters(BmsInstance);
-            Task.Transfer_Enqueue(packs3);
-            var packs4 = SetChargeOverCurrentParameters(BmsInstance);
-            Task.Transfer_Enqueue(packs4);
-            var packs5 = SetDisChargeOverCurrent1Parameters(BmsInstance);
-            Task.Transfer_Enqueue(packs5);
-            var packs6 = SetDisChargeOverCurrent2Parameters(BmsInstance);
-            Task.Transfer_Enqueue(packs6);
-            var packs7 = SetFullParametersAndBatteryAlarm(BmsInstance);
-            Task.Transfer_Enqueue(packs7);
-            var packs8 = SetBatteryHighTemperatureParameters(BmsInstance);
-            Task.Transfer_Enqueue(packs8);
-            var packs9 = SetBatteryLowTemperatureParameters(BmsInstance);
-            Task.Transfer_Enqueue(packs9);
-            var packs10 = SetShortCircuitDelayParameters(BmsInstance);
-            Task.Transfer_Enqueue(packs10);//短路保护
-            var packs11 = SetEqualizationParameters(BmsInstance);
-            Task.Transfer_Enqueue(packs11);//均衡
-            var packs12 = SetSingleHibernateParameter(BmsInstance);
-            Task.Transfer_Enqueue(packs12);//单体休眠参数
-            var packs13 = SetMOSFETHighTemperatureParameters(BmsInstance);
-            Task.Transfer_Enqueue(packs13);//MOSFET高温
-            var packs14 = SetAmbientTemperatureParameters(BmsInstance);
-            Task.Transfer_Enqueue(packs14);//环境高温
+            taskManager.Transfer_Enqueue(SetSingleOverChargeParameters(BmsInstance));
+            taskManager.Transfer_Enqueue(SetSingleOverDisChargeParameters(BmsInstance));
+            taskManager.Transfer_Enqueue(SetTotalOverChargeParameters(BmsInstance));
+            taskManager.Transfer_Enqueue(SetTotalOverDisChargeParameters(BmsInstance));
+            taskManager.Transfer_Enqueue(SetChargeOverCurrentParameters(BmsInstance));
+            taskManager.Transfer_Enqueue(SetDisChargeOverCurrent1Parameters(BmsInstance));
+            taskManager.Transfer_Enqueue(SetDisChargeOverCurrent2Parameters(BmsInstance));
+            taskManager.Transfer_Enqueue(SetFullParametersAndBatteryAlarm(BmsInstance));
+            taskManager.Transfer_Enqueue(SetBatteryHighTemperatureParameters(BmsInstance));
+            taskManager.Transfer_Enqueue(SetBatteryLowTemperatureParameters(BmsInstance));
+            taskManager.Transfer_Enqueue(SetShortCircuitDelayParameters(BmsInstance));//短路保护
+            taskManager.Transfer_Enqueue(SetEqualizationParameters(BmsInstance));//均衡
+            taskManager.Transfer_Enqueue(SetSingleHibernateParameter(BmsInstance));//单体休眠参数
+            taskManager.Transfer_Enqueue(SetMOSFETHighTemperatureParameters(BmsInstance));//MOSFET高温
+            taskManager.Transfer_Enqueue(SetAmbientTemperatureParameters(BmsInstance));//环境高温
         }
         #endregion
 
         #region 参数读取
         public override void GetParamSetting()
         {
-            var Task = BootStrapper.Resolve<TaskManager>();
+            var taskManager = BootStrapper.Resolve<TaskManager>();
 
             BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(0/15)";
 
-            var task00 = ReadSingleOverChargeParameters(BmsInstance.Adr);
-            Task.Transfer_Enqueue(task00);
-            var task01 = ReadSingleOverDisChargeParameters(BmsInstance.Adr);
-            Task.Transfer_Enqueue(task01);
+            taskManager.Transfer_Enqueue(ReadSingleOverChargeParameters(BmsInstance.Adr));
+            taskManager.Transfer_Enqueue(ReadSingleOverDisChargeParameters(BmsInstance.Adr));
             // The total-over-discharge read is queued before total-over-charge here, which is the
             // reverse of the write order.
-            var task02 = ReadTotalOverDisChargeParameters(BmsInstance.Adr);
-            Task.Transfer_Enqueue(task02);
-            var task03 = ReadTotalOverChargeParameters(BmsInstance.Adr);
-            Task.Transfer_Enqueue(task03);
-            var task04 = ReadChargeOverCurrentParameters(BmsInstance.Adr);
-            Task.Transfer_Enqueue(task04);
-            var task05 = ReadDisChargeOverCurrent1Parameters(BmsInstance.Adr);
-            Task.Transfer_Enqueue(task05);
-            var task06 = ReadDisChargeOverCurrent2Parameters(BmsInstance.Adr);
-            Task.Transfer_Enqueue(task06);
-            var task07 = ReadFullParametersAndBatteryAlarm(BmsInstance.Adr);
-            Task.Transfer_Enqueue(task07);
-            var task08 = ReadBatteryHighTemperatureParameters(BmsInstance.Adr);
-            Task.Transfer_Enqueue(task08);
-            var task09 = ReadBatteryLowTemperatureParameters(BmsInstance.Adr);
-            Task.Transfer_Enqueue(task09);
-            var task10 = ReadShortCircuitDelayParameters(BmsInstance.Adr);
-            Task.Transfer_Enqueue(task10);//短路保护
-            var task11 = GetEqualizationParameters(BmsInstance.Adr);
-            Task.Transfer_Enqueue(task11);//均衡
-            var task12 = ReadSingleHibernateParameter(BmsInstance.Adr);
-            Task.Transfer_Enqueue(task12);//单体休眠参数
-            var task13 = ReadMOSFETHighTemperatureParameters(BmsInstance.Adr);
-            Task.Transfer_Enqueue(task13);//MOSFET高温
-            var task14 = ReadAmbientTemperatureParameters(BmsInstance.Adr);
-            Task.Transfer_Enqueue(task14);//环境高温
+            taskManager.Transfer_Enqueue(ReadTotalOverDisChargeParameters(BmsInstance.Adr));
+            taskManager.Transfer_Enqueue(ReadTotalOverChargeParameters(BmsInstance.Adr));
+            taskManager.Transfer_Enqueue(ReadChargeOverCurrentParameters(BmsInstance.Adr));
+            taskManager.Transfer_Enqueue(ReadDisChargeOverCurrent1Parameters(BmsInstance.Adr));
+            taskManager.Transfer_Enqueue(ReadDisChargeOverCurrent2Parameters(BmsInstance.Adr));
+            taskManager.Transfer_Enqueue(ReadFullParametersAndBatteryAlarm(BmsInstance.Adr));
+            taskManager.Transfer_Enqueue(ReadBatteryHighTemperatureParameters(BmsInstance.Adr));
+            taskManager.Transfer_Enqueue(ReadBatteryLowTemperatureParameters(BmsInstance.Adr));
+            taskManager.Transfer_Enqueue(ReadShortCircuitDelayParameters(BmsInstance.Adr));//短路保护
+            taskManager.Transfer_Enqueue(GetEqualizationParameters(BmsInstance.Adr));//均衡
+            taskManager.Transfer_Enqueue(ReadSingleHibernateParameter(BmsInstance.Adr));//单体休眠参数
+            taskManager.Transfer_Enqueue(ReadMOSFETHighTemperatureParameters(BmsInstance.Adr));//MOSFET高温
+            taskManager.Transfer_Enqueue(ReadAmbientTemperatureParameters(BmsInstance.Adr));//环境高温
         }
         #endregion
 
@@ -460,12 +430,12 @@ namespace LorlaTec.Protocols._485Protocol
                 {
                     try
                     {
-                        int num = res[offset++];
+                        int cellCount = res[offset++];
                         pack.packs[p] = new PACKData.PACKAnalogData();
-                        pack.packs[p].BatteryNum = num;
-                        pack.packs[p].SingleBatteryVoltages = new double[num];
+                        pack.packs[p].BatteryNum = cellCount;
+                        pack.packs[p].SingleBatteryVoltages = new double[cellCount];
 
-                        for (int i = 0; i < num; i++)
+                        for (int i = 0; i < cellCount; i++)
                         {
                             // Each two-byte field is big-endian. The two offset++ reads run left
                             // to right in C#, so the high byte comes first: 0x0C, 0xE4 gives 3300
@@ -474,11 +444,11 @@ namespace LorlaTec.Protocols._485Protocol
                             pack.packs[p].SingleBatteryVoltages[i] = value;
                         }
 
-                        int num1 = res[offset++];
-                        pack.packs[p].TemperatureNum = num1;
-                        pack.packs[p].Temperatures = new ushort[num1];
+                        int temperatureCount = res[offset++];
+                        pack.packs[p].TemperatureNum = temperatureCount;
+                        pack.packs[p].Temperatures = new ushort[temperatureCount];
 
-                        for (int i = 0; i < num1; i++)
+                        for (int i = 0; i < temperatureCount; i++)
                         {
                             ushort value = (ushort)((res[offset++] << 8) + res[offset++]);
                             pack.packs[p].Temperatures[i] = value;
@@ -487,44 +457,43 @@ namespace LorlaTec.Protocols._485Protocol
                         // Current is signed: casting to short makes 0xFF38 read as -200 mA, and
                         // the sign shows the direction. Reading it as ushort would turn discharge
                         // into a large positive value.
-                        short num3 = (short)((res[offset++] << 8) + res[offset++]);//单位mA
-                        pack.packs[p].PackCurrent = num3;
+                        short packCurrent = (short)((res[offset++] << 8) + res[offset++]);//单位mA
+                        pack.packs[p].PackCurrent = packCurrent;
 
-                        ushort num4 = (ushort)((res[offset++] << 8) + res[offset++]);
-                        pack.packs[p].PackAllVoltage = num4;
+                        ushort packVoltage = (ushort)((res[offset++] << 8) + res[offset++]);
+                        pack.packs[p].PackAllVoltage = packVoltage;
 
                         // Capacities arrive in 10 mAh steps; a raw 0x1388 (5000) becomes 50000
                         // mAh. The product goes into an int because 65535 * 10 does not fit in a
                         // ushort.
-                        int num5 = (ushort)((res[offset++] << 8) + res[offset++]);
-                        num5 = num5 * 10;//单位10mAh
-                        pack.packs[p].PackRemainingCapacity = num5;
+                        int remainingCapacity = (ushort)((res[offset++] << 8) + res[offset++]);
+                        remainingCapacity = remainingCapacity * 10;//单位10mAh
+                        pack.packs[p].PackRemainingCapacity = remainingCapacity;
 
                         // This SOC byte is read only to advance the offset; the SOC stored below
-                        // comes from the later byte num8.
+                        // comes from the later byte packSoc.
                         int soc = res[offset++];
 
-                        int num6 = (ushort)((res[offset++] << 8) + res[offset++]);
-                        num6 = num6 * 10;//单位10mAh
-                        pack.packs[p].PackFullyCapacity = num6;
+                        int fullCapacity = (ushort)((res[offset++] << 8) + res[offset++]);
+                        fullCapacity = fullCapacity * 10;//单位10mAh
+                        pack.packs[p].PackFullyCapacity = fullCapacity;
 
-                        ushort num7 = (ushort)((res[offset++] << 8) + res[offset++]);
-                        pack.packs[p].Cycles = num7;
+                        ushort cycles = (ushort)((res[offset++] << 8) + res[offset++]);
+                        pack.packs[p].Cycles = cycles;
 
-                        // A double is kept here so that num6 / designNum below is floating-point
-                        // division rather than integer division.
+                        // A double is kept here so that fullCapacity / designNum below is
+                        // floating-point division rather than integer division.
                         double designNum = (res[offset++] << 8) + res[offset++];
                         designNum = designNum * 10;//单位10mAh
                         pack.packs[p].PackDesignCapacity = designNum;
 
-                        byte num8 = res[offset++];
+                        byte packSoc = res[offset++];
                         // SOC is clamped to 100 so an out-of-range byte never shows above full.
-                        if (num8 > 100)
+                        if (packSoc > 100)
                         {
-                            num8 = 100;
+                            packSoc = 100;
                         }
-                        ushort num9 = (ushort)num8;
-                        pack.packs[p].SOC = num9;
+                        pack.packs[p].SOC = packSoc;
 
                         double soh = 0;
 
@@ -533,11 +502,11 @@ namespace LorlaTec.Protocols._485Protocol
                         {
                             // Example: a full capacity of 48000 mAh against a design of 50000 mAh
                             // gives 96.
-                            soh = num6 / designNum * 100;
+                            soh = fullCapacity / designNum * 100;
 
                             // Below 10 cycles SOH is forced to 100, whatever the capacity ratio
                             // says.
-                            if (num7 < 10)
+                            if (cycles < 10)
                             {
                                 soh = 100;
                             }
@@ -549,8 +518,7 @@ namespace LorlaTec.Protocols._485Protocol
                                 soh = 100;
                         }
 
-                        ushort num10 = (ushort)Math.Round(soh, 0);
-                        pack.packs[p].SOH = num10;
+                        pack.packs[p].SOH = (ushort)Math.Round(soh, 0);
                         // The fault byte is read only to keep the offset aligned with the fields
                         // that follow.
                         int fault = res[offset++];
@@ -565,60 +533,57 @@ namespace LorlaTec.Protocols._485Protocol
                             // the two-byte fields below need offset + 2.
                             if (res.Count() >= offset + 1)
                             {
-                                byte num11 = res[offset++];
-                                if (num11 > 100)
+                                byte tnSoc = res[offset++];
+                                if (tnSoc > 100)
                                 {
-                                    num11 = 100;
+                                    tnSoc = 100;
                                 }
-                                ushort num12 = (ushort)num11;
-                                pack.packs[p].TNSOC = num12;//国标SOC
+                                pack.packs[p].TNSOC = tnSoc;//国标SOC
                             }
                             if (res.Count() >= offset + 1)
                             {
-                                byte num11 = res[offset++];
-                                if (num11 > 100)
+                                byte realSoc = res[offset++];
+                                if (realSoc > 100)
                                 {
-                                    num11 = 100;
+                                    realSoc = 100;
                                 }
-                                ushort num12 = (ushort)num11;
-                                pack.packs[p].RealSOC = num12;
+                                pack.packs[p].RealSOC = realSoc;
                             }
 
                             if (res.Count() >= offset + 2)
                             {
-                                int num13 = (ushort)((res[offset++] << 8) + res[offset++]);
-                                num13 = num13 * 10;
-                                pack.packs[p].RealRemainCapacity = num13;
+                                int realRemainCapacity = (ushort)((res[offset++] << 8) + res[offset++]);
+                                realRemainCapacity = realRemainCapacity * 10;
+                                pack.packs[p].RealRemainCapacity = realRemainCapacity;
 
                             }
                             if (res.Count() >= offset + 2)
                             {
-                                int num13 = (ushort)((res[offset++] << 8) + res[offset++]);
-                                num13 = num13 * 10;
-                                pack.packs[p].RealFullyCapacity = num13;
+                                int realFullCapacity = (ushort)((res[offset++] << 8) + res[offset++]);
+                                realFullCapacity = realFullCapacity * 10;
+                                pack.packs[p].RealFullyCapacity = realFullCapacity;
                             }
 
                             if (res.Count() >= offset + 1)
                             {
-                                byte num13 = res[offset++];
-                                if (num13 > 100)
+                                byte caliSoc = res[offset++];
+                                if (caliSoc > 100)
                                 {
-                                    num13 = 100;
+                                    caliSoc = 100;
                                 }
-                                ushort num14 = (ushort)num13;
-                                pack.packs[p].CaliSOC = num14;//校准后SOC
+                                pack.packs[p].CaliSOC = caliSoc;//校准后SOC
                             }
                             if (res.Count() >= offset + 2)
                             {
-                                int num13 = (ushort)((res[offset++] << 8) + res[offset++]);
-                                num13 = num13 * 10;
-                                pack.packs[p].CaliRemainCapacity = num13;
+                                int caliRemainCapacity = (ushort)((res[offset++] << 8) + res[offset++]);
+                                caliRemainCapacity = caliRemainCapacity * 10;
+                                pack.packs[p].CaliRemainCapacity = caliRemainCapacity;
                             }
                             if (res.Count() >= offset + 2)
                             {
-                                int num13 = (ushort)((res[offset++] << 8) + res[offset++]);
-                                num13 = num13 * 10;
-                                pack.packs[p].CaliFullyCapacity = num13;
+                                int caliFullCapacity = (ushort)((res[offset++] << 8) + res[offset++]);
+                                caliFullCapacity = caliFullCapacity * 10;
+                                pack.packs[p].CaliFullyCapacity = caliFullCapacity;
 
                             }
 
@@ -627,8 +592,8 @@ namespace LorlaTec.Protocols._485Protocol
                         {
                             // The non-TN layout requires this signed load current; a reply that
                             // ends before it makes the whole decode return null through the catch.
-                            short num15 = (short)((res[offset++] << 8) + res[offset++]);
-                            pack.packs[p].LoadCurrent = num15;
+                            short loadCurrent = (short)((res[offset++] << 8) + res[offset++]);
+                            pack.packs[p].LoadCurrent = loadCurrent;
                         }
                     }
                     catch (Exception)
