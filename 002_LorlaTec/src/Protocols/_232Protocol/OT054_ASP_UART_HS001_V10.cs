@@ -141,20 +141,20 @@ namespace LorlaTec.Protocols._232Protocol
 
                         if (analog != null && analog.packs[0] != null)
                         {
-                            var v = 0.0;
+                            var cellVoltageSum = 0.0;
                             BmsInstance.CurrentAdr = _rpack.adr;
                             // Sum of the individual cell voltages, in the same raw unit as
                             // PackAllVoltage.
                             foreach (var item in analog.packs[0].SingleBatteryVoltages)
                             {
-                                v += item;
+                                cellVoltageSum += item;
                             }
 
                             // Plausibility check. The reply is dropped when the cell sum is more
                             // than 20% away from the reported pack total. Example: a total of
                             // 52000 accepts a cell sum from 41600 to 62400. A dropped reply leaves
                             // every displayed value unchanged and increments errIndex.
-                            if (v < 0.8 * analog.packs[0].PackAllVoltage || v > 1.2 * analog.packs[0].PackAllVoltage)
+                            if (cellVoltageSum < 0.8 * analog.packs[0].PackAllVoltage || cellVoltageSum > 1.2 * analog.packs[0].PackAllVoltage)
                             {
                                 //发送总电压和电池之和不符，丢弃
                                 if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log == true)
@@ -451,9 +451,9 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         GlobalMaster.RestoreStatus();
                         //去除不能标示类型的空白字符
-                        string s = (System.Text.Encoding.ASCII.GetString(_rpack.Bytes, 0, Math.Min(20, _rpack.Bytes.Length)) ?? "").
+                        string softwareVersion = (System.Text.Encoding.ASCII.GetString(_rpack.Bytes, 0, Math.Min(20, _rpack.Bytes.Length)) ?? "").
                     Replace("\0", "").Replace(" ", "");
-                        BmsInstance.SoftWareVersion = s;
+                        BmsInstance.SoftWareVersion = softwareVersion;
                     }
                     break;
                 #endregion
@@ -468,9 +468,9 @@ namespace LorlaTec.Protocols._232Protocol
                         // hardware field and the software version becomes empty.
                         int HardWareNumIndex = Math.Max(0, _rpack.Bytes.Length - 10);
                         //去除不能标示类型的空白字符
-                        string s = (System.Text.Encoding.ASCII.GetString(_rpack.Bytes, 0, HardWareNumIndex) ?? "").
+                        string softwareVersion = (System.Text.Encoding.ASCII.GetString(_rpack.Bytes, 0, HardWareNumIndex) ?? "").
                     Replace("\0", "").Replace(" ", "");
-                        BmsInstance.PACESoftWareVersion = s;
+                        BmsInstance.PACESoftWareVersion = softwareVersion;
 
                         //去除不能标示类型的空白字符
                         string Hardware = (System.Text.Encoding.ASCII.GetString(_rpack.Bytes, HardWareNumIndex, Math.Min(10, _rpack.Bytes.Length - HardWareNumIndex)) ?? "").
@@ -572,18 +572,18 @@ namespace LorlaTec.Protocols._232Protocol
 
                             // A count byte is followed by that many big-endian 16-bit cell
                             // voltages. Temperatures use the same layout.
-                            int SingleBMS = ByteDataGrop[Byteindex++];
-                            for (int i = 0; i < SingleBMS; i++)
+                            int cellCount = ByteDataGrop[Byteindex++];
+                            for (int i = 0; i < cellCount; i++)
                             {
                                 data.SingleBMSVoltages.Add((((ByteDataGrop[Byteindex++] << 8) + ByteDataGrop[Byteindex++])));
                             }
-                            int AllTemp = ByteDataGrop[Byteindex++];
-                            for (int i = 0; i < AllTemp; i++)
+                            int temperatureCount = ByteDataGrop[Byteindex++];
+                            for (int i = 0; i < temperatureCount; i++)
                             {
                                 // Same tenth-of-kelvin conversion as the live data: (2980 - 2730)
                                 // / 10.0 = 25.0.
-                                double tem = (((((ByteDataGrop[Byteindex++] << 8) + ByteDataGrop[Byteindex++])) - 2730) / 10.0);
-                                data.Temperatures.Add(tem);
+                                double temperature = (((((ByteDataGrop[Byteindex++] << 8) + ByteDataGrop[Byteindex++])) - 2730) / 10.0);
+                                data.Temperatures.Add(temperature);
                             }
                             // Current is signed. The cast to short makes 0xFF38 read as -200,
                             // shown as -2.00.
@@ -605,45 +605,44 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             data.SOC = SOC;
 
-                            // These bytes are status words, not addresses or bus values. They feed
-                            // the fault, protection, warning and reason texts below in the order
-                            // the helpers expect.
-                            byte adr = ByteDataGrop[Byteindex++];
-                            byte CAN = ByteDataGrop[Byteindex++];
-                            byte BMS = ByteDataGrop[Byteindex++];
-                            byte canPower = ByteDataGrop[Byteindex++];
-                            byte chk = ByteDataGrop[Byteindex++];
-                            byte cmd = 0x00;
-                            // The command byte and the later status bytes are optional. Shorter
+                            // These status bytes feed the fault, protection, warning and reason
+                            // texts below in the order the helpers expect.
+                            byte protectState1 = ByteDataGrop[Byteindex++];
+                            byte protectState2 = ByteDataGrop[Byteindex++];
+                            byte faultState1 = ByteDataGrop[Byteindex++];
+                            byte alarmState1 = ByteDataGrop[Byteindex++];
+                            byte alarmState2 = ByteDataGrop[Byteindex++];
+                            byte instructionState = 0x00;
+                            // The instruction byte and the later status bytes are optional. Shorter
                             // records leave them at 0.
                             if (ByteDataGrop.Count() >= Byteindex + 1)
                             {
-                                cmd = ByteDataGrop[Byteindex++];
+                                instructionState = ByteDataGrop[Byteindex++];
                             }
                             // Two bytes at this position are skipped without being read.
                             Byteindex++;
                             Byteindex++;
 
                             #region M1015 冗余主机，单从机故障和冗余主机不确定问题，Byte增加判断，空指针异常处理
-                            byte end = 0x00;
+                            byte faultState2 = 0x00;
                             if (ByteDataGrop.Count() >= Byteindex + 1)
                             {
-                                end = ByteDataGrop[Byteindex++];
+                                faultState2 = ByteDataGrop[Byteindex++];
                             }
-                            byte fan = 0x00;
+                            byte faultState3 = 0x00;
                             if (ByteDataGrop.Count() >= Byteindex + 1)
                             {
-                                fan = ByteDataGrop[Byteindex++];
+                                faultState3 = ByteDataGrop[Byteindex++];
                             }
-                            byte other1 = 0x00;
+                            byte reasonState1 = 0x00;
                             if (ByteDataGrop.Count() >= Byteindex + 1)
                             {
-                                other1 = ByteDataGrop[Byteindex++];
+                                reasonState1 = ByteDataGrop[Byteindex++];
                             }
-                            byte other2=0x00;
+                            byte reasonState2=0x00;
                             if (ByteDataGrop.Count() >= Byteindex + 1)
                             {
-                                other2 = ByteDataGrop[Byteindex++];
+                                reasonState2 = ByteDataGrop[Byteindex++];
                             }
                             #endregion
 
@@ -653,11 +652,11 @@ namespace LorlaTec.Protocols._232Protocol
                             data.SingleMinVoltage = data.SingleBMSVoltages.Min();
                             data.SingleVoltageDiff = (data.SingleMaxVoltage - data.SingleMinVoltage);
 
-                            data.ErrMsg = GetFaultStr(BMS, end, fan);
-                            data.ProtectMsg = GetProtectStr(adr, CAN,
-                            cmd, null);
-                            data.WarnningMsg = GetAlarmStr(canPower, chk);
-                            data.RecordReason = GetStatusStr(other1, other2);
+                            data.ErrMsg = GetFaultStr(faultState1, faultState2, faultState3);
+                            data.ProtectMsg = GetProtectStr(protectState1, protectState2,
+                            instructionState, null);
+                            data.WarnningMsg = GetAlarmStr(alarmState1, alarmState2);
+                            data.RecordReason = GetStatusStr(reasonState1, reasonState2);
 
 
                             // The grid needs one column per cell and per temperature. The
@@ -770,26 +769,26 @@ namespace LorlaTec.Protocols._232Protocol
                         // Read reply for FormCfg1[0]. The progress text is set before the length
                         // check, so a short reply still advances it.
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
-                        byte[] argsCfg1 = _rpack.Bytes;
-                        int index2 = 0;
+                        byte[] args = _rpack.Bytes;
+                        int index = 0;
                         // Needs 8 bytes: enable flag, three big-endian 16-bit values and a delay
                         // byte.
-                        if (argsCfg1.Length < 8)
+                        if (args.Length < 8)
                         {
                             break;
                         }
-                        BmsInstance.FormCfg1[0].IsEnable = (argsCfg1[index2++] != 0);
-                        ushort se1 = (ushort)((argsCfg1[index2++] << 8) + argsCfg1[index2++]);
+                        BmsInstance.FormCfg1[0].IsEnable = (args[index++] != 0);
+                        ushort warning = (ushort)((args[index++] << 8) + args[index++]);
                         // Raw millivolt-style value /1000 shown with three decimals: 3650 becomes
                         // "3.650".
-                        BmsInstance.FormCfg1[0].SetWarnningValue((Math.Round((se1 / 1000.00), 3)).ToString("F3"));
-                        ushort se2 = (ushort)((argsCfg1[index2++] << 8) + argsCfg1[index2++]);
-                        BmsInstance.FormCfg1[0].SetProtectValue((Math.Round((se2 / 1000.00), 3)).ToString("F3"));
-                        ushort se3 = (ushort)((argsCfg1[index2++] << 8) + argsCfg1[index2++]);
-                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue((Math.Round((se3 / 1000.00), 3)).ToString("F3"));
-                        byte ptr2 = argsCfg1[index2++];
+                        BmsInstance.FormCfg1[0].SetWarnningValue((Math.Round((warning / 1000.00), 3)).ToString("F3"));
+                        ushort protection = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg1[0].SetProtectValue((Math.Round((protection / 1000.00), 3)).ToString("F3"));
+                        ushort recovery = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue((Math.Round((recovery / 1000.00), 3)).ToString("F3"));
+                        byte delay = args[index++];
                         // Delay byte is in units of 100: a raw 20 is shown as "2000".
-                        BmsInstance.FormCfg1[0].SetProtectionDelayValue(((int)ptr2 * 100).ToString());
+                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xD2:
@@ -824,22 +823,22 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
-                        byte[] argsCfg1 = _rpack.Bytes;
-                        int index2 = 0;
-                        if (argsCfg1.Length < 8)
+                        byte[] args = _rpack.Bytes;
+                        int index = 0;
+                        if (args.Length < 8)
                         {
                             break;
                         }
                         // Same layout and scaling as 0xD1, written into FormCfg1[1].
-                        BmsInstance.FormCfg1[1].IsEnable = (argsCfg1[index2++] != 0);
-                        ushort se1 = (ushort)((argsCfg1[index2++] << 8) + argsCfg1[index2++]);
-                        BmsInstance.FormCfg1[1].SetWarnningValue((Math.Round((se1 / 1000.00), 3)).ToString("F3"));
-                        ushort se2 = (ushort)((argsCfg1[index2++] << 8) + argsCfg1[index2++]);
-                        BmsInstance.FormCfg1[1].SetProtectValue((Math.Round((se2 / 1000.00), 3)).ToString("F3"));
-                        ushort se3 = (ushort)((argsCfg1[index2++] << 8) + argsCfg1[index2++]);
-                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue((Math.Round((se3 / 1000.00), 3)).ToString("F3"));
-                        byte ptr2 = argsCfg1[index2++];
-                        BmsInstance.FormCfg1[1].SetProtectionDelayValue(((int)ptr2 * 100).ToString());
+                        BmsInstance.FormCfg1[1].IsEnable = (args[index++] != 0);
+                        ushort warning = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg1[1].SetWarnningValue((Math.Round((warning / 1000.00), 3)).ToString("F3"));
+                        ushort protection = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg1[1].SetProtectValue((Math.Round((protection / 1000.00), 3)).ToString("F3"));
+                        ushort recovery = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue((Math.Round((recovery / 1000.00), 3)).ToString("F3"));
+                        byte delay = args[index++];
+                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
 
@@ -875,22 +874,22 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
-                        byte[] argsCfg1 = _rpack.Bytes;
-                        int index2 = 0;
-                        if (argsCfg1.Length < 8)
+                        byte[] args = _rpack.Bytes;
+                        int index = 0;
+                        if (args.Length < 8)
                         {
                             break;
                         }
                         // Same layout as 0xD1, written into FormCfg1[2].
-                        BmsInstance.FormCfg1[2].IsEnable = (argsCfg1[index2++] != 0);
-                        ushort se1 = (ushort)((argsCfg1[index2++] << 8) + argsCfg1[index2++]);
-                        BmsInstance.FormCfg1[2].SetWarnningValue((Math.Round((se1 / 1000.00), 3)).ToString("F3"));
-                        ushort se2 = (ushort)((argsCfg1[index2++] << 8) + argsCfg1[index2++]);
-                        BmsInstance.FormCfg1[2].SetProtectValue((Math.Round((se2 / 1000.00), 3)).ToString("F3"));
-                        ushort se3 = (ushort)((argsCfg1[index2++] << 8) + argsCfg1[index2++]);
-                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue((Math.Round((se3 / 1000.00), 3)).ToString("F3"));
-                        byte ptr2 = argsCfg1[index2++];
-                        BmsInstance.FormCfg1[2].SetProtectionDelayValue(((int)ptr2 * 100).ToString());
+                        BmsInstance.FormCfg1[2].IsEnable = (args[index++] != 0);
+                        ushort warning = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg1[2].SetWarnningValue((Math.Round((warning / 1000.00), 3)).ToString("F3"));
+                        ushort protection = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg1[2].SetProtectValue((Math.Round((protection / 1000.00), 3)).ToString("F3"));
+                        ushort recovery = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue((Math.Round((recovery / 1000.00), 3)).ToString("F3"));
+                        byte delay = args[index++];
+                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xD6:
@@ -925,22 +924,22 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-                        byte[] argsCfg1 = _rpack.Bytes;
-                        int index2 = 0;
-                        if (argsCfg1.Length < 8)
+                        byte[] args = _rpack.Bytes;
+                        int index = 0;
+                        if (args.Length < 8)
                         {
                             break;
                         }
                         // Same layout as 0xD1, written into FormCfg1[3].
-                        BmsInstance.FormCfg1[3].IsEnable = (argsCfg1[index2++] != 0);
-                        ushort se1 = (ushort)((argsCfg1[index2++] << 8) + argsCfg1[index2++]);
-                        BmsInstance.FormCfg1[3].SetWarnningValue((Math.Round((se1 / 1000.00), 3)).ToString("F3"));
-                        ushort se2 = (ushort)((argsCfg1[index2++] << 8) + argsCfg1[index2++]);
-                        BmsInstance.FormCfg1[3].SetProtectValue((Math.Round((se2 / 1000.00), 3)).ToString("F3"));
-                        ushort se3 = (ushort)((argsCfg1[index2++] << 8) + argsCfg1[index2++]);
-                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue((Math.Round((se3 / 1000.00), 3)).ToString("F3"));
-                        byte ptr2 = argsCfg1[index2++];
-                        BmsInstance.FormCfg1[3].SetProtectionDelayValue(((int)ptr2 * 100).ToString());
+                        BmsInstance.FormCfg1[3].IsEnable = (args[index++] != 0);
+                        ushort warning = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg1[3].SetWarnningValue((Math.Round((warning / 1000.00), 3)).ToString("F3"));
+                        ushort protection = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg1[3].SetProtectValue((Math.Round((protection / 1000.00), 3)).ToString("F3"));
+                        ushort recovery = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue((Math.Round((recovery / 1000.00), 3)).ToString("F3"));
+                        byte delay = args[index++];
+                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                     #endregion
@@ -978,22 +977,22 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-                        byte[] argsCfg = _rpack.Bytes;
+                        byte[] args = _rpack.Bytes;
                         int index = 0;
                         // Needs 6 bytes: enable, two 16-bit values and a delay byte. The two
                         // values are stored raw, without scaling.
-                        if (argsCfg.Length < 6)
+                        if (args.Length < 6)
                         {
                             break;
                         }
-                        BmsInstance.BmsCfgs[0].IsEnable = (argsCfg[index++] != 0);
-                        ushort numg1 = (ushort)((argsCfg[index++] << 8) + argsCfg[index++]);
-                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(numg1);
-                        ushort numg2 = (ushort)((argsCfg[index++] << 8) + argsCfg[index++]);
-                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(numg2);
-                        byte numt3 = argsCfg[index++];
+                        BmsInstance.BmsCfgs[0].IsEnable = (args[index++] != 0);
+                        ushort warning = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
+                        ushort protection = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(protection);
+                        byte delay = args[index++];
                         // Delay byte ×100, as in the FormCfg1 replies.
-                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(((int)numt3 * 100));
+                        BmsInstance.BmsCfgs[0].Configs[2].SetValue((delay * 100));
                     }
                     break;
 
@@ -1029,24 +1028,24 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-                        byte[] args2 = _rpack.Bytes;
-                        int index2 = 0;
+                        byte[] args = _rpack.Bytes;
+                        int index = 0;
                         // Same 6-byte layout as 0xD9, but the 16-bit values are signed.
-                        if (args2.Length < 6)
+                        if (args.Length < 6)
                         {
                             break;
                         }
-                        BmsInstance.BmsCfgs[2].IsEnable = (args2[index2++] != 0);
+                        BmsInstance.BmsCfgs[2].IsEnable = (args[index++] != 0);
 
 
                         // Signed values are shown by magnitude: 0xFF9C is -100 and is stored as
                         // 100.
-                        short s1 = (short)((args2[index2++] << 8) + args2[index2++]);
-                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(s1));
-                        short s2 = (short)((args2[index2++] << 8) + args2[index2++]);
-                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(s2));
-                        byte t3 = args2[index2++];
-                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(t3 * 100);
+                        short warning = (short)((args[index++] << 8) + args[index++]);
+                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
+                        short protection = (short)((args[index++] << 8) + args[index++]);
+                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protection));
+                        byte delay = args[index++];
+                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
                     }
                     break;
                 #endregion
@@ -1096,25 +1095,25 @@ namespace LorlaTec.Protocols._232Protocol
                         BmsInstance.FormCfg2[0].IsEnable = (args[index++] != 0);
 
 
-                        ushort a1 = (ushort)((args[index++] << 8) + args[index++]);
+                        ushort warning = (ushort)((args[index++] << 8) + args[index++]);
                         // Tenths of a kelvin minus 273, two decimals: 3232 becomes 323.2 - 273 =
                         // "50.20".
-                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round((a1 / 10.00), 2) - 273).ToString("F2"));
-                        ushort a2 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round((a2 / 10.00), 2) - 273).ToString("F2"));
-                        ushort a3 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round((a3 / 10.00), 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round((warning / 10.00), 2) - 273).ToString("F2"));
+                        ushort protection = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round((protection / 10.00), 2) - 273).ToString("F2"));
+                        ushort recovery = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round((recovery / 10.00), 2) - 273).ToString("F2"));
 
                         // One enable byte covers both groups, so FormCfg2[2] always mirrors
                         // FormCfg2[0].
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
 
-                        ushort b1 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round((b1 / 10.00), 2) - 273).ToString("F2"));
-                        ushort b2 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round((b2 / 10.00), 2) - 273).ToString("F2"));
-                        ushort b3 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round((b3 / 10.00), 2) - 273).ToString("F2"));
+                        ushort secondWarning = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round((secondWarning / 10.00), 2) - 273).ToString("F2"));
+                        ushort secondProtection = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round((secondProtection / 10.00), 2) - 273).ToString("F2"));
+                        ushort secondRecovery = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round((secondRecovery / 10.00), 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xDE:
@@ -1160,22 +1159,22 @@ namespace LorlaTec.Protocols._232Protocol
                         BmsInstance.FormCfg2[1].IsEnable = (args[index++] != 0);
 
 
-                        ushort a1 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round((a1 / 10.00), 2) - 273).ToString("F2"));
-                        ushort a2 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round((a2 / 10.00), 2) - 273).ToString("F2"));
-                        ushort a3 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round((a3 / 10.00), 2) - 273).ToString("F2"));
+                        ushort warning = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round((warning / 10.00), 2) - 273).ToString("F2"));
+                        ushort protection = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round((protection / 10.00), 2) - 273).ToString("F2"));
+                        ushort recovery = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round((recovery / 10.00), 2) - 273).ToString("F2"));
 
                         // FormCfg2[3] shares the enable of FormCfg2[1].
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
 
-                        ushort b1 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round((b1 / 10.00), 2) - 273).ToString("F2"));
-                        ushort b2 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round((b2 / 10.00), 2) - 273).ToString("F2"));
-                        ushort b3 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round((b3 / 10.00), 2) - 273).ToString("F2"));
+                        ushort secondWarning = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round((secondWarning / 10.00), 2) - 273).ToString("F2"));
+                        ushort secondProtection = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round((secondProtection / 10.00), 2) - 273).ToString("F2"));
+                        ushort secondRecovery = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round((secondRecovery / 10.00), 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xE2:
@@ -1210,20 +1209,20 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-                        byte[] args3 = _rpack.Bytes;
-                        int index3 = 0;
+                        byte[] args = _rpack.Bytes;
+                        int index = 0;
 
                         // Needs 3 bytes: a signed 16-bit value stored by magnitude, then one byte.
-                        if (args3.Length < 3)
+                        if (args.Length < 3)
                         {
                             break;
                         }
-                        short s1 = (short)((args3[index3++] << 8) + args3[index3++]);
-                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(s1));
-                        byte t3 = args3[index3++];
+                        short protection = (short)((args[index++] << 8) + args[index++]);
+                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(protection));
+                        byte delay = args[index++];
                         // This byte is scaled by 25, not by the 100 used for delays elsewhere: 4
                         // becomes 100.
-                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(t3 * 25);
+                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(delay * 25);
                     }
                     break;
                 case 0xE4:
@@ -1267,8 +1266,8 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         // A single byte scaled by 25, going to Configs[5] of the same group as
                         // 0xE3.
-                        byte t3 = args[index];
-                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(t3 * 25);
+                        byte shortCircuitDelay = args[index];
+                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
                     }
                     break;
                 #endregion
@@ -1318,10 +1317,10 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         // This reply fills Configs[2] and [3] of BmsCfgs[3]. 0xB6 fills [0] and
                         // [1] of the same group.
-                        ushort t1 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(t1 / 1000.00);
-                        ushort s1 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(s1);
+                        ushort sleepVoltage = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(sleepVoltage / 1000.00);
+                        ushort sleepDelay = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
                     }
                     break;
                 case 0xB5:
@@ -1363,11 +1362,11 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             break;
                         }
-                        ushort s1 = (ushort)((args[index++] << 8) + args[index++]);
+                        ushort balanceStartVoltage = (ushort)((args[index++] << 8) + args[index++]);
                         // First value /1000, as in 0xA0. The second is stored unscaled.
-                        BmsInstance.BmsCfgs[3].Configs[0].SetValue((s1 / 1000.00));
-                        ushort s2 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(s2);
+                        BmsInstance.BmsCfgs[3].Configs[0].SetValue((balanceStartVoltage / 1000.00));
+                        ushort balanceVoltageDiff = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
                     }
                     break;
                 case 0xAE:
@@ -1411,12 +1410,12 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             break;
                         }
-                        ushort s1 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.BmsCfgs[1].Configs[0].SetValue((s1 / 1000.00));
-                        ushort s2 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(s2);
-                        byte s3 = args[index++];
-                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(s3);
+                        ushort cutOffVoltage = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.BmsCfgs[1].Configs[0].SetValue((cutOffVoltage / 1000.00));
+                        ushort cutOffCurrent = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
+                        byte lowSocWarning = args[index++];
+                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowSocWarning);
                     }
                     break;
                 case 0xE0:
@@ -1462,12 +1461,12 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         BmsInstance.FormCfg2[4].IsEnable = (args[index++] != 0);
 
-                        ushort a1 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round((a1 / 10.00), 2) - 273).ToString("F2"));
-                        ushort a2 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round((a2 / 10.00), 2) - 273).ToString("F2"));
-                        ushort a3 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round((a3 / 10.00), 2) - 273).ToString("F2"));
+                        ushort warning = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round((warning / 10.00), 2) - 273).ToString("F2"));
+                        ushort protection = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round((protection / 10.00), 2) - 273).ToString("F2"));
+                        ushort recovery = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round((recovery / 10.00), 2) - 273).ToString("F2"));
                     }
                     break;
                 #endregion
@@ -1521,22 +1520,22 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         BmsInstance.FormCfg2[6].IsEnable = (args[index++] != 0);
 
-                        ushort a1 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round((a1 / 10.00), 2) - 273).ToString("F2"));
-                        ushort a2 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round((a2 / 10.00), 2) - 273).ToString("F2"));
-                        ushort a3 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round((a3 / 10.00), 2) - 273).ToString("F2"));
+                        ushort warning = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round((warning / 10.00), 2) - 273).ToString("F2"));
+                        ushort protection = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round((protection / 10.00), 2) - 273).ToString("F2"));
+                        ushort recovery = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round((recovery / 10.00), 2) - 273).ToString("F2"));
 
                         // FormCfg2[5] shares the enable of FormCfg2[6].
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
 
-                        ushort b1 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round((b1 / 10.00), 2) - 273).ToString("F2"));
-                        ushort b2 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round((b2 / 10.00), 2) - 273).ToString("F2"));
-                        ushort b3 = (ushort)((args[index++] << 8) + args[index++]);
-                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round((b3 / 10.00), 2) - 273).ToString("F2"));
+                        ushort secondWarning = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round((secondWarning / 10.00), 2) - 273).ToString("F2"));
+                        ushort secondProtection = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round((secondProtection / 10.00), 2) - 273).ToString("F2"));
+                        ushort secondRecovery = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round((secondRecovery / 10.00), 2) - 273).ToString("F2"));
                     }
                     break;
                 #endregion
@@ -1546,22 +1545,22 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] args3 = _rpack.Bytes;
-                        int index3 = 0;
+                        byte[] args = _rpack.Bytes;
+                        int index = 0;
 
 
                         // Needs 6 bytes: three big-endian 16-bit values, each multiplied by 10. A
                         // raw 300 is shown as 3000.
-                        if (args3.Length < 6)
+                        if (args.Length < 6)
                         {
                             break;
                         }
-                        ushort d1 = (ushort)((args3[index3++] << 8) + args3[index3++]);
-                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = d1 * 10;
-                        ushort d2 = (ushort)((args3[index3++] << 8) + args3[index3++]);
-                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = d2 * 10;
-                        ushort d3 = (ushort)((args3[index3++] << 8) + args3[index3++]);
-                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = d3 * 10;
+                        ushort remainingCapacity = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = remainingCapacity * 10;
+                        ushort fullCapacity = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = fullCapacity * 10;
+                        ushort designCapacity = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = designCapacity * 10;
 
                         Task.Factory.StartNew(() =>
                         {
@@ -1575,16 +1574,16 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] args3 = _rpack.Bytes;
-                        int index3 = 0;
+                        byte[] args = _rpack.Bytes;
+                        int index = 0;
 
-                        if (args3.Length < 2)
+                        if (args.Length < 2)
                         {
                             break;
                         }
                         // A single raw 16-bit value.
-                        ushort d1 = (ushort)((args3[index3++] << 8) + args3[index3++]);
-                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = d1;
+                        ushort startUpCurrent = (ushort)((args[index++] << 8) + args[index++]);
+                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
 
                         Task.Factory.StartNew(() =>
                         {
@@ -1668,17 +1667,17 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             break;
                         }
-                        var type = data[index++];
+                        var nameCount = data[index++];
                         // PACKCOMMAND holds the parameters of the request being answered: [0] is 0
                         // for ASCII names, [1] is 1 for RS485 and anything else for CAN, and [2]
                         // is the expected name count.
                         var isAscii = (_rpack.PACKCOMMAND[0] == 0 ? true : false);  //ASCALL编码
                         // Names are applied only when the count byte matches the count that was
                         // requested. A mismatched reply is ignored.
-                        if (type == _rpack.PACKCOMMAND[2])
+                        if (nameCount == _rpack.PACKCOMMAND[2])
                         {
                             var ProtocolsList = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
-                            for (int i = 0; i < type; i++)
+                            for (int i = 0; i < nameCount; i++)
                             {
                                 if (index >= data.Length)
                                 {
@@ -1687,49 +1686,49 @@ namespace LorlaTec.Protocols._232Protocol
                                 // Each entry is a protocol serial followed by a NUL-terminated
                                 // name. The serial selects which list item gets the name.
                                 var protocolNumber = data[index++];
-                                string temp = "";
+                                string name = "";
                                 if (isAscii)
                                 {
                                     while (index < data.Length)
                                     {
-                                        string temptemp = Encoding.ASCII.GetString(data, index++, 1);
-                                        if (temptemp == "\0")
+                                        string character = Encoding.ASCII.GetString(data, index++, 1);
+                                        if (character == "\0")
                                         {
                                             break;
                                         }
-                                        temp += temptemp;
+                                        name += character;
                                     }
                                 }
                                 else
                                 {
-                                    List<byte> tempList = new List<byte>();
+                                    List<byte> nameBytes = new List<byte>();
                                     while (index < data.Length)
                                     {
-                                        var temptemp = data[index++];
-                                        if (temptemp == 0)
+                                        var nameByte = data[index++];
+                                        if (nameByte == 0)
                                         {
                                             break;
                                         }
-                                        tempList.Add(temptemp);
+                                        nameBytes.Add(nameByte);
                                     }
 
                                     // Looks at the high nibble of the first name byte. When it is
                                     // E (a UTF-8 three-byte lead) the name is decoded as UTF-8,
                                     // otherwise as GB2312.
-                                    if (BitConverter.ToString(tempList.ToArray()).Replace("-", "").StartsWith("E"))
+                                    if (BitConverter.ToString(nameBytes.ToArray()).Replace("-", "").StartsWith("E"))
                                     {
-                                        temp = System.Text.Encoding.UTF8.GetString(tempList.ToArray());
+                                        name = System.Text.Encoding.UTF8.GetString(nameBytes.ToArray());
                                     }
                                     else
                                     {
-                                        temp = System.Text.Encoding.GetEncoding("GB2312").GetString(tempList.ToArray());
+                                        name = System.Text.Encoding.GetEncoding("GB2312").GetString(nameBytes.ToArray());
                                     }
                                 }
                                 // A serial that is not in the list is skipped without error.
-                                var pro = ProtocolsList.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
-                                if (pro != null)
+                                var protocol = ProtocolsList.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
+                                if (protocol != null)
                                 {
-                                    pro.ProtocolName = temp;
+                                    protocol.ProtocolName = name;
                                 }
                             }
                         }
@@ -1861,17 +1860,17 @@ namespace LorlaTec.Protocols._232Protocol
                             // throwing.
                             var LengthOfStationCode = ByteAt(args, index++);
                             //去除不能标示类型的空白字符
-                            var s1 = (ReadAsciiField(_rpack.Bytes, index, LengthOfStationCode) ?? "").
+                            var stationCode = (ReadAsciiField(_rpack.Bytes, index, LengthOfStationCode) ?? "").
                         Replace("\0", "").Replace(" ", "");
-                            BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = s1;
+                            BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = stationCode;
                             index += LengthOfStationCode;
 
 
                             var LengthOfMAC = ByteAt(args, index++);
                             //去除不能标示类型的空白字符
-                            var s2 = (ReadAsciiField(_rpack.Bytes, index, LengthOfMAC) ?? "").
+                            var macText = (ReadAsciiField(_rpack.Bytes, index, LengthOfMAC) ?? "").
                         Replace("\0", "").Replace(" ", "");
-                            BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = s2;
+                            BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = macText;
                             index += LengthOfMAC;
 
                             var LengthOfVersion = ByteAt(args, index++);
@@ -1881,18 +1880,18 @@ namespace LorlaTec.Protocols._232Protocol
 
                             var LengthOfQRCode = ByteAt(args, index++);
                             //去除不能标示类型的空白字符
-                            var s3 = (ReadAsciiField(_rpack.Bytes, index, LengthOfQRCode) ?? "").
+                            var qrCode = (ReadAsciiField(_rpack.Bytes, index, LengthOfQRCode) ?? "").
                         Replace("\0", "").Replace(" ", "");
-                            BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = s3;
+                            BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = qrCode;
                             index += LengthOfQRCode;
 
                             // The last field is read but the index is not advanced past it,
                             // because nothing follows.
                             var LengthOfStationURL = ByteAt(args, index++);
                             //去除不能标示类型的空白字符
-                            var s4 = (ReadAsciiField(_rpack.Bytes, index, LengthOfStationURL) ?? "").
+                            var stationUrl = (ReadAsciiField(_rpack.Bytes, index, LengthOfStationURL) ?? "").
                         Replace("\0", "").Replace(" ", "");
-                            BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = s4;
+                            BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = stationUrl;
 
                             Task.Factory.StartNew(() =>
                             {
@@ -2359,8 +2358,8 @@ ResourceManager.Current.GetStringResourceByKey("Execute"), 3, MessageBoxIcon.War
                             // show no flag at all.
                             if (args.Length > 25 && args[0] == 0xE5)
                             {
-                                var comparea = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
-                                if (args.Take(25).SequenceEqual(comparea))
+                                var expectedPrefix = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
+                                if (args.Take(25).SequenceEqual(expectedPrefix))
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
