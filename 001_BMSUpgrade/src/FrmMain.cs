@@ -386,8 +386,8 @@ namespace BMS_Upgrade
             this.HistoryDir = Path.GetDirectoryName(path);//记录历史目录
 
             // Characters 1-10 of the name, skipping the type letter.
-            string s1 = fileName.Substring(1, 10);
-            byte[] bytes_M = System.Text.Encoding.ASCII.GetBytes(s1);
+            string fileNameStart10 = fileName.Substring(1, 10);
+            byte[] bytes_M = System.Text.Encoding.ASCII.GetBytes(fileNameStart10);
             // M and G jump frames carry these 10 ASCII characters as they are.
             Bin_FileNameStart10_Modbus_Bytes = bytes_M;
 
@@ -1987,7 +1987,7 @@ namespace BMS_Upgrade
             msg = IsEnglish ? "Content sending..." : "发送内容...";
             this.My_UiMethod.SetListBoxAdd(this.lstbxMsg, msg);
             int pp = 0;
-            int num2 = 0;
+            int chunkNumber = 0;
 
             int successEndIndex = 0;
             // Each chunk is a 4-byte big-endian offset followed by up to 128 image bytes. Example:
@@ -1995,7 +1995,7 @@ namespace BMS_Upgrade
             int maxlen = 128;
             while (pp < this.Bin_ContentLeng)
             {
-                num2++;
+                chunkNumber++;
 
 
                 // Closing the form abandons the transfer without a finish command. The stop button
@@ -2044,7 +2044,7 @@ namespace BMS_Upgrade
                         return;
                     }
                     // The first chunk may wait 15 s, later chunks 20 s.
-                    if (!this.Analysis(ref msg, num2 == 1 ? 15 : 20)) //只要返回成功退出循环
+                    if (!this.Analysis(ref msg, chunkNumber == 1 ? 15 : 20)) //只要返回成功退出循环
                     {
                         // One retry per chunk, with the same offset and bytes.
                         if (tryNumber0013 < 2)
@@ -2178,8 +2178,7 @@ namespace BMS_Upgrade
                 int tryNum_baud = 1;
 
                 // First 12 characters of the upper-cased file name.
-                var v1 = Encoding.ASCII.GetBytes(Bin_FileName.Substring(0, 12));
-                byte[] data = v1;
+                byte[] data = Encoding.ASCII.GetBytes(Bin_FileName.Substring(0, 12));
                 e002 = new STMEntity_HAS() { ADR = this.Addr_byte, CMD = 0x61, DataContent = data };
                 while (true)
                 {
@@ -2269,8 +2268,8 @@ namespace BMS_Upgrade
             #endregion
            #region 查询并机所有PACK的SN码
             // Query for pack 1; its reply gives SlaveNum and the first grid row.
-            byte[] data0 = new byte[] { 0x01 };
-            STMEntity_HAS e0 = new STMEntity_HAS() { ADR = this.Addr_byte, CMD = 0x66, DataContent = data0 };
+            byte[] queryData = new byte[] { 0x01 };
+            STMEntity_HAS e0 = new STMEntity_HAS() { ADR = this.Addr_byte, CMD = 0x66, DataContent = queryData };
             if (dataGridView1.InvokeRequired)
             {
                 dataGridView1.Invoke(new ClearRowsDelegate(() =>
@@ -2325,17 +2324,17 @@ namespace BMS_Upgrade
             this.My_UiMethod.SetListBoxAdd(this.lstbxMsg, msg);
             Thread.Sleep(100);
             //2.1. 确认后面是需要下载文件 后续 向从机发送重新开始下载内容数据
-            byte[] data2 = new byte[8];
-            data2[0] =(byte) (this.Bin_ContentLeng >> 24);
-            data2[1] = (byte)(this.Bin_ContentLeng >> 16);
-            data2[2] = (byte)(this.Bin_ContentLeng >> 8);
-            data2[3] = (byte)(this.Bin_ContentLeng);
+            byte[] lengthData = new byte[8];
+            lengthData[0] =(byte) (this.Bin_ContentLeng >> 24);
+            lengthData[1] = (byte)(this.Bin_ContentLeng >> 16);
+            lengthData[2] = (byte)(this.Bin_ContentLeng >> 8);
+            lengthData[3] = (byte)(this.Bin_ContentLeng);
             var crc16 = e002.GetBin_CRC16_Calc(this.Bin_ContentBytes);
-            data2[4] = 0;
-            data2[5] = 0;
-            data2[6] = (byte)(crc16 >> 8);
-            data2[7] = (byte)(crc16);
-            e002 = new STMEntity_HAS() { ADR = this.Addr_byte, CMD = 0x62, DataContent = data2 };
+            lengthData[4] = 0;
+            lengthData[5] = 0;
+            lengthData[6] = (byte)(crc16 >> 8);
+            lengthData[7] = (byte)(crc16);
+            e002 = new STMEntity_HAS() { ADR = this.Addr_byte, CMD = 0x62, DataContent = lengthData };
             //3. 发送长度命令
             while (true)
             {
@@ -2412,13 +2411,13 @@ namespace BMS_Upgrade
 
 
             int pp = 0;
-            int num2 = 0;
+            int chunkNumber = 0;
 
             int successEndIndex = 0;
             int maxlen = 128;
             while (pp < this.Bin_ContentLeng)
             {
-                num2++;
+                chunkNumber++;
 
                 if (this.IsClosed) return;
                 //无论20个字节，还是128个字节只包含一个数据内容，的偏上偏移量
@@ -2464,7 +2463,7 @@ namespace BMS_Upgrade
                         this.My_UiMethod.MessageBox(this, msg);
                         return;
                     }
-                    if (!this.Analysis(ref msg, num2 == 1 ? 15 : 20)) //只要返回成功退出循环
+                    if (!this.Analysis(ref msg, chunkNumber == 1 ? 15 : 20)) //只要返回成功退出循环
                     {
                         if (tryNum_step4 < 2)
                         {
