@@ -496,15 +496,15 @@ namespace LorlaTec.Protocols
                            {
                                // The whole buffer is decoded again for every character. A buffer
                                // shorter than infolen throws ArgumentOutOfRangeException.
-                               string tmp_0 =Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                               BMSinfo += tmp_0;
+                               string character =Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                               BMSinfo += character;
                            }else{
                                pack=true;
                                if (i - 20 < packlen)
                                {
-                                   string tmp_1 =
+                                   string character =
                                        Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                   PACKinfo += tmp_1;
+                                   PACKinfo += character;
                                }
                            }
                         }
@@ -544,24 +544,24 @@ namespace LorlaTec.Protocols
                             {
                                 #region
 
-                                byte[] rbts = _rpack.Bytes;
+                                byte[] bytes = _rpack.Bytes;
                                 SinglePackData data = new SinglePackData();
                                 data.PackNo = 1;
-                                int ir = 0;
+                                int j = 0;
                                 string datetime = string.Empty;
                                 // The year is sent as an offset from 2000, so 24 gives 2024.
                                 // Month, day and time are not zero-padded here, unlike 0xB1.
-                                datetime += ((int) rbts[ir++] + 2000);
+                                datetime += (bytes[j++] + 2000);
                                 datetime += "-";
-                                datetime += (rbts[ir++]);
+                                datetime += (bytes[j++]);
                                 datetime += "-";
-                                datetime += (rbts[ir++]);
+                                datetime += (bytes[j++]);
                                 datetime += " ";
-                                datetime += (rbts[ir++]);
+                                datetime += (bytes[j++]);
                                 datetime += ":";
-                                datetime += (rbts[ir++]);
+                                datetime += (bytes[j++]);
                                 datetime += ":";
-                                datetime += (rbts[ir++]);
+                                datetime += (bytes[j++]);
                                 data.DataTime = datetime;
                                 // Index numbers the records starting from 1, in arrival order. The
                                 // count is taken before the add is queued on the UI thread, so two
@@ -571,36 +571,36 @@ namespace LorlaTec.Protocols
                                     // Record layout: a count byte followed by that many big-endian
                                     // 16-bit cell voltages, then a count byte followed by that
                                     // many temperatures in tenths of a kelvin.
-                                    int bcount = (int) rbts[ir++];
-                                    int bs = 0;
-                                    for (; bs < bcount; bs++)
+                                    int cellCount = bytes[j++];
+                                    int i = 0;
+                                    for (; i < cellCount; i++)
                                     {
                                         data.SingleBMSVoltages.Add(
-                                            (double) (((int) rbts[ir++] << 8) + (int) rbts[ir++]));
+                                            ((bytes[j++] << 8) + bytes[j++]));
                                     }
                                 }
                                 {
-                                    int num = (int) rbts[ir++];
-                                    int cmd = 0;
-                                    for (; cmd < num; cmd++)
+                                    int temperatureCount = bytes[j++];
+                                    int i = 0;
+                                    for (; i < temperatureCount; i++)
                                     {
-                                        double end = (double) (((int) rbts[ir++] << 8) + (int) rbts[ir++] - 2730) / 10.0;
-                                        data.Temperatures.Add(end);
+                                        double temperature = (double) ((bytes[j++] << 8) + bytes[j++] - 2730) / 10.0;
+                                        data.Temperatures.Add(temperature);
                                     }
                                 }
                                 // The current is signed: 0xFF9C becomes -100, which is -1.00.
                                 // Capacities are scaled by 10, so 500 becomes 5000.
-                                data.Current = (double) (short) (((int) rbts[ir++] << 8) + (int) rbts[ir++]) / 100.0;
-                                data.TotalVoltage = (double) (ushort) (((int) rbts[ir++] << 8) + (int) rbts[ir++]) /
+                                data.Current = (double) (short) ((bytes[j++] << 8) + bytes[j++]) / 100.0;
+                                data.TotalVoltage = (double) (ushort) ((bytes[j++] << 8) + bytes[j++]) /
                                                     1000.0;
-                                data.RemainingCapacity = (ushort) (((int) rbts[ir++] << 8) + (int) rbts[ir++]) * 10;
-                                data.FullCapacity = (ushort) (((int) rbts[ir++] << 8) + (int) rbts[ir++]) * 10;
+                                data.RemainingCapacity = (ushort) ((bytes[j++] << 8) + bytes[j++]) * 10;
+                                data.FullCapacity = (ushort) ((bytes[j++] << 8) + bytes[j++]) * 10;
                                 // SOC is remaining/full as a percentage, rounded and clamped to
                                 // the range 0 to 100. If the full capacity is 0, the division
                                 // gives Infinity or NaN. Infinity clamps to 100, but NaN passes
                                 // both checks.
                                 double soc = Math.Round(
-                                    (double) data.RemainingCapacity / (double) data.FullCapacity * 100, 0);
+                                    data.RemainingCapacity / data.FullCapacity * 100, 0);
                                 if (soc > 100)
                                 {
                                     soc = 100;
@@ -612,17 +612,17 @@ namespace LorlaTec.Protocols
                                 }
                                 
                                 data.SOC = soc;
-                                byte ALARM1 = (byte) rbts[ir++];
-                                byte ALARM2 = (byte) rbts[ir++];
-                                byte ALARM3 = (byte) rbts[ir++];
-                                byte ALARM4 = (byte) rbts[ir++];
-                                byte ALARM5 = (byte) rbts[ir++];
-                                byte ALARM6 = 0;
+                                byte protectStates1 = (byte) bytes[j++];
+                                byte protectStates2 = (byte) bytes[j++];
+                                byte errStates = (byte) bytes[j++];
+                                byte alarmStates1 = (byte) bytes[j++];
+                                byte alarmStates2 = (byte) bytes[j++];
+                                byte instructionsStates = 0;
                                 // The sixth status byte is optional. A shorter record uses 0 for
                                 // it.
-                                if (rbts.Count() >= ir + 1)
+                                if (bytes.Count() >= j + 1)
                                 {
-                                    ALARM6 = (byte) rbts[ir++];
+                                    instructionsStates = (byte) bytes[j++];
                                 }
 
                                 // Max and Min throw on a record with zero cells. The catch below
@@ -630,9 +630,9 @@ namespace LorlaTec.Protocols
                                 data.SingleMaxVoltage = data.SingleBMSVoltages.Max();
                                 data.SingleMinVoltage = data.SingleBMSVoltages.Min();
                                 data.SingleVoltageDiff = data.SingleMaxVoltage-data.SingleMinVoltage;
-                                data.ErrMsg = GetFaultStr(ALARM3);
-                                data.ProtectMsg = GetProtectStr(ALARM1, ALARM2, ALARM6);
-                                data.WarnningMsg = GetAlarmStr(ALARM4, ALARM5);
+                                data.ErrMsg = GetFaultStr(errStates);
+                                data.ProtectMsg = GetProtectStr(protectStates1, protectStates2, instructionsStates);
+                                data.WarnningMsg = GetAlarmStr(alarmStates1, alarmStates2);
 
                                 // Asks the view to build the grid columns, sized by this record's
                                 // cell and temperature counts.
@@ -673,7 +673,7 @@ namespace LorlaTec.Protocols
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                         byte[] timelist = _rpack.Bytes;
                         string datetime = string.Empty;
-                        datetime += ((int) timelist[0] + 2000);
+                        datetime += (timelist[0] + 2000);
                         datetime += "-";
                         // Unlike the history record, each field here is padded to two digits, so
                         // 2024-03-05 08:09:07 keeps its leading zeros.
@@ -754,13 +754,13 @@ namespace LorlaTec.Protocols
                         // delay byte scaled by 100. For example, 3650 is shown as "3.650", and a
                         // delay of 5 is shown as 500.
                         BmsInstance.FormCfg1[0].IsEnable = bytes[j++] == 0x00 ? false : true;
-                        ushort v = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(v / 1000.0, 3).ToString("F3"));
-                        ushort pro = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(pro / 1000.0, 3).ToString("F3"));
-                        ushort proReo = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(proReo / 1000.0, 3).ToString("F3"));
-                        BmsInstance.FormCfg1[0].SetProtectionDelayValue(((int) bytes[j++] * 100).ToString());
+                        ushort warning = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        ushort protection = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
+                        ushort recovery = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((bytes[j++] * 100).ToString());
                     }
                     break;
                 case 0xD2://电芯最高电压告警阈值
@@ -805,13 +805,13 @@ namespace LorlaTec.Protocols
                         byte[] bytes = _rpack.Bytes;
                         int j = 0;
                         BmsInstance.FormCfg1[1].IsEnable = bytes[j++] == 0x00 ? false : true;
-                        ushort v = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(v / 1000.0, 3).ToString("F3"));
-                        ushort pro = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(pro / 1000.0, 3).ToString("F3"));
-                        ushort proReo = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(proReo / 1000.0, 3).ToString("F3"));
-                        BmsInstance.FormCfg1[1].SetProtectionDelayValue(((int) bytes[j++] * 100).ToString());
+                        ushort warning = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        ushort protection = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
+                        ushort recovery = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((bytes[j++] * 100).ToString());
                     }
                     break;
                 case 0xD4://系统最低电压告警阈值
@@ -856,13 +856,13 @@ namespace LorlaTec.Protocols
                         byte[] bytes = _rpack.Bytes;
                         int j = 0;
                         BmsInstance.FormCfg1[2].IsEnable = bytes[j++] == 0x00 ? false : true;
-                        ushort v = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(v / 1000.0, 3).ToString("F3"));
-                        ushort pro = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(pro / 1000.0, 3).ToString("F3"));
-                        ushort proReo = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(proReo / 1000.0, 3).ToString("F3"));
-                        BmsInstance.FormCfg1[2].SetProtectionDelayValue(((int) bytes[j++] * 100).ToString());
+                        ushort warning = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        ushort protection = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
+                        ushort recovery = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((bytes[j++] * 100).ToString());
                     }
                     break;
                 case 0xD6://系统最低电压告警阈值
@@ -907,13 +907,13 @@ namespace LorlaTec.Protocols
                         byte[] bytes = _rpack.Bytes;
                         int j = 0;
                         BmsInstance.FormCfg1[3].IsEnable = bytes[j++] == 0x00 ? false : true;
-                        ushort v = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(v / 1000.0, 3).ToString("F3"));
-                        ushort pro = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(pro / 1000.0, 3).ToString("F3"));
-                        ushort proReo = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(proReo / 1000.0, 3).ToString("F3"));
-                        BmsInstance.FormCfg1[3].SetProtectionDelayValue(((int) bytes[j++] * 100).ToString());
+                        ushort warning = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        ushort protection = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
+                        ushort recovery = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((bytes[j++] * 100).ToString());
                     }
                     break;
                 case 0xD8://系统压差告警阈值
@@ -960,11 +960,11 @@ namespace LorlaTec.Protocols
                         // This block has no recovery value. The raw 16-bit values are stored
                         // unscaled, and the delay byte is scaled by 100.
                         BmsInstance.BmsCfgs[0].IsEnable = bytes[j++] == 0x00 ? false : true;
-                        ushort v = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(v);
-                        ushort pro = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(pro);
-                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(((int) bytes[j++]) * 100);
+                        ushort warning = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
+                        ushort protection = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(protection);
+                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(bytes[j++] * 100);
                     }
                     break;
 
@@ -1016,11 +1016,11 @@ namespace LorlaTec.Protocols
                         BmsInstance.BmsCfgs[2].IsEnable = bytes[j++] == 0x00 ? false : true;
                         // These values are read as signed and stored as absolute values. For
                         // example, 0xFF38 is -200, which is stored as 200.
-                        short v = (short) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(v));
-                        short pro = (short) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(pro));
-                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(((int) bytes[j++]) * 100);
+                        short warning = (short) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
+                        short protection = (short) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protection));
+                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(bytes[j++] * 100);
                     }
                     break;
                 case 0xDC://系统电流告警阈值
@@ -1065,25 +1065,25 @@ namespace LorlaTec.Protocols
                         byte[] bytes = _rpack.Bytes;
                         int j = 0;
                         BmsInstance.FormCfg2[0].IsEnable = bytes[j++] == 0x00 ? false : true;
-                        ushort v = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
+                        ushort warning = (ushort) ((bytes[j++] << 8) + bytes[j++]);
                         // Temperature thresholds are in tenths of a kelvin with 273 subtracted, so
                         // 3230 becomes 323.0 - 273 = 50.00. This is a different offset from the
                         // live readings, which use 2730 before scaling.
-                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(v / 10.0, 2) - 273).ToString("F2"));
-                        ushort pro = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(pro / 10.0, 2) - 273).ToString("F2"));
-                        ushort proReo = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(proReo / 10.0, 2) - 273)
+                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                        ushort protection = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(protection / 10.0, 2) - 273).ToString("F2"));
+                        ushort recovery = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273)
                            .ToString("F2"));
                         // One reply carries two rows. The second row has no enable byte of its own
                         // and copies the first row's enable flag.
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                        ushort v1 = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(v1 / 10.0, 2) - 273).ToString("F2"));
-                        ushort pro1 = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(pro1 / 10.0, 2) - 273).ToString("F2"));
-                        ushort proReo1 = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(proReo1 / 10.0, 2) - 273)
+                        ushort secondWarning = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(secondWarning / 10.0, 2) - 273).ToString("F2"));
+                        ushort secondProtection = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(secondProtection / 10.0, 2) - 273).ToString("F2"));
+                        ushort secondRecovery = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(secondRecovery / 10.0, 2) - 273)
                            .ToString("F2"));
                     }
                     break;
@@ -1129,20 +1129,20 @@ namespace LorlaTec.Protocols
                         byte[] bytes = _rpack.Bytes;
                         int j = 0;
                         BmsInstance.FormCfg2[1].IsEnable = bytes[j++] == 0x00 ? false : true;
-                        ushort v = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(v / 10.0, 2) - 273).ToString("F2"));
-                        ushort pro = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(pro / 10.0, 2) - 273).ToString("F2"));
-                        ushort proReo = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(proReo / 10.0, 2) - 273)
+                        ushort warning = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                        ushort protection = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(protection / 10.0, 2) - 273).ToString("F2"));
+                        ushort recovery = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273)
                            .ToString("F2"));
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                        ushort v1 = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(v1 / 10.0, 2) - 273).ToString("F2"));
-                        ushort pro1 = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(pro1 / 10.0, 2) - 273).ToString("F2"));
-                        ushort proReo1 = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(proReo1 / 10.0, 2) - 273)
+                        ushort secondWarning = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(secondWarning / 10.0, 2) - 273).ToString("F2"));
+                        ushort secondProtection = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(secondProtection / 10.0, 2) - 273).ToString("F2"));
+                        ushort secondRecovery = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(secondRecovery / 10.0, 2) - 273)
                            .ToString("F2"));
                     }
                     break;
@@ -1191,10 +1191,10 @@ namespace LorlaTec.Protocols
 
                         byte[] bytes = _rpack.Bytes;
                         int j = 0;
-                        short v = (short) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(v));
+                        short protection = (short) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(protection));
                         // This byte is scaled by 25, so 4 becomes 100.
-                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(((int) bytes[j++]) * 25);
+                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(bytes[j++] * 25);
                     }
                     break;
                 case 0xE4://辅电源配置
@@ -1238,8 +1238,8 @@ namespace LorlaTec.Protocols
 
                         byte[] bytes = _rpack.Bytes;
                         int j = 0;
-                        byte v = bytes[j++];
-                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(((int) v) * 25);
+                        byte shortCircuitDelay = bytes[j++];
+                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
 
                     }
                     break;
@@ -1284,11 +1284,11 @@ namespace LorlaTec.Protocols
                         byte[] bytes = _rpack.Bytes;
                         int j = 0;
 
-                        ushort fullyCharge = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        // The first value is in thousandths, and the cycle value is stored raw.
-                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(fullyCharge / 1000.0);
-                        ushort cycle = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(cycle);
+                        ushort sleepVoltage = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        // The first value is in thousandths, and the sleep delay is stored raw.
+                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(sleepVoltage / 1000.0);
+                        ushort sleepDelay = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
                     }
                     break;
                 case 0xB5://SOC 相关的设置
@@ -1331,10 +1331,10 @@ namespace LorlaTec.Protocols
                                                 "(12/15)";
                         byte[] bytes = _rpack.Bytes;
                         int j = 0;
-                        ushort curCalib = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.BmsCfgs[3].Configs[0].SetValue((double) (((double) curCalib) / 1000.0));
-                        ushort voltageCalib = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(voltageCalib);
+                        ushort balanceStartVoltage = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.BmsCfgs[3].Configs[0].SetValue((double) balanceStartVoltage / 1000.0);
+                        ushort balanceVoltageDiff = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
                     }
                     break;
                 case 0xAE://SOC 相关的设置
@@ -1377,13 +1377,13 @@ namespace LorlaTec.Protocols
                                                 "(8/15)";
                         byte[] bytes = _rpack.Bytes;
                         int j = 0;
-                        ushort curCalib = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.BmsCfgs[1].Configs[0].SetValue((double) (((double) curCalib) / 1000.0));
-                        ushort voltageCalib = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(voltageCalib);
-                        byte switchPACK = bytes[j++];
+                        ushort cutOffVoltage = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.BmsCfgs[1].Configs[0].SetValue((double) cutOffVoltage / 1000.0);
+                        ushort cutOffCurrent = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
+                        byte lowSocWarning = bytes[j++];
                         // The third byte is stored as it is, without scaling.
-                        BmsInstance.BmsCfgs[1].Configs[2].SetValue((switchPACK));
+                        BmsInstance.BmsCfgs[1].Configs[2].SetValue((lowSocWarning));
                     }
                     break;
                 case 0xE0://辅助管理参数4
@@ -1428,12 +1428,12 @@ namespace LorlaTec.Protocols
                         byte[] bytes = _rpack.Bytes;
                         int j = 0;
                         BmsInstance.FormCfg2[4].IsEnable = bytes[j++] == 0x00 ? false : true;
-                        ushort v = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(v / 10.0, 2) - 273).ToString("F2"));
-                        ushort pro = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(pro / 10.0, 2) - 273).ToString("F2"));
-                        ushort proReo = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(proReo / 10.0, 2) - 273)
+                        ushort warning = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                        ushort protection = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(protection / 10.0, 2) - 273).ToString("F2"));
+                        ushort recovery = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273)
                            .ToString("F2"));
 
                     }
@@ -1479,20 +1479,20 @@ namespace LorlaTec.Protocols
                         byte[] bytes = _rpack.Bytes;
                         int j = 0;
                         BmsInstance.FormCfg2[6].IsEnable = bytes[j++] == 0x00 ? false : true;
-                        ushort v = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(v / 10.0, 2) - 273).ToString("F2"));
-                        ushort pro = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(pro / 10.0, 2) - 273).ToString("F2"));
-                        ushort proReo = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(proReo / 10.0, 2) - 273)
+                        ushort warning = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                        ushort protection = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(protection / 10.0, 2) - 273).ToString("F2"));
+                        ushort recovery = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273)
                            .ToString("F2"));
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                        ushort v1 = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(v1 / 10.0, 2) - 273).ToString("F2"));
-                        ushort pro1 = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(pro1 / 10.0, 2) - 273).ToString("F2"));
-                        ushort proReo1 = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(proReo1 / 10.0, 2) - 273)
+                        ushort secondWarning = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(secondWarning / 10.0, 2) - 273).ToString("F2"));
+                        ushort secondProtection = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(secondProtection / 10.0, 2) - 273).ToString("F2"));
+                        ushort secondRecovery = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(secondRecovery / 10.0, 2) - 273)
                            .ToString("F2"));
                         
 
@@ -1507,14 +1507,14 @@ namespace LorlaTec.Protocols
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                         byte[] bytes = _rpack.Bytes;
                         int j = 0;
-                        ushort manufactureID = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
+                        ushort remainingCapacity = (ushort) ((bytes[j++] << 8) + bytes[j++]);
                         // These three values are assigned to SetValue as a property, unlike the
                         // SetValue(...) method calls used elsewhere. Each value is scaled by 10.
-                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = manufactureID *10;
-                        ushort deviceType = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = deviceType * 10;
-                        ushort devicesn = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = devicesn * 10;
+                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = remainingCapacity *10;
+                        ushort fullCapacity = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = fullCapacity * 10;
+                        ushort designCapacity = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = designCapacity * 10;
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1532,8 +1532,8 @@ namespace LorlaTec.Protocols
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                         byte[] bytes = _rpack.Bytes;
                         int j = 0;
-                        ushort year = (ushort) (((int) bytes[j++] << 8) + (int) bytes[j++]);
-                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = year;
+                        ushort startUpCurrent = (ushort) ((bytes[j++] << 8) + bytes[j++]);
+                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1618,7 +1618,7 @@ namespace LorlaTec.Protocols
                         GlobalMaster.RestoreStatus();
                         byte[] bytes = _rpack.Bytes;
                         int j = 0;
-                        byte index = bytes[j++];
+                        byte entryCount = bytes[j++];
                         // PACKCOMMAND carries the request that produced this reply. [0] selects
                         // ASCII names when it is 0, [1] selects the RS485 list when it is 0x01
                         // (otherwise the CAN list), and [2] is the expected entry count.
@@ -1626,12 +1626,12 @@ namespace LorlaTec.Protocols
 
                         // The reply is ignored unless its entry count matches the count that was
                         // requested.
-                        if (index == _rpack.PACKCOMMAND[2])
+                        if (entryCount == _rpack.PACKCOMMAND[2])
                         {
                             ObservableCollection<ProtocolItem> protocols = _rpack.PACKCOMMAND[1] == 0x01
                                                                                ? BmsInstance.RS485ProtocolList
                                                                                : BmsInstance.CANProtocolList;
-                            for (int i = 0; i < index; i++)
+                            for (int i = 0; i < entryCount; i++)
                             {
                                 var protocolNumber = bytes[j++];
                                 string name = "";
@@ -1651,29 +1651,29 @@ namespace LorlaTec.Protocols
                                 }
                                 else
                                 {
-                                    List<byte> b = new List<byte>();
+                                    List<byte> nameBytes = new List<byte>();
                                     while (j < bytes.Length)
                                     {
-                                        byte tb = bytes[j++];
-                                        if (tb == 0)
+                                        byte nameByte = bytes[j++];
+                                        if (nameByte == 0)
                                         {
                                             break;
                                         }
-                                        b.Add(tb);
+                                        nameBytes.Add(nameByte);
                                     }
 
-                                    var hexStr = BitConverter.ToString(b.ToArray()).Replace("-", "");
+                                    var hexStr = BitConverter.ToString(nameBytes.ToArray()).Replace("-", "");
                                     // A first byte in the range 0xE0 to 0xEF, which shows as a
                                     // leading hex "E", is read as the start of UTF-8. Any other
                                     // name is decoded as GB2312. On .NET Framework, GB2312 is
                                     // available without registering a code-page provider.
                                     if(hexStr.StartsWith("E"))
                                     {
-                                        name = Encoding.UTF8.GetString(b.ToArray());
+                                        name = Encoding.UTF8.GetString(nameBytes.ToArray());
                                     }
                                     else
                                     {
-                                        name = Encoding.GetEncoding("GB2312").GetString(b.ToArray());
+                                        name = Encoding.GetEncoding("GB2312").GetString(nameBytes.ToArray());
                                     }
                                 }
 
