@@ -160,12 +160,12 @@ namespace LorlaTec.Protocols._232Protocol
                                 {
                                     if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Count > 0)
                                     {
-                                        ObservableCollection<PACKData.AlarmEnum> temAlarme = new ObservableCollection<PACKData.AlarmEnum>();
-                                        ObservableCollection<bool> temBalanceds = new ObservableCollection<bool>();
+                                        ObservableCollection<PACKData.AlarmEnum> oldAlarms = new ObservableCollection<PACKData.AlarmEnum>();
+                                        ObservableCollection<bool> oldBalanced = new ObservableCollection<bool>();
                                         foreach (var item in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries)
                                         {
-                                            temAlarme.Add(item.Alarm);
-                                            temBalanceds.Add(item.IsBalanced);
+                                            oldAlarms.Add(item.Alarm);
+                                            oldBalanced.Add(item.IsBalanced);
                                         }
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Clear();
                                         for (int i = 0; i < data.packs[0].BatteryNum; i++)
@@ -175,7 +175,7 @@ namespace LorlaTec.Protocols._232Protocol
                                             // count is no larger than the old one. If the count
                                             // grew, every cell starts with alarm 0 and not
                                             // balanced until the next 0x44 reply fills them in.
-                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(i + 1, data.packs[0].SingleBatteryVoltages[i], data.packs[0].BatteryNum <= temAlarme.Count ? temAlarme[i] : 0, data.packs[0].BatteryNum <= temBalanceds.Count ? temBalanceds[i] : false, false));
+                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(i + 1, data.packs[0].SingleBatteryVoltages[i], data.packs[0].BatteryNum <= oldAlarms.Count ? oldAlarms[i] : 0, data.packs[0].BatteryNum <= oldBalanced.Count ? oldBalanced[i] : false, false));
                                         }
                                     }
                                     else
@@ -207,10 +207,10 @@ namespace LorlaTec.Protocols._232Protocol
                                 {
                                     if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Count > 0)
                                     {
-                                        ObservableCollection<PACKData.AlarmEnum> temAlarme = new ObservableCollection<PACKData.AlarmEnum>();
+                                        ObservableCollection<PACKData.AlarmEnum> oldAlarms = new ObservableCollection<PACKData.AlarmEnum>();
                                         foreach (var item in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures)
                                         {
-                                            temAlarme.Add(item.Alarm);
+                                            oldAlarms.Add(item.Alarm);
                                         }
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Clear();
                                         for (int i = 0; i < data.packs[0].TemperatureNum; i++)
@@ -228,15 +228,15 @@ namespace LorlaTec.Protocols._232Protocol
                                                 // An old alarm is reused only when a slot with the
                                                 // same index existed before; new slots start with
                                                 // alarm 0.
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo($"{ResourceManager.Current.GetStringResourceByKey("TemperatureHeader")}" + (i + 1).ToString(), Math.Round((data.packs[0].Temperatures[i] - 2730) * 0.1, 1), i < temAlarme.Count() ? temAlarme[i] : 0));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo($"{ResourceManager.Current.GetStringResourceByKey("TemperatureHeader")}" + (i + 1).ToString(), Math.Round((data.packs[0].Temperatures[i] - 2730) * 0.1, 1), i < oldAlarms.Count() ? oldAlarms[i] : 0));
                                             }
                                             else if (i == data.packs[0].TemperatureNum - 2)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo($"{ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader")}", Math.Round((data.packs[0].Temperatures[i] - 2730) * 0.1, 1), i < temAlarme.Count() ? temAlarme[i] : 0));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo($"{ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader")}", Math.Round((data.packs[0].Temperatures[i] - 2730) * 0.1, 1), i < oldAlarms.Count() ? oldAlarms[i] : 0));
                                             }
                                             else if (i == data.packs[0].TemperatureNum - 1)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo($"{ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader")}", Math.Round((data.packs[0].Temperatures[i] - 2730) * 0.1, 1), i < temAlarme.Count() ? temAlarme[i] : 0));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo($"{ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader")}", Math.Round((data.packs[0].Temperatures[i] - 2730) * 0.1, 1), i < oldAlarms.Count() ? oldAlarms[i] : 0));
                                             }
                                         }
                                     }
@@ -287,7 +287,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
 
                             BmsInstance.VAlarm = alramData.packs[0].PACKAllVoltage;
-                            var temInts = BalancedStatus2Array(new[] { alramData.packs[0].EqualisationStates1, alramData.packs[0].EqualisationStates2 });
+                            var balanced = BalancedStatus2Array(new[] { alramData.packs[0].EqualisationStates1, alramData.packs[0].EqualisationStates2 });
                             // Alarms and balance flags are written into the existing cell and
                             // temperature items only when the counts match exactly. A 0x42 reply
                             // for the same pack must therefore have built the lists first. Until
@@ -298,10 +298,10 @@ namespace LorlaTec.Protocols._232Protocol
                                 for (int i = 0; i < alramData.packs[0].SingleBatteryAlarms.Length; i++)
                                 {
                                     BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].Alarm = alramData.packs[0].SingleBatteryAlarms[i];
-                                    // temInts is indexed with the cell index, so
+                                    // balanced is indexed with the cell index, so
                                     // BalancedStatus2Array has to yield at least one flag per cell
                                     // reported in the alarm frame.
-                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].IsBalanced = temInts[i];
+                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].IsBalanced = balanced[i];
                                 }
                             }
                             if (alramData.packs[0].TemperatureAlarms != null && BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Count == alramData.packs[0].TemperatureAlarms.Length)
@@ -386,10 +386,10 @@ namespace LorlaTec.Protocols._232Protocol
                         // The last 10 bytes are the hardware type and everything before them is
                         // the software version. For example, a 30-byte payload gives 20 version
                         // bytes and 10 type bytes. The payload must be at least 10 bytes long.
-                        var plen = _rpack.Bytes.Length - 10;
-                        string version = Encoding.ASCII.GetString(_rpack.Bytes, 0, plen).Replace("\0", "").Replace(" ", "");
+                        var versionLength = _rpack.Bytes.Length - 10;
+                        string version = Encoding.ASCII.GetString(_rpack.Bytes, 0, versionLength).Replace("\0", "").Replace(" ", "");
                         BmsInstance.PACESoftWareVersion = version;
-                        string type = Encoding.ASCII.GetString(_rpack.Bytes, plen, 10).Replace("\0", "").Replace(" ", "");
+                        string type = Encoding.ASCII.GetString(_rpack.Bytes, versionLength, 10).Replace("\0", "").Replace(" ", "");
                         BmsInstance.HardwareVersion = type;
                     }
 
@@ -405,8 +405,8 @@ namespace LorlaTec.Protocols._232Protocol
                         var count = _rpack.InfoLen / 2;
                         bool havePACK = false;
                         var ptempBys = new byte[20];
-                        var index = count - 20;
-                        var pTempBys = new byte[Math.Max(index, 0)];
+                        var packLength = count - 20;
+                        var pTempBys = new byte[Math.Max(packLength, 0)];
                         string strBMS = string.Empty;
                         string strPACK = string.Empty;
                         for (int i = 0; i < count; i++)
@@ -416,16 +416,16 @@ namespace LorlaTec.Protocols._232Protocol
                                 // The whole payload is decoded again on every iteration just to
                                 // take one character. The result is the same as slicing a single
                                 // decode.
-                                var temstr = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                strBMS += temstr;
+                                var character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                strBMS += character;
                             }
                             else
                             {
                                 havePACK = true;
-                                if (i - 20 < index)
+                                if (i - 20 < packLength)
                                 {
-                                    var temstr = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    strPACK += temstr;
+                                    var character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                    strPACK += character;
                                 }
                             }
                         }
@@ -480,27 +480,26 @@ namespace LorlaTec.Protocols._232Protocol
                             {
                                 // Cell voltages are a count byte followed by that many big-endian
                                 // 16-bit values. The temperatures that follow use the same layout.
-                                int nCount = buf[offset++];
-                                for (int i = 0; i < nCount; i++)
+                                int cellCount = buf[offset++];
+                                for (int i = 0; i < cellCount; i++)
                                 {
                                     data.SingleBMSVoltages.Add((ushort)((buf[offset++] << 8) + buf[offset++]));
                                 }
                             }
                             {
-                                int nCount = buf[offset++];
-                                for (int i = 0; i < nCount; i++)
+                                int temperatureCount = buf[offset++];
+                                for (int i = 0; i < temperatureCount; i++)
                                 {
                                     // The temperature is stored in tenths of a kelvin with 2730 as
                                     // the zero point, so raw 2980 gives 25.0.
-                                    var temp = ((ushort)((buf[offset++] << 8) + buf[offset++]) - 2730) / 10.0;
-                                    data.Temperatures.Add(temp);
+                                    var temperature = ((ushort)((buf[offset++] << 8) + buf[offset++]) - 2730) / 10.0;
+                                    data.Temperatures.Add(temperature);
                                 }
                             }
 
                             //电流
                             data.Current = ((short)((buf[offset++] << 8) + buf[offset++])) / 100.0;
-                            double totalVoltage = ((ushort)((buf[offset++] << 8) + buf[offset++]) / 1000.0);
-                            data.TotalVoltage = totalVoltage;
+                            data.TotalVoltage = ((ushort)((buf[offset++] << 8) + buf[offset++]) / 1000.0);
                             // Capacities arrive in units of ten and are multiplied back, so raw
                             // 450 gives 4500.
                             data.RemainingCapacity = ((ushort)((buf[offset++] << 8) + buf[offset++])) * 10;
@@ -509,7 +508,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // SOC is recomputed from the two capacities and clamped to 0..100
                             // instead of being taken from the record. For example, 4500 / 10000
                             // gives 45.
-                            double tempSoc = Math.Round(data.RemainingCapacity / (double)data.FullCapacity * 100, 0);
+                            double tempSoc = Math.Round(data.RemainingCapacity / data.FullCapacity * 100, 0);
                             if (tempSoc > 100)
                             {
                                 tempSoc = 100;
@@ -661,14 +660,14 @@ namespace LorlaTec.Protocols._232Protocol
                         byte[] buf = _rpack.Bytes;
                         int offset = 0;
                         //电压告警配置
-                        BmsInstance.FormCfg1[0].IsEnable = (int)buf[offset++] > 0;
-                        int 电压告警值 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        BmsInstance.FormCfg1[0].IsEnable = buf[offset++] > 0;
+                        int 电压告警值 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         // Thresholds arrive in thousandths and are shown with three decimals, so
                         // raw 3650 gives "3.650".
                         BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(电压告警值 / 1000.0, 3).ToString("F3"));
-                        int 电压保护值 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int 电压保护值 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(电压保护值 / 1000.0, 3).ToString("F3"));
-                        int 电压保护恢复值 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int 电压保护恢复值 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(电压保护恢复值 / 1000.0, 3).ToString("F3")); ;
                         byte 保护延时 = buf[offset++];
                         // The delay byte counts units of 100, so raw 10 is shown as "1000".
@@ -710,12 +709,12 @@ namespace LorlaTec.Protocols._232Protocol
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
                         byte[] buf = _rpack.Bytes;
                         int offset = 0;
-                        BmsInstance.FormCfg1[1].IsEnable = (int)buf[offset++] > 0;
-                        int 压差告警值 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        BmsInstance.FormCfg1[1].IsEnable = buf[offset++] > 0;
+                        int 压差告警值 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(压差告警值 / 1000.0, 3).ToString("F3"));
-                        int 压差保护值 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int 压差保护值 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(压差保护值 / 1000.0, 3).ToString("F3"));
-                        int 压差保护恢复值 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int 压差保护恢复值 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(压差保护恢复值 / 1000.0, 3).ToString("F3")); ;
                         byte 保护延时 = buf[offset++];
                         BmsInstance.FormCfg1[1].SetProtectionDelayValue((保护延时 * 100).ToString());
@@ -755,12 +754,12 @@ namespace LorlaTec.Protocols._232Protocol
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
                         byte[] buf = _rpack.Bytes;
                         int offset = 0;
-                        BmsInstance.FormCfg1[2].IsEnable = (int)buf[offset++] > 0;
-                        int 电流告警值 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        BmsInstance.FormCfg1[2].IsEnable = buf[offset++] > 0;
+                        int 电流告警值 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(电流告警值 / 1000.0, 3).ToString("F3"));
-                        int 电流保护值 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int 电流保护值 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(电流保护值 / 1000.0, 3).ToString("F3"));
-                        int 电流保护恢复值 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int 电流保护恢复值 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(电流保护恢复值 / 1000.0, 3).ToString("F3")); ;
                         byte 保护延时 = buf[offset++];
                         BmsInstance.FormCfg1[2].SetProtectionDelayValue((保护延时 * 100).ToString());
@@ -800,12 +799,12 @@ namespace LorlaTec.Protocols._232Protocol
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
                         byte[] buf = _rpack.Bytes;
                         int offset = 0;
-                        BmsInstance.FormCfg1[3].IsEnable = (int)buf[offset++] > 0;
-                        int SOC告警值 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        BmsInstance.FormCfg1[3].IsEnable = buf[offset++] > 0;
+                        int SOC告警值 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(SOC告警值 / 1000.0, 3).ToString("F3"));
-                        int SOC保护值 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int SOC保护值 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(SOC保护值 / 1000.0, 3).ToString("F3"));
-                        int SOC保护恢复值 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int SOC保护恢复值 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(SOC保护恢复值 / 1000.0, 3).ToString("F3")); ;
                         byte 保护延时 = buf[offset++];
                         BmsInstance.FormCfg1[3].SetProtectionDelayValue((保护延时 * 100).ToString());
@@ -845,10 +844,10 @@ namespace LorlaTec.Protocols._232Protocol
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
                         byte[] buf = _rpack.Bytes;
                         int offset = 0;
-                        BmsInstance.BmsCfgs[0].IsEnable = (int)buf[offset++] > 0;
-                        int BMS短路告警 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        BmsInstance.BmsCfgs[0].IsEnable = buf[offset++] > 0;
+                        int BMS短路告警 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.BmsCfgs[0].Configs[0].SetValue(BMS短路告警);
-                        int BMS过流告警 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int BMS过流告警 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.BmsCfgs[0].Configs[1].SetValue(BMS过流告警);
                         byte BMS短路 = buf[offset++];
                         // The last byte is a delay in units of 100 and is stored multiplied out,
@@ -890,12 +889,12 @@ namespace LorlaTec.Protocols._232Protocol
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
                         byte[] buf = _rpack.Bytes;
                         int offset = 0;
-                        BmsInstance.BmsCfgs[2].IsEnable = (int)buf[offset++] > 0;
+                        BmsInstance.BmsCfgs[2].IsEnable = buf[offset++] > 0;
                         // These two values are signed 16-bit and only their magnitude is kept, so
                         // 0xFF38 reads as -200 and is stored as 200.
-                        int 参数值1 = (int)(short)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int 参数值1 = (short)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(参数值1));
-                        int 参数值2 = (int)(short)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int 参数值2 = (short)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(参数值2));
                         byte 保护延时 = buf[offset++];
                         BmsInstance.BmsCfgs[2].Configs[2].SetValue(保护延时 * 100);
@@ -935,25 +934,25 @@ namespace LorlaTec.Protocols._232Protocol
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
                         byte[] buf = _rpack.Bytes;
                         int offset = 0;
-                        BmsInstance.FormCfg2[0].IsEnable = (int)buf[offset++] > 0;
-                        int BMS充电高温预警 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        BmsInstance.FormCfg2[0].IsEnable = buf[offset++] > 0;
+                        int BMS充电高温预警 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         // Temperature thresholds are in tenths of a kelvin and are shown in °C
                         // with two decimals as value / 10 - 273. For example, raw 3231 gives 323.1
                         // - 273 = "50.10".
                         BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(BMS充电高温预警 / 10.0, 2) - 273).ToString("F2"));
-                        int BMS充电高温 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int BMS充电高温 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(BMS充电高温 / 10.0, 2) - 273).ToString("F2"));
-                        int BMS充电高温恢复 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int BMS充电高温恢复 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(BMS充电高温恢复 / 10.0, 2) - 273).ToString("F2"));
                         // The low-temperature row has no enable byte of its own and always follows
                         // the high-temperature row's flag. The same pairing applies to the
                         // discharge rows and the ambient rows below.
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                        int BMS充电低温预警 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int BMS充电低温预警 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(BMS充电低温预警 / 10.0, 2) - 273).ToString("F2"));
-                        int BMS充电低温 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int BMS充电低温 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(BMS充电低温 / 10.0, 2) - 273).ToString("F2"));
-                        int BMS充电低温恢复 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int BMS充电低温恢复 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(BMS充电低温恢复 / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
@@ -991,21 +990,21 @@ namespace LorlaTec.Protocols._232Protocol
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
                         byte[] buf = _rpack.Bytes;
                         int offset = 0;
-                        BmsInstance.FormCfg2[1].IsEnable = (int)buf[offset++] > 0;
-                        int BMS放电高温预警 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        BmsInstance.FormCfg2[1].IsEnable = buf[offset++] > 0;
+                        int BMS放电高温预警 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(BMS放电高温预警 / 10.0, 2) - 273).ToString("F2"));
-                        int BMS放电高温 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int BMS放电高温 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(BMS放电高温 / 10.0, 2) - 273).ToString("F2"));
-                        int BMS放电高温恢复 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int BMS放电高温恢复 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(BMS放电高温恢复 / 10.0, 2) - 273).ToString("F2"));
                         // The discharge low-temperature row shares the enable flag of the
                         // discharge high-temperature row.
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                        int BMS放电低温预警 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int BMS放电低温预警 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(BMS放电低温预警 / 10.0, 2) - 273).ToString("F2"));
-                        int BMS放电低温 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int BMS放电低温 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(BMS放电低温 / 10.0, 2) - 273).ToString("F2"));
-                        int BMS放电低温恢复 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int BMS放电低温恢复 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(BMS放电低温恢复 / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
@@ -1045,7 +1044,7 @@ namespace LorlaTec.Protocols._232Protocol
                         int offset = 0;
                         // The current is signed 16-bit and only its magnitude is kept. The
                         // following voltage byte counts units of 25, so raw 120 becomes 3000.
-                        int 充电低温截止电流 = (int)(short)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int 充电低温截止电流 = (short)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(充电低温截止电流));
                         byte 充电低温截止电压 = buf[offset++];
                         BmsInstance.BmsCfgs[2].Configs[4].SetValue(充电低温截止电压 * 25);
@@ -1085,12 +1084,12 @@ namespace LorlaTec.Protocols._232Protocol
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
                         byte[] buf = _rpack.Bytes;
                         int offset = 0;
-                        int SOC初始化电压 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int SOC初始化电压 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         // The voltage is in thousandths and is divided down, so raw 3200 gives
                         // 3.2. The current and the time are stored as they arrive.
                         BmsInstance.BmsCfgs[1].Configs[0].SetValue(SOC初始化电压 / 1000.0);
 
-                        int SOC初始化电流 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int SOC初始化电流 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.BmsCfgs[1].Configs[1].SetValue(SOC初始化电流);
 
                         byte SOC初始化时间 = buf[offset++];
@@ -1170,9 +1169,9 @@ namespace LorlaTec.Protocols._232Protocol
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
                         byte[] buf = _rpack.Bytes;
                         int offset = 0;
-                        int 参数值1 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int 参数值1 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.BmsCfgs[3].Configs[0].SetValue(参数值1 / 1000.0);
-                        int 参数值2 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int 参数值2 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.BmsCfgs[3].Configs[1].SetValue(参数值2);
                     }
                     break;
@@ -1212,9 +1211,9 @@ namespace LorlaTec.Protocols._232Protocol
                         int offset = 0;
                         // The voltage is in thousandths and is divided down; the second value is
                         // stored as it arrives.
-                        int 放电低压截压 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int 放电低压截压 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.BmsCfgs[3].Configs[2].SetValue(放电低压截压 / 1000.0);
-                        int 放电低压截止 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int 放电低压截止 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.BmsCfgs[3].Configs[3].SetValue(放电低压截止);
                     }
                     break;
@@ -1254,12 +1253,12 @@ namespace LorlaTec.Protocols._232Protocol
                         int offset = 0;
                         // Same enable, warning, protection and recovery layout as the other
                         // temperature groups, converted with value / 10 - 273.
-                        BmsInstance.FormCfg2[4].IsEnable = (int)buf[offset++] > 0;
-                        int 放电高压截压预警 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        BmsInstance.FormCfg2[4].IsEnable = buf[offset++] > 0;
+                        int 放电高压截压预警 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(放电高压截压预警 / 10.0, 2) - 273).ToString("F2"));
-                        int 放电高压截压 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int 放电高压截压 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(放电高压截压 / 10.0, 2) - 273).ToString("F2"));
-                        int 放电高压截压恢复 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int 放电高压截压恢复 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(放电高压截压恢复 / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
@@ -1301,22 +1300,22 @@ namespace LorlaTec.Protocols._232Protocol
                         BmsInstance.ReadStatu = string.Empty;
                         byte[] buf = _rpack.Bytes;
                         int offset = 0;
-                        BmsInstance.FormCfg2[6].IsEnable = (int)buf[offset++] > 0;
-                        int 环境温度高温预警 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        BmsInstance.FormCfg2[6].IsEnable = buf[offset++] > 0;
+                        int 环境温度高温预警 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(环境温度高温预警 / 10.0, 2) - 273).ToString("F2"));
-                        int 环境温度高温 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int 环境温度高温 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(环境温度高温 / 10.0, 2) - 273).ToString("F2"));
-                        int 环境温度高温恢复 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int 环境温度高温恢复 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(环境温度高温恢复 / 10.0, 2) - 273).ToString("F2"));
                         // The ambient low-temperature row follows the ambient high-temperature
                         // row's enable flag. The high row is decoded first here, which is the
                         // reverse of the charge and discharge groups.
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                        int 环境温度低温预警 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int 环境温度低温预警 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(环境温度低温预警 / 10.0, 2) - 273).ToString("F2"));
-                        int 环境温度低温 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int 环境温度低温 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(环境温度低温 / 10.0, 2) - 273).ToString("F2"));
-                        int 环境温度低温恢复 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int 环境温度低温恢复 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(环境温度低温恢复 / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
@@ -1326,13 +1325,13 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         byte[] buf = _rpack.Bytes;
                         int offset = 0;
-                        int 环境温度高温预警 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int 环境温度高温预警 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         // Each of the three big-endian values is stored multiplied by 10, so raw 6
                         // becomes 60.
                         BmsInstance.SystemCfgs[5].Configs[0].SetValue = (环境温度高温预警 * 10);
-                        int 环境温度高温 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int 环境温度高温 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.SystemCfgs[5].Configs[1].SetValue = (环境温度高温 * 10);
-                        int 环境温度高温恢复 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int 环境温度高温恢复 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.SystemCfgs[5].Configs[2].SetValue = (环境温度高温恢复 * 10);
 
                         Task.Factory.StartNew(() =>
@@ -1349,7 +1348,7 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         byte[] buf = _rpack.Bytes;
                         int offset = 0;
-                        int RD网络断网延时时间 = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int RD网络断网延时时间 = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.SystemCfgs[3].Configs[0].SetValue = RD网络断网延时时间;
                         Task.Factory.StartNew(() =>
                         {
@@ -1388,19 +1387,19 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         byte[] buf = _rpack.Bytes;
                         int offset = 0;
-                        byte c = buf[offset++];
-                        BmsInstance.CANProtocolNumber = c;
+                        byte canCount = buf[offset++];
+                        BmsInstance.CANProtocolNumber = canCount;
                         // Entries are appended, never cleared, so a repeated protocol-list reply
                         // adds a second copy of every serial unless the lists are emptied before
                         // the request. The layout is a count byte, that many serial bytes, then
                         // the same for RS485.
-                        for (int i = 0; i < c; i++)
+                        for (int i = 0; i < canCount; i++)
                         {
                             BmsInstance.CANProtocolList.Add(new ProtocolItem(buf[offset++]));
                         }
-                        byte r = buf[offset++];
-                        BmsInstance.RS485ProtocolNumber = r;
-                        for (int i = 0; i < r; i++)
+                        byte rs485Count = buf[offset++];
+                        BmsInstance.RS485ProtocolNumber = rs485Count;
+                        for (int i = 0; i < rs485Count; i++)
                         {
                             BmsInstance.RS485ProtocolList.Add(new ProtocolItem(buf[offset++]));
                         }
@@ -1422,7 +1421,7 @@ namespace LorlaTec.Protocols._232Protocol
                         bool isASCII = _rpack.PACKCOMMAND[0] == 0;
                         if (count == _rpack.PACKCOMMAND[2])
                         {
-                            ObservableCollection<ProtocolItem> getList = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
+                            ObservableCollection<ProtocolItem> protocols = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
                             for (int i = 0; i < count; i++)
                             {
                                 byte protocolNumber = buf[offset++];
@@ -1433,38 +1432,38 @@ namespace LorlaTec.Protocols._232Protocol
                                     // also end at the end of the payload without a terminator.
                                     while (offset < buf.Length)
                                     {
-                                        var temstr = Encoding.ASCII.GetString(buf, offset++, 1);
-                                        if (temstr == "\0") break;
-                                        pName += temstr;
+                                        var character = Encoding.ASCII.GetString(buf, offset++, 1);
+                                        if (character == "\0") break;
+                                        pName += character;
                                     }
                                 }
                                 else
                                 {
-                                    List<byte> utf8Str = new List<byte>();
+                                    List<byte> nameBytes = new List<byte>();
                                     while (offset < buf.Length)
                                     {
-                                        byte temstr = buf[offset++];
-                                        if (temstr == 0x00) break;
-                                        utf8Str.Add(temstr);
+                                        byte nameByte = buf[offset++];
+                                        if (nameByte == 0x00) break;
+                                        nameBytes.Add(nameByte);
                                     }
                                     // A leading byte in the range 0xE0 to 0xEF, whose hex text
                                     // starts with "E", is treated as UTF-8; anything else is
                                     // decoded as GB2312. An empty name gives an empty hex string
                                     // and takes the GB2312 branch.
-                                    if (BitConverter.ToString(utf8Str.ToArray()).Replace("-", "").StartsWith("E"))
+                                    if (BitConverter.ToString(nameBytes.ToArray()).Replace("-", "").StartsWith("E"))
                                     {
-                                        pName = Encoding.UTF8.GetString(utf8Str.ToArray());
+                                        pName = Encoding.UTF8.GetString(nameBytes.ToArray());
 
                                     }
                                     else
                                     {
-                                        pName = Encoding.GetEncoding("GB2312").GetString(utf8Str.ToArray());
+                                        pName = Encoding.GetEncoding("GB2312").GetString(nameBytes.ToArray());
                                     }
                                 }
 
                                 // Names are matched to entries by protocol serial, not by
                                 // position. A serial not present in the list is skipped.
-                                var item = getList.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
+                                var item = protocols.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
                                 if (item != null)
                                 {
                                     item.ProtocolName = pName;
@@ -1540,9 +1539,9 @@ namespace LorlaTec.Protocols._232Protocol
                         // error. buf[offset - 1] re-reads that same byte after the increment.
                         if (buf[offset++] == 1)
                         {
-                            byte count = buf[offset++];
+                            byte networkState = buf[offset++];
 
-                            switch (count)
+                            switch (networkState)
                             {
                                 case 00:
                                     // The network state byte selects a localised label; values
@@ -1575,23 +1574,23 @@ namespace LorlaTec.Protocols._232Protocol
                             // Each following string is a length byte and then that many ASCII
                             // bytes. The offset has to advance by exactly that length before the
                             // next length byte is read.
-                            byte count1 = buf[offset++];
-                            string backAddress = (Encoding.ASCII.GetString(_rpack.Bytes, offset, (int)count1) ?? "").Replace("\0", "").Replace(" ", "");
+                            byte backAddressLength = buf[offset++];
+                            string backAddress = (Encoding.ASCII.GetString(_rpack.Bytes, offset, backAddressLength) ?? "").Replace("\0", "").Replace(" ", "");
                             BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = backAddress;
-                            offset += count1;
-                            byte count2 = buf[offset++];
-                            string backAddress2 = (Encoding.ASCII.GetString(_rpack.Bytes, offset, (int)count2) ?? "").Replace("\0", "").Replace(" ", "");
+                            offset += backAddressLength;
+                            byte backAddress2Length = buf[offset++];
+                            string backAddress2 = (Encoding.ASCII.GetString(_rpack.Bytes, offset, backAddress2Length) ?? "").Replace("\0", "").Replace(" ", "");
                             BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = backAddress2;
-                            offset += count2;
+                            offset += backAddress2Length;
                             // A single plain number sits between the two pairs of strings.
                             byte counter4 = buf[offset++];
                             BmsInstance.SystemCfgs[8].Configs[4].SetStrValue = counter4.ToString();
-                            byte counter5 = buf[offset++];
-                            string backAddressBackUp = (Encoding.ASCII.GetString(_rpack.Bytes, offset, (int)counter5) ?? "").Replace("\0", "").Replace(" ", "");
+                            byte backAddressBackUpLength = buf[offset++];
+                            string backAddressBackUp = (Encoding.ASCII.GetString(_rpack.Bytes, offset, backAddressBackUpLength) ?? "").Replace("\0", "").Replace(" ", "");
                             BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = backAddressBackUp;
-                            offset += counter5;
-                            byte counter6 = buf[offset++];
-                            string backAddress2BackUp = (Encoding.ASCII.GetString(_rpack.Bytes, offset, (int)counter6) ?? "").Replace("\0", "").Replace(" ", "");
+                            offset += backAddressBackUpLength;
+                            byte backAddress2BackUpLength = buf[offset++];
+                            string backAddress2BackUp = (Encoding.ASCII.GetString(_rpack.Bytes, offset, backAddress2BackUpLength) ?? "").Replace("\0", "").Replace(" ", "");
                             BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = backAddress2BackUp;
                             Task.Factory.StartNew(() =>
                             {
@@ -1639,8 +1638,8 @@ namespace LorlaTec.Protocols._232Protocol
                         int offset = 0;
                         if (buf[offset++] == 1)
                         {
-                            byte count = buf[offset++];
-                            string backAddress = (Encoding.ASCII.GetString(_rpack.Bytes, offset, (int)count) ?? "").Replace("\0", "").Replace(" ", "");
+                            byte backAddressLength = buf[offset++];
+                            string backAddress = (Encoding.ASCII.GetString(_rpack.Bytes, offset, backAddressLength) ?? "").Replace("\0", "").Replace(" ", "");
                             BmsInstance.SystemCfgs[9].Configs[0].SetStrValue = backAddress;
                             Task.Factory.StartNew(() =>
                             {
@@ -1793,7 +1792,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Fixed frame layout: bytes 2 and 3 form the big-endian sub-command,
                             // byte 4 is the result code with 0 meaning success, bytes 5 and 6 give
                             // the big-endian data length, and the data starts at byte 7.
-                            byte count = buf[4];
+                            byte resultCode = buf[4];
                             string info = "";
                             var length = buf[5] << 8 | buf[6];
                             switch (buf[2] << 8 | buf[3])
@@ -1865,7 +1864,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     // The result code is turned into a readable reason only for
                                     // this sub-command. For the others a failure notice carries no
                                     // reason text.
-                                    switch (count)
+                                    switch (resultCode)
                                     {
                                         case 0x00:
                                             info = ResourceManager.Current.GetStringResourceByKey("ReadParameterSuccessful");
@@ -1908,7 +1907,7 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             // The notice depends only on the result code in byte 4, whatever the
                             // sub-command.
-                            if (count == 0x00)
+                            if (resultCode == 0x00)
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -1949,7 +1948,7 @@ namespace LorlaTec.Protocols._232Protocol
                         int offset = 0;
                         BmsInstance.MCUFreqClockType = buf[offset++] == 0x00 ? ResourceManager.Current.GetStringResourceByKey("external") : ResourceManager.Current.GetStringResourceByKey("internal");
                         BmsInstance.AbnormalStatusOfMCU = buf[offset++] == 0x00 ? ResourceManager.Current.GetStringResourceByKey("normal") : ResourceManager.Current.GetStringResourceByKey("abnormal");
-                        int operatingTime = (int)(ushort)((buf[offset++] << 8) + (int)buf[offset++]);
+                        int operatingTime = (ushort)((buf[offset++] << 8) + buf[offset++]);
                         BmsInstance.InternalMCUOperatingTime = operatingTime.ToString();
                         Task.Factory.StartNew(() =>
                         {
