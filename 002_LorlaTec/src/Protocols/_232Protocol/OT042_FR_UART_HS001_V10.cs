@@ -29,8 +29,7 @@ namespace LorlaTec.Protocols._232Protocol
         /// </summary>
         public override void AnalyseData(RecivePack _rpack)
         {
-            byte command = _rpack.cmd;
-            switch (command)
+            switch (_rpack.cmd)
             {
                 case 0x63:
                     {
@@ -373,10 +372,10 @@ namespace LorlaTec.Protocols._232Protocol
                             // The last 10 bytes hold the hardware version and everything before
                             // them the software version. The payload must therefore be at least 10
                             // bytes long.
-                            int info_len = _rpack.Bytes.Length - 10;
-                            string info = (Encoding.ASCII.GetString(_rpack.Bytes, 0, info_len) ?? "").Replace("\0", "").Replace(" ", "");
+                            int versionLength = _rpack.Bytes.Length - 10;
+                            string info = (Encoding.ASCII.GetString(_rpack.Bytes, 0, versionLength) ?? "").Replace("\0", "").Replace(" ", "");
                             BmsInstance.PACESoftWareVersion = info;
-                            info = (Encoding.ASCII.GetString(_rpack.Bytes, info_len, 10) ?? "").Replace("\0", "").Replace(" ", "");
+                            info = (Encoding.ASCII.GetString(_rpack.Bytes, versionLength, 10) ?? "").Replace("\0", "").Replace(" ", "");
                             BmsInstance.HardwareVersion = info;
                         }
                     }
@@ -389,39 +388,39 @@ namespace LorlaTec.Protocols._232Protocol
                             // InfoLen counts two characters per byte, so halving it gives the byte
                             // count. The first 20 bytes become BMSInfo. Any bytes past the 20th
                             // become PACKInfo.
-                            int num = _rpack.InfoLen / 2;
+                            int byteCount = _rpack.InfoLen / 2;
                             byte[] dataM = new byte[20];
-                            bool flag = false;
-                            int tempNum = num - 20;
-                            byte[] pinfo = new byte[Math.Max(tempNum, 0)];
-                            string strM = string.Empty;
-                            string ss = string.Empty;
-                            for (int i = 0; i < num; i++)
+                            bool havePACK = false;
+                            int packLength = byteCount - 20;
+                            byte[] pinfo = new byte[Math.Max(packLength, 0)];
+                            string bmsInfo = string.Empty;
+                            string packInfo = string.Empty;
+                            for (int i = 0; i < byteCount; i++)
                             {
                                 if (i <= 19)
                                 {
-                                    string sss = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    strM += sss;
+                                    string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                    bmsInfo += character;
                                 }
                                 else
                                 {
-                                    flag = true;
-                                    if (i - 20 < tempNum)
+                                    havePACK = true;
+                                    if (i - 20 < packLength)
                                     {
-                                        string sss = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                        ss += sss;
+                                        string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                        packInfo += character;
                                     }
                                 }
                             }
-                            strM = strM.Replace("\0", "").Replace(" ", "");
+                            bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
                             // PACKInfo is replaced only when the payload was longer than 20 bytes.
                             // A shorter reply leaves the previous PACKInfo in place.
-                            if (flag)
+                            if (havePACK)
                             {
-                                ss = ss.Replace("\0", "").Replace(" ", "");
-                                BmsInstance.PACKInfo = ss;
+                                packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                                BmsInstance.PACKInfo = packInfo;
                             }
-                            BmsInstance.BMSInfo = strM;
+                            BmsInstance.BMSInfo = bmsInfo;
                         }
                     }
                     break;
@@ -442,25 +441,25 @@ namespace LorlaTec.Protocols._232Protocol
                                 {
                                     byte[] bytes = _rpack.Bytes;
                                     SinglePackData data = new SinglePackData();
-                                    // Each record is a fixed sequence of fields. num advances
+                                    // Each record is a fixed sequence of fields. offset advances
                                     // through them in the order below.
                                     data.PackNo = 1;
-                                    int num = 0;
+                                    int offset = 0;
                                     string dataTime = string.Empty;
                                     // The year is an offset from 2000. Unlike the 0xB1 clock,
                                     // month, day and time are not zero-padded, so a record shows
                                     // as, for example, 2024-3-7 9:5:0.
-                                    dataTime += (bytes[num++] + 2000).ToString();
+                                    dataTime += (bytes[offset++] + 2000).ToString();
                                     dataTime += "-";
-                                    dataTime += bytes[num++].ToString();
+                                    dataTime += bytes[offset++].ToString();
                                     dataTime += "-";
-                                    dataTime += bytes[num++].ToString();
+                                    dataTime += bytes[offset++].ToString();
                                     dataTime += " ";
-                                    dataTime += bytes[num++].ToString();
+                                    dataTime += bytes[offset++].ToString();
                                     dataTime += ":";
-                                    dataTime += bytes[num++].ToString();
+                                    dataTime += bytes[offset++].ToString();
                                     dataTime += ":";
-                                    dataTime += bytes[num++].ToString();
+                                    dataTime += bytes[offset++].ToString();
                                     data.DataTime = dataTime;
                                     // Index is taken from the count before the record is added on
                                     // the UI thread. Two records parsed before the UI catches up
@@ -468,31 +467,31 @@ namespace LorlaTec.Protocols._232Protocol
                                     data.Index = BmsInstance.BoardData.Count + 1;
 
                                     // A count byte is followed by that many 16-bit cell voltages.
-                                    // C# evaluates operands left to right, so the first num++
+                                    // C# evaluates operands left to right, so the first offset++
                                     // reads the high byte.
-                                    var bV = bytes[num++];
-                                    for (int j = 0; j < bV; j++)
+                                    var cellCount = bytes[offset++];
+                                    for (int j = 0; j < cellCount; j++)
                                     {
-                                        data.SingleBMSVoltages.Add((ushort)(bytes[num++] << 8) + bytes[num++]);
+                                        data.SingleBMSVoltages.Add((ushort)(bytes[offset++] << 8) + bytes[offset++]);
                                     }
 
-                                    var tV = bytes[num++];
-                                    for (int k = 0; k < tV; k++)
+                                    var temperatureCount = bytes[offset++];
+                                    for (int k = 0; k < temperatureCount; k++)
                                     {
                                         // Same 0.1 K scale as the live temperatures. For example,
                                         // 0x0BA4 = 2980 gives 25.0.
-                                        var temperature = (((ushort)(bytes[num++] << 8) + bytes[num++]) - 2730) / 10.0;
+                                        var temperature = (((ushort)(bytes[offset++] << 8) + bytes[offset++]) - 2730) / 10.0;
                                         data.Temperatures.Add(temperature);
                                     }
 
                                     // Current is signed and in 0.01 A. For example, 0xFF38 is
                                     // -200, which gives -2.00.
-                                    data.Current = ((short)((bytes[num++] << 8) + bytes[num++])) / 100.0;
-                                    data.TotalVoltage = ((ushort)(bytes[num++] << 8) + bytes[num++]) / 1000.0;
+                                    data.Current = ((short)((bytes[offset++] << 8) + bytes[offset++])) / 100.0;
+                                    data.TotalVoltage = ((ushort)(bytes[offset++] << 8) + bytes[offset++]) / 1000.0;
                                     // Capacities are stored in units of 10. A raw 2000 becomes
                                     // 20000.
-                                    data.RemainingCapacity = ((ushort)(bytes[num++] << 8) + bytes[num++]) * 10;
-                                    data.FullCapacity = ((ushort)(bytes[num++] << 8) + bytes[num++]) * 10;
+                                    data.RemainingCapacity = ((ushort)(bytes[offset++] << 8) + bytes[offset++]) * 10;
+                                    data.FullCapacity = ((ushort)(bytes[offset++] << 8) + bytes[offset++]) * 10;
                                     // SOC is rounded to a whole number and clamped to 0 to 100.
                                     var soc = Math.Round((data.RemainingCapacity / data.FullCapacity) * 100, 0);
                                     if (soc > 100)
@@ -506,46 +505,46 @@ namespace LorlaTec.Protocols._232Protocol
                                     data.SOC = soc;
 
                                     // The next five bytes are, in order, protect state 1 and 2,
-                                    // fault state, and alarm state 1 and 2. Their names are reused
-                                    // locals and only feed the status texts below.
-                                    byte adr = bytes[num++];
-                                    byte swt = bytes[num++];
+                                    // fault state, and alarm state 1 and 2. They only feed the status
+                                    // texts below.
+                                    byte protectState1 = bytes[offset++];
+                                    byte protectState2 = bytes[offset++];
 
-                                    byte bms = bytes[num++];
-                                    byte can = bytes[num++];
-                                    byte chk = bytes[num++];
+                                    byte errState1 = bytes[offset++];
+                                    byte alarmState1 = bytes[offset++];
+                                    byte alarmState2 = bytes[offset++];
 
                                     // The trailing fields are optional. Each is read only if the
                                     // record is long enough and otherwise stays 0, so shorter
                                     // records from older boards still parse.
-                                    byte cmd = 0x00;
-                                    if (bytes.Count() >= num + 1)
+                                    byte instructionState = 0x00;
+                                    if (bytes.Count() >= offset + 1)
                                     {
-                                        cmd = bytes[num++];
+                                        instructionState = bytes[offset++];
                                     }
                                     // Two bytes are skipped here without being read.
-                                    num++;
-                                    num++;
+                                    offset++;
+                                    offset++;
 
-                                    byte end = 0x00;
-                                    if (bytes.Count() >= num + 1)
+                                    byte errState2 = 0x00;
+                                    if (bytes.Count() >= offset + 1)
                                     {
-                                        end = bytes[num++];
+                                        errState2 = bytes[offset++];
                                     }
-                                    byte fan = 0x00;
-                                    if (bytes.Count() >= num + 1)
+                                    byte fanState = 0x00;
+                                    if (bytes.Count() >= offset + 1)
                                     {
-                                        fan = bytes[num++];
+                                        fanState = bytes[offset++];
                                     }
-                                    byte rea = 0x00;
-                                    if (bytes.Count() >= num + 1)
+                                    byte reasonState1 = 0x00;
+                                    if (bytes.Count() >= offset + 1)
                                     {
-                                        rea = bytes[num++];
+                                        reasonState1 = bytes[offset++];
                                     }
-                                    byte val = 0x00;
-                                    if (bytes.Count() >= num + 1)
+                                    byte reasonState2 = 0x00;
+                                    if (bytes.Count() >= offset + 1)
                                     {
-                                        val = bytes[num++];
+                                        reasonState2 = bytes[offset++];
                                     }
 
                                     // Max and Min throw on an empty sequence. A record with no
@@ -554,10 +553,10 @@ namespace LorlaTec.Protocols._232Protocol
                                     data.SingleMinVoltage = data.SingleBMSVoltages.Min();
                                     data.SingleVoltageDiff = data.SingleMaxVoltage - data.SingleMinVoltage;
 
-                                    data.ErrMsg = GetFaultStr(bms, end, fan);
-                                    data.ProtectMsg = GetProtectStr(adr, swt, cmd, null);
-                                    data.WarnningMsg = GetAlarmStr(can, chk);
-                                    data.RecordReason = GetStatusStr(rea, val);
+                                    data.ErrMsg = GetFaultStr(errState1, errState2, fanState);
+                                    data.ProtectMsg = GetProtectStr(protectState1, protectState2, instructionState, null);
+                                    data.WarnningMsg = GetAlarmStr(alarmState1, alarmState2);
+                                    data.RecordReason = GetStatusStr(reasonState1, reasonState2);
 
                                     // The grid columns are sized from the first record's cell and
                                     // probe counts before any row is added.
@@ -659,24 +658,24 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
                             var bytes = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
                             // Layout: an enable byte, three 16-bit values in mV (warning, protect,
                             // recovery), then a delay byte.
-                            BmsInstance.FormCfg1[0].IsEnable = bytes[num++] != 0x00;
-                            ushort temp = (ushort)(bytes[num++] * 256 + bytes[num++]);
+                            BmsInstance.FormCfg1[0].IsEnable = bytes[offset++] != 0x00;
+                            ushort warning = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
                             // mV is turned into V with three decimals. For example, 3650 gives
                             // "3.650".
-                            BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
+                            BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
 
-                            ushort temp1 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(temp1 / 1000.0, 3).ToString("F3"));
+                            ushort protection = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
 
-                            ushort temp2 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(temp2 / 1000.0, 3).ToString("F3"));
+                            ushort recovery = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
 
-                            byte temp3 = bytes[num++];
+                            byte delay = bytes[offset++];
                             // The delay byte is scaled by 100. For example, 20 gives "2000".
-                            BmsInstance.FormCfg1[0].SetProtectionDelayValue((temp3 * 100).ToString());
+                            BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
                         }
                     }
                     break;
@@ -716,19 +715,19 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
                             var bytes = _rpack.Bytes;
-                            int num = 0;
-                            BmsInstance.FormCfg1[1].IsEnable = bytes[num++] != 0x00;
-                            ushort temp = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
+                            int offset = 0;
+                            BmsInstance.FormCfg1[1].IsEnable = bytes[offset++] != 0x00;
+                            ushort warning = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
 
-                            ushort temp1 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(temp1 / 1000.0, 3).ToString("F3"));
+                            ushort protection = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
 
-                            ushort temp2 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(temp2 / 1000.0, 3).ToString("F3"));
+                            ushort recovery = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
 
-                            byte temp3 = bytes[num++];
-                            BmsInstance.FormCfg1[1].SetProtectionDelayValue((temp3 * 100).ToString());
+                            byte delay = bytes[offset++];
+                            BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
                         }
                     }
                     break;
@@ -768,19 +767,19 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
                             var bytes = _rpack.Bytes;
-                            int num = 0;
-                            BmsInstance.FormCfg1[2].IsEnable = bytes[num++] != 0x00;
-                            ushort temp = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
+                            int offset = 0;
+                            BmsInstance.FormCfg1[2].IsEnable = bytes[offset++] != 0x00;
+                            ushort warning = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
 
-                            ushort temp1 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(temp1 / 1000.0, 3).ToString("F3"));
+                            ushort protection = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
 
-                            ushort temp2 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(temp2 / 1000.0, 3).ToString("F3"));
+                            ushort recovery = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
 
-                            byte temp3 = bytes[num++];
-                            BmsInstance.FormCfg1[2].SetProtectionDelayValue((temp3 * 100).ToString());
+                            byte delay = bytes[offset++];
+                            BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
                         }
                     }
                     break;
@@ -820,19 +819,19 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
                             var bytes = _rpack.Bytes;
-                            int num = 0;
-                            BmsInstance.FormCfg1[3].IsEnable = bytes[num++] != 0x00;
-                            ushort temp = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
+                            int offset = 0;
+                            BmsInstance.FormCfg1[3].IsEnable = bytes[offset++] != 0x00;
+                            ushort warning = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
 
-                            ushort temp1 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(temp1 / 1000.0, 3).ToString("F3"));
+                            ushort protection = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
 
-                            ushort temp2 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(temp2 / 1000.0, 3).ToString("F3"));
+                            ushort recovery = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
 
-                            byte temp3 = bytes[num++];
-                            BmsInstance.FormCfg1[3].SetProtectionDelayValue((temp3 * 100).ToString());
+                            byte delay = bytes[offset++];
+                            BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
                         }
                     }
                     break;
@@ -872,16 +871,16 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
                             var bytes = _rpack.Bytes;
-                            int num = 0;
-                            BmsInstance.BmsCfgs[0].IsEnable = bytes[num++] != 0x00;
-                            ushort temp = (ushort)(bytes[num++] * 256 + bytes[num++]);
+                            int offset = 0;
+                            BmsInstance.BmsCfgs[0].IsEnable = bytes[offset++] != 0x00;
+                            ushort warning = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
                             // These values go to SetValue unscaled. Only the delay byte is
                             // multiplied by 100.
-                            BmsInstance.BmsCfgs[0].Configs[0].SetValue(temp);
-                            ushort temp1 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.BmsCfgs[0].Configs[1].SetValue(temp1);
-                            byte temp2 = bytes[num++];
-                            BmsInstance.BmsCfgs[0].Configs[2].SetValue(temp2 * 100);
+                            BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
+                            ushort protection = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.BmsCfgs[0].Configs[1].SetValue(protection);
+                            byte delay = bytes[offset++];
+                            BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
                         }
                     }
                     break;
@@ -921,17 +920,17 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
                             var bytes = _rpack.Bytes;
-                            int num = 0;
-                            BmsInstance.BmsCfgs[2].IsEnable = bytes[num++] != 0x00;
-                            ushort temp = (ushort)(bytes[num++] * 256 + bytes[num++]);
+                            int offset = 0;
+                            BmsInstance.BmsCfgs[2].IsEnable = bytes[offset++] != 0x00;
+                            ushort warning = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
                             // The raw word is read as signed and its magnitude stored. For
                             // example, 0xFF9C is -100, which is stored as 100.
-                            BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs((short)temp));
-                            ushort temp1 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs((short)temp1));
+                            BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs((short)warning));
+                            ushort protection = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs((short)protection));
 
-                            byte temp2 = bytes[num++];
-                            BmsInstance.BmsCfgs[2].Configs[2].SetValue(temp2 * 100);
+                            byte delay = bytes[offset++];
+                            BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
                         }
                     }
                     break;
@@ -971,30 +970,30 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
                             var bytes = _rpack.Bytes;
-                            int num = 0;
-                            BmsInstance.FormCfg2[0].IsEnable = bytes[num++] != 0x00;
-                            ushort temp = (ushort)(bytes[num++] * 256 + bytes[num++]);
+                            int offset = 0;
+                            BmsInstance.FormCfg2[0].IsEnable = bytes[offset++] != 0x00;
+                            ushort warning = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
                             // Temperature thresholds are in 0.1 K with 273 subtracted after
                             // scaling. For example, 3230 gives 323.0 - 273 = "50.00".
-                            BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round((temp / 10.0), 2) - 273).ToString("F2"));
+                            BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round((warning / 10.0), 2) - 273).ToString("F2"));
 
-                            ushort temp1 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg2[0].SetProtectValue((Math.Round((temp1 / 10.0), 2) - 273).ToString("F2"));
+                            ushort protection = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg2[0].SetProtectValue((Math.Round((protection / 10.0), 2) - 273).ToString("F2"));
 
-                            ushort temp2 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round((temp2 / 10.0), 2) - 273).ToString("F2"));
+                            ushort recovery = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round((recovery / 10.0), 2) - 273).ToString("F2"));
 
                             // One enable byte controls both FormCfg2[0] and FormCfg2[2]. The
                             // second triple of values belongs to FormCfg2[2].
                             BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                            ushort temp3 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round((temp3 / 10.0), 2) - 273).ToString("F2"));
+                            ushort secondWarning = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round((secondWarning / 10.0), 2) - 273).ToString("F2"));
 
-                            ushort temp4 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg2[2].SetProtectValue((Math.Round((temp4 / 10.0), 2) - 273).ToString("F2"));
+                            ushort secondProtection = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg2[2].SetProtectValue((Math.Round((secondProtection / 10.0), 2) - 273).ToString("F2"));
 
-                            ushort temp5 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round((temp5 / 10.0), 2) - 273).ToString("F2"));
+                            ushort secondRecovery = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round((secondRecovery / 10.0), 2) - 273).ToString("F2"));
                         }
                     }
                     break;
@@ -1034,27 +1033,27 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
                             var bytes = _rpack.Bytes;
-                            int num = 0;
-                            BmsInstance.FormCfg2[1].IsEnable = bytes[num++] != 0x00;
-                            ushort temp = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round((temp / 10.0), 2) - 273).ToString("F2"));
+                            int offset = 0;
+                            BmsInstance.FormCfg2[1].IsEnable = bytes[offset++] != 0x00;
+                            ushort warning = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round((warning / 10.0), 2) - 273).ToString("F2"));
 
-                            ushort temp1 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg2[1].SetProtectValue((Math.Round((temp1 / 10.0), 2) - 273).ToString("F2"));
+                            ushort protection = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg2[1].SetProtectValue((Math.Round((protection / 10.0), 2) - 273).ToString("F2"));
 
-                            ushort temp2 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round((temp2 / 10.0), 2) - 273).ToString("F2"));
+                            ushort recovery = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round((recovery / 10.0), 2) - 273).ToString("F2"));
 
                             // FormCfg2[1] and FormCfg2[3] share one enable byte in the same way.
                             BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                            ushort temp3 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round((temp3 / 10.0), 2) - 273).ToString("F2"));
+                            ushort secondWarning = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round((secondWarning / 10.0), 2) - 273).ToString("F2"));
 
-                            ushort temp4 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg2[3].SetProtectValue((Math.Round((temp4 / 10.0), 2) - 273).ToString("F2"));
+                            ushort secondProtection = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg2[3].SetProtectValue((Math.Round((secondProtection / 10.0), 2) - 273).ToString("F2"));
 
-                            ushort temp5 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round((temp5 / 10.0), 2) - 273).ToString("F2"));
+                            ushort secondRecovery = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round((secondRecovery / 10.0), 2) - 273).ToString("F2"));
                         }
                     }
                     break;
@@ -1094,12 +1093,12 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
                             var bytes = _rpack.Bytes;
-                            int num = 0;
-                            ushort temp = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs((short)temp));
-                            byte temp1 = (byte)(bytes[num++]);
+                            int offset = 0;
+                            ushort protection = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs((short)protection));
+                            byte delay = (byte)(bytes[offset++]);
                             // This byte is scaled by 25. For example, 4 gives 100.
-                            BmsInstance.BmsCfgs[2].Configs[4].SetValue(temp1 * 25);
+                            BmsInstance.BmsCfgs[2].Configs[4].SetValue(delay * 25);
                         }
                     }
                     break;
@@ -1139,10 +1138,10 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
                             var bytes = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
                             // The payload is a single byte, read without advancing.
-                            byte temp1 = (byte)(bytes[num]);
-                            BmsInstance.BmsCfgs[2].Configs[5].SetValue(temp1 * 25);
+                            byte shortCircuitDelay = (byte)(bytes[offset]);
+                            BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
                         }
                     }
                     break;
@@ -1183,12 +1182,12 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
                             var bytes = _rpack.Bytes;
-                            int num = 0;
-                            ushort temp = (ushort)(bytes[num++] * 256 + bytes[num++]);
+                            int offset = 0;
+                            ushort sleepVoltage = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
                             // The first word is in thousandths and the second is used as is.
-                            BmsInstance.BmsCfgs[3].Configs[2].SetValue(temp / 1000.0);
-                            ushort temp1 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.BmsCfgs[3].Configs[3].SetValue(temp1);
+                            BmsInstance.BmsCfgs[3].Configs[2].SetValue(sleepVoltage / 1000.0);
+                            ushort sleepDelay = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
                         }
                     }
                     break;
@@ -1230,11 +1229,11 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
                             var bytes = _rpack.Bytes;
-                            int num = 0;
-                            ushort temp = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.BmsCfgs[3].Configs[0].SetValue(temp / 1000.0);
-                            ushort temp1 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.BmsCfgs[3].Configs[1].SetValue(temp1);
+                            int offset = 0;
+                            ushort balanceStartVoltage = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.BmsCfgs[3].Configs[0].SetValue(balanceStartVoltage / 1000.0);
+                            ushort balanceVoltageDiff = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
                         }
                     }
                     break;
@@ -1276,14 +1275,14 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
                             var bytes = _rpack.Bytes;
-                            int num = 0;
-                            ushort temp = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.BmsCfgs[1].Configs[0].SetValue(temp / 1000.0);
-                            ushort temp1 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.BmsCfgs[1].Configs[1].SetValue(temp1);
+                            int offset = 0;
+                            ushort cutOffVoltage = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / 1000.0);
+                            ushort cutOffCurrent = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
                             // The last byte is stored unscaled.
-                            byte temp2 = (byte)(bytes[num++]);
-                            BmsInstance.BmsCfgs[1].Configs[2].SetValue(temp2);
+                            byte lowSocWarning = (byte)(bytes[offset++]);
+                            BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowSocWarning);
                         }
                     }
                     break;
@@ -1323,16 +1322,16 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
                             var bytes = _rpack.Bytes;
-                            int num = 0;
-                            BmsInstance.FormCfg2[4].IsEnable = bytes[num++] != 0x00;
-                            ushort temp = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round((temp / 10.0), 2) - 273).ToString("F2"));
+                            int offset = 0;
+                            BmsInstance.FormCfg2[4].IsEnable = bytes[offset++] != 0x00;
+                            ushort warning = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round((warning / 10.0), 2) - 273).ToString("F2"));
 
-                            ushort temp1 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg2[4].SetProtectValue((Math.Round((temp1 / 10.0), 2) - 273).ToString("F2"));
+                            ushort protection = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg2[4].SetProtectValue((Math.Round((protection / 10.0), 2) - 273).ToString("F2"));
 
-                            ushort temp2 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round((temp2 / 10.0), 2) - 273).ToString("F2"));
+                            ushort recovery = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round((recovery / 10.0), 2) - 273).ToString("F2"));
                         }
                     }
                     break;
@@ -1375,28 +1374,28 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             BmsInstance.ReadStatu = String.Empty;
                             var bytes = _rpack.Bytes;
-                            int num = 0;
-                            BmsInstance.FormCfg2[6].IsEnable = bytes[num++] != 0x00;
-                            ushort temp = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round((temp / 10.0), 2) - 273).ToString("F2"));
+                            int offset = 0;
+                            BmsInstance.FormCfg2[6].IsEnable = bytes[offset++] != 0x00;
+                            ushort warning = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round((warning / 10.0), 2) - 273).ToString("F2"));
 
-                            ushort temp1 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg2[6].SetProtectValue((Math.Round((temp1 / 10.0), 2) - 273).ToString("F2"));
+                            ushort protection = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg2[6].SetProtectValue((Math.Round((protection / 10.0), 2) - 273).ToString("F2"));
 
-                            ushort temp2 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round((temp2 / 10.0), 2) - 273).ToString("F2"));
+                            ushort recovery = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round((recovery / 10.0), 2) - 273).ToString("F2"));
 
                             // FormCfg2[6] and FormCfg2[5] share one enable byte. The second triple
                             // of values belongs to FormCfg2[5].
                             BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                            ushort temp3 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round((temp3 / 10.0), 2) - 273).ToString("F2"));
+                            ushort secondWarning = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round((secondWarning / 10.0), 2) - 273).ToString("F2"));
 
-                            ushort temp4 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg2[5].SetProtectValue((Math.Round((temp4 / 10.0), 2) - 273).ToString("F2"));
+                            ushort secondProtection = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg2[5].SetProtectValue((Math.Round((secondProtection / 10.0), 2) - 273).ToString("F2"));
 
-                            ushort temp5 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round((temp5 / 10.0), 2) - 273).ToString("F2"));
+                            ushort secondRecovery = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round((secondRecovery / 10.0), 2) - 273).ToString("F2"));
                         }
                     }
                     break;
@@ -1406,14 +1405,14 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             GlobalMaster.RestoreStatus();
                             var bytes = _rpack.Bytes;
-                            int num = 0;
-                            ushort temp = (ushort)(bytes[num++] * 256 + bytes[num++]);
+                            int offset = 0;
+                            ushort remainingCapacity = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
                             // Three 16-bit values, each scaled by 10. For example, 500 gives 5000.
-                            BmsInstance.SystemCfgs[5].Configs[0].SetValue = temp * 10;
-                            ushort temp1 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.SystemCfgs[5].Configs[1].SetValue = temp1 * 10;
-                            ushort temp3 = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.SystemCfgs[5].Configs[2].SetValue = temp3 * 10;
+                            BmsInstance.SystemCfgs[5].Configs[0].SetValue = remainingCapacity * 10;
+                            ushort fullCapacity = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.SystemCfgs[5].Configs[1].SetValue = fullCapacity * 10;
+                            ushort designCapacity = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.SystemCfgs[5].Configs[2].SetValue = designCapacity * 10;
                             Task.Factory.StartNew(() =>
                             {
                                 BmsInstance.ShowSuccess = true;
@@ -1429,9 +1428,9 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             GlobalMaster.RestoreStatus();
                             var bytes = _rpack.Bytes;
-                            int num = 0;
-                            ushort temp = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                            BmsInstance.SystemCfgs[3].Configs[0].SetValue = temp;
+                            int offset = 0;
+                            ushort startUpCurrent = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                            BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
                             Task.Factory.StartNew(() =>
                             {
                                 BmsInstance.ShowSuccess = true;
@@ -1447,14 +1446,14 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             GlobalMaster.RestoreStatus();
                             var bytes = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
                             // Exactly three bytes are expected: CAN protocol, RS485 protocol and
                             // mode. Any other length sets all three to -1 to mark them unknown.
                             if (bytes.Length == 3)
                             {
-                                BmsInstance.ProtocolSetting.CanProtocol = bytes[num++];
-                                BmsInstance.ProtocolSetting.RS485Protocol = bytes[num++];
-                                BmsInstance.ProtocolSetting.Mode = bytes[num++];
+                                BmsInstance.ProtocolSetting.CanProtocol = bytes[offset++];
+                                BmsInstance.ProtocolSetting.RS485Protocol = bytes[offset++];
+                                BmsInstance.ProtocolSetting.Mode = bytes[offset++];
                             }
                             else
                             {
@@ -1471,23 +1470,23 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             GlobalMaster.RestoreStatus();
                             var bytes = _rpack.Bytes;
-                            int i = 0;
-                            int S1 = (int)bytes[i++] + 2000;
-                            int M1 = (int)bytes[i++];
-                            int D1 = (int)bytes[i++];
-                            int H1 = (int)bytes[i++];
-                            int Min1 = (int)bytes[i++];
-                            int Sec1 = (int)bytes[i++];
+                            int offset = 0;
+                            int startYear = bytes[offset++] + 2000;
+                            int startMonth = bytes[offset++];
+                            int startDay = bytes[offset++];
+                            int startHour = bytes[offset++];
+                            int startMinute = bytes[offset++];
+                            int startSecond = bytes[offset++];
 
-                            int S2 = (int)bytes[i++] + 2000;
-                            int M2 = (int)bytes[i++];
-                            int D2 = (int)bytes[i++];
-                            int H2 = (int)bytes[i++];
-                            int Min2 = (int)bytes[i++];
-                            int Sec2 = (int)bytes[i];
+                            int endYear = bytes[offset++] + 2000;
+                            int endMonth = bytes[offset++];
+                            int endDay = bytes[offset++];
+                            int endHour = bytes[offset++];
+                            int endMinute = bytes[offset++];
+                            int endSecond = bytes[offset];
                             // Fields are not zero-padded, for example 7/3/2024 9:5:0.
-                            BmsInstance.RentalDateStart = $"{D1}/{M1}/{S1} {H1}:{Min1}:{Sec1}";
-                            BmsInstance.RentalDateEnd = $"{D2}/{M2}/{S2} {H2}:{Min2}:{Sec2}";
+                            BmsInstance.RentalDateStart = $"{startDay}/{startMonth}/{startYear} {startHour}:{startMinute}:{startSecond}";
+                            BmsInstance.RentalDateEnd = $"{endDay}/{endMonth}/{endYear} {endHour}:{endMinute}:{endSecond}";
                             if (BmsInstance.IsCheckRental)
                             {
                                 // The end date is parsed with the current culture from a
@@ -1508,21 +1507,21 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             GlobalMaster.RestoreStatus();
                             var bytes = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
                             // The payload is a count byte followed by that many CAN serials, then
                             // a count byte followed by that many RS485 serials. Items are appended
                             // to the lists, which are not cleared here.
-                            byte count = bytes[num++];
-                            BmsInstance.CANProtocolNumber = count;
-                            for (int i = 0; i < count; i++)
+                            byte canCount = bytes[offset++];
+                            BmsInstance.CANProtocolNumber = canCount;
+                            for (int i = 0; i < canCount; i++)
                             {
-                                BmsInstance.CANProtocolList.Add(new ProtocolItem(bytes[num++]));
+                                BmsInstance.CANProtocolList.Add(new ProtocolItem(bytes[offset++]));
                             }
-                            byte count1 = bytes[num++];
-                            BmsInstance.RS485ProtocolNumber = count1;
-                            for (int i = 0; i < count1; i++)
+                            byte rs485Count = bytes[offset++];
+                            BmsInstance.RS485ProtocolNumber = rs485Count;
+                            for (int i = 0; i < rs485Count; i++)
                             {
-                                BmsInstance.RS485ProtocolList.Add(new ProtocolItem(bytes[num++]));
+                                BmsInstance.RS485ProtocolList.Add(new ProtocolItem(bytes[offset++]));
                             }
                         }
                     }
@@ -1533,59 +1532,59 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             GlobalMaster.RestoreStatus();
                             var bytes = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
                             string info = string.Empty;
-                            byte count = bytes[num++];
+                            byte count = bytes[offset++];
                             // PACKCOMMAND holds the request that produced this reply. Byte 0 equal
                             // to 0 means ASCII names, byte 1 equal to 0x01 selects the RS485 list
                             // instead of the CAN list, and byte 2 is the expected name count.
-                            var _isASCII = _rpack.PACKCOMMAND[0] == 0;
+                            var isAscii = _rpack.PACKCOMMAND[0] == 0;
                             // When the count in the reply differs from the count requested, the
                             // whole reply is ignored.
                             if (count == _rpack.PACKCOMMAND[2])
                             {
-                                var _collection = _rpack.PACKCOMMAND[1] == 0x01 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
+                                var protocols = _rpack.PACKCOMMAND[1] == 0x01 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
                                 for (int i = 0; i < count; i++)
                                 {
-                                    byte _cmd = bytes[num++];
-                                    var _name = "";
+                                    byte protocolNumber = bytes[offset++];
+                                    var name = "";
                                     // Each entry is a serial byte followed by a null-terminated
-                                    // name. The terminator is consumed, so num ends on the next
+                                    // name. The terminator is consumed, so offset ends on the next
                                     // serial.
-                                    if (_isASCII)
+                                    if (isAscii)
                                     {
-                                        while (num < bytes.Length)
+                                        while (offset < bytes.Length)
                                         {
-                                            string asciiChar = Encoding.ASCII.GetString(bytes, num++, 1);
+                                            string asciiChar = Encoding.ASCII.GetString(bytes, offset++, 1);
                                             if (asciiChar == "\0") break;
-                                            _name += asciiChar;
+                                            name += asciiChar;
                                         }
                                     }
                                     else
                                     {
-                                        var val = new List<byte>();
-                                        while (num < bytes.Length)
+                                        var nameBytes = new List<byte>();
+                                        while (offset < bytes.Length)
                                         {
-                                            byte b = bytes[num++];
-                                            if (b == 0x00) break;
-                                            val.Add(b);
+                                            byte nameByte = bytes[offset++];
+                                            if (nameByte == 0x00) break;
+                                            nameBytes.Add(nameByte);
                                         }
                                         // The test checks whether the first byte's high nibble is
                                         // E, which in UTF-8 opens a three-byte character. Such
                                         // names are decoded as UTF-8 and all others as GB2312.
-                                        if (BitConverter.ToString(val.ToArray()).Replace("-","").StartsWith("E"))
+                                        if (BitConverter.ToString(nameBytes.ToArray()).Replace("-","").StartsWith("E"))
                                         {
-                                            _name = Encoding.UTF8.GetString(val.ToArray());
+                                            name = Encoding.UTF8.GetString(nameBytes.ToArray());
                                         }
                                         else
                                         {
-                                            _name = Encoding.GetEncoding("GB2312").GetString(val.ToArray());
+                                            name = Encoding.GetEncoding("GB2312").GetString(nameBytes.ToArray());
                                         }
                                     }
                                     // A name whose serial is not already in the list is dropped,
                                     // so the 0x60 list must be loaded first.
-                                    var item = _collection.FirstOrDefault(n => n.ProtocolSerial == _cmd);
-                                    if (item != null) item.ProtocolName = _name;
+                                    var item = protocols.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
+                                    if (item != null) item.ProtocolName = name;
                                 }
                             }
                         }
@@ -1597,13 +1596,13 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             GlobalMaster.RestoreStatus();
                             var bytes = _rpack.Bytes;
-                            int num = 0;
+                            int offset = 0;
                             if (bytes.Length == 2)
                             {
-                                byte cmd = bytes[num++];
+                                byte canSerial = bytes[offset++];
                                 for (int i = 0; i < BmsInstance.CANProtocolList.Count(); i++)
                                 {
-                                    if (BmsInstance.CANProtocolList[i].ProtocolSerial == cmd)
+                                    if (BmsInstance.CANProtocolList[i].ProtocolSerial == canSerial)
                                     {
                                         // The list position is stored, not the serial, because the
                                         // setting is index-based.
@@ -1612,10 +1611,10 @@ namespace LorlaTec.Protocols._232Protocol
                                     }
                                 }
 
-                                byte cmd1 = bytes[num++];
+                                byte rs485Serial = bytes[offset++];
                                 for (int i = 0; i < BmsInstance.RS485ProtocolList.Count(); i++)
                                 {
-                                    if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == cmd1)
+                                    if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == rs485Serial)
                                     {
                                         BmsInstance.ProtocolSetting.RS485Protocol = i;
                                         break;
@@ -1655,13 +1654,13 @@ namespace LorlaTec.Protocols._232Protocol
                             else
                             {
                                 var bytes = _rpack.Bytes;
-                                int num = 0;
+                                int offset = 0;
                                 // A first byte of 0x01 means supported and data follows. Any other
                                 // value chooses between unsupported (0x00) and
                                 // error.
-                                if (bytes[num++] == 0x01)
+                                if (bytes[offset++] == 0x01)
                                 {
-                                    var status = bytes[num++];
+                                    var status = bytes[offset++];
                                     switch (status)
                                     {
                                         case 0:
@@ -1683,31 +1682,31 @@ namespace LorlaTec.Protocols._232Protocol
                                             BmsInstance.SystemCfgs[8].Configs[0].SetStrValue = "Unknown";
                                             break;
                                     }
-                                    byte[] result = new byte[6];
+                                    byte[] macAddress = new byte[6];
                                     // Six bytes are shown as a 12-digit hex string.
-                                    Array.Copy(_rpack.Bytes, num, result, 0, 6);
-                                    string hexString = BitConverter.ToString(result).Replace("-", "");
+                                    Array.Copy(_rpack.Bytes, offset, macAddress, 0, 6);
+                                    string hexString = BitConverter.ToString(macAddress).Replace("-", "");
                                     BmsInstance.SystemCfgs[8].Configs[1].SetStrValue = hexString;
-                                    num += 6;
+                                    offset += 6;
                                     // The strings that follow are length-prefixed: a length byte,
-                                    // then that many ASCII bytes. num is advanced past each one so
+                                    // then that many ASCII bytes. offset is advanced past each one so
                                     // the next field lines up.
-                                    byte kljLen = bytes[num++];
-                                    string kljString = (Encoding.ASCII.GetString(_rpack.Bytes, num, kljLen) ?? "").Replace("\0", "").Replace(" ", "");
+                                    byte kljLen = bytes[offset++];
+                                    string kljString = (Encoding.ASCII.GetString(_rpack.Bytes, offset, kljLen) ?? "").Replace("\0", "").Replace(" ", "");
                                     BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = kljString;
-                                    num += kljLen;
-                                    byte groupNameLen = bytes[num++];
-                                    string groupNameString = (Encoding.ASCII.GetString(_rpack.Bytes, num, groupNameLen) ?? "").Replace("\0", "").Replace(" ", "");
+                                    offset += kljLen;
+                                    byte groupNameLen = bytes[offset++];
+                                    string groupNameString = (Encoding.ASCII.GetString(_rpack.Bytes, offset, groupNameLen) ?? "").Replace("\0", "").Replace(" ", "");
                                     BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = groupNameString;
-                                    num += groupNameLen;
-                                    byte defaultNumber = bytes[num++];
+                                    offset += groupNameLen;
+                                    byte defaultNumber = bytes[offset++];
                                     BmsInstance.SystemCfgs[8].Configs[4].SetStrValue = defaultNumber.ToString();
-                                    byte idLen = bytes[num++];
-                                    string idString = (Encoding.ASCII.GetString(_rpack.Bytes, num, idLen) ?? "").Replace("\0", "").Replace(" ", "");
+                                    byte idLen = bytes[offset++];
+                                    string idString = (Encoding.ASCII.GetString(_rpack.Bytes, offset, idLen) ?? "").Replace("\0", "").Replace(" ", "");
                                     BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = idString;
-                                    num += idLen;
-                                    byte userNameLen = bytes[num++];
-                                    string userNameString = (Encoding.ASCII.GetString(_rpack.Bytes, num, userNameLen) ?? "").Replace("\0", "").Replace(" ", "");
+                                    offset += idLen;
+                                    byte userNameLen = bytes[offset++];
+                                    string userNameString = (Encoding.ASCII.GetString(_rpack.Bytes, offset, userNameLen) ?? "").Replace("\0", "").Replace(" ", "");
                                     BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = userNameString;
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1756,12 +1755,12 @@ namespace LorlaTec.Protocols._232Protocol
                             else
                             {
                                 var bytes = _rpack.Bytes;
-                                int num = 0;
-                                if (bytes[num++] == 0x01)
+                                int offset = 0;
+                                if (bytes[offset++] == 0x01)
                                 {
                                     // The APN is one length-prefixed ASCII string.
-                                    var apnLen = bytes[num++];
-                                    string apnString = (Encoding.ASCII.GetString(_rpack.Bytes, num, apnLen) ?? "").Replace("\0", "").Replace(" ", "");
+                                    var apnLen = bytes[offset++];
+                                    string apnString = (Encoding.ASCII.GetString(_rpack.Bytes, offset, apnLen) ?? "").Replace("\0", "").Replace(" ", "");
                                     BmsInstance.SystemCfgs[9].Configs[0].SetStrValue = apnString;
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1916,9 +1915,9 @@ namespace LorlaTec.Protocols._232Protocol
                                 BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                                 // Byte 4 is the ack flag, bytes 5 and 6 the content length, bytes
                                 // 2 and 3 the data type, and the data starts at byte 7.
-                                var _ackFlag = _rpack.Bytes[4];
+                                var ackFlag = _rpack.Bytes[4];
                                 var info = "";
-                                var content = (_rpack.Bytes[5] << 8) + _rpack.Bytes[6];
+                                var contentLength = (_rpack.Bytes[5] << 8) + _rpack.Bytes[6];
                                 var dataType = (_rpack.Bytes[2] << 8) + _rpack.Bytes[3];
 
                                 switch (dataType)
@@ -1955,15 +1954,15 @@ namespace LorlaTec.Protocols._232Protocol
                                         break;
                                     //0x0506 读取远程iccid厂家码
                                     case 0x0506:
-                                        BmsInstance.DMParameter.ReadICCID = (Encoding.ASCII.GetString(_rpack.Bytes, 7, content) ?? "");
+                                        BmsInstance.DMParameter.ReadICCID = (Encoding.ASCII.GetString(_rpack.Bytes, 7, contentLength) ?? "");
                                         break;
                                     //0x0507 查询GPS服务模式(开机GPS是否定位)
                                     case 0x0507:
-                                        BmsInstance.DMParameter.ReadGpsService = (Encoding.ASCII.GetString(_rpack.Bytes, 7, content) ?? "");
+                                        BmsInstance.DMParameter.ReadGpsService = (Encoding.ASCII.GetString(_rpack.Bytes, 7, contentLength) ?? "");
                                         break;
                                     //0x0509 读取配置信息
                                     case 0x0509:
-                                        BmsInstance.DMParameter.ReadConfigInfo = (Encoding.ASCII.GetString(_rpack.Bytes, 7, content) ?? "");
+                                        BmsInstance.DMParameter.ReadConfigInfo = (Encoding.ASCII.GetString(_rpack.Bytes, 7, contentLength) ?? "");
                                         break;
                                     //0x050B 读取日志保存时长
                                     case 0x050B:
@@ -1971,7 +1970,7 @@ namespace LorlaTec.Protocols._232Protocol
                                         break;
                                     //0x050C 读取平台下发的指令数据
                                     case 0x050C:
-                                        BmsInstance.DMParameter.ReadCommandData = (Encoding.ASCII.GetString(_rpack.Bytes, 7, content) ?? "");
+                                        BmsInstance.DMParameter.ReadCommandData = (Encoding.ASCII.GetString(_rpack.Bytes, 7, contentLength) ?? "");
                                         break;
                                     //0x050F 读取其他的嵌入式模块的上位域名或IP
                                     case 0x050F:
@@ -1990,16 +1989,16 @@ namespace LorlaTec.Protocols._232Protocol
                                         break;
                                     //0x0513 读取远程通讯模块APN厂家码
                                     case 0x0513:
-                                        BmsInstance.DMParameter.ReadAPN = (Encoding.ASCII.GetString(_rpack.Bytes, 7, content) ?? "");
+                                        BmsInstance.DMParameter.ReadAPN = (Encoding.ASCII.GetString(_rpack.Bytes, 7, contentLength) ?? "");
                                         break;
                                     //0x0580 平台下发的指令透传数据
                                     case 0x0580:
-                                        BmsInstance.DMParameter.ReadBluetoothCommandData = (Encoding.ASCII.GetString(_rpack.Bytes, 7, content) ?? "");
+                                        BmsInstance.DMParameter.ReadBluetoothCommandData = (Encoding.ASCII.GetString(_rpack.Bytes, 7, contentLength) ?? "");
                                         break;
                                     //0x0581 平台升级蓝牙内部的模块固件升级
                                     case 0x0581:
-                                        BmsInstance.DMParameter.ReadUpgradeBluetoothFirmware = (Encoding.ASCII.GetString(_rpack.Bytes, 7, content) ?? "");
-                                        switch (_ackFlag)
+                                        BmsInstance.DMParameter.ReadUpgradeBluetoothFirmware = (Encoding.ASCII.GetString(_rpack.Bytes, 7, contentLength) ?? "");
+                                        switch (ackFlag)
                                         {
                                             case 0x00:
                                                 info = ResourceManager.Current.GetStringResourceByKey("ReadParameterSuccessful");
@@ -2025,7 +2024,7 @@ namespace LorlaTec.Protocols._232Protocol
 
                                 // Only 0x0581 fills info, so other failures show the generic
                                 // failure text with nothing appended.
-                                if (_ackFlag == 0x00)
+                                if (ackFlag == 0x00)
                                 {
                                     DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                     {
@@ -2068,13 +2067,13 @@ namespace LorlaTec.Protocols._232Protocol
                             else
                             {
                                 var bytes = _rpack.Bytes;
-                                int num = 0;
+                                int offset = 0;
                                 // A 0x00 byte means the external clock and any other value the
                                 // internal one.
-                                BmsInstance.MCUFreqClockType = bytes[num++] == 0x00 ? ResourceManager.Current.GetStringResourceByKey("external") : ResourceManager.Current.GetStringResourceByKey("internal");
-                                BmsInstance.AbnormalStatusOfMCU = bytes[num++] == 0x00 ? ResourceManager.Current.GetStringResourceByKey("normal") : ResourceManager.Current.GetStringResourceByKey("abnormal");
-                                var temp = (ushort)(bytes[num++] * 256 + bytes[num++]);
-                                BmsInstance.InternalMCUOperatingTime = temp.ToString();
+                                BmsInstance.MCUFreqClockType = bytes[offset++] == 0x00 ? ResourceManager.Current.GetStringResourceByKey("external") : ResourceManager.Current.GetStringResourceByKey("internal");
+                                BmsInstance.AbnormalStatusOfMCU = bytes[offset++] == 0x00 ? ResourceManager.Current.GetStringResourceByKey("normal") : ResourceManager.Current.GetStringResourceByKey("abnormal");
+                                var operatingTime = (ushort)(bytes[offset++] * 256 + bytes[offset++]);
+                                BmsInstance.InternalMCUOperatingTime = operatingTime.ToString();
                                 Task.Factory.StartNew(() =>
                                 {
                                     BmsInstance.ShowSuccess = true;
@@ -2092,17 +2091,17 @@ namespace LorlaTec.Protocols._232Protocol
                             GlobalMaster.RestoreStatus();
                             if (_rpack.num == 0)
                             {
-                                byte[] cmds = _rpack.Bytes;
+                                byte[] reply = _rpack.Bytes;
 
                                 // A success is recognised only by the first 25 bytes matching this
                                 // fixed prefix. A shorter reply, or one that does not start with
                                 // 0xE5, shows nothing.
-                                if (cmds.Length > 25 && cmds[0] == 0xe5)
+                                if (reply.Length > 25 && reply[0] == 0xe5)
                                 {
                                     byte[] checkArray = new byte[]{
                                         0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8,
                                             0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a };
-                                    if (cmds.Take(25).SequenceEqual(checkArray))
+                                    if (reply.Take(25).SequenceEqual(checkArray))
                                     {
                                         Task.Factory.StartNew(() =>
                                         {
