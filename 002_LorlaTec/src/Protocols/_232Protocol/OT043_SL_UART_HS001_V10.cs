@@ -76,15 +76,15 @@ namespace LorlaTec.Protocols._232Protocol
 						BmsInstance.CurrentAdr = _rpack.adr;
 						// Voltages come in millivolts and currents in units of 10 mA, for example
 						// 52340 gives 52.34 V and -1500 gives -15.00 A.
-						BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllVoltage = (double)analog.packs[0].PackAllVoltage / 1000.0;
-						BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = (double)analog.packs[0].PackCurrent / 100.0;
+						BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllVoltage = analog.packs[0].PackAllVoltage / 1000.0;
+						BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = analog.packs[0].PackCurrent / 100.0;
 						BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOH = analog.packs[0].SOH;
 						BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOC = analog.packs[0].SOC;
 						BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Cycles = analog.packs[0].Cycles;
 						BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].RemainingCapacity = analog.packs[0].PackRemainingCapacity;
 						BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].FullCapacity = analog.packs[0].PackFullyCapacity;
-						BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentVoltage = (double)analog.packs[0].IndependentVoltage / 1000.0;
-						BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentCurrent = (double)analog.packs[0].IndependentCurrent / 100.0;
+						BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentVoltage = analog.packs[0].IndependentVoltage / 1000.0;
+						BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentCurrent = analog.packs[0].IndependentCurrent / 100.0;
 						BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllFullCapacity = analog.packs[0].AllFullyCapacity;
 						BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllRemainCapacity = analog.packs[0].AllRemainingCapacity;
 						if (analog.packs[0].BatteryNum > 0)
@@ -152,15 +152,15 @@ namespace LorlaTec.Protocols._232Protocol
 										{
 											// The conversion is (raw - 2730) × 0.1, rounded to one
 											// decimal, for example 2731 gives 0.1 °C.
-											BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1).ToString(), Math.Round(((double)analog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1), (i < alarms.Count<PACKData.AlarmEnum>()) ? alarms[i] : PACKData.AlarmEnum.OkEnum));
+											BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1).ToString(), Math.Round((analog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1), (i < alarms.Count<PACKData.AlarmEnum>()) ? alarms[i] : PACKData.AlarmEnum.OkEnum));
 										}
 										else if (i == analog.packs[0].TemperatureNum - 2)
 										{
-											BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round(((double)analog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1), (i < alarms.Count<PACKData.AlarmEnum>()) ? alarms[i] : PACKData.AlarmEnum.OkEnum));
+											BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((analog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1), (i < alarms.Count<PACKData.AlarmEnum>()) ? alarms[i] : PACKData.AlarmEnum.OkEnum));
 										}
 										else if (i == analog.packs[0].TemperatureNum - 1)
 										{
-											BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round(((double)analog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1), (i < alarms.Count<PACKData.AlarmEnum>()) ? alarms[i] : PACKData.AlarmEnum.OkEnum));
+											BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((analog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1), (i < alarms.Count<PACKData.AlarmEnum>()) ? alarms[i] : PACKData.AlarmEnum.OkEnum));
 										}
 									}
 									return;
@@ -170,15 +170,15 @@ namespace LorlaTec.Protocols._232Protocol
 								{
 									if (i < analog.packs[0].TemperatureNum - 2)
 									{
-										BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1).ToString(), Math.Round(((double)analog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
+										BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1).ToString(), Math.Round((analog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
 									}
 									else if (i == analog.packs[0].TemperatureNum - 2)
 									{
-										BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round(((double)analog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
+										BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((analog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
 									}
 									else if (i == analog.packs[0].TemperatureNum - 1)
 									{
-										BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round(((double)analog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
+										BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((analog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
 									}
 								}
 							});
@@ -224,21 +224,21 @@ namespace LorlaTec.Protocols._232Protocol
 							// list built by command 66. A mismatch leaves the old alarms in place.
 							if (packAlarms.packs[0].SingleBatteryAlarms != null && BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Count == packAlarms.packs[0].SingleBatteryAlarms.Length)
 							{
-								for (int k = 0; k < packAlarms.packs[0].SingleBatteryAlarms.Length; k++)
+								for (int i = 0; i < packAlarms.packs[0].SingleBatteryAlarms.Length; i++)
 								{
-									BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[k].Alarm = packAlarms.packs[0].SingleBatteryAlarms[k];
+									BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].Alarm = packAlarms.packs[0].SingleBatteryAlarms[i];
 									// balancedStates is indexed by cell, so it covers at most the
 									// 16 bits of the two equalisation bytes.
-									BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[k].IsBalanced = balancedStates[k];
+									BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].IsBalanced = balancedStates[i];
 								}
 							}
 							// Temperature alarms are applied under the same count-match rule as
 							// the cell alarms.
 							if (packAlarms.packs[0].TemperatureAlarms != null && BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Count == packAlarms.packs[0].TemperatureAlarms.Length)
 							{
-								for (int l = 0; l < packAlarms.packs[0].TemperatureAlarms.Length; l++)
+								for (int i = 0; i < packAlarms.packs[0].TemperatureAlarms.Length; i++)
 								{
-									BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures[l].Alarm = packAlarms.packs[0].TemperatureAlarms[l];
+									BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures[i].Alarm = packAlarms.packs[0].TemperatureAlarms[i];
 								}
 							}
 							// Status bits: bit 7 of ProtectStates2 is fully charged. Bits 0 and 1
@@ -323,20 +323,20 @@ namespace LorlaTec.Protocols._232Protocol
 					int packInfoLength = length - 20;
 					string softWareVersion = string.Empty;
 					string packInfo = string.Empty;
-					for (int m = 0; m < length; m++)
+					for (int i = 0; i < length; i++)
 					{
-						if (m <= 19)
+						if (i <= 19)
 						{
-							string text = Encoding.ASCII.GetString(_rpack.Bytes).Substring(m, 1);
-							softWareVersion += text;
+							string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+							softWareVersion += character;
 						}
 						else
 						{
 							hasPackInfo = true;
-							if (m - 20 < packInfoLength)
+							if (i - 20 < packInfoLength)
 							{
-								string text = Encoding.ASCII.GetString(_rpack.Bytes).Substring(m, 1);
-								packInfo += text;
+								string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+								packInfo += character;
 							}
 						}
 					}
@@ -364,50 +364,49 @@ namespace LorlaTec.Protocols._232Protocol
 					}
 					try
 					{
-						byte[] bytes = _rpack.Bytes;
 						SinglePackData data = new SinglePackData();
 						data.PackNo = 1;
 						int index = 0;
 						string time = string.Empty;
 						// The first six bytes are year-since-2000, month, day, hour, minute and
 						// second. They are not zero-padded here, unlike command 177.
-						int year = (int)bytes[index++] + 2000;
+						int year = _rpack.Bytes[index++] + 2000;
 						time += year.ToString();
 						time += "-";
-						time += bytes[index++].ToString();
+						time += _rpack.Bytes[index++].ToString();
 						time += "-";
-						time += bytes[index++].ToString();
+						time += _rpack.Bytes[index++].ToString();
 						time += " ";
-						time += bytes[index++].ToString();
+						time += _rpack.Bytes[index++].ToString();
 						time += ":";
-						time += bytes[index++].ToString();
+						time += _rpack.Bytes[index++].ToString();
 						time += ":";
-						time += bytes[index++].ToString();
+						time += _rpack.Bytes[index++].ToString();
 						data.DataTime = time;
 						// The record number is taken from the number of rows already in BoardData,
 						// plus one.
 						data.Index = BmsInstance.BoardData.Count<SinglePackData>() + 1;
-						int voltageCount = bytes[index++];
+						int voltageCount = _rpack.Bytes[index++];
 						for (int i = 0; i < voltageCount; i++)
 						{
-							data.SingleBMSVoltages.Add((double)(ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]));
+							data.SingleBMSVoltages.Add((ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]));
 						}
-						int temperatureCount = bytes[index++];
+						int temperatureCount = _rpack.Bytes[index++];
 						for (int i = 0; i < temperatureCount; i++)
 						{
 							// Temperatures arrive in tenths of a kelvin with a 2730 offset, for
 							// example 2980 gives (2980 - 2730) / 10 = 25.0 °C.
-							double temperature = ((ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]) - 2730) / 10.0;
+							double temperature = ((ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) - 2730) / 10.0;
 							data.Temperatures.Add(temperature);
 						}
 						// Current is a signed 16-bit value in units of 0.01 A. The bytes 0xFF 0x38
 						// give -200, which is -2.00 A, so a negative value means discharge.
-						data.Current = (short)(((int)bytes[index++] << 8) + (int)bytes[index++]) / 100.0;
-						data.TotalVoltage = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]) / 1000.0;
+						data.Current = (short)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) / 100.0;
+						data.TotalVoltage = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) / 1000.0;
 						// Both capacity words are scaled by 10 before the SOC is derived from
 						// them.
-						data.RemainingCapacity = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]) * 10;
-						data.FullCapacity = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]) * 10;
+						data.RemainingCapacity = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) * 10;
+						data.FullCapacity = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) * 10;
 						// SOC is kept within 0–100 whatever the ratio of remaining to full
 						// capacity comes out as.
 						double soc = Math.Round(data.RemainingCapacity / data.FullCapacity * 100.0, 0);
@@ -420,17 +419,17 @@ namespace LorlaTec.Protocols._232Protocol
 							soc = 0.0;
 						}
 						data.SOC = soc;
-						byte protectState1 = bytes[index++];
-						byte protectState2 = bytes[index++];
-						byte faultState = bytes[index++];
-						byte alarmState1 = bytes[index++];
-						byte alarmState2 = bytes[index++];
+						byte protectState1 = _rpack.Bytes[index++];
+						byte protectState2 = _rpack.Bytes[index++];
+						byte faultState = _rpack.Bytes[index++];
+						byte alarmState1 = _rpack.Bytes[index++];
+						byte alarmState2 = _rpack.Bytes[index++];
 						byte instructionState = 0;
 						// The instruction byte is read only when the record still has a byte left.
 						// Otherwise it stays 0 and contributes no protection flags.
-						if (bytes.Count<byte>() >= index + 1)
+						if (_rpack.Bytes.Count<byte>() >= index + 1)
 						{
-							instructionState = bytes[index++];
+							instructionState = _rpack.Bytes[index++];
 						}
 						data.SingleMaxVoltage = data.SingleBMSVoltages.Max();
 						data.SingleMinVoltage = data.SingleBMSVoltages.Min();
@@ -468,22 +467,21 @@ namespace LorlaTec.Protocols._232Protocol
 				if (_rpack.Bytes != null)
 				{
 					GlobalMaster.RestoreStatus();
-					byte[] bytes = _rpack.Bytes;
 					string str = string.Empty;
 					// The same six-byte time layout is used, padded to two digits: 24,3,5,9,7,2
 					// gives "2024-03-05 09:07:02".
-					int year = (int)bytes[0] + 2000;
+					int year = _rpack.Bytes[0] + 2000;
 					str += year.ToString();
 					str += "-";
-					str += bytes[1].ToString("D2");
+					str += _rpack.Bytes[1].ToString("D2");
 					str += "-";
-					str += bytes[2].ToString("D2");
+					str += _rpack.Bytes[2].ToString("D2");
 					str += " ";
-					str += bytes[3].ToString("D2");
+					str += _rpack.Bytes[3].ToString("D2");
 					str += ":";
-					str += bytes[4].ToString("D2");
+					str += _rpack.Bytes[4].ToString("D2");
 					str += ":";
-					str += bytes[5].ToString("D2");
+					str += _rpack.Bytes[5].ToString("D2");
 					BmsInstance.BMSTime = str;
 					Task.Factory.StartNew(delegate()
 					{
@@ -529,20 +527,19 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
-					byte[] bytes = _rpack.Bytes;
 					int index = 0;
 					// Layout: an enable byte, three big-endian millivolt words and a delay byte. A
 					// warning value of 3650 shows as "3.650".
-					BmsInstance.FormCfg1[0].IsEnable = (bytes[index++] != 0);
-					ushort warnning = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					BmsInstance.FormCfg1[0].IsEnable = (_rpack.Bytes[index++] != 0);
+					ushort warnning = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round((double)warnning / 1000.0, 3).ToString("F3"));
-					ushort protect = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort protect = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg1[0].SetProtectValue(Math.Round((double)protect / 1000.0, 3).ToString("F3"));
-					ushort recovery = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort recovery = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round((double)recovery / 1000.0, 3).ToString("F3"));
-					byte delay = bytes[index++];
+					byte delay = _rpack.Bytes[index++];
 					// The delay byte counts units of 100, so 5 gives 500.
-					int protectionDelayValue = (int)delay * 100;
+					int protectionDelayValue = delay * 100;
 					BmsInstance.FormCfg1[0].SetProtectionDelayValue(protectionDelayValue.ToString());
 				}
 				break;
@@ -578,17 +575,16 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
-					byte[] bytes = _rpack.Bytes;
 					int index = 0;
-					BmsInstance.FormCfg1[1].IsEnable = (bytes[index++] != 0);
-					ushort warnning = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					BmsInstance.FormCfg1[1].IsEnable = (_rpack.Bytes[index++] != 0);
+					ushort warnning = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round((double)warnning / 1000.0, 3).ToString("F3"));
-					ushort protect = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort protect = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg1[1].SetProtectValue(Math.Round((double)protect / 1000.0, 3).ToString("F3"));
-					ushort recovery = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort recovery = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round((double)recovery / 1000.0, 3).ToString("F3"));
-					byte delay = bytes[index++];
-					int protectionDelayValue = (int)delay * 100;
+					byte delay = _rpack.Bytes[index++];
+					int protectionDelayValue = delay * 100;
 					BmsInstance.FormCfg1[1].SetProtectionDelayValue(protectionDelayValue.ToString());
 				}
 				break;
@@ -624,17 +620,16 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
-					byte[] bytes = _rpack.Bytes;
 					int index = 0;
-					BmsInstance.FormCfg1[2].IsEnable = (bytes[index++] != 0);
-					ushort warnning = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					BmsInstance.FormCfg1[2].IsEnable = (_rpack.Bytes[index++] != 0);
+					ushort warnning = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round((double)warnning / 1000.0, 3).ToString("F3"));
-					ushort protect = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort protect = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg1[2].SetProtectValue(Math.Round((double)protect / 1000.0, 3).ToString("F3"));
-					ushort recovery = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort recovery = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round((double)recovery / 1000.0, 3).ToString("F3"));
-					byte delay = bytes[index++];
-					int protectionDelayValue = (int)delay * 100;
+					byte delay = _rpack.Bytes[index++];
+					int protectionDelayValue = delay * 100;
 					BmsInstance.FormCfg1[2].SetProtectionDelayValue(protectionDelayValue.ToString());
 				}
 				break;
@@ -670,17 +665,16 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-					byte[] bytes = _rpack.Bytes;
 					int index = 0;
-					BmsInstance.FormCfg1[3].IsEnable = (bytes[index++] != 0);
-					ushort warnning = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					BmsInstance.FormCfg1[3].IsEnable = (_rpack.Bytes[index++] != 0);
+					ushort warnning = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round((double)warnning / 1000.0, 3).ToString("F3"));
-					ushort protect = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort protect = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg1[3].SetProtectValue(Math.Round((double)protect / 1000.0, 3).ToString("F3"));
-					ushort recovery = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort recovery = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round((double)recovery / 1000.0, 3).ToString("F3"));
-					byte delay = bytes[index++];
-					int protectionDelayValue = (int)delay * 100;
+					byte delay = _rpack.Bytes[index++];
+					int protectionDelayValue = delay * 100;
 					BmsInstance.FormCfg1[3].SetProtectionDelayValue(protectionDelayValue.ToString());
 				}
 				break;
@@ -716,14 +710,13 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-					byte[] bytes = _rpack.Bytes;
 					int index = 0;
-					BmsInstance.BmsCfgs[0].IsEnable = (bytes[index++] != 0);
-					ushort firstValue = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					BmsInstance.BmsCfgs[0].IsEnable = (_rpack.Bytes[index++] != 0);
+					ushort firstValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.BmsCfgs[0].Configs[0].SetValue(firstValue);
-					ushort secondValue = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort secondValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.BmsCfgs[0].Configs[1].SetValue(secondValue);
-					byte delay = bytes[index++];
+					byte delay = _rpack.Bytes[index++];
 					BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
 				}
 				break;
@@ -759,16 +752,15 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-					byte[] bytes = _rpack.Bytes;
 					int index = 0;
-					BmsInstance.BmsCfgs[2].IsEnable = (bytes[index++] != 0);
+					BmsInstance.BmsCfgs[2].IsEnable = (_rpack.Bytes[index++] != 0);
 					// These limits are signed 16-bit values shown as magnitudes, for example
 					// 0xFF9C is -100 and is shown as 100.
-					short firstValue = (short)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					short firstValue = (short)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(firstValue));
-					short secondValue = (short)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					short secondValue = (short)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(secondValue));
-					byte delay = bytes[index++];
+					byte delay = _rpack.Bytes[index++];
 					BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
 				}
 				break;
@@ -804,25 +796,24 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
-					byte[] bytes = _rpack.Bytes;
 					int index = 0;
-					BmsInstance.FormCfg2[0].IsEnable = (bytes[index++] != 0);
-					ushort warnning = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					BmsInstance.FormCfg2[0].IsEnable = (_rpack.Bytes[index++] != 0);
+					ushort warnning = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					// Thresholds arrive in tenths of a kelvin and are shown with 273 subtracted,
 					// for example 2981 gives 298.1 - 273 = 25.10.
 					BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round((double)warnning / 10.0, 2) - 273.0).ToString("F2"));
-					ushort protect = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort protect = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg2[0].SetProtectValue((Math.Round((double)protect / 10.0, 2) - 273.0).ToString("F2"));
-					ushort recovery = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort recovery = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round((double)recovery / 10.0, 2) - 273.0).ToString("F2"));
 					// The second threshold set shares the enable byte of the first, since the
 					// reply carries only one.
 					BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-					ushort secondWarnning = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort secondWarnning = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round((double)secondWarnning / 10.0, 2) - 273.0).ToString("F2"));
-					ushort secondProtect = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort secondProtect = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg2[2].SetProtectValue((Math.Round((double)secondProtect / 10.0, 2) - 273.0).ToString("F2"));
-					ushort secondRecovery = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort secondRecovery = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round((double)secondRecovery / 10.0, 2) - 273.0).ToString("F2"));
 				}
 				break;
@@ -858,21 +849,20 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-					byte[] bytes = _rpack.Bytes;
 					int index = 0;
-					BmsInstance.FormCfg2[1].IsEnable = (bytes[index++] != 0);
-					ushort warnning = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					BmsInstance.FormCfg2[1].IsEnable = (_rpack.Bytes[index++] != 0);
+					ushort warnning = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round((double)warnning / 10.0, 2) - 273.0).ToString("F2"));
-					ushort protect = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort protect = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg2[1].SetProtectValue((Math.Round((double)protect / 10.0, 2) - 273.0).ToString("F2"));
-					ushort recovery = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort recovery = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round((double)recovery / 10.0, 2) - 273.0).ToString("F2"));
 					BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-					ushort secondWarnning = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort secondWarnning = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round((double)secondWarnning / 10.0, 2) - 273.0).ToString("F2"));
-					ushort secondProtect = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort secondProtect = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg2[3].SetProtectValue((Math.Round((double)secondProtect / 10.0, 2) - 273.0).ToString("F2"));
-					ushort secondRecovery = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort secondRecovery = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round((double)secondRecovery / 10.0, 2) - 273.0).ToString("F2"));
 				}
 				break;
@@ -908,11 +898,10 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-					byte[] bytes = _rpack.Bytes;
 					int index = 0;
-					short value = (short)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					short value = (short)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(value));
-					byte delay = bytes[index++];
+					byte delay = _rpack.Bytes[index++];
 					// This delay byte counts units of 25, so 4 gives 100.
 					BmsInstance.BmsCfgs[2].Configs[4].SetValue(delay * 25);
 				}
@@ -949,8 +938,7 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-					byte[] bytes = _rpack.Bytes;
-					byte delay = bytes[0];
+					byte delay = _rpack.Bytes[0];
 					// This reply is a single delay byte in units of 25.
 					BmsInstance.BmsCfgs[2].Configs[5].SetValue(delay * 25);
 				}
@@ -987,12 +975,11 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
-					byte[] bytes = _rpack.Bytes;
 					int index = 0;
-					ushort firstValue = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort firstValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					// The first word is in thousandths and the second is passed on unscaled.
 					BmsInstance.BmsCfgs[3].Configs[2].SetValue((double)firstValue / 1000.0);
-					ushort secondValue = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort secondValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.BmsCfgs[3].Configs[3].SetValue(secondValue);
 				}
 				break;
@@ -1028,11 +1015,10 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-					byte[] bytes = _rpack.Bytes;
 					int index = 0;
-					ushort firstValue = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort firstValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.BmsCfgs[3].Configs[0].SetValue((double)firstValue / 1000.0);
-					ushort secondValue = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort secondValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.BmsCfgs[3].Configs[1].SetValue(secondValue);
 				}
 				break;
@@ -1068,13 +1054,12 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-					byte[] bytes = _rpack.Bytes;
 					int index = 0;
-					ushort firstValue = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort firstValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.BmsCfgs[1].Configs[0].SetValue((double)firstValue / 1000.0);
-					ushort secondValue = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort secondValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.BmsCfgs[1].Configs[1].SetValue(secondValue);
-					byte value = bytes[index++];
+					byte value = _rpack.Bytes[index++];
 					BmsInstance.BmsCfgs[1].Configs[2].SetValue(value);
 				}
 				break;
@@ -1110,14 +1095,13 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-					byte[] bytes = _rpack.Bytes;
 					int index = 0;
-					BmsInstance.FormCfg2[4].IsEnable = (bytes[index++] != 0);
-					ushort warnning = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					BmsInstance.FormCfg2[4].IsEnable = (_rpack.Bytes[index++] != 0);
+					ushort warnning = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round((double)warnning / 10.0, 2) - 273.0).ToString("F2"));
-					ushort protect = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort protect = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg2[4].SetProtectValue((Math.Round((double)protect / 10.0, 2) - 273.0).ToString("F2"));
-					ushort recovery = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort recovery = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round((double)recovery / 10.0, 2) - 273.0).ToString("F2"));
 				}
 				break;
@@ -1156,23 +1140,22 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 					}
 					BmsInstance.ReadStatu = string.Empty;
-					byte[] bytes = _rpack.Bytes;
 					int index = 0;
 					// The reply fills FormCfg2[6] first and then FormCfg2[5], which shares its
 					// enable byte.
-					BmsInstance.FormCfg2[6].IsEnable = (bytes[index++] != 0);
-					ushort warnning = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					BmsInstance.FormCfg2[6].IsEnable = (_rpack.Bytes[index++] != 0);
+					ushort warnning = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round((double)warnning / 10.0, 2) - 273.0).ToString("F2"));
-					ushort protect = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort protect = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg2[6].SetProtectValue((Math.Round((double)protect / 10.0, 2) - 273.0).ToString("F2"));
-					ushort recovery = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort recovery = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round((double)recovery / 10.0, 2) - 273.0).ToString("F2"));
 					BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-					ushort secondWarnning = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort secondWarnning = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round((double)secondWarnning / 10.0, 2) - 273.0).ToString("F2"));
-					ushort secondProtect = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort secondProtect = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg2[5].SetProtectValue((Math.Round((double)secondProtect / 10.0, 2) - 273.0).ToString("F2"));
-					ushort secondRecovery = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort secondRecovery = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round((double)secondRecovery / 10.0, 2) - 273.0).ToString("F2"));
 				}
 				break;
@@ -1180,14 +1163,13 @@ namespace LorlaTec.Protocols._232Protocol
 				if (_rpack.Bytes != null)
 				{
 					GlobalMaster.RestoreStatus();
-					byte[] bytes = _rpack.Bytes;
 					int index = 0;
-					ushort firstValue = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort firstValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					// Each word is scaled by 10 before it is stored, so 500 becomes 5000.
 					BmsInstance.SystemCfgs[5].Configs[0].SetValue = firstValue * 10;
-					ushort secondValue = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort secondValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.SystemCfgs[5].Configs[1].SetValue = secondValue * 10;
-					ushort thirdValue = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					ushort thirdValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.SystemCfgs[5].Configs[2].SetValue = thirdValue * 10;
 					Task.Factory.StartNew(delegate()
 					{
@@ -1201,10 +1183,9 @@ namespace LorlaTec.Protocols._232Protocol
 				if (_rpack.Bytes != null)
 				{
 					GlobalMaster.RestoreStatus();
-					byte[] bytes = _rpack.Bytes;
 					int index = 0;
-					ushort value = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
-					BmsInstance.SystemCfgs[3].Configs[0].SetValue = (int)value;
+					ushort value = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+					BmsInstance.SystemCfgs[3].Configs[0].SetValue = value;
 					Task.Factory.StartNew(delegate()
 					{
 						BmsInstance.ShowSuccess = true;
@@ -1217,13 +1198,12 @@ namespace LorlaTec.Protocols._232Protocol
 				if (_rpack.Bytes != null)
 				{
 					GlobalMaster.RestoreStatus();
-					byte[] bytes = _rpack.Bytes;
 					int index = 0;
-					if (bytes.Length == 3)
+					if (_rpack.Bytes.Length == 3)
 					{
-						BmsInstance.ProtocolSetting.CanProtocol = bytes[index++];
-						BmsInstance.ProtocolSetting.RS485Protocol = bytes[index++];
-						BmsInstance.ProtocolSetting.Mode = bytes[index++];
+						BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[index++];
+						BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[index++];
+						BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[index++];
 						break;
 					}
 					// Any payload that is not exactly 3 bytes marks all three settings as unknown
@@ -1237,21 +1217,20 @@ namespace LorlaTec.Protocols._232Protocol
 				if (_rpack.Bytes != null)
 				{
 					GlobalMaster.RestoreStatus();
-					byte[] bytes = _rpack.Bytes;
 					int index = 0;
-					byte canCount = bytes[index++];
+					byte canCount = _rpack.Bytes[index++];
 					BmsInstance.CANProtocolNumber = canCount;
 					// Entries are appended to the existing lists. Nothing here clears them, so
 					// repeated replies add to what is already there.
-					for (int j = 0; j < (int)canCount; j++)
+					for (int j = 0; j < canCount; j++)
 					{
-						BmsInstance.CANProtocolList.Add(new ProtocolItem(bytes[index++]));
+						BmsInstance.CANProtocolList.Add(new ProtocolItem(_rpack.Bytes[index++]));
 					}
-					byte rs485Count = bytes[index++];
+					byte rs485Count = _rpack.Bytes[index++];
 					BmsInstance.RS485ProtocolNumber = rs485Count;
-					for (int j = 0; j < (int)rs485Count; j++)
+					for (int j = 0; j < rs485Count; j++)
 					{
-						BmsInstance.RS485ProtocolList.Add(new ProtocolItem(bytes[index++]));
+						BmsInstance.RS485ProtocolList.Add(new ProtocolItem(_rpack.Bytes[index++]));
 					}
 				}
 				break;
@@ -1259,9 +1238,8 @@ namespace LorlaTec.Protocols._232Protocol
 				if (_rpack.Bytes != null)
 				{
 					GlobalMaster.RestoreStatus();
-					byte[] bytes = _rpack.Bytes;
 					int index = 0;
-					byte count = bytes[index++];
+					byte count = _rpack.Bytes[index++];
 					// The request bytes decide how the reply is read. PACKCOMMAND[0] == 0 means
 					// plain ASCII names, PACKCOMMAND[1] == 1 picks the RS485 list over the CAN
 					// list, and PACKCOMMAND[2] is the count that was asked for. If the count in
@@ -1270,18 +1248,18 @@ namespace LorlaTec.Protocols._232Protocol
 					if (count == _rpack.PACKCOMMAND[2])
 					{
 						ObservableCollection<ProtocolItem> protocols = (_rpack.PACKCOMMAND[1] == 1) ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
-						for (int j = 0; j < (int)count; j++)
+						for (int j = 0; j < count; j++)
 						{
-							byte protocolNumber = bytes[index++];
+							byte protocolNumber = _rpack.Bytes[index++];
 							string protocolName = "";
 							if (isAscii)
 							{
 								// Each name ends at a 0 byte or at the end of the payload. The
 								// terminator is consumed, so index then points at the next
 								// protocol number.
-								while (index < bytes.Length)
+								while (index < _rpack.Bytes.Length)
 								{
-									string character = Encoding.ASCII.GetString(bytes, index++, 1);
+									string character = Encoding.ASCII.GetString(_rpack.Bytes, index++, 1);
 									if (character == "\0")
 									{
 										break;
@@ -1292,9 +1270,9 @@ namespace LorlaTec.Protocols._232Protocol
 							else
 							{
 								List<byte> nameBytes = new List<byte>();
-								while (index < bytes.Length)
+								while (index < _rpack.Bytes.Length)
 								{
-									byte nameByte = bytes[index++];
+									byte nameByte = _rpack.Bytes[index++];
 									if (nameByte == 0)
 									{
 										break;
@@ -1329,11 +1307,10 @@ namespace LorlaTec.Protocols._232Protocol
 				if (_rpack.Bytes != null)
 				{
 					GlobalMaster.RestoreStatus();
-					byte[] bytes = _rpack.Bytes;
 					int index = 0;
-					if (bytes.Length == 2)
+					if (_rpack.Bytes.Length == 2)
 					{
-						byte canSerial = bytes[index++];
+						byte canSerial = _rpack.Bytes[index++];
 						for (int j = 0; j < BmsInstance.CANProtocolList.Count<ProtocolItem>(); j++)
 						{
 							if (BmsInstance.CANProtocolList[j].ProtocolSerial == canSerial)
@@ -1345,7 +1322,7 @@ namespace LorlaTec.Protocols._232Protocol
 								break;
 							}
 						}
-						byte rs485Serial = bytes[index++];
+						byte rs485Serial = _rpack.Bytes[index++];
 						for (int j = 0; j < BmsInstance.RS485ProtocolList.Count<ProtocolItem>(); j++)
 						{
 							if (BmsInstance.RS485ProtocolList[j].ProtocolSerial == rs485Serial)
@@ -1382,14 +1359,13 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 						break;
 					}
-					byte[] bytes = _rpack.Bytes;
 					int index = 0;
-					byte supportState = bytes[index++];
+					byte supportState = _rpack.Bytes[index++];
 					// supportState 1 carries data, 0 means the module is unsupported, and any
 					// other value is shown as an error.
 					if (supportState == 1)
 					{
-						byte networkState = bytes[index++];
+						byte networkState = _rpack.Bytes[index++];
 						switch (networkState)
 						{
 						case 0:
@@ -1421,24 +1397,24 @@ namespace LorlaTec.Protocols._232Protocol
 						// Each following text field is length-prefixed: one count byte, then that
 						// many ASCII bytes. The index must advance by the count so the fields stay
 						// aligned.
-						byte length = bytes[index++];
-						string text = (Encoding.ASCII.GetString(_rpack.Bytes, index, (int)length) ?? "").Replace("\0", "").Replace(" ", "");
+						byte length = _rpack.Bytes[index++];
+						string text = (Encoding.ASCII.GetString(_rpack.Bytes, index, length) ?? "").Replace("\0", "").Replace(" ", "");
 						BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = text;
 						index += length;
-						length = bytes[index++];
-						text = (Encoding.ASCII.GetString(_rpack.Bytes, index, (int)length) ?? "").Replace("\0", "").Replace(" ", "");
+						length = _rpack.Bytes[index++];
+						text = (Encoding.ASCII.GetString(_rpack.Bytes, index, length) ?? "").Replace("\0", "").Replace(" ", "");
 						BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = text;
 						index += length;
 						// This single byte sits between the second and third strings and is shown
 						// as a plain number.
-						byte value = bytes[index++];
+						byte value = _rpack.Bytes[index++];
 						BmsInstance.SystemCfgs[8].Configs[4].SetStrValue = value.ToString();
-						length = bytes[index++];
-						text = (Encoding.ASCII.GetString(_rpack.Bytes, index, (int)length) ?? "").Replace("\0", "").Replace(" ", "");
+						length = _rpack.Bytes[index++];
+						text = (Encoding.ASCII.GetString(_rpack.Bytes, index, length) ?? "").Replace("\0", "").Replace(" ", "");
 						BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = text;
 						index += length;
-						length = bytes[index++];
-						text = (Encoding.ASCII.GetString(_rpack.Bytes, index, (int)length) ?? "").Replace("\0", "").Replace(" ", "");
+						length = _rpack.Bytes[index++];
+						text = (Encoding.ASCII.GetString(_rpack.Bytes, index, length) ?? "").Replace("\0", "").Replace(" ", "");
 						BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = text;
 						Task.Factory.StartNew(delegate()
 						{
@@ -1481,13 +1457,12 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 						break;
 					}
-					byte[] bytes = _rpack.Bytes;
 					int index = 0;
-					byte supportState = bytes[index++];
+					byte supportState = _rpack.Bytes[index++];
 					if (supportState == 1)
 					{
-						byte length = bytes[index++];
-						string text = (Encoding.ASCII.GetString(_rpack.Bytes, index, (int)length) ?? "").Replace("\0", "").Replace(" ", "");
+						byte length = _rpack.Bytes[index++];
+						string text = (Encoding.ASCII.GetString(_rpack.Bytes, index, length) ?? "").Replace("\0", "").Replace(" ", "");
 						BmsInstance.SystemCfgs[9].Configs[0].SetStrValue = text;
 						Task.Factory.StartNew(delegate()
 						{
@@ -1532,13 +1507,12 @@ namespace LorlaTec.Protocols._232Protocol
 					}
 					// Fixed offsets are used here, so byte 8 is read only for sub-commands 0x0F04
 					// and 0x0F05.
-					byte[] bytes = _rpack.Bytes;
-					if (bytes[5] == 0)
+					if (_rpack.Bytes[5] == 0)
 					{
 						// The sub-command is a big-endian 16-bit value from bytes 3 and 4, and
 						// byte 5 is the result code: 0 means handled, 1 means unsupported,
 						// anything else is an error.
-						switch (((int)bytes[3] << 8) + (int)bytes[4])
+						switch ((_rpack.Bytes[3] << 8) + _rpack.Bytes[4])
 						{
 						case 0x0F03:
 							Task.Factory.StartNew(delegate()
@@ -1551,9 +1525,9 @@ namespace LorlaTec.Protocols._232Protocol
 						case 0x0F04:
 							// A zero in byte 8 is treated as a failed reading. Any other value is
 							// shown with a "*(-1)" suffix, so 65 reads as "65 dbm*(-1)".
-							if (bytes[8] > 0)
+							if (_rpack.Bytes[8] > 0)
 							{
-								BmsInstance.SystemCfgs[10].Configs[1].SetStrValue = bytes[8].ToString() + " dbm*(-1)";
+								BmsInstance.SystemCfgs[10].Configs[1].SetStrValue = _rpack.Bytes[8].ToString() + " dbm*(-1)";
 								Task.Factory.StartNew(delegate()
 								{
 									BmsInstance.ShowSuccess = true;
@@ -1571,9 +1545,9 @@ namespace LorlaTec.Protocols._232Protocol
 							});
 							return;
 						case 0x0F05:
-							if (bytes[8] > 0)
+							if (_rpack.Bytes[8] > 0)
 							{
-								BmsInstance.SystemCfgs[11].Configs[1].SetStrValue = bytes[8].ToString() + " dbm*(-1)";
+								BmsInstance.SystemCfgs[11].Configs[1].SetStrValue = _rpack.Bytes[8].ToString() + " dbm*(-1)";
 								Task.Factory.StartNew(delegate()
 								{
 									BmsInstance.ShowSuccess = true;
@@ -1600,7 +1574,7 @@ namespace LorlaTec.Protocols._232Protocol
 							return;
 						}
 					}
-					if (bytes[5] == 1)
+					if (_rpack.Bytes[5] == 1)
 					{
 						Task.Factory.StartNew(delegate()
 						{
@@ -1633,11 +1607,10 @@ namespace LorlaTec.Protocols._232Protocol
 						});
 						break;
 					}
-					byte[] bytes = _rpack.Bytes;
 					int index = 0;
-					BmsInstance.MCUFreqClockType = (bytes[index++] == 0) ? ResourceManager.Current.GetStringResourceByKey("external") : ResourceManager.Current.GetStringResourceByKey("internal");
-					BmsInstance.AbnormalStatusOfMCU = (bytes[index++] == 0) ? ResourceManager.Current.GetStringResourceByKey("normal") : ResourceManager.Current.GetStringResourceByKey("abnormal");
-					ushort operatingTime = (ushort)(((int)bytes[index++] << 8) + (int)bytes[index++]);
+					BmsInstance.MCUFreqClockType = (_rpack.Bytes[index++] == 0) ? ResourceManager.Current.GetStringResourceByKey("external") : ResourceManager.Current.GetStringResourceByKey("internal");
+					BmsInstance.AbnormalStatusOfMCU = (_rpack.Bytes[index++] == 0) ? ResourceManager.Current.GetStringResourceByKey("normal") : ResourceManager.Current.GetStringResourceByKey("abnormal");
+					ushort operatingTime = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 					BmsInstance.InternalMCUOperatingTime = operatingTime.ToString();
 					Task.Factory.StartNew(delegate()
 					{
@@ -1653,18 +1626,17 @@ namespace LorlaTec.Protocols._232Protocol
 					GlobalMaster.RestoreStatus();
 					if (_rpack.num == 0)
 					{
-						byte[] bytes = _rpack.Bytes;
 						// Only a successful reply updates the two thresholds. The message window
 						// shows the outcome either way.
 						GlobalMaster.GetSystemConfig("PolarHighTemperatureProtectThreshold").SetValue = GlobalMaster.ByteArray2Int(new byte[]
 						{
-							bytes[0],
-							bytes[1]
+							_rpack.Bytes[0],
+							_rpack.Bytes[1]
 						});
 						GlobalMaster.GetSystemConfig("PolarHighTemperatureRecoveryThreshold").SetValue = GlobalMaster.ByteArray2Int(new byte[]
 						{
-							bytes[2],
-							bytes[3]
+							_rpack.Bytes[2],
+							_rpack.Bytes[3]
 						});
 					}
 					GlobalMaster.MessageWindowInfo(new bool?(_rpack.num == 0), null, MessageBoxIcon.None, new string[0]);
@@ -1676,11 +1648,10 @@ namespace LorlaTec.Protocols._232Protocol
 					GlobalMaster.RestoreStatus();
 					if (_rpack.num == 0)
 					{
-						byte[] bytes = _rpack.Bytes;
 						// Success is shown only when the first 25 bytes equal this fixed prefix. A
 						// payload of 25 bytes or fewer, or one whose first byte differs, shows no
 						// notice at all.
-						if (bytes.Length > 25 && bytes[0] == 229)
+						if (_rpack.Bytes.Length > 25 && _rpack.Bytes[0] == 229)
 						{
 							byte[] expectedPrefix = new byte[]
 							{
@@ -1710,7 +1681,7 @@ namespace LorlaTec.Protocols._232Protocol
 								175,
 								58
 							};
-							if (bytes.Take(25).SequenceEqual(expectedPrefix))
+							if (_rpack.Bytes.Take(25).SequenceEqual(expectedPrefix))
 							{
 								Task.Factory.StartNew(delegate()
 								{
