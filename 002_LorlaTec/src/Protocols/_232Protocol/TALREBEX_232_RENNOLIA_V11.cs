@@ -117,15 +117,15 @@ namespace LorlaTec.Protocols._232Protocol
 								// Raw pack voltage is in thousandths and current in hundredths, so
 								// 52000 becomes 52.000 and -1234 becomes -12.34. A negative
 								// current is kept signed, and the 0x44 branch reads that sign.
-								BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllVoltage = (double)EP.packs[0].PackAllVoltage / 1000;
-								BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = (double)EP.packs[0].PackCurrent / 100;
+								BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllVoltage = EP.packs[0].PackAllVoltage / 1000;
+								BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = EP.packs[0].PackCurrent / 100;
 								BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOH = EP.packs[0].SOH;
 								BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOC = EP.packs[0].SOC;
 								BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Cycles = EP.packs[0].Cycles;
 								BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].RemainingCapacity = EP.packs[0].PackRemainingCapacity;
 								BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].FullCapacity = EP.packs[0].PackFullyCapacity;
-								BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentVoltage = (double)EP.packs[0].IndependentVoltage / 1000;
-								BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentCurrent = (double)EP.packs[0].IndependentCurrent / 100;
+								BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentVoltage = EP.packs[0].IndependentVoltage / 1000;
+								BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentCurrent = EP.packs[0].IndependentCurrent / 100;
 								if (EP.packs[0].BatteryNum > 0)
 								{
 									DispatcherHelper.CheckBeginInvokeOnUI(() => {
@@ -363,8 +363,8 @@ namespace LorlaTec.Protocols._232Protocol
 
 						// The software version is the first 20 bytes, with NULs and spaces
 						// stripped. The payload must hold at least 20 bytes.
-						string str = Encoding.ASCII.GetString(_rpack.Bytes, 0, 20).Replace("\0", "").Replace(" ", "");
-						BmsInstance.SoftWareVersion = str;
+						string softWareVersion = Encoding.ASCII.GetString(_rpack.Bytes, 0, 20).Replace("\0", "").Replace(" ", "");
+						BmsInstance.SoftWareVersion = softWareVersion;
 					}
 					break;
 				case (byte)CommandList._0xC2:
@@ -378,35 +378,35 @@ namespace LorlaTec.Protocols._232Protocol
 						// decoded again for each character.
 						int len = _rpack.InfoLen / 2;
 						byte[] bms_barr = new byte[20];
-						bool ifPacl = false;
-						int plen = len - 20;
-						byte[] pack_barr = new byte[Math.Max(plen, 0)];
-						string str = string.Empty;
-						string str1 = string.Empty;
+						bool hasPackInfo = false;
+						int packInfoLength = len - 20;
+						byte[] pack_barr = new byte[Math.Max(packInfoLength, 0)];
+						string bmsInfo = string.Empty;
+						string packInfo = string.Empty;
 						for (int index = 0; index < len; index++)
 						{
 							if (index <= 19)
 							{
 								string c = Encoding.ASCII.GetString(_rpack.Bytes).Substring(index, 1);
-								str += c;
+								bmsInfo += c;
 							}
 							else
 							{
-								ifPacl = true;
-								if (index - 20 < plen)
+								hasPackInfo = true;
+								if (index - 20 < packInfoLength)
 								{
 									string c = Encoding.ASCII.GetString(_rpack.Bytes).Substring(index, 1);
-									str1 += c;
+									packInfo += c;
 								}
 							}
 						}
-						str = str.Replace("\0", "").Replace(" ", "");
-						if (ifPacl)
+						bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
+						if (hasPackInfo)
 						{
-							str1 = str1.Replace("\0", "").Replace(" ", "");
-							BmsInstance.PACKInfo = str1;
+							packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+							BmsInstance.PACKInfo = packInfo;
 						}
-						BmsInstance.BMSInfo = str;
+						BmsInstance.BMSInfo = bmsInfo;
 					}
 					break;
 				case (byte)CommandList._0xC6:
@@ -416,12 +416,12 @@ namespace LorlaTec.Protocols._232Protocol
 							GlobalMaster.RestoreStatus();
 							// The last 10 bytes are the hardware version and everything before
 							// them is the software version. Payloads shorter than 10 bytes make
-							// len negative.
-							int len = _rpack.Bytes.Length - 10;
-							string str = Encoding.ASCII.GetString(_rpack.Bytes, 0, len).Replace("\0", "").Replace(" ", "");
-							BmsInstance.PACESoftWareVersion = str;
-							string str1 = Encoding.ASCII.GetString(_rpack.Bytes, len, 10).Replace("\0", "").Replace(" ", "");
-							BmsInstance.HardwareVersion = str1;
+							// softWareLength negative.
+							int softWareLength = _rpack.Bytes.Length - 10;
+							string softWareVersion = Encoding.ASCII.GetString(_rpack.Bytes, 0, softWareLength).Replace("\0", "").Replace(" ", "");
+							BmsInstance.PACESoftWareVersion = softWareVersion;
+							string hardwareVersion = Encoding.ASCII.GetString(_rpack.Bytes, softWareLength, 10).Replace("\0", "").Replace(" ", "");
+							BmsInstance.HardwareVersion = hardwareVersion;
 
 						}
 					}
@@ -443,7 +443,6 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             try
                             {
-                                byte[] record = _rpack.Bytes;
                                 SinglePackData singlePackData = new SinglePackData();
                                 singlePackData.PackNo = 1;
                                 int i = 0;
@@ -451,17 +450,17 @@ namespace LorlaTec.Protocols._232Protocol
                                 // The year byte is an offset from 2000, so 24 becomes 2024. Fields
                                 // are not zero-padded here, unlike the 0xB1 clock, so 3 stays "3"
                                 // rather than "03".
-                                datetime += (record[i++] + 2000).ToString();
+                                datetime += (_rpack.Bytes[i++] + 2000).ToString();
                                 datetime += "-";
-                                datetime += record[i++].ToString();
+                                datetime += _rpack.Bytes[i++].ToString();
                                 datetime += "-";
-                                datetime += record[i++].ToString();
+                                datetime += _rpack.Bytes[i++].ToString();
                                 datetime += " ";
-                                datetime += record[i++].ToString();
+                                datetime += _rpack.Bytes[i++].ToString();
                                 datetime += ":";
-                                datetime += record[i++].ToString();
+                                datetime += _rpack.Bytes[i++].ToString();
                                 datetime += ":";
-                                datetime += record[i++].ToString();
+                                datetime += _rpack.Bytes[i++].ToString();
                                 singlePackData.DataTime = datetime;
                                 // The index is 1-based and follows the records already in
                                 // BoardData. It counts from the collection at parse time, while
@@ -471,27 +470,27 @@ namespace LorlaTec.Protocols._232Protocol
                                 // big-endian 16-bit voltages, then a temperature count and its
                                 // values. Current, total voltage, capacities and the state bytes
                                 // follow. Every offset depends on the two counts.
-                                var volCount = record[i++];
+                                var volCount = _rpack.Bytes[i++];
                                 for (int count = 0; count < volCount; count++)
                                 {
                                     // High byte first: bytes 0x0E and 0x74 give 3700.
-                                    double volVal = (UInt16)(((UInt16)record[i++] << 8) + ((UInt16)record[i++]));
+                                    double volVal = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                                     singlePackData.SingleBMSVoltages.Add(volVal);
                                 }
-                                var tmpCount = record[i++];
+                                var tmpCount = _rpack.Bytes[i++];
                                 for (int count = 0; count < tmpCount; count++)
                                 {
                                     // This uses the same offset as the live view: 2980 gives 25.0.
-                                    double tmpVal = ((UInt16)(((UInt16)record[i++] << 8) + ((UInt16)record[i++])) - 2730) / 10.0;
+                                    double tmpVal = ((UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]) - 2730) / 10.0;
                                     singlePackData.Temperatures.Add(tmpVal);
                                 }
                                 // The current is the only signed field; 0xFF 0x9C gives -100,
                                 // which becomes -1.00. Total voltage is in thousandths, and the
                                 // capacities are scaled by 10.
-                                singlePackData.Current = (Int16)((record[i++] << 8) + record[i++]) / 100.0;
-                                singlePackData.TotalVoltage = (UInt16)((record[i++] << 8) + record[i++]) / 1000.0;
-                                singlePackData.RemainingCapacity = (UInt16)((record[i++] << 8) + record[i++]) * 10;
-                                singlePackData.FullCapacity = (UInt16)((record[i++] << 8) + record[i++]) * 10;
+                                singlePackData.Current = (Int16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]) / 100.0;
+                                singlePackData.TotalVoltage = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]) / 1000.0;
+                                singlePackData.RemainingCapacity = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]) * 10;
+                                singlePackData.FullCapacity = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]) * 10;
                                 // SOC is clamped to 0–100 so a capacity ratio above full, or below
                                 // zero, still shows as a valid percentage.
                                 double soc = Math.Round(singlePackData.RemainingCapacity / singlePackData.FullCapacity * 100.0, 0);
@@ -500,16 +499,16 @@ namespace LorlaTec.Protocols._232Protocol
                                 if (soc < 0)
                                     soc = 0;
                                 singlePackData.SOC = soc;
-                                var protectState1 = record[i++];
-                                var protectState2 = record[i++];
-                                var faultState = record[i++];
-                                var alarmState1 = record[i++];
-                                var alarmState2 = record[i++];
+                                var protectState1 = _rpack.Bytes[i++];
+                                var protectState2 = _rpack.Bytes[i++];
+                                var faultState = _rpack.Bytes[i++];
+                                var alarmState1 = _rpack.Bytes[i++];
+                                var alarmState2 = _rpack.Bytes[i++];
                                 byte instructionState = 0;
                                 // The instruction byte is optional, so older or shorter records
                                 // fall back to 0.
-                                if (record.Count() >= i + 1)
-                                    instructionState = record[i++];
+                                if (_rpack.Bytes.Count() >= i + 1)
+                                    instructionState = _rpack.Bytes[i++];
                                 // Max and Min throw on an empty voltage list. The catch below then
                                 // ends the record read.
                                 singlePackData.SingleMaxVoltage = singlePackData.SingleBMSVoltages.Max();
@@ -555,20 +554,19 @@ namespace LorlaTec.Protocols._232Protocol
 
 						// The clock payload is 6 bytes: year offset from 2000, then month, day,
 						// hour, minute, second. Each is padded to two digits, so 5 becomes "05".
-						var time = _rpack.Bytes;
-						string str = string.Empty;
-						str += (time[0] + 2000).ToString();
-						str += "-";
-						str += time[1].ToString("D2");
-						str += "-";
-						str += time[2].ToString("D2");
-						str += " ";
-						str += time[3].ToString("D2");
-						str += ":";
-						str += time[4].ToString("D2");
-						str += ":";
-						str += time[5].ToString("D2");
-						BmsInstance.BMSTime = str;
+						string bmsTime = string.Empty;
+						bmsTime += (_rpack.Bytes[0] + 2000).ToString();
+						bmsTime += "-";
+						bmsTime += _rpack.Bytes[1].ToString("D2");
+						bmsTime += "-";
+						bmsTime += _rpack.Bytes[2].ToString("D2");
+						bmsTime += " ";
+						bmsTime += _rpack.Bytes[3].ToString("D2");
+						bmsTime += ":";
+						bmsTime += _rpack.Bytes[4].ToString("D2");
+						bmsTime += ":";
+						bmsTime += _rpack.Bytes[5].ToString("D2");
+						BmsInstance.BMSTime = bmsTime;
 						Task.Factory.StartNew(() => {
 							BmsInstance.ShowSuccess = true;
 							Thread.Sleep(1000);
@@ -616,23 +614,22 @@ namespace LorlaTec.Protocols._232Protocol
 							});
 						}
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
-						byte[] data = _rpack.Bytes;
 						int len = 0;
 						// The layout is an enable byte, then warning, protection and recovery as
 						// big-endian 16-bit values in thousandths, then a delay byte. Thresholds
 						// such as 3650 become "3.650".
-						BmsInstance.FormCfg1[0].IsEnable = data[len++] != 0;
+						BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[len++] != 0;
 						//电压通用
-						UInt16 tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						UInt16 tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg1[0].SetWarnningValue((Math.Round(tmpUint16 / 1000.0, 3)).ToString("F3"));
 
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg1[0].SetProtectValue((Math.Round(tmpUint16 / 1000.0, 3)).ToString("F3"));
 
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg1[0].SetProtectionRecoveryValue((Math.Round(tmpUint16 / 1000.0, 3)).ToString("F3"));
 
-						byte value = data[len++];
+						byte value = _rpack.Bytes[len++];
 						// The delay byte is scaled by 100, so 30 becomes 3000.
 						BmsInstance.FormCfg1[0].SetProtectionDelayValue((value * 100).ToString());
 
@@ -672,19 +669,18 @@ namespace LorlaTec.Protocols._232Protocol
 							});
 						}
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
-						byte[] data = _rpack.Bytes;
 						int len = 0;
-						BmsInstance.FormCfg1[1].IsEnable = data[len++] != 0;
-						UInt16 tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[len++] != 0;
+						UInt16 tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg1[1].SetWarnningValue((Math.Round(tmpUint16 / 1000.0, 3)).ToString("F3"));
 
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg1[1].SetProtectValue((Math.Round(tmpUint16 / 1000.0, 3)).ToString("F3"));
 
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg1[1].SetProtectionRecoveryValue((Math.Round(tmpUint16 / 1000.0, 3)).ToString("F3"));
 
-						byte value = data[len++];
+						byte value = _rpack.Bytes[len++];
 						BmsInstance.FormCfg1[1].SetProtectionDelayValue((value * 100).ToString());
 					}
 					break;
@@ -722,19 +718,18 @@ namespace LorlaTec.Protocols._232Protocol
 							});
 						}
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
-						byte[] data = _rpack.Bytes;
 						int len = 0;
-						BmsInstance.FormCfg1[2].IsEnable = data[len++] != 0;
-						UInt16 tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[len++] != 0;
+						UInt16 tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg1[2].SetWarnningValue((Math.Round(tmpUint16 / 1000.0, 3)).ToString("F3"));
 
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg1[2].SetProtectValue((Math.Round(tmpUint16 / 1000.0, 3)).ToString("F3"));
 
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg1[2].SetProtectionRecoveryValue((Math.Round(tmpUint16 / 1000.0, 3)).ToString("F3"));
 
-						byte value = data[len++];
+						byte value = _rpack.Bytes[len++];
 						BmsInstance.FormCfg1[2].SetProtectionDelayValue((value * 100).ToString());
 					}
 					break;
@@ -772,19 +767,18 @@ namespace LorlaTec.Protocols._232Protocol
 							});
 						}
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-						byte[] data = _rpack.Bytes;
 						int len = 0;
-						BmsInstance.FormCfg1[3].IsEnable = data[len++] != 0;
-						UInt16 tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[len++] != 0;
+						UInt16 tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg1[3].SetWarnningValue((Math.Round(tmpUint16 / 1000.0, 3)).ToString("F3"));
 
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg1[3].SetProtectValue((Math.Round(tmpUint16 / 1000.0, 3)).ToString("F3"));
 
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg1[3].SetProtectionRecoveryValue((Math.Round(tmpUint16 / 1000.0, 3)).ToString("F3"));
 
-						byte value = data[len++];
+						byte value = _rpack.Bytes[len++];
 						BmsInstance.FormCfg1[3].SetProtectionDelayValue((value * 100).ToString());
 					}
 					break;
@@ -822,17 +816,16 @@ namespace LorlaTec.Protocols._232Protocol
 							});
 						}
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-						byte[] data = _rpack.Bytes;
 						int len = 0;
-						BmsInstance.BmsCfgs[0].IsEnable = data[len++] != 0;
+						BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[len++] != 0;
 
-						UInt16 tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						UInt16 tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.BmsCfgs[0].Configs[0].SetValue(tmpUint16);
 
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.BmsCfgs[0].Configs[1].SetValue(tmpUint16);
 
-						byte value = data[len++];
+						byte value = _rpack.Bytes[len++];
 						BmsInstance.BmsCfgs[0].Configs[2].SetValue(value * 100);
 
 					}
@@ -871,23 +864,22 @@ namespace LorlaTec.Protocols._232Protocol
 							});
 						}
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-						byte[] data = _rpack.Bytes;
 						int len = 0;
-						BmsInstance.BmsCfgs[2].IsEnable = data[len++] != 0;
+						BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[len++] != 0;
 
 
 						// These values are signed on the wire, but only their magnitude is shown.
 						// The screen shows -5000 and 5000 the same.
-						Int16 tmpInt16 = (Int16)(((Int16)data[len++] << 8) + ((Int16)data[len++]));
+						Int16 tmpInt16 = (Int16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 
 						BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(tmpInt16));
 
 
-						tmpInt16 = (Int16)(((Int16)data[len++] << 8) + ((Int16)data[len++]));
+						tmpInt16 = (Int16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 
 						BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(tmpInt16));
 
-						byte value = data[len++];
+						byte value = _rpack.Bytes[len++];
 						BmsInstance.BmsCfgs[2].Configs[2].SetValue(value * 100);
 					}
 					break;
@@ -925,27 +917,26 @@ namespace LorlaTec.Protocols._232Protocol
 							});
 						}
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
-						byte[] data = _rpack.Bytes;
 						int len = 0;
-						BmsInstance.FormCfg2[0].IsEnable = data[len++] != 0;
+						BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[len++] != 0;
 						//电芯温度
-						UInt16 tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						UInt16 tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						// Temperature thresholds are in tenths of a kelvin with 273 subtracted.
 						// 3230 becomes "50.00" and 2630 becomes "-10.00".
 						BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(tmpUint16 / 10.0, 2) - 273).ToString("F2"));
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(tmpUint16 / 10.0, 2) - 273).ToString("F2"));
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(tmpUint16 / 10.0, 2) - 273).ToString("F2"));
 
 						////MOS温度与电芯温度一致
 						BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;//温度
 																						   //M0S温度
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(tmpUint16 / 10.0, 2) - 273).ToString("F2"));
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(tmpUint16 / 10.0, 2) - 273).ToString("F2"));
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(tmpUint16 / 10.0, 2) - 273).ToString("F2"));
 
 					}
@@ -984,24 +975,23 @@ namespace LorlaTec.Protocols._232Protocol
 							});
 						}
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-						byte[] data = _rpack.Bytes;
 						int len = 0;
-						BmsInstance.FormCfg2[1].IsEnable = data[len++] != 0;
+						BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[len++] != 0;
 						//环境温度
-						UInt16 tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						UInt16 tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(tmpUint16 / 10.0, 2) - 273).ToString("F2"));
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(tmpUint16 / 10.0, 2) - 273).ToString("F2"));
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(tmpUint16 / 10.0, 2) - 273).ToString("F2"));
 
 						//电芯温度与环境温度一致
 						BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;//温度
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(tmpUint16 / 10.0, 2) - 273).ToString("F2"));
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(tmpUint16 / 10.0, 2) - 273).ToString("F2"));
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(tmpUint16 / 10.0, 2) - 273).ToString("F2"));
 
 					}
@@ -1040,14 +1030,13 @@ namespace LorlaTec.Protocols._232Protocol
 							});
 						}
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-						byte[] data = _rpack.Bytes;
 						int len = 0;
-						Int16 tmpInt16 = (Int16)(((Int16)data[len++] << 8) + ((Int16)data[len++]));
+						Int16 tmpInt16 = (Int16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 
 						// The delay byte in this group is scaled by 25, not 100, so 4 becomes 100.
 						BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(tmpInt16));
 
-						byte value = data[len++];
+						byte value = _rpack.Bytes[len++];
 						BmsInstance.BmsCfgs[2].Configs[4].SetValue(value * 25);
 					}
 					break;
@@ -1085,10 +1074,9 @@ namespace LorlaTec.Protocols._232Protocol
 							});
 						}
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-						byte[] data = _rpack.Bytes;
 						int len = 0;
 
-						byte value = data[len++];
+						byte value = _rpack.Bytes[len++];
 						BmsInstance.BmsCfgs[2].Configs[5].SetValue(value * 25);
 					}
 					break;
@@ -1126,14 +1114,13 @@ namespace LorlaTec.Protocols._232Protocol
 							});
 						}
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
-						byte[] data = _rpack.Bytes;
 						int len = 0;
-						UInt16 tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						UInt16 tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						// The first value is in thousandths, so 2500 becomes 2.5, and the second
 						// is passed through unscaled.
 						BmsInstance.BmsCfgs[3].Configs[2].SetValue(tmpUint16 / 1000.0);
 
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.BmsCfgs[3].Configs[3].SetValue(tmpUint16);
 					}
 					break;
@@ -1171,12 +1158,11 @@ namespace LorlaTec.Protocols._232Protocol
 							});
 						}
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-						byte[] data = _rpack.Bytes;
 						int len = 0;
-						UInt16 tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						UInt16 tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.BmsCfgs[3].Configs[0].SetValue(tmpUint16 / 1000.0);
 
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.BmsCfgs[3].Configs[1].SetValue(tmpUint16);
 					}
 					break;
@@ -1214,15 +1200,14 @@ namespace LorlaTec.Protocols._232Protocol
 							});
 						}
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-						byte[] data = _rpack.Bytes;
 						int len = 0;
-						UInt16 tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						UInt16 tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 
 						BmsInstance.BmsCfgs[1].Configs[0].SetValue((tmpUint16 / 1000.0));
 
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.BmsCfgs[1].Configs[1].SetValue(tmpUint16);
-						byte value = data[len++];
+						byte value = _rpack.Bytes[len++];
 						// The third value here is passed through unscaled, unlike the ×100 delays
 						// in the other groups.
 						BmsInstance.BmsCfgs[1].Configs[2].SetValue(value);
@@ -1263,14 +1248,13 @@ namespace LorlaTec.Protocols._232Protocol
 							});
 						}
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-						byte[] data = _rpack.Bytes;
 						int len = 0;
-						BmsInstance.FormCfg2[4].IsEnable = data[len++] != 0;
-						UInt16 tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[len++] != 0;
+						UInt16 tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(tmpUint16 / 10.0, 2) - 273).ToString("F2"));
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(tmpUint16 / 10.0, 2) - 273).ToString("F2"));
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(tmpUint16 / 10.0, 2) - 273).ToString("F2"));
 
 					}
@@ -1313,23 +1297,22 @@ namespace LorlaTec.Protocols._232Protocol
 							});
 						}
 						BmsInstance.ReadStatu = string.Empty;
-						byte[] data = _rpack.Bytes;
 						int len = 0;
-						BmsInstance.FormCfg2[6].IsEnable = data[len++] != 0;
+						BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[len++] != 0;
 
-						UInt16 tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						UInt16 tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(tmpUint16 / 10.0, 2) - 273).ToString("F2"));
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(tmpUint16 / 10.0, 2) - 273).ToString("F2"));
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(tmpUint16 / 10.0, 2) - 273).ToString("F2"));
 
 						BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;//温度
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(tmpUint16 / 10.0, 2) - 273).ToString("F2"));
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(tmpUint16 / 10.0, 2) - 273).ToString("F2"));
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(tmpUint16 / 10.0, 2) - 273).ToString("F2"));
 					}
 					break;
@@ -1339,15 +1322,14 @@ namespace LorlaTec.Protocols._232Protocol
 						BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<ViewModel.Monitoring.SerialConnectViewModel>().SelectPack] = 0;
 						BootStrapper.Resolve<TaskManager>().Analysed = true;
 						BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<ViewModel.Monitoring.SerialConnectViewModel>().SelectPack] = 0;
-						byte[] data = _rpack.Bytes;
 						int len = 0;
-						UInt16 tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						UInt16 tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						// Each value is scaled by 10, so 500 becomes 5000.
-						BmsInstance.SystemCfgs[5].Configs[0].SetValue = (int)(tmpUint16 * 10);
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
-						BmsInstance.SystemCfgs[5].Configs[1].SetValue = (int)(tmpUint16 * 10);
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
-						BmsInstance.SystemCfgs[5].Configs[2].SetValue = (int)(tmpUint16 * 10);
+						BmsInstance.SystemCfgs[5].Configs[0].SetValue = tmpUint16 * 10;
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
+						BmsInstance.SystemCfgs[5].Configs[1].SetValue = tmpUint16 * 10;
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
+						BmsInstance.SystemCfgs[5].Configs[2].SetValue = tmpUint16 * 10;
 						Task.Factory.StartNew(() => {
 							BmsInstance.ShowSuccess = true;
 							Thread.Sleep(1000);
@@ -1361,9 +1343,8 @@ namespace LorlaTec.Protocols._232Protocol
 						BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<ViewModel.Monitoring.SerialConnectViewModel>().SelectPack] = 0;
 						BootStrapper.Resolve<TaskManager>().Analysed = true;
 						BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<ViewModel.Monitoring.SerialConnectViewModel>().SelectPack] = 0;
-						byte[] data = _rpack.Bytes;
 						int len = 0;
-						UInt16 tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						UInt16 tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.SystemCfgs[3].Configs[0].SetValue = tmpUint16;
 						Task.Factory.StartNew(() => {
 							BmsInstance.ShowSuccess = true;
@@ -1378,16 +1359,15 @@ namespace LorlaTec.Protocols._232Protocol
 						BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<ViewModel.Monitoring.SerialConnectViewModel>().SelectPack] = 0;
 						BootStrapper.Resolve<TaskManager>().Analysed = true;
 						BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<ViewModel.Monitoring.SerialConnectViewModel>().SelectPack] = 0;
-						byte[] data = _rpack.Bytes;
 						int len = 0;
 
 						// Only a 3-byte payload is accepted. Any other length sets all three
 						// settings to -1.
-						if (data.Length == 3)//成功
+						if (_rpack.Bytes.Length == 3)//成功
 						{
-							BmsInstance.ProtocolSetting.CanProtocol = data[len++];
-							BmsInstance.ProtocolSetting.RS485Protocol = data[len++];
-							BmsInstance.ProtocolSetting.Mode = data[len++];
+							BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[len++];
+							BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[len++];
+							BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[len++];
 						}
 						else
 						{
@@ -1404,22 +1384,21 @@ namespace LorlaTec.Protocols._232Protocol
 						BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<ViewModel.Monitoring.SerialConnectViewModel>().SelectPack] = 0;
 						BootStrapper.Resolve<TaskManager>().Analysed = true;
 						BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<ViewModel.Monitoring.SerialConnectViewModel>().SelectPack] = 0;
-						byte[] data = _rpack.Bytes;
 						int len = 0;
 						// Each list is count-prefixed: one count byte, then that many protocol
 						// serial bytes. Items are appended without clearing, so repeating the
 						// request duplicates entries.
-						byte CANCount = data[len++];
+						byte CANCount = _rpack.Bytes[len++];
 						BmsInstance.CANProtocolNumber = CANCount;
 						for (int i = 0; i < CANCount; i++)
 						{
-							BmsInstance.CANProtocolList.Add(new ProtocolItem(data[len++]));
+							BmsInstance.CANProtocolList.Add(new ProtocolItem(_rpack.Bytes[len++]));
 						}
-						byte RSCount = data[len++];
+						byte RSCount = _rpack.Bytes[len++];
 						BmsInstance.RS485ProtocolNumber = RSCount;
 						for (int i = 0; i < RSCount; i++)
 						{
-							BmsInstance.RS485ProtocolList.Add(new ProtocolItem(data[len++]));
+							BmsInstance.RS485ProtocolList.Add(new ProtocolItem(_rpack.Bytes[len++]));
 						}
 					}
 					break;
@@ -1429,30 +1408,29 @@ namespace LorlaTec.Protocols._232Protocol
 					{
 
 						GlobalMaster.RestoreStatus();
-						byte[] data = _rpack.Bytes;
 						int len = 0;
-						byte Count = data[len++];
+						byte Count = _rpack.Bytes[len++];
 						//获取协议类型
-						var flag = _rpack.PACKCOMMAND[0] == 0 ? true : false;
+						var isAscii = _rpack.PACKCOMMAND[0] == 0 ? true : false;
 						if (Count == _rpack.PACKCOMMAND[2])
 						{
 							var tLists = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
 							for (int i = 0; i < Count; i++)
 							{
-								var number = data[len++];
-								string s = "";
-								if (flag)
+								var number = _rpack.Bytes[len++];
+								string protocolName = "";
+								if (isAscii)
 								{
 									//字符串
-									while (len < data.Length)
+									while (len < _rpack.Bytes.Length)
 									{
 										// Each name runs until a NUL byte or the end of the
 										// payload. The next entry's serial byte follows directly
 										// after the NUL.
-										string c = Encoding.ASCII.GetString(data, len++, 1);
+										string c = Encoding.ASCII.GetString(_rpack.Bytes, len++, 1);
 										if (c == "\0")
 											break;
-										s += c;
+										protocolName += c;
 									}
 								}
 								else
@@ -1461,9 +1439,9 @@ namespace LorlaTec.Protocols._232Protocol
 									List<byte> tempList = new List<byte>();
 
 									//UTF-8   E4B8AD   GB2312   D6D0
-									while (len < data.Length)
+									while (len < _rpack.Bytes.Length)
 									{
-										var tempByte = data[len++];
+										var tempByte = _rpack.Bytes[len++];
 										if (tempByte == (byte)0)
 											break;
 										tempList.Add(tempByte);
@@ -1474,11 +1452,11 @@ namespace LorlaTec.Protocols._232Protocol
 									// first character.
 									if (BitConverter.ToString(tempList.ToArray()).Replace("-", "").StartsWith("E"))
 									{
-										s = Encoding.UTF8.GetString(tempList.ToArray());
+										protocolName = Encoding.UTF8.GetString(tempList.ToArray());
 									}
 									else
 									{
-										s = Encoding.GetEncoding("GB2312").GetString(tempList.ToArray());
+										protocolName = Encoding.GetEncoding("GB2312").GetString(tempList.ToArray());
 									}
 								}
 
@@ -1486,7 +1464,7 @@ namespace LorlaTec.Protocols._232Protocol
 								// missing from the list is ignored.
 								var item = tLists.FirstOrDefault(n => n.ProtocolSerial == number);
 								if (item != null)
-									item.ProtocolName = s;
+									item.ProtocolName = protocolName;
 							}
 						}
 					}
@@ -1498,14 +1476,13 @@ namespace LorlaTec.Protocols._232Protocol
 						BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<ViewModel.Monitoring.SerialConnectViewModel>().SelectPack] = 0;
 						BootStrapper.Resolve<TaskManager>().Analysed = true;
 						BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<ViewModel.Monitoring.SerialConnectViewModel>().SelectPack] = 0;
-						byte[] data = _rpack.Bytes;
 						int len = 0;
 						// The stored setting is the list index of the matching serial, not the
 						// serial itself. A serial that is not found leaves the previous index.
 						// Mode -2 distinguishes this reply from the 0xEB result.
-						if (data.Length == 2)
+						if (_rpack.Bytes.Length == 2)
 						{
-							byte can = data[len++];
+							byte can = _rpack.Bytes[len++];
 							//遍历ID
 							for (int i = 0; i < BmsInstance.CANProtocolList.Count(); i++)
 							{
@@ -1515,7 +1492,7 @@ namespace LorlaTec.Protocols._232Protocol
 									break;
 								}
 							}
-							byte RsPro = data[len++];
+							byte RsPro = _rpack.Bytes[len++];
 							for (int i = 0; i < BmsInstance.RS485ProtocolList.Count(); i++)
 							{
 								if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == RsPro)
@@ -1540,31 +1517,30 @@ namespace LorlaTec.Protocols._232Protocol
 						BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<ViewModel.Monitoring.SerialConnectViewModel>().SelectPack] = 0;
 						BootStrapper.Resolve<TaskManager>().Analysed = true;
 						BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<ViewModel.Monitoring.SerialConnectViewModel>().SelectPack] = 0;
-						byte[] data = _rpack.Bytes;
 						int len = 0;
 
 						// The leading count byte is read but not used. The five values are stored
 						// in a fixed order that does not follow the register numbers noted beside
 						// them.
-						byte chkCount = data[len++];
+						byte chkCount = _rpack.Bytes[len++];
 						// 0x10
-						UInt16 tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						UInt16 tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.SystemCfgs[8].Configs[0].SetValue = tmpUint16;
 
 						//0x11
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.SystemCfgs[8].Configs[1].SetValue = tmpUint16;
 
 						//0x14
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.SystemCfgs[8].Configs[2].SetValue = tmpUint16;
 
 						//0x12
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.SystemCfgs[8].Configs[3].SetValue = tmpUint16;
 
 						//0x13
-						tmpUint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
+						tmpUint16 = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
 						BmsInstance.SystemCfgs[8].Configs[4].SetValue = tmpUint16;
 					}
 					break;
@@ -1585,15 +1561,14 @@ namespace LorlaTec.Protocols._232Protocol
 							});
 							return;
 						}
-						byte[] data = _rpack.Bytes;
 						int len = 0;
 						// A 0x00 byte means external clock and normal status; any other value
 						// gives the other label. The operating time is a big-endian 16-bit value
 						// shown as-is.
-						BmsInstance.MCUFreqClockType = data[len++] == 0x00 ? ResourceManager.Current.GetStringResourceByKey("external") : ResourceManager.Current.GetStringResourceByKey("internal");
-						BmsInstance.AbnormalStatusOfMCU = data[len++] == 0x00 ? ResourceManager.Current.GetStringResourceByKey("normal") : ResourceManager.Current.GetStringResourceByKey("abnormal");
-						UInt16 uint16 = (UInt16)(((UInt16)data[len++] << 8) + ((UInt16)data[len++]));
-						BmsInstance.InternalMCUOperatingTime = uint16.ToString();
+						BmsInstance.MCUFreqClockType = _rpack.Bytes[len++] == 0x00 ? ResourceManager.Current.GetStringResourceByKey("external") : ResourceManager.Current.GetStringResourceByKey("internal");
+						BmsInstance.AbnormalStatusOfMCU = _rpack.Bytes[len++] == 0x00 ? ResourceManager.Current.GetStringResourceByKey("normal") : ResourceManager.Current.GetStringResourceByKey("abnormal");
+						UInt16 operatingTime = (UInt16)((_rpack.Bytes[len++] << 8) + _rpack.Bytes[len++]);
+						BmsInstance.InternalMCUOperatingTime = operatingTime.ToString();
 						Task.Factory.StartNew(() => {
 							BmsInstance.ShowSuccess = true;
 							Thread.Sleep(1000);
@@ -1609,14 +1584,13 @@ namespace LorlaTec.Protocols._232Protocol
 						//开启
 						if (_rpack.num == 0)
 						{
-							var dataRecive = _rpack.Bytes;
 							// Success is judged by comparing the first 25 bytes against a fixed
 							// prefix. Replies of 25 bytes or fewer, or with num nonzero, show no
 							// result at all.
-							if (dataRecive.Length > 25 && dataRecive[0] == 0xE5)
+							if (_rpack.Bytes.Length > 25 && _rpack.Bytes[0] == 0xE5)
 							{
 								var cmData = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
-								if (dataRecive.Take(25).SequenceEqual(cmData))
+								if (_rpack.Bytes.Take(25).SequenceEqual(cmData))
 								{
 									//成功
 									Task.Factory.StartNew(() => {
