@@ -31,7 +31,6 @@ namespace LorlaTec.Protocols._485Protocol
 		{
 			byte cmd = _rpack.cmd;
 			double cellVoltageSum;
-			int intValue;
 			switch (cmd)
 			{
 				case 0:
@@ -67,8 +66,7 @@ namespace LorlaTec.Protocols._485Protocol
 							{
 								cellVoltageSum = 0.0;
 								this.BmsInstance.CurrentAdr = _rpack.adr;
-								double[] singleBatteryVoltages = analog.packs[0].SingleBatteryVoltages;
-								foreach (double cellVoltage in singleBatteryVoltages)
+								foreach (double cellVoltage in analog.packs[0].SingleBatteryVoltages)
 								{
 									cellVoltageSum += cellVoltage;
 								}
@@ -77,7 +75,7 @@ namespace LorlaTec.Protocols._485Protocol
 								// same raw units before any scaling. For a pack value of 52000,
 								// only sums from 41600 to 62400 are accepted; anything else counts
 								// as an error in errIndex.
-								if (cellVoltageSum < (double)analog.packs[0].PackAllVoltage * 0.8 || cellVoltageSum > (double)analog.packs[0].PackAllVoltage * 1.2)
+								if (cellVoltageSum < analog.packs[0].PackAllVoltage * 0.8 || cellVoltageSum > analog.packs[0].PackAllVoltage * 1.2)
 								{
 									if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log)
 									{
@@ -88,17 +86,17 @@ namespace LorlaTec.Protocols._485Protocol
 								}
 								// SelectPack is 1-based, so the matching MonitoringData slot is
 								// SelectPack - 1.
-								this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].AllVoltage = (double)analog.packs[0].PackAllVoltage / 1000.0;
+								this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].AllVoltage = analog.packs[0].PackAllVoltage / 1000.0;
 								// Raw current is in hundredths and signed. A raw value of -250
 								// becomes -2.50.
-								this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].SelectCurrent = (double)analog.packs[0].PackCurrent / 100.0;
+								this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].SelectCurrent = analog.packs[0].PackCurrent / 100.0;
 								this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].SelectSOH = (int)analog.packs[0].SOH;
 								this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].SelectSOC = (int)analog.packs[0].SOC;
-								this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].Cycles = (int)analog.packs[0].Cycles;
+								this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].Cycles = analog.packs[0].Cycles;
 								this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].RemainingCapacity = analog.packs[0].PackRemainingCapacity;
 								this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].FullCapacity = analog.packs[0].PackFullyCapacity;
-								this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].IndependentVoltage = (double)analog.packs[0].IndependentVoltage / 1000.0;
-								this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].IndependentCurrent = (double)analog.packs[0].IndependentCurrent / 100.0;
+								this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].IndependentVoltage = analog.packs[0].IndependentVoltage / 1000.0;
+								this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].IndependentCurrent = analog.packs[0].IndependentCurrent / 100.0;
 								if (analog.packs[0].BatteryNum > 0)
 								{
 									// The cell list is a bound ObservableCollection, so it is
@@ -119,15 +117,15 @@ namespace LorlaTec.Protocols._485Protocol
 												balancedStates.Add(singleBattery.IsBalanced);
 											}
 											this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].SingleBatteries.Clear();
-											for (int j = 0; j < (int)analog.packs[0].BatteryNum; j++)
+											for (int j = 0; j < analog.packs[0].BatteryNum; j++)
 											{
-												this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(j + 1, analog.packs[0].SingleBatteryVoltages[j], (PACKData.AlarmEnum)(((int)analog.packs[0].BatteryNum <= alarms.Count) ? ((int)alarms[j]) : 0), (int)analog.packs[0].BatteryNum <= balancedStates.Count && balancedStates[j], false));
+												this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(j + 1, analog.packs[0].SingleBatteryVoltages[j], (PACKData.AlarmEnum)((analog.packs[0].BatteryNum <= alarms.Count) ? ((int)alarms[j]) : 0), analog.packs[0].BatteryNum <= balancedStates.Count && balancedStates[j], false));
 											}
 										}
 										else
 										{
 											this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].SingleBatteries.Clear();
-											for (int i = 0; i < (int)analog.packs[0].BatteryNum; i++)
+											for (int i = 0; i < analog.packs[0].BatteryNum; i++)
 											{
 												this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(i + 1, analog.packs[0].SingleBatteryVoltages[i]));
 											}
@@ -161,42 +159,42 @@ namespace LorlaTec.Protocols._485Protocol
 												alarms.Add(temperature.Alarm);
 											}
 											this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].Temperatures.Clear();
-											for (int j = 0; j < (int)analog.packs[0].TemperatureNum; j++)
+											for (int j = 0; j < analog.packs[0].TemperatureNum; j++)
 											{
 												// The last two temperature slots are labelled as MOS
 												// and environment. All slots before them are
 												// numbered from 1. The raw value is in tenths of a
 												// kelvin offset by 2730, so 2980 becomes 25.0.
-												if (j < (int)(analog.packs[0].TemperatureNum - 2))
+												if (j < analog.packs[0].TemperatureNum - 2)
 												{
-													this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (j + 1).ToString(), Math.Round(((double)analog.packs[0].Temperatures[j] - 2730.0) * 0.1, 1), (PACKData.AlarmEnum)((j < alarms.Count()) ? ((int)alarms[j]) : 0)));
+													this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (j + 1).ToString(), Math.Round((analog.packs[0].Temperatures[j] - 2730.0) * 0.1, 1), (PACKData.AlarmEnum)((j < alarms.Count()) ? ((int)alarms[j]) : 0)));
 												}
-												else if (j == (int)(analog.packs[0].TemperatureNum - 2))
+												else if (j == analog.packs[0].TemperatureNum - 2)
 												{
-													this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round(((double)analog.packs[0].Temperatures[j] - 2730.0) * 0.1, 1), (PACKData.AlarmEnum)((j < alarms.Count()) ? ((int)alarms[j]) : 0)));
+													this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((analog.packs[0].Temperatures[j] - 2730.0) * 0.1, 1), (PACKData.AlarmEnum)((j < alarms.Count()) ? ((int)alarms[j]) : 0)));
 												}
-												else if (j == (int)(analog.packs[0].TemperatureNum - 1))
+												else if (j == analog.packs[0].TemperatureNum - 1)
 												{
-													this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round(((double)analog.packs[0].Temperatures[j] - 2730.0) * 0.1, 1), (PACKData.AlarmEnum)((j < alarms.Count()) ? ((int)alarms[j]) : 0)));
+													this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((analog.packs[0].Temperatures[j] - 2730.0) * 0.1, 1), (PACKData.AlarmEnum)((j < alarms.Count()) ? ((int)alarms[j]) : 0)));
 												}
 											}
 										}
 										else
 										{
 											this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].Temperatures.Clear();
-											for (int i = 0; i < (int)analog.packs[0].TemperatureNum; i++)
+											for (int i = 0; i < analog.packs[0].TemperatureNum; i++)
 											{
-												if (i < (int)(analog.packs[0].TemperatureNum - 2))
+												if (i < analog.packs[0].TemperatureNum - 2)
 												{
-													this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1).ToString(), Math.Round(((double)analog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
+													this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1).ToString(), Math.Round((analog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
 												}
-												else if (i == (int)(analog.packs[0].TemperatureNum - 2))
+												else if (i == analog.packs[0].TemperatureNum - 2)
 												{
-													this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round(((double)analog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
+													this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((analog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
 												}
-												else if (i == (int)(analog.packs[0].TemperatureNum - 1))
+												else if (i == analog.packs[0].TemperatureNum - 1)
 												{
-													this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round(((double)analog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
+													this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((analog.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
 												}
 											}
 										}
@@ -247,17 +245,17 @@ namespace LorlaTec.Protocols._485Protocol
 									// Per-cell alarms and balance states are applied only when the
 									// list built from the 0x42 reply has exactly as many entries.
 									// A mismatch leaves the existing flags unchanged.
-									if (alarms.packs[0].SingleBatteryAlarms != null && this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].SingleBatteries.Count == (int)alarms.packs[0].SingleBatteryAlarms.Length)
+									if (alarms.packs[0].SingleBatteryAlarms != null && this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].SingleBatteries.Count == alarms.packs[0].SingleBatteryAlarms.Length)
 									{
-										for (int i = 0; i < (int)alarms.packs[0].SingleBatteryAlarms.Length; i++)
+										for (int i = 0; i < alarms.packs[0].SingleBatteryAlarms.Length; i++)
 										{
 											this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].SingleBatteries[i].Alarm = alarms.packs[0].SingleBatteryAlarms[i];
 											this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].SingleBatteries[i].IsBalanced = balancedStates[i];
 										}
 									}
-									if (alarms.packs[0].TemperatureAlarms != null && this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].Temperatures.Count == (int)alarms.packs[0].TemperatureAlarms.Length)
+									if (alarms.packs[0].TemperatureAlarms != null && this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].Temperatures.Count == alarms.packs[0].TemperatureAlarms.Length)
 									{
-										for (int j = 0; j < (int)alarms.packs[0].TemperatureAlarms.Length; j++)
+										for (int j = 0; j < alarms.packs[0].TemperatureAlarms.Length; j++)
 										{
 											this.BmsInstance.MonitoringData[this.BmsInstance.SelectPack - 1].Temperatures[j].Alarm = alarms.packs[0].TemperatureAlarms[j];
 										}
@@ -376,55 +374,53 @@ namespace LorlaTec.Protocols._485Protocol
 							}
 							try
 							{
-								byte[] bytes = _rpack.Bytes;
 								SinglePackData singlePackData = new SinglePackData();
 								singlePackData.PackNo = this.BmsInstance.SelectPack;
 								int index = 0;
 								string timeText = string.Empty;
-								string prefix = timeText;
 								// Record timestamps start with six bytes, with the year stored as
 								// an offset from 2000. Unlike the clock reply, the fields here are
 								// not zero-padded.
-								intValue = bytes[index++] + 2000;
-								timeText = prefix + intValue.ToString();
+								int year = _rpack.Bytes[index++] + 2000;
+								timeText += year.ToString();
 								timeText += "-";
-								timeText += bytes[index++];
+								timeText += _rpack.Bytes[index++];
 								timeText += "-";
-								timeText += bytes[index++];
+								timeText += _rpack.Bytes[index++];
 								timeText += " ";
-								timeText += bytes[index++];
+								timeText += _rpack.Bytes[index++];
 								timeText += ":";
-								timeText += bytes[index++];
+								timeText += _rpack.Bytes[index++];
 								timeText += ":";
-								timeText += bytes[index++];
+								timeText += _rpack.Bytes[index++];
 								singlePackData.DataTime = timeText;
 								// Record numbers continue from the records already in BoardData,
 								// counting from 1.
 								singlePackData.Index = this.BmsInstance.BoardData.Count() + 1;
-								int cellCount = bytes[index++];
-								for (int k = 0; k < cellCount; k++)
+								int cellCount = _rpack.Bytes[index++];
+								for (int i = 0; i < cellCount; i++)
 								{
 									// Multi-byte fields are big-endian. 0x0C, 0xE4 gives 3300.
-									singlePackData.SingleBMSVoltages.Add((ushort)((bytes[index++] << 8) + bytes[index++]));
+									singlePackData.SingleBMSVoltages.Add((ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]));
 								}
-								int temperatureCount = bytes[index++];
-								for (int l = 0; l < temperatureCount; l++)
+								int temperatureCount = _rpack.Bytes[index++];
+								for (int i = 0; i < temperatureCount; i++)
 								{
 									// The same kelvin offset applies as in the live data. A raw
 									// 2980 becomes 25.0.
-									double item = (double)(ushort)((bytes[index++] << 8) + bytes[index++]);
-									item = (item - 2730.0) / 10.0;
-									singlePackData.Temperatures.Add(item);
+									double temperature = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+									temperature = (temperature - 2730.0) / 10.0;
+									singlePackData.Temperatures.Add(temperature);
 								}
 								// Current is signed. 0xFF, 0x9C gives -100, shown as -1.00.
-								singlePackData.Current = (double)(short)((bytes[index++] << 8) + bytes[index++]) / 100.0;
-								singlePackData.TotalVoltage = (double)(ushort)((bytes[index++] << 8) + bytes[index++]) / 1000.0;
+								singlePackData.Current = (double)(short)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) / 100.0;
+								singlePackData.TotalVoltage = (double)(ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) / 1000.0;
 								// Capacities are stored in units of 10, so a raw 500 becomes 5000.
-								singlePackData.RemainingCapacity = (ushort)((bytes[index++] << 8) + bytes[index++]) * 10;
-								singlePackData.FullCapacity = (ushort)((bytes[index++] << 8) + bytes[index++]) * 10;
+								singlePackData.RemainingCapacity = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) * 10;
+								singlePackData.FullCapacity = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) * 10;
 								// SOC is derived from the two capacities rather than read from the
 								// reply, and it is clamped to 0..100. For 2500 of 5000 it is 50.
-								double soc = Math.Round((double)singlePackData.RemainingCapacity / (double)singlePackData.FullCapacity * 100.0, 0);
+								double soc = Math.Round(singlePackData.RemainingCapacity / singlePackData.FullCapacity * 100.0, 0);
 								if (soc > 100.0)
 								{
 									soc = 100.0;
@@ -434,17 +430,17 @@ namespace LorlaTec.Protocols._485Protocol
 									soc = 0.0;
 								}
 								singlePackData.SOC = soc;
-								byte protectStates1 = bytes[index++];
-								byte protectStates2 = bytes[index++];
-								byte errStates = bytes[index++];
-								byte alarmStates1 = bytes[index++];
-								byte alarmStates2 = bytes[index++];
+								byte protectStates1 = _rpack.Bytes[index++];
+								byte protectStates2 = _rpack.Bytes[index++];
+								byte errStates = _rpack.Bytes[index++];
+								byte alarmStates1 = _rpack.Bytes[index++];
+								byte alarmStates2 = _rpack.Bytes[index++];
 								byte instructionsStates = 0;
 								// The instruction-state byte is optional at the end of a record.
 								// When it is absent, 0 is passed to the protect text.
-								if (bytes.Count() >= index + 1)
+								if (_rpack.Bytes.Count() >= index + 1)
 								{
-									instructionsStates = bytes[index++];
+									instructionsStates = _rpack.Bytes[index++];
 								}
 								// Max and Min throw on a record with zero cells. The catch below
 								// then stops the record read-out.
@@ -487,23 +483,21 @@ namespace LorlaTec.Protocols._485Protocol
 						if (_rpack.Bytes != null)
 						{
 							GlobalMaster.RestoreStatus();
-							byte[] timeBytes = _rpack.Bytes;
 							string timeText = string.Empty;
-							string prefix = timeText;
-							intValue = timeBytes[0] + 2000;
-							timeText = prefix + intValue.ToString();
+							int year = _rpack.Bytes[0] + 2000;
+							timeText += year.ToString();
 							timeText += "-";
 							// D2 pads each field to two digits, so month 3 and hour 7 appear as 03
 							// and 07.
-							timeText += timeBytes[1].ToString("D2");
+							timeText += _rpack.Bytes[1].ToString("D2");
 							timeText += "-";
-							timeText += timeBytes[2].ToString("D2");
+							timeText += _rpack.Bytes[2].ToString("D2");
 							timeText += " ";
-							timeText += timeBytes[3].ToString("D2");
+							timeText += _rpack.Bytes[3].ToString("D2");
 							timeText += ":";
-							timeText += timeBytes[4].ToString("D2");
+							timeText += _rpack.Bytes[4].ToString("D2");
 							timeText += ":";
-							timeText += timeBytes[5].ToString("D2");
+							timeText += _rpack.Bytes[5].ToString("D2");
 							this.BmsInstance.BMSTime = timeText;
 							// The success flag is raised for one second on a worker thread so the
 							// dispatcher is not blocked.
@@ -555,22 +549,20 @@ namespace LorlaTec.Protocols._485Protocol
 								});
 							}
 							this.BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
-							byte[] data = _rpack.Bytes;
 							int index = 0;
 							// Layout: an enable byte, then warning, protect and recovery as
 							// big-endian values in thousandths, then a delay byte in units of 100.
 							// A raw 3650 shows as "3.650", and a delay of 5 becomes 500.
-							this.BmsInstance.FormCfg1[0].IsEnable = (data[index++] != 0);
-							ushort warningValue = (ushort)((data[index++] << 8) + data[index++]);
+							this.BmsInstance.FormCfg1[0].IsEnable = (_rpack.Bytes[index++] != 0);
+							ushort warningValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round((double)warningValue / 1000.0, 3).ToString("F3"));
-							ushort protectValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort protectValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg1[0].SetProtectValue(Math.Round((double)protectValue / 1000.0, 3).ToString("F3"));
-							ushort recoveryValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort recoveryValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round((double)recoveryValue / 1000.0, 3).ToString("F3"));
-							byte delay = data[index++];
-							BMSFormConfig1 formConfig = this.BmsInstance.FormCfg1[0];
-							intValue = delay * 100;
-							formConfig.SetProtectionDelayValue(intValue.ToString());
+							byte delay = _rpack.Bytes[index++];
+							int protectionDelayValue = delay * 100;
+							this.BmsInstance.FormCfg1[0].SetProtectionDelayValue(protectionDelayValue.ToString());
 						}
 						return;
 					}
@@ -609,19 +601,17 @@ namespace LorlaTec.Protocols._485Protocol
 								});
 							}
 							this.BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
-							byte[] data = _rpack.Bytes;
 							int index = 0;
-							this.BmsInstance.FormCfg1[1].IsEnable = (data[index++] != 0);
-							ushort warningValue = (ushort)((data[index++] << 8) + data[index++]);
+							this.BmsInstance.FormCfg1[1].IsEnable = (_rpack.Bytes[index++] != 0);
+							ushort warningValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round((double)warningValue / 1000.0, 3).ToString("F3"));
-							ushort protectValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort protectValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg1[1].SetProtectValue(Math.Round((double)protectValue / 1000.0, 3).ToString("F3"));
-							ushort recoveryValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort recoveryValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round((double)recoveryValue / 1000.0, 3).ToString("F3"));
-							byte delay = data[index++];
-							BMSFormConfig1 formConfig = this.BmsInstance.FormCfg1[1];
-							intValue = delay * 100;
-							formConfig.SetProtectionDelayValue(intValue.ToString());
+							byte delay = _rpack.Bytes[index++];
+							int protectionDelayValue = delay * 100;
+							this.BmsInstance.FormCfg1[1].SetProtectionDelayValue(protectionDelayValue.ToString());
 						}
 						return;
 					}
@@ -660,19 +650,17 @@ namespace LorlaTec.Protocols._485Protocol
 								});
 							}
 							this.BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
-							byte[] data = _rpack.Bytes;
 							int index = 0;
-							this.BmsInstance.FormCfg1[2].IsEnable = (data[index++] != 0);
-							ushort warningValue = (ushort)((data[index++] << 8) + data[index++]);
+							this.BmsInstance.FormCfg1[2].IsEnable = (_rpack.Bytes[index++] != 0);
+							ushort warningValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round((double)warningValue / 1000.0, 3).ToString("F3"));
-							ushort protectValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort protectValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg1[2].SetProtectValue(Math.Round((double)protectValue / 1000.0, 3).ToString("F3"));
-							ushort recoveryValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort recoveryValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round((double)recoveryValue / 1000.0, 3).ToString("F3"));
-							byte delay = data[index++];
-							BMSFormConfig1 formConfig = this.BmsInstance.FormCfg1[2];
-							intValue = delay * 100;
-							formConfig.SetProtectionDelayValue(intValue.ToString());
+							byte delay = _rpack.Bytes[index++];
+							int protectionDelayValue = delay * 100;
+							this.BmsInstance.FormCfg1[2].SetProtectionDelayValue(protectionDelayValue.ToString());
 						}
 						return;
 					}
@@ -711,19 +699,17 @@ namespace LorlaTec.Protocols._485Protocol
 								});
 							}
 							this.BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-							byte[] data = _rpack.Bytes;
 							int index = 0;
-							this.BmsInstance.FormCfg1[3].IsEnable = (data[index++] != 0);
-							ushort warningValue = (ushort)((data[index++] << 8) + data[index++]);
+							this.BmsInstance.FormCfg1[3].IsEnable = (_rpack.Bytes[index++] != 0);
+							ushort warningValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round((double)warningValue / 1000.0, 3).ToString("F3"));
-							ushort protectValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort protectValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg1[3].SetProtectValue(Math.Round((double)protectValue / 1000.0, 3).ToString("F3"));
-							ushort recoveryValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort recoveryValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round((double)recoveryValue / 1000.0, 3).ToString("F3"));
-							byte delay = data[index++];
-							BMSFormConfig1 formConfig = this.BmsInstance.FormCfg1[3];
-							intValue = delay * 100;
-							formConfig.SetProtectionDelayValue(intValue.ToString());
+							byte delay = _rpack.Bytes[index++];
+							int protectionDelayValue = delay * 100;
+							this.BmsInstance.FormCfg1[3].SetProtectionDelayValue(protectionDelayValue.ToString());
 						}
 						return;
 					}
@@ -762,16 +748,15 @@ namespace LorlaTec.Protocols._485Protocol
 								});
 							}
 							this.BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-							byte[] data = _rpack.Bytes;
 							int index = 0;
 							// Raw values are passed through unscaled here. Only the delay is
 							// multiplied by 100.
-							this.BmsInstance.BmsCfgs[0].IsEnable = (data[index++] != 0);
-							ushort firstValue = (ushort)((data[index++] << 8) + data[index++]);
+							this.BmsInstance.BmsCfgs[0].IsEnable = (_rpack.Bytes[index++] != 0);
+							ushort firstValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.BmsCfgs[0].Configs[0].SetValue(firstValue);
-							ushort secondValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort secondValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.BmsCfgs[0].Configs[1].SetValue(secondValue);
-							byte delay = data[index++];
+							byte delay = _rpack.Bytes[index++];
 							this.BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
 						}
 						return;
@@ -811,16 +796,15 @@ namespace LorlaTec.Protocols._485Protocol
 								});
 							}
 							this.BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-							byte[] data = _rpack.Bytes;
 							int index = 0;
-							this.BmsInstance.BmsCfgs[2].IsEnable = (data[index++] != 0);
+							this.BmsInstance.BmsCfgs[2].IsEnable = (_rpack.Bytes[index++] != 0);
 							// These values are signed on the wire, and only their magnitude is
 							// stored. A raw -500 is stored as 500.
-							short firstValue = (short)((data[index++] << 8) + data[index++]);
-							this.BmsInstance.BmsCfgs[2].Configs[0].SetValue((int)Math.Abs(firstValue));
-							short secondValue = (short)((data[index++] << 8) + data[index++]);
-							this.BmsInstance.BmsCfgs[2].Configs[1].SetValue((int)Math.Abs(secondValue));
-							byte delay = data[index++];
+							short firstValue = (short)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+							this.BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(firstValue));
+							short secondValue = (short)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+							this.BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(secondValue));
+							byte delay = _rpack.Bytes[index++];
 							this.BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
 						}
 						return;
@@ -860,26 +844,25 @@ namespace LorlaTec.Protocols._485Protocol
 								});
 							}
 							this.BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
-							byte[] data = _rpack.Bytes;
 							int index = 0;
-							this.BmsInstance.FormCfg2[0].IsEnable = (data[index++] != 0);
-							ushort warningValue = (ushort)((data[index++] << 8) + data[index++]);
+							this.BmsInstance.FormCfg2[0].IsEnable = (_rpack.Bytes[index++] != 0);
+							ushort warningValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							// Temperature thresholds are in tenths of a kelvin. Subtracting 273
 							// after dividing matches the 2730 offset used elsewhere, so 3232 shows
 							// as "50.20".
 							this.BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round((double)warningValue / 10.0, 2) - 273.0).ToString("F2"));
-							ushort protectValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort protectValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg2[0].SetProtectValue((Math.Round((double)protectValue / 10.0, 2) - 273.0).ToString("F2"));
-							ushort recoveryValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort recoveryValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round((double)recoveryValue / 10.0, 2) - 273.0).ToString("F2"));
 							// The second block in this reply has no enable byte of its own and
 							// shares the first block's flag.
 							this.BmsInstance.FormCfg2[2].IsEnable = this.BmsInstance.FormCfg2[0].IsEnable;
-							ushort warningValue2 = (ushort)((data[index++] << 8) + data[index++]);
+							ushort warningValue2 = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round((double)warningValue2 / 10.0, 2) - 273.0).ToString("F2"));
-							ushort protectValue2 = (ushort)((data[index++] << 8) + data[index++]);
+							ushort protectValue2 = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg2[2].SetProtectValue((Math.Round((double)protectValue2 / 10.0, 2) - 273.0).ToString("F2"));
-							ushort recoveryValue2 = (ushort)((data[index++] << 8) + data[index++]);
+							ushort recoveryValue2 = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round((double)recoveryValue2 / 10.0, 2) - 273.0).ToString("F2"));
 						}
 						return;
@@ -919,21 +902,20 @@ namespace LorlaTec.Protocols._485Protocol
 								});
 							}
 							this.BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-							byte[] data = _rpack.Bytes;
 							int index = 0;
-							this.BmsInstance.FormCfg2[1].IsEnable = (data[index++] != 0);
-							ushort warningValue = (ushort)((data[index++] << 8) + data[index++]);
+							this.BmsInstance.FormCfg2[1].IsEnable = (_rpack.Bytes[index++] != 0);
+							ushort warningValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round((double)warningValue / 10.0, 2) - 273.0).ToString("F2"));
-							ushort protectValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort protectValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg2[1].SetProtectValue((Math.Round((double)protectValue / 10.0, 2) - 273.0).ToString("F2"));
-							ushort recoveryValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort recoveryValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round((double)recoveryValue / 10.0, 2) - 273.0).ToString("F2"));
 							this.BmsInstance.FormCfg2[3].IsEnable = this.BmsInstance.FormCfg2[1].IsEnable;
-							ushort warningValue2 = (ushort)((data[index++] << 8) + data[index++]);
+							ushort warningValue2 = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round((double)warningValue2 / 10.0, 2) - 273.0).ToString("F2"));
-							ushort protectValue2 = (ushort)((data[index++] << 8) + data[index++]);
+							ushort protectValue2 = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg2[3].SetProtectValue((Math.Round((double)protectValue2 / 10.0, 2) - 273.0).ToString("F2"));
-							ushort recoveryValue2 = (ushort)((data[index++] << 8) + data[index++]);
+							ushort recoveryValue2 = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round((double)recoveryValue2 / 10.0, 2) - 273.0).ToString("F2"));
 						}
 						return;
@@ -973,11 +955,10 @@ namespace LorlaTec.Protocols._485Protocol
 								});
 							}
 							this.BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-							byte[] data = _rpack.Bytes;
 							int index = 0;
-							short currentValue = (short)((data[index++] << 8) + data[index++]);
-							this.BmsInstance.BmsCfgs[2].Configs[3].SetValue((int)Math.Abs(currentValue));
-							byte delay = data[index++];
+							short currentValue = (short)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+							this.BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(currentValue));
+							byte delay = _rpack.Bytes[index++];
 							// This delay is in units of 25, unlike the ×100 delays above. A raw 4
 							// becomes 100.
 							this.BmsInstance.BmsCfgs[2].Configs[4].SetValue(delay * 25);
@@ -1019,9 +1000,8 @@ namespace LorlaTec.Protocols._485Protocol
 								});
 							}
 							this.BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-							byte[] data = _rpack.Bytes;
 							int index = 0;
-							byte delay = data[index];
+							byte delay = _rpack.Bytes[index];
 							this.BmsInstance.BmsCfgs[2].Configs[5].SetValue(delay * 25);
 						}
 						return;
@@ -1061,13 +1041,12 @@ namespace LorlaTec.Protocols._485Protocol
 								});
 							}
 							this.BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
-							byte[] data = _rpack.Bytes;
 							int index = 0;
-							ushort firstValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort firstValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							// The first value is scaled by 1/1000; the second is passed through
 							// raw.
 							this.BmsInstance.BmsCfgs[3].Configs[2].SetValue((double)firstValue / 1000.0);
-							ushort secondValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort secondValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.BmsCfgs[3].Configs[3].SetValue(secondValue);
 						}
 						return;
@@ -1107,11 +1086,10 @@ namespace LorlaTec.Protocols._485Protocol
 								});
 							}
 							this.BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-							byte[] data = _rpack.Bytes;
 							int index = 0;
-							ushort firstValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort firstValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.BmsCfgs[3].Configs[0].SetValue((double)firstValue / 1000.0);
-							ushort secondValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort secondValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.BmsCfgs[3].Configs[1].SetValue(secondValue);
 						}
 						return;
@@ -1151,13 +1129,12 @@ namespace LorlaTec.Protocols._485Protocol
 								});
 							}
 							this.BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-							byte[] data = _rpack.Bytes;
 							int index = 0;
-							ushort firstValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort firstValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.BmsCfgs[1].Configs[0].SetValue((double)firstValue / 1000.0);
-							ushort secondValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort secondValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.BmsCfgs[1].Configs[1].SetValue(secondValue);
-							byte thirdValue = data[index++];
+							byte thirdValue = _rpack.Bytes[index++];
 							this.BmsInstance.BmsCfgs[1].Configs[2].SetValue(thirdValue);
 						}
 						return;
@@ -1197,14 +1174,13 @@ namespace LorlaTec.Protocols._485Protocol
 								});
 							}
 							this.BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-							byte[] data = _rpack.Bytes;
 							int index = 0;
-							this.BmsInstance.FormCfg2[4].IsEnable = (data[index++] != 0);
-							ushort warningValue = (ushort)((data[index++] << 8) + data[index++]);
+							this.BmsInstance.FormCfg2[4].IsEnable = (_rpack.Bytes[index++] != 0);
+							ushort warningValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round((double)warningValue / 10.0, 2) - 273.0).ToString("F2"));
-							ushort protectValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort protectValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg2[4].SetProtectValue((Math.Round((double)protectValue / 10.0, 2) - 273.0).ToString("F2"));
-							ushort recoveryValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort recoveryValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round((double)recoveryValue / 10.0, 2) - 273.0).ToString("F2"));
 						}
 						return;
@@ -1246,23 +1222,22 @@ namespace LorlaTec.Protocols._485Protocol
 								});
 							}
 							this.BmsInstance.ReadStatu = string.Empty;
-							byte[] data = _rpack.Bytes;
 							int index = 0;
-							this.BmsInstance.FormCfg2[6].IsEnable = (data[index++] != 0);
-							ushort warningValue = (ushort)((data[index++] << 8) + data[index++]);
+							this.BmsInstance.FormCfg2[6].IsEnable = (_rpack.Bytes[index++] != 0);
+							ushort warningValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round((double)warningValue / 10.0, 2) - 273.0).ToString("F2"));
-							ushort protectValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort protectValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg2[6].SetProtectValue((Math.Round((double)protectValue / 10.0, 2) - 273.0).ToString("F2"));
-							ushort recoveryValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort recoveryValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round((double)recoveryValue / 10.0, 2) - 273.0).ToString("F2"));
 							// The pairing is reversed here: slot 6 holds the enable flag read from
 							// the reply, and slot 5 copies it.
 							this.BmsInstance.FormCfg2[5].IsEnable = this.BmsInstance.FormCfg2[6].IsEnable;
-							ushort warningValue2 = (ushort)((data[index++] << 8) + data[index++]);
+							ushort warningValue2 = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round((double)warningValue2 / 10.0, 2) - 273.0).ToString("F2"));
-							ushort protectValue2 = (ushort)((data[index++] << 8) + data[index++]);
+							ushort protectValue2 = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg2[5].SetProtectValue((Math.Round((double)protectValue2 / 10.0, 2) - 273.0).ToString("F2"));
-							ushort recoveryValue2 = (ushort)((data[index++] << 8) + data[index++]);
+							ushort recoveryValue2 = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round((double)recoveryValue2 / 10.0, 2) - 273.0).ToString("F2"));
 						}
 						return;
@@ -1272,14 +1247,13 @@ namespace LorlaTec.Protocols._485Protocol
 						if (_rpack.Bytes != null)
 						{
 							GlobalMaster.RestoreStatus();
-							byte[] data = _rpack.Bytes;
 							int index = 0;
-							ushort firstValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort firstValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							// Each value is stored in units of 10. A raw 12 becomes 120.
 							this.BmsInstance.SystemCfgs[5].Configs[0].SetValue = firstValue * 10;
-							ushort secondValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort secondValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.SystemCfgs[5].Configs[1].SetValue = secondValue * 10;
-							ushort thirdValue = (ushort)((data[index++] << 8) + data[index++]);
+							ushort thirdValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.SystemCfgs[5].Configs[2].SetValue = thirdValue * 10;
 							Task.Factory.StartNew(delegate
 							{
@@ -1295,9 +1269,8 @@ namespace LorlaTec.Protocols._485Protocol
 						if (_rpack.Bytes != null)
 						{
 							GlobalMaster.RestoreStatus();
-							byte[] data = _rpack.Bytes;
 							int index = 0;
-							ushort value = (ushort)((data[index++] << 8) + data[index++]);
+							ushort value = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
 							this.BmsInstance.SystemCfgs[3].Configs[0].SetValue = value;
 							Task.Factory.StartNew(delegate
 							{
@@ -1313,27 +1286,26 @@ namespace LorlaTec.Protocols._485Protocol
 						if (_rpack.Bytes != null)
 						{
 							GlobalMaster.RestoreStatus();
-							byte[] data = _rpack.Bytes;
 							int index = 0;
 							// Network block layout: four dotted-decimal addresses and a six-byte
 							// hex group with colons, then a big-endian port. One more address and
 							// port follow.
-							string stringValue = data[index++].ToString() + "." + data[index++].ToString() + "." + data[index++].ToString() + "." + data[index++].ToString();
-							this.BmsInstance.SystemCfgs[8].Configs[0].SetStrValue = stringValue;
-							string stringValue2 = data[index++].ToString("X2") + ":" + data[index++].ToString("X2") + ":" + data[index++].ToString("X2") + ":" + data[index++].ToString("X2") + ":" + data[index++].ToString("X2") + ":" + data[index++].ToString("X2");
-							this.BmsInstance.SystemCfgs[8].Configs[1].SetStrValue = stringValue2;
-							string stringValue3 = data[index++].ToString() + "." + data[index++].ToString() + "." + data[index++].ToString() + "." + data[index++].ToString();
-							this.BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = stringValue3;
-							string stringValue4 = data[index++].ToString() + "." + data[index++].ToString() + "." + data[index++].ToString() + "." + data[index++].ToString();
-							this.BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = stringValue4;
-							string stringValue5 = data[index++].ToString() + "." + data[index++].ToString() + "." + data[index++].ToString() + "." + data[index++].ToString();
-							this.BmsInstance.SystemCfgs[8].Configs[4].SetStrValue = stringValue5;
-							ushort port = (ushort)((data[index++] << 8) + data[index++]);
-							this.BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = port.ToString();
-							string stringValue6 = data[index++].ToString() + "." + data[index++].ToString() + "." + data[index++].ToString() + "." + data[index++].ToString();
-							this.BmsInstance.SystemCfgs[9].Configs[0].SetStrValue = stringValue6;
-							ushort port2 = (ushort)((data[index++] << 8) + data[index++]);
-							this.BmsInstance.SystemCfgs[9].Configs[1].SetStrValue = port2.ToString();
+							string localIp = _rpack.Bytes[index++].ToString() + "." + _rpack.Bytes[index++].ToString() + "." + _rpack.Bytes[index++].ToString() + "." + _rpack.Bytes[index++].ToString();
+							this.BmsInstance.SystemCfgs[8].Configs[0].SetStrValue = localIp;
+							string macAddress = _rpack.Bytes[index++].ToString("X2") + ":" + _rpack.Bytes[index++].ToString("X2") + ":" + _rpack.Bytes[index++].ToString("X2") + ":" + _rpack.Bytes[index++].ToString("X2") + ":" + _rpack.Bytes[index++].ToString("X2") + ":" + _rpack.Bytes[index++].ToString("X2");
+							this.BmsInstance.SystemCfgs[8].Configs[1].SetStrValue = macAddress;
+							string subnetMask = _rpack.Bytes[index++].ToString() + "." + _rpack.Bytes[index++].ToString() + "." + _rpack.Bytes[index++].ToString() + "." + _rpack.Bytes[index++].ToString();
+							this.BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = subnetMask;
+							string gateway = _rpack.Bytes[index++].ToString() + "." + _rpack.Bytes[index++].ToString() + "." + _rpack.Bytes[index++].ToString() + "." + _rpack.Bytes[index++].ToString();
+							this.BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = gateway;
+							string dns = _rpack.Bytes[index++].ToString() + "." + _rpack.Bytes[index++].ToString() + "." + _rpack.Bytes[index++].ToString() + "." + _rpack.Bytes[index++].ToString();
+							this.BmsInstance.SystemCfgs[8].Configs[4].SetStrValue = dns;
+							ushort localPort = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+							this.BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = localPort.ToString();
+							string remoteIp = _rpack.Bytes[index++].ToString() + "." + _rpack.Bytes[index++].ToString() + "." + _rpack.Bytes[index++].ToString() + "." + _rpack.Bytes[index++].ToString();
+							this.BmsInstance.SystemCfgs[9].Configs[0].SetStrValue = remoteIp;
+							ushort remotePort = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+							this.BmsInstance.SystemCfgs[9].Configs[1].SetStrValue = remotePort.ToString();
 							Task.Factory.StartNew(delegate
 							{
 								this.BmsInstance.ShowSuccess = true;
@@ -1350,12 +1322,11 @@ namespace LorlaTec.Protocols._485Protocol
 							GlobalMaster.RestoreStatus();
 							if (_rpack.num == 0)
 							{
-								byte[] data = _rpack.Bytes;
 								// Success is reported only when the first 25 bytes match this
 								// exact byte sequence. Any other reply starting with 229 that is
 								// longer than 25 bytes reports an error. All other replies show
 								// nothing.
-								if (data.Length > 25 && data[0] == 229)
+								if (_rpack.Bytes.Length > 25 && _rpack.Bytes[0] == 229)
 								{
 									byte[] expectedPrefix = new byte[25]
 									{
@@ -1385,7 +1356,7 @@ namespace LorlaTec.Protocols._485Protocol
 									175,
 									58
 									};
-									if (data.Take(25).SequenceEqual(expectedPrefix))
+									if (_rpack.Bytes.Take(25).SequenceEqual(expectedPrefix))
 									{
 										Task.Factory.StartNew(delegate
 										{
