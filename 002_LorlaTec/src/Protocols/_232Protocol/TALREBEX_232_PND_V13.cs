@@ -209,15 +209,15 @@ namespace LorlaTec.Protocols._232Protocol
                                                 // Raw value is tenths of a kelvin with a 273.0
                                                 // offset, rounded to one decimal. Example: 2980
                                                 // gives (2980 - 2730) * 0.1 = 25.0.
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(PF.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1), Math.Round((l.packs[0].Temperatures[i] - (double)2730) * 0.1, 1), i < oldalarms.Count() ? oldalarms[i] : PACKData.AlarmEnum.None));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(PF.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1), Math.Round((l.packs[0].Temperatures[i] - 2730.0) * 0.1, 1), i < oldalarms.Count() ? oldalarms[i] : PACKData.AlarmEnum.None));
                                             }
                                             else if (i == (l.packs[0].TemperatureNum - 2))
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(PF.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((l.packs[0].Temperatures[i] - (double)2730) * 0.1, 1), i < oldalarms.Count() ? oldalarms[i] : PACKData.AlarmEnum.None));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(PF.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((l.packs[0].Temperatures[i] - 2730.0) * 0.1, 1), i < oldalarms.Count() ? oldalarms[i] : PACKData.AlarmEnum.None));
                                             }
                                             else if (i == (l.packs[0].TemperatureNum - 1))
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(PF.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((l.packs[0].Temperatures[i] - (double)2730) * 0.1, 1), i < oldalarms.Count() ? oldalarms[i] : PACKData.AlarmEnum.None));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(PF.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((l.packs[0].Temperatures[i] - 2730.0) * 0.1, 1), i < oldalarms.Count() ? oldalarms[i] : PACKData.AlarmEnum.None));
                                             }
                                         }
                                     }
@@ -228,15 +228,15 @@ namespace LorlaTec.Protocols._232Protocol
                                         {
                                             if (i < (l.packs[0].TemperatureNum - 2))
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(PF.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1), Math.Round((l.packs[0].Temperatures[i] - (double)2730) * 0.1, 1)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(PF.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1), Math.Round((l.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
                                             }
                                             else if (i == (l.packs[0].TemperatureNum - 2))
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(PF.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((l.packs[0].Temperatures[i] - (double)2730) * 0.1, 1)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(PF.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((l.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
                                             }
                                             else if (i == (l.packs[0].TemperatureNum - 1))
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(PF.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((l.packs[0].Temperatures[i] - (double)2730) * 0.1, 1)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(PF.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((l.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
                                             }
                                         }
                                     }
@@ -365,10 +365,10 @@ namespace LorlaTec.Protocols._232Protocol
                         // the software version. Example: a 30-byte reply splits 20 + 10. A 10-byte
                         // reply gives an empty software version.
                         int len = _rpack.Bytes.Length - 10;
-                        string Version1 = Encoding.ASCII.GetString(_rpack.Bytes, 0, len).Replace("\0", "").Replace(" ", "");
-                        string Version2 = Encoding.ASCII.GetString(_rpack.Bytes, len, 10).Replace("\0", "").Replace(" ", "");
-                        BmsInstance.PACESoftWareVersion = Version1;
-                        BmsInstance.HardwareVersion = Version2;
+                        string softWareVersion = Encoding.ASCII.GetString(_rpack.Bytes, 0, len).Replace("\0", "").Replace(" ", "");
+                        string hardwareVersion = Encoding.ASCII.GetString(_rpack.Bytes, len, 10).Replace("\0", "").Replace(" ", "");
+                        BmsInstance.PACESoftWareVersion = softWareVersion;
+                        BmsInstance.HardwareVersion = hardwareVersion;
                     }
                     break;
                 case 0xC2: //BMS产品信息  // 2507两个结构体，先读1的内容为40字节，再读5的12字节
@@ -379,16 +379,16 @@ namespace LorlaTec.Protocols._232Protocol
                         // length larger than the payload can never index past it. Example: InfoLen
                         // 104 gives 52 bytes, read as a 20-byte first block plus a 32-byte second
                         // block.
-                        int len = Math.Min((int)(_rpack.InfoLen / 2), _rpack.Bytes.Length);
+                        int len = Math.Min(_rpack.InfoLen / 2, _rpack.Bytes.Length);
                         byte[] desBuffer = new byte[20];
-                        bool flagVersion2 = false; //判断第二个结构体是否读取到
+                        bool hasPackInfo = false; //判断第二个结构体是否读取到
 
                         // desLen is clamped at zero so replies of 20 bytes or fewer get an empty
                         // second buffer instead of a negative size.
                         int desLen = Math.Max(len - 20, 0);
                         byte[] desBuffer2 = new byte[desLen];
-                        string strPACKInfoT1 = string.Empty;
-                        string strPACKInfoT2 = string.Empty;
+                        string bmsInfo = string.Empty;
+                        string packInfo = string.Empty;
                         // 第一个结构体，先读一个字节，放入strPACKInfoT1，这样刷新才是一个字节一个字节显示
                         for (int i = 0; i < len; i++)
                         {
@@ -400,30 +400,30 @@ namespace LorlaTec.Protocols._232Protocol
                             {
                                 // The buffer is decoded as ASCII, one char per byte, so char index
                                 // i lines up with byte index i. Substring(i, 1) relies on this.
-                                string strPACKInfo1 = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                strPACKInfoT1 = strPACKInfoT1 + strPACKInfo1;
+                                string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                bmsInfo = bmsInfo + character;
                             }
                             else
                             {
-                                //有读取第二个结构体，将flag变成true
-                                flagVersion2 = true;
+                                //有读取第二个结构体，将hasPackInfo变成true
+                                hasPackInfo = true;
                                 if (i - 20 < desLen)
                                 {
                                     // 第二个结构体，先读一个字节，放入strPACKInfoT2，这样刷新才是一个字节一个字节显示
-                                    string strPACKInfo2 = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    strPACKInfoT2 = strPACKInfoT2 + strPACKInfo2;
+                                    string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                    packInfo = packInfo + character;
                                 }
                             }
 
                         }
-                        strPACKInfoT1 = strPACKInfoT1.Replace("\0", "").Replace(" ", "");
+                        bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
                         //如果有读取第二个结构体，修改字符串
-                        if (flagVersion2)
+                        if (hasPackInfo)
                         {
-                            strPACKInfoT2 = strPACKInfoT2.Replace("\0", "").Replace(" ", "");
-                            BmsInstance.PACKInfo = strPACKInfoT2;
+                            packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                            BmsInstance.PACKInfo = packInfo;
                         }
-                        BmsInstance.BMSInfo = strPACKInfoT1;
+                        BmsInstance.BMSInfo = bmsInfo;
                     }
                     break;
                 case 0xA1: //电池板信息
@@ -439,7 +439,6 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         try
                         {
-                            byte[] bytes = _rpack.Bytes;
                             SinglePackData data = new SinglePackData();
                             data.PackNo = 1;
                             int index = 0;
@@ -449,42 +448,42 @@ namespace LorlaTec.Protocols._232Protocol
                             // signed current, total voltage, two capacities, five status bytes and
                             // an optional trailing command byte. Date parts are not zero-padded,
                             // so 25,3,7,9,5,0 gives "2025-3-7 9:5:0".
-                            strDataTime += (bytes[index++] + 2000).ToString();
+                            strDataTime += (_rpack.Bytes[index++] + 2000).ToString();
                             strDataTime += "-";
-                            strDataTime += bytes[index++].ToString();
+                            strDataTime += _rpack.Bytes[index++].ToString();
                             strDataTime += "-";
-                            strDataTime += bytes[index++].ToString();
+                            strDataTime += _rpack.Bytes[index++].ToString();
                             strDataTime += " ";
-                            strDataTime += bytes[index++].ToString();
+                            strDataTime += _rpack.Bytes[index++].ToString();
                             strDataTime += ":";
-                            strDataTime += bytes[index++].ToString();
+                            strDataTime += _rpack.Bytes[index++].ToString();
                             strDataTime += ":";
-                            strDataTime += bytes[index++].ToString();
+                            strDataTime += _rpack.Bytes[index++].ToString();
                             data.DataTime = strDataTime;
                             // Records are numbered from the current table size, so numbering
                             // continues across reads until BoardData is cleared.
                             data.Index = BmsInstance.BoardData.Count() + 1;
-                            int batteryNum = bytes[index++];
+                            int batteryNum = _rpack.Bytes[index++];
                             for (int i = 0; i < batteryNum; i++)
                             {
-                                data.SingleBMSVoltages.Add((double)((uint)(bytes[index++] << 8) + ((uint)bytes[index++])));
+                                data.SingleBMSVoltages.Add((uint)(_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                             }
-                            int temperatureNum = bytes[index++];
+                            int temperatureNum = _rpack.Bytes[index++];
                             for (int i = 0; i < temperatureNum; i++)
                             {
                                 // Same tenths-of-kelvin encoding as the live data: 0x0B, 0xA4 is
                                 // 2980, giving 25.0.
-                                double temperature = ((double)((uint)(bytes[index++] << 8) + ((uint)bytes[index++])) - 2730) / 10.0;
+                                double temperature = ((double)((uint)(_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) - 2730) / 10.0;
                                 data.Temperatures.Add(temperature);
                             }
                             // The high byte is cast to short so the current is signed. Example: FF
                             // 38 gives -256 + 56 = -200, which is -2.00.
-                            data.Current = (((short)(bytes[index++] << 8) + (short)bytes[index++])) / 100.0;
-                            double batteryVoltage = ((double)((uint)(bytes[index++] << 8) + ((uint)bytes[index++]))) / 1000.0;
+                            data.Current = (((short)(_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++])) / 100.0;
+                            double batteryVoltage = ((double)((uint)(_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++])) / 1000.0;
                             data.TotalVoltage = batteryVoltage;
                             // Capacities are stored in units of 10; raw 1000 becomes 10000.
-                            data.RemainingCapacity = ((uint)(bytes[index++] << 8) + (uint)bytes[index++]) * 10;
-                            data.FullCapacity = ((uint)(bytes[index++] << 8) + (uint)bytes[index++]) * 10;
+                            data.RemainingCapacity = ((uint)(_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) * 10;
+                            data.FullCapacity = ((uint)(_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) * 10;
                             double soc = Math.Round((data.RemainingCapacity / data.FullCapacity) * 100f, 0);
                             // SOC is clamped to 0..100 so a remaining capacity reported above the
                             // full capacity cannot exceed 100.
@@ -497,17 +496,17 @@ namespace LorlaTec.Protocols._232Protocol
                                 soc = 0;
                             }
                             data.SOC = soc;
-                            byte ProtectSta1 = bytes[index++];
-                            byte ProtectSta2 = bytes[index++];
-                            byte InstructionsStates = bytes[index++];
-                            byte AlarmSta1 = bytes[index++];
-                            byte AlarmSta2 = bytes[index++];
+                            byte ProtectSta1 = _rpack.Bytes[index++];
+                            byte ProtectSta2 = _rpack.Bytes[index++];
+                            byte InstructionsStates = _rpack.Bytes[index++];
+                            byte AlarmSta1 = _rpack.Bytes[index++];
+                            byte AlarmSta2 = _rpack.Bytes[index++];
                             byte commandState = 0x00;
                             // The trailing command-state byte is optional; older records without
                             // it decode with 0x00.
-                            if (bytes.Count() >= index + 1)
+                            if (_rpack.Bytes.Count() >= index + 1)
                             {
-                                commandState = bytes[index++];
+                                commandState = _rpack.Bytes[index++];
                             }
                             // Max and Min throw on a record with no cells; the catch below then
                             // stops the record reading.
@@ -548,14 +547,13 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
-                        if (bytes.Length < 1)
+                        if (_rpack.Bytes.Length < 1)
                         {
                             break;
                         }
                         // A single byte is stored as is; the remaining bytes are not read.
-                        byte year = bytes[index++];
+                        byte year = _rpack.Bytes[index++];
                         BmsInstance.SystemCfgs[12].Configs[0].SetValue = year;
                         Task.Factory.StartNew(() =>
                         {
@@ -570,13 +568,12 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
-                        if (bytes.Length < 1)
+                        if (_rpack.Bytes.Length < 1)
                         {
                             break;
                         }
-                        byte len = bytes[index++];
+                        byte len = _rpack.Bytes[index++];
                         BmsInstance.SystemCfgs[12].Configs[1].SetValue = len;
                         Task.Factory.StartNew(() =>
                         {
@@ -590,25 +587,24 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] bytes = _rpack.Bytes;
                         string strTime = string.Empty;
-                        if (bytes.Length < 6)
+                        if (_rpack.Bytes.Length < 6)
                         {
                             break;
                         }
-                        strTime += (bytes[0] + 2000).ToString();
+                        strTime += (_rpack.Bytes[0] + 2000).ToString();
                         strTime += "-";
                         // Unlike the history records, the clock parts are zero-padded to two
                         // digits, e.g. "2025-03-07 09:05:00". The reply needs 6 bytes.
-                        strTime += bytes[1].ToString("D2");
+                        strTime += _rpack.Bytes[1].ToString("D2");
                         strTime += "-";
-                        strTime += bytes[2].ToString("D2");
+                        strTime += _rpack.Bytes[2].ToString("D2");
                         strTime += " ";
-                        strTime += bytes[3].ToString("D2");
+                        strTime += _rpack.Bytes[3].ToString("D2");
                         strTime += ":";
-                        strTime += bytes[4].ToString("D2");
+                        strTime += _rpack.Bytes[4].ToString("D2");
                         strTime += ":";
-                        strTime += bytes[5].ToString("D2");
+                        strTime += _rpack.Bytes[5].ToString("D2");
                         BmsInstance.BMSTime = strTime;
                         Task.Factory.StartNew(() =>
                         {
@@ -664,17 +660,16 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             break;
                         }
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
-                        BmsInstance.FormCfg1[0].IsEnable = (((uint)bytes[index++]) != 0x00);
-                        UInt16 warn = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        BmsInstance.FormCfg1[0].IsEnable = (_rpack.Bytes[index++] != 0x00);
+                        UInt16 warn = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         // Example: 0E 74 is 3700, shown as "3.700".
                         BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(warn / 1000.0, 3).ToString("F3"));
-                        UInt16 protect = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 protect = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
-                        UInt16 recovery = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 recovery = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
-                        byte delay = (byte)bytes[index++];
+                        byte delay = (byte)_rpack.Bytes[index++];
                         // Example: delay byte 20 is shown as 2000.
                         BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
                     }
@@ -715,16 +710,15 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             break;
                         }
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
-                        BmsInstance.FormCfg1[1].IsEnable = (((uint)bytes[index++]) != 0x00);
-                        UInt16 warn = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        BmsInstance.FormCfg1[1].IsEnable = (_rpack.Bytes[index++] != 0x00);
+                        UInt16 warn = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(warn / 1000.0, 3).ToString("F3"));
-                        UInt16 protect = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 protect = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
-                        UInt16 recovery = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 recovery = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
-                        byte delay = (byte)bytes[index++];
+                        byte delay = (byte)_rpack.Bytes[index++];
                         BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
@@ -765,16 +759,15 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             break;
                         }
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
-                        BmsInstance.FormCfg1[2].IsEnable = (((uint)bytes[index++]) != 0x00);
-                        UInt16 warn = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        BmsInstance.FormCfg1[2].IsEnable = (_rpack.Bytes[index++] != 0x00);
+                        UInt16 warn = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(warn / 1000.0, 3).ToString("F3"));
-                        UInt16 protect = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 protect = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
-                        UInt16 recovery = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 recovery = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
-                        byte delay = (byte)bytes[index++];
+                        byte delay = (byte)_rpack.Bytes[index++];
                         BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
@@ -814,16 +807,15 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             break;
                         }
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
-                        BmsInstance.FormCfg1[3].IsEnable = (((uint)bytes[index++]) != 0x00);
-                        UInt16 warn = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        BmsInstance.FormCfg1[3].IsEnable = (_rpack.Bytes[index++] != 0x00);
+                        UInt16 warn = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(warn / 1000.0, 3).ToString("F3"));
-                        UInt16 protect = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 protect = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
-                        UInt16 recovery = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 recovery = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
-                        byte delay = (byte)bytes[index++];
+                        byte delay = (byte)_rpack.Bytes[index++];
                         BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
@@ -865,14 +857,13 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             break;
                         }
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
-                        BmsInstance.BmsCfgs[0].IsEnable = (((uint)bytes[index++]) != 0x00);
-                        UInt16 warnnigCurrent = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        BmsInstance.BmsCfgs[0].IsEnable = (_rpack.Bytes[index++] != 0x00);
+                        UInt16 warnnigCurrent = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.BmsCfgs[0].Configs[0].SetValue(warnnigCurrent);
-                        UInt16 protectionCurrent = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 protectionCurrent = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.BmsCfgs[0].Configs[1].SetValue(protectionCurrent);
-                        byte delay = (byte)bytes[index++];
+                        byte delay = (byte)_rpack.Bytes[index++];
                         BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
                     }
                     break;
@@ -913,16 +904,15 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             break;
                         }
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
-                        BmsInstance.BmsCfgs[2].IsEnable = (((uint)bytes[index++]) != 0x00);
+                        BmsInstance.BmsCfgs[2].IsEnable = (_rpack.Bytes[index++] != 0x00);
                         // The currents are read as signed 16-bit and stored as magnitudes.
                         // Example: FF 9C is -100, stored as 100.
-                        Int16 warnnigCurrent = (Int16)((bytes[index++] << 8) + bytes[index++]);
+                        Int16 warnnigCurrent = (Int16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warnnigCurrent));
-                        Int16 protectionCurrent = (Int16)((bytes[index++] << 8) + bytes[index++]);
+                        Int16 protectionCurrent = (Int16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protectionCurrent));
-                        byte delay = (byte)bytes[index++];
+                        byte delay = (byte)_rpack.Bytes[index++];
                         BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
                     }
                     break;
@@ -965,24 +955,23 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             break;
                         }
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
-                        BmsInstance.FormCfg2[0].IsEnable = (((uint)bytes[index++]) != 0x00);
-                        UInt16 warn = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        BmsInstance.FormCfg2[0].IsEnable = (_rpack.Bytes[index++] != 0x00);
+                        UInt16 warn = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         // Temperatures are tenths of a kelvin minus 273. Example: 2980 gives 298.0
                         // - 273 = 25.00.
                         BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(warn / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 protect = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 protect = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(protect / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 recovery = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 recovery = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                        UInt16 warn1 = (UInt16)((bytes[index++] << 8) + bytes[index++]);
-                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(warn1 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 protect1 = (UInt16)((bytes[index++] << 8) + bytes[index++]);
-                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(protect1 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 recovery1 = (UInt16)((bytes[index++] << 8) + bytes[index++]);
-                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(recovery1 / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 secondWarn = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(secondWarn / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 secondProtect = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(secondProtect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 secondRecovery = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(secondRecovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xDE: //阈值恢复默认值------充电温度保护
@@ -1021,22 +1010,21 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             break;
                         }
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
-                        BmsInstance.FormCfg2[1].IsEnable = (((uint)bytes[index++]) != 0x00);
-                        UInt16 warn = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        BmsInstance.FormCfg2[1].IsEnable = (_rpack.Bytes[index++] != 0x00);
+                        UInt16 warn = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(warn / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 protect = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 protect = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(protect / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 recovery = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 recovery = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                        UInt16 warn1 = (UInt16)((bytes[index++] << 8) + bytes[index++]);
-                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(warn1 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 protect1 = (UInt16)((bytes[index++] << 8) + bytes[index++]);
-                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(protect1 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 recovery1 = (UInt16)((bytes[index++] << 8) + bytes[index++]);
-                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(recovery1 / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 secondWarn = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(secondWarn / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 secondProtect = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(secondProtect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 secondRecovery = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(secondRecovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xE2:
@@ -1077,11 +1065,10 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             break;
                         }
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
-                        Int16 protectionCurrent = (Int16)((bytes[index++] << 8) + bytes[index++]);
+                        Int16 protectionCurrent = (Int16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(protectionCurrent));
-                        byte delay = (byte)bytes[index++];
+                        byte delay = (byte)_rpack.Bytes[index++];
                         BmsInstance.BmsCfgs[2].Configs[4].SetValue(delay * 25);
                     }
                     break;
@@ -1121,9 +1108,8 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             break;
                         }
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
-                        byte delay = bytes[index];
+                        byte delay = _rpack.Bytes[index];
                         // Single delay byte in units of 25, so 4 gives 100.
                         BmsInstance.BmsCfgs[2].Configs[5].SetValue(delay * 25);
                     }
@@ -1166,11 +1152,10 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             break;
                         }
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
-                        UInt16 recoveryVoltagePoint = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 recoveryVoltagePoint = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.BmsCfgs[3].Configs[2].SetValue(recoveryVoltagePoint / 1000.0);
-                        UInt16 recoveryPointSOC = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 recoveryPointSOC = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.BmsCfgs[3].Configs[3].SetValue(recoveryPointSOC);
                     }
                     break;
@@ -1210,13 +1195,12 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             break;
                         }
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
                         // Layout: a start voltage in thousandths followed by a raw 16-bit voltage
                         // gap, 4 bytes.
-                        UInt16 balanceBeginVoltage = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 balanceBeginVoltage = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.BmsCfgs[3].Configs[0].SetValue(balanceBeginVoltage / 1000.0);
-                        UInt16 balanceBeginVoltageGap = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 balanceBeginVoltageGap = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceBeginVoltageGap);
                     }
                     break;
@@ -1259,13 +1243,12 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             break;
                         }
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
-                        UInt16 balanceVoltageDifference = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 balanceVoltageDifference = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.BmsCfgs[1].Configs[0].SetValue(balanceVoltageDifference / 1000.0);
-                        UInt16 balanceMaxCurrent = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 balanceMaxCurrent = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.BmsCfgs[1].Configs[1].SetValue(balanceMaxCurrent);
-                        byte effectiveTime = bytes[index++];
+                        byte effectiveTime = _rpack.Bytes[index++];
                         BmsInstance.BmsCfgs[1].Configs[2].SetValue(effectiveTime);
                     }
                     break;
@@ -1308,14 +1291,13 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             break;
                         }
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
-                        BmsInstance.FormCfg2[4].IsEnable = (((uint)bytes[index++]) != 0x00);
-                        UInt16 warn = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        BmsInstance.FormCfg2[4].IsEnable = (_rpack.Bytes[index++] != 0x00);
+                        UInt16 warn = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(warn / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 protect = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 protect = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(protect / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 recovery = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 recovery = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
@@ -1354,50 +1336,48 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = string.Empty;
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
                         // The length is checked after the progress reset, so a short final reply
                         // still ends the sequence and only skips the values.
-                        if (bytes.Length < 13)
+                        if (_rpack.Bytes.Length < 13)
                         {
                             break;
                         }
-                        BmsInstance.FormCfg2[6].IsEnable = (((uint)bytes[index++]) != 0x00);
-                        UInt16 warn = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        BmsInstance.FormCfg2[6].IsEnable = (_rpack.Bytes[index++] != 0x00);
+                        UInt16 warn = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(warn / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 protect = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 protect = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(protect / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 recovery = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 recovery = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
                         // The paired item copies the enable flag read for item 6; the second
                         // triple of temperatures belongs to item 5.
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                        UInt16 warn1 = (UInt16)((bytes[index++] << 8) + bytes[index++]);
-                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(warn1 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 protect1 = (UInt16)((bytes[index++] << 8) + bytes[index++]);
-                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(protect1 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 recovery1 = (UInt16)((bytes[index++] << 8) + bytes[index++]);
-                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(recovery1 / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 secondWarn = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(secondWarn / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 secondProtect = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(secondProtect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 secondRecovery = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(secondRecovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xA6: //阈值恢复默认值-----------系统参数设置
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
-                        if (bytes.Length < 6)
+                        if (_rpack.Bytes.Length < 6)
                         {
                             break;
                         }
                         // Three big-endian 16-bit values, each stored times 10; for example 0x0064
                         // becomes 1000.
-                        UInt16 value = (UInt16)((bytes[index++] << 8) + bytes[index++]);
-                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = value * 10;
-                        UInt16 value1 = (UInt16)((bytes[index++] << 8) + bytes[index++]);
-                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = value1 * 10;
-                        UInt16 value2 = (UInt16)((bytes[index++] << 8) + bytes[index++]);
-                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = value2 * 10;
+                        UInt16 remainingCapacity = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = remainingCapacity * 10;
+                        UInt16 fullCapacity = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = fullCapacity * 10;
+                        UInt16 designCapacity = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = designCapacity * 10;
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1410,14 +1390,13 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
-                        if (bytes.Length < 2)
+                        if (_rpack.Bytes.Length < 2)
                         {
                             break;
                         }
                         // One big-endian 16-bit value is stored as is; the reply needs 2 bytes.
-                        UInt16 value = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        UInt16 value = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.SystemCfgs[3].Configs[0].SetValue = value;
                         Task.Factory.StartNew(() =>
                         {
@@ -1432,15 +1411,14 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
                         // The payload must be exactly three bytes (CAN, RS485, mode). Any other
                         // length sets all three to -1.
-                        if (bytes.Length == 3)
+                        if (_rpack.Bytes.Length == 3)
                         {
-                            BmsInstance.ProtocolSetting.CanProtocol = bytes[index++];
-                            BmsInstance.ProtocolSetting.RS485Protocol = bytes[index++];
-                            BmsInstance.ProtocolSetting.Mode = bytes[index++];
+                            BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[index++];
+                            BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[index++];
+                            BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[index++];
                         }
                         else
                         {
@@ -1457,37 +1435,36 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
 
-                        if (!HasBytes(bytes, index, 1))
+                        if (!HasBytes(_rpack.Bytes, index, 1))
                         {
                             break;
                         }
-                        byte len1 = bytes[index++];
-                        // len1 + 1 is checked so that the len2 byte after the CAN serials is also
-                        // present before it is read below.
-                        if (!HasBytes(bytes, index, len1 + 1))
+                        byte canCount = _rpack.Bytes[index++];
+                        // canCount + 1 is checked so that the rs485Count byte after the CAN serials is
+                        // also present before it is read below.
+                        if (!HasBytes(_rpack.Bytes, index, canCount + 1))
                         {
                             break;
                         }
                         // Entries are appended to the existing lists without clearing them, so a
                         // repeated 0x60 reply adds duplicate ProtocolItems.
-                        BmsInstance.CANProtocolNumber = len1;
-                        for (int i = 0; i < len1; i++)
+                        BmsInstance.CANProtocolNumber = canCount;
+                        for (int i = 0; i < canCount; i++)
                         {
-                            BmsInstance.CANProtocolList.Add(new ProtocolItem(bytes[index++]));
+                            BmsInstance.CANProtocolList.Add(new ProtocolItem(_rpack.Bytes[index++]));
                         }
                         // This read is in range because the check above included the extra byte.
-                        byte len2 = bytes[index++];
-                        if (!HasBytes(bytes, index, len2))
+                        byte rs485Count = _rpack.Bytes[index++];
+                        if (!HasBytes(_rpack.Bytes, index, rs485Count))
                         {
                             break;
                         }
-                        BmsInstance.RS485ProtocolNumber = len2;
-                        for (int i = 0; i < len2; i++)
+                        BmsInstance.RS485ProtocolNumber = rs485Count;
+                        for (int i = 0; i < rs485Count; i++)
                         {
-                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(bytes[index++]));
+                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(_rpack.Bytes[index++]));
                         }
                     }
                     break;
@@ -1495,37 +1472,36 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
-                        if (!HasBytes(bytes, index, 1))
+                        if (!HasBytes(_rpack.Bytes, index, 1))
                         {
                             break;
                         }
-                        byte len1 = bytes[index++];
+                        byte nameCount = _rpack.Bytes[index++];
                         // The request bytes echoed in PACKCOMMAND drive decoding. [0] is the text
                         // encoding (0 = ASCII), [1] picks the list (0x01 = RS485, anything else =
                         // CAN), and [2] is the name count requested. A reply whose count differs
                         // from [2] is ignored entirely.
                         var IsAscii = _rpack.PACKCOMMAND[0] == 0; //0-Ascii, 1-utf8
-                        if (len1 == _rpack.PACKCOMMAND[2])
+                        if (nameCount == _rpack.PACKCOMMAND[2])
                         {
                             ObservableCollection<ProtocolItem> protocolItems = _rpack.PACKCOMMAND[1] == 0x01 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
-                            for (int i = 0; i < len1; i++)
+                            for (int i = 0; i < nameCount; i++)
                             {
-                                if (index >= bytes.Length)
+                                if (index >= _rpack.Bytes.Length)
                                 {
                                     break;
                                 }
-                                byte serial = bytes[index++];
+                                byte serial = _rpack.Bytes[index++];
                                 string strName = "";
                                 if (IsAscii)
                                 {
                                     // Each name ends at a NUL byte or at the end of the buffer,
                                     // whichever comes first. A missing terminator on the last name
                                     // just ends the loop.
-                                    while (index < bytes.Length)
+                                    while (index < _rpack.Bytes.Length)
                                     {
-                                        string c = Encoding.ASCII.GetString(bytes, index++, 1);
+                                        string c = Encoding.ASCII.GetString(_rpack.Bytes, index++, 1);
                                         if (c == "\0")
                                         {
                                             break;
@@ -1537,9 +1513,9 @@ namespace LorlaTec.Protocols._232Protocol
                                 {
                                     List<byte> eachNameBytes = new List<byte>();
                                     //遍历到 \0 结尾
-                                    while (index < bytes.Length)
+                                    while (index < _rpack.Bytes.Length)
                                     {
-                                        byte b = bytes[index++];
+                                        byte b = _rpack.Bytes[index++];
                                         if (b == 0x00)
                                         {
                                             break;
@@ -1585,11 +1561,10 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
-                        if (bytes.Length == 2)
+                        if (_rpack.Bytes.Length == 2)
                         {
-                            Byte CANSerial = bytes[index++];
+                            Byte CANSerial = _rpack.Bytes[index++];
                             // The CAN and RS485 settings store the list position of the matching
                             // serial, not the serial itself. When the serial is not in the list,
                             // the previous position is kept unchanged.
@@ -1601,7 +1576,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     break;
                                 }
                             }
-                            Byte RS485Serial = bytes[index++];
+                            Byte RS485Serial = _rpack.Bytes[index++];
                             for (int i = 0; i < BmsInstance.RS485ProtocolList.Count(); i++)
                             {
                                 if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == RS485Serial)
@@ -1641,9 +1616,8 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             break;
                         }
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
-                        if (bytes.Length < 2)
+                        if (_rpack.Bytes.Length < 2)
                         {
                             break;
                         }
@@ -1651,9 +1625,9 @@ namespace LorlaTec.Protocols._232Protocol
                         // means unsupported and any other value means error. Each truncation check
                         // below stops the decode but keeps the fields already written, and the
                         // success flash only shows after the last field is read.
-                        if (bytes[index++] == 0x01)
+                        if (_rpack.Bytes[index++] == 0x01)
                         {
-                            var status = bytes[index++];
+                            var status = _rpack.Bytes[index++];
                             switch (status)
                             {
                                 case 0x00:
@@ -1676,7 +1650,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     break;
                             }
                             //mac
-                            if (!HasBytes(bytes, index, 7))
+                            if (!HasBytes(_rpack.Bytes, index, 7))
                             {
                                 break;
                             }
@@ -1688,10 +1662,10 @@ namespace LorlaTec.Protocols._232Protocol
                             BmsInstance.SystemCfgs[8].Configs[1].SetStrValue = macAddress;
                             index = index + 6;
                             //SSID
-                            byte ssidlen = bytes[index++];
+                            byte ssidlen = _rpack.Bytes[index++];
                             // ssidlen + 1 covers the SSID text and the password length byte after
                             // it.
-                            if (!HasBytes(bytes, index, ssidlen + 1))
+                            if (!HasBytes(_rpack.Bytes, index, ssidlen + 1))
                             {
                                 break;
                             }
@@ -1701,10 +1675,10 @@ namespace LorlaTec.Protocols._232Protocol
                             BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = ssid;
                             index = index + ssidlen;
                             //password
-                            byte pdlen = bytes[index++];
+                            byte pdlen = _rpack.Bytes[index++];
                             // pdlen + 2 covers the password text, the interval byte and the server
                             // length byte, so both single-byte reads below are in range.
-                            if (!HasBytes(bytes, index, pdlen + 2))
+                            if (!HasBytes(_rpack.Bytes, index, pdlen + 2))
                             {
                                 break;
                             }
@@ -1712,12 +1686,12 @@ namespace LorlaTec.Protocols._232Protocol
                             BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = pd;
                             index = index + pdlen;
                             //callbackinterval
-                            byte interval = bytes[index++];
+                            byte interval = _rpack.Bytes[index++];
                             BmsInstance.SystemCfgs[8].Configs[4].SetStrValue = interval.ToString();
                             //serveraddress
-                            byte servLen = bytes[index++];
+                            byte servLen = _rpack.Bytes[index++];
                             // servLen + 1 covers the server text and the firmware length byte.
-                            if (!HasBytes(bytes, index, servLen + 1))
+                            if (!HasBytes(_rpack.Bytes, index, servLen + 1))
                             {
                                 break;
                             }
@@ -1725,8 +1699,8 @@ namespace LorlaTec.Protocols._232Protocol
                             BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = serv;
                             index = index + servLen;
                             //Firmwareversion
-                            byte fir = bytes[index++];
-                            if (!HasBytes(bytes, index, fir))
+                            byte fir = _rpack.Bytes[index++];
+                            if (!HasBytes(_rpack.Bytes, index, fir))
                             {
                                 break;
                             }
@@ -1743,7 +1717,7 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             // Byte 0 tells unsupported (0x00) from a module error when it is
                             // not 0x01.
-                            if (bytes[0] == 0x00)
+                            if (_rpack.Bytes[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1780,21 +1754,20 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             break;
                         }
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
-                        if (bytes.Length < 2)
+                        if (_rpack.Bytes.Length < 2)
                         {
                             break;
                         }
                         // Byte 0 equal to 0x01 means the version follows as a length byte plus
                         // ASCII text. Otherwise byte 0 tells unsupported (0x00) from error.
-                        if (bytes[index++] == 0x01)
+                        if (_rpack.Bytes[index++] == 0x01)
                         {
 
                             //Cloudversion
-                            byte fir = bytes[index++];
+                            byte fir = _rpack.Bytes[index++];
                             // A zero length passes this check and yields an empty version string.
-                            if (!HasBytes(bytes, index, fir))
+                            if (!HasBytes(_rpack.Bytes, index, fir))
                             {
                                 break;
                             }
@@ -1809,7 +1782,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            if (bytes[0] == 0x00)
+                            if (_rpack.Bytes[0] == 0x00)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1846,28 +1819,27 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             break;
                         }
-                        byte[] bytes = _rpack.Bytes;
-                        if (bytes.Length < 6)
+                        if (_rpack.Bytes.Length < 6)
                         {
                             break;
                         }
                         // Byte 5 is the result code (0 ok, 1 unsupported, anything else error).
                         // Bytes 3..4 are the option and byte 8 is the signal value, so a
                         // successful reply needs at least 9 bytes.
-                        byte result = bytes[5];
-                        if (result == 0 && bytes.Length > 8)
+                        byte result = _rpack.Bytes[5];
+                        if (result == 0 && _rpack.Bytes.Length > 8)
                         {
-                            var option = (bytes[3] << 8) + bytes[4];
+                            var option = (_rpack.Bytes[3] << 8) + _rpack.Bytes[4];
                             switch (option)
                             {
                                 case 0x0f04:
-                                    var rssib = bytes[8];
+                                    var rssib = _rpack.Bytes[8];
                                     if (rssib > 0)
                                     {
                                         // The signal byte is shown as a positive magnitude with a
                                         // "*(-1)" suffix; for example 65 shows "65 dbm*(-1)". Zero
                                         // is treated as a module error.
-                                        BmsInstance.SystemCfgs[10].Configs[1].SetStrValue = bytes[8].ToString() + " dbm*(-1)";
+                                        BmsInstance.SystemCfgs[10].Configs[1].SetStrValue = _rpack.Bytes[8].ToString() + " dbm*(-1)";
                                         Task.Factory.StartNew(() =>
                                         {
                                             BmsInstance.ShowSuccess = true;
@@ -1887,10 +1859,10 @@ namespace LorlaTec.Protocols._232Protocol
                                     }
                                     break;
                                 case 0x0f05:
-                                    var rssiw = bytes[8];
+                                    var rssiw = _rpack.Bytes[8];
                                     if (rssiw > 0)
                                     {
-                                        BmsInstance.SystemCfgs[11].Configs[1].SetStrValue = bytes[8].ToString() + " dbm*(-1)";
+                                        BmsInstance.SystemCfgs[11].Configs[1].SetStrValue = _rpack.Bytes[8].ToString() + " dbm*(-1)";
                                         Task.Factory.StartNew(() =>
                                         {
                                             BmsInstance.ShowSuccess = true;
@@ -1956,18 +1928,17 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             break;
                         }
-                        byte[] bytes = _rpack.Bytes;
                         int index = 0;
                         // Layout: clock source, MCU status, then a big-endian 16-bit running time,
                         // 4 bytes in all. Example: bytes 01 2C give 300.
-                        if (bytes.Length < 4)
+                        if (_rpack.Bytes.Length < 4)
                         {
                             break;
                         }
-                        BmsInstance.MCUFreqClockType = bytes[index++] == 0x00 ? PF.Current.GetStringResourceByKey("external") : PF.Current.GetStringResourceByKey("internal");
-                        BmsInstance.AbnormalStatusOfMCU = bytes[index++] == 0x00 ? PF.Current.GetStringResourceByKey("normal") : PF.Current.GetStringResourceByKey("abnormal");
-                        UInt16 ic = (UInt16)((bytes[index++] << 8) + bytes[index++]);
-                        BmsInstance.InternalMCUOperatingTime = ic.ToString();
+                        BmsInstance.MCUFreqClockType = _rpack.Bytes[index++] == 0x00 ? PF.Current.GetStringResourceByKey("external") : PF.Current.GetStringResourceByKey("internal");
+                        BmsInstance.AbnormalStatusOfMCU = _rpack.Bytes[index++] == 0x00 ? PF.Current.GetStringResourceByKey("normal") : PF.Current.GetStringResourceByKey("abnormal");
+                        UInt16 operatingTime = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
+                        BmsInstance.InternalMCUOperatingTime = operatingTime.ToString();
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1983,17 +1954,16 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.num == (byte)CurrentRetCode.success)
                         {
                             //检测是不是成功侦听返回信息
-                            byte[] bytesTest = _rpack.Bytes;
                             // The length must exceed 25 so that Take(25) always gets the full
                             // signature; checking the first byte first skips the compare for most
                             // wrong replies.
-                            if (bytesTest.Length > 25 && bytesTest[0] == (byte)0xE5)//确保指令正确
+                            if (_rpack.Bytes.Length > 25 && _rpack.Bytes[0] == (byte)0xE5)//确保指令正确
                             {
                                 // Fixed 25-byte signature that the reply must start with to count
                                 // as a successful listen; it is compared byte for byte and must
                                 // stay exactly as is.
                                 byte[] OrginalTest = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
-                                if (bytesTest.Take(25).SequenceEqual(OrginalTest))
+                                if (_rpack.Bytes.Take(25).SequenceEqual(OrginalTest))
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
