@@ -109,20 +109,20 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // Decodes the 0x42 analog block. Only the first pack entry is used, and
                         // its values are written to the currently selected pack.
-                        PACKAnalog s = PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
-                        if (s != null&&s.packs[0] !=null)
+                        PACKAnalog packAnalog = PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
+                        if (packAnalog != null&&packAnalog.packs[0] !=null)
                         {
                             /////数据异常进行丢弃处理
                             double currentVoltage = 0;
                             BmsInstance.CurrentAdr = _rpack.adr;
-                            foreach (var volt in s.packs[0].SingleBatteryVoltages)
+                            foreach (var volt in packAnalog.packs[0].SingleBatteryVoltages)
                             {
                                 currentVoltage += volt;
                             }
                             // Both sides use the same raw unit, so the check works without
                             // scaling. A frame with no cells sums to 0 and is rejected unless the
                             // pack total is also 0.
-                            if(currentVoltage < (s.packs[0].PackAllVoltage*0.8) || currentVoltage > (s.packs[0].PackAllVoltage * 1.2))
+                            if(currentVoltage < (packAnalog.packs[0].PackAllVoltage*0.8) || currentVoltage > (packAnalog.packs[0].PackAllVoltage * 1.2))
                             {
                                 if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log == true)
                                     LogHelper.WriteLog("解析42命令失败，总电压有误,丢弃");
@@ -131,24 +131,24 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             // SelectPack is 1-based while MonitoringData is 0-based, hence the
                             // minus one on every index.
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllVoltage = s.packs[0].PackAllVoltage / 1000D;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllVoltage = packAnalog.packs[0].PackAllVoltage / 1000D;
                             // Raw units are divided into display units: voltage by 1000, current
                             // by 100. For example, raw voltage 52340 becomes 52.34, and raw
                             // current -1500 becomes -15.00.
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = s.packs[0].PackCurrent / 100D;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOH = s.packs[0].SOH;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOC = s.packs[0].SOC;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Cycles = s.packs[0].Cycles;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].RemainingCapacity = s.packs[0].PackRemainingCapacity;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].FullCapacity = s.packs[0].PackFullyCapacity;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentVoltage = s.packs[0].IndependentVoltage / 1000D;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentCurrent = s.packs[0].IndependentCurrent / 100D;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllFullCapacity = s.packs[0].AllFullyCapacity;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllRemainCapacity = s.packs[0].AllRemainingCapacity;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = packAnalog.packs[0].PackCurrent / 100D;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOH = packAnalog.packs[0].SOH;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOC = packAnalog.packs[0].SOC;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Cycles = packAnalog.packs[0].Cycles;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].RemainingCapacity = packAnalog.packs[0].PackRemainingCapacity;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].FullCapacity = packAnalog.packs[0].PackFullyCapacity;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentVoltage = packAnalog.packs[0].IndependentVoltage / 1000D;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentCurrent = packAnalog.packs[0].IndependentCurrent / 100D;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllFullCapacity = packAnalog.packs[0].AllFullyCapacity;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllRemainCapacity = packAnalog.packs[0].AllRemainingCapacity;
 
                             // Cell rows are rebuilt on the UI thread because SingleBatteries is an
                             // ObservableCollection bound to the view.
-                            if (s.packs[0].BatteryNum > 0)
+                            if (packAnalog.packs[0].BatteryNum > 0)
                             {
                                 GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -160,30 +160,30 @@ namespace LorlaTec.Protocols._232Protocol
                                         // the 0x44 reply until the next 0x44 arrives.
                                         ObservableCollection<AlarmEnum> SingleVAlarms = new ObservableCollection<AlarmEnum>();
                                         ObservableCollection<bool> IsBalanced = new ObservableCollection<bool>();
-                                        foreach (var item in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries)
+                                        foreach (var singleBattery in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries)
                                         {
 
-                                            SingleVAlarms.Add(item.Alarm);
-                                            IsBalanced.Add(item.IsBalanced);
+                                            SingleVAlarms.Add(singleBattery.Alarm);
+                                            IsBalanced.Add(singleBattery.IsBalanced);
                                         }
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Clear();
-                                        for (int i = 0; i < s.packs[0].BatteryNum; i++)
+                                        for (int i = 0; i < packAnalog.packs[0].BatteryNum; i++)
                                         {
                                             // Old flags are carried over only when the new cell
                                             // count is not larger than the old row count.
                                             // Otherwise every cell starts with alarm 0 and not
                                             // balanced, because the index could run past the saved
                                             // lists.
-                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(i + 1, s.packs[0].SingleBatteryVoltages[i], (AlarmEnum)(s.packs[0].BatteryNum <= SingleVAlarms.Count ? (int)SingleVAlarms[i] : 0),
-                                                (s.packs[0].BatteryNum <= IsBalanced.Count ? IsBalanced[i] : false),false));
+                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(i + 1, packAnalog.packs[0].SingleBatteryVoltages[i], (AlarmEnum)(packAnalog.packs[0].BatteryNum <= SingleVAlarms.Count ? (int)SingleVAlarms[i] : 0),
+                                                (packAnalog.packs[0].BatteryNum <= IsBalanced.Count ? IsBalanced[i] : false),false));
                                         }
                                     }
                                     else
                                     {
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Clear();
-                                        for (int i = 0; i < s.packs[0].BatteryNum; i++)
+                                        for (int i = 0; i < packAnalog.packs[0].BatteryNum; i++)
                                         {
-                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(i + 1, s.packs[0].SingleBatteryVoltages[i]));
+                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(i + 1, packAnalog.packs[0].SingleBatteryVoltages[i]));
                                         }
                                     }
 
@@ -192,15 +192,15 @@ namespace LorlaTec.Protocols._232Protocol
                                 // Max, min and their 1-based positions are taken over the whole
                                 // voltage array. Array.IndexOf returns the first matching cell
                                 // when several cells share the extreme value.
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage = s.packs[0].SingleBatteryVoltages.Max();
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage = s.packs[0].SingleBatteryVoltages.Min();
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleIndex = Array.IndexOf(s.packs[0].SingleBatteryVoltages, BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage) + 1;
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleIndex = Array.IndexOf(s.packs[0].SingleBatteryVoltages, BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage) + 1;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage = packAnalog.packs[0].SingleBatteryVoltages.Max();
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage = packAnalog.packs[0].SingleBatteryVoltages.Min();
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleIndex = Array.IndexOf(packAnalog.packs[0].SingleBatteryVoltages, BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage) + 1;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleIndex = Array.IndexOf(packAnalog.packs[0].SingleBatteryVoltages, BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage) + 1;
                                 // Example: a max of 3350 and a min of 3310 give a difference of
                                 // 40, in the same raw unit as the cells.
                                 BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].VoltageDifference = BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage - BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage;
                             }
-                            if (s.packs[0].TemperatureNum > 0)
+                            if (packAnalog.packs[0].TemperatureNum > 0)
                             {
                                 // Temperature rows are rebuilt on the UI thread for the same
                                 // binding reason as the cell rows.
@@ -210,34 +210,34 @@ namespace LorlaTec.Protocols._232Protocol
                                     if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Count > 0)
                                     {
                                         ObservableCollection<AlarmEnum> TemperatureAlarms = new ObservableCollection<AlarmEnum>();
-                                        foreach (var item in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures)
+                                        foreach (var temperature in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures)
                                         {
 
-                                            TemperatureAlarms.Add(item.Alarm);
+                                            TemperatureAlarms.Add(temperature.Alarm);
                                         }
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Clear();
-                                        for (int i = 0; i < s.packs[0].TemperatureNum; i++)
+                                        for (int i = 0; i < packAnalog.packs[0].TemperatureNum; i++)
                                         {
                                             // The last two sensors are always labelled MOS and
                                             // environment, and the rest are numbered cell sensors
                                             // from 1. With TemperatureNum 6 this gives sensors 1
                                             // to 4, then MOS, then environment.
-                                            if (i < s.packs[0].TemperatureNum - 2)
+                                            if (i < packAnalog.packs[0].TemperatureNum - 2)
                                             {
                                                 // Raw temperatures are in tenths of a kelvin offset
                                                 // by 2730. For example, raw 2980 gives
                                                 // (2980-2730)*0.1 = 25.0.
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(Model.ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1).ToString(), Math.Round((s.packs[0].Temperatures[i] - 2730) * 0.1, 1),
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(Model.ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1).ToString(), Math.Round((packAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1),
                                                     (i < TemperatureAlarms.Count() ? TemperatureAlarms[i] : 0)));
                                             }
-                                            else if (i == s.packs[0].TemperatureNum - 2)
+                                            else if (i == packAnalog.packs[0].TemperatureNum - 2)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(Model.ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((s.packs[0].Temperatures[i] - 2730) * 0.1, 1),
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(Model.ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((packAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1),
                                                     (i < TemperatureAlarms.Count() ? TemperatureAlarms[i] : 0)));
                                             }
-                                            else if (i == s.packs[0].TemperatureNum - 1)
+                                            else if (i == packAnalog.packs[0].TemperatureNum - 1)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(Model.ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((s.packs[0].Temperatures[i] - 2730) * 0.1, 1),
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(Model.ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((packAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1),
                                                     (i < TemperatureAlarms.Count() ? TemperatureAlarms[i] : 0)));
                                             }
 
@@ -246,19 +246,19 @@ namespace LorlaTec.Protocols._232Protocol
                                     else
                                     {
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Clear();
-                                        for (int i = 0; i < s.packs[0].TemperatureNum; i++)
+                                        for (int i = 0; i < packAnalog.packs[0].TemperatureNum; i++)
                                         {
-                                            if (i < s.packs[0].TemperatureNum - 2)
+                                            if (i < packAnalog.packs[0].TemperatureNum - 2)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(Model.ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1).ToString(), Math.Round((s.packs[0].Temperatures[i] - 2730) * 0.1, 1)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(Model.ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1).ToString(), Math.Round((packAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1)));
                                             }
-                                            else if (i == s.packs[0].TemperatureNum - 2)
+                                            else if (i == packAnalog.packs[0].TemperatureNum - 2)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(Model.ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((s.packs[0].Temperatures[i] - 2730) * 0.1, 1)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(Model.ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((packAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1)));
                                             }
-                                            else if (i == s.packs[0].TemperatureNum - 1)
+                                            else if (i == packAnalog.packs[0].TemperatureNum - 1)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(Model.ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((s.packs[0].Temperatures[i] - 2730) * 0.1, 1)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(Model.ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((packAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1)));
                                             }
                                         }
                                     }
@@ -290,10 +290,10 @@ namespace LorlaTec.Protocols._232Protocol
                         // is on, and counted in errIndex. It is not passed on to the caller.
                         try
                         {   
-                            PACKAlarms P = new PACKAlarms(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
+                            PACKAlarms packAlarms = new PACKAlarms(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
                             // P is a freshly constructed object, so in practice only the packs[0]
                             // check can reject the frame here.
-                            if (P == null|| P.packs[0] ==null)
+                            if (packAlarms == null|| packAlarms.packs[0] ==null)
                             {
                                 /////解析数据异常
                                 /////数据异常进行丢弃处理
@@ -302,64 +302,64 @@ namespace LorlaTec.Protocols._232Protocol
                                 BootStrapper.Resolve<TaskManager>().errIndex++;
                                 break;
                             }
-                            BmsInstance.VAlarm = P.packs[0].PACKAllVoltage;
+                            BmsInstance.VAlarm = packAlarms.packs[0].PACKAllVoltage;
                             // The two equalisation bytes are expanded into per-cell balanced
                             // flags. The flag for cell i is read at index i.
-                            bool[] blancedStates = BalancedStatus2Array(new byte[] { P.packs[0].EqualisationStates1, P.packs[0].EqualisationStates2 });
+                            bool[] blancedStates = BalancedStatus2Array(new byte[] { packAlarms.packs[0].EqualisationStates1, packAlarms.packs[0].EqualisationStates2 });
                             // Per-cell alarms are applied only when their count matches the
                             // current cell rows. This means a 0x42 reply must have built the rows
                             // first, otherwise the alarms are skipped.
-                            if (P.packs[0].SingleBatteryAlarms != null && BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Count == P.packs[0].SingleBatteryAlarms.Length)
+                            if (packAlarms.packs[0].SingleBatteryAlarms != null && BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Count == packAlarms.packs[0].SingleBatteryAlarms.Length)
                             {
                                 
-                                for (int i = 0; i < P.packs[0].SingleBatteryAlarms.Length; i++)
+                                for (int i = 0; i < packAlarms.packs[0].SingleBatteryAlarms.Length; i++)
                                 {
-                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].Alarm = P.packs[0].SingleBatteryAlarms[i];
+                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].Alarm = packAlarms.packs[0].SingleBatteryAlarms[i];
                                     BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].IsBalanced = blancedStates[i];
                                 }
                             }
                             // Temperature alarms follow the same rule and need the row count from
                             // the last 0x42 reply to match exactly.
-                            if (P.packs[0].TemperatureAlarms != null && BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Count == P.packs[0].TemperatureAlarms.Length)
+                            if (packAlarms.packs[0].TemperatureAlarms != null && BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Count == packAlarms.packs[0].TemperatureAlarms.Length)
                             {
-                                for (int i = 0; i < P.packs[0].TemperatureAlarms.Length; i++)
+                                for (int i = 0; i < packAlarms.packs[0].TemperatureAlarms.Length; i++)
                                 {
-                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures[i].Alarm = P.packs[0].TemperatureAlarms[i];
+                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures[i].Alarm = packAlarms.packs[0].TemperatureAlarms[i];
                                 }
                             }
                             // Bit 7 of ProtectStates2 is the fully-charged flag.
-                            BmsInstance.PackStates.FullyCharge = (P.packs[0].ProtectStates2 & 0x80) == 0x80;//充满状态
+                            BmsInstance.PackStates.FullyCharge = (packAlarms.packs[0].ProtectStates2 & 0x80) == 0x80;//充满状态
 
                             // Bit 0 of ProtectStates3 is the Bluetooth status and bit 1 is the
                             // WiFi status.
-                            BmsInstance.PackStates.BTStatus = (P.packs[0].ProtectStates3 & 0x01) == 0x01;
-                            BmsInstance.PackStates.WIFIStatus = (P.packs[0].ProtectStates3& 0x02) == 0x02;
+                            BmsInstance.PackStates.BTStatus = (packAlarms.packs[0].ProtectStates3 & 0x01) == 0x01;
+                            BmsInstance.PackStates.WIFIStatus = (packAlarms.packs[0].ProtectStates3& 0x02) == 0x02;
 
                             // InstructionsStates bits: 0x01 limit, 0x02 charge MOS, 0x04 discharge
                             // MOS, 0x20 AC input, 0x80 heater.
-                            BmsInstance.PackStates.UpdateChargeMOSState((P.packs[0].InstructionsStates & 0x02) == 0x02);//是否打开充电回路
-                            BmsInstance.PackStates.UpdateDisChargeMOSState((P.packs[0].InstructionsStates & 0x04) == 0x04);//是否打开放电回路
-                            BmsInstance.PackStates.UpdateHeaterEnable((P.packs[0].InstructionsStates & 0x80) == 0x80);
-                            BmsInstance.PackStates.ACin =(P.packs[0].InstructionsStates & 0x20)==0x20;
-                            BmsInstance.PackStates.Limit = (P.packs[0].InstructionsStates & 0x01) == 0x01;
+                            BmsInstance.PackStates.UpdateChargeMOSState((packAlarms.packs[0].InstructionsStates & 0x02) == 0x02);//是否打开充电回路
+                            BmsInstance.PackStates.UpdateDisChargeMOSState((packAlarms.packs[0].InstructionsStates & 0x04) == 0x04);//是否打开放电回路
+                            BmsInstance.PackStates.UpdateHeaterEnable((packAlarms.packs[0].InstructionsStates & 0x80) == 0x80);
+                            BmsInstance.PackStates.ACin =(packAlarms.packs[0].InstructionsStates & 0x20)==0x20;
+                            BmsInstance.PackStates.Limit = (packAlarms.packs[0].InstructionsStates & 0x01) == 0x01;
                             // ControlStates bits: 0x40 system lock, 0x01 beeper. For 0x20 (LED
                             // alarm) and 0x10 (limit), a set bit means disabled, so those two are
                             // negated.
-                            BmsInstance.PackStates.UpdateSystemLockEnable((P.packs[0].ControlStates & 0x40) == 0x40);
+                            BmsInstance.PackStates.UpdateSystemLockEnable((packAlarms.packs[0].ControlStates & 0x40) == 0x40);
                             // Charge versus discharge comes from the sign of the current stored by
                             // the last 0x42 reply, not from this frame. A current of exactly 0
                             // sets neither flag.
                             BmsInstance.PackStates.NomalChargeCurrent = BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent > 0;
                             BmsInstance.PackStates.NomalDisChargeCurrent = BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent<0;
-                            BmsInstance.PackStates.UpdateLEDAlarmEnable(!((P.packs[0].ControlStates &0x20)==0x20));
-                            BmsInstance.PackStates.UpdateLimitEnable(!((P.packs[0].ControlStates & 0x10) == 0x10));
-                            BmsInstance.PackStates.UpdateBeepAlarmEnable((P.packs[0].ControlStates & 0x01) == 0x01);
+                            BmsInstance.PackStates.UpdateLEDAlarmEnable(!((packAlarms.packs[0].ControlStates &0x20)==0x20));
+                            BmsInstance.PackStates.UpdateLimitEnable(!((packAlarms.packs[0].ControlStates & 0x10) == 0x10));
+                            BmsInstance.PackStates.UpdateBeepAlarmEnable((packAlarms.packs[0].ControlStates & 0x01) == 0x01);
 
                             // The per-pack strings are stored first and then copied to the
                             // Current* properties, so the view always shows the selected pack.
-                            BmsInstance.MalfunctionState[BmsInstance.SelectPack - 1] = GetFaultStr(P.packs[0].ErrStates, P.packs[0].ErrStates2);
-                            BmsInstance.ProtectionState[BmsInstance.SelectPack - 1] = GetProtectStr(P.packs[0].ProtectStates1, P.packs[0].ProtectStates2, P.packs[0].InstructionsStates, P.packs[0].ProtectStates3);
-                            BmsInstance.WarnningState[BmsInstance.SelectPack - 1] = GetAlarmStr(P.packs[0].AlarmStates1, P.packs[0].AlarmStates2);
+                            BmsInstance.MalfunctionState[BmsInstance.SelectPack - 1] = GetFaultStr(packAlarms.packs[0].ErrStates, packAlarms.packs[0].ErrStates2);
+                            BmsInstance.ProtectionState[BmsInstance.SelectPack - 1] = GetProtectStr(packAlarms.packs[0].ProtectStates1, packAlarms.packs[0].ProtectStates2, packAlarms.packs[0].InstructionsStates, packAlarms.packs[0].ProtectStates3);
+                            BmsInstance.WarnningState[BmsInstance.SelectPack - 1] = GetAlarmStr(packAlarms.packs[0].AlarmStates1, packAlarms.packs[0].AlarmStates2);
                             BmsInstance.CurrentMalfunctionState = BmsInstance.MalfunctionState[BmsInstance.SelectPack - 1];
                             BmsInstance.CurrentProtectionState = BmsInstance.ProtectionState[BmsInstance.SelectPack - 1];
                             BmsInstance.CurrentWarnningState = BmsInstance.WarnningState[BmsInstance.SelectPack - 1];
@@ -368,7 +368,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // inverted.
                             if (DefaultStatus)
                             {
-                                GlobalMaster.GetSystemConfig("0x99_0809").BValue = ((P.packs[0].ControlStates & 0x08) != 0x08);
+                                GlobalMaster.GetSystemConfig("0x99_0809").BValue = ((packAlarms.packs[0].ControlStates & 0x08) != 0x08);
                                 DefaultStatus = false;
                             }
                             GlobalMaster.RestoreStatus();
@@ -426,8 +426,7 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             if (i <= 19)
                             {
-                                string str = Encoding.ASCII.GetString(relArr).Substring(i, 1);
-                                strBMSDevice += str;
+                                strBMSDevice += Encoding.ASCII.GetString(relArr).Substring(i, 1);
                             }
                             else
                             {
@@ -437,8 +436,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 PackThree = true;
                                 if (i - 20 < packThreeLength)
                                 {
-                                    string str = Encoding.ASCII.GetString(relArr).Substring(i, 1);
-                                    strPackDevice += str;
+                                    strPackDevice += Encoding.ASCII.GetString(relArr).Substring(i, 1);
                                 }
                             }
 
@@ -470,7 +468,6 @@ namespace LorlaTec.Protocols._232Protocol
                             // record reading instead of being thrown.
                             try
                             {
-                                byte[] data = _rpack.Bytes;
                                 SinglePackData singleData = new SinglePackData();
                                 singleData.PackNo = 1;
                                 int i = 0;
@@ -478,44 +475,44 @@ namespace LorlaTec.Protocols._232Protocol
                                 // Record time is six bytes: year offset from 2000, then month,
                                 // day, hour, minute and second, without zero padding. For example,
                                 // bytes 24,3,5,9,7,0 give "2024-3-5 9:7:0".
-                                strTime += (data[i++] + 2000).ToString();
+                                strTime += (_rpack.Bytes[i++] + 2000).ToString();
                                 strTime += "-";
-                                strTime += data[i++].ToString();
+                                strTime += _rpack.Bytes[i++].ToString();
                                 strTime += "-";
-                                strTime += data[i++].ToString();
+                                strTime += _rpack.Bytes[i++].ToString();
                                 strTime += " ";
-                                strTime += data[i++].ToString();
+                                strTime += _rpack.Bytes[i++].ToString();
                                 strTime += ":";
-                                strTime += data[i++].ToString();
+                                strTime += _rpack.Bytes[i++].ToString();
                                 strTime += ":";
-                                strTime += data[i++].ToString();
+                                strTime += _rpack.Bytes[i++].ToString();
                                 singleData.DataTime = strTime;
                                 // The index numbers records in arrival order, from 1.
                                 singleData.Index = BmsInstance.BoardData.Count() + 1;
                                 // A count byte is followed by that many big-endian 16-bit cell
                                 // voltages, kept in raw units.
-                                int bmsNum = data[i++];
+                                int bmsNum = _rpack.Bytes[i++];
                                 for (int j = 0; j < bmsNum; j++)
                                 {
-                                    double temp = (double)(ushort)((data[i++] << 8) + data[i++]);
-                                    singleData.SingleBMSVoltages.Add(temp);
+                                    double voltage = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                                    singleData.SingleBMSVoltages.Add(voltage);
                                 }
-                                int temperNum = data[i++];
+                                int temperNum = _rpack.Bytes[i++];
                                 for (int j = 0; j < temperNum; j++)
                                 {
                                     // Temperatures use a tenth-of-kelvin offset of 2730. For
                                     // example, 0x0BA4 = 2980 gives 25.0.
-                                    double temp = ((double)((ushort)((data[i++] << 8) + data[i++]) - 2730) / 10D);
-                                    singleData.Temperatures.Add(temp);
+                                    double temperature = (((ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]) - 2730) / 10D);
+                                    singleData.Temperatures.Add(temperature);
                                 }
                                 // Current is a big-endian signed 32-bit value in hundredths. For
                                 // example, 0xFFFFFF9C = -100 gives -1.00.
-                                singleData.Current = (double)((data[i++] << 24 | data[i++] << 16 | data[i++] << 8 | data[i++])) / 100D; ;
+                                singleData.Current = ((_rpack.Bytes[i++] << 24 | _rpack.Bytes[i++] << 16 | _rpack.Bytes[i++] << 8 | _rpack.Bytes[i++])) / 100D; ;
                                 // Total voltage is raw divided by 1000. Remaining and full
                                 // capacity are raw multiplied by 10.
-                                singleData.TotalVoltage = (double)(ushort)((data[i++] << 8) + data[i++]) / 1000D;
-                                singleData.RemainingCapacity = (double)(ushort)((data[i++] << 8) + data[i++]) * 10;
-                                singleData.FullCapacity = (double)(ushort)((data[i++] << 8) + data[i++]) * 10; ;
+                                singleData.TotalVoltage = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]) / 1000D;
+                                singleData.RemainingCapacity = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]) * 10;
+                                singleData.FullCapacity = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]) * 10; ;
                                 // SOC is remaining/full as a percent, rounded and clamped to
                                 // 0..100. For example, 4500/10000 gives 45. A full capacity of 0
                                 // makes the division infinite, which clamps to 100, or NaN when
@@ -527,43 +524,43 @@ namespace LorlaTec.Protocols._232Protocol
                                     soc = 0;
                                 singleData.SOC = soc;
                                 //读取状态
-                                byte SYSPRO = data[i++];
-                                byte SYSALM1 = data[i++];
-                                byte SYSALM2 = data[i++];
-                                byte SYSSTS = data[i++];
-                                byte cmd = data[i++];
-                                byte SYSPRO2 = (byte)0;
-                                if (data.Count() >= i + 1)
+                                byte SYSPRO = _rpack.Bytes[i++];
+                                byte SYSALM1 = _rpack.Bytes[i++];
+                                byte SYSALM2 = _rpack.Bytes[i++];
+                                byte SYSSTS = _rpack.Bytes[i++];
+                                byte cmd = _rpack.Bytes[i++];
+                                byte SYSPRO2 = 0;
+                                if (_rpack.Bytes.Count() >= i + 1)
                                 {
-                                    SYSPRO2 = data[i++];
+                                    SYSPRO2 = _rpack.Bytes[i++];
                                 }
                                 // These two bytes are skipped without being read.
                                 i++;
                                 i++;
-                                byte SYSERR1 = (byte)0;
-                                if (data.Count() >= i + 1)
+                                byte SYSERR1 = 0;
+                                if (_rpack.Bytes.Count() >= i + 1)
                                 {
-                                    SYSERR1 = data[i++];
+                                    SYSERR1 = _rpack.Bytes[i++];
                                 }
-                                byte SYSERR2 = (byte)0;
-                                if (data.Count() >= i + 1)
+                                byte SYSERR2 = 0;
+                                if (_rpack.Bytes.Count() >= i + 1)
                                 {
-                                    SYSERR2 = data[i++];
+                                    SYSERR2 = _rpack.Bytes[i++];
                                 }
-                                byte SYSERR3 = (byte)0;
-                                if (data.Count() >= i + 1)
+                                byte SYSERR3 = 0;
+                                if (_rpack.Bytes.Count() >= i + 1)
                                 {
-                                    SYSERR3 = data[i++];
+                                    SYSERR3 = _rpack.Bytes[i++];
                                 }
-                                byte reasonInfo = (byte)0;
-                                if (data.Count() >= i + 1)
+                                byte reasonInfo = 0;
+                                if (_rpack.Bytes.Count() >= i + 1)
                                 {
-                                    reasonInfo = data[i++];
+                                    reasonInfo = _rpack.Bytes[i++];
                                 }
-                                byte oldReason = (byte)0;
-                                if (data.Count() >= i + 1)
+                                byte oldReason = 0;
+                                if (_rpack.Bytes.Count() >= i + 1)
                                 {
-                                    oldReason = data[i++];
+                                    oldReason = _rpack.Bytes[i++];
                                 }
                                 // Max and Min throw on a record with no cells. The catch below
                                 // then ends record reading.
@@ -606,22 +603,21 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         GlobalMaster.RestoreStatus();
                         //解析
-                        byte[] timeByte = _rpack.Bytes;
                         string time = string.Empty;
                         // Board time is the same six-byte layout as a record time, but fields are
                         // padded to two digits. For example, 24,3,5,9,7,0 gives "2024-03-05
                         // 09:07:00".
-                        time += (timeByte[0] + 2000).ToString();
+                        time += (_rpack.Bytes[0] + 2000).ToString();
                         time += "-";
-                        time += timeByte[1].ToString("D2");
+                        time += _rpack.Bytes[1].ToString("D2");
                         time += "-";
-                        time += timeByte[2].ToString("D2");
+                        time += _rpack.Bytes[2].ToString("D2");
                         time += " ";
-                        time += timeByte[3].ToString("D2");
+                        time += _rpack.Bytes[3].ToString("D2");
                         time += ":";
-                        time += timeByte[4].ToString("D2");
+                        time += _rpack.Bytes[4].ToString("D2");
                         time += ":";
-                        time += timeByte[5].ToString("D2");
+                        time += _rpack.Bytes[5].ToString("D2");
                         BmsInstance.BMSTime = time;
                         Task.Factory.StartNew(() =>
                         {
@@ -671,19 +667,18 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
-                        byte[] readBytees = _rpack.Bytes;
                         int readBytesIndex = 0;
                         // The reply must hold at least 8 bytes, or indexing throws out of this
                         // handler.
-                        BmsInstance.FormCfg1[0].IsEnable = readBytees[readBytesIndex++] != 0;
-                        ushort v1 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round((double)v1 / 1000, 3).ToString("F3"));
-                        ushort v2 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round((double)v2 / 1000, 3).ToString("F3"));
-                        ushort v3 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round((double)v3 / 1000, 3).ToString("F3"));
-                        byte v4 = readBytees[readBytesIndex++];
-                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((v4 * 100).ToString());
+                        BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[readBytesIndex++] != 0;
+                        ushort warning = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round((double)warning / 1000, 3).ToString("F3"));
+                        ushort protect = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round((double)protect / 1000, 3).ToString("F3"));
+                        ushort recovery = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round((double)recovery / 1000, 3).ToString("F3"));
+                        byte delay = _rpack.Bytes[readBytesIndex++];
+                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xd2:///下位机将控制状态设置为禁止          
@@ -718,17 +713,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
-                        byte[] readBytees = _rpack.Bytes;
                         int readBytesIndex = 0;
-                        BmsInstance.FormCfg1[1].IsEnable = readBytees[readBytesIndex++] != 0;
-                        ushort v1 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round((double)v1 / 1000, 3).ToString("F3"));
-                        ushort v2 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round((double)v2 / 1000, 3).ToString("F3"));
-                        ushort v3 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round((double)v3 / 1000, 3).ToString("F3"));
-                        byte v4 = readBytees[readBytesIndex++];
-                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((v4 * 100).ToString());
+                        BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[readBytesIndex++] != 0;
+                        ushort warning = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round((double)warning / 1000, 3).ToString("F3"));
+                        ushort protect = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round((double)protect / 1000, 3).ToString("F3"));
+                        ushort recovery = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round((double)recovery / 1000, 3).ToString("F3"));
+                        byte delay = _rpack.Bytes[readBytesIndex++];
+                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xd4:///下位机将控制状态设置为禁止          
@@ -763,17 +757,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
-                        byte[] readBytees = _rpack.Bytes;
                         int readBytesIndex = 0;
-                        BmsInstance.FormCfg1[2].IsEnable = readBytees[readBytesIndex++] != 0;
-                        ushort v1 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round((double)v1 / 1000, 3).ToString("F3"));
-                        ushort v2 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round((double)v2 / 1000, 3).ToString("F3"));
-                        ushort v3 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round((double)v3 / 1000, 3).ToString("F3"));
-                        byte v4 = readBytees[readBytesIndex++];
-                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((v4 * 100).ToString());
+                        BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[readBytesIndex++] != 0;
+                        ushort warning = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round((double)warning / 1000, 3).ToString("F3"));
+                        ushort protect = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round((double)protect / 1000, 3).ToString("F3"));
+                        ushort recovery = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round((double)recovery / 1000, 3).ToString("F3"));
+                        byte delay = _rpack.Bytes[readBytesIndex++];
+                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xd6:///下位机将控制状态设置为禁止          
@@ -808,17 +801,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-                        byte[] readBytees = _rpack.Bytes;
                         int readBytesIndex = 0;
-                        BmsInstance.FormCfg1[3].IsEnable = readBytees[readBytesIndex++] != 0;
-                        ushort v1 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round((double)v1 / 1000, 3).ToString("F3"));
-                        ushort v2 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round((double)v2 / 1000, 3).ToString("F3"));
-                        ushort v3 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round((double)v3 / 1000, 3).ToString("F3"));
-                        byte v4 = readBytees[readBytesIndex++];
-                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((v4 * 100).ToString());
+                        BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[readBytesIndex++] != 0;
+                        ushort warning = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round((double)warning / 1000, 3).ToString("F3"));
+                        ushort protect = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round((double)protect / 1000, 3).ToString("F3"));
+                        ushort recovery = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round((double)recovery / 1000, 3).ToString("F3"));
+                        byte delay = _rpack.Bytes[readBytesIndex++];
+                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xd8:///下位机将控制状态设置为禁止          
@@ -853,15 +845,14 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-                        byte[] readBytees = _rpack.Bytes;
                         int readBytesIndex = 0;
-                        BmsInstance.BmsCfgs[0].IsEnable = readBytees[readBytesIndex++] != 0;
-                        ushort v1 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(v1);
-                        ushort v2 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(v2);
-                        byte v3 = readBytees[readBytesIndex++];
-                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(v3 * 100);
+                        BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[readBytesIndex++] != 0;
+                        ushort warning = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
+                        ushort protect = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(protect);
+                        byte delay = _rpack.Bytes[readBytesIndex++];
+                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
                     }
                     break;
                 case 0xda:///下位机将控制状态设置为禁止          
@@ -896,17 +887,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-                        byte[] readBytees = _rpack.Bytes;
                         int readBytesIndex = 0;
-                        BmsInstance.BmsCfgs[2].IsEnable =readBytees[readBytesIndex++]!=0;
+                        BmsInstance.BmsCfgs[2].IsEnable =_rpack.Bytes[readBytesIndex++]!=0;
                         // The thresholds are signed 16-bit values and only their magnitude is
                         // shown. For example, 0xFF38 = -200 is shown as 200.
-                        short v1 = (short)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(v1));
-                        short v2 = (short)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(v2));
-                        byte v3 = readBytees[readBytesIndex++];
-                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(v3 * 100);
+                        short warning = (short)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
+                        short protect = (short)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protect));
+                        byte delay = _rpack.Bytes[readBytesIndex++];
+                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
                     }
                     break;
                 case 0xdc:///下位机将控制状态设置为禁止          
@@ -941,26 +931,25 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
-                        byte[] readBytees = _rpack.Bytes;
                         int readBytesIndex = 0;
-                        BmsInstance.FormCfg2[0].IsEnable = readBytees[readBytesIndex++] != 0;
-                        ushort v1 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
+                        BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[readBytesIndex++] != 0;
+                        ushort chargeWarning = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
                         // Temperature thresholds are tenths of a kelvin minus 273. For example,
                         // 2980 gives 298.0 - 273 = "25.00".
-                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round((double)v1 / 10,2) - 273).ToString("F2"));
-                        ushort v2 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round((double)v2 / 10, 2) - 273).ToString("F2"));
-                        ushort v3 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round((double)v3 / 10, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round((double)chargeWarning / 10,2) - 273).ToString("F2"));
+                        ushort chargeProtect = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round((double)chargeProtect / 10, 2) - 273).ToString("F2"));
+                        ushort chargeRecovery = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round((double)chargeRecovery / 10, 2) - 273).ToString("F2"));
                         // One reply fills two entries. The second entry has no enable byte of its
                         // own and copies the first one's.
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                        ushort v4 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round((double)v4 / 10, 2) - 273).ToString("F2"));
-                        ushort v5 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round((double)v5 / 10, 2) - 273).ToString("F2"));
-                        ushort v6 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round((double)v6 / 10, 2) - 273).ToString("F2"));
+                        ushort dischargeWarning = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round((double)dischargeWarning / 10, 2) - 273).ToString("F2"));
+                        ushort dischargeProtect = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round((double)dischargeProtect / 10, 2) - 273).ToString("F2"));
+                        ushort dischargeRecovery = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round((double)dischargeRecovery / 10, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xde:///下位机将控制状态设置为禁止          
@@ -995,22 +984,21 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-                        byte[] readBytees = _rpack.Bytes;
                         int readBytesIndex = 0;
-                        BmsInstance.FormCfg2[1].IsEnable = readBytees[readBytesIndex++] != 0;
-                        ushort v1 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round((double)v1 / 10, 2) - 273).ToString("F2"));
-                        ushort v2 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round((double)v2 / 10, 2) - 273).ToString("F2"));
-                        ushort v3 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round((double)v3 / 10, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[readBytesIndex++] != 0;
+                        ushort chargeWarning = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round((double)chargeWarning / 10, 2) - 273).ToString("F2"));
+                        ushort chargeProtect = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round((double)chargeProtect / 10, 2) - 273).ToString("F2"));
+                        ushort chargeRecovery = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round((double)chargeRecovery / 10, 2) - 273).ToString("F2"));
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                        ushort v4 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round((double)v4 / 10, 2) - 273).ToString("F2"));
-                        ushort v5 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round((double)v5 / 10, 2) - 273).ToString("F2"));
-                        ushort v6 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round((double)v6 / 10, 2) - 273).ToString("F2"));
+                        ushort dischargeWarning = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round((double)dischargeWarning / 10, 2) - 273).ToString("F2"));
+                        ushort dischargeProtect = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round((double)dischargeProtect / 10, 2) - 273).ToString("F2"));
+                        ushort dischargeRecovery = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round((double)dischargeRecovery / 10, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xe2:///下位机将控制状态设置为禁止          
@@ -1045,17 +1033,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-                        byte[] readBytees = _rpack.Bytes;
                         int readBytesIndex = 0;
-                        short v1 = (short)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(v1));
-                        byte v2 = readBytees[readBytesIndex++];
+                        short dischargeProtect2 = (short)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(dischargeProtect2));
+                        byte dischargeDelay2 = _rpack.Bytes[readBytesIndex++];
                         // These byte fields are in steps of 25. For example, 4 gives 100.
-                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(v2 * 25);
-                        short v3 = (short)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.BmsCfgs[0].Configs[3].SetValue(Math.Abs(v3));
-                        byte v4 = readBytees[readBytesIndex++];
-                        BmsInstance.BmsCfgs[0].Configs[4].SetValue(v4 * 25);
+                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(dischargeDelay2 * 25);
+                        short chargeProtect2 = (short)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.BmsCfgs[0].Configs[3].SetValue(Math.Abs(chargeProtect2));
+                        byte chargeDelay2 = _rpack.Bytes[readBytesIndex++];
+                        BmsInstance.BmsCfgs[0].Configs[4].SetValue(chargeDelay2 * 25);
                     }
                     break;
                 case 0xe4:///下位机将控制状态设置为禁止          
@@ -1090,10 +1077,8 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-                        byte[] readBytees = _rpack.Bytes;
-                        int readBytesIndex = 0;
-                        byte v1 = readBytees[readBytesIndex];
-                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(v1 * 25);
+                        byte shortCircuitDelay = _rpack.Bytes[0];
+                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
                     }
                     break;
                 case 0xa8:///下位机将控制状态设置为禁止          
@@ -1128,13 +1113,12 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
-                        byte[] readBytees = _rpack.Bytes;
                         int readBytesIndex = 0;
-                        ushort v1 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
+                        ushort sleepVoltage = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
                         // The first value is shown divided by 1000 and the second is shown raw.
-                        BmsInstance.BmsCfgs[3].Configs[2].SetValue((double)v1 / 1000);
-                        ushort v2 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(v2);
+                        BmsInstance.BmsCfgs[3].Configs[2].SetValue((double)sleepVoltage / 1000);
+                        ushort sleepDelay = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
                     }
                     break;
                 case 0xB5:///下位机将控制状态设置为禁止          
@@ -1169,12 +1153,11 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-                        byte[] readBytees = _rpack.Bytes;
                         int readBytesIndex = 0;
-                        ushort v1 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.BmsCfgs[3].Configs[0].SetValue((double)v1 / 1000);
-                        ushort v2 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(v2);
+                        ushort balanceVoltage = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.BmsCfgs[3].Configs[0].SetValue((double)balanceVoltage / 1000);
+                        ushort balanceVoltageDiff = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
                     }
                     break;
                 case 0xAE:///下位机将控制状态设置为禁止          
@@ -1209,14 +1192,13 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-                        byte[] readBytees = _rpack.Bytes;
                         int readBytesIndex = 0;
-                        ushort v1 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.BmsCfgs[1].Configs[0].SetValue((double)v1 / 1000);
-                        ushort v2 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(v2);
-                        byte v3 = readBytees[readBytesIndex++];
-                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(v3);
+                        ushort cutOffVoltage = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.BmsCfgs[1].Configs[0].SetValue((double)cutOffVoltage / 1000);
+                        ushort cutOffCurrent = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
+                        byte lowWarning = _rpack.Bytes[readBytesIndex++];
+                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowWarning);
                     }
                     break;
                 case 0xe0:///下位机将控制状态设置为禁止          
@@ -1251,15 +1233,14 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-                        byte[] readBytees = _rpack.Bytes;
                         int readBytesIndex = 0;
-                        BmsInstance.FormCfg2[4].IsEnable = readBytees[readBytesIndex++] != 0;
-                        ushort v1 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round((double)v1 / 10, 2) - 273).ToString("F2"));
-                        ushort v2 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round((double)v2 / 10, 2) - 273).ToString("F2"));
-                        ushort v3 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round((double)v3 / 10, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[readBytesIndex++] != 0;
+                        ushort warning = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round((double)warning / 10, 2) - 273).ToString("F2"));
+                        ushort protect = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round((double)protect / 10, 2) - 273).ToString("F2"));
+                        ushort recovery = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round((double)recovery / 10, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xe6:///下位机将控制状态设置为禁止          
@@ -1297,40 +1278,38 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = "";
-                        byte[] readBytees = _rpack.Bytes;
                         int readBytesIndex = 0;
-                        BmsInstance.FormCfg2[6].IsEnable = readBytees[readBytesIndex++] != 0;
-                        ushort v1 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round((double)v1 / 10, 2) - 273).ToString("F2"));
-                        ushort v2 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round((double)v2 / 10, 2) - 273).ToString("F2"));
-                        ushort v3 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round((double)v3 / 10, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[readBytesIndex++] != 0;
+                        ushort highWarning = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round((double)highWarning / 10, 2) - 273).ToString("F2"));
+                        ushort highProtect = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round((double)highProtect / 10, 2) - 273).ToString("F2"));
+                        ushort highRecovery = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round((double)highRecovery / 10, 2) - 273).ToString("F2"));
                         // Here the enable byte belongs to entry 6, and entry 5 copies it. This is
                         // the reverse of the 0xdd and 0xdf pairs.
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                        ushort v4 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round((double)v4 / 10, 2) - 273).ToString("F2"));
-                        ushort v5 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round((double)v5 / 10, 2) - 273).ToString("F2"));
-                        ushort v6 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round((double)v6 / 10, 2) - 273).ToString("F2"));
+                        ushort lowWarning = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round((double)lowWarning / 10, 2) - 273).ToString("F2"));
+                        ushort lowProtect = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round((double)lowProtect / 10, 2) - 273).ToString("F2"));
+                        ushort lowRecovery = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round((double)lowRecovery / 10, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xa6://读取充电电流保护点
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] readBytees = _rpack.Bytes;
                         int readBytesIndex = 0;
-                        ushort v1 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
+                        ushort remainingCapacity = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
                         // Each protection point is a big-endian 16-bit value multiplied by 10. For
                         // example, 0x0032 = 50 gives 500.
-                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = v1*10;
-                        ushort v2 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = v2*10;
-                        ushort v3 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = v3*10;
+                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = remainingCapacity*10;
+                        ushort fullCapacity = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = fullCapacity*10;
+                        ushort designCapacity = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = designCapacity*10;
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1343,10 +1322,9 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] readBytees = _rpack.Bytes;
                         int readBytesIndex = 0;
-                        ushort v1 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = v1;
+                        ushort startUpCurrent = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1359,15 +1337,14 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] readBytees = _rpack.Bytes;
                         int readBytesIndex = 0;
                         // Only an exact 3-byte reply is decoded, as CAN, RS485 and mode. Any other
                         // length sets all three to -1.
-                        if (readBytees.Length == 3)
+                        if (_rpack.Bytes.Length == 3)
                         {
-                            BmsInstance.ProtocolSetting.CanProtocol = readBytees[readBytesIndex++];
-                            BmsInstance.ProtocolSetting.RS485Protocol = readBytees[readBytesIndex++];
-                            BmsInstance.ProtocolSetting.Mode = readBytees[readBytesIndex++];
+                            BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[readBytesIndex++];
+                            BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[readBytesIndex++];
+                            BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[readBytesIndex++];
                         }
                         else
                         {
@@ -1382,21 +1359,20 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] readBytees = _rpack.Bytes;
                         int readBytesIndex = 0;
                         // Layout: CAN count, that many CAN ids, RS485 count, that many RS485 ids.
                         // The lists are only appended to here, never cleared.
-                        byte canProtoolId = readBytees[readBytesIndex++];
-                        BmsInstance.CANProtocolNumber = canProtoolId;
-                        for (int i = 0; i < canProtoolId; i++)
+                        byte canCount = _rpack.Bytes[readBytesIndex++];
+                        BmsInstance.CANProtocolNumber = canCount;
+                        for (int i = 0; i < canCount; i++)
                         {
-                            BmsInstance.CANProtocolList.Add(new ProtocolItem(readBytees[readBytesIndex++]));
+                            BmsInstance.CANProtocolList.Add(new ProtocolItem(_rpack.Bytes[readBytesIndex++]));
                         }
-                        byte rs485ProtocolId = readBytees[readBytesIndex++];
-                        BmsInstance.RS485ProtocolNumber = rs485ProtocolId;
-                        for (int i = 0; i < rs485ProtocolId; i++)
+                        byte rs485Count = _rpack.Bytes[readBytesIndex++];
+                        BmsInstance.RS485ProtocolNumber = rs485Count;
+                        for (int i = 0; i < rs485Count; i++)
                         {
-                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(readBytees[readBytesIndex++]));
+                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(_rpack.Bytes[readBytesIndex++]));
                         }
                     }
                     break;
@@ -1404,57 +1380,55 @@ namespace LorlaTec.Protocols._232Protocol
                     if(_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] readBytees = _rpack.Bytes;
                         int readBytesIndex = 0;
-                        string v1 = "";
-                        byte canProtoolId = readBytees[readBytesIndex++];
+                        byte nameCount = _rpack.Bytes[readBytesIndex++];
                         // PACKCOMMAND holds the request that was sent. Byte 0 being 0 selects
                         // ASCII names, byte 1 being 1 selects the RS485 list (otherwise CAN), and
                         // byte 2 is the expected entry count. The reply is ignored if its count
                         // differs.
                         bool IsAscII = _rpack.PACKCOMMAND[0] == 0x00;
-                        if (canProtoolId == _rpack.PACKCOMMAND[2])
+                        if (nameCount == _rpack.PACKCOMMAND[2])
                         {
                             ObservableCollection<ProtocolItem> protocoList = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
-                            for (int i = 0; i < canProtoolId; i++)
+                            for (int i = 0; i < nameCount; i++)
                             {
-                                byte protocolNumber = readBytees[readBytesIndex++];
-                                string value = "";
+                                byte protocolNumber = _rpack.Bytes[readBytesIndex++];
+                                string name = "";
                                 if (IsAscII)
                                 {
                                     // Each entry is an id byte followed by a NUL-terminated name.
                                     // The end of the payload also ends the name.
-                                    while (readBytesIndex < readBytees.Length)
+                                    while (readBytesIndex < _rpack.Bytes.Length)
                                     {
-                                        string str = Encoding.ASCII.GetString(readBytees, readBytesIndex++, 1);
-                                        if (str == "\0")
+                                        string character = Encoding.ASCII.GetString(_rpack.Bytes, readBytesIndex++, 1);
+                                        if (character == "\0")
                                             break;
-                                        value += str;
+                                        name += character;
                                     }
                                 }
                                 else
                                 {
-                                    List<byte> numArr = new List<byte>();
-                                    while (readBytesIndex < readBytees.Length)
+                                    List<byte> nameBytes = new List<byte>();
+                                    while (readBytesIndex < _rpack.Bytes.Length)
                                     {
-                                        byte num = readBytees[readBytesIndex++];
-                                        if (num == 0)
+                                        byte nameByte = _rpack.Bytes[readBytesIndex++];
+                                        if (nameByte == 0)
                                         {
                                             break;
                                         }
-                                        numArr.Add(num);
+                                        nameBytes.Add(nameByte);
                                     }
                                     // When the hex form of the name starts with "E", meaning the
                                     // first byte is 0xE0 to 0xEF, the name is decoded as UTF-8.
                                     // Otherwise it is decoded as GB2312. An empty name gives an
                                     // empty hex string and uses GB2312.
-                                    if (BitConverter.ToString(numArr.ToArray()).Replace("-","").StartsWith("E"))
+                                    if (BitConverter.ToString(nameBytes.ToArray()).Replace("-","").StartsWith("E"))
                                     {
-                                        value = Encoding.UTF8.GetString(numArr.ToArray());
+                                        name = Encoding.UTF8.GetString(nameBytes.ToArray());
                                     }
                                     else
                                     {
-                                        value = Encoding.GetEncoding("GB2312").GetString(numArr.ToArray());
+                                        name = Encoding.GetEncoding("GB2312").GetString(nameBytes.ToArray());
                                     }
                                 }
 
@@ -1463,7 +1437,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 ProtocolItem protocolItem = protocoList.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
                                 if (protocolItem != null)
                                 {
-                                    protocolItem.ProtocolName = value;
+                                    protocolItem.ProtocolName = name;
                                 }
                             }
                         }                        
@@ -1473,14 +1447,13 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] readBytees = _rpack.Bytes;
                         int readBytesIndex = 0;
                         // The setting stores the position in the list, not the serial. If no entry
                         // matches, the previous value is kept. Mode -2 marks a reply to this
                         // command, as opposed to -1 from 0xeb.
-                        if (readBytees.Length == 2)
+                        if (_rpack.Bytes.Length == 2)
                         {
-                            byte canProtocolId = readBytees[readBytesIndex++];
+                            byte canProtocolId = _rpack.Bytes[readBytesIndex++];
                             for (int i = 0; i < BmsInstance.CANProtocolList.Count(); i++)
                             {
                                 if (BmsInstance.CANProtocolList[i].ProtocolSerial == canProtocolId)
@@ -1489,7 +1462,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     break;
                                 }
                             }
-                            byte rs485ProtocolId = readBytees[readBytesIndex++];
+                            byte rs485ProtocolId = _rpack.Bytes[readBytesIndex++];
                             for (int i = 0; i < BmsInstance.RS485ProtocolList.Count(); i++)
                             {
                                 if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == rs485ProtocolId)
@@ -1527,13 +1500,12 @@ namespace LorlaTec.Protocols._232Protocol
                             return;
                         }
                         
-                        byte[] readBytees = _rpack.Bytes;
                         int readBytesIndex = 0;
                         // A first byte of 0x01 means the module replied with data, 0x00 means the
                         // feature is not supported, and any other value is an error.
-                        if (readBytees[readBytesIndex++] == 0x01)
+                        if (_rpack.Bytes[readBytesIndex++] == 0x01)
                         {
-                            byte state = readBytees[readBytesIndex++];
+                            byte state = _rpack.Bytes[readBytesIndex++];
                             // States 0 to 4 map to resource strings. Any other value is shown as
                             // the literal "Unknown".
                             switch (state)
@@ -1561,21 +1533,21 @@ namespace LorlaTec.Protocols._232Protocol
                             // IMEI, IMSI, app version and SDK version are each a length byte
                             // followed by that many ASCII bytes. RSSI is a single byte between
                             // IMSI and app version, shown as its decimal value.
-                            byte imeiLen = readBytees[readBytesIndex++];
+                            byte imeiLen = _rpack.Bytes[readBytesIndex++];
                             string imei = Encoding.ASCII.GetString(_rpack.Bytes, readBytesIndex, imeiLen).Replace("\0", "").Replace(" ", "");
                             BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = imei;
                             readBytesIndex += imeiLen;
-                            byte imsiLen = readBytees[readBytesIndex++];
+                            byte imsiLen = _rpack.Bytes[readBytesIndex++];
                             string imsi = Encoding.ASCII.GetString(_rpack.Bytes, readBytesIndex, imsiLen).Replace("\0", "").Replace(" ", "");
                             BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = imsi;
                             readBytesIndex += imsiLen;
-                            byte rssi = readBytees[readBytesIndex++];
+                            byte rssi = _rpack.Bytes[readBytesIndex++];
                             BmsInstance.SystemCfgs[8].Configs[4].SetStrValue = rssi.ToString();
-                            byte appVersionLen = readBytees[readBytesIndex++];
+                            byte appVersionLen = _rpack.Bytes[readBytesIndex++];
                             string appVersion = Encoding.ASCII.GetString(_rpack.Bytes, readBytesIndex, appVersionLen).Replace("\0", "").Replace(" ", "");
                             BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = appVersion;
                             readBytesIndex += appVersionLen;
-                            byte sdkVersionLen = readBytees[readBytesIndex++];
+                            byte sdkVersionLen = _rpack.Bytes[readBytesIndex++];
                             string sdkVersion = Encoding.ASCII.GetString(_rpack.Bytes, readBytesIndex, sdkVersionLen).Replace("\0", "").Replace(" ", "");
                             BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = sdkVersion;
                             Task.Factory.StartNew(() =>
@@ -1584,7 +1556,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 Thread.Sleep(1000);
                                 BmsInstance.ShowSuccess = false;
                             });
-                        }else if(readBytees[0] == 0x00)
+                        }else if(_rpack.Bytes[0] == 0x00)
                         {
                             
                             Task.Factory.StartNew(() =>
@@ -1623,14 +1595,13 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        byte[] readBytees = _rpack.Bytes;
                         int readBytesIndex = 0;
-                        if (readBytees[readBytesIndex++] == 0x01)
+                        if (_rpack.Bytes[readBytesIndex++] == 0x01)
                         {
                             // The byte after the status is the length of the version string that
                             // follows.
-                            byte state = readBytees[readBytesIndex++];
-                            string version = (Encoding.ASCII.GetString(_rpack.Bytes, readBytesIndex, state) ?? "").Replace("\0", "").Replace(" ", "");
+                            byte versionLength = _rpack.Bytes[readBytesIndex++];
+                            string version = (Encoding.ASCII.GetString(_rpack.Bytes, readBytesIndex, versionLength) ?? "").Replace("\0", "").Replace(" ", "");
                             BmsInstance.SystemCfgs[9].Configs[0].SetStrValue = version;
                             Task.Factory.StartNew(() =>
                             {
@@ -1639,7 +1610,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 BmsInstance.ShowSuccess = false;
                             });
                         }
-                        else if (readBytees[0] == 0x00)
+                        else if (_rpack.Bytes[0] == 0x00)
                         {
 
                             Task.Factory.StartNew(() =>
@@ -1678,12 +1649,11 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        byte[] readBytees = _rpack.Bytes;
                         // Byte 5 is the result: 0 is success, 1 is not supported, anything else is
                         // an error. Bytes 3 and 4 form the big-endian sub-command.
-                        if (readBytees[5] == 0x00)
+                        if (_rpack.Bytes[5] == 0x00)
                         {
-                            int cmd = readBytees[3] << 8 | readBytees[4];
+                            int cmd = _rpack.Bytes[3] << 8 | _rpack.Bytes[4];
                             switch (cmd)
                             {
                                 case 0x0F03:
@@ -1698,9 +1668,9 @@ namespace LorlaTec.Protocols._232Protocol
                                     // Byte 8 is the signal strength as a positive number, so the
                                     // text notes it is to be read as negative dBm. A value of 0 is
                                     // treated as a read failure.
-                                    if (readBytees[8] > 0)
+                                    if (_rpack.Bytes[8] > 0)
                                     {
-                                        BmsInstance.SystemCfgs[10].Configs[1].SetStrValue = readBytees[8].ToString() + " dbm*(-1)";
+                                        BmsInstance.SystemCfgs[10].Configs[1].SetStrValue = _rpack.Bytes[8].ToString() + " dbm*(-1)";
                                         Task.Factory.StartNew(() =>
                                         {
                                             BmsInstance.ShowSuccess = true;
@@ -1720,9 +1690,9 @@ namespace LorlaTec.Protocols._232Protocol
                                     }
                                     break;
                                 case 0x0F05:
-                                    if (readBytees[8] > 0)
+                                    if (_rpack.Bytes[8] > 0)
                                     {
-                                        BmsInstance.SystemCfgs[11].Configs[1].SetStrValue = readBytees[8].ToString() + " dbm*(-1)";
+                                        BmsInstance.SystemCfgs[11].Configs[1].SetStrValue = _rpack.Bytes[8].ToString() + " dbm*(-1)";
                                         Task.Factory.StartNew(() =>
                                         {
                                             BmsInstance.ShowSuccess = true;
@@ -1751,7 +1721,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     break;
                             }
                         }
-                        else if (readBytees[5] == 0x01)
+                        else if (_rpack.Bytes[5] == 0x01)
                         {
                             Task.Factory.StartNew(() =>
                             {
@@ -1782,80 +1752,79 @@ namespace LorlaTec.Protocols._232Protocol
                             BootStrapper.Resolve<TaskManager>().Analysed = true;
                             BootStrapper.Resolve<TaskManager>().IsPassThrough = true;
                             BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                            byte[] data = _rpack.Bytes;
                             // Byte 4 is the error code, bytes 5 and 6 are the big-endian payload
                             // length, bytes 2 and 3 are the sub-command, and the payload starts at
                             // byte 7.
-                            byte Error = data[4];
+                            byte Error = _rpack.Bytes[4];
                             string info = "";
-                            int responseLen = data[5] << 8 | data[6];
-                            switch ((data[2] << 8 | data[3]))
+                            int responseLen = _rpack.Bytes[5] << 8 | _rpack.Bytes[6];
+                            switch ((_rpack.Bytes[2] << 8 | _rpack.Bytes[3]))
                             {
                                 case 0x0500:
-                                    BmsInstance.DMParameter.GpsSignal = data[7] == 0x01 ? Model.ResourceManager.Current.GetStringResourceByKey("DM_Valid") : Model.ResourceManager.Current.GetStringResourceByKey("DM_None");
-                                    BmsInstance.DMParameter.Signal = data[8].ToString();
-                                    BmsInstance.DMParameter.SimCard = data[9] == 0x01 ? Model.ResourceManager.Current.GetStringResourceByKey("DM_Valid") : Model.ResourceManager.Current.GetStringResourceByKey("DM_None");
-                                    BmsInstance.DMParameter.NetworkReg = data[10] == 0x01 ? Model.ResourceManager.Current.GetStringResourceByKey("DM_Successful") : Model.ResourceManager.Current.GetStringResourceByKey("DM_None");
-                                    BmsInstance.DMParameter.Tcp = data[11] == 0x01 ? Model.ResourceManager.Current.GetStringResourceByKey("DM_Successful") : Model.ResourceManager.Current.GetStringResourceByKey("DM_None");
-                                    BmsInstance.DMParameter.ServerTimeOut = data[12] == 0x01 ? Model.ResourceManager.Current.GetStringResourceByKey("DM_Yes") : Model.ResourceManager.Current.GetStringResourceByKey("DM_None");
+                                    BmsInstance.DMParameter.GpsSignal = _rpack.Bytes[7] == 0x01 ? Model.ResourceManager.Current.GetStringResourceByKey("DM_Valid") : Model.ResourceManager.Current.GetStringResourceByKey("DM_None");
+                                    BmsInstance.DMParameter.Signal = _rpack.Bytes[8].ToString();
+                                    BmsInstance.DMParameter.SimCard = _rpack.Bytes[9] == 0x01 ? Model.ResourceManager.Current.GetStringResourceByKey("DM_Valid") : Model.ResourceManager.Current.GetStringResourceByKey("DM_None");
+                                    BmsInstance.DMParameter.NetworkReg = _rpack.Bytes[10] == 0x01 ? Model.ResourceManager.Current.GetStringResourceByKey("DM_Successful") : Model.ResourceManager.Current.GetStringResourceByKey("DM_None");
+                                    BmsInstance.DMParameter.Tcp = _rpack.Bytes[11] == 0x01 ? Model.ResourceManager.Current.GetStringResourceByKey("DM_Successful") : Model.ResourceManager.Current.GetStringResourceByKey("DM_None");
+                                    BmsInstance.DMParameter.ServerTimeOut = _rpack.Bytes[12] == 0x01 ? Model.ResourceManager.Current.GetStringResourceByKey("DM_Yes") : Model.ResourceManager.Current.GetStringResourceByKey("DM_None");
                                     // Byte 13 is not read. The status flags continue at byte 14.
-                                    BmsInstance.DMParameter.NetWork = data[14] == 0x01 ? Model.ResourceManager.Current.GetStringResourceByKey("DM_Yes") : Model.ResourceManager.Current.GetStringResourceByKey("DM_None");
-                                    BmsInstance.DMParameter.ModuleStatus = data[15] == 0x01 ? Model.ResourceManager.Current.GetStringResourceByKey("DM_Restarting") : Model.ResourceManager.Current.GetStringResourceByKey("DM_Normal");
-                                    BmsInstance.DMParameter.GpsStatus = data[16] == 0x01 ? Model.ResourceManager.Current.GetStringResourceByKey("DM_Restarting") : Model.ResourceManager.Current.GetStringResourceByKey("DM_Normal");
-                                    BmsInstance.DMParameter.SimStatus = data[17] == 0x01 ? Model.ResourceManager.Current.GetStringResourceByKey("DM_Yes") : Model.ResourceManager.Current.GetStringResourceByKey("DM_No");
-                                    BmsInstance.DMParameter.ModuleSwitch = data[18] == 0x01 ? Model.ResourceManager.Current.GetStringResourceByKey("DM_Yes") : Model.ResourceManager.Current.GetStringResourceByKey("DM_No");
+                                    BmsInstance.DMParameter.NetWork = _rpack.Bytes[14] == 0x01 ? Model.ResourceManager.Current.GetStringResourceByKey("DM_Yes") : Model.ResourceManager.Current.GetStringResourceByKey("DM_None");
+                                    BmsInstance.DMParameter.ModuleStatus = _rpack.Bytes[15] == 0x01 ? Model.ResourceManager.Current.GetStringResourceByKey("DM_Restarting") : Model.ResourceManager.Current.GetStringResourceByKey("DM_Normal");
+                                    BmsInstance.DMParameter.GpsStatus = _rpack.Bytes[16] == 0x01 ? Model.ResourceManager.Current.GetStringResourceByKey("DM_Restarting") : Model.ResourceManager.Current.GetStringResourceByKey("DM_Normal");
+                                    BmsInstance.DMParameter.SimStatus = _rpack.Bytes[17] == 0x01 ? Model.ResourceManager.Current.GetStringResourceByKey("DM_Yes") : Model.ResourceManager.Current.GetStringResourceByKey("DM_No");
+                                    BmsInstance.DMParameter.ModuleSwitch = _rpack.Bytes[18] == 0x01 ? Model.ResourceManager.Current.GetStringResourceByKey("DM_Yes") : Model.ResourceManager.Current.GetStringResourceByKey("DM_No");
                                     break;
                                 case 0x0502:
                                     {
                                         // The address is a fixed 40-byte field followed by a
                                         // 6-byte port field. Padding is kept in the text.
-                                        string IP = Encoding.ASCII.GetString(data, 7, 40) ?? "";
-                                        string Port = Encoding.ASCII.GetString(data, 47, 6) ?? "";
+                                        string IP = Encoding.ASCII.GetString(_rpack.Bytes, 7, 40) ?? "";
+                                        string Port = Encoding.ASCII.GetString(_rpack.Bytes, 47, 6) ?? "";
                                         BmsInstance.DMParameter.ReadIp = IP + ":" + Port;
                                     }
                                     break;
                                 case 0x0503:
-                                    BmsInstance.DMParameter.ReadSatelliteNumOfBoard = data[7] << 8 | data[8];
+                                    BmsInstance.DMParameter.ReadSatelliteNumOfBoard = _rpack.Bytes[7] << 8 | _rpack.Bytes[8];
                                     break;
                                 case 0x0505:
-                                    BmsInstance.DMParameter.ReadMileage = data[7] << 8 | data[8];
+                                    BmsInstance.DMParameter.ReadMileage = _rpack.Bytes[7] << 8 | _rpack.Bytes[8];
                                     break;
                                 case 0x0506:
-                                    BmsInstance.DMParameter.ReadICCID = Encoding.ASCII.GetString(data, 7, responseLen) ?? "";
+                                    BmsInstance.DMParameter.ReadICCID = Encoding.ASCII.GetString(_rpack.Bytes, 7, responseLen) ?? "";
                                     break;
                                 case 0x0507:
-                                    BmsInstance.DMParameter.ReadGpsService = Encoding.ASCII.GetString(data, 7, responseLen) ?? "";
+                                    BmsInstance.DMParameter.ReadGpsService = Encoding.ASCII.GetString(_rpack.Bytes, 7, responseLen) ?? "";
                                     break;
                                 case 0x0509:
-                                    BmsInstance.DMParameter.ReadConfigInfo = Encoding.ASCII.GetString(data, 7, responseLen) ?? "";
+                                    BmsInstance.DMParameter.ReadConfigInfo = Encoding.ASCII.GetString(_rpack.Bytes, 7, responseLen) ?? "";
                                     break;
                                 case 0x050B:
-                                    BmsInstance.DMParameter.ReadLoggingTime = data[7];
+                                    BmsInstance.DMParameter.ReadLoggingTime = _rpack.Bytes[7];
                                     break;
                                 case 0x050C:
-                                    BmsInstance.DMParameter.ReadCommandData = Encoding.ASCII.GetString(data, 7, responseLen) ?? "";
+                                    BmsInstance.DMParameter.ReadCommandData = Encoding.ASCII.GetString(_rpack.Bytes, 7, responseLen) ?? "";
                                     break;
                                 case 0x050F:
                                     {
-                                        string IP = Encoding.ASCII.GetString(data, 7, 40) ?? "";
-                                        string Port = Encoding.ASCII.GetString(data, 47, 6) ?? "";
+                                        string IP = Encoding.ASCII.GetString(_rpack.Bytes, 7, 40) ?? "";
+                                        string Port = Encoding.ASCII.GetString(_rpack.Bytes, 47, 6) ?? "";
                                         BmsInstance.DMParameter.ReadOtherIp = IP+":"+Port;
                                     }
                                     break;
                                 case 0x0511:
                                     // Both frequencies are big-endian 32-bit values, read from
                                     // bytes 7 to 10 and 11 to 14.
-                                    BmsInstance.DMParameter.ReadOverallDataReportingFrequency = (data[7] << 24) + (data[8] << 16) + (data[9] << 8) + data[10];
-                                    BmsInstance.DMParameter.ReadMonomerDataReportingFrequency = (data[11] << 24) + (data[12] << 16) + (data[13] << 8) + data[14];
+                                    BmsInstance.DMParameter.ReadOverallDataReportingFrequency = (_rpack.Bytes[7] << 24) + (_rpack.Bytes[8] << 16) + (_rpack.Bytes[9] << 8) + _rpack.Bytes[10];
+                                    BmsInstance.DMParameter.ReadMonomerDataReportingFrequency = (_rpack.Bytes[11] << 24) + (_rpack.Bytes[12] << 16) + (_rpack.Bytes[13] << 8) + _rpack.Bytes[14];
                                     break;
                                 case 0x0513:
-                                    BmsInstance.DMParameter.ReadAPN = Encoding.ASCII.GetString(data, 7, responseLen) ?? "";
+                                    BmsInstance.DMParameter.ReadAPN = Encoding.ASCII.GetString(_rpack.Bytes, 7, responseLen) ?? "";
                                     break;
                                 case 0x0580:
-                                    BmsInstance.DMParameter.ReadBluetoothCommandData = Encoding.ASCII.GetString(data, 7, responseLen) ?? "";
+                                    BmsInstance.DMParameter.ReadBluetoothCommandData = Encoding.ASCII.GetString(_rpack.Bytes, 7, responseLen) ?? "";
                                     break;
                                 case 0x0581:
-                                    BmsInstance.DMParameter.ReadUpgradeBluetoothFirmware = Encoding.ASCII.GetString(data, 7, responseLen) ?? "";
+                                    BmsInstance.DMParameter.ReadUpgradeBluetoothFirmware = Encoding.ASCII.GetString(_rpack.Bytes, 7, responseLen) ?? "";
                                     // Only the firmware upgrade reply maps the error code to a
                                     // text. For other sub-commands a failure notice is shown with
                                     // no detail.
@@ -1914,12 +1883,11 @@ namespace LorlaTec.Protocols._232Protocol
                             BootStrapper.Resolve<TaskManager>().Analysed = true;
                             BootStrapper.Resolve<TaskManager>().IsPassThrough = true;
                             BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                            byte[] data = _rpack.Bytes;
                             // Pass-through frame layout: command byte, big-endian 16-bit length,
                             // then that many data bytes.
-                            byte XCCommand = data[0];
-                            int XCResponseLen = data[1] << 8 | data[2];
-                            byte[] XCValidData = data.Skip(3).Take(XCResponseLen).ToArray();
+                            byte XCCommand = _rpack.Bytes[0];
+                            int XCResponseLen = _rpack.Bytes[1] << 8 | _rpack.Bytes[2];
+                            byte[] XCValidData = _rpack.Bytes.Skip(3).Take(XCResponseLen).ToArray();
                             string resultInfo = null;
                             switch (XCCommand)
                             {
@@ -1957,8 +1925,8 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.DMParameter.XcReadNetWorkStatus = resultInfo;
                                     // Network status layout: status byte, MAC length, MAC as ASCII
                                     // hex, serial length, serial.
-                                    byte[] bytes = XCValidData.Skip(2).Take(XCValidData[1]).ToArray();
-                                    string readMacOri = Encoding.ASCII.GetString(bytes).Replace("\r", "").Replace("\0", "").Replace(" ", "");
+                                    byte[] macBytes = XCValidData.Skip(2).Take(XCValidData[1]).ToArray();
+                                    string readMacOri = Encoding.ASCII.GetString(macBytes).Replace("\r", "").Replace("\0", "").Replace(" ", "");
                                     // The ASCII hex is grouped into pairs joined by colons. For
                                     // example, "A1B2C3" gives "A1:B2:C3". A trailing odd character
                                     // is dropped.
@@ -2016,8 +1984,8 @@ namespace LorlaTec.Protocols._232Protocol
                                     {
                                         Array.Reverse(XCValidData);
                                     }
-                                    int XCResult1 = BitConverter.ToInt32(XCValidData, 0);
-                                    BmsInstance.DMParameter.XcReadRssi = XCResult1.ToString();
+                                    int rssi = BitConverter.ToInt32(XCValidData, 0);
+                                    BmsInstance.DMParameter.XcReadRssi = rssi.ToString();
                                     break;
                                 default:
                                     break;
@@ -2046,14 +2014,13 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        byte[] readBytees = _rpack.Bytes;
                         int readBytesIndex = 0;
                         // Byte 0 is the clock source (0 external, otherwise internal), byte 1 is
                         // the MCU fault flag, then a big-endian 16-bit operating time.
-                        BmsInstance.MCUFreqClockType = readBytees[readBytesIndex++] == 0x00 ? Model.ResourceManager.Current.GetStringResourceByKey("external") : Model.ResourceManager.Current.GetStringResourceByKey("internal");
-                        BmsInstance.AbnormalStatusOfMCU = readBytees[readBytesIndex++] == 0x00 ? Model.ResourceManager.Current.GetStringResourceByKey("normal") : Model.ResourceManager.Current.GetStringResourceByKey("abnormal");
-                        ushort v1 = (ushort)((readBytees[readBytesIndex++] << 8) + readBytees[readBytesIndex++]);
-                        BmsInstance.InternalMCUOperatingTime = v1.ToString();
+                        BmsInstance.MCUFreqClockType = _rpack.Bytes[readBytesIndex++] == 0x00 ? Model.ResourceManager.Current.GetStringResourceByKey("external") : Model.ResourceManager.Current.GetStringResourceByKey("internal");
+                        BmsInstance.AbnormalStatusOfMCU = _rpack.Bytes[readBytesIndex++] == 0x00 ? Model.ResourceManager.Current.GetStringResourceByKey("normal") : Model.ResourceManager.Current.GetStringResourceByKey("abnormal");
+                        ushort operatingTime = (ushort)((_rpack.Bytes[readBytesIndex++] << 8) + _rpack.Bytes[readBytesIndex++]);
+                        BmsInstance.InternalMCUOperatingTime = operatingTime.ToString();
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -2070,17 +2037,16 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.num != 0)
                         {
                             GlobalMaster.RestoreStatus();
-                            byte[] readBytees = _rpack.Bytes;
                             int readBytesIndex = 0;
                             // Success requires a first byte of 0xE5 and the first 25 bytes to
                             // equal Matchbyte. A reply of 25 bytes or fewer that starts with 0xE5
                             // shows no flag at all.
-                            if (readBytees[readBytesIndex++] == 0xE5)
+                            if (_rpack.Bytes[readBytesIndex++] == 0xE5)
                             {
-                                if (readBytees.Length > 25)
+                                if (_rpack.Bytes.Length > 25)
                                 {
                                     byte[] Matchbyte = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
-                                    if (readBytees.Take(25).SequenceEqual(Matchbyte))
+                                    if (_rpack.Bytes.Take(25).SequenceEqual(Matchbyte))
                                     {
                                         Task.Factory.StartNew(() =>
                                         {
