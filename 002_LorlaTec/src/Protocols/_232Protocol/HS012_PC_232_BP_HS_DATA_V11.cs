@@ -182,15 +182,15 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             // Pack voltage is divided by 1000 and current by 100, e.g. 52340 →
                             // 52.34 and -1250 → -12.50.
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllVoltage = (double)analog.packs[0].PackAllVoltage / 1000;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = (double)analog.packs[0].PackCurrent / 100;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllVoltage = analog.packs[0].PackAllVoltage / 1000;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = analog.packs[0].PackCurrent / 100;
                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOH = analog.packs[0].SOH;
                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOC = analog.packs[0].SOC;
                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Cycles = analog.packs[0].Cycles;
                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].RemainingCapacity = analog.packs[0].PackRemainingCapacity;
                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].FullCapacity = analog.packs[0].PackFullyCapacity;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentVoltage = (double)analog.packs[0].IndependentVoltage / 1000;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentCurrent = (double)analog.packs[0].IndependentCurrent / 100;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentVoltage = analog.packs[0].IndependentVoltage / 1000;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentCurrent = analog.packs[0].IndependentCurrent / 100;
                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllFullCapacity = analog.packs[0].AllFullyCapacity;
                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllRemainCapacity = analog.packs[0].AllRemainingCapacity;
 
@@ -476,16 +476,16 @@ namespace LorlaTec.Protocols._232Protocol
                         // The last 10 bytes are the hardware version and everything before them is
                         // the MCU version. A payload of 10 bytes or fewer gives an empty MCU
                         // version.
-                        int length5 = Math.Max(_rpack.Bytes.Length - 10, 0);
+                        int mcuVersionLength = Math.Max(_rpack.Bytes.Length - 10, 0);
 
                         // 提取除最后10个字节外的MCU版本并解析为ASCII编码的字符串
-                        string mcuVersion = Encoding.ASCII.GetString(_rpack.Bytes, 0, length5)
+                        string mcuVersion = Encoding.ASCII.GetString(_rpack.Bytes, 0, mcuVersionLength)
                             .Replace("\0", "") // 去除空字符和空格
                             .Replace(" ", "");
                         BmsInstance.PACESoftWareVersion = mcuVersion;
 
                         // 提取board的最后10个字节并解析为ASCII编码的字符串
-                        string boardVersion = GetAsciiString(_rpack.Bytes, length5, 10) // 将后10个字节转换为ASCII编码的字符串
+                        string boardVersion = GetAsciiString(_rpack.Bytes, mcuVersionLength, 10) // 将后10个字节转换为ASCII编码的字符串
                             .Replace("\0", "") // 去除空字符和空格
                             .Replace(" ", "");
                         BmsInstance.HardwareVersion = boardVersion;
@@ -501,43 +501,41 @@ namespace LorlaTec.Protocols._232Protocol
                         // capped at the real buffer length.
                         int length = Math.Min(_rpack.InfoLen / 2, _rpack.Bytes.Length); // 计算数据长度
 
-                        byte[] byteArray = new byte[20]; // 创建长度为20的字节数组
-                        bool flag = false;
-                        int n = Math.Max(length - 20, 0);
-                        byte[] byteArray2 = new byte[n]; // 创建长度为n的字节数组
+                        byte[] bmsInfoBytes = new byte[20]; // 创建长度为20的字节数组
+                        bool hasPackInfo = false;
+                        int packInfoLength = Math.Max(length - 20, 0);
+                        byte[] packInfoBytes = new byte[packInfoLength]; // 创建长度为packInfoLength的字节数组
 
-                        string str = String.Empty;
-                        string str1 = String.Empty;
+                        string bmsInfo = String.Empty;
+                        string packInfo = String.Empty;
                         for (int i = 0; i < length; i++)
                         {
                             // The first 20 bytes are the BMS info text; anything after them is the
                             // pack info.
                             if (i <= 19)
                             {
-                                string hexValue = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                // 累加字符到 str
-                                str += hexValue;
+                                // 累加字符到 bmsInfo
+                                bmsInfo += Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
                             }
                             else
                             {
-                                flag = true;
-                                if (i - 20 < n)
+                                hasPackInfo = true;
+                                if (i - 20 < packInfoLength)
                                 {
-                                    string hexValue = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    // 累加字符到 str1
-                                    str1 += hexValue;
+                                    // 累加字符到 packInfo
+                                    packInfo += Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
                                 }
                             }
                         }
-                        str = str.Replace("\0", "").Replace(" ", ""); // 去除空字符和空格
+                        bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", ""); // 去除空字符和空格
                         // The pack info is updated only when the reply is longer than 20 bytes, so
                         // a short reply keeps the previous PACKInfo.
-                        if (flag == true)
+                        if (hasPackInfo == true)
                         {
-                            str1 = str1.Replace("\0", "").Replace(" ", ""); // 去除空字符和空格
-                            BmsInstance.PACKInfo = str1;
+                            packInfo = packInfo.Replace("\0", "").Replace(" ", ""); // 去除空字符和空格
+                            BmsInstance.PACKInfo = packInfo;
                         }
-                        BmsInstance.BMSInfo = str;
+                        BmsInstance.BMSInfo = bmsInfo;
 
                     }
                     break;
@@ -555,27 +553,26 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         try
                         {
-                            byte[] buf = _rpack.Bytes; // 获取数据包中的字节数组
                             SinglePackData data = new SinglePackData();
                             data.PackNo = 1; // 模块号
 
                             int i = 0;
                             // 解析日期时间
-                            string str1 = string.Empty;
+                            string dataTime = string.Empty;
                             // Record time is year offset from 2000, then month, day, hour, minute
                             // and second, written unpadded, e.g. 24-3-5 → 2024-3-5 9:7:0.
-                            str1 += buf[i++] + 2000;
-                            str1 += "-";
-                            str1 += buf[i++];
-                            str1 += "-";
-                            str1 += buf[i++];
-                            str1 += " ";
-                            str1 += buf[i++];
-                            str1 += ":";
-                            str1 += buf[i++];
-                            str1 += ":";
-                            str1 += buf[i++];
-                            data.DataTime = str1;
+                            dataTime += _rpack.Bytes[i++] + 2000;
+                            dataTime += "-";
+                            dataTime += _rpack.Bytes[i++];
+                            dataTime += "-";
+                            dataTime += _rpack.Bytes[i++];
+                            dataTime += " ";
+                            dataTime += _rpack.Bytes[i++];
+                            dataTime += ":";
+                            dataTime += _rpack.Bytes[i++];
+                            dataTime += ":";
+                            dataTime += _rpack.Bytes[i++];
+                            data.DataTime = dataTime;
 
                             // The sequence number continues from the rows already shown, so it
                             // stays in step only while BoardData is cleared before a new read.
@@ -584,41 +581,41 @@ namespace LorlaTec.Protocols._232Protocol
 
 
                             // 解析单体BMS电压
-                            var SingleBMSVoltages_num = buf[i++];
+                            var cellCount = _rpack.Bytes[i++];
                             {
                                 // A count byte precedes each block, and the cells and probes that
                                 // follow are big-endian 16-bit values. The offsets of every later
                                 // field depend on these counts.
-                                for (int index = 0; index < SingleBMSVoltages_num; index++)
+                                for (int index = 0; index < cellCount; index++)
                                 {
-                                    var voltage = (double)(((buf[i++] << 8) + buf[i++]));
+                                    var voltage = (double)(((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]));
                                     data.SingleBMSVoltages.Add(voltage);
                                 }
                             }
 
                             // 解析温度
-                            var Temperatures_num = buf[i++];
+                            var temperatureCount = _rpack.Bytes[i++];
                             {
-                                for (int index = 0; index < Temperatures_num; index++)
+                                for (int index = 0; index < temperatureCount; index++)
                                 {
                                     // Temperature is 0.1 K offset by 2730, e.g. 0x0BA4 = 2980 →
                                     // 25.0 °C.
-                                    var temperature = (((buf[i++] << 8) + buf[i++]) - 2730) / 10.0;
+                                    var temperature = (((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]) - 2730) / 10.0;
                                     data.Temperatures.Add(temperature);
                                 }
                             }
 
                             // 解析电流
-                            data.Current = ((short)((buf[i++] << 8) + buf[i++])) / 100.0;
+                            data.Current = ((short)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++])) / 100.0;
 
                             // 解析总电压
-                            data.TotalVoltage = ((buf[i++] << 24) + (buf[i++] << 16) + (buf[i++] << 8) + buf[i++]) / 1000.0;
+                            data.TotalVoltage = ((_rpack.Bytes[i++] << 24) + (_rpack.Bytes[i++] << 16) + (_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]) / 1000.0;
 
                             // 解析剩余容量
-                            data.RemainingCapacity = ((buf[i++] << 8) + buf[i++]) * 10; // Ah
+                            data.RemainingCapacity = ((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]) * 10; // Ah
 
                             // 解析满容量
-                            data.FullCapacity = ((buf[i++] << 8) + buf[i++]) * 10; // Ah
+                            data.FullCapacity = ((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]) * 10; // Ah
 
                             //计算SOC
                             double soc = Math.Round(data.RemainingCapacity / data.FullCapacity * 100, 0);
@@ -627,44 +624,44 @@ namespace LorlaTec.Protocols._232Protocol
                             data.SOC = soc;
 
                             //报警状态
-                            byte byte1 = buf[i++];
-                            byte byte2 = buf[i++];
-                            byte byte3 = buf[i++];
-                            byte byte4 = buf[i++];
-                            byte byte5 = buf[i++];
-                            byte byte6 = 0;
-                            byte byte7 = 0;
-                            byte byte8 = 0;
-                            byte byte9 = 0;
-                            byte byte10 = 0;
+                            byte protectStates1 = _rpack.Bytes[i++];
+                            byte protectStates2 = _rpack.Bytes[i++];
+                            byte faultStates1 = _rpack.Bytes[i++];
+                            byte alarmStates1 = _rpack.Bytes[i++];
+                            byte alarmStates2 = _rpack.Bytes[i++];
+                            byte instructionStates = 0;
+                            byte faultStates2 = 0;
+                            byte faultStates3 = 0;
+                            byte recordReason1 = 0;
+                            byte recordReason2 = 0;
                             // Trailing status bytes are optional. Each one is read only when the
                             // record still has a byte, so older firmware with shorter records
                             // still parses and missing bytes stay 0.
-                            if (buf.Count() >= (i + 1))
+                            if (_rpack.Bytes.Count() >= (i + 1))
                             {
                                 //额外读取1个字节
-                                byte6 = buf[i++];
+                                instructionStates = _rpack.Bytes[i++];
                             }
                             {
                                 //跳过2个字节
                                 i++;
                                 i++;
                             }
-                            if (buf.Count() >= (i + 1))
+                            if (_rpack.Bytes.Count() >= (i + 1))
                             {
-                                byte7 = buf[i++];
+                                faultStates2 = _rpack.Bytes[i++];
                             }
-                            if (buf.Count() >= (i + 1))
+                            if (_rpack.Bytes.Count() >= (i + 1))
                             {
-                                byte8 = buf[i++];
+                                faultStates3 = _rpack.Bytes[i++];
                             }
-                            if (buf.Count() >= (i + 1))
+                            if (_rpack.Bytes.Count() >= (i + 1))
                             {
-                                byte9 = buf[i++];
+                                recordReason1 = _rpack.Bytes[i++];
                             }
-                            if (buf.Count() >= (i + 1))
+                            if (_rpack.Bytes.Count() >= (i + 1))
                             {
-                                byte10 = buf[i++];
+                                recordReason2 = _rpack.Bytes[i++];
                             }
                             //更新最高最低串信息
                             data.SingleMaxVoltage = data.SingleBMSVoltages.Max();
@@ -672,13 +669,13 @@ namespace LorlaTec.Protocols._232Protocol
                             // 计算串间压差
                             data.SingleVoltageDiff = data.SingleMaxVoltage - data.SingleMinVoltage;
                             //故障字符串
-                            data.ErrMsg = GetFaultStr(byte3, byte7, byte8);
+                            data.ErrMsg = GetFaultStr(faultStates1, faultStates2, faultStates3);
                             //保护字符串
-                            data.ProtectMsg = GetProtectStr(byte1, byte2, byte6);
+                            data.ProtectMsg = GetProtectStr(protectStates1, protectStates2, instructionStates);
                             //报警状态
-                            data.WarnningMsg = GetAlarmStr(byte4, byte5);
+                            data.WarnningMsg = GetAlarmStr(alarmStates1, alarmStates2);
                             //告警记录原因
-                            data.RecordReason = GetStatusStr(byte9, byte10);
+                            data.RecordReason = GetStatusStr(recordReason1, recordReason2);
 
                             // The grid columns depend on the cell and probe counts of the first
                             // record, so they are generated again whenever the flag says they are
@@ -718,23 +715,22 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         GlobalMaster.RestoreStatus();
 
-                        byte[] buf = _rpack.Bytes; // 获取数据包中的字节数组
-                        string str1 = string.Empty;
+                        string bmsTime = string.Empty;
                         // The clock reply has the same field order as history records, but
                         // zero-padded, e.g. 2024-03-05 09:07:00.
-                        str1 += buf[0] + 2000;
-                        str1 += "-";
-                        str1 += buf[1].ToString("D2");
-                        str1 += "-";
-                        str1 += buf[2].ToString("D2");
-                        str1 += " ";
-                        str1 += buf[3].ToString("D2");
-                        str1 += ":";
-                        str1 += buf[4].ToString("D2");
-                        str1 += ":";
-                        str1 += buf[5].ToString("D2");
+                        bmsTime += _rpack.Bytes[0] + 2000;
+                        bmsTime += "-";
+                        bmsTime += _rpack.Bytes[1].ToString("D2");
+                        bmsTime += "-";
+                        bmsTime += _rpack.Bytes[2].ToString("D2");
+                        bmsTime += " ";
+                        bmsTime += _rpack.Bytes[3].ToString("D2");
+                        bmsTime += ":";
+                        bmsTime += _rpack.Bytes[4].ToString("D2");
+                        bmsTime += ":";
+                        bmsTime += _rpack.Bytes[5].ToString("D2");
 
-                        BmsInstance.BMSTime = str1; // 设置BMS时间
+                        BmsInstance.BMSTime = bmsTime; // 设置BMS时间
 
                         // 启动异步任务，设置成功标志，等待1秒后重置成功标志
                         Task.Factory.StartNew(() =>
@@ -785,24 +781,23 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
-                        byte[] buf = _rpack.Bytes;
-                        int i_ = 0;
+                        int offset = 0;
                         // Layout: enable flag, three big-endian u16 values in mV (warning,
                         // protect, recovery), then one delay byte in 100 ms units. For example,
                         // 3650 → "3.650" and delay 20 → 2000.
-                        BmsInstance.FormCfg1[0].IsEnable = (buf[i_++] != 0);
+                        BmsInstance.FormCfg1[0].IsEnable = (_rpack.Bytes[offset++] != 0);
 
-                        var ov1 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round((double)ov1 / 1000, 3).ToString("F3"));
+                        var warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round((double)warning / 1000, 3).ToString("F3"));
 
-                        var ov2 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round((double)ov2 / 1000, 3).ToString("F3"));
+                        var protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round((double)protect / 1000, 3).ToString("F3"));
 
-                        var ov3 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round((double)ov3 / 1000, 3).ToString("F3"));
+                        var recovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round((double)recovery / 1000, 3).ToString("F3"));
 
-                        var ov4 = buf[i_++];
-                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((ov4 * 100).ToString());
+                        var delay = _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case PackCommandEnum.ReadStandardset2:
@@ -841,21 +836,20 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
-                        byte[] buf = _rpack.Bytes;
-                        int i_ = 0;
-                        BmsInstance.FormCfg1[1].IsEnable = (buf[i_++] != 0);
+                        int offset = 0;
+                        BmsInstance.FormCfg1[1].IsEnable = (_rpack.Bytes[offset++] != 0);
 
-                        var ov1 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round((double)ov1 / 1000, 3).ToString("F3"));
+                        var warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round((double)warning / 1000, 3).ToString("F3"));
 
-                        var ov2 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round((double)ov2 / 1000, 3).ToString("F3"));
+                        var protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round((double)protect / 1000, 3).ToString("F3"));
 
-                        var ov3 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round((double)ov3 / 1000, 3).ToString("F3"));
+                        var recovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round((double)recovery / 1000, 3).ToString("F3"));
 
-                        var ov4 = buf[i_++];
-                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((ov4 * 100).ToString());
+                        var delay = _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case PackCommandEnum.ReadStandardset4:
@@ -894,26 +888,25 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
-                        byte[] buf = _rpack.Bytes;
-                        int i_ = 0;
-                        BmsInstance.FormCfg1[2].IsEnable = (buf[i_++] != 0);
+                        int offset = 0;
+                        BmsInstance.FormCfg1[2].IsEnable = (_rpack.Bytes[offset++] != 0);
 
                         // These thresholds are big-endian 32-bit values in milli-units, unlike the
                         // 16-bit ones in steps 1 and 2. For example, 0x0000CB20 = 52000 →
                         // "52.000".
-                        var ov1 = (buf[i_++] << 24) + (buf[i_++] << 16) + (buf[i_++] << 8) + buf[i_++];
-                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round((double)ov1 / 1000, 3).ToString("F3"));
+                        var warning = (_rpack.Bytes[offset++] << 24) + (_rpack.Bytes[offset++] << 16) + (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round((double)warning / 1000, 3).ToString("F3"));
 
 
-                        var ov2 = (buf[i_++] << 24) + (buf[i_++] << 16) + (buf[i_++] << 8) + buf[i_++];
-                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round((double)ov2 / 1000, 3).ToString("F3"));
+                        var protect = (_rpack.Bytes[offset++] << 24) + (_rpack.Bytes[offset++] << 16) + (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round((double)protect / 1000, 3).ToString("F3"));
 
-                        var ov3 = (buf[i_++] << 24) + (buf[i_++] << 16) + (buf[i_++] << 8) + buf[i_++];
-                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round((double)ov3 / 1000, 3).ToString("F3"));
+                        var recovery = (_rpack.Bytes[offset++] << 24) + (_rpack.Bytes[offset++] << 16) + (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round((double)recovery / 1000, 3).ToString("F3"));
 
 
-                        var ov4 = buf[i_++];
-                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((ov4 * 100).ToString());
+                        var delay = _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case PackCommandEnum.ReadStandardset3:
@@ -952,21 +945,20 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-                        byte[] buf = _rpack.Bytes;
-                        int i_ = 0;
-                        BmsInstance.FormCfg1[3].IsEnable = (buf[i_++] != 0);
-                        var ov1 = (buf[i_++] << 24) + (buf[i_++] << 16) + (buf[i_++] << 8) + buf[i_++];
+                        int offset = 0;
+                        BmsInstance.FormCfg1[3].IsEnable = (_rpack.Bytes[offset++] != 0);
+                        var warning = (_rpack.Bytes[offset++] << 24) + (_rpack.Bytes[offset++] << 16) + (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
 
-                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round((double)ov1 / 1000, 3).ToString("F3"));
+                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round((double)warning / 1000, 3).ToString("F3"));
 
-                        var ov2 = (buf[i_++] << 24) + (buf[i_++] << 16) + (buf[i_++] << 8) + buf[i_++];
-                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round((double)ov2 / 1000, 3).ToString("F3"));
+                        var protect = (_rpack.Bytes[offset++] << 24) + (_rpack.Bytes[offset++] << 16) + (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round((double)protect / 1000, 3).ToString("F3"));
 
-                        var ov3 = (buf[i_++] << 24) + (buf[i_++] << 16) + (buf[i_++] << 8) + buf[i_++];
-                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round((double)ov3 / 1000, 3).ToString("F3"));
+                        var recovery = (_rpack.Bytes[offset++] << 24) + (_rpack.Bytes[offset++] << 16) + (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round((double)recovery / 1000, 3).ToString("F3"));
 
-                        var ov4 = buf[i_++];
-                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((ov4 * 100).ToString());
+                        var delay = _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
 
                     }
                     break;
@@ -1006,19 +998,18 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-                        byte[] buf = _rpack.Bytes;
-                        int i_ = 0;
-                        BmsInstance.BmsCfgs[0].IsEnable = (buf[i_++] != 0);
+                        int offset = 0;
+                        BmsInstance.BmsCfgs[0].IsEnable = (_rpack.Bytes[offset++] != 0);
                         // 提取数据
-                        ushort value1 = (ushort)((buf[i_++] << 8) + buf[i_++]); // 继电器切换压差
-                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(value1);
+                        ushort warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]); // 继电器切换压差
+                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
 
-                        ushort value2 = (ushort)((buf[i_++] << 8) + buf[i_++]); // 单体放电过压释放压差
-                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(value2);
+                        ushort protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]); // 单体放电过压释放压差
+                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(protect);
 
-                        byte value3 = buf[i_++];
+                        byte delay = _rpack.Bytes[offset++];
                         // The duration byte is in 100 ms units, e.g. 5 → 500.
-                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(value3 * 100); // 收弱电Vdelta状态持续时间
+                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100); // 收弱电Vdelta状态持续时间
                     }
                     break;
                 case PackCommandEnum.ReadStandardset6:
@@ -1057,18 +1048,17 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-                        byte[] buf = _rpack.Bytes;
-                        int i_ = 0;
-                        BmsInstance.BmsCfgs[2].IsEnable = (buf[i_++] != 0);
+                        int offset = 0;
+                        BmsInstance.BmsCfgs[2].IsEnable = (_rpack.Bytes[offset++] != 0);
                         // 提取数据
-                        short value1 = (short)((buf[i_++] << 8) + buf[i_++]); // 充电电流门限1
-                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(value1));
+                        short warning = (short)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]); // 充电电流门限1
+                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
 
-                        short value2 = (short)((buf[i_++] << 8) + buf[i_++]); // 充电电流门限2
-                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(value2));
+                        short protect = (short)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]); // 充电电流门限2
+                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protect));
 
-                        byte value3 = buf[i_++]; // 收弱电气状态持续时间
-                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(value3 * 100);
+                        byte delay = _rpack.Bytes[offset++]; // 收弱电气状态持续时间
+                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
                     }
                     break;
                 case PackCommandEnum.ReadStandardset9:
@@ -1107,33 +1097,32 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
-                        byte[] buf = _rpack.Bytes;
-                        int i_ = 0;
-                        BmsInstance.FormCfg2[0].IsEnable = (buf[i_++] != 0);
+                        int offset = 0;
+                        BmsInstance.FormCfg2[0].IsEnable = (_rpack.Bytes[offset++] != 0);
 
-                        var ov1 = (ushort)((buf[i_++] << 8) + buf[i_++]);
+                        var chargeWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         // Temperatures here are 0.1 K with a 273 offset, e.g. 3231 → 323.1 - 273 →
                         // "50.10". This is a different offset from the 2730 used for live
                         // readings.
-                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round((double)ov1 / 10, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round((double)chargeWarning / 10, 2) - 273).ToString("F2"));
 
-                        var ov2 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round((double)ov2 / 10, 2) - 273).ToString("F2"));
+                        var chargeProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round((double)chargeProtect / 10, 2) - 273).ToString("F2"));
 
-                        var ov3 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round((double)ov3 / 10, 2) - 273).ToString("F2"));
+                        var chargeRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round((double)chargeRecovery / 10, 2) - 273).ToString("F2"));
 
                         // The second threshold set in this reply has no enable byte of its own, so
                         // it follows the first one.
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable; // 同默认4参数启用状态
 
-                        var ov4 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round((double)ov4 / 10, 2) - 273).ToString("F2"));
-                        var ov5 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round((double)ov5 / 10, 2) - 273).ToString("F2"));
+                        var dischargeWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round((double)dischargeWarning / 10, 2) - 273).ToString("F2"));
+                        var dischargeProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round((double)dischargeProtect / 10, 2) - 273).ToString("F2"));
 
-                        var ov6 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round((double)ov6 / 10, 2) - 273).ToString("F2"));
+                        var dischargeRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round((double)dischargeRecovery / 10, 2) - 273).ToString("F2"));
 
                     }
                     break;
@@ -1173,29 +1162,28 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-                        byte[] buf = _rpack.Bytes;
-                        int i_ = 0;
-                        BmsInstance.FormCfg2[1].IsEnable = (buf[i_++] != 0);
+                        int offset = 0;
+                        BmsInstance.FormCfg2[1].IsEnable = (_rpack.Bytes[offset++] != 0);
 
-                        var ov1 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round((double)ov1 / 10, 2) - 273).ToString("F2"));
+                        var chargeWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round((double)chargeWarning / 10, 2) - 273).ToString("F2"));
 
-                        var ov2 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round((double)ov2 / 10, 2) - 273).ToString("F2"));
+                        var chargeProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round((double)chargeProtect / 10, 2) - 273).ToString("F2"));
 
-                        var ov3 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round((double)ov3 / 10, 2) - 273).ToString("F2"));
+                        var chargeRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round((double)chargeRecovery / 10, 2) - 273).ToString("F2"));
 
                         // As in step 9, the second set shares the first set's enable flag.
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable; // 同默认4参数启用状态
 
-                        var ov4 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round((double)ov4 / 10, 2) - 273).ToString("F2"));
-                        var ov5 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round((double)ov5 / 10, 2) - 273).ToString("F2"));
+                        var dischargeWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round((double)dischargeWarning / 10, 2) - 273).ToString("F2"));
+                        var dischargeProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round((double)dischargeProtect / 10, 2) - 273).ToString("F2"));
 
-                        var ov6 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round((double)ov6 / 10, 2) - 273).ToString("F2"));
+                        var dischargeRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round((double)dischargeRecovery / 10, 2) - 273).ToString("F2"));
 
                     }
                     break;
@@ -1235,16 +1223,15 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-                        byte[] buf = _rpack.Bytes;
-                        int i_ = 0;
+                        int offset = 0;
                         // 提取数据
-                        short value5 = (short)((buf[i_++] << 8) + buf[i_++]); // 放电电流限值
-                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(value5));
+                        short protect2 = (short)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]); // 放电电流限值
+                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(protect2));
 
                         // The duration byte here is in 25 ms units, e.g. 40 → 1000.
-                        byte value6 = buf[i_++]; // 放电电流限值持续时间
+                        byte delay2 = _rpack.Bytes[offset++]; // 放电电流限值持续时间
 
-                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(value6 * 25);
+                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(delay2 * 25);
                     }
                     break;
                 case PackCommandEnum.ReadStandardset8:
@@ -1283,14 +1270,12 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-                        byte[] buf = _rpack.Bytes;
-                        int i_ = 0;
 
 
                         // 提取数据
-                        byte value7 = buf[i_];
-                        // One byte in 25 ms units, read without advancing the index.
-                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(value7 * 25);
+                        byte shortCircuitDelay = _rpack.Bytes[0];
+                        // One byte in 25 ms units.
+                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
                     }
                     break;
                 case PackCommandEnum.ReadStandardset13:
@@ -1329,17 +1314,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
-                        byte[] buf = _rpack.Bytes;
-                        int i_ = 0;
+                        int offset = 0;
 
                         // 提取数据
-                        ushort v3 = (ushort)((buf[i_++] << 8) + buf[i_++]);
+                        ushort sleepVoltage = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         // The first value is divided by 1000; the second is stored raw.
-                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(v3 / 1000.0);
+                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(sleepVoltage / 1000.0);
 
-                        ushort v4 = (ushort)((buf[i_++] << 8) + buf[i_++]);
+                        ushort sleepDelay = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
 
-                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(v4);
+                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
                     }
                     break;
                 case PackCommandEnum.ReadStandardset12:
@@ -1378,15 +1362,14 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-                        byte[] buf = _rpack.Bytes;
-                        int i_ = 0;
+                        int offset = 0;
 
                         // 提取数据
-                        ushort v1 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.BmsCfgs[3].Configs[0].SetValue((double)v1 / 1000);
+                        ushort balanceVoltage = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[3].Configs[0].SetValue((double)balanceVoltage / 1000);
 
-                        ushort v2 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(v2);
+                        ushort balanceVoltageDiff = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
                     }
                     break;
                 case PackCommandEnum.ReadStandardset7:
@@ -1426,19 +1409,18 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-                        byte[] buf = _rpack.Bytes;
-                        int i_ = 0;
+                        int offset = 0;
 
                         // A big-endian 32-bit value scaled by 1/1000, then a raw 16-bit value and
                         // a raw byte.
-                        var v1 = (buf[i_++] << 24) + (buf[i_++] << 16) + (buf[i_++] << 8) + buf[i_++];
-                        BmsInstance.BmsCfgs[1].Configs[0].SetValue((double)v1 / 1000);
+                        var cutOffVoltage = (_rpack.Bytes[offset++] << 24) + (_rpack.Bytes[offset++] << 16) + (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+                        BmsInstance.BmsCfgs[1].Configs[0].SetValue((double)cutOffVoltage / 1000);
 
-                        var v2 = (buf[i_++] << 8) + buf[i_++];
-                        BmsInstance.BmsCfgs[1].Configs[1].SetValue((double)v2);
+                        var cutOffCurrent = (_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++];
+                        BmsInstance.BmsCfgs[1].Configs[1].SetValue((double)cutOffCurrent);
 
-                        var v3 = buf[i_++];
-                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(v3);
+                        var lowWarning = _rpack.Bytes[offset++];
+                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowWarning);
                     }
                     break;
                 case PackCommandEnum.ReadStandardset14:
@@ -1477,20 +1459,19 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-                        byte[] buf = _rpack.Bytes;
-                        int i_ = 0;
+                        int offset = 0;
 
                         // 提取数据
-                        BmsInstance.FormCfg2[4].IsEnable = (buf[i_++] != 0);
+                        BmsInstance.FormCfg2[4].IsEnable = (_rpack.Bytes[offset++] != 0);
 
-                        var ov1 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round((double)ov1 / 10, 2) - 273).ToString("F2"));
+                        var warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round((double)warning / 10, 2) - 273).ToString("F2"));
 
-                        var ov2 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round((double)ov2 / 10, 2) - 273).ToString("F2"));
+                        var protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round((double)protect / 10, 2) - 273).ToString("F2"));
 
-                        var ov3 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round((double)ov3 / 10, 2) - 273).ToString("F2"));
+                        var recovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round((double)recovery / 10, 2) - 273).ToString("F2"));
                     }
                     break;
                 case PackCommandEnum.ReadStandardget16:// 如果数据包包含数据
@@ -1534,31 +1515,30 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = string.Empty;
-                        byte[] buf = _rpack.Bytes;
-                        int i_ = 0;
-                        BmsInstance.FormCfg2[6].IsEnable = (buf[i_++] != 0);
+                        int offset = 0;
+                        BmsInstance.FormCfg2[6].IsEnable = (_rpack.Bytes[offset++] != 0);
 
-                        var ov1 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round((double)ov1 / 10, 2) - 273).ToString("F2"));
+                        var highWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round((double)highWarning / 10, 2) - 273).ToString("F2"));
 
-                        var ov2 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round((double)ov2 / 10, 2) - 273).ToString("F2"));
+                        var highProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round((double)highProtect / 10, 2) - 273).ToString("F2"));
 
-                        var ov3 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round((double)ov3 / 10, 2) - 273).ToString("F2"));
+                        var highRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round((double)highRecovery / 10, 2) - 273).ToString("F2"));
 
                         // The second set follows the first set's enable flag, which is read from
                         // this reply's leading byte.
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable; // 同默认4参数启用状态
 
-                        var ov4 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round((double)ov4 / 10, 2) - 273).ToString("F2"));
+                        var lowWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round((double)lowWarning / 10, 2) - 273).ToString("F2"));
 
-                        var ov5 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round((double)ov5 / 10, 2) - 273).ToString("F2"));
+                        var lowProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round((double)lowProtect / 10, 2) - 273).ToString("F2"));
 
-                        var ov6 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round((double)ov6 / 10, 2) - 273).ToString("F2"));
+                        var lowRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round((double)lowRecovery / 10, 2) - 273).ToString("F2"));
                     }
                     break;
                 case PackCommandEnum.ReadBaseconfigurationinformation:
@@ -1566,19 +1546,18 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] buf = _rpack.Bytes;
-                        int i_ = 0;
+                        int offset = 0;
                         // SOC停电保存定时器（工作小时）
-                        var v1 = (ushort)((buf[i_++] << 8) + buf[i_++]);
+                        var remainingCapacity = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         // Three big-endian u16 timers, each multiplied by 10 before display, e.g.
                         // 6 → 60.
-                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = (v1) * 10;
+                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = (remainingCapacity) * 10;
 
-                        var v2 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = (v2) * 10;
+                        var fullCapacity = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = (fullCapacity) * 10;
 
-                        var v3 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = (v3) * 10;
+                        var designCapacity = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = (designCapacity) * 10;
 
                         // 启动异步任务，设置成功标志，等待1秒后重置成功标志
                         Task.Factory.StartNew(() =>
@@ -1594,10 +1573,9 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] buf = _rpack.Bytes;
-                        int i_ = 0;
-                        var v1 = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = (v1);
+                        int offset = 0;
+                        var startUpCurrent = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = (startUpCurrent);
 
                         // 启动异步任务，设置成功标志，等待1秒后重置成功标志
                         Task.Factory.StartNew(() =>
@@ -1613,14 +1591,13 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] buf = _rpack.Bytes;
-                        int i_ = 0;
+                        int offset = 0;
                         // 长度为3返回已连接到PC的通信协议
-                        if (buf.Length == 3)
+                        if (_rpack.Bytes.Length == 3)
                         {
-                            BmsInstance.ProtocolSetting.CanProtocol = buf[i_++]; // 索引到CAN通信协议
-                            BmsInstance.ProtocolSetting.RS485Protocol = buf[i_++]; // 索引到RS485通信协议
-                            BmsInstance.ProtocolSetting.Mode = buf[i_++]; // 索引到通信模式
+                            BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[offset++]; // 索引到CAN通信协议
+                            BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[offset++]; // 索引到RS485通信协议
+                            BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[offset++]; // 索引到通信模式
                         }
                         else // 长度不为3都认为异常
                         {
@@ -1680,26 +1657,25 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus(); // 还原全局状态
-                        byte[] buf = _rpack.Bytes; // 获取数据包中的字节数组
-                        int i_ = 0;
+                        int offset = 0;
                         // 读取CAN通信协议号
-                        var canProNum = buf[i_++];
-                        BmsInstance.CANProtocolNumber = canProNum;
+                        var canCount = _rpack.Bytes[offset++];
+                        BmsInstance.CANProtocolNumber = canCount;
                         // Each list is a count byte followed by that many protocol serials. The
                         // loops stop at the buffer end, so a short reply fills fewer items than
                         // the count says.
-                        for (int i = 0; i < canProNum && i_ < buf.Length; i++)
+                        for (int i = 0; i < canCount && offset < _rpack.Bytes.Length; i++)
                         {
                             // 加入到协议列表
-                            BmsInstance.CANProtocolList.Add(new ProtocolItem(buf[i_++]));
+                            BmsInstance.CANProtocolList.Add(new ProtocolItem(_rpack.Bytes[offset++]));
                         }
                         // 读取RS485通信协议号
-                        var RS485ProNum = i_ < buf.Length ? buf[i_++] : (byte)0;
-                        BmsInstance.RS485ProtocolNumber = RS485ProNum;
-                        for (int i = 0; i < RS485ProNum && i_ < buf.Length; i++)
+                        var rs485Count = offset < _rpack.Bytes.Length ? _rpack.Bytes[offset++] : (byte)0;
+                        BmsInstance.RS485ProtocolNumber = rs485Count;
+                        for (int i = 0; i < rs485Count && offset < _rpack.Bytes.Length; i++)
                         {
                             // 加入到协议列表
-                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(buf[i_++]));
+                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(_rpack.Bytes[offset++]));
                         }
                     }
                     break;
@@ -1709,30 +1685,29 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus(); // 还原全局状态
-                        byte[] buf = _rpack.Bytes; // 获取数据包中的字节数组
-                        int i_ = 0;
-                        var readProtocolNumber = buf[i_++];//读取对应协议号
+                        int offset = 0;
+                        var nameCount = _rpack.Bytes[offset++];//读取对应协议号
                         // The first byte of the command that was sent picks how names are decoded:
                         // 0 means plain ASCII, anything else means the GB2312/UTF-8 branch below.
                         bool isAscii = _rpack.PACKCOMMAND[0] == 0; // 根据发出去的数据包命令判断协议名解析方式
                         // The reply's protocol count must match the count that was requested in
                         // the third command byte; otherwise the whole reply is ignored and no
                         // names are updated.
-                        if (readProtocolNumber == _rpack.PACKCOMMAND[2])
+                        if (nameCount == _rpack.PACKCOMMAND[2])
                         {
                             // 判断当前发的是CAN还是RS485
                             var ProtocolList = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
-                            for (int i = 0; i < readProtocolNumber && i_ < buf.Length; i++)
+                            for (int i = 0; i < nameCount && offset < _rpack.Bytes.Length; i++)
                             {
-                                var protocolNumber = buf[i_++];
+                                var protocolNumber = _rpack.Bytes[offset++];
                                 // 读取协议名
                                 var protocolName = "";
                                 if (isAscii)
                                 {
                                     // ASCII模式需循环读到末尾或00
-                                    while (i_ < buf.Length)
+                                    while (offset < _rpack.Bytes.Length)
                                     {
-                                        var ch = Encoding.ASCII.GetString(buf, i_++, 1);
+                                        var ch = Encoding.ASCII.GetString(_rpack.Bytes, offset++, 1);
                                         if (ch == "\0")
                                         {
                                             break;
@@ -1743,29 +1718,29 @@ namespace LorlaTec.Protocols._232Protocol
                                 else
                                 {
                                     // 读取GB2312/UTF-8编码协议名
-                                    List<byte> tempID = new List<byte>();
-                                    while (i_ < buf.Length)
+                                    List<byte> nameBytes = new List<byte>();
+                                    while (offset < _rpack.Bytes.Length)
                                     {
-                                        var ch = buf[i_++];
+                                        var ch = _rpack.Bytes[offset++];
                                         if (ch == 0)
                                         {
                                             break;
                                         }
-                                        tempID.Add(ch);
+                                        nameBytes.Add(ch);
                                     }
                                     // The check looks at the hex form of the name bytes. A first
                                     // byte of 0xE0–0xEF gives a leading 'E', which selects UTF-8;
                                     // every other name is read as GB2312. An empty name gives an
                                     // empty hex string, so it falls to GB2312.
-                                    if (BitConverter.ToString(tempID.ToArray()).Replace("-", "").StartsWith("E"))//UTF-8的汉字都以E开头
+                                    if (BitConverter.ToString(nameBytes.ToArray()).Replace("-", "").StartsWith("E"))//UTF-8的汉字都以E开头
                                     {
-                                        protocolName = Encoding.UTF8.GetString(tempID.ToArray());
+                                        protocolName = Encoding.UTF8.GetString(nameBytes.ToArray());
                                     }
                                     else
                                     {
                                         // Encoding.GetEncoding("GB2312") must be resolvable on the
                                         // running .NET Framework, or this line throws.
-                                        protocolName = Encoding.GetEncoding("GB2312").GetString(tempID.ToArray());
+                                        protocolName = Encoding.GetEncoding("GB2312").GetString(nameBytes.ToArray());
                                     }
                                 }
                                 // Names are matched by protocol serial, not by position, so the
@@ -1786,13 +1761,12 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus(); // 还原全局状态
-                        byte[] buf = _rpack.Bytes; // 获取数据包中的字节数组
-                        int i_ = 0;
+                        int offset = 0;
                         // 长度为2返回已连接到PC的通信协议
-                        if (buf.Length == 2)
+                        if (_rpack.Bytes.Length == 2)
                         {
                             // 读取CAN协议号
-                            var protocolNumber = buf[i_++];
+                            var protocolNumber = _rpack.Bytes[offset++];
                             for (int i = 0; i < BmsInstance.CANProtocolList.Count(); i++)
                             {
                                 if (BmsInstance.CANProtocolList[i].ProtocolSerial == protocolNumber)
@@ -1802,7 +1776,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 }
                             }
                             // 读取RS485协议号
-                            protocolNumber = buf[i_++];
+                            protocolNumber = _rpack.Bytes[offset++];
                             for (int i = 0; i < BmsInstance.RS485ProtocolList.Count(); i++)
                             {
                                 if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == protocolNumber)
@@ -1842,14 +1816,13 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            byte[] buf = _rpack.Bytes; // 获取数据包中的字节数组
-                            int i_ = 0;
+                            int offset = 0;
                             // A first byte of 1 means data follows.
-                            if (buf[i_++] == 1)
+                            if (_rpack.Bytes[offset++] == 1)
                             {
-                                byte len = buf[i_++];
+                                byte state = _rpack.Bytes[offset++];
                                 // This byte is a connection status code (0..4), not a length.
-                                switch (len)
+                                switch (state)
                                 {
                                     case 0:
                                         BmsInstance.SystemCfgs[8].Configs[0].SetStrValue = ResourceManager.Current.GetStringResourceByKey("Offline");
@@ -1876,38 +1849,38 @@ namespace LorlaTec.Protocols._232Protocol
                                 // The IMEI is 6 raw bytes shown as hex. A short reply copies fewer
                                 // bytes and leaves the rest as zeros, and the index still advances
                                 // by 6.
-                                Array.Copy(_rpack.Bytes, i_, extractedIMEIBytes, 0, Math.Max(0, Math.Min(6, buf.Length - i_)));
+                                Array.Copy(_rpack.Bytes, offset, extractedIMEIBytes, 0, Math.Max(0, Math.Min(6, _rpack.Bytes.Length - offset)));
                                 string imeiResult = BitConverter.ToString(extractedIMEIBytes).Replace("-", "");
                                 BmsInstance.SystemCfgs[8].Configs[1].SetStrValue = imeiResult;
-                                i_ += 6;
+                                offset += 6;
 
                                 // 提取BID
-                                byte len2 = i_ < buf.Length ? buf[i_++] : (byte)0;
-                                string bidResult = GetAsciiString(_rpack.Bytes, i_, len2)
+                                byte bidLength = offset < _rpack.Bytes.Length ? _rpack.Bytes[offset++] : (byte)0;
+                                string bidResult = GetAsciiString(_rpack.Bytes, offset, bidLength)
                                                .Replace("\0", "") // 去除空字符
                                                .Trim();
                                 BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = bidResult;
-                                i_ += len2;
+                                offset += bidLength;
                                 // 提取imsi
-                                byte len3 = i_ < buf.Length ? buf[i_++] : (byte)0;
-                                var imsiResult = GetAsciiString(_rpack.Bytes, i_, len3)
+                                byte imsiLength = offset < _rpack.Bytes.Length ? _rpack.Bytes[offset++] : (byte)0;
+                                var imsiResult = GetAsciiString(_rpack.Bytes, offset, imsiLength)
                                                .Replace("\0", "") // 去除空字符
                                                .Trim();
                                 BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = imsiResult;
-                                i_ += len3;
-                                byte len4 = i_ < buf.Length ? buf[i_++] : (byte)0;
+                                offset += imsiLength;
+                                byte rssi = offset < _rpack.Bytes.Length ? _rpack.Bytes[offset++] : (byte)0;
                                 // This byte is shown as a number, not as a length prefix.
-                                BmsInstance.SystemCfgs[8].Configs[4].SetStrValue = len4.ToString();
+                                BmsInstance.SystemCfgs[8].Configs[4].SetStrValue = rssi.ToString();
                                 // 提取iccid
-                                byte len5 = i_ < buf.Length ? buf[i_++] : (byte)0;
-                                string iccidResult = GetAsciiString(_rpack.Bytes, i_, len5) // 转换为ASCII编码的字符串
+                                byte iccidLength = offset < _rpack.Bytes.Length ? _rpack.Bytes[offset++] : (byte)0;
+                                string iccidResult = GetAsciiString(_rpack.Bytes, offset, iccidLength) // 转换为ASCII编码的字符串
                                         .Replace("\0", "") // 去除空字符
                                         .Trim();
                                 BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = iccidResult;
-                                i_ += len5;
+                                offset += iccidLength;
                                 // 提取软件版本
-                                byte len6 = i_ < buf.Length ? buf[i_++] : (byte)0;
-                                var verIOT = GetAsciiString(_rpack.Bytes, i_, len6) // 转换为ASCII编码的字符串
+                                byte versionLength = offset < _rpack.Bytes.Length ? _rpack.Bytes[offset++] : (byte)0;
+                                var verIOT = GetAsciiString(_rpack.Bytes, offset, versionLength) // 转换为ASCII编码的字符串
                                                .Replace("\0", "") // 去除空字符和空格
                                                .Replace(" ", "");
                                 BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = verIOT;
@@ -1918,7 +1891,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (buf[0] == 0)
+                            else if (_rpack.Bytes[0] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1959,13 +1932,12 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            byte[] buf = _rpack.Bytes; // 获取数据包中的字节数组
-                            int i_ = 0;
-                            if (buf[i_++] == 1)
+                            int offset = 0;
+                            if (_rpack.Bytes[offset++] == 1)
                             {
                                 // The version is a length byte followed by that many ASCII bytes.
-                                byte len = buf[i_++];
-                                var ver = GetAsciiString(_rpack.Bytes, i_, len) // 转换为ASCII编码的字符串
+                                byte len = _rpack.Bytes[offset++];
+                                var ver = GetAsciiString(_rpack.Bytes, offset, len) // 转换为ASCII编码的字符串
                                                .Replace("\0", "") // 去除空字符和空格
                                                .Replace(" ", "");
                                 BmsInstance.SystemCfgs[9].Configs[0].SetStrValue = ver;
@@ -1976,7 +1948,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (buf[0] == 0)
+                            else if (_rpack.Bytes[0] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -2016,16 +1988,15 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             break;
                         }
-                        byte[] buf = _rpack.Bytes; // 获取数据包中的字节数组
                         // In this reply, byte 5 is the result (0 ok, 1 unsupported, anything else
                         // error), and bytes 3–4 hold the big-endian parameter key.
-                        byte value5 = buf[5];
-                        if (value5 == 0)
+                        byte result = _rpack.Bytes[5];
+                        if (result == 0)
                         {
-                            byte key6 = buf[3];
-                            byte key7 = buf[4];
-                            var key8 = (key6 << 8) + key7;
-                            switch (key8)
+                            byte keyHigh = _rpack.Bytes[3];
+                            byte keyLow = _rpack.Bytes[4];
+                            var key = (keyHigh << 8) + keyLow;
+                            switch (key)
                             {
                                 case 0x0F03: // 蓝牙名称
                                     Task.Factory.StartNew(() =>
@@ -2037,7 +2008,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     break;
                                 case 0x0F04: // 查询蓝牙强度
                                     {
-                                        var rssi = buf[8];
+                                        var rssi = _rpack.Bytes[8];
                                         // A signal byte is shown as a positive number meaning
                                         // negative dBm. A value of 0 is treated as no reading and
                                         // shows an error.
@@ -2066,7 +2037,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     break;
                                 case 0x0F05: // 查询WiFi信号强度
                                     {
-                                        var rssi = buf[8];
+                                        var rssi = _rpack.Bytes[8];
                                         if (rssi > 0)
                                         {
                                             BmsInstance.SystemCfgs[11].Configs[1].SetStrValue = rssi.ToString() + " dbm*(-1)";
@@ -2101,7 +2072,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     break;
                             }
                         }
-                        else if (value5 == 1)
+                        else if (result == 1)
                         {
                             Task.Factory.StartNew(() =>
                             {
@@ -2141,14 +2112,13 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            byte[] buf = _rpack.Bytes; // 获取数据包中的字节数组
-                            int i_ = 0;
+                            int offset = 0;
                             // Byte 0 is the clock source (0 external), byte 1 is the MCU status (0
                             // normal), then a big-endian u16 running time shown raw.
-                            BmsInstance.MCUFreqClockType = buf[i_++] == 0 ? ResourceManager.Current.GetStringResourceByKey("external") : ResourceManager.Current.GetStringResourceByKey("internal");
-                            BmsInstance.AbnormalStatusOfMCU = buf[i_++] == 0 ? ResourceManager.Current.GetStringResourceByKey("normal") : ResourceManager.Current.GetStringResourceByKey("abnormal");
-                            ushort value = (ushort)((buf[i_++] << 8) + buf[i_++]);
-                            BmsInstance.InternalMCUOperatingTime = value.ToString();
+                            BmsInstance.MCUFreqClockType = _rpack.Bytes[offset++] == 0 ? ResourceManager.Current.GetStringResourceByKey("external") : ResourceManager.Current.GetStringResourceByKey("internal");
+                            BmsInstance.AbnormalStatusOfMCU = _rpack.Bytes[offset++] == 0 ? ResourceManager.Current.GetStringResourceByKey("normal") : ResourceManager.Current.GetStringResourceByKey("abnormal");
+                            ushort operatingTime = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                            BmsInstance.InternalMCUOperatingTime = operatingTime.ToString();
                             Task.Factory.StartNew(() =>
                             {
                                 BmsInstance.ShowSuccess = true;
@@ -2177,10 +2147,9 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            byte[] buf = _rpack.Bytes; // 获取数据包中的字节数组
 
                             // Any non-zero first byte counts as connected.
-                            if (buf[0] == 0)
+                            if (_rpack.Bytes[0] == 0)
                             {
                                 BmsInstance.SystemCfgs[13].Configs[0].BValue = false;
                             }
@@ -2205,17 +2174,16 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus(); // 还原全局状态
                         if (_rpack.num == 0)
                         {
-                            byte[] buf = _rpack.Bytes; // 获取数据包中的字节数组
 
                             // Only replies that start with 0xE5 and carry more than 25 bytes are
                             // checked. Shorter or differently led replies raise neither success
                             // nor error.
-                            if (buf.Length > 25 && buf[0] == 0xE5)
+                            if (_rpack.Bytes.Length > 25 && _rpack.Bytes[0] == 0xE5)
                             {
                                 byte[] expectedPrefix = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                 // Success requires the first 25 bytes to equal the fixed prefix
                                 // exactly; any other content shows the error notice.
-                                if (buf.Take(25).SequenceEqual(expectedPrefix))
+                                if (_rpack.Bytes.Take(25).SequenceEqual(expectedPrefix))
                                 {
                                     // 启动异步任务，设置成功标志，等待1秒后重置成功标志
                                     Task.Factory.StartNew(() =>
