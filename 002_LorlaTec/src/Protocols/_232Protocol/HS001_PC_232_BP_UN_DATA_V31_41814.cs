@@ -1562,24 +1562,24 @@ namespace LorlaTec.Protocols._232Protocol
                         var pack = _rpack.Bytes;
                         int i = 0;
                         #region 租赁时间段
-                        int y1 = pack[i++] + 2000;
-                        int M1 = pack[i++];
-                        int d1 = pack[i++];
-                        int H1 = pack[i++];
-                        int m1 = pack[i++];
-                        int s1 = pack[i++];
-                        int y2 = pack[i++] + 2000;
-                        int M2 = pack[i++];
-                        int d2 = pack[i++];
-                        int H2 = pack[i++];
-                        int m2 = pack[i++];
-                        int s2 = pack[i++];
+                        int startYear = pack[i++] + 2000;
+                        int startMonth = pack[i++];
+                        int startDay = pack[i++];
+                        int startHour = pack[i++];
+                        int startMinute = pack[i++];
+                        int startSecond = pack[i++];
+                        int endYear = pack[i++] + 2000;
+                        int endMonth = pack[i++];
+                        int endDay = pack[i++];
+                        int endHour = pack[i++];
+                        int endMinute = pack[i++];
+                        int endSecond = pack[i++];
                         #endregion
                         // Both dates are formatted day/month/year and then parsed back with
                         // Convert.ToDateTime, so the result depends on the current culture reading
                         // that order.
-                        BmsInstance.RentalDateStart = string.Format("{0}/{1}/{2} {3}:{4}:{5}", d1, M1, y1, H1, m1, s1);
-                        BmsInstance.RentalDateEnd = string.Format("{0}/{1}/{2} {3}:{4}:{5}", d2, M2, y2, H2, m2, s2);
+                        BmsInstance.RentalDateStart = string.Format("{0}/{1}/{2} {3}:{4}:{5}", startDay, startMonth, startYear, startHour, startMinute, startSecond);
+                        BmsInstance.RentalDateEnd = string.Format("{0}/{1}/{2} {3}:{4}:{5}", endDay, endMonth, endYear, endHour, endMinute, endSecond);
                         // The rental reminder is checked once. It shows when three days or less
                         // remain and then turns itself off.
                         if (BmsInstance.IsCheckRental)
@@ -1806,27 +1806,27 @@ namespace LorlaTec.Protocols._232Protocol
 
                             // Each string is prefixed with its length byte, and i is moved past it
                             // so the next field lines up.
-                            var len1 = pack[i++];
-                            string text1 = Encoding.ASCII.GetString(_rpack.Bytes, i, len1).Replace("\0", "").Trim();
-                            BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = text1;
-                            i += len1;
+                            var firmwareLength = pack[i++];
+                            string firmwareVersion = Encoding.ASCII.GetString(_rpack.Bytes, i, firmwareLength).Replace("\0", "").Trim();
+                            BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = firmwareVersion;
+                            i += firmwareLength;
 
-                            var len2 = pack[i++];
-                            string text2 = Encoding.ASCII.GetString(_rpack.Bytes, i, len2).Replace("\0", "").Trim();
-                            BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = text2;
-                            i += len2;
+                            var licenseLength = pack[i++];
+                            string license = Encoding.ASCII.GetString(_rpack.Bytes, i, licenseLength).Replace("\0", "").Trim();
+                            BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = license;
+                            i += licenseLength;
 
                             var value = pack[i++];
                             BmsInstance.SystemCfgs[8].Configs[4].SetStrValue = value.ToString();
 
-                            var len3 = pack[i++];
-                            string text3 = Encoding.ASCII.GetString(_rpack.Bytes, i, len3).Replace("\0", "").Trim();
-                            BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = text3;
-                            i += len3;
+                            var ssidLength = pack[i++];
+                            string ssid = Encoding.ASCII.GetString(_rpack.Bytes, i, ssidLength).Replace("\0", "").Trim();
+                            BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = ssid;
+                            i += ssidLength;
 
-                            var len4 = pack[i++];
-                            string text4 = Encoding.ASCII.GetString(_rpack.Bytes, i, len4).Replace("\0", "").Replace(" ", "");
-                            BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = text4;
+                            var passwordLength = pack[i++];
+                            string password = Encoding.ASCII.GetString(_rpack.Bytes, i, passwordLength).Replace("\0", "").Replace(" ", "");
+                            BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = password;
 
                             Task.Factory.StartNew(() =>
                             {

@@ -675,8 +675,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // The payload is wrapped with GenB35CMD under sub-code 0xf04, then
                             // framed by GenCommand with command 0x67 and the BMS address.
                             byte[] data = base.GenB35CMD(sourceArray, 0xf04);
-                            byte[] buffer3 = base.GenCommand(data, instance.Adr, cmd);
-                            pack.Command = buffer3;
+                            pack.Command = base.GenCommand(data, instance.Adr, cmd);
                             pack.Cmd = cmd;
                             taskControl.Transfer_Enqueue(pack);
                             // The handler waits 3000 ms (0xbb8) before resuming polling, which
@@ -730,8 +729,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // Same framing as the name query, but with sub-code 0xf05 and the SSID
                             // taken from pack index 11.
                             byte[] data = base.GenB35CMD(sourceArray, 0xf05);
-                            byte[] buffer3 = base.GenCommand(data, instance.Adr, cmd);
-                            pack.Command = buffer3;
+                            pack.Command = base.GenCommand(data, instance.Adr, cmd);
                             pack.Cmd = cmd;
                             taskControl.Transfer_Enqueue(pack);
                             Thread.Sleep(0xbb8);
@@ -784,22 +782,21 @@ namespace LorlaTec.Protocols._232Protocol
                             SendPack pack = new SendPack();
                             byte cmd = 0x67;
                             string setStrValue = instance.SystemCfgs[12].Configs[0].SetStrValue;
-                            string str2 = instance.SystemCfgs[12].Configs[1].SetStrValue;
+                            string password = instance.SystemCfgs[12].Configs[1].SetStrValue;
                             // The payload carries two length-prefixed strings back to back: [len
                             // ssid][ssid][len pwd][pwd]. For example, ssid "ab" with password
                             // "xyz" gives 02 61 62 03 78 79 7A, 7 bytes (2 + 3 + 2).
-                            byte[] sourceArray = new byte[(setStrValue.Length + str2.Length) + 2];
+                            byte[] sourceArray = new byte[(setStrValue.Length + password.Length) + 2];
                             sourceArray[0] = (byte) setStrValue.Length;
                             byte[] bytes = Encoding.ASCII.GetBytes(setStrValue);
                             Array.Copy(bytes, 0, sourceArray, 1, bytes.Length);
                             // The password's length byte sits immediately after the SSID bytes, at
                             // offset ssid length + 1.
-                            sourceArray[setStrValue.Length + 1] = (byte) str2.Length;
-                            byte[] buffer3 = Encoding.ASCII.GetBytes(str2);
-                            Array.Copy(buffer3, 0, sourceArray, setStrValue.Length + 2, buffer3.Length);
+                            sourceArray[setStrValue.Length + 1] = (byte) password.Length;
+                            byte[] passwordBytes = Encoding.ASCII.GetBytes(password);
+                            Array.Copy(passwordBytes, 0, sourceArray, setStrValue.Length + 2, passwordBytes.Length);
                             byte[] data = base.GenB35CMD(sourceArray, 0xf03);
-                            byte[] buffer5 = base.GenCommand(data, instance.Adr, cmd);
-                            pack.Command = buffer5;
+                            pack.Command = base.GenCommand(data, instance.Adr, cmd);
                             pack.Cmd = cmd;
                             taskControl.Transfer_Enqueue(pack);
                             Thread.Sleep(0xbb8);
@@ -1038,28 +1035,28 @@ namespace LorlaTec.Protocols._232Protocol
         }
 
         /// <summary>
-        /// Only v2 is read, bits 7 down to 4; v1 does not affect the result. For example, v2 = 0xC0
-        /// gives the ForbidCHG text, then the ForbidDSG text.
+        /// Only lowByte is read, bits 7 down to 4; highByte does not affect the result. For example,
+        /// lowByte = 0xC0 gives the ForbidCHG text, then the ForbidDSG text.
         /// </summary>
-        private string GetChargeCMDStr(byte v1, byte v2)
+        private string GetChargeCMDStr(byte highByte, byte lowByte)
         {
             string str = "";
-            if ((v2 & 128) == 128)
+            if ((lowByte & 128) == 128)
             {
                 str += $"{ResourceManager.Current.GetStringResourceByKey("ForbidCHG")},";
             }
 
-            if ((v2 & 64) == 64)
+            if ((lowByte & 64) == 64)
             {
                 str += $"{ResourceManager.Current.GetStringResourceByKey("ForbidDSG")},";
             }
 
-            if ((v2 & (1 << 5)) == 1 << 5)
+            if ((lowByte & (1 << 5)) == 1 << 5)
             {
                 str += $"{ResourceManager.Current.GetStringResourceByKey("CompulsionCHG1")},";
             }
 
-            if ((v2 & (1 << 4)) == 1 << 4)
+            if ((lowByte & (1 << 4)) == 1 << 4)
             {
                 str += $"{ResourceManager.Current.GetStringResourceByKey("CompulsionCHG2")},";
             }

@@ -1207,43 +1207,43 @@ namespace LorlaTec.Protocols._232Protocol
                                 var mac = BitConverter.ToString(bytes).Replace("-", "");
                                 BmsInstance.SystemCfgs[8].Configs[1].SetStrValue = mac;
                                 pos += 6;
-                                var strLen1 = data[pos++];
-                                if (!HasBytes(data, pos, strLen1 + 1))
+                                var firmwareLength = data[pos++];
+                                if (!HasBytes(data, pos, firmwareLength + 1))
                                 {
                                     Task.Factory.StartNew(() => { BmsInstance.ShowErr = true; Thread.Sleep(2000); BmsInstance.ShowErr = false; });
                                     break;
                                 }
-                                string str1 = (Encoding.ASCII.GetString(_rpack.Bytes, pos, strLen1)).Replace("\0", "").Replace(" ", "");
-                                BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = str1;
-                                pos += strLen1;
-                                var strLen2 = data[pos++];
-                                if (!HasBytes(data, pos, strLen2 + 2))
+                                string firmwareVersion = (Encoding.ASCII.GetString(_rpack.Bytes, pos, firmwareLength)).Replace("\0", "").Replace(" ", "");
+                                BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = firmwareVersion;
+                                pos += firmwareLength;
+                                var licenseLength = data[pos++];
+                                if (!HasBytes(data, pos, licenseLength + 2))
                                 {
                                     Task.Factory.StartNew(() => { BmsInstance.ShowErr = true; Thread.Sleep(2000); BmsInstance.ShowErr = false; });
                                     break;
                                 }
-                                string str2 = (Encoding.ASCII.GetString(_rpack.Bytes, pos, strLen2)).Replace("\0", "").Replace(" ", "");
-                                BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = str2;
-                                pos += strLen2;
+                                string license = (Encoding.ASCII.GetString(_rpack.Bytes, pos, licenseLength)).Replace("\0", "").Replace(" ", "");
+                                BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = license;
+                                pos += licenseLength;
                                 var rssi = data[pos++];
                                 BmsInstance.SystemCfgs[8].Configs[4].SetStrValue = rssi.ToString();
-                                var strLen3 = data[pos++];
-                                if (!HasBytes(data, pos, strLen3 + 1))
+                                var ssidLength = data[pos++];
+                                if (!HasBytes(data, pos, ssidLength + 1))
                                 {
                                     Task.Factory.StartNew(() => { BmsInstance.ShowErr = true; Thread.Sleep(2000); BmsInstance.ShowErr = false; });
                                     break;
                                 }
-                                string str3 = (Encoding.ASCII.GetString(_rpack.Bytes, pos, strLen3)).Replace("\0", "").Replace(" ", "");
-                                BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = str3;
-                                pos += strLen3;
-                                var strLen4 = data[pos++];
-                                if (!HasBytes(data, pos, strLen4))
+                                string ssid = (Encoding.ASCII.GetString(_rpack.Bytes, pos, ssidLength)).Replace("\0", "").Replace(" ", "");
+                                BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = ssid;
+                                pos += ssidLength;
+                                var passwordLength = data[pos++];
+                                if (!HasBytes(data, pos, passwordLength))
                                 {
                                     Task.Factory.StartNew(() => { BmsInstance.ShowErr = true; Thread.Sleep(2000); BmsInstance.ShowErr = false; });
                                     break;
                                 }
-                                string str4 = (Encoding.ASCII.GetString(_rpack.Bytes, pos, strLen4)).Replace("\0", "").Replace(" ", "");
-                                BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = str4;
+                                string password = (Encoding.ASCII.GetString(_rpack.Bytes, pos, passwordLength)).Replace("\0", "").Replace(" ", "");
+                                BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = password;
                                 Task.Factory.StartNew(() => { BmsInstance.ShowSuccess = true; Thread.Sleep(1000); BmsInstance.ShowSuccess = false; });
                             }
                             else
@@ -1276,14 +1276,14 @@ namespace LorlaTec.Protocols._232Protocol
                             var pos = 0;
                             if (data[pos++] == 0x01)
                             {
-                                var strLen1 = data[pos++];
-                                if (!HasBytes(data, pos, strLen1))
+                                var moduleSNLength = data[pos++];
+                                if (!HasBytes(data, pos, moduleSNLength))
                                 {
                                     Task.Factory.StartNew(() => { BmsInstance.ShowErr = true; Thread.Sleep(2000); BmsInstance.ShowErr = false; });
                                     break;
                                 }
-                                string str1 = (Encoding.ASCII.GetString(_rpack.Bytes, pos, strLen1)).Replace("\0", "").Replace(" ", "");
-                                BmsInstance.SystemCfgs[9].Configs[0].SetStrValue = str1;
+                                string moduleSN = (Encoding.ASCII.GetString(_rpack.Bytes, pos, moduleSNLength)).Replace("\0", "").Replace(" ", "");
+                                BmsInstance.SystemCfgs[9].Configs[0].SetStrValue = moduleSN;
                                 Task.Factory.StartNew(() => { BmsInstance.ShowSuccess = true; Thread.Sleep(1000); BmsInstance.ShowSuccess = false; });
                             }
                             else
@@ -1392,9 +1392,9 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.DMParameter.ModuleSwitch = (data[18] == 0x01 ? ResourceManager.Current.GetStringResourceByKey("DM_Yes") : ResourceManager.Current.GetStringResourceByKey("DM_No"));//GPRS模块开关
                                     break;
                                 case 0x502://软件所连入的服务器IP以及端口
-                                    var first = Encoding.ASCII.GetString(data, 0x07, 40) ?? "";
-                                    var two = Encoding.ASCII.GetString(data, 0x2F, 6) ?? "";
-                                    BmsInstance.DMParameter.ReadIp = first + ":" + two;
+                                    var host = Encoding.ASCII.GetString(data, 0x07, 40) ?? "";
+                                    var port = Encoding.ASCII.GetString(data, 0x2F, 6) ?? "";
+                                    BmsInstance.DMParameter.ReadIp = host + ":" + port;
                                     break;
                                 case 0x503://板卫星数量
                                     BmsInstance.DMParameter.ReadSatelliteNumOfBoard = (ushort)((data[7] << 8) + data[8]);
@@ -1418,9 +1418,9 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.DMParameter.ReadCommandData = Encoding.ASCII.GetString(data, 0x07, len) ?? "";
                                     break;
                                 case 0x50F://登录包和心跳包上报服务器IP以及端口
-                                    var t1 = Encoding.ASCII.GetString(data, 0x07, 40) ?? "";
-                                    var t2 = Encoding.ASCII.GetString(data, 0x2F, 6) ?? "";
-                                    BmsInstance.DMParameter.ReadOtherIp = t1 + ":" + t2;
+                                    var otherHost = Encoding.ASCII.GetString(data, 0x07, 40) ?? "";
+                                    var otherPort = Encoding.ASCII.GetString(data, 0x2F, 6) ?? "";
+                                    BmsInstance.DMParameter.ReadOtherIp = otherHost + ":" + otherPort;
                                     break;
                                 case 0x511://上报BMS数据频率
                                     BmsInstance.DMParameter.ReadOverallDataReportingFrequency = (data[0x07] << 24) + (data[0x08] << 16) + (data[0x09] << 8) + data[0x0A];//总电池组数据上报频率

@@ -623,13 +623,12 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            byte[] bytes1 = _rpack.Bytes;
-                            byte year = bytes1[0];
-                            byte month = bytes1[1];
-                            byte day = bytes1[2];
-                            byte hour = bytes1[3];
-                            byte minute = bytes1[4];
-                            byte second = bytes1[5];
+                            byte year = _rpack.Bytes[0];
+                            byte month = _rpack.Bytes[1];
+                            byte day = _rpack.Bytes[2];
+                            byte hour = _rpack.Bytes[3];
+                            byte minute = _rpack.Bytes[4];
+                            byte second = _rpack.Bytes[5];
                             // The BMS clock uses the same 2000-based year as the history records,
                             // but every field is zero-padded here. For example, 24,3,5,7,4,9 gives
                             // "2024-03-05 07:04:09".
@@ -1871,9 +1870,9 @@ namespace LorlaTec.Protocols._232Protocol
                                 case 0x0502:
                                     // IP replies hold a 40-byte host field and a 6-byte port
                                     // field, joined as "host:port".
-                                    string s1 = (ReadAscii(bytes, 7, 40) ?? "");
-                                    string s2 = (ReadAscii(bytes, 47, 6) ?? "");
-                                    BmsInstance.DMParameter.ReadIp = s1 + ":" + s2;
+                                    string host = (ReadAscii(bytes, 7, 40) ?? "");
+                                    string port = (ReadAscii(bytes, 47, 6) ?? "");
+                                    BmsInstance.DMParameter.ReadIp = host + ":" + port;
                                     break;
 
                                 case 0x0503://读取可用卫星数量
@@ -1905,9 +1904,9 @@ namespace LorlaTec.Protocols._232Protocol
                                     break;
 
                                 case 0x050F://读取查询指定的IP
-                                    string s3 = (ReadAscii(bytes, 7, 40) ?? "");
-                                    string s4 = (ReadAscii(bytes, 47, 6) ?? "");
-                                    BmsInstance.DMParameter.ReadOtherIp = s3 + ":" + s4;
+                                    string otherHost = (ReadAscii(bytes, 7, 40) ?? "");
+                                    string otherPort = (ReadAscii(bytes, 47, 6) ?? "");
+                                    BmsInstance.DMParameter.ReadOtherIp = otherHost + ":" + otherPort;
                                     break;
 
                                 case 0x0511://读取读取数据上报频率

@@ -719,14 +719,14 @@ namespace LorlaTec.Protocols._232Protocol
 							// The payload is a one-byte length followed by the ASCII bytes. For
 							// example, "abc" becomes [3, 'a', 'b', 'c'], 4 bytes. The length is
 							// cast to byte, so anything over 255 characters wraps.
-							byte[] array2 = new byte[setStrValue.Length + 1];
-							array2[0] = (byte)setStrValue.Length;
+							byte[] payload = new byte[setStrValue.Length + 1];
+							payload[0] = (byte)setStrValue.Length;
 							// Encoding.ASCII writes one byte per char and turns non-ASCII chars
 							// into '?'. That keeps the byte count equal to setStrValue.Length,
 							// which the length prefix and buffer size rely on.
 							byte[] bytes = Encoding.ASCII.GetBytes(setStrValue);
-							Array.Copy(bytes, 0, array2, 1, bytes.Length);
-							byte[] value6 = GenB35CMD(array2, 3844);
+							Array.Copy(bytes, 0, payload, 1, bytes.Length);
+							byte[] value6 = GenB35CMD(payload, 3844);
 							byte[] command7 = GenCommand(value6, bMS2.Adr, b);
 							item5.Command = command7;
 							item5.Cmd = b;
@@ -783,11 +783,11 @@ namespace LorlaTec.Protocols._232Protocol
 							string setStrValue = bMS2.SystemCfgs[11].Configs[0].SetStrValue;
 							// The layout is the same as the Bluetooth name payload: a length byte
 							// followed by ASCII text, so "ab" becomes [2, 'a', 'b'].
-							byte[] array2 = new byte[setStrValue.Length + 1];
-							array2[0] = (byte)setStrValue.Length;
+							byte[] payload = new byte[setStrValue.Length + 1];
+							payload[0] = (byte)setStrValue.Length;
 							byte[] bytes = Encoding.ASCII.GetBytes(setStrValue);
-							Array.Copy(bytes, 0, array2, 1, bytes.Length);
-							byte[] value6 = GenB35CMD(array2, 3845);
+							Array.Copy(bytes, 0, payload, 1, bytes.Length);
+							byte[] value6 = GenB35CMD(payload, 3845);
 							byte[] command7 = GenCommand(value6, bMS2.Adr, b);
 							item7.Command = command7;
 							item7.Cmd = b;
@@ -851,16 +851,16 @@ namespace LorlaTec.Protocols._232Protocol
 							// The layout is [ssidLen][ssid][pwdLen][pwd]. For example, SSID "ab"
 							// and password "xyz" give 2+3+2 = 7 bytes: [2, 'a', 'b', 3, 'x', 'y',
 							// 'z']. Each length byte wraps above 255.
-							byte[] array2 = new byte[setStrValue.Length + setStrValue2.Length + 2];
-							array2[0] = (byte)setStrValue.Length;
+							byte[] payload = new byte[setStrValue.Length + setStrValue2.Length + 2];
+							payload[0] = (byte)setStrValue.Length;
 							byte[] bytes = Encoding.ASCII.GetBytes(setStrValue);
-							Array.Copy(bytes, 0, array2, 1, bytes.Length);
+							Array.Copy(bytes, 0, payload, 1, bytes.Length);
 							// The password length byte sits right after the SSID bytes, at index
 							// ssid length + 1. The password text then starts at ssid length + 2.
-							array2[setStrValue.Length + 1] = (byte)setStrValue2.Length;
+							payload[setStrValue.Length + 1] = (byte)setStrValue2.Length;
 							bytes = Encoding.ASCII.GetBytes(setStrValue2);
-							Array.Copy(bytes, 0, array2, setStrValue.Length + 2, bytes.Length);
-							byte[] value6 = GenB35CMD(array2, 3843);
+							Array.Copy(bytes, 0, payload, setStrValue.Length + 2, bytes.Length);
+							byte[] value6 = GenB35CMD(payload, 3843);
 							byte[] command7 = GenCommand(value6, bMS2.Adr, b);
 							item10.Command = command7;
 							item10.Cmd = b;
