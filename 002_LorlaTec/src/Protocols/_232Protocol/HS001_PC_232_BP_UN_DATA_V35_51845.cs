@@ -1541,41 +1541,41 @@ namespace LorlaTec.Protocols._232Protocol
                         string mac = BitConverter.ToString(macBytes).Replace("-", "");
                         base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(8).Configs.ElementAt(1).SetStrValue = mac;
                         statusIndex += 6;
-                        string text2;
-                        if (!TryReadAsciiField(statusBytes, ref statusIndex, out text2))
+                        string firmwareVersion;
+                        if (!TryReadAsciiField(statusBytes, ref statusIndex, out firmwareVersion))
                         {
                             this.ShowFrameError();
                             break;
                         }
-                        base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(8).Configs.ElementAt(2).SetStrValue = text2;
-                        string text3;
-                        if (!TryReadAsciiField(statusBytes, ref statusIndex, out text3))
+                        base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(8).Configs.ElementAt(2).SetStrValue = firmwareVersion;
+                        string license;
+                        if (!TryReadAsciiField(statusBytes, ref statusIndex, out license))
                         {
                             this.ShowFrameError();
                             break;
                         }
-                        base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(8).Configs.ElementAt(3).SetStrValue = text3;
+                        base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(8).Configs.ElementAt(3).SetStrValue = license;
                         if (!HasFrameBytes(statusBytes, statusIndex, 1))
                         {
                             this.ShowFrameError();
                             break;
                         }
-                        byte value4 = statusBytes[statusIndex++];
-                        base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(8).Configs.ElementAt(4).SetStrValue = value4.ToString();
-                        string text5;
-                        if (!TryReadAsciiField(statusBytes, ref statusIndex, out text5))
+                        byte rssi = statusBytes[statusIndex++];
+                        base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(8).Configs.ElementAt(4).SetStrValue = rssi.ToString();
+                        string ssid;
+                        if (!TryReadAsciiField(statusBytes, ref statusIndex, out ssid))
                         {
                             this.ShowFrameError();
                             break;
                         }
-                        base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(8).Configs.ElementAt(5).SetStrValue = text5;
-                        string text6;
-                        if (!TryReadAsciiField(statusBytes, ref statusIndex, out text6))
+                        base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(8).Configs.ElementAt(5).SetStrValue = ssid;
+                        string password;
+                        if (!TryReadAsciiField(statusBytes, ref statusIndex, out password))
                         {
                             this.ShowFrameError();
                             break;
                         }
-                        base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(8).Configs.ElementAt(6).SetStrValue = text6;
+                        base.BmsInstance.SystemCfgs.ElementAt<SystemConfigF0>(8).Configs.ElementAt(6).SetStrValue = password;
                         Task.Factory.StartNew(delegate
                         {
                             base.BmsInstance.ShowSuccess = true;

@@ -420,39 +420,39 @@ namespace LorlaTec.Protocols._232Protocol
                             // gives the byte count. The first 2 bytes are skipped. Characters 0 to
                             // 19 form the BMS info and the rest form the pack info. With an
                             // InfoLen of 84, that gives 40 bytes, split 20 + 20.
-                            var len2 = (_rpack.InfoLen - 4) / 2;
-                            var hasBytes2 = false;
-                            var len = len2 - 20;
-                            var bytes22 = new byte[Math.Max(len, 0)];
-                            var str = string.Empty;
-                            var str1 = string.Empty;
-                            var bytes1 = _rpack.Bytes.Skip(2).ToArray();
-                            for (int i = 0; i < len2; i++)
+                            var infoLength = (_rpack.InfoLen - 4) / 2;
+                            var hasPackInfo = false;
+                            var packInfoLength = infoLength - 20;
+                            var packInfoBytes = new byte[Math.Max(packInfoLength, 0)];
+                            var bmsInfo = string.Empty;
+                            var packInfo = string.Empty;
+                            var infoBytes = _rpack.Bytes.Skip(2).ToArray();
+                            for (int i = 0; i < infoLength; i++)
                             {
                                 if (i <= 19)
                                 {
-                                    var t = Encoding.ASCII.GetString(bytes1).Substring(i, 1);
-                                    str += t;
+                                    var character = Encoding.ASCII.GetString(infoBytes).Substring(i, 1);
+                                    bmsInfo += character;
                                 }
                                 else
                                 {
-                                    hasBytes2 = true;
-                                    if ((i - 20) < len)
+                                    hasPackInfo = true;
+                                    if ((i - 20) < packInfoLength)
                                     {
-                                        var t = Encoding.ASCII.GetString(bytes1).Substring(i, 1);
-                                        str1 += t;
+                                        var character = Encoding.ASCII.GetString(infoBytes).Substring(i, 1);
+                                        packInfo += character;
                                     }
                                 }
                             }
-                            str = str.Replace("\0", "").Replace(" ", "");
+                            bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
                             // PACKInfo is replaced only when the reply is longer than 20
                             // characters. Otherwise the earlier value stays.
-                            if (hasBytes2)
+                            if (hasPackInfo)
                             {
-                                str1 = str1.Replace("\0", "").Replace(" ", "");
-                                BmsInstance.PACKInfo = str1;
+                                packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                                BmsInstance.PACKInfo = packInfo;
                             }
-                            BmsInstance.BMSInfo = str;
+                            BmsInstance.BMSInfo = bmsInfo;
                         }
                     }
                     break;
@@ -1376,14 +1376,14 @@ namespace LorlaTec.Protocols._232Protocol
                             GlobalMaster.RestoreStatus();
                             var bytes = _rpack.Bytes;
                             var index = 0;
-                            var s = (ushort)((bytes[index++] << 8) + bytes[index++]);
+                            var remainingCapacity = (ushort)((bytes[index++] << 8) + bytes[index++]);
                             // The three capacity settings are stored in units of 10, so 500
                             // becomes 5000.
-                            BmsInstance.SystemCfgs[(int)SysBmsCfg.SystemConfigType.AH].Configs[0].SetValue = s * 10;
-                            var s1 = (ushort)((bytes[index++] << 8) + bytes[index++]);
-                            BmsInstance.SystemCfgs[(int)SysBmsCfg.SystemConfigType.AH].Configs[1].SetValue = s1 * 10;
-                            var s2 = (ushort)((bytes[index++] << 8) + bytes[index++]);
-                            BmsInstance.SystemCfgs[(int)SysBmsCfg.SystemConfigType.AH].Configs[2].SetValue = s2 * 10;
+                            BmsInstance.SystemCfgs[(int)SysBmsCfg.SystemConfigType.AH].Configs[0].SetValue = remainingCapacity * 10;
+                            var fullCapacity = (ushort)((bytes[index++] << 8) + bytes[index++]);
+                            BmsInstance.SystemCfgs[(int)SysBmsCfg.SystemConfigType.AH].Configs[1].SetValue = fullCapacity * 10;
+                            var designCapacity = (ushort)((bytes[index++] << 8) + bytes[index++]);
+                            BmsInstance.SystemCfgs[(int)SysBmsCfg.SystemConfigType.AH].Configs[2].SetValue = designCapacity * 10;
                             Task.Factory.StartNew(() =>
                             {
                                 BmsInstance.ShowSuccess = true;

@@ -427,38 +427,38 @@ namespace LorlaTec.Protocols._485Protocol
 
                         // InfoLen is halved to get the payload byte count. The first 20 bytes are
                         // the board information and any remaining bytes the pack information.
-                        int tmp = _rpack.InfoLen / 2;
-                        var t1 = new byte[20];
-                        bool includeT2 = false;
-                        var t2 = new byte[Math.Max(tmp - 20, 0)];
-                        string Order1 = string.Empty;
-                        string Order2 = string.Empty;
-                        for (int i = 0; i < tmp; i++)
+                        int infoLength = _rpack.InfoLen / 2;
+                        var bmsInfoBytes = new byte[20];
+                        bool hasPackInfo = false;
+                        var packInfoBytes = new byte[Math.Max(infoLength - 20, 0)];
+                        string bmsInfo = string.Empty;
+                        string packInfo = string.Empty;
+                        for (int i = 0; i < infoLength; i++)
                         {
                             if (i <= 19)
                             {
                                 string newAdd = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                Order1 = Order1 + newAdd;
+                                bmsInfo = bmsInfo + newAdd;
                             }
                             else
                             {
-                                includeT2 = true;
-                                if ((i - 20) < (tmp - 20))
+                                hasPackInfo = true;
+                                if ((i - 20) < (infoLength - 20))
                                 {
                                     string newAdd = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    Order2 = Order2 + newAdd;
+                                    packInfo = packInfo + newAdd;
                                 }
                             }
                         }
                         //去除末尾0
-                        Order1 = Order1.Replace("\0", "").Replace(" ", "");
-                        if (includeT2)
+                        bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
+                        if (hasPackInfo)
                         {
-                            Order2 = Order2.Replace("\0", "").Replace(" ", "");
-                            BmsInstance.PACKInfo = Order2;
+                            packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                            BmsInstance.PACKInfo = packInfo;
                         }
 
-                        BmsInstance.BMSInfo = Order1;
+                        BmsInstance.BMSInfo = bmsInfo;
                     }
                     break;
 
@@ -1744,41 +1744,41 @@ namespace LorlaTec.Protocols._485Protocol
                             byte[] macBytes = new byte[6];
                             // Six MAC bytes shown as plain hex, such as 0A1B2C3D4E5F.
                             Array.Copy(_rpack.Bytes, index, macBytes, 0, 6);
-                            var str2 = BitConverter.ToString(macBytes).Replace("-", "");
+                            var mac = BitConverter.ToString(macBytes).Replace("-", "");
 
-                            BmsInstance.SystemCfgs[8].Configs[1].SetStrValue = str2;
+                            BmsInstance.SystemCfgs[8].Configs[1].SetStrValue = mac;
 
                             index += 6;
 
                             // Length-prefixed ASCII strings follow: one length byte and then that
                             // many bytes, with the offset advanced past each one.
-                            var StrLength1 = tmpData[index++];
-                            var str = Encoding.ASCII.GetString(_rpack.Bytes, index, StrLength1).Replace("\0", "").Trim();
+                            var firmwareLength = tmpData[index++];
+                            var firmwareVersion = Encoding.ASCII.GetString(_rpack.Bytes, index, firmwareLength).Replace("\0", "").Trim();
 
-                            BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = str;
+                            BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = firmwareVersion;
 
-                            index += StrLength1;
+                            index += firmwareLength;
 
-                            var StrLength2 = tmpData[index++];
-                            var str1 = Encoding.ASCII.GetString(_rpack.Bytes, index, StrLength2).Replace("\0", "").Trim();
-                            BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = str1;
+                            var licenseLength = tmpData[index++];
+                            var license = Encoding.ASCII.GetString(_rpack.Bytes, index, licenseLength).Replace("\0", "").Trim();
+                            BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = license;
 
-                            index += StrLength2;
+                            index += licenseLength;
 
                             // A single count byte is shown as a number between the second and
                             // third strings.
                             var tmpnum = tmpData[index++];
                             BmsInstance.SystemCfgs[8].Configs[4].SetStrValue = tmpnum.ToString();
 
-                            var StrLength3 = tmpData[index++];
-                            var str4 = Encoding.ASCII.GetString(_rpack.Bytes, index, StrLength3).Replace("\0", "").Trim();
-                            BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = str4;
+                            var ssidLength = tmpData[index++];
+                            var ssid = Encoding.ASCII.GetString(_rpack.Bytes, index, ssidLength).Replace("\0", "").Trim();
+                            BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = ssid;
 
-                            index += StrLength3;
+                            index += ssidLength;
 
-                            var StrLength4 = tmpData[index++];
-                            var str5 = Encoding.ASCII.GetString(_rpack.Bytes, index, StrLength4).Replace("\0", "").Replace(" ", "");
-                            BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = str5;
+                            var passwordLength = tmpData[index++];
+                            var password = Encoding.ASCII.GetString(_rpack.Bytes, index, passwordLength).Replace("\0", "").Replace(" ", "");
+                            BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = password;
 
                             Task.Factory.StartNew(() =>
                             {
@@ -1831,9 +1831,9 @@ namespace LorlaTec.Protocols._485Protocol
                         int index = 0;
                         if (tmpData[index++] == 0x01)
                         {
-                            var StrLength1 = tmpData[index++];
-                            var str1 = Encoding.ASCII.GetString(_rpack.Bytes, index, StrLength1).Replace("\0", "").Replace(" ", "");
-                            BmsInstance.SystemCfgs[9].Configs[0].SetStrValue = str1;
+                            var moduleSNLength = tmpData[index++];
+                            var moduleSN = Encoding.ASCII.GetString(_rpack.Bytes, index, moduleSNLength).Replace("\0", "").Replace(" ", "");
+                            BmsInstance.SystemCfgs[9].Configs[0].SetStrValue = moduleSN;
                             Task.Factory.StartNew(() =>
                             {
                                 BmsInstance.ShowSuccess = true;

@@ -188,32 +188,32 @@ namespace LorlaTec.Protocols._485Protocol
         /// <summary>
         /// 获取充放指令字符串
         /// </summary>
-        /// <param name="v1"></param>
-        /// <param name="v2"></param>
+        /// <param name="highByte"></param>
+        /// <param name="lowByte"></param>
         /// <returns></returns>
-        private string GetChargeCMDStr( byte v1,byte v2)
+        private string GetChargeCMDStr( byte highByte,byte lowByte)
         {
-            // v1 is never read. Bits 15 to 12 of the 16-bit word are taken as bits 7 to 4 of v2,
-            // so v2 = 0xC0 gives "ForbidCHG,ForbidDSG" before localization. The low nibble of v2
-            // is ignored.
+            // highByte is never read. Bits 15 to 12 of the 16-bit word are taken as bits 7 to 4
+            // of lowByte, so lowByte = 0xC0 gives "ForbidCHG,ForbidDSG" before localization. The
+            // low nibble of lowByte is ignored.
             string s = "";
             //位15 ：禁止充电
-            if ((v2 & 0x80) == 0x80)
+            if ((lowByte & 0x80) == 0x80)
             {
                 s += ResourceManager.Current.GetStringResourceByKey("ForbidCHG") + ",";
             }
             //位14: 禁止放电
-            if ((v2 & 0x40) == 0x40)
+            if ((lowByte & 0x40) == 0x40)
             {
                 s += ResourceManager.Current.GetStringResourceByKey("ForbidDSG") + ",";
             }
             //位13: 强制充电1级
-            if ((v2 & 0x20) == 0x20)
+            if ((lowByte & 0x20) == 0x20)
             {
                 s += ResourceManager.Current.GetStringResourceByKey("CompulsionCHG1") + ",";
             }
             //位12：强制充电2级
-            if ((v2 & 0x10) == 0x10)
+            if ((lowByte & 0x10) == 0x10)
             {
                 s += ResourceManager.Current.GetStringResourceByKey("CompulsionCHG2") + ",";
             }

@@ -375,11 +375,11 @@ namespace LorlaTec.Protocols._485Protocol
                             // The last 10 bytes hold the hardware version and everything before
                             // them is the software version. The payload must have at least 10
                             // bytes.
-                            int strlen = _rpack.Bytes.Length - 10;
-                            string str = Encoding.ASCII.GetString(_rpack.Bytes, 0, strlen).Replace("\0", "").Replace(" ", "");
-                            BmsInstance.PACESoftWareVersion = str;
-                            string str1 = Encoding.ASCII.GetString(_rpack.Bytes, strlen, 10).Replace("\0", "").Replace(" ", "");
-                            BmsInstance.HardwareVersion = str1;
+                            int softwareVersionLength = _rpack.Bytes.Length - 10;
+                            string softwareVersion = Encoding.ASCII.GetString(_rpack.Bytes, 0, softwareVersionLength).Replace("\0", "").Replace(" ", "");
+                            BmsInstance.PACESoftWareVersion = softwareVersion;
+                            string hardwareVersion = Encoding.ASCII.GetString(_rpack.Bytes, softwareVersionLength, 10).Replace("\0", "").Replace(" ", "");
+                            BmsInstance.HardwareVersion = hardwareVersion;
                         }
                         break;
                     }
@@ -392,36 +392,36 @@ namespace LorlaTec.Protocols._485Protocol
                             // BMSInfo. Anything beyond 20 is PACKInfo, which is updated only when
                             // such characters exist. For example, InfoLen 80 gives 40 characters,
                             // split 20 and 20.
-                            int strlen = _rpack.InfoLen / 2;
-                            bool isbms = false;
-                            int strlen1 = strlen - 20;
-                            byte[] str = new byte[Math.Max(strlen1, 0)];
-                            String str3 = string.Empty;
-                            string str4 = string.Empty;
-                            for (int i = 0; i < strlen; i++)
+                            int infoLength = _rpack.InfoLen / 2;
+                            bool hasPackInfo = false;
+                            int packInfoLength = infoLength - 20;
+                            byte[] packInfoBytes = new byte[Math.Max(packInfoLength, 0)];
+                            String bmsInfo = string.Empty;
+                            string packInfo = string.Empty;
+                            for (int i = 0; i < infoLength; i++)
                             {
                                 if (i <= 19)
                                 {
-                                    string s1 = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    str3 += s1;
+                                    string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                    bmsInfo += character;
                                 }
                                 else
                                 {
-                                    isbms = true;
-                                    if (i - 20 < strlen1)
+                                    hasPackInfo = true;
+                                    if (i - 20 < packInfoLength)
                                     {
-                                        string s1 = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                        str4 += s1;
+                                        string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                        packInfo += character;
                                     }
                                 }
                             }
-                            str3 = str3.Replace("\0", "").Replace(" ", "");
-                            if (isbms)
+                            bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
+                            if (hasPackInfo)
                             {
-                                str4 = str4.Replace("\0", "").Replace(" ", "");
-                                BmsInstance.PACKInfo = str4;
+                                packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                                BmsInstance.PACKInfo = packInfo;
                             }
-                            BmsInstance.BMSInfo = str3;                  
+                            BmsInstance.BMSInfo = bmsInfo;                  
                         }
                         break;
                     }

@@ -177,28 +177,28 @@ namespace LorlaTec.Protocols._485Protocol
         /// <summary>
         /// 充电命令字节转化为字符串说明
         /// </summary>
-        /// <param name="v1"></param>
-        /// <param name="v2"></param>
+        /// <param name="highByte"></param>
+        /// <param name="lowByte"></param>
         /// <returns></returns>
-        private string GetChargeCMDStr(byte v1,byte v2)
+        private string GetChargeCMDStr(byte highByte,byte lowByte)
         {
             string re = "";
-            // Only the top four bits of the second byte are read; the low nibble of v2 and all of
-            // v1 never affect the result.
-            if ((v2 & 0X80) == 0X80)
+            // Only the top four bits of the second byte are read; the low nibble of lowByte and
+            // all of highByte never affect the result.
+            if ((lowByte & 0X80) == 0X80)
             {
                 re += ResourceManager.Current.GetStringResourceByKey("ForbidCHG") + ",";
             }
-            if ((v2 & 0X40) == 0X40)
+            if ((lowByte & 0X40) == 0X40)
             {
                 re += ResourceManager.Current.GetStringResourceByKey("ForbidDSG") + ",";
             }
             
-            if ((v2 & 0X20) == 0X20)
+            if ((lowByte & 0X20) == 0X20)
             {
                 re += ResourceManager.Current.GetStringResourceByKey("CompulsionCHG1") + ",";
             }
-            if ((v2 & 0X10) == 0X10)
+            if ((lowByte & 0X10) == 0X10)
             {
                 re += ResourceManager.Current.GetStringResourceByKey("CompulsionCHG2") + ",";
             }
