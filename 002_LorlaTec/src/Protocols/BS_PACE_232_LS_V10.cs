@@ -509,10 +509,10 @@ namespace LorlaTec.Protocols
                             data.RemainingCapacity = ((double)((UInt16)((bytes[index++] << 8)) + (bytes[index++])) * 10);
                             data.FullCapacity = ((double)((UInt16)((bytes[index++] << 8)) + (bytes[index++])) * 10);
                             //SOC
-                            double d2 = Math.Round((data.RemainingCapacity / data.FullCapacity) * 100);
-                            if (d2 > 100) d2 = 100;
-                            if (d2 < 0) d2 = 0;
-                            data.SOC = d2;
+                            double soc = Math.Round((data.RemainingCapacity / data.FullCapacity) * 100);
+                            if (soc > 100) soc = 100;
+                            if (soc < 0) soc = 0;
+                            data.SOC = soc;
                             //告警
                             byte fault = bytes[index++];
                             byte protect1 = bytes[index++];
@@ -1395,17 +1395,17 @@ namespace LorlaTec.Protocols
                         int index = 0;
                         //总体
                         //1
-                        var s1 = (UInt16)((bytes[index++] << 8) + bytes[index++]);
-                        BmsInstance.FormCfg1[0].SetWarnningRecoveryValue(Math.Round((double)Math.Round(s1 / 1000.0, 3), 3).ToString());
+                        var cellOverchargeWarningRecovery = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        BmsInstance.FormCfg1[0].SetWarnningRecoveryValue(Math.Round(Math.Round(cellOverchargeWarningRecovery / 1000.0, 3), 3).ToString());
                         //3
-                        var s3 = (UInt16)((bytes[index++] << 8) + bytes[index++]);
-                        BmsInstance.FormCfg1[2].SetWarnningRecoveryValue(Math.Round((double)Math.Round(s3 / 1000.0, 3), 3).ToString());
+                        var packOverdischargeWarningRecovery = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        BmsInstance.FormCfg1[2].SetWarnningRecoveryValue(Math.Round(Math.Round(packOverdischargeWarningRecovery / 1000.0, 3), 3).ToString());
                         //2
-                        var s2 = (UInt16)((bytes[index++] << 8) + bytes[index++]);
-                        BmsInstance.FormCfg1[1].SetWarnningRecoveryValue((Math.Round((double)Math.Round(s2 / 1000.0, 3), 3)).ToString("F3"));
+                        var cellOverdischargeWarningRecovery = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        BmsInstance.FormCfg1[1].SetWarnningRecoveryValue((Math.Round(Math.Round(cellOverdischargeWarningRecovery / 1000.0, 3), 3)).ToString("F3"));
                         //4
-                        var s4 = (UInt16)((bytes[index++] << 8) + bytes[index++]);
-                        BmsInstance.FormCfg1[3].SetWarnningRecoveryValue(Math.Round((double)Math.Round(s4 / 1000.0, 3), 3).ToString());
+                        var packOverchargeWarningRecovery = (UInt16)((bytes[index++] << 8) + bytes[index++]);
+                        BmsInstance.FormCfg1[3].SetWarnningRecoveryValue(Math.Round(Math.Round(packOverchargeWarningRecovery / 1000.0, 3), 3).ToString());
                         //电池欠压
                         var V1 = (UInt16)((bytes[index++] << 8) + bytes[index++]);
                         BmsInstance.BmsCfgs[0].Configs[3].SetValue(V1);

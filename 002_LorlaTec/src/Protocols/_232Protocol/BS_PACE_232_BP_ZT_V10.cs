@@ -394,36 +394,36 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         // InfoLen is halved to get the byte count. For example, InfoLen 80 gives
                         // 40 characters: 20 for the BMS text and 20 for the pack text.
-                        int len = _rpack.InfoLen / 2;
-                        bool flag = false;
-                        int size2 = (len - 20);
-                        string str1 = string.Empty;
-                        string str2 = string.Empty;
-                        for (int i = 0; i < len; i++)
+                        int infoLength = _rpack.InfoLen / 2;
+                        bool hasPackInfo = false;
+                        int packInfoLength = (infoLength - 20);
+                        string bmsInfo = string.Empty;
+                        string packInfo = string.Empty;
+                        for (int i = 0; i < infoLength; i++)
                         {
                             if (i <= 19)
                             {
-                                string s = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                str1 += s;
+                                string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                bmsInfo += character;
                                 continue;
                             }
-                            flag = true;
-                            if (i - 20 < size2)
+                            hasPackInfo = true;
+                            if (i - 20 < packInfoLength)
                             {
-                                string s = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                str2 += s;
+                                string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                packInfo += character;
                             }
                         }
                         //BMS
-                        str1 = str1.Replace("\0", "").Replace(" ", "");
+                        bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
                         // PACKInfo is replaced only when the reply runs past 20 characters. A
                         // short reply keeps the previous pack text and still updates BMSInfo.
-                        if (flag)
+                        if (hasPackInfo)
                         {
-                            str2 = str2.Replace("\0", "").Replace(" ", "");
-                            BmsInstance.PACKInfo = (str2);
+                            packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                            BmsInstance.PACKInfo = (packInfo);
                         }
-                        BmsInstance.BMSInfo = (str1);
+                        BmsInstance.BMSInfo = (bmsInfo);
                     }
 
                     break;
@@ -506,17 +506,17 @@ namespace LorlaTec.Protocols._232Protocol
                             item.SOC = soc;
                             // The low protection byte comes first in the frame, then the high
                             // byte.
-                            byte a1 = datas[i++]; //低字节
-                            byte a2 = datas[i++]; //高字节
+                            byte protectStates1 = datas[i++]; //低字节
+                            byte protectStates2 = datas[i++]; //高字节
                             byte addr = datas[i++];
                             byte INFOBMS = datas[i++];
                             byte INFOPACK = datas[i++];
-                            byte ha3 = 0;
+                            byte instructionsStates = 0;
                             // The trailing byte is optional. When it is absent, 0 goes to
                             // GetProtectStr as the third value.
                             if ((datas).Count() >= i + 1)
                             {
-                                ha3 = datas[i++];
+                                instructionsStates = datas[i++];
                             }
 
                             // Max and Min throw when the cell count is 0. The catch then stops the
@@ -525,7 +525,7 @@ namespace LorlaTec.Protocols._232Protocol
                             item.SingleMinVoltage = item.SingleBMSVoltages.Min();
                             item.SingleVoltageDiff = item.SingleMaxVoltage - item.SingleMinVoltage;
                             item.ErrMsg = GetFaultStr(addr, 0);
-                            item.ProtectMsg = GetProtectStr(a1, a2, ha3);
+                            item.ProtectMsg = GetProtectStr(protectStates1, protectStates2, instructionsStates);
                             item.WarnningMsg = GetAlarmStr(INFOBMS, INFOPACK);
                             // The column-building message goes out before the row is queued, so
                             // the grid has its columns when the first row arrives.

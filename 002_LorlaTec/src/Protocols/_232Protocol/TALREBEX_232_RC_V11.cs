@@ -616,17 +616,17 @@ namespace LorlaTec.Protocols._232Protocol
                         // 1, 3, and the temperatures fill FormCfg2 rows 0, 2, 1, 3. For example
                         // 3300 shows as "3.3", and only row 1 is forced to three decimals
                         // ("3.300").
-                        ushort w = (ushort)((data[index++] << 8) + data[index++]);
-                        BmsInstance.FormCfg1[0].SetWarnningRecoveryValue(Math.Round(w / 1000.0, 3).ToString());
+                        ushort cellOverchargeWarningRecovery = (ushort)((data[index++] << 8) + data[index++]);
+                        BmsInstance.FormCfg1[0].SetWarnningRecoveryValue(Math.Round(cellOverchargeWarningRecovery / 1000.0, 3).ToString());
 
-                        ushort sw = (ushort)((data[index++] << 8) + data[index++]);
-                        BmsInstance.FormCfg1[2].SetWarnningRecoveryValue(Math.Round(sw / 1000.0, 3).ToString());
+                        ushort packOverdischargeWarningRecovery = (ushort)((data[index++] << 8) + data[index++]);
+                        BmsInstance.FormCfg1[2].SetWarnningRecoveryValue(Math.Round(packOverdischargeWarningRecovery / 1000.0, 3).ToString());
 
-                        ushort b = (ushort)((data[index++] << 8) + data[index++]);
-                        BmsInstance.FormCfg1[1].SetWarnningRecoveryValue(Math.Round(b / 1000.0, 3).ToString("F3"));
+                        ushort cellOverdischargeWarningRecovery = (ushort)((data[index++] << 8) + data[index++]);
+                        BmsInstance.FormCfg1[1].SetWarnningRecoveryValue(Math.Round(cellOverdischargeWarningRecovery / 1000.0, 3).ToString("F3"));
 
-                        ushort sb = (ushort)((data[index++] << 8) + data[index++]);
-                        BmsInstance.FormCfg1[3].SetWarnningRecoveryValue(Math.Round(sb / 1000.0, 3).ToString());
+                        ushort packOverchargeWarningRecovery = (ushort)((data[index++] << 8) + data[index++]);
+                        BmsInstance.FormCfg1[3].SetWarnningRecoveryValue(Math.Round(packOverchargeWarningRecovery / 1000.0, 3).ToString());
 
                         // Six bytes between the voltage and temperature groups are skipped unread,
                         // so that the temperature fields line up.
@@ -638,19 +638,19 @@ namespace LorlaTec.Protocols._232Protocol
                         index++;
 
                         //温度WARN
-                        ushort w1 = (ushort)((data[index++] << 8) + data[index++]);
+                        ushort chargeHighTempWarningRecovery = (ushort)((data[index++] << 8) + data[index++]);
                         // Setting temperatures are tenths of a kelvin: raw 2981 gives 298.1 - 273
                         // = 25.1.
-                        BmsInstance.FormCfg2[0].SetWarnningRecoveryValue((Math.Round(w1 / 10.0, 2) - 273).ToString());
+                        BmsInstance.FormCfg2[0].SetWarnningRecoveryValue((Math.Round(chargeHighTempWarningRecovery / 10.0, 2) - 273).ToString());
 
-                        ushort sw2 = (ushort)((data[index++] << 8) + data[index++]);
-                        BmsInstance.FormCfg2[2].SetWarnningRecoveryValue((Math.Round(sw2 / 10.0, 2) - 273).ToString());
+                        ushort dischargeHighTempWarningRecovery = (ushort)((data[index++] << 8) + data[index++]);
+                        BmsInstance.FormCfg2[2].SetWarnningRecoveryValue((Math.Round(dischargeHighTempWarningRecovery / 10.0, 2) - 273).ToString());
 
-                        ushort b1 = (ushort)((data[index++] << 8) + data[index++]);
-                        BmsInstance.FormCfg2[1].SetWarnningRecoveryValue((Math.Round(b1 / 10.0, 2) - 273).ToString());
+                        ushort chargeLowTempWarningRecovery = (ushort)((data[index++] << 8) + data[index++]);
+                        BmsInstance.FormCfg2[1].SetWarnningRecoveryValue((Math.Round(chargeLowTempWarningRecovery / 10.0, 2) - 273).ToString());
 
-                        ushort sb2 = (ushort)((data[index++] << 8) + data[index++]);
-                        BmsInstance.FormCfg2[3].SetWarnningRecoveryValue((Math.Round(sb2 / 10.0, 2) - 273).ToString());
+                        ushort dischargeLowTempWarningRecovery = (ushort)((data[index++] << 8) + data[index++]);
+                        BmsInstance.FormCfg2[3].SetWarnningRecoveryValue((Math.Round(dischargeLowTempWarningRecovery / 10.0, 2) - 273).ToString());
                     }
                     break;
                 case 0xC7:
@@ -1424,25 +1424,25 @@ namespace LorlaTec.Protocols._232Protocol
                         // Row 6 is read first, then row 5. Both are governed by the one enable
                         // byte.
                         BmsInstance.FormCfg2[6].IsEnable = data[index++] == 0 ? false : true;
-                        ushort w = (ushort)((data[index++] << 8) + data[index++]);
-                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(w / 10.0, 2) - 273).ToString("F2"));
+                        ushort envHighTempWarning = (ushort)((data[index++] << 8) + data[index++]);
+                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(envHighTempWarning / 10.0, 2) - 273).ToString("F2"));
 
-                        ushort sw = (ushort)((data[index++] << 8) + data[index++]);
-                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(sw / 10.0, 2) - 273).ToString("F2"));
+                        ushort envHighTempProtection = (ushort)((data[index++] << 8) + data[index++]);
+                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(envHighTempProtection / 10.0, 2) - 273).ToString("F2"));
 
-                        ushort b = (ushort)((data[index++] << 8) + data[index++]);
-                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(b / 10.0, 2) - 273).ToString("F2"));
+                        ushort envHighTempProtectionRecovery = (ushort)((data[index++] << 8) + data[index++]);
+                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(envHighTempProtectionRecovery / 10.0, 2) - 273).ToString("F2"));
 
                         //ENV
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                        ushort w2 = (ushort)((data[index++] << 8) + data[index++]);
-                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(w2 / 10.0, 2) - 273).ToString("F2"));
+                        ushort envLowTempWarning = (ushort)((data[index++] << 8) + data[index++]);
+                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(envLowTempWarning / 10.0, 2) - 273).ToString("F2"));
 
-                        ushort sw2 = (ushort)((data[index++] << 8) + data[index++]);
-                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(sw2 / 10.0, 2) - 273).ToString("F2"));
+                        ushort envLowTempProtection = (ushort)((data[index++] << 8) + data[index++]);
+                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(envLowTempProtection / 10.0, 2) - 273).ToString("F2"));
 
-                        ushort b2 = (ushort)((data[index++] << 8) + data[index++]);
-                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(b2 / 10.0, 2) - 273).ToString("F2"));
+                        ushort envLowTempProtectionRecovery = (ushort)((data[index++] << 8) + data[index++]);
+                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(envLowTempProtectionRecovery / 10.0, 2) - 273).ToString("F2"));
 
                     }
                     break;
@@ -1542,23 +1542,23 @@ namespace LorlaTec.Protocols._232Protocol
 
                         var datas = _rpack.Bytes;
                         int index = 0;
-                        var num1 = datas[index++];
+                        var protocolCount = datas[index++];
 
                         // PACKCOMMAND carries the query this reply answers. Byte 0 picks how names
                         // are decoded, and byte 1 selects the RS485 list when it is 1 and the CAN
                         // list otherwise. Byte 2 is the count that was asked for, and a reply
                         // whose own count differs is ignored.
-                        bool isUTF8 = _rpack.PACKCOMMAND[0] == 0;
-                        if (num1 == _rpack.PACKCOMMAND[2])
+                        bool isAscii = _rpack.PACKCOMMAND[0] == 0;
+                        if (protocolCount == _rpack.PACKCOMMAND[2])
                         {
-                            var list1 = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
-                            for (int i = 0; i < (num1); i++)
+                            var protocolList = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
+                            for (int i = 0; i < (protocolCount); i++)
                             {
-                                var num2 = datas[index++];
-                                string name1 = "";
+                                var protocolSerial = datas[index++];
+                                string protocolName = "";
                                 // In this branch each byte becomes one ASCII character, up to the
                                 // first NUL or the end of the payload.
-                                if (isUTF8)
+                                if (isAscii)
                                 {
                                     while (index < datas.Length)
                                     {
@@ -1569,7 +1569,7 @@ namespace LorlaTec.Protocols._232Protocol
                                         }
                                         else
                                         {
-                                            name1 += c;
+                                            protocolName += c;
                                         }
                                     }
                                 }
@@ -1578,15 +1578,15 @@ namespace LorlaTec.Protocols._232Protocol
                                     List<byte> buffer = new List<byte>();
                                     while (index < datas.Length)
                                     {
-                                        byte doubutf8 = datas[index++];
+                                        byte nameByte = datas[index++];
 
-                                        if (doubutf8 == (byte)'\0')
+                                        if (nameByte == (byte)'\0')
                                         {
                                             break;
                                         }
                                         else
                                         {
-                                            buffer.Add(doubutf8);
+                                            buffer.Add(nameByte);
                                         }
                                     }
                                     // Names are NUL-terminated. If the hex text of the bytes
@@ -1596,21 +1596,21 @@ namespace LorlaTec.Protocols._232Protocol
                                     // empty string.
                                     if (BitConverter.ToString(buffer.ToArray()).Replace("-", "").StartsWith("E"))
                                     {
-                                        name1 = Encoding.UTF8.GetString(buffer.ToArray());
+                                        protocolName = Encoding.UTF8.GetString(buffer.ToArray());
                                     }
                                     else
                                     {
-                                        name1 = Encoding.GetEncoding("GB2312").GetString(buffer.ToArray());
+                                        protocolName = Encoding.GetEncoding("GB2312").GetString(buffer.ToArray());
                                     }
                                 }
 
                                 // The name goes to the entry from 0x60 with the same serial, and a
                                 // serial not in the list is dropped. The names therefore need the
                                 // 0x60 reply to have been handled first.
-                                var setName = list1.FirstOrDefault(n => n.ProtocolSerial == num2);
+                                var setName = protocolList.FirstOrDefault(n => n.ProtocolSerial == protocolSerial);
                                 if (setName != null)
                                 {
-                                    setName.ProtocolName = name1;
+                                    setName.ProtocolName = protocolName;
                                 }
                             }
                         }

@@ -452,41 +452,41 @@ namespace LorlaTec.Protocols._232Protocol
 						// InfoLen 80 gives 40 bytes, split 20 + 20. PACKInfo is updated only when
 						// more than 20 bytes arrived, so a short reply keeps the previous PACK
 						// text.
-						int length = Math.Min(_rpack.InfoLen / 2, _rpack.Bytes.Length);
-						byte[] buffer1 = new byte[20]; //BMS
-						bool Enable2 = false;
-						int length2 = length - 20;
-						byte[] buffer2 = new byte[Math.Max(length2, 0)]; //PACK
-						string str1 = string.Empty;
-						string str2 = string.Empty;
-						for (int i = 0; i < length; i++)
+						int infoLength = Math.Min(_rpack.InfoLen / 2, _rpack.Bytes.Length);
+						byte[] bmsInfoBytes = new byte[20]; //BMS
+						bool hasPackInfo = false;
+						int packInfoLength = infoLength - 20;
+						byte[] packInfoBytes = new byte[Math.Max(packInfoLength, 0)]; //PACK
+						string bmsInfo = string.Empty;
+						string packInfo = string.Empty;
+						for (int i = 0; i < infoLength; i++)
 						{
 							if (i <= 19)
 							{
 								// Decodes the whole buffer on each pass to take a single
 								// character. The result equals taking byte i.
-								string hex = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-								str1 += hex;
+								string character = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+								bmsInfo += character;
 							}
 							else
 							{
-								Enable2 = true;
-								if (i - 20 < length2)
+								hasPackInfo = true;
+								if (i - 20 < packInfoLength)
 								{
-									string hex = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-									str2 += hex;
+									string character = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+									packInfo += character;
 								}
 							}
 						}
 
-						str1 = str1.Replace("\0", "").Replace(" ", "");
-						if (Enable2)
+						bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
+						if (hasPackInfo)
 						{
-							str2 = str2.Replace("\0", "").Replace(" ", "");
-							BmsInstance.PACKInfo = str2;
+							packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+							BmsInstance.PACKInfo = packInfo;
 						}
 
-						BmsInstance.BMSInfo = str1;
+						BmsInstance.BMSInfo = bmsInfo;
 
 					}
 
