@@ -1619,17 +1619,17 @@ namespace LorlaTec.Protocols._232Protocol
                     // The layout is a count followed by that many CAN protocol numbers, then a
                     // count followed by that many RS485 numbers. Items are appended to the
                     // existing lists.
-                    byte num1 = data[index++];
+                    byte canProtocolCount = data[index++];
                     //可用CAN协议编号
-                    BmsInstance.CANProtocolNumber = num1;
-                    for (int i = 0; i < num1; i++)
+                    BmsInstance.CANProtocolNumber = canProtocolCount;
+                    for (int i = 0; i < canProtocolCount; i++)
                     {
                         BmsInstance.CANProtocolList.Add(new ProtocolItem(data[index++]));
                     }
                     //可用RS485协议编号
-                    byte num2 = data[index++];
-                    BmsInstance.RS485ProtocolNumber = num2;
-                    for (int i = 0; i < num2; i++)
+                    byte rs485ProtocolCount = data[index++];
+                    BmsInstance.RS485ProtocolNumber = rs485ProtocolCount;
+                    for (int i = 0; i < rs485ProtocolCount; i++)
                     {
                         BmsInstance.RS485ProtocolList.Add(new ProtocolItem(data[index++]));
                     }
@@ -1644,20 +1644,20 @@ namespace LorlaTec.Protocols._232Protocol
                     byte[] data = _rpack.Bytes;
                     int index = 0;
                     string tempstr = string.Empty;
-                    byte num1 = data[index++];
+                    byte protocolCount = data[index++];
                     // The first PACKCOMMAND byte selects the name encoding and the second selects
                     // which list to update. A reply is used only when its count equals the count
                     // in the third byte of the request.
-                    bool IsEnglishCN = _rpack.PACKCOMMAND[0] == 0;
+                    bool isChinese = _rpack.PACKCOMMAND[0] == 0;
                     //可用CAN协议编号
-                    if (num1 == _rpack.PACKCOMMAND[2])
+                    if (protocolCount == _rpack.PACKCOMMAND[2])
                     {
                         ObservableCollection<ProtocolItem> tempList = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
-                        for (int i = 0; i < num1; i++)
+                        for (int i = 0; i < protocolCount; i++)
                         {
                             byte protocolNumber = data[index++];
                             string protocolName = "";
-                            if (IsEnglishCN)
+                            if (isChinese)
                             {
                                 while (index < data.Length)
                                 {

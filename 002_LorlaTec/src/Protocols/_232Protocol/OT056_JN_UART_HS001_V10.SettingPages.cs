@@ -703,7 +703,7 @@ namespace LorlaTec.Protocols._232Protocol {
                 {
                     var res = Task.Factory.StartNew(() =>
                     {
-                        // An empty or null name is rejected before res0.Length below.
+                        // An empty or null name is rejected before bluetoothName.Length below.
                         if (string.IsNullOrEmpty(bms.SystemCfgs[10].Configs[0].SetStrValue))
                         {
                             DispatcherHelper.CheckBeginInvokeOnUI(delegate {
@@ -716,20 +716,19 @@ namespace LorlaTec.Protocols._232Protocol {
                         if (!taskmgr.StopPolling(true)) return;
                         SendPack sp = new SendPack();
                         byte cmd = 0x67;
-                        string res0 = bms.SystemCfgs[10].Configs[0].SetStrValue;
+                        string bluetoothName = bms.SystemCfgs[10].Configs[0].SetStrValue;
                         // The payload is a length byte followed by the ASCII name. "ABC" becomes
                         // 03 'A' 'B' 'C'. A name longer than 255 characters wraps its length byte,
                         // for example 256 becomes 0. Non-ASCII characters are sent as '?' but
                         // still count toward the length.
-                        byte[] buffer = new byte[res0.Length + 1];
-                        buffer[0] = (byte)res0.Length;
-                        byte[] buffer0 = Encoding.ASCII.GetBytes(res0);
-                        Array.Copy(buffer0, 0, buffer, 1, buffer0.Length);
+                        byte[] buffer = new byte[bluetoothName.Length + 1];
+                        buffer[0] = (byte)bluetoothName.Length;
+                        byte[] nameBytes = Encoding.ASCII.GetBytes(bluetoothName);
+                        Array.Copy(nameBytes, 0, buffer, 1, nameBytes.Length);
                         // The payload is wrapped with GenB35CMD under the code 0x0f04, then framed
                         // by GenCommand with command byte 0x67 and the BMS address.
-                        byte[] res1 = GenB35CMD(buffer, 0x0f04);
-                        byte[] res2 = GenCommand(res1, bms.Adr, cmd);
-                        sp.Command = res2;
+                        byte[] wrappedPayload = GenB35CMD(buffer, 0x0f04);
+                        sp.Command = GenCommand(wrappedPayload, bms.Adr, cmd);
                         sp.Cmd = cmd;
                         taskmgr.Transfer_Enqueue(sp);
                         // Polling stays paused for 3 seconds after the frame is queued. This
@@ -777,16 +776,15 @@ namespace LorlaTec.Protocols._232Protocol {
                         if (!taskmgr.StopPolling(true)) return;
                         SendPack sp = new SendPack();
                         byte cmd = 0x67;
-                        string res0 = bms.SystemCfgs[11].Configs[0].SetStrValue;
+                        string ssid = bms.SystemCfgs[11].Configs[0].SetStrValue;
                         // This uses the same length-prefixed ASCII layout as the Bluetooth name,
                         // wrapped under the code 0x0f05 instead.
-                        byte[] buffer = new byte[res0.Length + 1];
-                        buffer[0] = (byte)res0.Length;
-                        byte[] buffer0 = Encoding.ASCII.GetBytes(res0);
-                        Array.Copy(buffer0, 0, buffer, 1, buffer0.Length);
-                        byte[] res1 = GenB35CMD(buffer, 0x0f05);
-                        byte[] res2 = GenCommand(res1, bms.Adr, cmd);
-                        sp.Command = res2;
+                        byte[] buffer = new byte[ssid.Length + 1];
+                        buffer[0] = (byte)ssid.Length;
+                        byte[] ssidBytes = Encoding.ASCII.GetBytes(ssid);
+                        Array.Copy(ssidBytes, 0, buffer, 1, ssidBytes.Length);
+                        byte[] wrappedPayload = GenB35CMD(buffer, 0x0f05);
+                        sp.Command = GenCommand(wrappedPayload, bms.Adr, cmd);
                         sp.Cmd = cmd;
                         taskmgr.Transfer_Enqueue(sp);
                         System.Threading.Thread.Sleep(3000);
@@ -841,26 +839,25 @@ namespace LorlaTec.Protocols._232Protocol {
                         if (!taskmgr.StopPolling(true)) return;
                         SendPack sp = new SendPack();
                         byte cmd = 0x67;
-                        string res0 = bms.SystemCfgs[12].Configs[0].SetStrValue;
-                        string res1 = bms.SystemCfgs[12].Configs[1].SetStrValue;
+                        string ssid = bms.SystemCfgs[12].Configs[0].SetStrValue;
+                        string password = bms.SystemCfgs[12].Configs[1].SetStrValue;
                         // The layout is [len(ssid)][ssid][len(password)][password]. For example,
                         // ssid "ab" with password "xyz" gives 02 'a' 'b' 03 'x' 'y' 'z', which is
                         // 7 bytes (2 + 3 + 2).
-                        byte[] buffer = new byte[res0.Length + res1.Length + 2];
-                        buffer[0] = (byte)res0.Length;
-                        byte[] buffer1 = Encoding.ASCII.GetBytes(res0);
-                        Array.Copy(buffer1, 0, buffer, 1, buffer1.Length);
+                        byte[] buffer = new byte[ssid.Length + password.Length + 2];
+                        buffer[0] = (byte)ssid.Length;
+                        byte[] ssidBytes = Encoding.ASCII.GetBytes(ssid);
+                        Array.Copy(ssidBytes, 0, buffer, 1, ssidBytes.Length);
                         // The second length byte sits right after the SSID bytes, at offset ssid
                         // length + 1.
-                        buffer[res0.Length + 1] = (byte)res1.Length;
-                        byte[] buffer2 = Encoding.ASCII.GetBytes(res1);
-                        Array.Copy(buffer2, 0, buffer, res0.Length + 2, buffer2.Length);
+                        buffer[ssid.Length + 1] = (byte)password.Length;
+                        byte[] passwordBytes = Encoding.ASCII.GetBytes(password);
+                        Array.Copy(passwordBytes, 0, buffer, ssid.Length + 2, passwordBytes.Length);
 
                         // The credentials are wrapped under the code 0x0f03 and then framed with
                         // command byte 0x67, the same as the lookups.
-                        byte[] res2 = GenB35CMD(buffer, 0x0f03);
-                        byte[] res3 = GenCommand(res2, bms.Adr, cmd);
-                        sp.Command = res3;
+                        byte[] wrappedPayload = GenB35CMD(buffer, 0x0f03);
+                        sp.Command = GenCommand(wrappedPayload, bms.Adr, cmd);
                         sp.Cmd = cmd;
                         taskmgr.Transfer_Enqueue(sp);
                         System.Threading.Thread.Sleep(3000);

@@ -343,43 +343,43 @@ namespace LorlaTec.Protocols._232Protocol
                         // InfoLen counts hex characters, so halving it gives the byte count. The
                         // first 20 bytes are the BMS info and any bytes after them are the pack
                         // info.
-                        int num = _rpack.InfoLen / 2;
-                        bool hasSecond = false;
+                        int infoLength = _rpack.InfoLen / 2;
+                        bool hasPackInfo = false;
 
-                        int result1 = num - 20;
+                        int packInfoLength = infoLength - 20;
 
-                        string result0change = string.Empty;
-                        string result2change = string.Empty;
-                        for (int i2 = 0; i2 < num; i2++)
+                        string bmsInfo = string.Empty;
+                        string packInfo = string.Empty;
+                        for (int i2 = 0; i2 < infoLength; i2++)
                         {
                             if (i2 <= 19)
                             {
                                 // The whole payload is decoded once for every character taken;
                                 // only one character per index is kept.
-                                string str1 = (Encoding.ASCII.GetString(_rpack.Bytes)).Substring(i2, 1);
-                                result0change += str1;
+                                string character = (Encoding.ASCII.GetString(_rpack.Bytes)).Substring(i2, 1);
+                                bmsInfo += character;
                             }
                             else
                             {
-                                hasSecond = true;
-                                if ((i2 - 20) < result1)
+                                hasPackInfo = true;
+                                if ((i2 - 20) < packInfoLength)
                                 {
-                                    string str2 = (Encoding.ASCII.GetString(_rpack.Bytes)).Substring(i2, 1);
-                                    result2change += str2;
+                                    string character = (Encoding.ASCII.GetString(_rpack.Bytes)).Substring(i2, 1);
+                                    packInfo += character;
                                 }
 
                             }
                         }
-                        result0change = result0change.Replace("\0", "").Replace(" ", "");
+                        bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
                         // PACKInfo is replaced only when the reply is longer than 20 bytes;
                         // otherwise it keeps its old value.
-                        if (hasSecond == true)
+                        if (hasPackInfo == true)
                         {
-                            result2change = result2change.Replace("\0", "").Replace(" ", "");
-                            BmsInstance.PACKInfo = result2change;
+                            packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                            BmsInstance.PACKInfo = packInfo;
                         }
 
-                        BmsInstance.BMSInfo = result0change;
+                        BmsInstance.BMSInfo = bmsInfo;
                     }
                     break;
                 case 0xc6: // 读取主控板固件型号以及硬件版本
@@ -391,11 +391,11 @@ namespace LorlaTec.Protocols._232Protocol
 
                         // The last 10 bytes are the hardware version and everything before them is
                         // the firmware model. The payload must be at least 10 bytes long.
-                        int index1 = _rpack.Bytes.Length - 10;
-                        var te1 = (Encoding.ASCII.GetString(_rpack.Bytes, 0, index1) ?? "").Replace("\0", "").Replace(" ", "");
-                        BmsInstance.PACESoftWareVersion = te1;
-                        var te2 = (Encoding.ASCII.GetString(_rpack.Bytes, index1, 10) ?? "").Replace("\0", "").Replace(" ", "");
-                        BmsInstance.HardwareVersion = te2;
+                        int softwareVersionLength = _rpack.Bytes.Length - 10;
+                        var softwareVersion = (Encoding.ASCII.GetString(_rpack.Bytes, 0, softwareVersionLength) ?? "").Replace("\0", "").Replace(" ", "");
+                        BmsInstance.PACESoftWareVersion = softwareVersion;
+                        var hardwareVersion = (Encoding.ASCII.GetString(_rpack.Bytes, softwareVersionLength, 10) ?? "").Replace("\0", "").Replace(" ", "");
+                        BmsInstance.HardwareVersion = hardwareVersion;
                     }
                     break;
                 case 0xA1: // 读取BMS板记录

@@ -422,40 +422,40 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var len = Math.Min(_rpack.InfoLen / 2, _rpack.Bytes.Length);
-                        var byte1 = new byte[20];
+                        var infoLength = Math.Min(_rpack.InfoLen / 2, _rpack.Bytes.Length);
+                        var bmsInfoBytes = new byte[20];
                         //协议扩展页码
-                        var isPro = false;
-                        var byte1Len = Math.Max(len - 20, 0);
-                        var byte2 = new byte[byte1Len];
-                        string str1 = string.Empty;
-                        string str2 = string.Empty;
-                        for (var i = 0; i < len; i++)
+                        var hasPackInfo = false;
+                        var packInfoLength = Math.Max(infoLength - 20, 0);
+                        var packInfoBytes = new byte[packInfoLength];
+                        string bmsInfo = string.Empty;
+                        string packInfo = string.Empty;
+                        for (var i = 0; i < infoLength; i++)
                         {
                             if (i <= 19)
                             {
-                                var val = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                str1 += val;
+                                var character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                bmsInfo += character;
                             }
 
                             else
                             {
-                                isPro = true;
-                                if (i - 20 < byte1Len)
+                                hasPackInfo = true;
+                                if (i - 20 < packInfoLength)
                                 {
-                                    var val = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    str2 += val;
+                                    var character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                    packInfo += character;
                                 }
                             }
                         }
 
-                        str1 = str1.Replace("\0", "").Replace(" ", "");
-                        if (isPro)
+                        bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
+                        if (hasPackInfo)
                         {
-                            str2 = str2.Replace("\0", "").Replace(" ", "");
-                            BmsInstance.PACKInfo = str2;
+                            packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                            BmsInstance.PACKInfo = packInfo;
                         }
-                        BmsInstance.BMSInfo = str1;
+                        BmsInstance.BMSInfo = bmsInfo;
                     }
                     break;
                 case 0xA1:
