@@ -1239,16 +1239,16 @@ namespace LorlaTec.Protocols._232Protocol
                         var dat = _rpack.Bytes;
                         int index = 0;
                         //单体过压门限
-                        var v1 = (dat[index++] << 8) + dat[index++];
+                        var remainingCapacity = (dat[index++] << 8) + dat[index++];
                         // Each threshold is a 16-bit value multiplied by 10. For example, 365
                         // becomes 3650.
-                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = v1 * 10;
+                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = remainingCapacity * 10;
                         //单体欠压门限
-                        var v2 = (dat[index++] << 8) + dat[index++];
-                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = v2 * 10;
+                        var fullCapacity = (dat[index++] << 8) + dat[index++];
+                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = fullCapacity * 10;
                         //均衡阈值门限
-                        var v3 = (dat[index++] << 8) + dat[index++];
-                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = v3 * 10;
+                        var designCapacity = (dat[index++] << 8) + dat[index++];
+                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = designCapacity * 10;
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1263,9 +1263,9 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         var dat = _rpack.Bytes;
                         int index = 0;
-                        var v1 = (dat[index++] << 8) + dat[index++];
+                        var startUpCurrent = (dat[index++] << 8) + dat[index++];
                         // The value is stored raw, without scaling.
-                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = v1;
+                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;

@@ -382,42 +382,42 @@ namespace LorlaTec.Protocols._232Protocol
                             // InfoLen counts hex characters, so half of it is the byte count. The
                             // first 20 bytes are the BMS board string. Any bytes past 20 are the
                             // pack string.
-                            int _length = _rpack.InfoLen / 2;
-                            byte[] _str1 = new byte[20];
-                            bool _mark = false;
-                            int length2 = _length - 20;
-                            byte[] _str2 = new byte[Math.Max(length2, 0)];
-                            string str1 = string.Empty;
-                            string str2 = string.Empty;
-                            for (int i = 0; i < _length; i++)
+                            int infoLength = _rpack.InfoLen / 2;
+                            byte[] bmsInfoBytes = new byte[20];
+                            bool hasPackInfo = false;
+                            int packInfoLength = infoLength - 20;
+                            byte[] packInfoBytes = new byte[Math.Max(packInfoLength, 0)];
+                            string bmsInfo = string.Empty;
+                            string packInfo = string.Empty;
+                            for (int i = 0; i < infoLength; i++)
                             {
                                 if (i <= 19)
                                 {
                                     // The whole payload is decoded to ASCII on every character,
                                     // and a single character at position i is taken. Each byte
                                     // maps to one character, so i is a byte offset.
-                                    var tmp = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    str1 += tmp;
+                                    var character = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                    bmsInfo += character;
                                 }
                                 else
                                 {
-                                    _mark = true;
-                                    if (i - 20 < length2)
+                                    hasPackInfo = true;
+                                    if (i - 20 < packInfoLength)
                                     {
-                                        var tmp = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                        str2 += tmp;
+                                        var character = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                        packInfo += character;
                                     }
                                 }
                             }
-                            str1 = str1.Replace("\0", "").Replace(" ", "");
+                            bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
                             // PACKInfo is replaced only when the reply goes past 20 bytes. A
                             // 20-byte reply updates only BMSInfo.
-                            if (_mark)
+                            if (hasPackInfo)
                             {
-                                str2 = str2.Replace("\0", "").Replace(" ", "");
-                                BmsInstance.PACKInfo = str2;
+                                packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                                BmsInstance.PACKInfo = packInfo;
                             }
-                            BmsInstance.BMSInfo = str1;
+                            BmsInstance.BMSInfo = bmsInfo;
                         }
                     }
                     break;

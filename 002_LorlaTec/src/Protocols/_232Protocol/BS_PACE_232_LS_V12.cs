@@ -722,22 +722,22 @@ namespace LorlaTec.Protocols._232Protocol
                             // 16-bit values high byte first in thousandths, then one delay byte.
                             BmsInstance.FormCfg1[(int)ControlEnum.V1Continued].IsEnable = cmd[index++] == 0 ? false : true;
 
-                            var w1 = ((cmd[index++] << 8) + cmd[index++]);
+                            var warning = ((cmd[index++] << 8) + cmd[index++]);
                             // Example: the bytes 0x0E 0x10 give 3600, shown as "3.600".
-                            BmsInstance.FormCfg1[(int)ControlEnum.V1Continued].SetWarnningValue((Math.Round(w1 / 1000.0, 3).ToString("F3")));
+                            BmsInstance.FormCfg1[(int)ControlEnum.V1Continued].SetWarnningValue((Math.Round(warning / 1000.0, 3).ToString("F3")));
 
 
-                            var p1 = ((cmd[index++] << 8) + cmd[index++]);
-                            BmsInstance.FormCfg1[(int)ControlEnum.V1Continued].SetProtectValue((Math.Round(p1 / 1000.0, 3).ToString("F3")));
+                            var protection = ((cmd[index++] << 8) + cmd[index++]);
+                            BmsInstance.FormCfg1[(int)ControlEnum.V1Continued].SetProtectValue((Math.Round(protection / 1000.0, 3).ToString("F3")));
 
 
-                            var r1 = ((cmd[index++] << 8) + cmd[index++]);
-                            BmsInstance.FormCfg1[(int)ControlEnum.V1Continued].SetProtectionRecoveryValue((Math.Round(r1 / 1000.0, 3).ToString("F3")));
+                            var recovery = ((cmd[index++] << 8) + cmd[index++]);
+                            BmsInstance.FormCfg1[(int)ControlEnum.V1Continued].SetProtectionRecoveryValue((Math.Round(recovery / 1000.0, 3).ToString("F3")));
 
 
-                            var d1 = cmd[index++];
+                            var delay = cmd[index++];
                             // The delay byte is in units of 100: a raw 5 is shown as "500".
-                            BmsInstance.FormCfg1[(int)ControlEnum.V1Continued].SetProtectionDelayValue((d1 * 100).ToString());
+                            BmsInstance.FormCfg1[(int)ControlEnum.V1Continued].SetProtectionDelayValue((delay * 100).ToString());
 
 
 
@@ -792,20 +792,20 @@ namespace LorlaTec.Protocols._232Protocol
 
                             BmsInstance.FormCfg1[(int)ControlEnum.V1Discontinued].IsEnable = cmd[index++] == 0 ? false : true;
 
-                            var w1 = ((cmd[index++] << 8) + cmd[index++]);
-                            BmsInstance.FormCfg1[(int)ControlEnum.V1Discontinued].SetWarnningValue((Math.Round(w1 / 1000.0, 3).ToString("F3")));
+                            var warning = ((cmd[index++] << 8) + cmd[index++]);
+                            BmsInstance.FormCfg1[(int)ControlEnum.V1Discontinued].SetWarnningValue((Math.Round(warning / 1000.0, 3).ToString("F3")));
 
 
-                            var p1 = ((cmd[index++] << 8) + cmd[index++]);
-                            BmsInstance.FormCfg1[(int)ControlEnum.V1Discontinued].SetProtectValue((Math.Round(p1 / 1000.0, 3).ToString("F3")));
+                            var protection = ((cmd[index++] << 8) + cmd[index++]);
+                            BmsInstance.FormCfg1[(int)ControlEnum.V1Discontinued].SetProtectValue((Math.Round(protection / 1000.0, 3).ToString("F3")));
 
 
-                            var r1 = ((cmd[index++] << 8) + cmd[index++]);
-                            BmsInstance.FormCfg1[(int)ControlEnum.V1Discontinued].SetProtectionRecoveryValue((Math.Round(r1 / 1000.0, 3).ToString("F3")));
+                            var recovery = ((cmd[index++] << 8) + cmd[index++]);
+                            BmsInstance.FormCfg1[(int)ControlEnum.V1Discontinued].SetProtectionRecoveryValue((Math.Round(recovery / 1000.0, 3).ToString("F3")));
 
 
-                            var d1 = cmd[index++];
-                            BmsInstance.FormCfg1[(int)ControlEnum.V1Discontinued].SetProtectionDelayValue((d1 * 100).ToString());
+                            var delay = cmd[index++];
+                            BmsInstance.FormCfg1[(int)ControlEnum.V1Discontinued].SetProtectionDelayValue((delay * 100).ToString());
 
                         }
                     }
@@ -856,16 +856,16 @@ namespace LorlaTec.Protocols._232Protocol
 
                             BmsInstance.FormCfg1[(int)ControlEnum.TempRichedContinued].IsEnable = cmd[index++] == 0 ? false : true;
 
-                            var q1 = ((cmd[index++] << 8) + cmd[index++]);
-                            BmsInstance.FormCfg1[(int)ControlEnum.TempRichedContinued].SetWarnningValue((Math.Round(q1 / 1000.0, 3).ToString("F3")));
+                            var warning = ((cmd[index++] << 8) + cmd[index++]);
+                            BmsInstance.FormCfg1[(int)ControlEnum.TempRichedContinued].SetWarnningValue((Math.Round(warning / 1000.0, 3).ToString("F3")));
 
 
-                            var t1 = ((cmd[index++] << 8) + cmd[index++]);
-                            BmsInstance.FormCfg1[(int)ControlEnum.TempRichedContinued].SetProtectValue((Math.Round(t1 / 1000.0, 3).ToString("F3")));
+                            var protection = ((cmd[index++] << 8) + cmd[index++]);
+                            BmsInstance.FormCfg1[(int)ControlEnum.TempRichedContinued].SetProtectValue((Math.Round(protection / 1000.0, 3).ToString("F3")));
 
 
-                            var y1 = ((cmd[index++] << 8) + cmd[index++]);
-                            BmsInstance.FormCfg1[(int)ControlEnum.TempRichedContinued].SetProtectionRecoveryValue((Math.Round(y1 / 1000.0, 3).ToString("F3")));
+                            var recovery = ((cmd[index++] << 8) + cmd[index++]);
+                            BmsInstance.FormCfg1[(int)ControlEnum.TempRichedContinued].SetProtectionRecoveryValue((Math.Round(recovery / 1000.0, 3).ToString("F3")));
 
 
                             var i1 = cmd[index++];
@@ -923,20 +923,20 @@ namespace LorlaTec.Protocols._232Protocol
                             // by the fixed index 3 rather than through ControlEnum.
                             BmsInstance.FormCfg1[3].IsEnable = cmd[index++] == 0 ? false : true;
 
-                            var w1 = ((cmd[index++] << 8) + cmd[index++]);
-                            BmsInstance.FormCfg1[3].SetWarnningValue((Math.Round(w1 / 1000.0, 3).ToString("F3")));
+                            var warning = ((cmd[index++] << 8) + cmd[index++]);
+                            BmsInstance.FormCfg1[3].SetWarnningValue((Math.Round(warning / 1000.0, 3).ToString("F3")));
 
 
-                            var p1 = ((cmd[index++] << 8) + cmd[index++]);
-                            BmsInstance.FormCfg1[3].SetProtectValue((Math.Round(p1 / 1000.0, 3).ToString("F3")));
+                            var protection = ((cmd[index++] << 8) + cmd[index++]);
+                            BmsInstance.FormCfg1[3].SetProtectValue((Math.Round(protection / 1000.0, 3).ToString("F3")));
 
 
-                            var r1 = ((cmd[index++] << 8) + cmd[index++]);
-                            BmsInstance.FormCfg1[3].SetProtectionRecoveryValue((Math.Round(r1 / 1000.0, 3).ToString("F3")));
+                            var recovery = ((cmd[index++] << 8) + cmd[index++]);
+                            BmsInstance.FormCfg1[3].SetProtectionRecoveryValue((Math.Round(recovery / 1000.0, 3).ToString("F3")));
 
 
-                            var d1 = cmd[index++];
-                            BmsInstance.FormCfg1[3].SetProtectionDelayValue((d1 * 100).ToString());
+                            var delay = cmd[index++];
+                            BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
 
 
                         }
@@ -1512,14 +1512,14 @@ namespace LorlaTec.Protocols._232Protocol
 
                             BmsInstance.FormCfg2[(int)ControlEnum.TempLowCharge].IsEnable = cmd[index++] == 0 ? false : true;
 
-                            var w1 = (ushort)((cmd[index++] << 8) + cmd[index++]);
-                            BmsInstance.FormCfg2[(int)ControlEnum.TempLowCharge].SetWarnningValue(((Math.Round(w1 / 10.0, 2) - 273.00).ToString("F2")));
+                            var warning = (ushort)((cmd[index++] << 8) + cmd[index++]);
+                            BmsInstance.FormCfg2[(int)ControlEnum.TempLowCharge].SetWarnningValue(((Math.Round(warning / 10.0, 2) - 273.00).ToString("F2")));
 
-                            var p1 = (ushort)((cmd[index++] << 8) + cmd[index++]);
-                            BmsInstance.FormCfg2[(int)ControlEnum.TempLowCharge].SetProtectValue(((Math.Round(p1 / 10.0, 2) - 273.00).ToString("F2")));
+                            var protection = (ushort)((cmd[index++] << 8) + cmd[index++]);
+                            BmsInstance.FormCfg2[(int)ControlEnum.TempLowCharge].SetProtectValue(((Math.Round(protection / 10.0, 2) - 273.00).ToString("F2")));
 
-                            var r1 = (ushort)((cmd[index++] << 8) + cmd[index++]);
-                            BmsInstance.FormCfg2[(int)ControlEnum.TempLowCharge].SetProtectionRecoveryValue(((Math.Round(r1 / 10.0, 2) - 273.00).ToString("F2")));
+                            var recovery = (ushort)((cmd[index++] << 8) + cmd[index++]);
+                            BmsInstance.FormCfg2[(int)ControlEnum.TempLowCharge].SetProtectionRecoveryValue(((Math.Round(recovery / 10.0, 2) - 273.00).ToString("F2")));
 
                         }
                     }

@@ -728,21 +728,20 @@ namespace LorlaTec.Protocols._232Protocol
                         if (!taskManager.StopPolling(true)) return;
                         SendPack closecmd = new SendPack();
                         byte cmd = 0x67;
-                        var ssid = bms.SystemCfgs[10].Configs[0].SetStrValue;
+                        var bluetoothName = bms.SystemCfgs[10].Configs[0].SetStrValue;
                         // The payload is one length byte followed by the ASCII bytes. For example,
                         // "abc" gives 4 bytes: 3, 'a', 'b', 'c'. Encoding.ASCII yields one byte
                         // per char (anything outside ASCII becomes '?'), so the prefix matches the
                         // copied length. A name over 255 chars wraps in the byte cast.
-                        byte[] data = new byte[ssid.Length + 1];
-                        data[0] = (byte)ssid.Length;
-                        var data2 = Encoding.ASCII.GetBytes(ssid);
-                        Array.Copy(data2, 0, data, 1, data2.Length);
+                        byte[] data = new byte[bluetoothName.Length + 1];
+                        data[0] = (byte)bluetoothName.Length;
+                        var nameBytes = Encoding.ASCII.GetBytes(bluetoothName);
+                        Array.Copy(nameBytes, 0, data, 1, nameBytes.Length);
                         // The payload is wrapped by GenB35CMD with sub-code 0x0F04 and then framed
                         // by GenCommand as command 0x67 to bms.Adr. The SSID and network pages use
                         // the same path with 0x0F05 and 0x0F03.
-                        byte[] dataY = GenB35CMD(data, 0x0F04);
-                        var dataX = GenCommand(dataY, bms.Adr, cmd);
-                        closecmd.Command = dataX;
+                        byte[] wrappedPayload = GenB35CMD(data, 0x0F04);
+                        closecmd.Command = GenCommand(wrappedPayload, bms.Adr, cmd);
                         closecmd.Cmd = cmd;
                         taskManager.Transfer_Enqueue(closecmd);
                         // Polling stays paused for 3 seconds after queueing, so the reply to 0x67
@@ -793,11 +792,10 @@ namespace LorlaTec.Protocols._232Protocol
                         // bytes.
                         byte[] data = new byte[ssid.Length + 1];
                         data[0] = (byte)ssid.Length;
-                        var data2 = Encoding.ASCII.GetBytes(ssid);
-                        Array.Copy(data2, 0, data, 1, data2.Length);
-                        byte[] dataY = GenB35CMD(data, 0x0F05);
-                        var dataX = GenCommand(dataY, bms.Adr, cmd);
-                        closecmd.Command = dataX;
+                        var ssidBytes = Encoding.ASCII.GetBytes(ssid);
+                        Array.Copy(ssidBytes, 0, data, 1, ssidBytes.Length);
+                        byte[] wrappedPayload = GenB35CMD(data, 0x0F05);
+                        closecmd.Command = GenCommand(wrappedPayload, bms.Adr, cmd);
                         closecmd.Cmd = cmd;
                         taskManager.Transfer_Enqueue(closecmd);
                         Thread.Sleep(3000);
@@ -857,16 +855,15 @@ namespace LorlaTec.Protocols._232Protocol
                         // ssid.Length + 2.
                         byte[] data = new byte[ssid.Length + password.Length + 2];
                         data[0] = (byte)ssid.Length;
-                        var data2 = Encoding.ASCII.GetBytes(ssid);
-                        Array.Copy(data2, 0, data, 1, data2.Length);
+                        var ssidBytes = Encoding.ASCII.GetBytes(ssid);
+                        Array.Copy(ssidBytes, 0, data, 1, ssidBytes.Length);
 
                         data[ssid.Length + 1] = (byte)password.Length;
-                        var data3 = Encoding.ASCII.GetBytes(password);
-                        Array.Copy(data3, 0, data, ssid.Length + 2, data3.Length);
+                        var passwordBytes = Encoding.ASCII.GetBytes(password);
+                        Array.Copy(passwordBytes, 0, data, ssid.Length + 2, passwordBytes.Length);
 
-                        byte[] dataY = GenB35CMD(data, 0x0F03);
-                        var dataX = GenCommand(dataY, bms.Adr, cmd);
-                        closecmd.Command = dataX;
+                        byte[] wrappedPayload = GenB35CMD(data, 0x0F03);
+                        closecmd.Command = GenCommand(wrappedPayload, bms.Adr, cmd);
                         closecmd.Cmd = cmd;
                         taskManager.Transfer_Enqueue(closecmd);
                         Thread.Sleep(3000);

@@ -524,38 +524,38 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         // InfoLen is halved to get the character count of the payload. For
                         // example, InfoLen 80 gives 40 characters.
-                        int Len = _rpack.InfoLen / 2;
-                        bool is2 = false;
-                        int Len2 = Len - 20;
-                        string str1 = string.Empty;
-                        string str2 = string.Empty;
-                        for (int i = 0; i < Len; i++)
+                        int infoLength = _rpack.InfoLen / 2;
+                        bool hasPackInfo = false;
+                        int packInfoLength = infoLength - 20;
+                        string bmsInfo = string.Empty;
+                        string packInfo = string.Empty;
+                        for (int i = 0; i < infoLength; i++)
                         {
                             // The first 20 characters are the BMS info. Anything beyond is the
                             // PACK info, which is updated only when present, so a short reply
                             // keeps the previous PACKInfo.
                             if (i <= 19)
                             {
-                                string s = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                str1 += s;
+                                string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                bmsInfo += character;
                             }
                             else
                             {
-                                is2 = true;
-                                if (i - 20 < Len2)
+                                hasPackInfo = true;
+                                if (i - 20 < packInfoLength)
                                 {
-                                    string s = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    str2 += s;
+                                    string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                    packInfo += character;
                                 }
                             }
                         }
-                        str1 = str1.Replace("\0", "").Replace(" ", "");
-                        if (is2)
+                        bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
+                        if (hasPackInfo)
                         {
-                            str2 = str2.Replace("\0", "").Replace(" ", "");
-                            BmsInstance.PACKInfo = str2;
+                            packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                            BmsInstance.PACKInfo = packInfo;
                         }
-                        BmsInstance.BMSInfo = str1;
+                        BmsInstance.BMSInfo = bmsInfo;
                     }
                     break;
 
