@@ -1464,7 +1464,7 @@ namespace LorlaTec.Protocols._485Protocol
                             // decoding, [1] equal to 1 selects the RS485 list and any other value
                             // selects the CAN list, and [2] is the expected entry count. A reply
                             // with a different count is ignored.
-                            var isChinese = _rpack.PACKCOMMAND[0] == 0 ? true : false;
+                            var isChinese = _rpack.PACKCOMMAND[0] == 0;
                             if (length == _rpack.PACKCOMMAND[2])
                             {
                                 var protocolList = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
