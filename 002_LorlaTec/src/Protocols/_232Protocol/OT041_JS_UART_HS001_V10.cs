@@ -37,8 +37,7 @@ namespace LorlaTec.Protocols._232Protocol
         /// </summary>
         public override void AnalyseData(RecivePack _rpack)
         {
-            byte cmd = _rpack.cmd;
-            switch (cmd)
+            switch (_rpack.cmd)
             {
                 // Reply to a mode-setting request. A num of 9 is treated as a rejected switch: it
                 // shows an error notice and returns before the success pulse is started.
@@ -96,13 +95,13 @@ namespace LorlaTec.Protocols._232Protocol
                     // 120 percent of the reported pack voltage, or the frame is dropped as
                     // corrupt. For example, a pack voltage of 52000 accepts cell sums from 41600
                     // to 62400.
-                    double Eqsum = 0;
+                    double cellVoltageSum = 0;
                     BmsInstance.CurrentAdr = _rpack.adr;
                     for (int i = 0; i < analog.packs[0].SingleBatteryVoltages.Length; i++)
                     {
-                        Eqsum = Eqsum + analog.packs[0].SingleBatteryVoltages[i];
+                        cellVoltageSum = cellVoltageSum + analog.packs[0].SingleBatteryVoltages[i];
                     }
-                    if (Eqsum < (analog.packs[0].PackAllVoltage * 0.8) || Eqsum > (analog.packs[0].PackAllVoltage * 1.2))
+                    if (cellVoltageSum < (analog.packs[0].PackAllVoltage * 0.8) || cellVoltageSum > (analog.packs[0].PackAllVoltage * 1.2))
                     {
                         if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log == true)
                         {
@@ -137,12 +136,12 @@ namespace LorlaTec.Protocols._232Protocol
                             // does not wipe them.
                             if (BmsInstance.MonitoringData[(BmsInstance.SelectPack - 1)].SingleBatteries.Count > 0)
                             {
-                                ObservableCollection<AlarmEnum> alarms1 = new ObservableCollection<AlarmEnum>();
-                                ObservableCollection<bool> banlances = new ObservableCollection<bool>();
+                                ObservableCollection<AlarmEnum> oldAlarms = new ObservableCollection<AlarmEnum>();
+                                ObservableCollection<bool> oldBalanced = new ObservableCollection<bool>();
                                 foreach (var item in BmsInstance.MonitoringData[(BmsInstance.SelectPack - 1)].SingleBatteries)
                                 {
-                                    alarms1.Add(item.Alarm);
-                                    banlances.Add(item.IsBalanced);
+                                    oldAlarms.Add(item.Alarm);
+                                    oldBalanced.Add(item.IsBalanced);
                                 }
                                 BmsInstance.MonitoringData[(BmsInstance.SelectPack - 1)].SingleBatteries.Clear();
                                 for (int i = 0; i < analog.packs[0].BatteryNum; i++)
@@ -150,7 +149,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     // Old flags are reused only when the new cell count does not
                                     // exceed the saved count. Otherwise every cell starts with
                                     // alarm 0 and not balanced.
-                                    BmsInstance.MonitoringData[(BmsInstance.SelectPack - 1)].SingleBatteries.Add(new SingleBatteryVoltage((i + 1), analog.packs[0].SingleBatteryVoltages[i], analog.packs[0].BatteryNum <= alarms1.Count ? alarms1[i] : 0, analog.packs[0].BatteryNum <= banlances.Count ? banlances[i] : false));
+                                    BmsInstance.MonitoringData[(BmsInstance.SelectPack - 1)].SingleBatteries.Add(new SingleBatteryVoltage((i + 1), analog.packs[0].SingleBatteryVoltages[i], analog.packs[0].BatteryNum <= oldAlarms.Count ? oldAlarms[i] : 0, analog.packs[0].BatteryNum <= oldBalanced.Count ? oldBalanced[i] : false));
                                 }
                             }
                             else
@@ -274,14 +273,14 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         BmsInstance.VAlarm = alarms.packs[0].PACKAllVoltage;
                         // The two equalisation bytes are expanded into one flag per cell, and
-                        // bits[i] is paired with cell i.
-                        bool[] bits = BalancedStatus2Array(new byte[] { alarms.packs[0].EqualisationStates1, alarms.packs[0].EqualisationStates2 });
+                        // balanceFlags[i] is paired with cell i.
+                        bool[] balanceFlags = BalancedStatus2Array(new byte[] { alarms.packs[0].EqualisationStates1, alarms.packs[0].EqualisationStates2 });
                         if (alarms.packs[0].SingleBatteryAlarms != null && BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Count == alarms.packs[0].SingleBatteryAlarms.Length)
                         {
                             for (int i = 0; i < alarms.packs[0].SingleBatteryAlarms.Length; i++)
                             {
                                 BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].Alarm = alarms.packs[0].SingleBatteryAlarms[i];
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].IsBalanced = bits[i];
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].IsBalanced = balanceFlags[i];
 
                             }
                         }
@@ -356,8 +355,8 @@ namespace LorlaTec.Protocols._232Protocol
                     // The version is read from the first 20 bytes only. Shorter payloads still
                     // call RestoreStatus but leave SoftWareVersion unchanged.
                     if (_rpack.Bytes.Length < 20) break;
-                    var softv = Encoding.ASCII.GetString(_rpack.Bytes, 0, 20)?.Replace("\0", "")?.Replace(" ", "");
-                    BmsInstance.SoftWareVersion = softv;
+                    var softwareVersion = Encoding.ASCII.GetString(_rpack.Bytes, 0, 20)?.Replace("\0", "")?.Replace(" ", "");
+                    BmsInstance.SoftWareVersion = softwareVersion;
                     break;
                 case 0xC6://获取配置前MCU版本号
                     if (_rpack.Bytes == null) return;
@@ -366,51 +365,50 @@ namespace LorlaTec.Protocols._232Protocol
                     // The hardware version is the last 10 bytes and the software version is
                     // everything before it. For example, a 30-byte payload splits into bytes 0–19
                     // and bytes 20–29.
-                    int index = _rpack.Bytes.Length - 10;//前段为软件版本号 后10位为硬件版本号
-                    var softversion = Encoding.ASCII.GetString(_rpack.Bytes, 0, index)?.Replace("\0", "")?.Replace(" ", "");
-                    BmsInstance.PACESoftWareVersion = softversion;
-                    var hardversion = Encoding.ASCII.GetString(_rpack.Bytes, index, 10)?.Replace("\0", "")?.Replace(" ", "");
-                    BmsInstance.HardwareVersion = hardversion;
+                    int softwareVersionLength = _rpack.Bytes.Length - 10;//前段为软件版本号 后10位为硬件版本号
+                    var paceSoftwareVersion = Encoding.ASCII.GetString(_rpack.Bytes, 0, softwareVersionLength)?.Replace("\0", "")?.Replace(" ", "");
+                    BmsInstance.PACESoftWareVersion = paceSoftwareVersion;
+                    var hardwareVersion = Encoding.ASCII.GetString(_rpack.Bytes, softwareVersionLength, 10)?.Replace("\0", "")?.Replace(" ", "");
+                    BmsInstance.HardwareVersion = hardwareVersion;
                     break;
                 case 0xC2://获取BMS Info信息/PACK info信息
                     if (_rpack.Bytes == null) return;
                     GlobalMaster.RestoreStatus();
                     // The number of bytes used is InfoLen/2, capped at the payload length. The
                     // first 20 of those bytes form BMSInfo, and anything after them forms
-                    // PACKInfo. For example, Len = 40 gives two 20-byte fields.
-                    int Len = Math.Min(_rpack.InfoLen / 2, _rpack.Bytes.Length);
-                    var b1 = new byte[20];
+                    // PACKInfo. For example, infoLength = 40 gives two 20-byte fields.
+                    int infoLength = Math.Min(_rpack.InfoLen / 2, _rpack.Bytes.Length);
                     bool hasContent = false;
-                    var n = Math.Max(Len - 20, 0);
-                    var b2 = new byte[n];
-                    string res1 = string.Empty;
-                    string res2 = string.Empty;
-                    for (int i = 0; i < Len; i++)
+                    var packInfoLength = Math.Max(infoLength - 20, 0);
+                    var packInfoBytes = new byte[packInfoLength];
+                    string bmsInfo = string.Empty;
+                    string packInfo = string.Empty;
+                    for (int i = 0; i < infoLength; i++)
                     {
                         if (i <= 19)
                         {
-                            var s1 = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                            res1 += s1;
+                            var character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                            bmsInfo += character;
                         }
                         else
                         {
                             hasContent = true;
-                            if ((i - 20) < n)
+                            if ((i - 20) < packInfoLength)
                             {
-                                var s2 = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                res2 += s2;
+                                var character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                packInfo += character;
                             }
                         }
                     }
-                    res1 = res1.Replace("\0", "")?.Replace(" ", "");
+                    bmsInfo = bmsInfo.Replace("\0", "")?.Replace(" ", "");
                     // PACKInfo is overwritten only when the reply runs past 20 bytes. A short
                     // reply leaves the previous PACKInfo in place.
                     if (hasContent == true)
                     {
-                        res2 = res2.Replace("\0", "")?.Replace(" ", "");
-                        BmsInstance.PACKInfo = res2;
+                        packInfo = packInfo.Replace("\0", "")?.Replace(" ", "");
+                        BmsInstance.PACKInfo = packInfo;
                     }
-                    BmsInstance.BMSInfo = res1;
+                    BmsInstance.BMSInfo = bmsInfo;
                     break;
                 case 0xA1://记录板数据回复
                     // A null or empty record reply ends the record-reading run by clearing
@@ -428,94 +426,93 @@ namespace LorlaTec.Protocols._232Protocol
                     }
                         try
                         {
-                            byte[] data = _rpack.Bytes;
                             SinglePackData boardrecord = new SinglePackData();
                             boardrecord.PackNo = 1;
                             int i = 0;
-                            string st = string.Empty;
+                            string dataTime = string.Empty;
                             // The record layout is: 6 time bytes (the year is an offset from
                             // 2000), a cell count, 2-byte cells, a probe count, 2-byte probes,
                             // then current, voltage, and remaining and full capacity, with all
                             // multi-byte fields big-endian.
-                            st += data[i++] + 2000;
-                            st += "-";
-                            st += data[i++];
-                            st += "-";
-                            st += data[i++];
-                            st += " ";
-                            st += data[i++];
-                            st += ":";
-                            st += data[i++];
-                            st += ":";
-                            st += data[i++];
-                            boardrecord.DataTime = st;
+                            dataTime += _rpack.Bytes[i++] + 2000;
+                            dataTime += "-";
+                            dataTime += _rpack.Bytes[i++];
+                            dataTime += "-";
+                            dataTime += _rpack.Bytes[i++];
+                            dataTime += " ";
+                            dataTime += _rpack.Bytes[i++];
+                            dataTime += ":";
+                            dataTime += _rpack.Bytes[i++];
+                            dataTime += ":";
+                            dataTime += _rpack.Bytes[i++];
+                            boardrecord.DataTime = dataTime;
                             boardrecord.Index = BmsInstance.BoardData.Count() + 1;
-                            int singleBatterysCount = data[i++];
+                            int singleBatterysCount = _rpack.Bytes[i++];
                             for (int k = 0; k < singleBatterysCount; k++)
                             {
-                                boardrecord.SingleBMSVoltages.Add(((data[i++] << 8) + data[i++]));
+                                boardrecord.SingleBMSVoltages.Add(((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]));
                             }
-                            int tempCount = data[i++];
+                            int tempCount = _rpack.Bytes[i++];
                             for (int k = 0; k < tempCount; k++)
                             {
                                 // Record temperatures are in tenths of a kelvin with a 273.0
                                 // offset. For example, 2980 gives 25.0 °C.
-                                double temp = (((ushort)((data[i++] << 8) + data[i++])) - 2730.0) / 10.0;
-                                boardrecord.Temperatures.Add(temp);
+                                double temperature = (((ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++])) - 2730.0) / 10.0;
+                                boardrecord.Temperatures.Add(temperature);
                             }
                             // Current is a signed 16-bit value in hundredths. For example, 0xFF38
                             // is -200, which gives -2.00 A.
-                            boardrecord.Current = ((short)((data[i++] << 8) + data[i++])) / 100.0;
-                            boardrecord.TotalVoltage = ((ushort)((data[i++] << 8) + data[i++])) / 1000.0;
+                            boardrecord.Current = ((short)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++])) / 100.0;
+                            boardrecord.TotalVoltage = ((ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++])) / 1000.0;
                             // Capacities are stored in units of 10, so a raw value of 500 is
                             // recorded as 5000.
-                            boardrecord.RemainingCapacity = ((ushort)((data[i++] << 8) + data[i++])) * 10;
-                            boardrecord.FullCapacity = ((ushort)((data[i++] << 8) + data[i++])) * 10;
+                            boardrecord.RemainingCapacity = ((ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++])) * 10;
+                            boardrecord.FullCapacity = ((ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++])) * 10;
                             // SOC is the remaining capacity over the full capacity, rounded and
                             // clamped to the range 0 to 100.
-                            double tempsoc = Math.Round(boardrecord.RemainingCapacity / boardrecord.FullCapacity * 100.0, 0);
-                            if (tempsoc > 100)
+                            double soc = Math.Round(boardrecord.RemainingCapacity / boardrecord.FullCapacity * 100.0, 0);
+                            if (soc > 100)
                             {
-                                tempsoc = 100;
+                                soc = 100;
                             }
-                            if (tempsoc < 0)
+                            if (soc < 0)
                             {
-                                tempsoc = 0;
+                                soc = 0;
                             }
-                            boardrecord.SOC = tempsoc;
-                            var R_Status = data[i++];/*保护状态*/ var R_Status2 = data[i++];
-                            var F_Status = data[i++];
-                            var W_Status = data[i++]; var W_Status2 = data[i++];
+                            boardrecord.SOC = soc;
+                            var R_Status = _rpack.Bytes[i++];/*保护状态*/ var R_Status2 = _rpack.Bytes[i++];
+                            var F_Status = _rpack.Bytes[i++];
+                            var W_Status = _rpack.Bytes[i++]; var W_Status2 = _rpack.Bytes[i++];
                             byte cmdStatus = 0;
                             // Trailing status bytes are optional, and each one is read only if it
                             // is present, otherwise defaulting to 0. This lets shorter records
                             // from older boards still decode.
-                            if (data.Count() >= (i + 1))
+                            if (_rpack.Bytes.Count() >= (i + 1))
                             {
-                                cmdStatus = data[i++];
+                                cmdStatus = _rpack.Bytes[i++];
                             }
                             // Two bytes between the command status and the end-type byte are
                             // skipped unread.
                             i += 2;
                             byte endType = 0;
-                            if (data.Count() >= (i + 1))
+                            if (_rpack.Bytes.Count() >= (i + 1))
                             {
-                                endType = data[i++];
+                                endType = _rpack.Bytes[i++];
                             }
                             byte fanStatus = 0;
-                            if (data.Count() >= (i + 1))
+                            if (_rpack.Bytes.Count() >= (i + 1))
                             {
-                                fanStatus = data[i++];
+                                fanStatus = _rpack.Bytes[i++];
                             }
                             byte codeKey = 0;
-                            if (data.Count() >= (i + 1))
+                            if (_rpack.Bytes.Count() >= (i + 1))
                             {
-                                codeKey = data[i++];
+                                codeKey = _rpack.Bytes[i++];
                             }
                             byte statusM = 0;
-                            if (data.Count() >= (i + 1))
+                            if (_rpack.Bytes.Count() >= (i + 1))
                             {
-                                statusM = data[i++];
+                                statusM = _rpack.Bytes[i++];
                             }
                             #region MyRegion
                             // Max and Min throw on an empty list, so a record with a cell count of
@@ -526,7 +523,7 @@ namespace LorlaTec.Protocols._232Protocol
                             boardrecord.ErrMsg = GetFaultStr(F_Status,endType,fanStatus);
                             boardrecord.ProtectMsg = GetProtectStr(R_Status, R_Status2, cmdStatus);
                             boardrecord.WarnningMsg = GetAlarmStr(W_Status, W_Status2);
-                            boardrecord.RecordReason = GetStatusStr((byte)codeKey, statusM);
+                            boardrecord.RecordReason = GetStatusStr(codeKey, statusM);
                             #endregion
                             // The record grid's columns are generated once from the first record's
                             // cell and probe counts.
@@ -552,16 +549,15 @@ namespace LorlaTec.Protocols._232Protocol
                 case 0xB1://read system time
                     if (_rpack.Bytes == null) return;
                     GlobalMaster.RestoreStatus();
-                    byte[] data0 = _rpack.Bytes;
                     string dtstr = string.Empty;
                     // The year byte is an offset from 2000 and the other fields are zero-padded.
                     // For example, bytes 24 3 5 9 7 1 give "2024-03-05 09:07:01".
-                    dtstr += data0[0] + 2000;
-                    dtstr +="-";dtstr += data0[1].ToString("D2");
-                    dtstr +="-";dtstr += data0[2].ToString("D2");
-                    dtstr +=" ";dtstr += data0[3].ToString("D2");
-                    dtstr +=":";dtstr += data0[4].ToString("D2");
-                    dtstr +=":";dtstr += data0[5].ToString("D2");
+                    dtstr += _rpack.Bytes[0] + 2000;
+                    dtstr +="-";dtstr += _rpack.Bytes[1].ToString("D2");
+                    dtstr +="-";dtstr += _rpack.Bytes[2].ToString("D2");
+                    dtstr +=" ";dtstr += _rpack.Bytes[3].ToString("D2");
+                    dtstr +=":";dtstr += _rpack.Bytes[4].ToString("D2");
+                    dtstr +=":";dtstr += _rpack.Bytes[5].ToString("D2");
                     BmsInstance.BMSTime = dtstr;
                     Task.Factory.StartNew(() =>
                     {
@@ -608,16 +604,16 @@ namespace LorlaTec.Protocols._232Protocol
                     // The read layout is an enable byte, then warning, protect and recovery values
                     // as big-endian thousandths, then a delay byte in units of 100. For example,
                     // 3650 becomes "3.650" and a delay byte of 5 becomes "500".
-                    byte[] data1 = _rpack.Bytes;int di = 0;
-                    BmsInstance.FormCfg1[0].IsEnable = data1[di++] != 0 ? true : false;
-                    ushort ch11 = (ushort)((data1[di++] << 8) + data1[di++]);
-                    BmsInstance.FormCfg1[0].SetWarnningValue((Math.Round(ch11 / 1000.0, 3)).ToString("F3"));
-                    ushort ch12 = (ushort)((data1[di++] << 8) + data1[di++]);
-                    BmsInstance.FormCfg1[0].SetProtectValue((Math.Round(ch12 / 1000.0, 3)).ToString("F3"));
-                    ushort ch13 = (ushort)((data1[di++] << 8) + data1[di++]);
-                    BmsInstance.FormCfg1[0].SetProtectionRecoveryValue((Math.Round(ch13 / 1000.0, 3)).ToString("F3"));
-                    byte ch14 = data1[di++];
-                    BmsInstance.FormCfg1[0].SetProtectionDelayValue((ch14 * 100).ToString());
+                    int cellOverchargeOffset = 0;
+                    BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[cellOverchargeOffset++] != 0 ? true : false;
+                    ushort cellOverchargeWarning = (ushort)((_rpack.Bytes[cellOverchargeOffset++] << 8) + _rpack.Bytes[cellOverchargeOffset++]);
+                    BmsInstance.FormCfg1[0].SetWarnningValue((Math.Round(cellOverchargeWarning / 1000.0, 3)).ToString("F3"));
+                    ushort cellOverchargeProtect = (ushort)((_rpack.Bytes[cellOverchargeOffset++] << 8) + _rpack.Bytes[cellOverchargeOffset++]);
+                    BmsInstance.FormCfg1[0].SetProtectValue((Math.Round(cellOverchargeProtect / 1000.0, 3)).ToString("F3"));
+                    ushort cellOverchargeRecovery = (ushort)((_rpack.Bytes[cellOverchargeOffset++] << 8) + _rpack.Bytes[cellOverchargeOffset++]);
+                    BmsInstance.FormCfg1[0].SetProtectionRecoveryValue((Math.Round(cellOverchargeRecovery / 1000.0, 3)).ToString("F3"));
+                    byte cellOverchargeDelay = _rpack.Bytes[cellOverchargeOffset++];
+                    BmsInstance.FormCfg1[0].SetProtectionDelayValue((cellOverchargeDelay * 100).ToString());
                     break;
                 #endregion
                 #region 配置2
@@ -650,16 +646,16 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
-                    byte[] data2 = _rpack.Bytes;int j = 0;
-                    BmsInstance.FormCfg1[1].IsEnable = data2[j++] != 0 ? true : false;
-                    ushort ch21 = (ushort)((data2[j++] << 8) + data2[j++]);
-                    BmsInstance.FormCfg1[1].SetWarnningValue((Math.Round(ch21 / 1000.0, 3)).ToString("F3"));
-                    ushort ch22 = (ushort)((data2[j++] << 8) + data2[j++]);
-                    BmsInstance.FormCfg1[1].SetProtectValue((Math.Round(ch22 / 1000.0, 3)).ToString("F3"));
-                    ushort ch23 = (ushort)((data2[j++] << 8) + data2[j++]);
-                    BmsInstance.FormCfg1[1].SetProtectionRecoveryValue((Math.Round(ch23 / 1000.0, 3)).ToString("F3"));
-                    byte ch24 = data2[j++];
-                    BmsInstance.FormCfg1[1].SetProtectionDelayValue((ch24 * 100).ToString());
+                    int cellOverdischargeOffset = 0;
+                    BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[cellOverdischargeOffset++] != 0 ? true : false;
+                    ushort cellOverdischargeWarning = (ushort)((_rpack.Bytes[cellOverdischargeOffset++] << 8) + _rpack.Bytes[cellOverdischargeOffset++]);
+                    BmsInstance.FormCfg1[1].SetWarnningValue((Math.Round(cellOverdischargeWarning / 1000.0, 3)).ToString("F3"));
+                    ushort cellOverdischargeProtect = (ushort)((_rpack.Bytes[cellOverdischargeOffset++] << 8) + _rpack.Bytes[cellOverdischargeOffset++]);
+                    BmsInstance.FormCfg1[1].SetProtectValue((Math.Round(cellOverdischargeProtect / 1000.0, 3)).ToString("F3"));
+                    ushort cellOverdischargeRecovery = (ushort)((_rpack.Bytes[cellOverdischargeOffset++] << 8) + _rpack.Bytes[cellOverdischargeOffset++]);
+                    BmsInstance.FormCfg1[1].SetProtectionRecoveryValue((Math.Round(cellOverdischargeRecovery / 1000.0, 3)).ToString("F3"));
+                    byte cellOverdischargeDelay = _rpack.Bytes[cellOverdischargeOffset++];
+                    BmsInstance.FormCfg1[1].SetProtectionDelayValue((cellOverdischargeDelay * 100).ToString());
                     break;
                 #endregion
                 #region 配置3
@@ -692,16 +688,16 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
-                    byte[] data3 = _rpack.Bytes;int z = 0;
-                    BmsInstance.FormCfg1[2].IsEnable = data3[z++] != 0 ? true : false;
-                    ushort ch31 = (ushort)((data3[z++] << 8) + data3[z++]);
-                    BmsInstance.FormCfg1[2].SetWarnningValue((Math.Round(ch31 / 1000.0, 3)).ToString("F3"));
-                    ushort ch32 = (ushort)((data3[z++] << 8) + data3[z++]);
-                    BmsInstance.FormCfg1[2].SetProtectValue((Math.Round(ch32 / 1000.0, 3)).ToString("F3"));
-                    ushort ch33 = (ushort)((data3[z++] << 8) + data3[z++]);
-                    BmsInstance.FormCfg1[2].SetProtectionRecoveryValue((Math.Round(ch33 / 1000.0, 3)).ToString("F3"));
-                    byte ch34 = data3[z++];
-                    BmsInstance.FormCfg1[2].SetProtectionDelayValue((ch34*100).ToString());
+                    int totalOverdischargeOffset = 0;
+                    BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[totalOverdischargeOffset++] != 0 ? true : false;
+                    ushort totalOverdischargeWarning = (ushort)((_rpack.Bytes[totalOverdischargeOffset++] << 8) + _rpack.Bytes[totalOverdischargeOffset++]);
+                    BmsInstance.FormCfg1[2].SetWarnningValue((Math.Round(totalOverdischargeWarning / 1000.0, 3)).ToString("F3"));
+                    ushort totalOverdischargeProtect = (ushort)((_rpack.Bytes[totalOverdischargeOffset++] << 8) + _rpack.Bytes[totalOverdischargeOffset++]);
+                    BmsInstance.FormCfg1[2].SetProtectValue((Math.Round(totalOverdischargeProtect / 1000.0, 3)).ToString("F3"));
+                    ushort totalOverdischargeRecovery = (ushort)((_rpack.Bytes[totalOverdischargeOffset++] << 8) + _rpack.Bytes[totalOverdischargeOffset++]);
+                    BmsInstance.FormCfg1[2].SetProtectionRecoveryValue((Math.Round(totalOverdischargeRecovery / 1000.0, 3)).ToString("F3"));
+                    byte totalOverdischargeDelay = _rpack.Bytes[totalOverdischargeOffset++];
+                    BmsInstance.FormCfg1[2].SetProtectionDelayValue((totalOverdischargeDelay*100).ToString());
                     break;
                 #endregion
                 #region 配置4
@@ -734,16 +730,16 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-                    byte[] data4 = _rpack.Bytes;int l = 0;
-                    BmsInstance.FormCfg1[3].IsEnable = data4[l++] != 0 ? true : false;
-                    ushort ch41 = (ushort)((data4[l++] << 8) + data4[l++]);
-                    BmsInstance.FormCfg1[3].SetWarnningValue((Math.Round(ch41 / 1000.0, 3)).ToString("F3"));
-                    ushort ch42 = (ushort)((data4[l++] << 8) + data4[l++]);
-                    BmsInstance.FormCfg1[3].SetProtectValue((Math.Round(ch42 / 1000.0, 3)).ToString("F3"));
-                    ushort ch43 = (ushort)((data4[l++] << 8) + data4[l++]);
-                    BmsInstance.FormCfg1[3].SetProtectionRecoveryValue((Math.Round(ch43 / 1000.0, 3)).ToString("F3"));
-                    byte ch44 = data4[l++];
-                    BmsInstance.FormCfg1[3].SetProtectionDelayValue((ch44 * 100).ToString());
+                    int totalOverchargeOffset = 0;
+                    BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[totalOverchargeOffset++] != 0 ? true : false;
+                    ushort totalOverchargeWarning = (ushort)((_rpack.Bytes[totalOverchargeOffset++] << 8) + _rpack.Bytes[totalOverchargeOffset++]);
+                    BmsInstance.FormCfg1[3].SetWarnningValue((Math.Round(totalOverchargeWarning / 1000.0, 3)).ToString("F3"));
+                    ushort totalOverchargeProtect = (ushort)((_rpack.Bytes[totalOverchargeOffset++] << 8) + _rpack.Bytes[totalOverchargeOffset++]);
+                    BmsInstance.FormCfg1[3].SetProtectValue((Math.Round(totalOverchargeProtect / 1000.0, 3)).ToString("F3"));
+                    ushort totalOverchargeRecovery = (ushort)((_rpack.Bytes[totalOverchargeOffset++] << 8) + _rpack.Bytes[totalOverchargeOffset++]);
+                    BmsInstance.FormCfg1[3].SetProtectionRecoveryValue((Math.Round(totalOverchargeRecovery / 1000.0, 3)).ToString("F3"));
+                    byte totalOverchargeDelay = _rpack.Bytes[totalOverchargeOffset++];
+                    BmsInstance.FormCfg1[3].SetProtectionDelayValue((totalOverchargeDelay * 100).ToString());
                     break;
                 #endregion
                 #region 配置5
@@ -776,17 +772,17 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-                    byte[] data5 = _rpack.Bytes;int m = 0;
+                    int chargeCurrentOffset = 0;
                     // This page writes into BmsCfgs rather than FormCfg1. The third value is the
                     // delay byte times 100.
-                    BmsInstance.BmsCfgs[0].IsEnable = data5[m++] != 0 ? true : false;
+                    BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[chargeCurrentOffset++] != 0 ? true : false;
                     
-                    ushort ch51 = (ushort)((data5[m++] << 8) + data5[m++]);
-                    BmsInstance.BmsCfgs[0].Configs[0].SetValue(ch51);
-                    ushort ch52 = (ushort)((data5[m++] << 8) + data5[m++]);
-                    BmsInstance.BmsCfgs[0].Configs[1].SetValue(ch52);
-                    byte ch53 = data5[m++];
-                    BmsInstance.BmsCfgs[0].Configs[2].SetValue(ch53*100);
+                    ushort chargeCurrentWarning = (ushort)((_rpack.Bytes[chargeCurrentOffset++] << 8) + _rpack.Bytes[chargeCurrentOffset++]);
+                    BmsInstance.BmsCfgs[0].Configs[0].SetValue(chargeCurrentWarning);
+                    ushort chargeCurrentProtect = (ushort)((_rpack.Bytes[chargeCurrentOffset++] << 8) + _rpack.Bytes[chargeCurrentOffset++]);
+                    BmsInstance.BmsCfgs[0].Configs[1].SetValue(chargeCurrentProtect);
+                    byte chargeCurrentDelay = _rpack.Bytes[chargeCurrentOffset++];
+                    BmsInstance.BmsCfgs[0].Configs[2].SetValue(chargeCurrentDelay*100);
                     break;
                 #endregion
                 #region 配置6
@@ -819,17 +815,17 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-                    byte[] data6 = _rpack.Bytes;int t = 0;
-                    BmsInstance.BmsCfgs[2].IsEnable = data6[t++] != 0 ? true : false;
+                    int dischargeCurrentOffset = 0;
+                    BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[dischargeCurrentOffset++] != 0 ? true : false;
                     
                     // These values are read as signed 16-bit and shown as magnitudes. For example,
                     // 0xFF38 (-200) is shown as 200.
-                    short ch61 = (short)((data6[t++] << 8) + data6[t++]);
-                    BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(ch61));
-                    short ch62 = (short)((data6[t++] << 8) + data6[t++]);
-                    BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(ch62));
-                    byte ch63 = data6[t++];
-                    BmsInstance.BmsCfgs[2].Configs[2].SetValue(ch63*100);
+                    short dischargeCurrentWarning = (short)((_rpack.Bytes[dischargeCurrentOffset++] << 8) + _rpack.Bytes[dischargeCurrentOffset++]);
+                    BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(dischargeCurrentWarning));
+                    short dischargeCurrentProtect1 = (short)((_rpack.Bytes[dischargeCurrentOffset++] << 8) + _rpack.Bytes[dischargeCurrentOffset++]);
+                    BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(dischargeCurrentProtect1));
+                    byte dischargeCurrentDelay1 = _rpack.Bytes[dischargeCurrentOffset++];
+                    BmsInstance.BmsCfgs[2].Configs[2].SetValue(dischargeCurrentDelay1*100);
                     break;
                 #endregion
                 case 0xDC:
@@ -861,25 +857,25 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
-                    byte[] data27 = _rpack.Bytes;int ac = 0;
+                    int highTemperatureOffset = 0;
                     // One enable byte governs two rows: FormCfg2[0] and FormCfg2[2] share it.
                     // Temperatures are in tenths of a kelvin with 273 subtracted. For example,
                     // 3280 becomes "55.00".
-                    BmsInstance.FormCfg2[0].IsEnable = data27[ac++] != 0 ? true : false;
-                    ushort ch271 = (ushort)((data27[ac++] << 8) + data27[ac++]);
-                    BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(ch271 / 10.0, 2) - 273).ToString("F2"));
-                    ushort ch272 = (ushort)((data27[ac++] << 8) + data27[ac++]);
-                    BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(ch272 / 10.0, 2) - 273).ToString("F2"));
-                    ushort ch273 = (ushort)((data27[ac++] << 8) + data27[ac++]);
-                    BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(ch273 / 10.0, 2) - 273).ToString("F2"));
+                    BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[highTemperatureOffset++] != 0 ? true : false;
+                    ushort chargeHighWarning = (ushort)((_rpack.Bytes[highTemperatureOffset++] << 8) + _rpack.Bytes[highTemperatureOffset++]);
+                    BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(chargeHighWarning / 10.0, 2) - 273).ToString("F2"));
+                    ushort chargeHighProtect = (ushort)((_rpack.Bytes[highTemperatureOffset++] << 8) + _rpack.Bytes[highTemperatureOffset++]);
+                    BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(chargeHighProtect / 10.0, 2) - 273).ToString("F2"));
+                    ushort chargeHighRecovery = (ushort)((_rpack.Bytes[highTemperatureOffset++] << 8) + _rpack.Bytes[highTemperatureOffset++]);
+                    BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(chargeHighRecovery / 10.0, 2) - 273).ToString("F2"));
 
                     BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                    ushort ch274 = (ushort)((data27[ac++] << 8) + data27[ac++]);
-                    BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(ch274 / 10.0, 2) - 273).ToString("F2"));
-                    ushort ch275 = (ushort)((data27[ac++] << 8) + data27[ac++]);
-                    BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(ch275 / 10.0, 2) - 273).ToString("F2"));
-                    ushort ch276 = (ushort)((data27[ac++] << 8) + data27[ac++]);
-                    BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(ch276 / 10.0, 2) - 273).ToString("F2"));
+                    ushort dischargeHighWarning = (ushort)((_rpack.Bytes[highTemperatureOffset++] << 8) + _rpack.Bytes[highTemperatureOffset++]);
+                    BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(dischargeHighWarning / 10.0, 2) - 273).ToString("F2"));
+                    ushort dischargeHighProtect = (ushort)((_rpack.Bytes[highTemperatureOffset++] << 8) + _rpack.Bytes[highTemperatureOffset++]);
+                    BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(dischargeHighProtect / 10.0, 2) - 273).ToString("F2"));
+                    ushort dischargeHighRecovery = (ushort)((_rpack.Bytes[highTemperatureOffset++] << 8) + _rpack.Bytes[highTemperatureOffset++]);
+                    BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(dischargeHighRecovery / 10.0, 2) - 273).ToString("F2"));
                     break;
                 case 0xDE:
                     if (_rpack.Bytes == null) return;
@@ -910,23 +906,23 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-                    byte[] data28 = _rpack.Bytes;int ad = 0;
-                    BmsInstance.FormCfg2[1].IsEnable = data28[ad++] != 0 ? true : false;
-                    ushort ch281 = (ushort)((data28[ad++] << 8) + data28[ad++]);
-                    BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(ch281 / 10.0, 2) - 273).ToString("F2"));
-                    ushort ch282 = (ushort)((data28[ad++] << 8) + data28[ad++]);
-                    BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(ch282 / 10.0, 2) - 273).ToString("F2"));
-                    ushort ch283 = (ushort)((data28[ad++] << 8) + data28[ad++]);
-                    BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(ch283 / 10.0, 2) - 273).ToString("F2"));
+                    int lowTemperatureOffset = 0;
+                    BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[lowTemperatureOffset++] != 0 ? true : false;
+                    ushort chargeLowWarning = (ushort)((_rpack.Bytes[lowTemperatureOffset++] << 8) + _rpack.Bytes[lowTemperatureOffset++]);
+                    BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(chargeLowWarning / 10.0, 2) - 273).ToString("F2"));
+                    ushort chargeLowProtect = (ushort)((_rpack.Bytes[lowTemperatureOffset++] << 8) + _rpack.Bytes[lowTemperatureOffset++]);
+                    BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(chargeLowProtect / 10.0, 2) - 273).ToString("F2"));
+                    ushort chargeLowRecovery = (ushort)((_rpack.Bytes[lowTemperatureOffset++] << 8) + _rpack.Bytes[lowTemperatureOffset++]);
+                    BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(chargeLowRecovery / 10.0, 2) - 273).ToString("F2"));
 
                     // FormCfg2[3] shares the enable byte with FormCfg2[1].
                     BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                    ushort ch284 = (ushort)((data28[ad++] << 8) + data28[ad++]);
-                    BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(ch284 / 10.0, 2) - 273).ToString("F2"));
-                    ushort ch285 = (ushort)((data28[ad++] << 8) + data28[ad++]);
-                    BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(ch285 / 10.0, 2) - 273).ToString("F2"));
-                    ushort ch286 = (ushort)((data28[ad++] << 8) + data28[ad++]);
-                    BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(ch286 / 10.0, 2) - 273).ToString("F2"));
+                    ushort dischargeLowWarning = (ushort)((_rpack.Bytes[lowTemperatureOffset++] << 8) + _rpack.Bytes[lowTemperatureOffset++]);
+                    BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(dischargeLowWarning / 10.0, 2) - 273).ToString("F2"));
+                    ushort dischargeLowProtect = (ushort)((_rpack.Bytes[lowTemperatureOffset++] << 8) + _rpack.Bytes[lowTemperatureOffset++]);
+                    BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(dischargeLowProtect / 10.0, 2) - 273).ToString("F2"));
+                    ushort dischargeLowRecovery = (ushort)((_rpack.Bytes[lowTemperatureOffset++] << 8) + _rpack.Bytes[lowTemperatureOffset++]);
+                    BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(dischargeLowRecovery / 10.0, 2) - 273).ToString("F2"));
                     break;
                 #region  配置7
                 case 0xE2://主机串数及设置BMS
@@ -958,12 +954,12 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-                    byte[] data7 = _rpack.Bytes;int p = 0;
-                    short ch71 = (short)((data7[p++] << 8) + data7[p++]);
-                    BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(ch71));
-                    byte ch72 = data7[p++];
+                    int dischargeCurrent2Offset = 0;
+                    short dischargeCurrentProtect2 = (short)((_rpack.Bytes[dischargeCurrent2Offset++] << 8) + _rpack.Bytes[dischargeCurrent2Offset++]);
+                    BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(dischargeCurrentProtect2));
+                    byte dischargeCurrentDelay2 = _rpack.Bytes[dischargeCurrent2Offset++];
                     // This delay byte is scaled by 25, not 100. For example, 4 becomes 100.
-                    BmsInstance.BmsCfgs[2].Configs[4].SetValue(ch72 * 25);
+                    BmsInstance.BmsCfgs[2].Configs[4].SetValue(dischargeCurrentDelay2 * 25);
                     break;
                 #endregion
                 case 0xE4:
@@ -995,9 +991,8 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-                    byte[] data25 = _rpack.Bytes;
-                    byte ch251 = data25[0];
-                    BmsInstance.BmsCfgs[2].Configs[5].SetValue(ch251 * 25);
+                    byte shortCircuitDelay = _rpack.Bytes[0];
+                    BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
                     break;
                 case 0xA8:
                     if (_rpack.Bytes == null) return;
@@ -1028,11 +1023,11 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
-                    byte[] data26 = _rpack.Bytes;int ab = 0;
-                    ushort ch261 = (ushort)((data26[ab++] << 8) + data26[ab++]);
-                    BmsInstance.BmsCfgs[3].Configs[2].SetValue(ch261 / 1000.0);
-                    ushort ch262 = (ushort)((data26[ab++] << 8) + data26[ab++]);
-                    BmsInstance.BmsCfgs[3].Configs[3].SetValue(ch262);
+                    int sleepOffset = 0;
+                    ushort sleepVoltage = (ushort)((_rpack.Bytes[sleepOffset++] << 8) + _rpack.Bytes[sleepOffset++]);
+                    BmsInstance.BmsCfgs[3].Configs[2].SetValue(sleepVoltage / 1000.0);
+                    ushort sleepDelay = (ushort)((_rpack.Bytes[sleepOffset++] << 8) + _rpack.Bytes[sleepOffset++]);
+                    BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
                     break;
                 #region 配置8
                 case 0xB5://主机串数及设置BMS
@@ -1064,11 +1059,11 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-                    byte[] data8 = _rpack.Bytes;int q = 0;
-                    ushort ch81 = (ushort)((data8[q++] << 8) + data8[q++]);
-                    BmsInstance.BmsCfgs[3].Configs[0].SetValue((double)(ch81 / 1000.0));
-                    ushort ch82 = (ushort)((data8[q++] << 8) + data8[q++]);
-                    BmsInstance.BmsCfgs[3].Configs[1].SetValue(ch82);
+                    int balanceOffset = 0;
+                    ushort balanceVoltage = (ushort)((_rpack.Bytes[balanceOffset++] << 8) + _rpack.Bytes[balanceOffset++]);
+                    BmsInstance.BmsCfgs[3].Configs[0].SetValue(balanceVoltage / 1000.0);
+                    ushort balanceVoltageDiff = (ushort)((_rpack.Bytes[balanceOffset++] << 8) + _rpack.Bytes[balanceOffset++]);
+                    BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
                     break;
                 #endregion
                 #region MOS开通时间
@@ -1101,13 +1096,13 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-                    byte[] data12 = _rpack.Bytes;int o = 0;
-                    ushort ch121 = (ushort)((data12[o++] << 8) + data12[o++]);
-                    BmsInstance.BmsCfgs[1].Configs[0].SetValue((double)(ch121 / 1000.0));
-                    ushort ch122 = (ushort)((data12[o++] << 8) + data12[o++]);
-                    BmsInstance.BmsCfgs[1].Configs[1].SetValue((ch122));
-                    byte ch123 = data12[o++];
-                    BmsInstance.BmsCfgs[1].Configs[2].SetValue((ch123));
+                    int batteryParameterOffset = 0;
+                    ushort cutOffVoltage = (ushort)((_rpack.Bytes[batteryParameterOffset++] << 8) + _rpack.Bytes[batteryParameterOffset++]);
+                    BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / 1000.0);
+                    ushort cutOffCurrent = (ushort)((_rpack.Bytes[batteryParameterOffset++] << 8) + _rpack.Bytes[batteryParameterOffset++]);
+                    BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
+                    byte lowWarning = _rpack.Bytes[batteryParameterOffset++];
+                    BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowWarning);
                     break;
                 #endregion
                 #region 配置9
@@ -1140,14 +1135,14 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-                    byte[] data9 = _rpack.Bytes;int r = 0;
-                    BmsInstance.FormCfg2[4].IsEnable = data9[r++] != 0 ? true : false;
-                    ushort ch91 = (ushort)((data9[r++] << 8) + data9[r++]);
-                    BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(ch91 / 10.0, 2) - 273).ToString("F2"));
-                    ushort ch92 = (ushort)((data9[r++] << 8) + data9[r++]);
-                    BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(ch92 / 10.0, 2) - 273).ToString("F2"));
-                    ushort ch93 = (ushort)((data9[r++] << 8) + data9[r++]);
-                    BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(ch93 / 10.0, 2) - 273).ToString("F2"));
+                    int mosHighOffset = 0;
+                    BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[mosHighOffset++] != 0 ? true : false;
+                    ushort mosHighWarning = (ushort)((_rpack.Bytes[mosHighOffset++] << 8) + _rpack.Bytes[mosHighOffset++]);
+                    BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(mosHighWarning / 10.0, 2) - 273).ToString("F2"));
+                    ushort mosHighProtect = (ushort)((_rpack.Bytes[mosHighOffset++] << 8) + _rpack.Bytes[mosHighOffset++]);
+                    BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(mosHighProtect / 10.0, 2) - 273).ToString("F2"));
+                    ushort mosHighRecovery = (ushort)((_rpack.Bytes[mosHighOffset++] << 8) + _rpack.Bytes[mosHighOffset++]);
+                    BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(mosHighRecovery / 10.0, 2) - 273).ToString("F2"));
                     break;
                 #endregion
                 #region 配置10
@@ -1183,39 +1178,39 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = string.Empty;
-                    byte[] data10 = _rpack.Bytes;int s = 0;
-                    BmsInstance.FormCfg2[6].IsEnable = data10[s++] != 0 ? true : false;
-                    ushort ch101 = (ushort)((data10[s++] << 8) + data10[s++]);
-                    BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(ch101 / 10.0, 2) - 273).ToString("F2"));
-                    ushort ch102 = (ushort)((data10[s++] << 8) + data10[s++]);
-                    BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(ch102 / 10.0, 2) - 273).ToString("F2"));
-                    ushort ch103 = (ushort)((data10[s++] << 8) + data10[s++]);
-                    BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(ch103 / 10.0, 2) - 273).ToString("F2"));
+                    int environmentOffset = 0;
+                    BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[environmentOffset++] != 0 ? true : false;
+                    ushort environmentHighWarning = (ushort)((_rpack.Bytes[environmentOffset++] << 8) + _rpack.Bytes[environmentOffset++]);
+                    BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(environmentHighWarning / 10.0, 2) - 273).ToString("F2"));
+                    ushort environmentHighProtect = (ushort)((_rpack.Bytes[environmentOffset++] << 8) + _rpack.Bytes[environmentOffset++]);
+                    BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(environmentHighProtect / 10.0, 2) - 273).ToString("F2"));
+                    ushort environmentHighRecovery = (ushort)((_rpack.Bytes[environmentOffset++] << 8) + _rpack.Bytes[environmentOffset++]);
+                    BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(environmentHighRecovery / 10.0, 2) - 273).ToString("F2"));
 
                     // FormCfg2[5] shares the enable byte with FormCfg2[6]. Its values follow the
                     // first three in the payload.
                     BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                    ushort ch104 = (ushort)((data10[s++] << 8) + data10[s++]);
-                    BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(ch104 / 10.0, 2) - 273).ToString("F2"));
-                    ushort ch105 = (ushort)((data10[s++] << 8) + data10[s++]);
-                    BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(ch105 / 10.0, 2) - 273).ToString("F2"));
-                    ushort ch106 = (ushort)((data10[s++] << 8) + data10[s++]);
-                    BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(ch106 / 10.0, 2) - 273).ToString("F2"));
+                    ushort environmentLowWarning = (ushort)((_rpack.Bytes[environmentOffset++] << 8) + _rpack.Bytes[environmentOffset++]);
+                    BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(environmentLowWarning / 10.0, 2) - 273).ToString("F2"));
+                    ushort environmentLowProtect = (ushort)((_rpack.Bytes[environmentOffset++] << 8) + _rpack.Bytes[environmentOffset++]);
+                    BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(environmentLowProtect / 10.0, 2) - 273).ToString("F2"));
+                    ushort environmentLowRecovery = (ushort)((_rpack.Bytes[environmentOffset++] << 8) + _rpack.Bytes[environmentOffset++]);
+                    BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(environmentLowRecovery / 10.0, 2) - 273).ToString("F2"));
                     break;
                 #endregion
                 #region 系统设置
                 case 0xA6://read system setting
                     if (_rpack.Bytes == null) return;
                     GlobalMaster.RestoreStatus();
-                    byte[] data11 = _rpack.Bytes;int u = 0;
-                    ushort ch111 = (ushort)((data11[u++] << 8) + data11[u++]);
+                    int capacityOffset = 0;
+                    ushort remainingCapacity = (ushort)((_rpack.Bytes[capacityOffset++] << 8) + _rpack.Bytes[capacityOffset++]);
                     // The three values arrive in units of 10. For example, a raw value of 12 is
                     // set as 120.
-                    BmsInstance.SystemCfgs[5].Configs[0].SetValue = ch111 * 10;
-                    ushort ch112 = (ushort)((data11[u++] << 8) + data11[u++]);
-                    BmsInstance.SystemCfgs[5].Configs[1].SetValue = ch112 * 10;
-                    ushort ch113 = (ushort)((data11[u++] << 8) + data11[u++]);
-                    BmsInstance.SystemCfgs[5].Configs[2].SetValue = ch113 * 10;
+                    BmsInstance.SystemCfgs[5].Configs[0].SetValue = remainingCapacity * 10;
+                    ushort fullCapacity = (ushort)((_rpack.Bytes[capacityOffset++] << 8) + _rpack.Bytes[capacityOffset++]);
+                    BmsInstance.SystemCfgs[5].Configs[1].SetValue = fullCapacity * 10;
+                    ushort designCapacity = (ushort)((_rpack.Bytes[capacityOffset++] << 8) + _rpack.Bytes[capacityOffset++]);
+                    BmsInstance.SystemCfgs[5].Configs[2].SetValue = designCapacity * 10;
                     Task.Factory.StartNew(() =>
                     {
                         BmsInstance.ShowSuccess = true;
@@ -1226,9 +1221,9 @@ namespace LorlaTec.Protocols._232Protocol
                 case 0xED:
                     if (_rpack.Bytes == null) return;
                     GlobalMaster.RestoreStatus();
-                    byte[] data13 = _rpack.Bytes;int v = 0;
-                    ushort ch131 = (ushort)((data13[v++] << 8) + data13[v++]);
-                    BmsInstance.SystemCfgs[3].Configs[0].SetValue = ch131;
+                    int startUpOffset = 0;
+                    ushort startUpCurrent = (ushort)((_rpack.Bytes[startUpOffset++] << 8) + _rpack.Bytes[startUpOffset++]);
+                    BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
                     Task.Factory.StartNew(() =>
                     {
                         BmsInstance.ShowSuccess = true;
@@ -1239,14 +1234,14 @@ namespace LorlaTec.Protocols._232Protocol
                 case 0xEB://协议和硬件设置
                     if (_rpack.Bytes == null) return;
                     GlobalMaster.RestoreStatus();
-                    byte[] data14 = _rpack.Bytes;int w = 0;
+                    int protocolSettingOffset = 0;
                     // Only an exact 3-byte payload is taken as the CAN protocol, RS485 protocol
                     // and mode. Any other length sets all three to -1.
-                    if (data14.Length == 3)//成功
+                    if (_rpack.Bytes.Length == 3)//成功
                     {
-                        BmsInstance.ProtocolSetting.CanProtocol = data14[w++];
-                        BmsInstance.ProtocolSetting.RS485Protocol = data14[w++];
-                        BmsInstance.ProtocolSetting.Mode = data14[w++];
+                        BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[protocolSettingOffset++];
+                        BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[protocolSettingOffset++];
+                        BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[protocolSettingOffset++];
                     }
                     else
                     {
@@ -1259,65 +1254,64 @@ namespace LorlaTec.Protocols._232Protocol
                 case 0x60://协议编号读取
                     if (_rpack.Bytes == null) return;
                     GlobalMaster.RestoreStatus();
-                    byte[] data15 = _rpack.Bytes;int x = 0;
+                    int protocolListOffset = 0;
                     // The layout is [CAN count][CAN serials…][RS485 count][RS485 serials…]. The
                     // guard checks that both counted lists fit before either is read. For example,
                     // 2 5 6 1 9 is two CAN entries and one RS485 entry.
-                    if (data15.Length < 2 || data15.Length < 2 + data15[0] || data15.Length < 2 + data15[0] + data15[1 + data15[0]]) break;
-                    byte CANnum = data15[x++];
+                    if (_rpack.Bytes.Length < 2 || _rpack.Bytes.Length < 2 + _rpack.Bytes[0] || _rpack.Bytes.Length < 2 + _rpack.Bytes[0] + _rpack.Bytes[1 + _rpack.Bytes[0]]) break;
+                    byte CANnum = _rpack.Bytes[protocolListOffset++];
                     BmsInstance.CANProtocolNumber = CANnum;
                     for (int i = 0; i < CANnum; i++)
                     {
-                        var item = new ProtocolItem(data15[x++]);
+                        var item = new ProtocolItem(_rpack.Bytes[protocolListOffset++]);
                         // The entries are added to the existing lists without clearing them first,
                         // so a repeated reply adds the entries again.
                         BmsInstance.CANProtocolList.Add(item);
                     }
-                    byte RS485num = data15[x++];
+                    byte RS485num = _rpack.Bytes[protocolListOffset++];
                     BmsInstance.RS485ProtocolNumber = RS485num;
                     for (int i = 0; i < RS485num; i++)
                     {
-                        var item = new ProtocolItem(data15[x++]);
+                        var item = new ProtocolItem(_rpack.Bytes[protocolListOffset++]);
                         BmsInstance.RS485ProtocolList.Add(item);
                     }
                     break;
                 case 0x61://协议编号和名称读取
                     if (_rpack.Bytes == null) return;
                     GlobalMaster.RestoreStatus();
-                    byte[] data16 = _rpack.Bytes;int y = 0;
-                    string unicodestr = string.Empty;
-                    if (data16.Length == 0) break;
-                    var num = data16[y++];
+                    int nameOffset = 0;
+                    if (_rpack.Bytes.Length == 0) break;
+                    var entryCount = _rpack.Bytes[nameOffset++];
                     // PACKCOMMAND holds the request that produced this reply. Byte 0 chooses how
                     // names are decoded, byte 1 chooses which list is filled, and byte 2 is the
                     // entry count that the reply must echo.
                     var isRS485 = _rpack.PACKCOMMAND[0] == 0x00 ? true : false;
                     // A reply whose count differs from the requested count is ignored as a whole.
-                    if (num == _rpack.PACKCOMMAND[2])
+                    if (entryCount == _rpack.PACKCOMMAND[2])
                     {
                         var list = _rpack.PACKCOMMAND[1] == 0x01 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
-                        for (var itemprotocolbari = 0; itemprotocolbari < num; itemprotocolbari++)
+                        for (var entryIndex = 0; entryIndex < entryCount; entryIndex++)
                         {
-                            if (y >= data16.Length)
+                            if (nameOffset >= _rpack.Bytes.Length)
                                 break;
-                            var protocolNumber = data16[y++];
+                            var protocolNumber = _rpack.Bytes[nameOffset++];
                             string target = "";
                             if (isRS485 == true)
                             {
-                                while (y < data16.Length)
+                                while (nameOffset < _rpack.Bytes.Length)
                                 {
-                                    var str = Encoding.ASCII.GetString(data16, y++, 1);
-                                    if (str == "\0")
+                                    var character = Encoding.ASCII.GetString(_rpack.Bytes, nameOffset++, 1);
+                                    if (character == "\0")
                                         break;
-                                    target += str;
+                                    target += character;
                                 }
                             }
                             else
                             {
                                 List<byte> bytes = new List<byte>();
-                                while (y < data16.Length)
+                                while (nameOffset < _rpack.Bytes.Length)
                                 {
-                                    byte currentByte = data16[y++];
+                                    byte currentByte = _rpack.Bytes[nameOffset++];
                                     if (currentByte == 0x00)
                                         break;
                                     bytes.Add(currentByte);
@@ -1346,13 +1340,13 @@ namespace LorlaTec.Protocols._232Protocol
                 case 0x62://协议编号配置
                     if (_rpack.Bytes == null) return;
                     GlobalMaster.RestoreStatus();
-                    byte[] data17 = _rpack.Bytes;int aa = 0;
+                    int protocolSerialOffset = 0;
                     // Success is a 2-byte reply of the CAN serial and then the RS485 serial. Each
                     // serial is converted back to its list position. Mode -2 marks that this came
                     // from a set reply, not a read.
-                    if (data17.Length == 2)//成功
+                    if (_rpack.Bytes.Length == 2)//成功
                     {
-                        var canPN = data17[aa++];
+                        var canPN = _rpack.Bytes[protocolSerialOffset++];
                         for (int i = 0; i < BmsInstance.CANProtocolList.Count(); i++)
                         {
                             if (BmsInstance.CANProtocolList[i].ProtocolSerial == canPN)
@@ -1361,7 +1355,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 break;
                             }
                         }
-                        var rPN = data17[aa++];
+                        var rPN = _rpack.Bytes[protocolSerialOffset++];
                         for (int i = 0; i < BmsInstance.RS485ProtocolList.Count(); i++)
                         {
                             if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == rPN)
@@ -1398,16 +1392,16 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                         break;
                     }
-                    byte[] data22 = _rpack.Bytes;int bi = 0;
+                    int moduleInfoOffset = 0;
                     // The first byte is a support flag: 1 means data follows, 0 means not
                     // supported, and a missing byte counts as 0xFF, which is an error.
-                    byte flag22 = data22.Length > 0 ? data22[bi++] : (byte)0xFF;
+                    byte moduleInfoFlag = _rpack.Bytes.Length > 0 ? _rpack.Bytes[moduleInfoOffset++] : (byte)0xFF;
                     // At least 7 bytes must follow the flag: the network state byte and a 6-byte
                     // MAC. For example, the MAC bytes 01 02 0A 0B 0C 0D are shown as
                     // "01020A0B0C0D".
-                    if (flag22 == 1 && data22.Length >= bi + 7)
+                    if (moduleInfoFlag == 1 && _rpack.Bytes.Length >= moduleInfoOffset + 7)
                     {
-                        byte netState = data22[bi++];
+                        byte netState = _rpack.Bytes[moduleInfoOffset++];
                         switch (netState)
                         {
                             case 0:
@@ -1430,20 +1424,20 @@ namespace LorlaTec.Protocols._232Protocol
                                 break;
                         }
                         byte[] macBytes = new byte[6];
-                        Array.Copy(_rpack.Bytes, bi, macBytes, 0, 6);
+                        Array.Copy(_rpack.Bytes, moduleInfoOffset, macBytes, 0, 6);
                         string macStr = BitConverter.ToString(macBytes).Replace("-", "");
                         BmsInstance.SystemCfgs[8].Configs[1].SetStrValue = macStr;
-                        bi += 6;
-                        string str2 = null, str3 = null, str5 = null, str6 = null;
-                        byte value4 = 0;
+                        moduleInfoOffset += 6;
+                        string firmwareVersion = null, license = null, ssid = null, password = null;
+                        byte rssi = 0;
                         // The rest is two length-prefixed strings, one raw byte, then two more
                         // strings. If any part is short, the reply is reported as an error and
                         // none of the five fields are changed.
-                        bool complete = TryReadAsciiField(data22, ref bi, out str2) && TryReadAsciiField(data22, ref bi, out str3) && bi < data22.Length;
+                        bool complete = TryReadAsciiField(_rpack.Bytes, ref moduleInfoOffset, out firmwareVersion) && TryReadAsciiField(_rpack.Bytes, ref moduleInfoOffset, out license) && moduleInfoOffset < _rpack.Bytes.Length;
                         if (complete)
                         {
-                            value4 = data22[bi++];
-                            complete = TryReadAsciiField(data22, ref bi, out str5) && TryReadAsciiField(data22, ref bi, out str6);
+                            rssi = _rpack.Bytes[moduleInfoOffset++];
+                            complete = TryReadAsciiField(_rpack.Bytes, ref moduleInfoOffset, out ssid) && TryReadAsciiField(_rpack.Bytes, ref moduleInfoOffset, out password);
                         }
                         if (!complete)
                         {
@@ -1455,12 +1449,12 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             break;
                         }
-                        BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = str2.Replace("\0", "").Replace(" ", "");
+                        BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = firmwareVersion.Replace("\0", "").Replace(" ", "");
                         // Line feeds in this field are widened to CRLF for display in a text box.
-                        BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = str3.Replace("\n", "\r\n").Replace("\0", "").Replace(" ", "");
-                        BmsInstance.SystemCfgs[8].Configs[4].SetStrValue = value4.ToString();
-                        BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = str5.Replace("\0", "").Replace(" ", "");
-                        BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = str6.Replace("\0", "").Replace(" ", "");
+                        BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = license.Replace("\n", "\r\n").Replace("\0", "").Replace(" ", "");
+                        BmsInstance.SystemCfgs[8].Configs[4].SetStrValue = rssi.ToString();
+                        BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = ssid.Replace("\0", "").Replace(" ", "");
+                        BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = password.Replace("\0", "").Replace(" ", "");
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1468,7 +1462,7 @@ namespace LorlaTec.Protocols._232Protocol
                             BmsInstance.ShowSuccess = false;
                         });
                     }
-                    else if (flag22 == 0)
+                    else if (moduleInfoFlag == 0)
                     {
                         Task.Factory.StartNew(() =>
                         {
@@ -1502,12 +1496,12 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                         break;
                     }
-                    byte[] data23 = _rpack.Bytes;int ci = 0;
-                    byte flag23 = data23.Length > 0 ? data23[ci++] : (byte)0xFF;
-                    string str23;
-                    if (flag23 == 1 && TryReadAsciiField(data23, ref ci, out str23))
+                    int moduleSnOffset = 0;
+                    byte moduleSnFlag = _rpack.Bytes.Length > 0 ? _rpack.Bytes[moduleSnOffset++] : (byte)0xFF;
+                    string moduleSn;
+                    if (moduleSnFlag == 1 && TryReadAsciiField(_rpack.Bytes, ref moduleSnOffset, out moduleSn))
                     {
-                        BmsInstance.SystemCfgs[9].Configs[0].SetStrValue = str23.Replace("\0", "").Replace(" ", "");
+                        BmsInstance.SystemCfgs[9].Configs[0].SetStrValue = moduleSn.Replace("\0", "").Replace(" ", "");
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1515,7 +1509,7 @@ namespace LorlaTec.Protocols._232Protocol
                             BmsInstance.ShowSuccess = false;
                         });
                     }
-                    else if (flag23 == 0)
+                    else if (moduleSnFlag == 0)
                     {
                         Task.Factory.StartNew(() =>
                         {
@@ -1549,14 +1543,13 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                         break;
                     }
-                    byte[] data24 = _rpack.Bytes;
                     // A status byte at offset 5 equal to 0 means success, with the sub-command at
                     // offsets 3 and 4. A value of 1 means not supported, and anything else is an
                     // error. This case reads fixed offsets without a length check.
-                    if (data24[5] == 0)
+                    if (_rpack.Bytes[5] == 0)
                     {
-                        int code24 = (data24[3] << 8) + data24[4];
-                        switch (code24)
+                        int subCommand = (_rpack.Bytes[3] << 8) + _rpack.Bytes[4];
+                        switch (subCommand)
                         {
                             case 0x0F03:
                                 Task.Factory.StartNew(() =>
@@ -1570,9 +1563,9 @@ namespace LorlaTec.Protocols._232Protocol
                                 // The signal byte is shown as a positive number with the label
                                 // "dbm*(-1)". For example, 65 means -65 dBm. A value of 0 is
                                 // reported as an error.
-                                if (data24[8] > 0)
+                                if (_rpack.Bytes[8] > 0)
                                 {
-                                    BmsInstance.SystemCfgs[10].Configs[1].SetStrValue = data24[8].ToString() + " dbm*(-1)";
+                                    BmsInstance.SystemCfgs[10].Configs[1].SetStrValue = _rpack.Bytes[8].ToString() + " dbm*(-1)";
                                     Task.Factory.StartNew(() =>
                                     {
                                         BmsInstance.ShowSuccess = true;
@@ -1590,9 +1583,9 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 break;
                             case 0x0F05:
-                                if (data24[8] > 0)
+                                if (_rpack.Bytes[8] > 0)
                                 {
-                                    BmsInstance.SystemCfgs[11].Configs[1].SetStrValue = data24[8].ToString() + " dbm*(-1)";
+                                    BmsInstance.SystemCfgs[11].Configs[1].SetStrValue = _rpack.Bytes[8].ToString() + " dbm*(-1)";
                                     Task.Factory.StartNew(() =>
                                     {
                                         BmsInstance.ShowSuccess = true;
@@ -1619,7 +1612,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 break;
                         }
                     }
-                    else if (data24[5] == 1)
+                    else if (_rpack.Bytes[5] == 1)
                     {
                         Task.Factory.StartNew(() =>
                         {
@@ -1646,75 +1639,74 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().IsPassThrough = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                        byte[] data18 = _rpack.Bytes;
                         // The layout is: bytes 2–3 sub-command, byte 4 status, bytes 5–6 the
                         // declared data length, and data from byte 7. len is capped by the bytes
                         // actually present, so the string reads stay within the payload.
-                        byte status = data18[4];//直通状态位
+                        byte status = _rpack.Bytes[4];//直通状态位
                         string info = "";
-                        int len = Math.Min(data18[5] << 8 | data18[6], data18.Length - 7);//直通命令字的长度
-                        switch (data18[2] << 8 | data18[3])
+                        int len = Math.Min(_rpack.Bytes[5] << 8 | _rpack.Bytes[6], _rpack.Bytes.Length - 7);//直通命令字的长度
+                        switch (_rpack.Bytes[2] << 8 | _rpack.Bytes[3])
                         {
                             case 0x0500:
-                                BmsInstance.DMParameter.GpsSignal = data18[7] == 1 ? ResourceManager.Current.GetStringResourceByKey("DM_Valid") : ResourceManager.Current.GetStringResourceByKey("DM_None");
-                                BmsInstance.DMParameter.Signal = data18[8].ToString();
-                                BmsInstance.DMParameter.SimCard = data18[9] == 1 ? ResourceManager.Current.GetStringResourceByKey("DM_Valid") : ResourceManager.Current.GetStringResourceByKey("DM_None");
-                                BmsInstance.DMParameter.NetworkReg = data18[10] == 1 ? ResourceManager.Current.GetStringResourceByKey("DM_Successful") : ResourceManager.Current.GetStringResourceByKey("DM_None");
-                                BmsInstance.DMParameter.Tcp = data18[11] == 1 ? ResourceManager.Current.GetStringResourceByKey("DM_Successful") : ResourceManager.Current.GetStringResourceByKey("DM_None");
-                                BmsInstance.DMParameter.ServerTimeOut = data18[12] == 1 ? ResourceManager.Current.GetStringResourceByKey("DM_Yes") : ResourceManager.Current.GetStringResourceByKey("DM_None");
-                                BmsInstance.DMParameter.NetWork = data18[14] == 1 ? ResourceManager.Current.GetStringResourceByKey("DM_Yes") : ResourceManager.Current.GetStringResourceByKey("DM_None");
-                                BmsInstance.DMParameter.ModuleStatus = data18[15] == 1 ? ResourceManager.Current.GetStringResourceByKey("DM_Restarting") : ResourceManager.Current.GetStringResourceByKey("DM_Normal");
-                                BmsInstance.DMParameter.GpsStatus = data18[16] == 1 ? ResourceManager.Current.GetStringResourceByKey("DM_Restarting") : ResourceManager.Current.GetStringResourceByKey("DM_Normal");
-                                BmsInstance.DMParameter.SimStatus = data18[17] == 1 ? ResourceManager.Current.GetStringResourceByKey("DM_Yes") : ResourceManager.Current.GetStringResourceByKey("DM_No");
-                                BmsInstance.DMParameter.ModuleSwitch = data18[18] == 1 ? ResourceManager.Current.GetStringResourceByKey("DM_Yes") : ResourceManager.Current.GetStringResourceByKey("DM_No");
+                                BmsInstance.DMParameter.GpsSignal = _rpack.Bytes[7] == 1 ? ResourceManager.Current.GetStringResourceByKey("DM_Valid") : ResourceManager.Current.GetStringResourceByKey("DM_None");
+                                BmsInstance.DMParameter.Signal = _rpack.Bytes[8].ToString();
+                                BmsInstance.DMParameter.SimCard = _rpack.Bytes[9] == 1 ? ResourceManager.Current.GetStringResourceByKey("DM_Valid") : ResourceManager.Current.GetStringResourceByKey("DM_None");
+                                BmsInstance.DMParameter.NetworkReg = _rpack.Bytes[10] == 1 ? ResourceManager.Current.GetStringResourceByKey("DM_Successful") : ResourceManager.Current.GetStringResourceByKey("DM_None");
+                                BmsInstance.DMParameter.Tcp = _rpack.Bytes[11] == 1 ? ResourceManager.Current.GetStringResourceByKey("DM_Successful") : ResourceManager.Current.GetStringResourceByKey("DM_None");
+                                BmsInstance.DMParameter.ServerTimeOut = _rpack.Bytes[12] == 1 ? ResourceManager.Current.GetStringResourceByKey("DM_Yes") : ResourceManager.Current.GetStringResourceByKey("DM_None");
+                                BmsInstance.DMParameter.NetWork = _rpack.Bytes[14] == 1 ? ResourceManager.Current.GetStringResourceByKey("DM_Yes") : ResourceManager.Current.GetStringResourceByKey("DM_None");
+                                BmsInstance.DMParameter.ModuleStatus = _rpack.Bytes[15] == 1 ? ResourceManager.Current.GetStringResourceByKey("DM_Restarting") : ResourceManager.Current.GetStringResourceByKey("DM_Normal");
+                                BmsInstance.DMParameter.GpsStatus = _rpack.Bytes[16] == 1 ? ResourceManager.Current.GetStringResourceByKey("DM_Restarting") : ResourceManager.Current.GetStringResourceByKey("DM_Normal");
+                                BmsInstance.DMParameter.SimStatus = _rpack.Bytes[17] == 1 ? ResourceManager.Current.GetStringResourceByKey("DM_Yes") : ResourceManager.Current.GetStringResourceByKey("DM_No");
+                                BmsInstance.DMParameter.ModuleSwitch = _rpack.Bytes[18] == 1 ? ResourceManager.Current.GetStringResourceByKey("DM_Yes") : ResourceManager.Current.GetStringResourceByKey("DM_No");
                                 break;
                             case 0x0502:
                                 // The address and port are fixed-width fields of 40 and 6 bytes.
                                 // Unused bytes stay in the string as padding.
-                                string ipAddress = Encoding.ASCII.GetString(data18, 7, 40)?.ToString() ?? "";
-                                string port = Encoding.ASCII.GetString(data18, 47, 6)?.ToString() ?? "";
+                                string ipAddress = Encoding.ASCII.GetString(_rpack.Bytes, 7, 40)?.ToString() ?? "";
+                                string port = Encoding.ASCII.GetString(_rpack.Bytes, 47, 6)?.ToString() ?? "";
                                 BmsInstance.DMParameter.ReadIp = ipAddress + ":" + port;
                                 break;
                             case 0x0503:
-                                BmsInstance.DMParameter.ReadSatelliteNumOfBoard = data18[7] << 8 | data18[8];
+                                BmsInstance.DMParameter.ReadSatelliteNumOfBoard = _rpack.Bytes[7] << 8 | _rpack.Bytes[8];
                                 break;
                             case 0x0505:
-                                BmsInstance.DMParameter.ReadMileage = (data18[7] << 8 | data18[8]);
+                                BmsInstance.DMParameter.ReadMileage = (_rpack.Bytes[7] << 8 | _rpack.Bytes[8]);
                                 break;
                             case 0x0506:
-                                BmsInstance.DMParameter.ReadICCID = Encoding.ASCII.GetString(data18, 7, len)?.ToString() ?? "";
+                                BmsInstance.DMParameter.ReadICCID = Encoding.ASCII.GetString(_rpack.Bytes, 7, len)?.ToString() ?? "";
                                 break;
                             case 0x0507:
-                                BmsInstance.DMParameter.ReadGpsService = Encoding.ASCII.GetString(data18, 7, len)?.ToString() ?? "";
+                                BmsInstance.DMParameter.ReadGpsService = Encoding.ASCII.GetString(_rpack.Bytes, 7, len)?.ToString() ?? "";
                                 break;
                             case 0x0509:
-                                BmsInstance.DMParameter.ReadConfigInfo = Encoding.ASCII.GetString(data18, 7, len)?.ToString() ?? "";
+                                BmsInstance.DMParameter.ReadConfigInfo = Encoding.ASCII.GetString(_rpack.Bytes, 7, len)?.ToString() ?? "";
                                 break;
                             case 0x050B:
-                                BmsInstance.DMParameter.ReadLoggingTime = data18[7];
+                                BmsInstance.DMParameter.ReadLoggingTime = _rpack.Bytes[7];
                                 break;
                             case 0x050C:
-                                BmsInstance.DMParameter.ReadCommandData = Encoding.ASCII.GetString(data18, 7, len)?.ToString() ?? "";
+                                BmsInstance.DMParameter.ReadCommandData = Encoding.ASCII.GetString(_rpack.Bytes, 7, len)?.ToString() ?? "";
                                 break;
                             case 0x050F:
-                                string ip = Encoding.ASCII.GetString(data18, 7, 40)?.ToString() ?? "";
-                                string oneport = Encoding.ASCII.GetString(data18, 47, 6)?.ToString() ?? "";
+                                string ip = Encoding.ASCII.GetString(_rpack.Bytes, 7, 40)?.ToString() ?? "";
+                                string oneport = Encoding.ASCII.GetString(_rpack.Bytes, 47, 6)?.ToString() ?? "";
                                 BmsInstance.DMParameter.ReadOtherIp = ip + ":" + oneport;
                                 break;
                             case 0x0511:
                                 // The two frequencies are big-endian 32-bit values. For example,
                                 // 00 00 0E 10 is 3600.
-                                BmsInstance.DMParameter.ReadOverallDataReportingFrequency = (data18[7] << 24) + (data18[8] << 16) + (data18[9] << 8) + data18[10];
-                                BmsInstance.DMParameter.ReadMonomerDataReportingFrequency = (data18[11] << 24) + (data18[12] << 16) + (data18[13] << 8) + data18[14];
+                                BmsInstance.DMParameter.ReadOverallDataReportingFrequency = (_rpack.Bytes[7] << 24) + (_rpack.Bytes[8] << 16) + (_rpack.Bytes[9] << 8) + _rpack.Bytes[10];
+                                BmsInstance.DMParameter.ReadMonomerDataReportingFrequency = (_rpack.Bytes[11] << 24) + (_rpack.Bytes[12] << 16) + (_rpack.Bytes[13] << 8) + _rpack.Bytes[14];
                                 break;
                             case 0x0513:
-                                BmsInstance.DMParameter.ReadAPN = Encoding.ASCII.GetString(data18, 7, len)?.ToString() ?? "";
+                                BmsInstance.DMParameter.ReadAPN = Encoding.ASCII.GetString(_rpack.Bytes, 7, len)?.ToString() ?? "";
                                 break;
                             case 0x0580:
-                                BmsInstance.DMParameter.ReadBluetoothCommandData = Encoding.ASCII.GetString(data18, 7, len)?.ToString() ?? "";
+                                BmsInstance.DMParameter.ReadBluetoothCommandData = Encoding.ASCII.GetString(_rpack.Bytes, 7, len)?.ToString() ?? "";
                                 break;
                             case 0x0581:
-                                BmsInstance.DMParameter.ReadUpgradeBluetoothFirmware = Encoding.ASCII.GetString(data18, 7, len)?.ToString() ?? "";
+                                BmsInstance.DMParameter.ReadUpgradeBluetoothFirmware = Encoding.ASCII.GetString(_rpack.Bytes, 7, len)?.ToString() ?? "";
                                 switch (status)
                                 {
                                     case 0x00:
@@ -1768,13 +1760,12 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().IsPassThrough = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                        byte[] data20 = _rpack.Bytes;
-                        int id = data20[0];
+                        int id = _rpack.Bytes[0];
                         // 获取长度和数据片段
-                        int length = data20[1] | data20[2];
+                        int length = _rpack.Bytes[1] | _rpack.Bytes[2];
                         // The sub-command data starts at offset 3. Take stops at the end of the
                         // payload, so a larger length only shortens the data.
-                        var cmdData = data20.Skip(3).Take(length).ToArray();
+                        var cmdData = _rpack.Bytes.Skip(3).Take(length).ToArray();
                         string info = null;
                         switch (id)
                         {
@@ -1884,13 +1875,13 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                         break;
                     }
-                    byte[] data21 = _rpack.Bytes;int ai = 0;
+                    int mcuInfoOffset = 0;
                     // The layout is: clock source byte (0 means external), abnormal flag (0 means
                     // normal), then a big-endian 16-bit operating time shown as a plain number.
-                    BmsInstance.MCUFreqClockType = data21[ai++] == 0 ? ResourceManager.Current.GetStringResourceByKey("external") : ResourceManager.Current.GetStringResourceByKey("internal");
-                    BmsInstance.AbnormalStatusOfMCU = data21[ai++] == 0 ? ResourceManager.Current.GetStringResourceByKey("normal") : ResourceManager.Current.GetStringResourceByKey("abnormal");
-                    ushort mu = (ushort)((data21[ai++] << 8) + data21[ai++]);
-                    BmsInstance.InternalMCUOperatingTime = mu.ToString();
+                    BmsInstance.MCUFreqClockType = _rpack.Bytes[mcuInfoOffset++] == 0 ? ResourceManager.Current.GetStringResourceByKey("external") : ResourceManager.Current.GetStringResourceByKey("internal");
+                    BmsInstance.AbnormalStatusOfMCU = _rpack.Bytes[mcuInfoOffset++] == 0 ? ResourceManager.Current.GetStringResourceByKey("normal") : ResourceManager.Current.GetStringResourceByKey("abnormal");
+                    ushort operatingTime = (ushort)((_rpack.Bytes[mcuInfoOffset++] << 8) + _rpack.Bytes[mcuInfoOffset++]);
+                    BmsInstance.InternalMCUOperatingTime = operatingTime.ToString();
                     Task.Factory.StartNew(() =>
                     {
                         BmsInstance.ShowSuccess = true;
@@ -1919,14 +1910,13 @@ namespace LorlaTec.Protocols._232Protocol
                     {
 
                         //检查数据内容 
-                        var data = _rpack.Bytes;
                         // The board replies with a fixed text prefix. Success is reported only
                         // when the first 25 bytes match it. Shorter replies, or replies with
                         // another first byte, show no result at all.
                         // 处理数据长度不足的情况
-                        if (data.Length > 25)
+                        if (_rpack.Bytes.Length > 25)
                         {
-                            if (data[0] == 0xE5)
+                            if (_rpack.Bytes[0] == 0xE5)
                             {
                                 // 检查前25个字节是否与预期相同
                                 byte[] expected =   // "复位寄存器的值是:" 的字节表示
@@ -1934,7 +1924,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, (byte)':'
                                 };
 
-                                if (data.Take(25).SequenceEqual(expected))
+                                if (_rpack.Bytes.Take(25).SequenceEqual(expected))
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
