@@ -71,18 +71,18 @@ namespace LorlaTec.Protocols._485Protocol
                         PACKAnalog analog = new PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
                         if (analog != null && analog.packs[0] != null)
                         {
-                            double tempsum = 0;
+                            double cellVoltageSum = 0;
                             // CurrentAdr is set before the plausibility check. A rejected reply
                             // still updates it.
                             BmsInstance.CurrentAdr = _rpack.adr;
-                            foreach (double d in analog.packs[0].SingleBatteryVoltages)
-                                tempsum += d;
+                            foreach (double voltage in analog.packs[0].SingleBatteryVoltages)
+                                cellVoltageSum += voltage;
 
                             //判断数据合法性，单体电压之和与总电压偏差过大时丢弃
-                            if(tempsum < (analog.packs[0].PackAllVoltage * (0.8)) || tempsum > (analog.packs[0].PackAllVoltage * (1.2)))
+                            if(cellVoltageSum < (analog.packs[0].PackAllVoltage * (0.8)) || cellVoltageSum > (analog.packs[0].PackAllVoltage * (1.2)))
                             {
                                 if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log == true)
-                                    LogHelper.WriteLog("解析42命令失败，总电压:" + analog.packs[0].PackAllVoltage.ToString() + "单体电压:" + tempsum.ToString() + ",丢弃");
+                                    LogHelper.WriteLog("解析42命令失败，总电压:" + analog.packs[0].PackAllVoltage.ToString() + "单体电压:" + cellVoltageSum.ToString() + ",丢弃");
                                 BootStrapper.Resolve<TaskManager>().errIndex += 1;
                                 break;
                             }
@@ -113,13 +113,13 @@ namespace LorlaTec.Protocols._485Protocol
                                     // every cell falls back to no alarm and not balanced.
                                     if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Count > 0)
                                     {
-                                        ObservableCollection<PACKData.AlarmEnum> packstates = new ObservableCollection<PACKData.AlarmEnum>();
-                                        ObservableCollection<bool> balanceStates = new ObservableCollection<bool>();
+                                        ObservableCollection<PACKData.AlarmEnum> oldAlarms = new ObservableCollection<PACKData.AlarmEnum>();
+                                        ObservableCollection<bool> oldBalanced = new ObservableCollection<bool>();
                                         foreach (SingleBatteryVoltage item in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries)
                                         {
 
-                                            packstates.Add(item.Alarm);
-                                            balanceStates.Add(item.IsBalanced);
+                                            oldAlarms.Add(item.Alarm);
+                                            oldBalanced.Add(item.IsBalanced);
 
                                         }
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Clear();
@@ -127,7 +127,7 @@ namespace LorlaTec.Protocols._485Protocol
                                         {
                                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.
                                                 Add(new SingleBatteryVoltage((i + 1), analog.packs[0].SingleBatteryVoltages[i],
-                                                analog.packs[0].BatteryNum <= packstates.Count ? packstates[i] : 0, analog.packs[0].BatteryNum <= balanceStates.Count ? balanceStates[i] : false, false));
+                                                analog.packs[0].BatteryNum <= oldAlarms.Count ? oldAlarms[i] : 0, analog.packs[0].BatteryNum <= oldBalanced.Count ? oldBalanced[i] : false, false));
                                         }
                                     }
                                     else
@@ -162,12 +162,12 @@ namespace LorlaTec.Protocols._485Protocol
                                         // As with the cells, temperature alarms come from 0x44 and
                                         // are put back by position. Positions beyond the old count
                                         // get the default alarm value.
-                                        ObservableCollection<PACKData.AlarmEnum> temppackstates = new ObservableCollection<PACKData.AlarmEnum>();
+                                        ObservableCollection<PACKData.AlarmEnum> oldAlarms = new ObservableCollection<PACKData.AlarmEnum>();
                                       
                                         foreach (Model.Monitoring.TemperatureInfo item in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures)
                                         {
 
-                                            temppackstates.Add(item.Alarm);
+                                            oldAlarms.Add(item.Alarm);
                                         }
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Clear();
 
@@ -182,19 +182,19 @@ namespace LorlaTec.Protocols._485Protocol
                                             {
                                                 BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.
                                                     Add(new Model.Monitoring.TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1), Math.Round((analog.packs[0].Temperatures[i] - 2730) * 0.1, 1),
-                                                    i < temppackstates.Count() ? temppackstates[i] : 0));
+                                                    i < oldAlarms.Count() ? oldAlarms[i] : 0));
                                             }
                                             else if (i == analog.packs[0].TemperatureNum - 2)
                                             {
                                                 BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.
                                                     Add(new Model.Monitoring.TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((analog.packs[0].Temperatures[i] - 2730) * 0.1, 1),
-                                                    i < temppackstates.Count() ? temppackstates[i] : 0));
+                                                    i < oldAlarms.Count() ? oldAlarms[i] : 0));
                                             }
                                             else if (i == analog.packs[0].TemperatureNum - 1)
                                             {
                                                 BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.
                                                     Add(new Model.Monitoring.TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((analog.packs[0].Temperatures[i] - 2730) * 0.1, 1),
-                                                    i < temppackstates.Count() ? temppackstates[i] : 0));
+                                                    i < oldAlarms.Count() ? oldAlarms[i] : 0));
                                             }
                                         }
                                     }
@@ -264,14 +264,14 @@ namespace LorlaTec.Protocols._485Protocol
 
                             BmsInstance.VAlarm = alarms.packs[0].PACKAllVoltage;
 
-                            bool[] IsBalance = BalancedStatus2Array(new byte[] { alarms.packs[0].EqualisationStates1, alarms.packs[0].EqualisationStates2 });
+                            bool[] balanceFlags = BalancedStatus2Array(new byte[] { alarms.packs[0].EqualisationStates1, alarms.packs[0].EqualisationStates2 });
                             if (alarms.packs[0].SingleBatteryAlarms != null)
                                 if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Count == alarms.packs[0].SingleBatteryAlarms.Length)
                                 {
                                     for (int i = 0; i < alarms.packs[0].SingleBatteryAlarms.Length; i++)
                                     {
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].Alarm = alarms.packs[0].SingleBatteryAlarms[i];
-                                        BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].IsBalanced = IsBalance[i];
+                                        BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].IsBalanced = balanceFlags[i];
                                     }
                                 }
 
@@ -381,7 +381,6 @@ namespace LorlaTec.Protocols._485Protocol
                         // characters, split 20 and 20. With 20 or fewer characters, PACKInfo is
                         // left unchanged.
                         int count = _rpack.InfoLen / 2;
-                        var bmsInfo = new byte[20];
                         bool isPackInfo = false;
                         int packinfocount = count - 20;
                         var packInfo = new byte[Math.Max(packinfocount, 0)];
@@ -391,8 +390,8 @@ namespace LorlaTec.Protocols._485Protocol
                         {
                             if (i <= 19)
                             {
-                                var v = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                bmsstrInfo = bmsstrInfo + v;
+                                var character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                bmsstrInfo = bmsstrInfo + character;
 
                             }
                             else
@@ -400,8 +399,8 @@ namespace LorlaTec.Protocols._485Protocol
                                 isPackInfo = true;
                                 if (i - 20 < packinfocount)
                                 {
-                                    var v = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    packstrinfo = packstrinfo + v;
+                                    var character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                    packstrinfo = packstrinfo + character;
                                 }
 
                             }
@@ -430,24 +429,23 @@ namespace LorlaTec.Protocols._485Protocol
 
                         try
                         {
-                            var bytes = _rpack.Bytes;
                             var data = new SinglePackData();
                             data.PackNo = BmsInstance.SelectPack;
                             var index = 0;
                             string date = string.Empty;
                             // The year byte is an offset from 2000. Unlike 0xB1, month, day and
                             // time are not zero-padded here.
-                            date += bytes[index++] + 2000;
+                            date += _rpack.Bytes[index++] + 2000;
                             date += '-';
-                            date += bytes[index++];
+                            date += _rpack.Bytes[index++];
                             date += '-';
-                            date += bytes[index++];
+                            date += _rpack.Bytes[index++];
                             date += ' ';
-                            date += bytes[index++];
+                            date += _rpack.Bytes[index++];
                             date += ':';
-                            date += bytes[index++];
+                            date += _rpack.Bytes[index++];
                             date += ':';
-                            date += bytes[index++];
+                            date += _rpack.Bytes[index++];
                             data.DataTime = date;
                             // The row number is taken from the count before the add is queued.
                             // Rows stay sequential only while each add finishes before the next
@@ -455,31 +453,31 @@ namespace LorlaTec.Protocols._485Protocol
                             data.Index = BmsInstance.BoardData.Count() + 1;
                             //单体电压
                             {
-                                var count = bytes[index++];
+                                var count = _rpack.Bytes[index++];
                                 for (int i = 0; i < count; i++)
                                 {
                                     // Cell voltages are a count byte followed by that many
                                     // big-endian 16-bit values. Temperatures below use the same
                                     // layout, in tenths of a kelvin with an offset of 2730.
-                                    data.SingleBMSVoltages.Add((ushort)(bytes[index++] * 256 + bytes[index++]));
+                                    data.SingleBMSVoltages.Add((ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]));
                                 }
                             }
                             //温度
                             {
-                                var count = bytes[index++];
+                                var count = _rpack.Bytes[index++];
                                 for (int i = 0; i < count; i++)
                                 {
-                                    var v = (double)((ushort)(bytes[index++] * 256 + bytes[index++]) - 2730) / 10;
-                                    data.Temperatures.Add(v);
+                                    var temperature = (double)((ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]) - 2730) / 10;
+                                    data.Temperatures.Add(temperature);
                                 }
                             }
                             //电流
-                            data.Current = (short)(bytes[index++] * 256 + bytes[index++]) / 100.0;
+                            data.Current = (short)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]) / 100.0;
                             //总电压
-                            data.TotalVoltage = (ushort)(bytes[index++] * 256 + bytes[index++]) / 1000.0;
+                            data.TotalVoltage = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]) / 1000.0;
                             //容量
-                            data.RemainingCapacity = (ushort)(bytes[index++] * 256 + bytes[index++]) * 10;
-                            data.FullCapacity = (ushort)(bytes[index++] * 256 + bytes[index++]) * 10;
+                            data.RemainingCapacity = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]) * 10;
+                            data.FullCapacity = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]) * 10;
 
                             // SOC is remaining divided by full, times 100, rounded and clamped to
                             // 0–100.
@@ -492,34 +490,34 @@ namespace LorlaTec.Protocols._485Protocol
 
                             // These five bytes are read in this order. They are then passed on as
                             // fault, protection and warning inputs below, so their position in the
-                            // record matters more than their names.
-                            var adr = bytes[index++];
-                            var can = bytes[index++];
-                            var bms = bytes[index++];
-                            var alarm = bytes[index++];
-                            var chk = bytes[index++];
+                            // record matters.
+                            var protectStates1 = _rpack.Bytes[index++];
+                            var protectStates2 = _rpack.Bytes[index++];
+                            var faultStates1 = _rpack.Bytes[index++];
+                            var alarmStates1 = _rpack.Bytes[index++];
+                            var alarmStates2 = _rpack.Bytes[index++];
 
                             // The trailing fields are optional. Each is read only if bytes remain
-                            // and otherwise stays 0. Two reserved bytes are skipped between cmd
-                            // and end.
-                            var cmd = (byte)0;
-                            if (bytes.Count() >= index + 1)
-                                cmd = bytes[index++];
+                            // and otherwise stays 0. Two reserved bytes are skipped between
+                            // instructionStates and faultStates2.
+                            var instructionStates = (byte)0;
+                            if (_rpack.Bytes.Count() >= index + 1)
+                                instructionStates = _rpack.Bytes[index++];
 
                             index += 2;//预留2字节
 
-                            var end = (byte)0;
-                            if (bytes.Count() >= index + 1)
-                                end = bytes[index++];
-                            var fan = (byte)0;
-                            if (bytes.Count() >= index + 1)
-                                fan = bytes[index++];
-                            var rec = (byte)0;
-                            if (bytes.Count() >= index + 1)
-                                rec = bytes[index++];
-                            var get = (byte)0;
-                            if (bytes.Count() >= index + 1)
-                                get = bytes[index++];
+                            var faultStates2 = (byte)0;
+                            if (_rpack.Bytes.Count() >= index + 1)
+                                faultStates2 = _rpack.Bytes[index++];
+                            var protectStates3 = (byte)0;
+                            if (_rpack.Bytes.Count() >= index + 1)
+                                protectStates3 = _rpack.Bytes[index++];
+                            var reasonStates1 = (byte)0;
+                            if (_rpack.Bytes.Count() >= index + 1)
+                                reasonStates1 = _rpack.Bytes[index++];
+                            var reasonStates2 = (byte)0;
+                            if (_rpack.Bytes.Count() >= index + 1)
+                                reasonStates2 = _rpack.Bytes[index++];
 
                             // An empty cell list makes Max throw. The catch below then stops
                             // record reading.
@@ -527,14 +525,15 @@ namespace LorlaTec.Protocols._485Protocol
                             data.SingleMinVoltage = data.SingleBMSVoltages.Min();
                             data.SingleVoltageDiff = data.SingleMaxVoltage - data.SingleMinVoltage;
 
-                            // The pairings are: bms with end for faults; adr, can, fan and cmd for
-                            // protection; alarm with chk for warnings; rec with get for the record
-                            // reason.
-                            data.ErrMsg = GetFaultStr(bms, end);
-                            data.ProtectMsg = GetProtectStr(adr, can, fan, cmd);
-                            data.WarnningMsg = GetAlarmStr(alarm, chk);
+                            // The pairings are: faultStates1 with faultStates2 for faults;
+                            // protectStates1, protectStates2, protectStates3 and instructionStates for
+                            // protection; alarmStates1 with alarmStates2 for warnings; reasonStates1
+                            // with reasonStates2 for the record reason.
+                            data.ErrMsg = GetFaultStr(faultStates1, faultStates2);
+                            data.ProtectMsg = GetProtectStr(protectStates1, protectStates2, protectStates3, instructionStates);
+                            data.WarnningMsg = GetAlarmStr(alarmStates1, alarmStates2);
                             //记录状态
-                            data.RecordReason = GetStatusStr(rec, get);
+                            data.RecordReason = GetStatusStr(reasonStates1, reasonStates2);
 
 
                             if (!BmsInstance.isGenedSaveRecordsCloumn)
@@ -565,20 +564,19 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var bytes = _rpack.Bytes;
                         string date = string.Empty;
-                        date += bytes[0] + 2000;
+                        date += _rpack.Bytes[0] + 2000;
                         date += '-';
                         // Month, day and time are padded to two digits here.
-                        date += bytes[1].ToString("D2");
+                        date += _rpack.Bytes[1].ToString("D2");
                         date += '-';
-                        date += bytes[2].ToString("D2");
+                        date += _rpack.Bytes[2].ToString("D2");
                         date += ' ';
-                        date += bytes[3].ToString("D2");
+                        date += _rpack.Bytes[3].ToString("D2");
                         date += ':';
-                        date += bytes[4].ToString("D2");
+                        date += _rpack.Bytes[4].ToString("D2");
                         date += ':';
-                        date += bytes[5].ToString("D2");
+                        date += _rpack.Bytes[5].ToString("D2");
                         BmsInstance.BMSTime = date;
 
                         Task.Factory.StartNew(() =>
@@ -625,17 +623,16 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
 
-                        var bytes = _rpack.Bytes;
                         var index = 0;
                         //总欠压
-                        BmsInstance.FormCfg1[0].IsEnable = bytes[index++] == 0 ? false : true;
-                        var v1 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round((v1 / 1000.0), 3).ToString("F3"));
-                        var v2 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round((v2 / 1000.0), 3).ToString("F3"));
-                        var v3 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round((v3 / 1000.0), 3).ToString("F3"));
-                        var delay = bytes[index++];
+                        BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[index++] == 0 ? false : true;
+                        var warning = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round((warning / 1000.0), 3).ToString("F3"));
+                        var protect = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round((protect / 1000.0), 3).ToString("F3"));
+                        var recovery = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round((recovery / 1000.0), 3).ToString("F3"));
+                        var delay = _rpack.Bytes[index++];
                         BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
 
 
@@ -675,17 +672,16 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
 
-                        var bytes = _rpack.Bytes;
                         var index = 0;
                         //总欠压
-                        BmsInstance.FormCfg1[1].IsEnable = bytes[index++] == 0 ? false : true;
-                        var v1 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round((v1 / 1000.0), 3).ToString("F3"));
-                        var v2 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round((v2 / 1000.0), 3).ToString("F3"));
-                        var v3 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round((v3 / 1000.0), 3).ToString("F3"));
-                        var delay = bytes[index++];
+                        BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[index++] == 0 ? false : true;
+                        var warning = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round((warning / 1000.0), 3).ToString("F3"));
+                        var protect = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round((protect / 1000.0), 3).ToString("F3"));
+                        var recovery = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round((recovery / 1000.0), 3).ToString("F3"));
+                        var delay = _rpack.Bytes[index++];
                         BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
 
 
@@ -726,21 +722,20 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
 
-                        var bytes = _rpack.Bytes;
                         var index = 0;
                         //总欠压
-                        BmsInstance.FormCfg1[2].IsEnable = bytes[index++] == 0 ? false : true;
-                        var v1 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round((v1 / 1000.0), 3).ToString("F3"));
+                        BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[index++] == 0 ? false : true;
+                        var warning = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round((warning / 1000.0), 3).ToString("F3"));
 
 
 
-                        var v2 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round((v2 / 1000.0), 3).ToString("F3"));
+                        var protect = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round((protect / 1000.0), 3).ToString("F3"));
 
-                        var v3 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round((v3 / 1000.0), 3).ToString("F3"));
-                        var delay = bytes[index++];
+                        var recovery = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round((recovery / 1000.0), 3).ToString("F3"));
+                        var delay = _rpack.Bytes[index++];
                         BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
 
                     }
@@ -775,17 +770,16 @@ namespace LorlaTec.Protocols._485Protocol
                                 BmsInstance.ShowErr = false;
                             });
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-                        var bytes = _rpack.Bytes;
                         var index = 0;
                         //总欠压
-                        BmsInstance.FormCfg1[3].IsEnable = bytes[index++] == 0 ? false : true;
-                        var v1 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round((v1 / 1000.0), 3).ToString("F3"));
-                        var v2 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round((v2 / 1000.0), 3).ToString("F3"));
-                        var v3 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round((v3 / 1000.0), 3).ToString("F3"));
-                        var delay = bytes[index++];
+                        BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[index++] == 0 ? false : true;
+                        var warning = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round((warning / 1000.0), 3).ToString("F3"));
+                        var protect = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round((protect / 1000.0), 3).ToString("F3"));
+                        var recovery = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round((recovery / 1000.0), 3).ToString("F3"));
+                        var delay = _rpack.Bytes[index++];
                         BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
 
                     }
@@ -820,20 +814,19 @@ namespace LorlaTec.Protocols._485Protocol
                                 BmsInstance.ShowErr = false;
                             });
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-                        var bytes = _rpack.Bytes;
                         var index = 0;
                         // The differential values are passed through unscaled. Only the delay is
                         // multiplied by 100.
-                        BmsInstance.BmsCfgs[0].IsEnable = bytes[index++] == 0 ? false : true;
-                        var v1 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(v1);
+                        BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[index++] == 0 ? false : true;
+                        var warning = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
 
 
-                        var v2 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(v2);
+                        var protect = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(protect);
 
 
-                        var delay = bytes[index++];
+                        var delay = _rpack.Bytes[index++];
                         BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
 
 
@@ -869,16 +862,15 @@ namespace LorlaTec.Protocols._485Protocol
                                 BmsInstance.ShowErr = false;
                             });
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-                        var bytes = _rpack.Bytes;
                         var index = 0;
-                        BmsInstance.BmsCfgs[2].IsEnable = bytes[index++] == 0 ? false : true;
+                        BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[index++] == 0 ? false : true;
                         // The currents are read as signed and stored as magnitudes. For example,
                         // 0xFF9C is -100 and is stored as 100.
-                        var v1 = (short)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(v1));
-                        var v2 = (short)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(v2));
-                        var delay = bytes[index++];
+                        var warning = (short)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
+                        var protect = (short)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protect));
+                        var delay = _rpack.Bytes[index++];
                         BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
                     }
                     break;
@@ -912,26 +904,25 @@ namespace LorlaTec.Protocols._485Protocol
                                 BmsInstance.ShowErr = false;
                             });
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
-                        var bytes = _rpack.Bytes;
                         var index = 0;
 
                         //温度
-                        BmsInstance.FormCfg2[0].IsEnable = bytes[index++] == 0 ? false : true;
-                        var v11 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(v11 / 10.0, 2) - 273).ToString("F2"));
-                        var v12 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(v12 / 10.0, 2) - 273).ToString("F2"));
-                        var v13 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(v13 / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[index++] == 0 ? false : true;
+                        var chargeHighWarning = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(chargeHighWarning / 10.0, 2) - 273).ToString("F2"));
+                        var chargeHighProtect = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(chargeHighProtect / 10.0, 2) - 273).ToString("F2"));
+                        var chargeHighRecovery = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(chargeHighRecovery / 10.0, 2) - 273).ToString("F2"));
 
                         //充电温度与放电温度参数一致
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                        var v21 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(v21 / 10.0, 2) - 273).ToString("F2"));
-                        var v22 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(v22 / 10.0, 2) - 273).ToString("F2"));
-                        var v23 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(v23 / 10.0, 2) - 273).ToString("F2"));
+                        var dischargeHighWarning = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(dischargeHighWarning / 10.0, 2) - 273).ToString("F2"));
+                        var dischargeHighProtect = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(dischargeHighProtect / 10.0, 2) - 273).ToString("F2"));
+                        var dischargeHighRecovery = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(dischargeHighRecovery / 10.0, 2) - 273).ToString("F2"));
 
                     }
                     break;
@@ -965,26 +956,25 @@ namespace LorlaTec.Protocols._485Protocol
                                 BmsInstance.ShowErr = false;
                             });
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-                        var bytes = _rpack.Bytes;
                         var index = 0;
 
                         //温度
-                        BmsInstance.FormCfg2[1].IsEnable = bytes[index++] == 0 ? false : true;
-                        var v11 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(v11 / 10.0, 2) - 273).ToString("F2"));
-                        var v12 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(v12 / 10.0, 2) - 273).ToString("F2"));
-                        var v13 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(v13 / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[index++] == 0 ? false : true;
+                        var chargeLowWarning = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(chargeLowWarning / 10.0, 2) - 273).ToString("F2"));
+                        var chargeLowProtect = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(chargeLowProtect / 10.0, 2) - 273).ToString("F2"));
+                        var chargeLowRecovery = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(chargeLowRecovery / 10.0, 2) - 273).ToString("F2"));
 
                         //充电温度与放电温度参数一致
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                        var v21 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(v21 / 10.0, 2) - 273).ToString("F2"));
-                        var v22 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(v22 / 10.0, 2) - 273).ToString("F2"));
-                        var v23 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(v23 / 10.0, 2) - 273).ToString("F2"));
+                        var dischargeLowWarning = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(dischargeLowWarning / 10.0, 2) - 273).ToString("F2"));
+                        var dischargeLowProtect = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(dischargeLowProtect / 10.0, 2) - 273).ToString("F2"));
+                        var dischargeLowRecovery = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(dischargeLowRecovery / 10.0, 2) - 273).ToString("F2"));
 
                     }
                     break;
@@ -1018,14 +1008,13 @@ namespace LorlaTec.Protocols._485Protocol
                                 BmsInstance.ShowErr = false;
                             });
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-                        var bytes = _rpack.Bytes;
                         var index = 0;
-                        var v1 = (short)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(v1));
+                        var dischargeCurrentProtect2 = (short)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(dischargeCurrentProtect2));
 
                         // This single byte is scaled by 25. For example, 4 gives 100.
-                        var v2 = bytes[index++];
-                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(v2 * 25);
+                        var dischargeCurrentDelay2 = _rpack.Bytes[index++];
+                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(dischargeCurrentDelay2 * 25);
 
                     }
                     break;
@@ -1059,11 +1048,10 @@ namespace LorlaTec.Protocols._485Protocol
                                 BmsInstance.ShowErr = false;
                             });
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-                        var bytes = _rpack.Bytes;
                         var index = 0;
                         // Only the first byte is used, scaled by 25.
-                        var v1 = bytes[index];
-                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(v1 * 25);
+                        var shortCircuitDelay = _rpack.Bytes[index];
+                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
                     }
                     break;
                 case (byte)0XA8://write overtemperature
@@ -1096,14 +1084,13 @@ namespace LorlaTec.Protocols._485Protocol
                                 BmsInstance.ShowErr = false;
                             });
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
-                        var bytes = _rpack.Bytes;
                         var index = 0;
-                        var v1 = (ushort)(bytes[index++] * 256 + bytes[index++]);
+                        var sleepVoltage = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
                         // The first value is in thousandths and the second is passed through
                         // unchanged. 0xB6 below uses the same layout for Configs 0 and 1.
-                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(v1 / 1000.0);
-                        var v2 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(v2);
+                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(sleepVoltage / 1000.0);
+                        var sleepDelay = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
 
                     }
                     break;
@@ -1137,12 +1124,11 @@ namespace LorlaTec.Protocols._485Protocol
                                 BmsInstance.ShowErr = false;
                             });
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-                        var bytes = _rpack.Bytes;
                         var index = 0;
-                        var v1 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(v1 / 1000.0);
-                        var v2 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(v2);
+                        var balanceVoltage = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(balanceVoltage / 1000.0);
+                        var balanceVoltageDiff = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
 
                     }
                     break;
@@ -1176,17 +1162,16 @@ namespace LorlaTec.Protocols._485Protocol
                                 BmsInstance.ShowErr = false;
                             });
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-                        var bytes = _rpack.Bytes;
                         var index = 0;
-                        var v1 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(v1 / 1000.0);
-                        var v2 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(v2);
+                        var cutOffVoltage = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / 1000.0);
+                        var cutOffCurrent = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
                         // Bytes 5 and 6 are stored as they are, without scaling.
-                        var v3 = bytes[index++];
-                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(v3);
-                        var v4 = bytes[index++];
-                        BmsInstance.BmsCfgs[1].Configs[3].SetValue(v4);
+                        var lowWarning = _rpack.Bytes[index++];
+                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowWarning);
+                        var overChargeDelay = _rpack.Bytes[index++];
+                        BmsInstance.BmsCfgs[1].Configs[3].SetValue(overChargeDelay);
 
                     }
                     break;
@@ -1220,15 +1205,14 @@ namespace LorlaTec.Protocols._485Protocol
                                 BmsInstance.ShowErr = false;
                             });
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-                        var bytes = _rpack.Bytes;
                         var index = 0;
-                        BmsInstance.FormCfg2[4].IsEnable = bytes[index++] == 0 ? false : true;
-                        var v11 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(v11 / 10.0, 2) - 273).ToString("F2"));
-                        var v12 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(v12 / 10.0, 2) - 273).ToString("F2"));
-                        var v13 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(v13 / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[index++] == 0 ? false : true;
+                        var warning = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                        var protect = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(protect / 10.0, 2) - 273).ToString("F2"));
+                        var recovery = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
 
                     }
                     break;
@@ -1267,24 +1251,23 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         BmsInstance.ReadStatu = string.Empty;
 
-                        var bytes = _rpack.Bytes;
                         var index = 0;
                         // Index 6 is filled first, then index 5. The second triple shares the
                         // first triple's enable byte.
-                        BmsInstance.FormCfg2[6].IsEnable = bytes[index++] == 0 ? false : true;
-                        var v11 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(v11 / 10.0, 2) - 273).ToString("F2"));
-                        var v12 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(v12 / 10.0, 2) - 273).ToString("F2"));
-                        var v13 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(v13 / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[index++] == 0 ? false : true;
+                        var highWarning = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(highWarning / 10.0, 2) - 273).ToString("F2"));
+                        var highProtect = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(highProtect / 10.0, 2) - 273).ToString("F2"));
+                        var highRecovery = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(highRecovery / 10.0, 2) - 273).ToString("F2"));
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                        var v11_2 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(v11_2 / 10.0, 2) - 273).ToString("F2"));
-                        var v12_2 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(v12_2 / 10.0, 2) - 273).ToString("F2"));
-                        var v13_2 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(v13_2 / 10.0, 2) - 273).ToString("F2"));
+                        var lowWarning = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(lowWarning / 10.0, 2) - 273).ToString("F2"));
+                        var lowProtect = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(lowProtect / 10.0, 2) - 273).ToString("F2"));
+                        var lowRecovery = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(lowRecovery / 10.0, 2) - 273).ToString("F2"));
 
                     }
                     break;
@@ -1292,15 +1275,14 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var bytes = _rpack.Bytes;
                         var index = 0;
                         // Three big-endian 16-bit values, each multiplied by 10.
-                        var v1 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = (v1 * 10);
-                        var v2 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = (v2 * 10);
-                        var v3 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = (v3 * 10);
+                        var remainingCapacity = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = (remainingCapacity * 10);
+                        var fullCapacity = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = (fullCapacity * 10);
+                        var designCapacity = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = (designCapacity * 10);
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1314,10 +1296,9 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var bytes = _rpack.Bytes;
                         var index = 0;
-                        var v1 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = (v1);
+                        var startUpCurrent = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = (startUpCurrent);
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1332,20 +1313,19 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var bytes = _rpack.Bytes;
                         var index = 0;
                         // Layout: two single bytes, two 16-bit values multiplied by 10, then an
                         // enable byte where only 1 counts as true.
-                        var v1 = bytes[index++];
-                        BmsInstance.SystemCfgs[8].Configs[1].SetValue = (v1);
-                        var v2 = bytes[index++];
-                        BmsInstance.SystemCfgs[8].Configs[2].SetValue = (v2);
-                        var v3 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.SystemCfgs[8].Configs[3].SetValue = (v3 * 10);
-                        var v4 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.SystemCfgs[8].Configs[4].SetValue = (v4 * 10);
-                        var v5 = bytes[index++];
-                        BmsInstance.SystemCfgs[8].Configs[0].BValue = (v5 == 1);
+                        var chargeCutOffSoc = _rpack.Bytes[index++];
+                        BmsInstance.SystemCfgs[8].Configs[1].SetValue = (chargeCutOffSoc);
+                        var dischargeCutOffSoc = _rpack.Bytes[index++];
+                        BmsInstance.SystemCfgs[8].Configs[2].SetValue = (dischargeCutOffSoc);
+                        var chargeCutOffVoltage = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.SystemCfgs[8].Configs[3].SetValue = (chargeCutOffVoltage * 10);
+                        var dischargeCutOffVoltage = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.SystemCfgs[8].Configs[4].SetValue = (dischargeCutOffVoltage * 10);
+                        var enable = _rpack.Bytes[index++];
+                        BmsInstance.SystemCfgs[8].Configs[0].BValue = (enable == 1);
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1359,15 +1339,14 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var bytes = _rpack.Bytes;
                         var index = 0;
                         // A big-endian 32-bit value. A top byte of 0x80 or more gives a negative
                         // int.
-                        int val = bytes[index++] << 24
-                                  | bytes[index++] << 16
-                                  | bytes[index++] << 8
-                                  | bytes[index++];
-                        BmsInstance.SystemCfgs[9].Configs[0].SetValue = ((int)val);
+                        int recordCount = _rpack.Bytes[index++] << 24
+                                  | _rpack.Bytes[index++] << 16
+                                  | _rpack.Bytes[index++] << 8
+                                  | _rpack.Bytes[index++];
+                        BmsInstance.SystemCfgs[9].Configs[0].SetValue = (recordCount);
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1381,18 +1360,17 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var bytes = _rpack.Bytes;
                         var index = 0;
-                        var v1 = bytes[index++];
-                        BmsInstance.SystemCfgs[10].Configs[0].BValue = (v1 == 1);
+                        var enable = _rpack.Bytes[index++];
+                        BmsInstance.SystemCfgs[10].Configs[0].BValue = (enable == 1);
 
                         // Tenths of a kelvin minus 273, rounded to 2 places. For example, 2981
                         // gives 25.1.
-                        var v2 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.SystemCfgs[10].Configs[1].SetValue = (Math.Round(v2 / 10.0, 2) - 273);
+                        var warning = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.SystemCfgs[10].Configs[1].SetValue = (Math.Round(warning / 10.0, 2) - 273);
 
-                        var v3 = (ushort)(bytes[index++] * 256 + bytes[index++]);
-                        BmsInstance.SystemCfgs[10].Configs[2].SetValue = (Math.Round(v3 / 10.0, 2) - 273);
+                        var protect = (ushort)(_rpack.Bytes[index++] * 256 + _rpack.Bytes[index++]);
+                        BmsInstance.SystemCfgs[10].Configs[2].SetValue = (Math.Round(protect / 10.0, 2) - 273);
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1406,15 +1384,14 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var bytes = _rpack.Bytes;
                         var index = 0;
                         // Exactly three bytes are expected: CAN, RS485 and mode, each as the raw
                         // byte value. Any other length sets all three to -1.
-                        if (bytes.Length == 3)
+                        if (_rpack.Bytes.Length == 3)
                         {
-                            BmsInstance.ProtocolSetting.CanProtocol = bytes[index++];
-                            BmsInstance.ProtocolSetting.RS485Protocol = bytes[index++];
-                            BmsInstance.ProtocolSetting.Mode = bytes[index++];
+                            BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[index++];
+                            BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[index++];
+                            BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[index++];
                         }
                         else
                         {
@@ -1429,24 +1406,23 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var bytes = _rpack.Bytes;
                         var index = 0;
                         //canCount
-                        var protocolCount = bytes[index++];
-                        BmsInstance.CANProtocolNumber = protocolCount;
+                        var canProtocolCount = _rpack.Bytes[index++];
+                        BmsInstance.CANProtocolNumber = canProtocolCount;
                         // Entries are appended to the existing list and are never cleared here. A
                         // second 0x60 reply therefore adds the same serials again.
-                        for (int i = 0; i < protocolCount; i++)
+                        for (int i = 0; i < canProtocolCount; i++)
                         {
-                            BmsInstance.CANProtocolList.Add(new ProtocolItem(bytes[index++]));
+                            BmsInstance.CANProtocolList.Add(new ProtocolItem(_rpack.Bytes[index++]));
                         }
 
                         //rs485Count
-                        var protocolCount1 = bytes[index++];
-                        BmsInstance.RS485ProtocolNumber = protocolCount1;
-                        for (int i = 0; i < protocolCount1; i++)
+                        var rs485ProtocolCount = _rpack.Bytes[index++];
+                        BmsInstance.RS485ProtocolNumber = rs485ProtocolCount;
+                        for (int i = 0; i < rs485ProtocolCount; i++)
                         {
-                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(bytes[index++]));
+                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(_rpack.Bytes[index++]));
                         }
                     }
 
@@ -1455,10 +1431,8 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var bytes = _rpack.Bytes;
                         var index = 0;
-                        var names = string.Empty;
-                        var protoclSum = bytes[index++];
+                        var protoclSum = _rpack.Bytes[index++];
                         // PACKCOMMAND[0] chooses how names are read. When it is 0, each name is
                         // read one byte at a time as ASCII up to the first NUL. Otherwise the raw
                         // bytes are collected and an encoding is chosen for them below.
@@ -1472,46 +1446,46 @@ namespace LorlaTec.Protocols._485Protocol
                             ObservableCollection<ProtocolItem> tempProtocolList = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
                             for (int i = 0; i < protoclSum; i++)
                             {
-                                var protocolNumber = bytes[index++];
+                                var protocolNumber = _rpack.Bytes[index++];
                                 string protocolName = "";
 
                                 if (isutf)
                                 {
                                     // Both loops also stop at the end of the buffer. A last name
                                     // without a terminating NUL still takes the bytes that remain.
-                                    while (index < bytes.Length)
+                                    while (index < _rpack.Bytes.Length)
                                     {
-                                        var str = Encoding.ASCII.GetString(bytes, index++, 1);
-                                        if (str == "\0")
+                                        var character = Encoding.ASCII.GetString(_rpack.Bytes, index++, 1);
+                                        if (character == "\0")
                                             break;
-                                        protocolName += str;
+                                        protocolName += character;
                                     }
 
                                 }
                                 else
                                 {
-                                    List<byte> data = new List<byte>();
-                                    while (index < bytes.Length)
+                                    List<byte> nameBytes = new List<byte>();
+                                    while (index < _rpack.Bytes.Length)
                                     {
-                                        var temp = bytes[index++];
-                                        if (temp == 0)
+                                        var nameByte = _rpack.Bytes[index++];
+                                        if (nameByte == 0)
                                             break;
-                                        data.Add(temp);
+                                        nameBytes.Add(nameByte);
                                     }
                                     //E开头为UTF8
-                                    if (BitConverter.ToString(data.ToArray()).Replace("-","").StartsWith("E"))
-                                        protocolName = Encoding.UTF8.GetString(data.ToArray());
+                                    if (BitConverter.ToString(nameBytes.ToArray()).Replace("-","").StartsWith("E"))
+                                        protocolName = Encoding.UTF8.GetString(nameBytes.ToArray());
                                     else
-                                        protocolName = Encoding.GetEncoding("GB2312").GetString(data.ToArray());
+                                        protocolName = Encoding.GetEncoding("GB2312").GetString(nameBytes.ToArray());
 
                                 }
 
                                 // A name is stored only on an item whose serial is already in the
                                 // list, which the 0x60 reply fills. Names for unknown serials are
                                 // read past so the index stays aligned, and then dropped.
-                                var get = tempProtocolList.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
-                                if (get != null)
-                                    get.ProtocolName = protocolName;
+                                var protocol = tempProtocolList.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
+                                if (protocol != null)
+                                    protocol.ProtocolName = protocolName;
                             }
 
 
@@ -1523,17 +1497,16 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var bytes = _rpack.Bytes;
                         var index = 0;
                         // Exactly two bytes are expected, a CAN serial then an RS485 serial. Any
                         // other length resets both selections to -1 but still marks the source as
                         // -2.
-                        if (bytes.Length == 2)
+                        if (_rpack.Bytes.Length == 2)
                         {
-                            var v1 = bytes[index++];
+                            var canSerial = _rpack.Bytes[index++];
                             for (int i = 0; i < BmsInstance.CANProtocolList.Count(); i++)
                             {
-                                if (BmsInstance.CANProtocolList[i].ProtocolSerial == v1)
+                                if (BmsInstance.CANProtocolList[i].ProtocolSerial == canSerial)
                                 {
                                     // Unlike 0xEB, this stores the position in the list, not the
                                     // raw protocol serial. If no item has that serial, the
@@ -1542,12 +1515,12 @@ namespace LorlaTec.Protocols._485Protocol
                                     break;
                                 }
                             }
-                            var v2 = bytes[index++];
+                            var rs485Serial = _rpack.Bytes[index++];
                             for (int k = 0; k < BmsInstance.RS485ProtocolList.Count(); k++)
                             {
                                 // The same lookup by position applies to RS485. An unmatched
                                 // serial leaves RS485Protocol as it was.
-                                if (BmsInstance.RS485ProtocolList[k].ProtocolSerial == v2)
+                                if (BmsInstance.RS485ProtocolList[k].ProtocolSerial == rs485Serial)
                                 {
                                     BmsInstance.ProtocolSetting.RS485Protocol = k;
                                     break;
@@ -1569,9 +1542,8 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var bytes = _rpack.Bytes;
                         var index = 0;
-                        var moduleNum = bytes[index++];
+                        var moduleNum = _rpack.Bytes[index++];
 
                         BmsInstance.SummaryData.ModuleNum = moduleNum;
 
@@ -1586,161 +1558,161 @@ namespace LorlaTec.Protocols._485Protocol
                         }
 
                         //系统总压
-                        var sysVoltage = (ushort)((bytes[index++] * 256) + bytes[index++]);
+                        var sysVoltage = (ushort)((_rpack.Bytes[index++] * 256) + _rpack.Bytes[index++]);
                         BmsInstance.SummaryData.SystemVoltage = sysVoltage;
                         //系统总流
-                        var sysCurrent = (bytes[index++] << 24) + (bytes[index++] << 16) + (bytes[index++] << 8) + bytes[index++];
+                        var sysCurrent = (_rpack.Bytes[index++] << 24) + (_rpack.Bytes[index++] << 16) + (_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++];
                         BmsInstance.SummaryData.SystemCurrent = sysCurrent/100.0;
                         //系统总剩余电量
-                        var sysRemainCapacity = (bytes[index++] << 24) + (bytes[index++] << 16) + (bytes[index++] << 8) + bytes[index++];
+                        var sysRemainCapacity = (_rpack.Bytes[index++] << 24) + (_rpack.Bytes[index++] << 16) + (_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++];
                         BmsInstance.SummaryData.SystemRemainCapacity = sysRemainCapacity*10 ;
-                        var sysFullyCapacity = (bytes[index++] << 24) + (bytes[index++] << 16) + (bytes[index++] << 8) + bytes[index++];
+                        var sysFullyCapacity = (_rpack.Bytes[index++] << 24) + (_rpack.Bytes[index++] << 16) + (_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++];
                         BmsInstance.SummaryData.SystemFullyCapacity = sysFullyCapacity * 10 ;
-                        var sysDesignCapacity = (bytes[index++] << 24) + (bytes[index++] << 16) + (bytes[index++] << 8) + bytes[index++];
+                        var sysDesignCapacity = (_rpack.Bytes[index++] << 24) + (_rpack.Bytes[index++] << 16) + (_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++];
                         BmsInstance.SummaryData.SystemDesignCapacity = sysDesignCapacity * 10;
                         //系统允许最大充电电流
-                        var systemCharCurrent = (short)((bytes[index++] * 256) + bytes[index++]);
+                        var systemCharCurrent = (short)((_rpack.Bytes[index++] * 256) + _rpack.Bytes[index++]);
                         BmsInstance.SummaryData.RequestCHGCurrent = systemCharCurrent / 10.0;
                         //系统允许最大充电电压
-                        var systemCharVoltage = (ushort)((bytes[index++] * 256) + bytes[index++]);
+                        var systemCharVoltage = (ushort)((_rpack.Bytes[index++] * 256) + _rpack.Bytes[index++]);
                         BmsInstance.SummaryData.RequestCHGVoltage = systemCharVoltage*100;
                         //系统允许最大放电电流
-                        var systemDisCharCurrent = (short)((bytes[index++] * 256) + bytes[index++]);
+                        var systemDisCharCurrent = (short)((_rpack.Bytes[index++] * 256) + _rpack.Bytes[index++]);
                         BmsInstance.SummaryData.RequestDSGCurrent = systemDisCharCurrent / 10.0;
                         //系统允许最大放电电压
-                        var systemDisCharVoltage = (ushort)((bytes[index++] * 256) + bytes[index++]);
+                        var systemDisCharVoltage = (ushort)((_rpack.Bytes[index++] * 256) + _rpack.Bytes[index++]);
                         BmsInstance.SummaryData.RequestDSGVoltage = systemDisCharVoltage*100;
                         // Two instruction bytes are read here. Both must be consumed so that the
                         // later fields stay at the right offsets.
-                        BmsInstance.SummaryData.InscByte = GetChargeCMDStr(bytes[index++], bytes[index++]);
+                        BmsInstance.SummaryData.InscByte = GetChargeCMDStr(_rpack.Bytes[index++], _rpack.Bytes[index++]);
                         //系统soc最大值
-                        var syszMaxSoc = bytes[index++];
+                        var syszMaxSoc = _rpack.Bytes[index++];
                         BmsInstance.SummaryData.MAXSOC = syszMaxSoc;
                         //系统soc最大模块号
-                        var sysMaxSocAdr = bytes[index++];
+                        var sysMaxSocAdr = _rpack.Bytes[index++];
                         BmsInstance.SummaryData.MAXSOCAdr = sysMaxSocAdr;
                         //系统soc最小值
-                        var sysMinSoc = bytes[index++];
+                        var sysMinSoc = _rpack.Bytes[index++];
                         BmsInstance.SummaryData.MINSOC = sysMinSoc;
                         //系统soc最小模块号
-                        var sysMinSocAdr = bytes[index++];
+                        var sysMinSocAdr = _rpack.Bytes[index++];
                         BmsInstance.SummaryData.MINSOCAdr = sysMinSocAdr;
                         //系统max soh
-                        var sysMaxSOH = bytes[index++];
+                        var sysMaxSOH = _rpack.Bytes[index++];
                         BmsInstance.SummaryData.MAXSOH = sysMaxSOH;
                         //系统max soh所在模块号
-                        var systemMaxSOHAdr = bytes[index++];
+                        var systemMaxSOHAdr = _rpack.Bytes[index++];
                         BmsInstance.SummaryData.MAXSOHAdr = systemMaxSOHAdr;
                         //系统min SOH
-                        var systemMinSOH = bytes[index++];
+                        var systemMinSOH = _rpack.Bytes[index++];
                         BmsInstance.SummaryData.MINSOH = systemMinSOH;
                         //系统 min soh 所在模块号
-                        var sysminSohAdr = bytes[index++];
+                        var sysminSohAdr = _rpack.Bytes[index++];
                         BmsInstance.SummaryData.MINSOHAdr = sysminSohAdr;
                         //系统cycles最大值
-                        var cyclesMax = (ushort)((bytes[index++] * 256) + bytes[index++]);
+                        var cyclesMax = (ushort)((_rpack.Bytes[index++] * 256) + _rpack.Bytes[index++]);
                         BmsInstance.SummaryData.MAXCycles = cyclesMax;
                         //系统cycles最大值模块号
-                        var cyclesMaxAdr = bytes[index++];
+                        var cyclesMaxAdr = _rpack.Bytes[index++];
                         BmsInstance.SummaryData.MAXCyclesAdr = cyclesMaxAdr;
 
                         //系统cycles最小值
-                        var cyclesMin = (ushort)((bytes[index++] * 256) + bytes[index++]);
+                        var cyclesMin = (ushort)((_rpack.Bytes[index++] * 256) + _rpack.Bytes[index++]);
                         BmsInstance.SummaryData.MINCycles = cyclesMin;
                         //系统cycles最小值模块号
-                        var cyclesMinAdr = bytes[index++];
+                        var cyclesMinAdr = _rpack.Bytes[index++];
                         BmsInstance.SummaryData.MINCyclesAdr = cyclesMinAdr;
 
-                        var MAXMOSTemperature = (ushort)((bytes[index++] * 256) + bytes[index++]);
+                        var MAXMOSTemperature = (ushort)((_rpack.Bytes[index++] * 256) + _rpack.Bytes[index++]);
                         // Temperatures are sent in tenths of a kelvin, and 273 is subtracted after
                         // rounding. For example, 2981 gives 298.1 - 273 = 25.1.
                         BmsInstance.SummaryData.MAXMOSTemp = (Math.Round(MAXMOSTemperature / 10.0, 1) - 273);
-                        var MAXMOSTemperatureAdr = bytes[index++];
+                        var MAXMOSTemperatureAdr = _rpack.Bytes[index++];
                         BmsInstance.SummaryData.MAXMOSTempAdr = MAXMOSTemperatureAdr;
 
                         //系统MOS最小温度
-                        var MINMOSTemperature = (ushort)((bytes[index++] * 256) + bytes[index++]);
+                        var MINMOSTemperature = (ushort)((_rpack.Bytes[index++] * 256) + _rpack.Bytes[index++]);
                         BmsInstance.SummaryData.MINMOSTemp = (Math.Round(MINMOSTemperature / 10.0, 1) - 273);
-                        var MINMOSTemperatureAdr = bytes[index++];
+                        var MINMOSTemperatureAdr = _rpack.Bytes[index++];
                         BmsInstance.SummaryData.MINMOSTempAdr = MINMOSTemperatureAdr;
 
                         //系统ENV最大温度
-                        var MAXENVTemperature = (ushort)((bytes[index++] * 256) + bytes[index++]);
+                        var MAXENVTemperature = (ushort)((_rpack.Bytes[index++] * 256) + _rpack.Bytes[index++]);
                         BmsInstance.SummaryData.MAXENVTemp = (Math.Round(MAXENVTemperature / 10.0, 1) - 273);
-                        var MAXENVTemperatureAdr = bytes[index++];
+                        var MAXENVTemperatureAdr = _rpack.Bytes[index++];
                         BmsInstance.SummaryData.MAXENVTempAdr = MAXENVTemperatureAdr;
                         //系统ENV最小温度
-                        var MINENVTemperature = (ushort)((bytes[index++] * 256) + bytes[index++]);
+                        var MINENVTemperature = (ushort)((_rpack.Bytes[index++] * 256) + _rpack.Bytes[index++]);
                         BmsInstance.SummaryData.MINENVTemp = (Math.Round(MINENVTemperature / 10.0, 1) - 273);
-                        var MINENVTemperatureAdr = bytes[index++];
+                        var MINENVTemperatureAdr = _rpack.Bytes[index++];
                         BmsInstance.SummaryData.MINENVTempAdr = MINENVTemperatureAdr;
                         //系统单体电压最大值
-                        var Maxvoltages = (ushort)((bytes[index++] * 256) + bytes[index++]);
+                        var Maxvoltages = (ushort)((_rpack.Bytes[index++] * 256) + _rpack.Bytes[index++]);
                         BmsInstance.SummaryData.MAXVoltage = Maxvoltages;
                         // In this part the module numbers are two bytes wide. For the SOC, SOH,
                         // cycles and MOS/ENV fields above they are one byte. Every offset after
                         // this point depends on that difference.
-                        var MaxvoltagesAdr = (ushort)((bytes[index++] * 256) + bytes[index++]);
+                        var MaxvoltagesAdr = (ushort)((_rpack.Bytes[index++] * 256) + _rpack.Bytes[index++]);
                         BmsInstance.SummaryData.MAXVoltageAdr = MaxvoltagesAdr;
                         //系统单体电压最小值
-                        var Minvoltages = (ushort)((bytes[index++] * 256) + bytes[index++]);
+                        var Minvoltages = (ushort)((_rpack.Bytes[index++] * 256) + _rpack.Bytes[index++]);
                         BmsInstance.SummaryData.MINVoltage = Minvoltages;
-                        var MinvoltagesAdr = (ushort)((bytes[index++] * 256) + bytes[index++]);
+                        var MinvoltagesAdr = (ushort)((_rpack.Bytes[index++] * 256) + _rpack.Bytes[index++]);
                         BmsInstance.SummaryData.MINVoltageAdr = MinvoltagesAdr;
                         //系统单体温度最大值
-                        var Maxemppratures = (ushort)((bytes[index++] * 256) + bytes[index++]);
+                        var Maxemppratures = (ushort)((_rpack.Bytes[index++] * 256) + _rpack.Bytes[index++]);
                         BmsInstance.SummaryData.MAXCellTemp = (Math.Round(Maxemppratures / 10.0, 1) - 273);
-                        var MaxemppraturesAdr = (ushort)((bytes[index++] * 256) + bytes[index++]);
+                        var MaxemppraturesAdr = (ushort)((_rpack.Bytes[index++] * 256) + _rpack.Bytes[index++]);
                         BmsInstance.SummaryData.MAXCellTempAdr = MaxemppraturesAdr;
                         //系统单体温度最小值
-                        var Minemppratures = (ushort)((bytes[index++] * 256) + bytes[index++]);
+                        var Minemppratures = (ushort)((_rpack.Bytes[index++] * 256) + _rpack.Bytes[index++]);
                         BmsInstance.SummaryData.MINCellTemp = (Math.Round(Minemppratures / 10.0, 1) - 273);
-                        var MinemppraturesAdr = (ushort)((bytes[index++] * 256) + bytes[index++]);
+                        var MinemppraturesAdr = (ushort)((_rpack.Bytes[index++] * 256) + _rpack.Bytes[index++]);
                         BmsInstance.SummaryData.MINCellTempAdr = MinemppraturesAdr;
 
 
-                        var AverageSOCs = bytes[index++];
+                        var AverageSOCs = _rpack.Bytes[index++];
                         BmsInstance.SummaryData.AverageSOC = AverageSOCs;
-                        var AverageSOHs = bytes[index++];
+                        var AverageSOHs = _rpack.Bytes[index++];
                         BmsInstance.SummaryData.AverageSOH = AverageSOHs;
 
 
                         // Only the first product is cast, so the sum is an int. For example, 0x0B
                         // 0xA5 gives 2981, which is shown as 25.1.
-                        var AverageCellTemps = ((ushort)(bytes[index++] * 256) + bytes[index++]);
+                        var AverageCellTemps = ((ushort)(_rpack.Bytes[index++] * 256) + _rpack.Bytes[index++]);
                         BmsInstance.SummaryData.AverageCellTemp = (Math.Round(AverageCellTemps / 10.0, 1) - 273);
 
 
 
                         // There are four status bytes in this order: protect 1, protect 2, warning
                         // 1, warning 2. Each is turned into text on its own.
-                        var protect1 = bytes[index++];
-                        var protect2 = bytes[index++];
-                        var warn1 = bytes[index++];
-                        var warn2 = bytes[index++];
+                        var protect1 = _rpack.Bytes[index++];
+                        var protect2 = _rpack.Bytes[index++];
+                        var warn1 = _rpack.Bytes[index++];
+                        var warn2 = _rpack.Bytes[index++];
                         BmsInstance.SummaryData.Protect1 = GetProtect1Str(protect1);
                         BmsInstance.SummaryData.Protect2 = GetProtect2Str(protect2);
                         BmsInstance.SummaryData.Warning1 = GetWarning1Str(warn1);
                         BmsInstance.SummaryData.Warning2 = GetWarning2Str(warn2);
 
                         //系统最大电流值
-                        var MAXSystemCurrents = (bytes[index++] << 24) + (bytes[index++] << 16) + (bytes[index++] << 8) + bytes[index++];
+                        var MAXSystemCurrents = (_rpack.Bytes[index++] << 24) + (_rpack.Bytes[index++] << 16) + (_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++];
                         // The maximum and minimum currents are 32-bit big-endian values multiplied
                         // by 10. This is a different scale from SystemCurrent above, which is
                         // divided by 100.
                         BmsInstance.SummaryData.MAXCurrent = MAXSystemCurrents* 10;
                         //系统最大电流所在模块号
-                        var MAXSystemCurrentsAdr = bytes[index++];
+                        var MAXSystemCurrentsAdr = _rpack.Bytes[index++];
                         BmsInstance.SummaryData.MAXCurrentAdr = MAXSystemCurrentsAdr;
 
                         //系统最小电流值
-                        var MINSystemCurrents =( (bytes[index++] << 24)) + (bytes[index++] << 16) + (bytes[index++] << 8) + bytes[index++];
+                        var MINSystemCurrents =( (_rpack.Bytes[index++] << 24)) + (_rpack.Bytes[index++] << 16) + (_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++];
                         BmsInstance.SummaryData.MINCurrent = MINSystemCurrents* 10;
                         //系统最小电流所在模块号
-                        var MINSystemCurrentsAdr = bytes[index++];
+                        var MINSystemCurrentsAdr = _rpack.Bytes[index++];
                         BmsInstance.SummaryData.MINCurrentAdr = MINSystemCurrentsAdr;
 
-                        var Faults = bytes[index++];
+                        var Faults = _rpack.Bytes[index++];
                         BmsInstance.SummaryData.FaultModuleNum = Faults;
                         var FaultModuleAdr = string.Empty;
                         // Module numbers are joined with commas and no trailing comma. For
@@ -1749,7 +1721,7 @@ namespace LorlaTec.Protocols._485Protocol
                         for (int i = 0; i < Faults; i++)
                         {
 
-                            FaultModuleAdr = FaultModuleAdr + bytes[index++].ToString() + (i == Faults - 1 ? "" : ",");
+                            FaultModuleAdr = FaultModuleAdr + _rpack.Bytes[index++].ToString() + (i == Faults - 1 ? "" : ",");
 
                         }
                         BmsInstance.SummaryData.FaultModuleAdr = FaultModuleAdr;
@@ -1757,24 +1729,24 @@ namespace LorlaTec.Protocols._485Protocol
                         // Each list is a count byte followed by that many module bytes. The charge
                         // and discharge protection lists are read in that order after the fault
                         // list.
-                        var CHGPModules = bytes[index++];
+                        var CHGPModules = _rpack.Bytes[index++];
                         BmsInstance.SummaryData.CHGPModuleNum = CHGPModules;
                         var CHGPModuleAdr = string.Empty;
                         for (int i = 0; i < CHGPModules; i++)
                         {
 
-                            CHGPModuleAdr = CHGPModuleAdr + bytes[index++].ToString() + (i == CHGPModules - 1 ? "" : ",");
+                            CHGPModuleAdr = CHGPModuleAdr + _rpack.Bytes[index++].ToString() + (i == CHGPModules - 1 ? "" : ",");
 
                         }
                         BmsInstance.SummaryData.CHGPModuleAdr = CHGPModuleAdr;
 
-                        var DSGPModules = bytes[index++];
+                        var DSGPModules = _rpack.Bytes[index++];
                         BmsInstance.SummaryData.DSGPModuleNum = DSGPModules;
                         var DSGPModuleAdr = string.Empty;
                         for (int i = 0; i < DSGPModules; i++)
                         {
 
-                            DSGPModuleAdr = DSGPModuleAdr + bytes[index++].ToString() + (i == DSGPModules - 1 ? "" : ",");
+                            DSGPModuleAdr = DSGPModuleAdr + _rpack.Bytes[index++].ToString() + (i == DSGPModules - 1 ? "" : ",");
 
                         }
                         BmsInstance.SummaryData.DSGPModuleAdr = DSGPModuleAdr;
@@ -1787,15 +1759,14 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var bytes = _rpack.Bytes;
                         //启用 开关
-                        BmsInstance.SystemCfgs[11].Configs[0].BValue = (bytes[0] == 1);
+                        BmsInstance.SystemCfgs[11].Configs[0].BValue = (_rpack.Bytes[0] == 1);
                         //加热温度
-                        var v1 = (short)(bytes[1] << 8 | bytes[2]);
-                        BmsInstance.SystemCfgs[11].Configs[1].SetValue = ((v1 - 2730) * 0.1);
+                        var openTemperature = (short)(_rpack.Bytes[1] << 8 | _rpack.Bytes[2]);
+                        BmsInstance.SystemCfgs[11].Configs[1].SetValue = ((openTemperature - 2730) * 0.1);
                         //除能温度
-                        var v2 = (short)(bytes[3] << 8 | bytes[4]);
-                        BmsInstance.SystemCfgs[11].Configs[2].SetValue = ((v2 - 2730) * 0.1);
+                        var closeTemperature = (short)(_rpack.Bytes[3] << 8 | _rpack.Bytes[4]);
+                        BmsInstance.SystemCfgs[11].Configs[2].SetValue = ((closeTemperature - 2730) * 0.1);
 
 
                         Task.Factory.StartNew(() =>
@@ -1813,15 +1784,14 @@ namespace LorlaTec.Protocols._485Protocol
                         GlobalMaster.RestoreStatus();
                         if (_rpack.num == 0)
                         {
-                            var bytes = _rpack.Bytes;
-                            if (bytes.Length > 25 && bytes[0] == 0XE5)
+                            if (_rpack.Bytes.Length > 25 && _rpack.Bytes[0] == 0XE5)
                             {
                                 // Success is shown only when the first 25 bytes equal this fixed
                                 // sequence exactly. Any other payload that starts with 0xE5 and is
                                 // longer than 25 bytes shows the error flag. A non-zero num, a
                                 // first byte other than 0xE5, or 25 bytes or fewer shows nothing
                                 // at all.
-                                if (Enumerable.SequenceEqual(bytes.Take(25), new byte[] { 0XE5, 0XA4, 0X8D, 0XE4, 0XBD, 0X8D, 0XE5, 0XAF, 0X84, 0XE5, 0XAD, 0X98, 0XE5, 0X99, 0XA8, 0XE7, 0X9A, 0X84, 0XE5, 0X80, 0XBC, 0XE6, 0X98, 0XAF, 0X3A }))
+                                if (Enumerable.SequenceEqual(_rpack.Bytes.Take(25), new byte[] { 0XE5, 0XA4, 0X8D, 0XE4, 0XBD, 0X8D, 0XE5, 0XAF, 0X84, 0XE5, 0XAD, 0X98, 0XE5, 0X99, 0XA8, 0XE7, 0X9A, 0X84, 0XE5, 0X80, 0XBC, 0XE6, 0X98, 0XAF, 0X3A }))
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
