@@ -89,16 +89,16 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // The frame is parsed as a single pack; packs[0] being null means the
                         // length did not fit.
-                        PACKAnalog pACKAnalog = new PACKAnalog(_rpack.Bytes, _rpack.adr, (ushort)_rpack.InfoLen);
+                        PACKAnalog packAnalog = new PACKAnalog(_rpack.Bytes, _rpack.adr, (ushort)_rpack.InfoLen);
                         //数据解析如果不成功则丢包
-                        if (pACKAnalog != null && pACKAnalog.packs[0] != null)
+                        if (packAnalog != null && packAnalog.packs[0] != null)
                         {
                             BmsInstance.CurrentAdr = _rpack.adr;//当前解析包的地址
                             //通过总压和单体数求和判断合理性
-                            double EleSum = 0;
-                            foreach (var s in pACKAnalog.packs[0].SingleBatteryVoltages)
+                            double cellVoltageSum = 0;
+                            foreach (var voltage in packAnalog.packs[0].SingleBatteryVoltages)
                             {
-                                EleSum += s;
+                                cellVoltageSum += voltage;
                             }
                             // Sanity check: the sum of the cell voltages must fall within 80% to
                             // 120% of the reported pack voltage, in the same units. For example,
@@ -106,7 +106,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // early return skips every display update and leaves the communication
                             // counters for this pack untouched, so a rejected frame counts as
                             // unanswered.
-                            if (EleSum < pACKAnalog.packs[0].PackAllVoltage * 0.8 || EleSum > pACKAnalog.packs[0].PackAllVoltage * 1.2)
+                            if (cellVoltageSum < packAnalog.packs[0].PackAllVoltage * 0.8 || cellVoltageSum > packAnalog.packs[0].PackAllVoltage * 1.2)
                             {
                                 if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log == true)
                                     LogHelper.WriteLog("解析42命令失败，总电压有误,丢弃");
@@ -118,16 +118,16 @@ namespace LorlaTec.Protocols._232Protocol
                             // Pack voltage is in mV and current is in units of 0.01 A. For
                             // example, 52000 becomes 52.0 and -1250 becomes -12.5. SelectPack is
                             // 1-based, hence the -1.
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllVoltage = pACKAnalog.packs[0].PackAllVoltage / 1000.0;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = (double)pACKAnalog.packs[0].PackCurrent / 100.0;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOH = pACKAnalog.packs[0].SOH;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOC = pACKAnalog.packs[0].SOC;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Cycles = pACKAnalog.packs[0].Cycles;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].RemainingCapacity = pACKAnalog.packs[0].PackRemainingCapacity;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].FullCapacity = pACKAnalog.packs[0].PackFullyCapacity;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentVoltage = (double)pACKAnalog.packs[0].IndependentVoltage / 1000.0;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentCurrent = (double)pACKAnalog.packs[0].IndependentCurrent / 100.0;
-                            if (pACKAnalog.packs[0].BatteryNum > 0)
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllVoltage = packAnalog.packs[0].PackAllVoltage / 1000.0;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = packAnalog.packs[0].PackCurrent / 100.0;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOH = packAnalog.packs[0].SOH;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOC = packAnalog.packs[0].SOC;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Cycles = packAnalog.packs[0].Cycles;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].RemainingCapacity = packAnalog.packs[0].PackRemainingCapacity;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].FullCapacity = packAnalog.packs[0].PackFullyCapacity;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentVoltage = packAnalog.packs[0].IndependentVoltage / 1000.0;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentCurrent = packAnalog.packs[0].IndependentCurrent / 100.0;
+                            if (packAnalog.packs[0].BatteryNum > 0)
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -139,25 +139,25 @@ namespace LorlaTec.Protocols._232Protocol
                                     // balanced.
                                     if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Count > 0)
                                     {
-                                        var bmsAlarms = new ObservableCollection<PACKData.AlarmEnum>();
-                                        var packSates = new ObservableCollection<bool>();
+                                        var oldAlarms = new ObservableCollection<PACKData.AlarmEnum>();
+                                        var oldBalanced = new ObservableCollection<bool>();
                                         foreach (var item in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries)
                                         {
-                                            bmsAlarms.Add(item.Alarm);
-                                            packSates.Add(item.IsBalanced);
+                                            oldAlarms.Add(item.Alarm);
+                                            oldBalanced.Add(item.IsBalanced);
                                         }
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Clear();
-                                        for (int i = 0; i < pACKAnalog.packs[0].BatteryNum; i++)
+                                        for (int i = 0; i < packAnalog.packs[0].BatteryNum; i++)
                                         {
-                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(i + 1, pACKAnalog.packs[0].SingleBatteryVoltages[i], (PACKData.AlarmEnum)(pACKAnalog.packs[0].BatteryNum <= bmsAlarms.Count ? bmsAlarms[i] : 0), pACKAnalog.packs[0].BatteryNum <= packSates.Count ? packSates[i] : false));
+                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(i + 1, packAnalog.packs[0].SingleBatteryVoltages[i], (PACKData.AlarmEnum)(packAnalog.packs[0].BatteryNum <= oldAlarms.Count ? oldAlarms[i] : 0), packAnalog.packs[0].BatteryNum <= oldBalanced.Count ? oldBalanced[i] : false));
                                         }
                                     }
                                     else
                                     {
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Clear();
-                                        for (int i = 0; i < pACKAnalog.packs[0].BatteryNum; i++)
+                                        for (int i = 0; i < packAnalog.packs[0].BatteryNum; i++)
                                         {
-                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(i + 1, pACKAnalog.packs[0].SingleBatteryVoltages[i]));
+                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(i + 1, packAnalog.packs[0].SingleBatteryVoltages[i]));
                                         }
                                     }
                                 });
@@ -166,14 +166,14 @@ namespace LorlaTec.Protocols._232Protocol
                                 // parsed array, not SingleBatteries. Array.IndexOf returns the
                                 // first cell holding the extreme value, and +1 makes the index
                                 // 1-based for display.
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage = pACKAnalog.packs[0].SingleBatteryVoltages.Max();
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage = pACKAnalog.packs[0].SingleBatteryVoltages.Min();
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleIndex = Array.IndexOf(pACKAnalog.packs[0].SingleBatteryVoltages, BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage) + 1;
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleIndex = Array.IndexOf(pACKAnalog.packs[0].SingleBatteryVoltages, BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage) + 1;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage = packAnalog.packs[0].SingleBatteryVoltages.Max();
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage = packAnalog.packs[0].SingleBatteryVoltages.Min();
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleIndex = Array.IndexOf(packAnalog.packs[0].SingleBatteryVoltages, BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage) + 1;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleIndex = Array.IndexOf(packAnalog.packs[0].SingleBatteryVoltages, BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage) + 1;
                                 BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].VoltageDifference = BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage - BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage;
                             }
 
-                            if (pACKAnalog.packs[0].TemperatureNum > 0)
+                            if (packAnalog.packs[0].TemperatureNum > 0)
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
@@ -183,49 +183,49 @@ namespace LorlaTec.Protocols._232Protocol
                                         // Temperature alarms are carried over by position from the
                                         // previous list. A sensor with no previous entry gets
                                         // alarm 0.
-                                        var tempsAlarm = new ObservableCollection<PACKData.AlarmEnum>();
+                                        var oldAlarms = new ObservableCollection<PACKData.AlarmEnum>();
                                         foreach (var item in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures)
                                         {
-                                            tempsAlarm.Add(item.Alarm);
+                                            oldAlarms.Add(item.Alarm);
                                         }
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Clear();
-                                        for (int i = 0; i < pACKAnalog.packs[0].TemperatureNum; i++)
+                                        for (int i = 0; i < packAnalog.packs[0].TemperatureNum; i++)
                                         {
                                             // The last two temperature entries are always labelled
                                             // MOS and then environment; the ones before them are
                                             // numbered sensors. With TemperatureNum 1, the single
                                             // entry is labelled environment. Values are in 0.1 K
                                             // with a 2730 offset, so 2980 becomes 25.0.
-                                            if (i < pACKAnalog.packs[0].TemperatureNum - 2)
+                                            if (i < packAnalog.packs[0].TemperatureNum - 2)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1).ToString(), Math.Round((pACKAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1), (PACKData.AlarmEnum)(i < tempsAlarm.Count() ? tempsAlarm[i] : 0)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1).ToString(), Math.Round((packAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1), (PACKData.AlarmEnum)(i < oldAlarms.Count() ? oldAlarms[i] : 0)));
                                             }
-                                            else if (i == pACKAnalog.packs[0].TemperatureNum - 2)
+                                            else if (i == packAnalog.packs[0].TemperatureNum - 2)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((pACKAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1), (PACKData.AlarmEnum)(i < tempsAlarm.Count() ? tempsAlarm[i] : 0)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((packAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1), (PACKData.AlarmEnum)(i < oldAlarms.Count() ? oldAlarms[i] : 0)));
                                             }
-                                            else if (i == pACKAnalog.packs[0].TemperatureNum - 1)
+                                            else if (i == packAnalog.packs[0].TemperatureNum - 1)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((pACKAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1), (PACKData.AlarmEnum)(i < tempsAlarm.Count() ? tempsAlarm[i] : 0)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((packAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1), (PACKData.AlarmEnum)(i < oldAlarms.Count() ? oldAlarms[i] : 0)));
                                             }
                                         }
                                     }
                                     else
                                     {
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Clear();
-                                        for (int i = 0; i < pACKAnalog.packs[0].TemperatureNum; i++)
+                                        for (int i = 0; i < packAnalog.packs[0].TemperatureNum; i++)
                                         {
-                                            if (i < pACKAnalog.packs[0].TemperatureNum - 2)
+                                            if (i < packAnalog.packs[0].TemperatureNum - 2)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1).ToString(), Math.Round((pACKAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1).ToString(), Math.Round((packAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1)));
                                             }
-                                            else if (i == pACKAnalog.packs[0].TemperatureNum - 2)
+                                            else if (i == packAnalog.packs[0].TemperatureNum - 2)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((pACKAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((packAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1)));
                                             }
-                                            else if (i == pACKAnalog.packs[0].TemperatureNum - 1)
+                                            else if (i == packAnalog.packs[0].TemperatureNum - 1)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((pACKAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((packAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1)));
                                             }
                                         }
                                     }
@@ -363,8 +363,8 @@ namespace LorlaTec.Protocols._232Protocol
                         int versionLen = _rpack.Bytes.Length - 10;
                         string PACESoftwareVersion = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, 0, versionLen).Replace("\0", "").Replace(" ", "");
                         BmsInstance.PACESoftWareVersion = PACESoftwareVersion;
-                        string softwareVersion = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, versionLen, 10).Replace("\0", "").Replace(" ", "");
-                        BmsInstance.HardwareVersion = softwareVersion;
+                        string hardwareVersion = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, versionLen, 10).Replace("\0", "").Replace(" ", "");
+                        BmsInstance.HardwareVersion = hardwareVersion;
 
                     }
                     break;
@@ -379,37 +379,37 @@ namespace LorlaTec.Protocols._232Protocol
                         // when more than 20 characters arrive; otherwise it keeps its earlier
                         // value. The whole buffer is re-decoded for each character taken.
                         int len = _rpack.InfoLen / 2;
-                        bool p = false;
-                        int len1 = len - 20;
-                        string str2 = string.Empty;
-                        string str1 = string.Empty;
+                        bool hasPackInfo = false;
+                        int packInfoLength = len - 20;
+                        string packInfo = string.Empty;
+                        string bmsInfo = string.Empty;
                         for (int i = 0; i < len; i++)
                         {
                             if (i <= 19)
                             {
-                                string str = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                str1 += str;
+                                string character = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                bmsInfo += character;
                             }
                             else
                             {
-                                p = true;
-                                if (i - 20<len1)
+                                hasPackInfo = true;
+                                if (i - 20<packInfoLength)
                                 {
-                                    string str = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    str2 += str;
+                                    string character = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                    packInfo += character;
                                 }
 
 
                             }
                         }
 
-                        str1 = str1.Replace("\0", "").Replace(" ", "");
-                        if (p == true)
+                        bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
+                        if (hasPackInfo == true)
                         {
-                            str2 = str2.Replace("\0", "").Replace(" ", "");
-                            BmsInstance.PACKInfo = str2;
+                            packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                            BmsInstance.PACKInfo = packInfo;
                         }
-                        BmsInstance.BMSInfo = str1;
+                        BmsInstance.BMSInfo = bmsInfo;
                     }
                     break;
                 case 0xA1://读取板载记录
@@ -426,7 +426,6 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         try
                         {
-                            var resByte = _rpack.Bytes;
                             SinglePackData data = new SinglePackData();
                             data.PackNo = 1;
                             int offset = 0;
@@ -434,23 +433,23 @@ namespace LorlaTec.Protocols._232Protocol
                             // Record layout: year as an offset from 2000, then month, day, hour,
                             // minute and second. Fields are not zero-padded here, unlike the 0xB1
                             // time reply.
-                            strDT += (resByte[offset++] + 2000).ToString();
+                            strDT += (_rpack.Bytes[offset++] + 2000).ToString();
                             strDT += "-";
-                            strDT += resByte[offset++].ToString();
+                            strDT += _rpack.Bytes[offset++].ToString();
                             strDT += "-";
-                            strDT += resByte[offset++].ToString();
+                            strDT += _rpack.Bytes[offset++].ToString();
                             strDT += " ";
-                            strDT += resByte[offset++].ToString();
+                            strDT += _rpack.Bytes[offset++].ToString();
                             strDT += ":";
-                            strDT += resByte[offset++].ToString();
+                            strDT += _rpack.Bytes[offset++].ToString();
                             strDT += ":";
-                            strDT += resByte[offset++].ToString();
+                            strDT += _rpack.Bytes[offset++].ToString();
                             data.DataTime = strDT;
                             // The record index is 1-based and follows the number of records
                             // already collected.
                             data.Index = BmsInstance.BoardData.Count() + 1;
                             //单体电压
-                            int cellNum = resByte[offset++];
+                            int cellNum = _rpack.Bytes[offset++];
                             for (int i = 0; i < cellNum; i++)
                             {
                                 // The two bytes of each value are big-endian: high byte, then low
@@ -458,23 +457,23 @@ namespace LorlaTec.Protocols._232Protocol
                                 // reads the high byte. Splitting this expression or swapping its
                                 // operands would swap the bytes. The same pattern is used for
                                 // every 16-bit field below.
-                                data.SingleBMSVoltages.Add((ushort)((resByte[offset++] << 8) + resByte[offset++]));
+                                data.SingleBMSVoltages.Add((ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]));
                             }
                             //温度
-                            int tempNum = resByte[offset++];
+                            int tempNum = _rpack.Bytes[offset++];
                             for (int i = 0; i < tempNum; i++)
                             {
-                                double temp = ((ushort)((resByte[offset++] << 8) + resByte[offset++]) - 2730) / 10.0;
-                                data.Temperatures.Add(temp);
+                                double temperature = ((ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) - 2730) / 10.0;
+                                data.Temperatures.Add(temperature);
                             }
                             // Current is signed, in units of 0.01. For example, 0xFF9C is -100,
                             // which gives -1.00.
-                            data.Current = (short)((resByte[offset++] << 8) + resByte[offset++]) / 100.0;
-                            data.TotalVoltage = (ushort)((resByte[offset++] << 8) + resByte[offset++]) / 1000.0;
+                            data.Current = (short)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) / 100.0;
+                            data.TotalVoltage = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) / 1000.0;
                             // Capacities arrive in units of 10, so a raw value of 500 is stored as
                             // 5000.
-                            data.RemainingCapacity = (ushort)((resByte[offset++] << 8) + resByte[offset++]) * 10;
-                            data.FullCapacity = (ushort)((resByte[offset++] << 8) + resByte[offset++]) * 10;
+                            data.RemainingCapacity = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) * 10;
+                            data.FullCapacity = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) * 10;
                             // SOC is rounded to a whole percent and clamped to the range 0 to 100.
                             double soc = Math.Round(data.RemainingCapacity / data.FullCapacity * 100.0, 0);
                             if (soc > 100)
@@ -486,17 +485,17 @@ namespace LorlaTec.Protocols._232Protocol
                                 soc = 0;
                             }
                             data.SOC = soc;
-                            byte protectStates1 = resByte[offset++];
-                            byte protectStates2 = resByte[offset++];
-                            byte errStates = resByte[offset++];
-                            byte alarmStates1 = resByte[offset++];
-                            byte alarmStates2 = resByte[offset++];
+                            byte protectStates1 = _rpack.Bytes[offset++];
+                            byte protectStates2 = _rpack.Bytes[offset++];
+                            byte errStates = _rpack.Bytes[offset++];
+                            byte alarmStates1 = _rpack.Bytes[offset++];
+                            byte alarmStates2 = _rpack.Bytes[offset++];
                             byte instructionsStates = 0;
                             // The instruction-state byte is optional at the end of a record; when
                             // it is absent, 0 is passed.
-                            if (resByte.Count() >= offset + 1)
+                            if (_rpack.Bytes.Count() >= offset + 1)
                             {
-                                instructionsStates = resByte[offset++];
+                                instructionsStates = _rpack.Bytes[offset++];
                             }
                             // Max and Min need at least one cell voltage; with a cell count of 0
                             // they throw, and the catch below ends the record read.
@@ -541,19 +540,18 @@ namespace LorlaTec.Protocols._232Protocol
 
                         // The time reply is six bytes: year offset from 2000, then month, day,
                         // hour, minute and second, each zero-padded to two digits.
-                        byte[] Services = _rpack.Bytes;
                         string strDT = string.Empty;
-                        strDT += (Services[0] + 2000).ToString();
+                        strDT += (_rpack.Bytes[0] + 2000).ToString();
                         strDT += "-";
-                        strDT += Services[1].ToString("D2");
+                        strDT += _rpack.Bytes[1].ToString("D2");
                         strDT += "-";
-                        strDT += Services[2].ToString("D2");
+                        strDT += _rpack.Bytes[2].ToString("D2");
                         strDT += " ";
-                        strDT += Services[3].ToString("D2");
+                        strDT += _rpack.Bytes[3].ToString("D2");
                         strDT += ":";
-                        strDT += Services[4].ToString("D2");
+                        strDT += _rpack.Bytes[4].ToString("D2");
                         strDT += ":";
-                        strDT += Services[5].ToString("D2");
+                        strDT += _rpack.Bytes[5].ToString("D2");
                         //更新
                         BmsInstance.BMSTime = strDT;
                         Task.Factory.StartNew(() =>
@@ -604,21 +602,20 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
-                        var resByte = _rpack.Bytes;
                         int offset = 0;
                         // Read-back layout: an enable byte, then warning, protection and recovery
                         // values as big-endian 16-bit mV, then a delay byte. Volts are shown with
                         // three decimals, so 3650 becomes "3.650". The delay byte is multiplied by
                         // 100, so 30 becomes "3000".
-                        BmsInstance.FormCfg1[0].IsEnable = (resByte[offset++] != 0x00);
-                        ushort t = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round((double)t / 1000, 3).ToString("F3"));
-                        ushort t1 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round((double)t1 / 1000, 3).ToString("F3"));
-                        ushort t2 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round((double)t2 / 1000, 3).ToString("F3"));
-                        byte t3 = resByte[offset++];
-                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((t3 * 100).ToString());
+                        BmsInstance.FormCfg1[0].IsEnable = (_rpack.Bytes[offset++] != 0x00);
+                        ushort warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round((double)warning / 1000, 3).ToString("F3"));
+                        ushort protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round((double)protect / 1000, 3).ToString("F3"));
+                        ushort recovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round((double)recovery / 1000, 3).ToString("F3"));
+                        byte delay = _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xD2://保护阈值
@@ -657,17 +654,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
-                        var resByte = _rpack.Bytes;
                         int offset = 0;
-                        BmsInstance.FormCfg1[1].IsEnable = (resByte[offset++] != 0x00);
-                        ushort t = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round((double)t / 1000, 3).ToString("F3"));
-                        ushort t1 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round((double)t1 / 1000, 3).ToString("F3"));
-                        ushort t2 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round((double)t2 / 1000, 3).ToString("F3"));
-                        byte t3 = resByte[offset++];
-                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((t3 * 100).ToString());
+                        BmsInstance.FormCfg1[1].IsEnable = (_rpack.Bytes[offset++] != 0x00);
+                        ushort warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round((double)warning / 1000, 3).ToString("F3"));
+                        ushort protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round((double)protect / 1000, 3).ToString("F3"));
+                        ushort recovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round((double)recovery / 1000, 3).ToString("F3"));
+                        byte delay = _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xD4://保护阈值
@@ -706,17 +702,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
-                        var resByte = _rpack.Bytes;
                         int offset = 0;
-                        BmsInstance.FormCfg1[2].IsEnable = (resByte[offset++] != 0x00);
-                        ushort t = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round((double)t / 1000, 3).ToString("F3"));
-                        ushort t1 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round((double)t1 / 1000, 3).ToString("F3"));
-                        ushort t2 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round((double)t2 / 1000, 3).ToString("F3"));
-                        byte t3 = resByte[offset++];
-                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((t3 * 100).ToString());
+                        BmsInstance.FormCfg1[2].IsEnable = (_rpack.Bytes[offset++] != 0x00);
+                        ushort warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round((double)warning / 1000, 3).ToString("F3"));
+                        ushort protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round((double)protect / 1000, 3).ToString("F3"));
+                        ushort recovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round((double)recovery / 1000, 3).ToString("F3"));
+                        byte delay = _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xD6://保护阈值
@@ -755,17 +750,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-                        var resByte = _rpack.Bytes;
                         int offset = 0;
-                        BmsInstance.FormCfg1[3].IsEnable = (resByte[offset++] != 0x00);
-                        ushort t = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round((double)t / 1000, 3).ToString("F3"));
-                        ushort t1 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round((double)t1 / 1000, 3).ToString("F3"));
-                        ushort t2 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round((double)t2 / 1000, 3).ToString("F3"));
-                        byte t3 = resByte[offset++];
-                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((t3 * 100).ToString());
+                        BmsInstance.FormCfg1[3].IsEnable = (_rpack.Bytes[offset++] != 0x00);
+                        ushort warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round((double)warning / 1000, 3).ToString("F3"));
+                        ushort protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round((double)protect / 1000, 3).ToString("F3"));
+                        ushort recovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round((double)recovery / 1000, 3).ToString("F3"));
+                        byte delay = _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xD8://保护阈值
@@ -804,17 +798,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-                        var resByte = _rpack.Bytes;
                         int offset = 0;
                         // Same layout, but the raw 16-bit values are stored without scaling. The
                         // delay byte is again multiplied by 100.
-                        BmsInstance.BmsCfgs[0].IsEnable= (resByte[offset++] != 0x00);
-                        ushort t = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(t);
-                        ushort t1 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(t1);
-                        byte t3 = resByte[offset++];
-                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(t3 * 100);
+                        BmsInstance.BmsCfgs[0].IsEnable= (_rpack.Bytes[offset++] != 0x00);
+                        ushort warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
+                        ushort protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(protect);
+                        byte delay = _rpack.Bytes[offset++];
+                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
                     }
                     break;
                 case 0xDA://保护阈值
@@ -853,17 +846,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-                        var resByte = _rpack.Bytes;
                         int offset = 0;
-                        BmsInstance.BmsCfgs[2].IsEnable = (resByte[offset++] != 0x00);
-                        ushort t = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
+                        BmsInstance.BmsCfgs[2].IsEnable = (_rpack.Bytes[offset++] != 0x00);
+                        ushort warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         // The raw values are read as signed 16-bit and their magnitude is stored.
                         // For example, 0xFF38 is -200, which is stored as 200.
-                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs((short)t));
-                        ushort t1 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs((short)t1));
-                        byte t3 = resByte[offset++];
-                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(t3 * 100);
+                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs((short)warning));
+                        ushort protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs((short)protect));
+                        byte delay = _rpack.Bytes[offset++];
+                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
                     }
                     break;
                 case 0xDC://保护阈值
@@ -902,26 +894,25 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
-                        var resByte = _rpack.Bytes;
                         int offset = 0;
                         // Temperature thresholds are in 0.1 K with 273 subtracted after scaling.
                         // For example, 3230 becomes 323.0 minus 273, which is "50.00".
-                        BmsInstance.FormCfg2[0].IsEnable = (resByte[offset++] != 0x00);
-                        ushort t = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(((double)t / 10), 2) - 273).ToString("F2"));
-                        ushort t1 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(((double)t1 / 10), 2) - 273).ToString("F2"));
-                        ushort t2 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(((double)t2 / 10), 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[0].IsEnable = (_rpack.Bytes[offset++] != 0x00);
+                        ushort chargeHighWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(((double)chargeHighWarning / 10), 2) - 273).ToString("F2"));
+                        ushort chargeHighProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(((double)chargeHighProtect / 10), 2) - 273).ToString("F2"));
+                        ushort chargeHighRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(((double)chargeHighRecovery / 10), 2) - 273).ToString("F2"));
                         // This frame fills two threshold rows. The second row has no enable byte
                         // of its own and copies the first row's enable flag.
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                        ushort t3 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(((double)t3 / 10), 2) - 273).ToString("F2"));
-                        ushort t4 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(((double)t4 / 10), 2) - 273).ToString("F2"));
-                        ushort t5 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(((double)t5 / 10), 2) - 273).ToString("F2"));
+                        ushort dischargeHighWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(((double)dischargeHighWarning / 10), 2) - 273).ToString("F2"));
+                        ushort dischargeHighProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(((double)dischargeHighProtect / 10), 2) - 273).ToString("F2"));
+                        ushort dischargeHighRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(((double)dischargeHighRecovery / 10), 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xDE://保护阈值
@@ -960,23 +951,22 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-                        var resByte = _rpack.Bytes;
                         int offset = 0;
-                        BmsInstance.FormCfg2[1].IsEnable = (resByte[offset++] != 0x00);
-                        ushort t = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(((double)t / 10), 2) - 273).ToString("F2"));
-                        ushort t1 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(((double)t1 / 10), 2) - 273).ToString("F2"));
-                        ushort t2 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(((double)t2 / 10), 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[1].IsEnable = (_rpack.Bytes[offset++] != 0x00);
+                        ushort chargeLowWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(((double)chargeLowWarning / 10), 2) - 273).ToString("F2"));
+                        ushort chargeLowProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(((double)chargeLowProtect / 10), 2) - 273).ToString("F2"));
+                        ushort chargeLowRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(((double)chargeLowRecovery / 10), 2) - 273).ToString("F2"));
                         // The paired row shares the enable flag of row 1.
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                        ushort t3 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(((double)t3 / 10), 2) - 273).ToString("F2"));
-                        ushort t4 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(((double)t4 / 10), 2) - 273).ToString("F2"));
-                        ushort t5 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(((double)t5 / 10), 2) - 273).ToString("F2"));
+                        ushort dischargeLowWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(((double)dischargeLowWarning / 10), 2) - 273).ToString("F2"));
+                        ushort dischargeLowProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(((double)dischargeLowProtect / 10), 2) - 273).ToString("F2"));
+                        ushort dischargeLowRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(((double)dischargeLowRecovery / 10), 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xE2://保护阈值
@@ -1015,13 +1005,12 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-                        var resByte = _rpack.Bytes;
                         int offset = 0;
-                        ushort t = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs((short)t));
-                        byte t1 = resByte[offset++];
+                        ushort dischargeCurrentProtect2 = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs((short)dischargeCurrentProtect2));
+                        byte dischargeCurrentDelay2 = _rpack.Bytes[offset++];
                         // This single-byte field is multiplied by 25.
-                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(t1 * 25);
+                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(dischargeCurrentDelay2 * 25);
                     }
                     break;
                 case 0xE4://保护阈值
@@ -1060,11 +1049,10 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-                        var resByte = _rpack.Bytes;
                         int offset = 0;
                         // A single byte is read, so offset is not advanced.
-                        byte t = resByte[offset];
-                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(t * 25);
+                        byte shortCircuitDelay = _rpack.Bytes[offset];
+                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
                     }
                     break;
                 case 0xA8://保护阈值
@@ -1103,13 +1091,12 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
-                        var resByte = _rpack.Bytes;
                         int offset = 0;
-                        ushort t = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
+                        ushort sleepVoltage = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         // The first word is divided by 1000; the second is stored raw.
-                        BmsInstance.BmsCfgs[3].Configs[2].SetValue((double)t / 1000);
-                        ushort t1 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(t1);
+                        BmsInstance.BmsCfgs[3].Configs[2].SetValue((double)sleepVoltage / 1000);
+                        ushort sleepDelay = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
                     }
                     break;
                 case 0xB5://保护阈值
@@ -1148,12 +1135,11 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-                        var resByte = _rpack.Bytes;
                         int offset = 0;
-                        ushort t = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.BmsCfgs[3].Configs[0].SetValue((double)t / 1000);
-                        ushort t1 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(t1);
+                        ushort balanceVoltage = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[3].Configs[0].SetValue((double)balanceVoltage / 1000);
+                        ushort balanceVoltageDiff = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
                     }
                     break;
                 case 0xAE://保护阈值
@@ -1192,15 +1178,14 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-                        var resByte = _rpack.Bytes;
                         int offset = 0;
-                        ushort t = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.BmsCfgs[1].Configs[0].SetValue((double)t / 1000);
-                        ushort t1 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.BmsCfgs[1].Configs[1].SetValue  (t1);
-                        byte t2 = resByte[offset++];
+                        ushort cutOffVoltage = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[1].Configs[0].SetValue((double)cutOffVoltage / 1000);
+                        ushort cutOffCurrent = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[1].Configs[1].SetValue  (cutOffCurrent);
+                        byte lowWarning = _rpack.Bytes[offset++];
                         // The trailing byte is stored unscaled.
-                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(t2);
+                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowWarning);
                     }
                     break;
                 case 0xE0://保护阈值
@@ -1239,15 +1224,14 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-                        var resByte = _rpack.Bytes;
                         int offset = 0;
-                        BmsInstance.FormCfg2[4].IsEnable = (resByte[offset++] != 0x00);
-                        ushort t = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(((double)t / 10), 2) - 273).ToString("F2"));
-                        ushort t1 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(((double)t1 / 10), 2) - 273).ToString("F2"));
-                        ushort t2 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(((double)t2 / 10), 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[4].IsEnable = (_rpack.Bytes[offset++] != 0x00);
+                        ushort warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(((double)warning / 10), 2) - 273).ToString("F2"));
+                        ushort protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(((double)protect / 10), 2) - 273).ToString("F2"));
+                        ushort recovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(((double)recovery / 10), 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xE6:
@@ -1292,23 +1276,22 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = string.Empty;
-                        var resByte = _rpack.Bytes;
                         int offset = 0;
-                        BmsInstance.FormCfg2[6].IsEnable = (resByte[offset++] != 0x00);
-                        ushort t = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(((double)t / 10), 2) - 273).ToString("F2"));
-                        ushort t1 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(((double)t1 / 10), 2) - 273).ToString("F2"));
-                        ushort t2 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(((double)t2 / 10), 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[6].IsEnable = (_rpack.Bytes[offset++] != 0x00);
+                        ushort highWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(((double)highWarning / 10), 2) - 273).ToString("F2"));
+                        ushort highProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(((double)highProtect / 10), 2) - 273).ToString("F2"));
+                        ushort highRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(((double)highRecovery / 10), 2) - 273).ToString("F2"));
                         // Row 5 has no enable byte of its own and copies row 6's enable flag.
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                        ushort t3 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(((double)t3 / 10), 2) - 273).ToString("F2"));
-                        ushort t4 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(((double)t4 / 10), 2) - 273).ToString("F2"));
-                        ushort t5 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(((double)t5 / 10), 2) - 273).ToString("F2"));
+                        ushort lowWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(((double)lowWarning / 10), 2) - 273).ToString("F2"));
+                        ushort lowProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(((double)lowProtect / 10), 2) - 273).ToString("F2"));
+                        ushort lowRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(((double)lowRecovery / 10), 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xA6://保护阈值
@@ -1317,15 +1300,14 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().communication[(BootStrapper.Resolve<SerialConnectViewModel>().SelectPack)] = 0;
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[(BootStrapper.Resolve<SerialConnectViewModel>().SelectPack)] = 0;
-                        var resByte = _rpack.Bytes;
                         int offset = 0;
-                        ushort t = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
+                        ushort remainingCapacity = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         // Each of the three 16-bit values is multiplied by 10 before being stored.
-                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = t * 10;
-                        ushort t1 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = t1 * 10;
-                        ushort t2 = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = t2 * 10;
+                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = remainingCapacity * 10;
+                        ushort fullCapacity = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = fullCapacity * 10;
+                        ushort designCapacity = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = designCapacity * 10;
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1340,10 +1322,9 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().communication[(BootStrapper.Resolve<SerialConnectViewModel>().SelectPack)] = 0;
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[(BootStrapper.Resolve<SerialConnectViewModel>().SelectPack)] = 0;
-                        var resByte = _rpack.Bytes;
                         int offset = 0;
-                        ushort t = (ushort)((resByte[offset++] << 8) + resByte[offset++]);
-                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = t;
+                        ushort startUpCurrent = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1358,15 +1339,14 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().communication[(BootStrapper.Resolve<SerialConnectViewModel>().SelectPack)] = 0;
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[(BootStrapper.Resolve<SerialConnectViewModel>().SelectPack)] = 0;
-                        var resByte = _rpack.Bytes;
                         int offset = 0;
                         // Exactly three bytes are required: CAN protocol, RS485 protocol and mode.
                         // Any other length stores -1 in all three fields.
-                        if (resByte.Length == 3)
+                        if (_rpack.Bytes.Length == 3)
                         {
-                            BmsInstance.ProtocolSetting.CanProtocol = resByte[offset++];
-                            BmsInstance.ProtocolSetting.RS485Protocol = resByte[offset++];
-                            BmsInstance.ProtocolSetting.Mode = resByte[offset++];
+                            BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[offset++];
+                            BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[offset++];
+                            BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[offset++];
                         }
                         else
                         {
@@ -1383,22 +1363,21 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().communication[(BootStrapper.Resolve<SerialConnectViewModel>().SelectPack)] = 0;
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[(BootStrapper.Resolve<SerialConnectViewModel>().SelectPack)] = 0;
-                        var resByte = _rpack.Bytes;
                         int offset = 0;
-                        byte num = resByte[offset++];
-                        BmsInstance.CANProtocolNumber = num;
+                        byte canProtocolCount = _rpack.Bytes[offset++];
+                        BmsInstance.CANProtocolNumber = canProtocolCount;
                         // Entries are appended without clearing the lists first, so a repeated
                         // 0x60 reply adds duplicate entries. The byte holding the RS485 count
                         // follows the last CAN entry.
-                        for (int i = 0; i < num; i++)
+                        for (int i = 0; i < canProtocolCount; i++)
                         {
-                            BmsInstance.CANProtocolList.Add(new ProtocolItem(resByte[offset++]));
+                            BmsInstance.CANProtocolList.Add(new ProtocolItem(_rpack.Bytes[offset++]));
                         }
-                        byte num1 = resByte[offset++];
-                        BmsInstance.RS485ProtocolNumber = num1;
-                        for (int i = 0; i < num1; i++)
+                        byte rs485ProtocolCount = _rpack.Bytes[offset++];
+                        BmsInstance.RS485ProtocolNumber = rs485ProtocolCount;
+                        for (int i = 0; i < rs485ProtocolCount; i++)
                         {
-                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(resByte[offset++]));
+                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(_rpack.Bytes[offset++]));
                         }
                     }
                     break;
@@ -1407,72 +1386,71 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var resByte = _rpack.Bytes;
                         int offset = 0;
-                        byte num = resByte[offset++];
+                        byte protocolCount = _rpack.Bytes[offset++];
                         // The bytes of the sent command decide how this reply is read. Byte 0
                         // equal to 0 selects ASCII names, byte 1 equal to 1 selects the RS485 list
                         // rather than the CAN list, and byte 2 is the expected count. A reply
                         // whose count differs from byte 2 is ignored.
-                        var bln = _rpack.PACKCOMMAND[0] == 0x00;
-                        if (num == _rpack.PACKCOMMAND[2])
+                        var isAscii = _rpack.PACKCOMMAND[0] == 0x00;
+                        if (protocolCount == _rpack.PACKCOMMAND[2])
                         {
                             var list = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
-                            for (int i = 0; i < num; i++)
+                            for (int i = 0; i < protocolCount; i++)
                             {
-                                byte protocolNumber = resByte[offset++];
-                                string vs = "";
-                                if (bln)//ASCII编码
+                                byte protocolNumber = _rpack.Bytes[offset++];
+                                string protocolName = "";
+                                if (isAscii)//ASCII编码
                                 {
                                     // Each name ends at a NUL byte or at the end of the buffer,
                                     // and the next entry starts right after the NUL.
-                                    while (offset < resByte.Length)
+                                    while (offset < _rpack.Bytes.Length)
                                     {
-                                        string s = System.Text.Encoding.ASCII.GetString(resByte, offset++, 1);
-                                        if (s == "\0")
+                                        string character = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, offset++, 1);
+                                        if (character == "\0")
                                         {
                                             break;
                                         }
                                         else
                                         {
-                                            vs += s;
+                                            protocolName += character;
                                         }
                                     }
                                 }
                                 else//UTF8编码
                                 {
-                                    List<byte> ls = new List<byte>();
-                                    while (offset < resByte.Length)
+                                    List<byte> nameBytes = new List<byte>();
+                                    while (offset < _rpack.Bytes.Length)
                                     {
-                                        byte b = resByte[offset++];
-                                        if (b == 0)
+                                        byte nameByte = _rpack.Bytes[offset++];
+                                        if (nameByte == 0)
                                         {
                                             break;
                                         }
                                         else
                                         {
-                                            ls.Add(b);
+                                            nameBytes.Add(nameByte);
                                         }
                                     }
                                     // When the first byte is in the range 0xE0 to 0xEF, the name
                                     // is decoded as UTF-8, where such a byte begins a three-byte
                                     // sequence. Otherwise it is decoded as GB2312. An empty name
                                     // gives an empty hex string and falls through to GB2312.
-                                    if (BitConverter.ToString(ls.ToArray()).Replace("-", "").StartsWith("E"))
+                                    if (BitConverter.ToString(nameBytes.ToArray()).Replace("-", "").StartsWith("E"))
                                     {
-                                        vs = System.Text.Encoding.UTF8.GetString(ls.ToArray());
+                                        protocolName = System.Text.Encoding.UTF8.GetString(nameBytes.ToArray());
                                     }
                                     else
                                     {
-                                        vs = System.Text.Encoding.GetEncoding("GB2312").GetString(ls.ToArray());
+                                        protocolName = System.Text.Encoding.GetEncoding("GB2312").GetString(nameBytes.ToArray());
                                     }
                                 }
                                 // Names are matched by protocol serial number; a serial that is
                                 // not in the list is ignored.
-                                var loca = list.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
-                                if (loca != null)
+                                var protocol = list.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
+                                if (protocol != null)
                                 {
-                                    loca.ProtocolName = vs;
+                                    protocol.ProtocolName = protocolName;
                                 }
                             }
                         }
@@ -1486,26 +1464,25 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().communication[(BootStrapper.Resolve<SerialConnectViewModel>().SelectPack)] = 0;
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[(BootStrapper.Resolve<SerialConnectViewModel>().SelectPack)] = 0;
-                        var resByte = _rpack.Bytes;
                         int offset = 0;
-                        if (resByte.Length == 2)
+                        if (_rpack.Bytes.Length == 2)
                         {
-                            byte c1 = resByte[offset++];
+                            byte canSerial = _rpack.Bytes[offset++];
                             // The protocol serial number is converted to its index in the list. A
                             // serial that is not found leaves the previous selection in place.
                             // Mode is set to -2 on both branches.
                             for (int i = 0; i < BmsInstance.CANProtocolList.Count; i++)
                             {
-                                if (BmsInstance.CANProtocolList[i].ProtocolSerial == c1)
+                                if (BmsInstance.CANProtocolList[i].ProtocolSerial == canSerial)
                                 {
                                     BmsInstance.ProtocolSetting.CanProtocol = i;
                                     break;
                                 }
                             }
-                            byte c2 = resByte[offset++];
+                            byte rs485Serial = _rpack.Bytes[offset++];
                             for (int i = 0; i < BmsInstance.RS485ProtocolList.Count; i++)
                             {
-                                if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == c2)
+                                if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == rs485Serial)
                                 {
                                     BmsInstance.ProtocolSetting.RS485Protocol = i;
                                     break;
@@ -1528,14 +1505,13 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         if (_rpack.num == 0)
                         {
-                            var resByte = _rpack.Bytes;
                             // Success is shown only when the payload is longer than 25 bytes and
                             // its first 25 bytes equal the fixed sequence. If the first byte
                             // differs, or num is non-zero, nothing is shown.
-                            if (resByte.Length > 25 && resByte[0] == 0xe5)
+                            if (_rpack.Bytes.Length > 25 && _rpack.Bytes[0] == 0xe5)
                             {
-                                byte[] chk = new byte[] { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a };
-                                if (resByte.Take(25).SequenceEqual(chk))
+                                byte[] expected = new byte[] { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a };
+                                if (_rpack.Bytes.Take(25).SequenceEqual(expected))
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
