@@ -83,23 +83,23 @@ namespace LorlaTec.Protocols._232Protocol
                 case 0x42: //模拟量
                     if (_rpack.Bytes != null)
                     {
-                        PACKAnalog pACKAnalog = new PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
-                        if (pACKAnalog != null)
+                        PACKAnalog packAnalog = new PACKAnalog(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
+                        if (packAnalog != null)
                         {
-                            if (pACKAnalog.packs[0] != null)
+                            if (packAnalog.packs[0] != null)
                             {
-                                var voltage1 = 0.0;
+                                var cellVoltageSum = 0.0;
                                 BmsInstance.CurrentAdr = _rpack.adr;
-                                foreach (var v in pACKAnalog.packs[0].SingleBatteryVoltages)
+                                foreach (var voltage in packAnalog.packs[0].SingleBatteryVoltages)
                                 {
-                                    voltage1 += v;
+                                    cellVoltageSum += voltage;
                                 }
                                 // Cross-check between the cell sum and the reported pack total:
                                 // the sum must fall within 80% to 120% of PackAllVoltage. For a
                                 // total of 52000, sums from 41600 to 62400 pass. A frame outside
                                 // that range is dropped before any state changes and before the
                                 // timeout reset, so it counts as a failed reply.
-                                if (voltage1 < pACKAnalog.packs[0].PackAllVoltage * 0.8 || voltage1 > pACKAnalog.packs[0].PackAllVoltage * 1.2)
+                                if (cellVoltageSum < packAnalog.packs[0].PackAllVoltage * 0.8 || cellVoltageSum > packAnalog.packs[0].PackAllVoltage * 1.2)
                                 {
                                     if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log == true)
                                     {
@@ -114,22 +114,22 @@ namespace LorlaTec.Protocols._232Protocol
                                 // MonitoringData is indexed by BmsInstance.SelectPack - 1, so
                                 // SelectPack is 1-based here. The timeout bookkeeping further down
                                 // is indexed by SerialConnectViewModel.SelectPack instead.
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllVoltage = pACKAnalog.packs[0].PackAllVoltage / 1000.0;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllVoltage = packAnalog.packs[0].PackAllVoltage / 1000.0;
                                 // Voltages arrive in thousandths and current in hundredths. For
                                 // example, 52000 becomes 52.0 and -1500 becomes -15.00. Current is
                                 // signed, and the sign later drives the charge and discharge flags
                                 // in 0x44.
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = pACKAnalog.packs[0].PackCurrent / 100.0;
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOH = pACKAnalog.packs[0].SOH;
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOC = pACKAnalog.packs[0].SOC;
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Cycles = pACKAnalog.packs[0].Cycles;
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].RemainingCapacity = pACKAnalog.packs[0].PackRemainingCapacity;
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].FullCapacity = pACKAnalog.packs[0].PackFullyCapacity;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = packAnalog.packs[0].PackCurrent / 100.0;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOH = packAnalog.packs[0].SOH;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOC = packAnalog.packs[0].SOC;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Cycles = packAnalog.packs[0].Cycles;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].RemainingCapacity = packAnalog.packs[0].PackRemainingCapacity;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].FullCapacity = packAnalog.packs[0].PackFullyCapacity;
 
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentVoltage = pACKAnalog.packs[0].IndependentVoltage / 1000.0;
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentCurrent = pACKAnalog.packs[0].IndependentCurrent / 100.0;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentVoltage = packAnalog.packs[0].IndependentVoltage / 1000.0;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].IndependentCurrent = packAnalog.packs[0].IndependentCurrent / 100.0;
 
-                                if (pACKAnalog.packs[0].BatteryNum > 0)
+                                if (packAnalog.packs[0].BatteryNum > 0)
                                 {
                                     DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                     {
@@ -138,30 +138,30 @@ namespace LorlaTec.Protocols._232Protocol
                                         // first so that 0x44 results survive the rebuild.
                                         if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Count > 0)
                                         {
-                                            var statu = new ObservableCollection<PACKData.AlarmEnum>();
-                                            var b = new ObservableCollection<bool>();
-                                            foreach (var v in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries)
+                                            var oldAlarms = new ObservableCollection<PACKData.AlarmEnum>();
+                                            var oldBalanced = new ObservableCollection<bool>();
+                                            foreach (var cell in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries)
                                             {
-                                                statu.Add(v.Alarm);
-                                                b.Add(v.IsBalanced);
+                                                oldAlarms.Add(cell.Alarm);
+                                                oldBalanced.Add(cell.IsBalanced);
                                             }
                                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Clear();
-                                            for (int i = 0; i < pACKAnalog.packs[0].BatteryNum; i++)
+                                            for (int i = 0; i < packAnalog.packs[0].BatteryNum; i++)
                                             {
                                                 // Old flags are carried over only when the old list
                                                 // had at least BatteryNum entries. Otherwise every
                                                 // cell starts with alarm 0 and not balanced, so a
                                                 // grown cell count resets all flags, not just the
                                                 // new ones.
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(i + 1, pACKAnalog.packs[0].SingleBatteryVoltages[i], pACKAnalog.packs[0].BatteryNum <= statu.Count ? statu[i] : 0, pACKAnalog.packs[0].BatteryNum <= b.Count ? b[i] : false, false));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(i + 1, packAnalog.packs[0].SingleBatteryVoltages[i], packAnalog.packs[0].BatteryNum <= oldAlarms.Count ? oldAlarms[i] : 0, packAnalog.packs[0].BatteryNum <= oldBalanced.Count ? oldBalanced[i] : false, false));
                                             }
                                         }
                                         else
                                         {
                                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Clear();
-                                            for (int i = 0; i < pACKAnalog.packs[0].BatteryNum; i++)
+                                            for (int i = 0; i < packAnalog.packs[0].BatteryNum; i++)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(i + 1, pACKAnalog.packs[0].SingleBatteryVoltages[i]));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(i + 1, packAnalog.packs[0].SingleBatteryVoltages[i]));
                                             }
                                         }
 
@@ -169,73 +169,73 @@ namespace LorlaTec.Protocols._232Protocol
                                     });
                                     // These run on the calling thread straight from the decoded
                                     // array. They do not wait for the UI rebuild queued above.
-                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage = pACKAnalog.packs[0].SingleBatteryVoltages.Max();
-                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage = pACKAnalog.packs[0].SingleBatteryVoltages.Min();
+                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage = packAnalog.packs[0].SingleBatteryVoltages.Max();
+                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage = packAnalog.packs[0].SingleBatteryVoltages.Min();
                                     // Array.IndexOf returns the first match, so when several cells
                                     // share the extreme value, the lowest cell number is reported.
                                     // The +1 makes it 1-based to match the cell labels.
-                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleIndex = Array.IndexOf(pACKAnalog.packs[0].SingleBatteryVoltages, BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage) + 1;
-                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleIndex = Array.IndexOf(pACKAnalog.packs[0].SingleBatteryVoltages, BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage) + 1;
+                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleIndex = Array.IndexOf(packAnalog.packs[0].SingleBatteryVoltages, BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage) + 1;
+                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleIndex = Array.IndexOf(packAnalog.packs[0].SingleBatteryVoltages, BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage) + 1;
                                     // Difference in the same raw unit as the cells. For example,
                                     // max 3400 and min 3350 give 50.
                                     BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].VoltageDifference = BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage - BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage;
                                 }
 
 
-                                if (pACKAnalog.packs[0].TemperatureNum > 0)
+                                if (packAnalog.packs[0].TemperatureNum > 0)
                                 {
                                     DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                     {
                                         if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Count > 0)
                                         {
-                                            var statu = new ObservableCollection<PACKData.AlarmEnum>();
-                                            foreach (var v in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures)
+                                            var oldAlarms = new ObservableCollection<PACKData.AlarmEnum>();
+                                            foreach (var sensor in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures)
                                             {
-                                                statu.Add(v.Alarm);
+                                                oldAlarms.Add(sensor.Alarm);
                                             }
                                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Clear();
-                                            for (int i = 0; i < pACKAnalog.packs[0].TemperatureNum; i++)
+                                            for (int i = 0; i < packAnalog.packs[0].TemperatureNum; i++)
                                             {
                                                 // The last two temperature slots are MOS and
                                                 // environment sensors, and only the earlier ones are
                                                 // numbered cell probes. With TemperatureNum 6,
                                                 // indices 0 to 3 become headers 1 to 4, index 4 is
                                                 // MOS and index 5 is environment.
-                                                if (i < pACKAnalog.packs[0].TemperatureNum - 2)
+                                                if (i < packAnalog.packs[0].TemperatureNum - 2)
                                                 {
                                                     // Raw values are tenths of a kelvin offset by 2730.
                                                     // For example, 2980 becomes (2980 - 2730) * 0.1 =
                                                     // 25.0 °C. Alarm states are carried over by position
                                                     // when the old list was long enough, otherwise 0.
-                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo($"{ResourceManager.Current.GetStringResourceByKey("TemperatureHeader")}{i + 1}", Math.Round((pACKAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1),
-                                                        (i < statu.Count() ? statu[i] : 0)));
+                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo($"{ResourceManager.Current.GetStringResourceByKey("TemperatureHeader")}{i + 1}", Math.Round((packAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1),
+                                                        (i < oldAlarms.Count() ? oldAlarms[i] : 0)));
                                                 }
-                                                else if (i == pACKAnalog.packs[0].TemperatureNum - 2)
+                                                else if (i == packAnalog.packs[0].TemperatureNum - 2)
                                                 {
-                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo($"{ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader")}", Math.Round((pACKAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1), (i < statu.Count() ? statu[i] : 0)));
+                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo($"{ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader")}", Math.Round((packAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1), (i < oldAlarms.Count() ? oldAlarms[i] : 0)));
                                                 }
-                                                else if (i == pACKAnalog.packs[0].TemperatureNum - 1)
+                                                else if (i == packAnalog.packs[0].TemperatureNum - 1)
                                                 {
-                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo($"{ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader")}", Math.Round((pACKAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1), (i < statu.Count() ? statu[i] : 0)));
+                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo($"{ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader")}", Math.Round((packAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1), (i < oldAlarms.Count() ? oldAlarms[i] : 0)));
                                                 }
                                             }
                                         }
                                         else
                                         {
                                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Clear();
-                                            for (int i = 0; i < pACKAnalog.packs[0].TemperatureNum; i++)
+                                            for (int i = 0; i < packAnalog.packs[0].TemperatureNum; i++)
                                             {
-                                                if (i < pACKAnalog.packs[0].TemperatureNum - 2)
+                                                if (i < packAnalog.packs[0].TemperatureNum - 2)
                                                 {
-                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo($"{ResourceManager.Current.GetStringResourceByKey("TemperatureHeader")}{i + 1}", Math.Round((pACKAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1)));
+                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo($"{ResourceManager.Current.GetStringResourceByKey("TemperatureHeader")}{i + 1}", Math.Round((packAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1)));
                                                 }
-                                                else if (i == pACKAnalog.packs[0].TemperatureNum - 2)
+                                                else if (i == packAnalog.packs[0].TemperatureNum - 2)
                                                 {
-                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo($"{ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader")}", Math.Round((pACKAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1)));
+                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo($"{ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader")}", Math.Round((packAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1)));
                                                 }
-                                                else if (i == pACKAnalog.packs[0].TemperatureNum - 1)
+                                                else if (i == packAnalog.packs[0].TemperatureNum - 1)
                                                 {
-                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo($"{ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader")}", Math.Round((pACKAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1)));
+                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo($"{ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader")}", Math.Round((packAnalog.packs[0].Temperatures[i] - 2730) * 0.1, 1)));
                                                 }
                                             }
                                         }
@@ -265,38 +265,38 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         try
                         {
-                            PACKAlarms pACKAlarms = new PACKAlarms(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
-                            if (pACKAlarms != null && pACKAlarms.packs[0] != null)
+                            PACKAlarms packAlarms = new PACKAlarms(_rpack.Bytes, _rpack.adr, _rpack.InfoLen);
+                            if (packAlarms != null && packAlarms.packs[0] != null)
                             {
-                                BmsInstance.VAlarm = pACKAlarms.packs[0].PACKAllVoltage;
+                                BmsInstance.VAlarm = packAlarms.packs[0].PACKAllVoltage;
                                 // Bits from the two equalisation bytes are expanded into one flag
                                 // per cell. They are indexed in step with SingleBatteryAlarms
                                 // below.
-                                var balance = BalancedStatus2Array(pACKAlarms.packs[0].EqualisationStates1, pACKAlarms.packs[0].EqualisationStates2);
-                                if (pACKAlarms.packs[0].SingleBatteryAlarms != null)
+                                var balance = BalancedStatus2Array(packAlarms.packs[0].EqualisationStates1, packAlarms.packs[0].EqualisationStates2);
+                                if (packAlarms.packs[0].SingleBatteryAlarms != null)
                                 {
                                     // Alarms are applied only when the cell count equals the list
                                     // built by 0x42. Until 0x42 has run, or after the count
                                     // changes, cell alarms and balance flags are silently not
                                     // updated.
-                                    if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Count == pACKAlarms.packs[0].SingleBatteryAlarms.Length)
+                                    if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Count == packAlarms.packs[0].SingleBatteryAlarms.Length)
                                     {
-                                        for (int i = 0; i < pACKAlarms.packs[0].SingleBatteryAlarms.Length; i++)
+                                        for (int i = 0; i < packAlarms.packs[0].SingleBatteryAlarms.Length; i++)
                                         {
-                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].Alarm = pACKAlarms.packs[0].SingleBatteryAlarms[i];
+                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].Alarm = packAlarms.packs[0].SingleBatteryAlarms[i];
                                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].IsBalanced = balance[i];
                                         }
                                     }
                                 }
-                                if (pACKAlarms.packs[0].TemperatureAlarms != null)
+                                if (packAlarms.packs[0].TemperatureAlarms != null)
                                 {
                                     // Same count rule as for cells: temperature alarms apply only
                                     // when the sensor count matches the list from 0x42.
-                                    if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Count == pACKAlarms.packs[0].TemperatureAlarms.Length)
+                                    if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Count == packAlarms.packs[0].TemperatureAlarms.Length)
                                     {
-                                        for (int i = 0; i < pACKAlarms.packs[0].TemperatureAlarms.Length; i++)
+                                        for (int i = 0; i < packAlarms.packs[0].TemperatureAlarms.Length; i++)
                                         {
-                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures[i].Alarm = pACKAlarms.packs[0].TemperatureAlarms[i];
+                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures[i].Alarm = packAlarms.packs[0].TemperatureAlarms[i];
                                         }
                                     }
                                 }
@@ -308,13 +308,13 @@ namespace LorlaTec.Protocols._232Protocol
                                 // fully charged. On InstructionsStates, 0x02 is the charge MOS,
                                 // 0x04 the discharge MOS, 0x80 the heater, 0x20 AC input and 0x01
                                 // limit.
-                                BmsInstance.PackStates.FullyCharge = (pACKAlarms.packs[0].ProtectStates2 & 0x80) == 0x80;
-                                BmsInstance.PackStates.UpdateChargeMOSState((pACKAlarms.packs[0].InstructionsStates & 0x02) == 0x02);
-                                BmsInstance.PackStates.UpdateDisChargeMOSState((pACKAlarms.packs[0].InstructionsStates & 0x04) == 0x04);
-                                BmsInstance.PackStates.UpdateHeaterEnable((pACKAlarms.packs[0].InstructionsStates & 0x80) == 0x80);
-                                BmsInstance.PackStates.ACin = (pACKAlarms.packs[0].InstructionsStates & 0x20) == 0x20;
-                                BmsInstance.PackStates.Limit = (pACKAlarms.packs[0].InstructionsStates & 0x01) == 0x01;
-                                BmsInstance.PackStates.UpdateSystemLockEnable((pACKAlarms.packs[0].ErrStates2 & 0x40) == 0x40);
+                                BmsInstance.PackStates.FullyCharge = (packAlarms.packs[0].ProtectStates2 & 0x80) == 0x80;
+                                BmsInstance.PackStates.UpdateChargeMOSState((packAlarms.packs[0].InstructionsStates & 0x02) == 0x02);
+                                BmsInstance.PackStates.UpdateDisChargeMOSState((packAlarms.packs[0].InstructionsStates & 0x04) == 0x04);
+                                BmsInstance.PackStates.UpdateHeaterEnable((packAlarms.packs[0].InstructionsStates & 0x80) == 0x80);
+                                BmsInstance.PackStates.ACin = (packAlarms.packs[0].InstructionsStates & 0x20) == 0x20;
+                                BmsInstance.PackStates.Limit = (packAlarms.packs[0].InstructionsStates & 0x01) == 0x01;
+                                BmsInstance.PackStates.UpdateSystemLockEnable((packAlarms.packs[0].ErrStates2 & 0x40) == 0x40);
                                 // Charge and discharge are taken from the sign of the last current
                                 // stored by 0x42, not from this frame. A current of exactly zero
                                 // sets neither.
@@ -322,14 +322,14 @@ namespace LorlaTec.Protocols._232Protocol
                                 BmsInstance.PackStates.NomalDisChargeCurrent = BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent < 0;
                                 // The LED alarm and limit enables are inverted: a set bit (0x20 or
                                 // 0x10) means disabled. The beep bit 0x01 is taken as is.
-                                BmsInstance.PackStates.UpdateLEDAlarmEnable(!((pACKAlarms.packs[0].ControlStates & 0x20) == 0x20));
-                                BmsInstance.PackStates.UpdateLimitEnable(!((pACKAlarms.packs[0].ControlStates & 0x10) == 0x10));
-                                BmsInstance.PackStates.UpdateBeepAlarmEnable((pACKAlarms.packs[0].ControlStates & 0x01) == 0x01);
+                                BmsInstance.PackStates.UpdateLEDAlarmEnable(!((packAlarms.packs[0].ControlStates & 0x20) == 0x20));
+                                BmsInstance.PackStates.UpdateLimitEnable(!((packAlarms.packs[0].ControlStates & 0x10) == 0x10));
+                                BmsInstance.PackStates.UpdateBeepAlarmEnable((packAlarms.packs[0].ControlStates & 0x01) == 0x01);
                                 // The per-pack text arrays are indexed like MonitoringData. The
                                 // Current* copies below mirror the selected pack for binding.
-                                BmsInstance.MalfunctionState[BmsInstance.SelectPack - 1] = GetFaultStr(pACKAlarms.packs[0].ErrStates,pACKAlarms.packs[0].ErrStates2);
-                                BmsInstance.ProtectionState[BmsInstance.SelectPack - 1] = GetProtectStr(pACKAlarms.packs[0].ProtectStates1, pACKAlarms.packs[0].ProtectStates2, pACKAlarms.packs[0].InstructionsStates, pACKAlarms.packs[0].ProtectStates3);
-                                BmsInstance.WarnningState[BmsInstance.SelectPack - 1] = GetAlarmStr(pACKAlarms.packs[0].AlarmStates1, pACKAlarms.packs[0].AlarmStates2);
+                                BmsInstance.MalfunctionState[BmsInstance.SelectPack - 1] = GetFaultStr(packAlarms.packs[0].ErrStates,packAlarms.packs[0].ErrStates2);
+                                BmsInstance.ProtectionState[BmsInstance.SelectPack - 1] = GetProtectStr(packAlarms.packs[0].ProtectStates1, packAlarms.packs[0].ProtectStates2, packAlarms.packs[0].InstructionsStates, packAlarms.packs[0].ProtectStates3);
+                                BmsInstance.WarnningState[BmsInstance.SelectPack - 1] = GetAlarmStr(packAlarms.packs[0].AlarmStates1, packAlarms.packs[0].AlarmStates2);
                                 BmsInstance.CurrentMalfunctionState = BmsInstance.MalfunctionState[BmsInstance.SelectPack - 1];
                                 BmsInstance.CurrentProtectionState = BmsInstance.ProtectionState[BmsInstance.SelectPack - 1];
                                 BmsInstance.CurrentWarnningState = BmsInstance.WarnningState[BmsInstance.SelectPack - 1];
@@ -338,7 +338,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // frame only. Later frames leave it to the user.
                                 if (DefaultStatus)
                                 {
-                                    GlobalMaster.GetSystemConfig("0x99_0809").BValue = !((pACKAlarms.packs[0].ControlStates & 0x08) == 0x08);
+                                    GlobalMaster.GetSystemConfig("0x99_0809").BValue = !((packAlarms.packs[0].ControlStates & 0x08) == 0x08);
                                     DefaultStatus = false;
                                 }
                                 GlobalMaster.RestoreStatus();
@@ -387,11 +387,11 @@ namespace LorlaTec.Protocols._232Protocol
 
                         // The last 10 bytes hold the hardware version and everything before them
                         // the software version. A 30-byte payload splits into 20 + 10. Fewer than
-                        // 10 bytes makes cnt negative and throws.
-                        var cnt = _rpack.Bytes.Length - 10;
-                        var softWareVersion = Encoding.ASCII.GetString(_rpack.Bytes, 0, cnt).Replace("\0", "").Replace(" ", "");
+                        // 10 bytes makes versionLength negative and throws.
+                        var versionLength = _rpack.Bytes.Length - 10;
+                        var softWareVersion = Encoding.ASCII.GetString(_rpack.Bytes, 0, versionLength).Replace("\0", "").Replace(" ", "");
                         BmsInstance.PACESoftWareVersion = softWareVersion;
-                        var hardWareVersion = Encoding.ASCII.GetString(_rpack.Bytes, cnt, 10).Replace("\0", "").Replace(" ", "");
+                        var hardWareVersion = Encoding.ASCII.GetString(_rpack.Bytes, versionLength, 10).Replace("\0", "").Replace(" ", "");
                         BmsInstance.HardwareVersion = hardWareVersion;
 
                     }
@@ -402,41 +402,41 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().communication[(BootStrapper.Resolve<SerialConnectViewModel>()).SelectPack] = 0;
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[(BootStrapper.Resolve<SerialConnectViewModel>()).SelectPack] = 0;
-                        // N is half of InfoLen. The first 20 characters form the BMS info, and any
-                        // characters beyond index 19 form the pack info. With InfoLen 80, N is 40,
-                        // giving 20 + 20.
-                        var N = _rpack.InfoLen / 2;
-                        var need = false;
-                        var num = N - 20;
-                        var str1 = String.Empty;
-                        var str2 = String.Empty;
-                        for (int i = 0; i < N; i++)
+                        // infoLength is half of InfoLen. The first 20 characters form the BMS
+                        // info, and any characters beyond index 19 form the pack info. With
+                        // InfoLen 80, infoLength is 40, giving 20 + 20.
+                        var infoLength = _rpack.InfoLen / 2;
+                        var hasPackInfo = false;
+                        var packInfoLength = infoLength - 20;
+                        var bmsInfo = String.Empty;
+                        var packInfo = String.Empty;
+                        for (int i = 0; i < infoLength; i++)
                         {
                             if (i <= 19)
                             {
-                                string tmp = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                str1 += tmp;
+                                string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                bmsInfo += character;
                             }
                             else
                             {
-                                need = true;
-                                if ((i - 20) < num)
+                                hasPackInfo = true;
+                                if ((i - 20) < packInfoLength)
                                 {
-                                    string tmp = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    str2 += tmp;
+                                    string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                    packInfo += character;
                                 }
                             }
                         }
-                        str1 = str1.Replace("\0", "").Replace(" ", "");
+                        bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
                         // PACKInfo is only overwritten when the reply is longer than 20
                         // characters. A short reply keeps the previous pack info and still
                         // replaces BMSInfo.
-                        if (need)
+                        if (hasPackInfo)
                         {
-                            str2 = str2.Replace("\0", "").Replace(" ", "");
-                            BmsInstance.PACKInfo = str2;
+                            packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                            BmsInstance.PACKInfo = packInfo;
                         }
-                        BmsInstance.BMSInfo = str1;
+                        BmsInstance.BMSInfo = bmsInfo;
                     }
                     break;
                 case 0xa1:
@@ -454,27 +454,26 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         try
                         {
-                            byte[] buffer = _rpack.Bytes;
 
                             SinglePackData data = new SinglePackData();
                             data.PackNo = 1;
                             int index = 0;
-                            string str1 = String.Empty;
+                            string dataTime = String.Empty;
                             // Record time is six bytes: year offset from 2000, month, day, hour,
                             // minute, second. For example, 24, 5, 3, 9, 7, 0 gives "2024-5-3
                             // 9:7:0". The fields are not zero-padded, unlike the 0xB1 clock.
-                            str1 += (buffer[index++] + 2000).ToString();
-                            str1 += "-";
-                            str1 += buffer[index++].ToString();
-                            str1 += "-";
-                            str1 += buffer[index++].ToString();
-                            str1 += " ";
-                            str1 += buffer[index++].ToString();
-                            str1 += ":";
-                            str1 += buffer[index++].ToString();
-                            str1 += ":";
-                            str1 += buffer[index++].ToString();
-                            data.DataTime = str1;
+                            dataTime += (_rpack.Bytes[index++] + 2000).ToString();
+                            dataTime += "-";
+                            dataTime += _rpack.Bytes[index++].ToString();
+                            dataTime += "-";
+                            dataTime += _rpack.Bytes[index++].ToString();
+                            dataTime += " ";
+                            dataTime += _rpack.Bytes[index++].ToString();
+                            dataTime += ":";
+                            dataTime += _rpack.Bytes[index++].ToString();
+                            dataTime += ":";
+                            dataTime += _rpack.Bytes[index++].ToString();
+                            data.DataTime = dataTime;
                             // The display index comes from the count at decode time. The add
                             // itself happens later on the UI thread, so back-to-back records
                             // decoded before the UI catches up can get the same number.
@@ -482,63 +481,62 @@ namespace LorlaTec.Protocols._232Protocol
 
                             // Count-prefixed list of big-endian 16-bit cell voltages. The count
                             // byte sets how many pairs follow.
-                            var n = buffer[index++];
-                            for (int i = 0; i < n; i++)
+                            var count = _rpack.Bytes[index++];
+                            for (int i = 0; i < count; i++)
                             {
-                                data.SingleBMSVoltages.Add((UInt16)((buffer[index++] << 8) + buffer[index++]));
+                                data.SingleBMSVoltages.Add((UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]));
                             }
 
-                            n = buffer[index++];
-                            for (int i = 0; i < n; i++)
+                            count = _rpack.Bytes[index++];
+                            for (int i = 0; i < count; i++)
                             {
                                 // Same kelvin offset as live data. For example, 0x0BA4 = 2980
                                 // gives 25.0.
-                                var tVal = ((UInt16)((buffer[index++] << 8) + buffer[index++]) - 2730) / 10.0;
-                                data.Temperatures.Add(tVal);
+                                var temperature = ((UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) - 2730) / 10.0;
+                                data.Temperatures.Add(temperature);
                             }
                             // Current is signed: 0xFF38 is -200, which becomes -2.00. Total
                             // voltage is unsigned thousandths, so 52000 becomes 52.000.
-                            data.Current = (Int16)((buffer[index++] << 8) + buffer[index++]) / 100.0;
-                            data.TotalVoltage = (UInt16)((buffer[index++] << 8) + buffer[index++]) / 1000.0;
+                            data.Current = (Int16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) / 100.0;
+                            data.TotalVoltage = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) / 1000.0;
                             // Capacities are stored in units of 10. A raw value of 500 becomes
                             // 5000.
-                            data.RemainingCapacity = (UInt16)((buffer[index++] << 8) + buffer[index++]) * 10;
-                            data.FullCapacity = (UInt16)((buffer[index++] << 8) + buffer[index++]) * 10;
+                            data.RemainingCapacity = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) * 10;
+                            data.FullCapacity = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) * 10;
                             // SOC is the remaining over full capacity as a percentage, rounded and
                             // then clamped to 0 to 100. For example, 5000 / 10000 becomes 50.
-                            var _soc = Math.Round(data.RemainingCapacity / data.FullCapacity * 100, 0);
-                            if (_soc > 100)
+                            var soc = Math.Round(data.RemainingCapacity / data.FullCapacity * 100, 0);
+                            if (soc > 100)
                             {
-                                _soc = 100;
+                                soc = 100;
                             }
-                            if (_soc < 0)
+                            if (soc < 0)
                             {
-                                _soc = 0;
+                                soc = 0;
                             }
-                            data.SOC = _soc;
+                            data.SOC = soc;
                             // Five status bytes follow in fixed order. They feed the protect,
-                            // fault and alarm text builders below in exactly this order, whatever
-                            // their local names say.
-                            var adr = buffer[index++];
-                            var byte1 = buffer[index++];
-                            var bms = buffer[index++];
-                            var can = buffer[index++];
-                            var chk = buffer[index++];
+                            // fault and alarm text builders below in exactly this order.
+                            var protectStates1 = _rpack.Bytes[index++];
+                            var protectStates2 = _rpack.Bytes[index++];
+                            var faultStates = _rpack.Bytes[index++];
+                            var alarmStates1 = _rpack.Bytes[index++];
+                            var alarmStates2 = _rpack.Bytes[index++];
 
-                            byte cmd = 0;
+                            byte instructionStates = 0;
                             // An optional trailing byte is read only when present. Records without
                             // it pass 0 to GetProtectStr.
-                            if (buffer.Count() >= (index + 1))
-                                cmd = buffer[index++];
+                            if (_rpack.Bytes.Count() >= (index + 1))
+                                instructionStates = _rpack.Bytes[index++];
 
                             // Max and Min throw on an empty cell list. The catch below then ends
                             // the record read.
                             data.SingleMaxVoltage = data.SingleBMSVoltages.Max();
                             data.SingleMinVoltage = data.SingleBMSVoltages.Min();
                             data.SingleVoltageDiff = data.SingleMaxVoltage - data.SingleMinVoltage;
-                            data.ErrMsg = GetFaultStr(bms, 0);
-                            data.ProtectMsg = GetProtectStr(adr, byte1, cmd, 0);
-                            data.WarnningMsg = GetAlarmStr(can, chk);
+                            data.ErrMsg = GetFaultStr(faultStates, 0);
+                            data.ProtectMsg = GetProtectStr(protectStates1, protectStates2, instructionStates, 0);
+                            data.WarnningMsg = GetAlarmStr(alarmStates1, alarmStates2);
 
                             // Asks the view to build columns sized to this record's cell and
                             // temperature counts until the flag says they exist.
@@ -572,21 +570,20 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().communication[(BootStrapper.Resolve<SerialConnectViewModel>()).SelectPack] = 0;
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[(BootStrapper.Resolve<SerialConnectViewModel>()).SelectPack] = 0;
-                        byte[] bytes = _rpack.Bytes;
                         string strTime = String.Empty;
                         // Clock reply in the same six-byte layout as records, but with two-digit
                         // padding. For example, 24, 5, 3, 9, 7, 0 gives "2024-05-03 09:07:00".
-                        strTime += bytes[0] + 2000;
+                        strTime += _rpack.Bytes[0] + 2000;
                         strTime += "-";
-                        strTime += bytes[1].ToString("D2");
+                        strTime += _rpack.Bytes[1].ToString("D2");
                         strTime += "-";
-                        strTime += bytes[2].ToString("D2");
+                        strTime += _rpack.Bytes[2].ToString("D2");
                         strTime += " ";
-                        strTime += bytes[3].ToString("D2");
+                        strTime += _rpack.Bytes[3].ToString("D2");
                         strTime += ":";
-                        strTime += bytes[4].ToString("D2");
+                        strTime += _rpack.Bytes[4].ToString("D2");
                         strTime += ":";
-                        strTime += bytes[5].ToString("D2");
+                        strTime += _rpack.Bytes[5].ToString("D2");
                         BmsInstance.BMSTime = strTime;
 
                         // The success flag is raised for one second on a worker thread and then
@@ -647,20 +644,19 @@ namespace LorlaTec.Protocols._232Protocol
 
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(1/16)";
 
-                        var bytes = _rpack.Bytes;
-                        var num = 0;
+                        var offset = 0;
                         // Threshold layout: an enable byte (nonzero means enabled), then warning,
                         // protect and recovery as big-endian 16-bit thousandths, then a delay byte
                         // in units of 100. For example, 0x0E42 becomes "3.650" and a delay of 20
                         // becomes "2000". Payloads shorter than 8 bytes throw.
-                        BmsInstance.FormCfg1[0].IsEnable = bytes[num++] != 0;
-                        var _warning = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[offset++] != 0;
+                        var _warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(_warning / 1000.0, 3).ToString("F3"));
-                        var _protect = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        var _protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(_protect / 1000.0, 3).ToString("F3"));
-                        var _recovery = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        var _recovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(_recovery / 1000.0, 3).ToString("F3"));
-                        var _delay = bytes[num++];
+                        var _delay = _rpack.Bytes[offset++];
                         BmsInstance.FormCfg1[0].SetProtectionDelayValue((_delay * 100).ToString());
                     }
                     break;
@@ -703,17 +699,16 @@ namespace LorlaTec.Protocols._232Protocol
                         }
 
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(2/16)";
-                        var bytes = _rpack.Bytes;
-                        var num = 0;
+                        var offset = 0;
                         // Same layout as 0xD1, filling the second cell-voltage threshold entry.
-                        BmsInstance.FormCfg1[1].IsEnable = bytes[num++] != 0;
-                        var _warning = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[offset++] != 0;
+                        var _warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(_warning / 1000.0, 3).ToString("F3"));
-                        var _protect = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        var _protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(_protect / 1000.0, 3).ToString("F3"));
-                        var _recovery = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        var _recovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(_recovery / 1000.0, 3).ToString("F3"));
-                        var _delay = bytes[num++];
+                        var _delay = _rpack.Bytes[offset++];
                         BmsInstance.FormCfg1[1].SetProtectionDelayValue((_delay * 100).ToString());
                     }
                     break;
@@ -756,17 +751,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(4/16)";
-                        var bytes = _rpack.Bytes;
-                        var num = 0;
+                        var offset = 0;
                         // Same layout, filling the third entry, for step 4.
-                        BmsInstance.FormCfg1[2].IsEnable = bytes[num++] != 0;
-                        var _warning = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[offset++] != 0;
+                        var _warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(_warning / 1000.0, 3).ToString("F3"));
-                        var _protect = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        var _protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(_protect / 1000.0, 3).ToString("F3"));
-                        var _recovery = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        var _recovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(_recovery / 1000.0, 3).ToString("F3"));
-                        var _delay = bytes[num++];
+                        var _delay = _rpack.Bytes[offset++];
                         BmsInstance.FormCfg1[2].SetProtectionDelayValue((_delay * 100).ToString());
                     }
                     break;
@@ -809,17 +803,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(3/16)";
-                        var bytes = _rpack.Bytes;
-                        var num = 0;
+                        var offset = 0;
                         // Same layout, filling the fourth entry, for step 3.
-                        BmsInstance.FormCfg1[3].IsEnable = bytes[num++] != 0;
-                        var _warning = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[offset++] != 0;
+                        var _warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(_warning / 1000.0, 3).ToString("F3"));
-                        var _protect = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        var _protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(_protect / 1000.0, 3).ToString("F3"));
-                        var _recovery = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        var _recovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(_recovery / 1000.0, 3).ToString("F3"));
-                        var _delay = bytes[num++];
+                        var _delay = _rpack.Bytes[offset++];
                         BmsInstance.FormCfg1[3].SetProtectionDelayValue((_delay * 100).ToString());
                     }
                     break;
@@ -863,17 +856,16 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(5/16)";
 
-                        var bytes = _rpack.Bytes;
-                        var num = 0;
+                        var offset = 0;
                         // Enable byte, then two unsigned 16-bit values stored raw, then a time
                         // byte multiplied by 100. A time byte of 5 becomes 500.
-                        BmsInstance.BmsCfgs[0].IsEnable = bytes[num++] != 0;
-                        var pack_balance_pressure_difference_pos = (UInt16)((bytes[num++] << 8) + bytes[num++]);
-                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(pack_balance_pressure_difference_pos);
-                        var pack_balance_pressure_difference_neg = (UInt16)((bytes[num++] << 8) + bytes[num++]);
-                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(pack_balance_pressure_difference_neg);
-                        var pack_balance_pressure_time = bytes[num++];
-                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(pack_balance_pressure_time * 100);
+                        BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[offset++] != 0;
+                        var warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
+                        var protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(protect);
+                        var delay = _rpack.Bytes[offset++];
+                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
                     }
                     break;
                 case 0xDA:
@@ -917,17 +909,16 @@ namespace LorlaTec.Protocols._232Protocol
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(6/16)";
 
 
-                        var bytes = _rpack.Bytes;
-                        var num = 0;
-                        BmsInstance.BmsCfgs[2].IsEnable = bytes[num++] != 0;
+                        var offset = 0;
+                        BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[offset++] != 0;
                         // These two fields are read as signed 16-bit values and only their
                         // magnitude is stored. For example, 0xFF9C is -100, stored as 100.
-                        var pack_balance_pressure_difference_pos = (Int16)((bytes[num++] << 8) + bytes[num++]);
-                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(pack_balance_pressure_difference_pos));
-                        var pack_balance_pressure_difference_neg = (Int16)((bytes[num++] << 8) + bytes[num++]);
-                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(pack_balance_pressure_difference_neg));
-                        var pack_balance_pressure_time = bytes[num++];
-                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(pack_balance_pressure_time * 100);
+                        var warning = (Int16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
+                        var protect = (Int16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protect));
+                        var delay = _rpack.Bytes[offset++];
+                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
                     }
                     break;
                 case 0xDC:
@@ -968,17 +959,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(9/16)";
-                        var bytes = _rpack.Bytes;
-                        var num = 0;
-                        BmsInstance.FormCfg2[0].IsEnable = bytes[num++] != 0;
-                        var _warning = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        var offset = 0;
+                        BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[offset++] != 0;
+                        var _warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         // Temperature thresholds are tenths of a kelvin, minus 273. For example,
                         // 3231 becomes 323.1 - 273 = 50.10, and 2731 becomes 0.10. Formatting
                         // keeps two decimals.
                         BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(_warning / 10.0, 2) - 273).ToString("F2"));
-                        var _protect = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        var _protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(_protect / 10.0, 2) - 273).ToString("F2"));
-                        var _recovery = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        var _recovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(_recovery / 10.0, 2) - 273).ToString("F2"));
 
                         // One enable byte covers two entries: entry 2 copies entry 0's flag. Its
@@ -986,11 +976,11 @@ namespace LorlaTec.Protocols._232Protocol
                         // bytes.
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
 
-                        _warning = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        _warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(_warning / 10.0, 2) - 273).ToString("F2"));
-                        _protect = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        _protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(_protect / 10.0, 2) - 273).ToString("F2"));
-                        _recovery = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        _recovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(_recovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
@@ -1032,24 +1022,23 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(10/16)";
-                        var bytes = _rpack.Bytes;
-                        var num = 0;
-                        BmsInstance.FormCfg2[1].IsEnable = bytes[num++] != 0;
-                        var _warning = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        var offset = 0;
+                        BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[offset++] != 0;
+                        var _warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(_warning / 10.0,2) - 273).ToString("F2"));
-                        var _protect = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        var _protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(_protect / 10.0, 2) - 273).ToString("F2"));
-                        var _recovery = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        var _recovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(_recovery / 10.0, 2) - 273).ToString("F2"));
 
                         // Same pairing: entry 3 follows entry 1's enable flag.
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
 
-                        _warning = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        _warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(_warning / 10.0, 2) - 273).ToString("F2"));
-                        _protect = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        _protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(_protect / 10.0, 2) - 273).ToString("F2"));
-                        _recovery = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        _recovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(_recovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
@@ -1093,14 +1082,13 @@ namespace LorlaTec.Protocols._232Protocol
                         }
 
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(7/16)";
-                        var bytes = _rpack.Bytes;
-                        var num = 0;
+                        var offset = 0;
                         // Signed offset stored as magnitude, then a cycle byte multiplied by 25. A
                         // cycle byte of 4 becomes 100.
-                        var tmp_offset = (Int16)((bytes[num++] << 8) + bytes[num++]);
-                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(tmp_offset));
-                        var pack_cycle = bytes[num++];
-                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(pack_cycle * 25);
+                        var dischargeCurrentProtect2 = (Int16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(dischargeCurrentProtect2));
+                        var dischargeCurrentDelay2 = _rpack.Bytes[offset++];
+                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(dischargeCurrentDelay2 * 25);
 
 
                     }
@@ -1143,11 +1131,10 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(11/16)";
-                        var bytes = _rpack.Bytes;
-                        var num = 0;
+                        var offset = 0;
                         // A single byte is read without advancing, multiplied by 25.
-                        var pack_cycle = bytes[num];
-                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(pack_cycle * 25);
+                        var shortCircuitDelay = _rpack.Bytes[offset];
+                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
                     }
                     break;
                 case 0xA8:
@@ -1191,14 +1178,13 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(13/16)";
-                        var bytes = _rpack.Bytes;
-                        var num = 0;
+                        var offset = 0;
                         // Current in thousandths, then a time value stored raw. For example, 1500
                         // becomes 1.5.
-                        var chg = (UInt16)((bytes[num++] << 8) + bytes[num++]);
-                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(chg / 1000.0);
-                        var chgt = (UInt16)((bytes[num++] << 8) + bytes[num++]);
-                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(chgt);
+                        var sleepVoltage = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(sleepVoltage / 1000.0);
+                        var sleepDelay = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
                     }
                     break;
 
@@ -1243,13 +1229,12 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(12/16)";
-                        var bytes = _rpack.Bytes;
-                        var num = 0;
+                        var offset = 0;
                         // Same layout as 0xA0, filling the first two entries of the same group.
-                        var dischg = (UInt16)((bytes[num++] << 8) + bytes[num++]);
-                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(dischg / 1000.0);
-                        var dischgt = (UInt16)((bytes[num++] << 8) + bytes[num++]);
-                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(dischgt);
+                        var balanceVoltage = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(balanceVoltage / 1000.0);
+                        var balanceVoltageDiff = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
                     }
                     break;
                 case 0xAE:
@@ -1292,16 +1277,15 @@ namespace LorlaTec.Protocols._232Protocol
                         }
 
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(8/16)";
-                        var bytes = _rpack.Bytes;
-                        var num = 0;
+                        var offset = 0;
                         // Voltage in thousandths, then a 16-bit value and a single byte stored
                         // raw.
-                        var v = (UInt16)((bytes[num++] << 8) + bytes[num++]);
-                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(v / 1000.0);
-                        var iBase = (UInt16)((bytes[num++] << 8) + bytes[num++]);
-                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(iBase);
-                        var tBase = bytes[num++];
-                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(tBase);
+                        var cutOffVoltage = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / 1000.0);
+                        var cutOffCurrent = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
+                        var lowWarning = _rpack.Bytes[offset++];
+                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowWarning);
                     }
                     break;
                 case 0xE0:
@@ -1343,16 +1327,15 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(14/16)";
-                        var bytes = _rpack.Bytes;
-                        var num = 0;
+                        var offset = 0;
                         // Single temperature threshold in the 0xDD layout, with no paired entry.
                         // It needs 7 bytes.
-                        BmsInstance.FormCfg2[4].IsEnable = bytes[num++] != 0;
-                        var _warning = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[offset++] != 0;
+                        var _warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(_warning / 10.0, 2) - 273).ToString("F2"));
-                        var _protect = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        var _protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(_protect / 10.0, 2) - 273).ToString("F2"));
-                        var _recovery = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        var _recovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(_recovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
@@ -1396,26 +1379,25 @@ namespace LorlaTec.Protocols._232Protocol
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(15/16)";
 
 
-                        var bytes = _rpack.Bytes;
-                        var num = 0;
+                        var offset = 0;
                         // Entry 5 shares entry 6's enable byte. The first set of three values goes
                         // to entry 6 and the second to entry 5.
-                        BmsInstance.FormCfg2[6].IsEnable = bytes[num++] != 0;
-                        var _warning = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[offset++] != 0;
+                        var _warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(_warning / 10.0, 2) - 273).ToString("F2"));
-                        var _protect = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        var _protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(_protect / 10.0, 2) - 273).ToString("F2"));
-                        var _recovery = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        var _recovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(_recovery / 10.0, 2) - 273).ToString("F2"));
 
 
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
 
-                        _warning = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        _warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(_warning / 10.0, 2) - 273).ToString("F2"));
-                        _protect = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        _protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(_protect / 10.0, 2) - 273).ToString("F2"));
-                        _recovery = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        _recovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(_recovery / 10.0, 2) - 273).ToString("F2"));
                     }
 
@@ -1467,16 +1449,15 @@ namespace LorlaTec.Protocols._232Protocol
                         BmsInstance.ReadStatu = String.Empty;
 
 
-                        var bytes = _rpack.Bytes;
-                        var num = 0;
-                        BmsInstance.BmsCfgs[4].IsEnable = bytes[num++] != 0;
-                        var pack_voltage_equalization_open = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        var offset = 0;
+                        BmsInstance.BmsCfgs[4].IsEnable = _rpack.Bytes[offset++] != 0;
+                        var pack_voltage_equalization_open = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         // Three big-endian values in tenths, rounded to one decimal. For example,
                         // 35 becomes 3.5.
                         BmsInstance.BmsCfgs[4].Configs[0].SetValue(Math.Round(pack_voltage_equalization_open / 10.0, 1));
-                        var pack_voltage_equalization_end = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        var pack_voltage_equalization_end = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.BmsCfgs[4].Configs[1].SetValue(Math.Round(pack_voltage_equalization_end / 10.0, 1));
-                        var equalization_close_time = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        var equalization_close_time = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         BmsInstance.BmsCfgs[4].Configs[2].SetValue(Math.Round(equalization_close_time / 10.0, 1));
                     }
                     break;
@@ -1488,15 +1469,14 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[(BootStrapper.Resolve<SerialConnectViewModel>()).SelectPack] = 0;
 
-                        var bytes = _rpack.Bytes;
-                        var num = 0;
-                        var high = (UInt16)((bytes[num++] << 8) + bytes[num++]);
+                        var offset = 0;
+                        var remainingCapacity = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         // Three 16-bit values multiplied by 10. For example, 120 becomes 1200.
-                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = high * 10;
-                        var center = (UInt16)((bytes[num++] << 8) + bytes[num++]);
-                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = center * 10;
-                        var low = (UInt16)((bytes[num++] << 8) + bytes[num++]);
-                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = low * 10;
+                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = remainingCapacity * 10;
+                        var fullCapacity = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = fullCapacity * 10;
+                        var designCapacity = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = designCapacity * 10;
 
                         Task.Factory.StartNew(() =>
                         {
@@ -1513,11 +1493,10 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[(BootStrapper.Resolve<SerialConnectViewModel>()).SelectPack] = 0;
 
-                        var bytes = _rpack.Bytes;
-                        var num = 0;
+                        var offset = 0;
                         // One big-endian 16-bit value stored raw.
-                        var addr_software_ver = (UInt16)((bytes[num++] << 8) + bytes[num++]);
-                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = addr_software_ver;
+                        var startUpCurrent = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1534,15 +1513,14 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[(BootStrapper.Resolve<SerialConnectViewModel>()).SelectPack] = 0;
 
-                        var bytes = _rpack.Bytes;
-                        var num = 0;
+                        var offset = 0;
                         // Exactly three bytes fill CAN protocol, RS485 protocol and mode. Any
                         // other length sets all three to -1 as a not-available marker.
-                        if (bytes.Length == 3)
+                        if (_rpack.Bytes.Length == 3)
                         {
-                            BmsInstance.ProtocolSetting.CanProtocol = bytes[num++];
-                            BmsInstance.ProtocolSetting.RS485Protocol = bytes[num++];
-                            BmsInstance.ProtocolSetting.Mode = bytes[num++];
+                            BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[offset++];
+                            BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[offset++];
+                            BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[offset++];
                         }
                         else
                         {
@@ -1560,22 +1538,21 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[(BootStrapper.Resolve<SerialConnectViewModel>()).SelectPack] = 0;
 
-                        var bytes = _rpack.Bytes;
-                        var num = 0;
+                        var offset = 0;
                         // Two count-prefixed lists of protocol serial numbers: CAN first, then
                         // RS485. Items are appended, so the lists keep earlier entries unless
                         // cleared elsewhere.
-                        var n = bytes[num++];
-                        BmsInstance.CANProtocolNumber = n;
-                        for (int i = 0; i < n; i++)
+                        var canProtocolCount = _rpack.Bytes[offset++];
+                        BmsInstance.CANProtocolNumber = canProtocolCount;
+                        for (int i = 0; i < canProtocolCount; i++)
                         {
-                            BmsInstance.CANProtocolList.Add(new ProtocolItem(bytes[num++]));
+                            BmsInstance.CANProtocolList.Add(new ProtocolItem(_rpack.Bytes[offset++]));
                         }
-                        var n2 = bytes[num++];
-                        BmsInstance.RS485ProtocolNumber = n2;
-                        for (int i = 0; i < n2; i++)
+                        var rs485ProtocolCount = _rpack.Bytes[offset++];
+                        BmsInstance.RS485ProtocolNumber = rs485ProtocolCount;
+                        for (int i = 0; i < rs485ProtocolCount; i++)
                         {
-                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(bytes[num++]));
+                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(_rpack.Bytes[offset++]));
                         }
                     }
                     break;
@@ -1584,63 +1561,62 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var bytes = _rpack.Bytes;
-                        var num = 0;
-                        var protocolPage = bytes[num++];
+                        var offset = 0;
+                        var protocolCount = _rpack.Bytes[offset++];
                         // PACKCOMMAND holds the request parameters. Element 0 set to 0 selects
                         // plain ASCII names, element 1 set to 1 selects the RS485 list over CAN,
                         // and element 2 is the expected entry count.
-                        var cmdType = _rpack.PACKCOMMAND[0] == 0;
+                        var isAscii = _rpack.PACKCOMMAND[0] == 0;
                         // The page is used only when its leading count equals the requested count.
                         // Mismatched replies are ignored without an error.
-                        if (protocolPage == _rpack.PACKCOMMAND[2])
+                        if (protocolCount == _rpack.PACKCOMMAND[2])
                         {
-                            var ls = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
-                            for (int i = 0; i < protocolPage; i++)
+                            var protocolList = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
+                            for (int i = 0; i < protocolCount; i++)
                             {
                                 // Each entry is a serial byte followed by a NUL-terminated name. A
                                 // missing terminator reads to the end of the payload.
-                                byte protocolNumber = bytes[num++];
+                                byte protocolNumber = _rpack.Bytes[offset++];
                                 string name = "";
-                                if (cmdType)
+                                if (isAscii)
                                 {
-                                    while (num < bytes.Length)
+                                    while (offset < _rpack.Bytes.Length)
                                     {
-                                        string ch = System.Text.Encoding.ASCII.GetString(bytes, num++, 1);
-                                        if (ch == "\0")
+                                        string character = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, offset++, 1);
+                                        if (character == "\0")
                                         {
                                             break;
                                         }
-                                        name += ch;
+                                        name += character;
                                     }
                                 }
                                 else
                                 {
-                                    List<byte> _bytes = new List<byte>();
-                                    while (num < bytes.Length)
+                                    List<byte> nameBytes = new List<byte>();
+                                    while (offset < _rpack.Bytes.Length)
                                     {
-                                        byte @byte = bytes[num++];
-                                        if (@byte == 0)
+                                        byte nameByte = _rpack.Bytes[offset++];
+                                        if (nameByte == 0)
                                         {
                                             break;
                                         }
-                                        _bytes.Add(@byte);
+                                        nameBytes.Add(nameByte);
                                     }
                                     // The hex text of the name starting with "E" means the first
                                     // byte is 0xE0 to 0xEF, a UTF-8 lead byte for three-byte
                                     // characters. Other names are decoded as GB2312.
-                                    if (BitConverter.ToString(_bytes.ToArray()).Replace("-", "").StartsWith("E"))
+                                    if (BitConverter.ToString(nameBytes.ToArray()).Replace("-", "").StartsWith("E"))
                                     {
-                                        name = System.Text.Encoding.UTF8.GetString(_bytes.ToArray());
+                                        name = System.Text.Encoding.UTF8.GetString(nameBytes.ToArray());
                                     }
                                     else
                                     {
-                                        name = System.Text.Encoding.GetEncoding("GB2312").GetString(_bytes.ToArray());
+                                        name = System.Text.Encoding.GetEncoding("GB2312").GetString(nameBytes.ToArray());
                                     }
                                 }
                                 // Names are attached by serial number. Serials not in the list are
                                 // dropped.
-                                var protocol = ls.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
+                                var protocol = protocolList.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
                                 if (protocol != null)
                                 {
                                     protocol.ProtocolName = name;
@@ -1658,26 +1634,25 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[(BootStrapper.Resolve<SerialConnectViewModel>()).SelectPack] = 0;
 
 
-                        var bytes = _rpack.Bytes;
-                        var num = 0;
+                        var offset = 0;
                         // The reply carries serial numbers, but ProtocolSetting stores the list
                         // index. A serial not found leaves the earlier value unchanged. Mode -2
                         // marks this as a switch reply instead of a read.
-                        if (bytes.Length == 2)
+                        if (_rpack.Bytes.Length == 2)
                         {
-                            var cAN_PROTOCOL_N = bytes[num++];
+                            var canSerial = _rpack.Bytes[offset++];
                             for (int i = 0; i < BmsInstance.CANProtocolList.Count(); i++)
                             {
-                                if (BmsInstance.CANProtocolList[i].ProtocolSerial == cAN_PROTOCOL_N)
+                                if (BmsInstance.CANProtocolList[i].ProtocolSerial == canSerial)
                                 {
                                     BmsInstance.ProtocolSetting.CanProtocol = i;
                                     break;
                                 }
                             }
-                            var rs485Protocol = bytes[num++];
+                            var rs485Serial = _rpack.Bytes[offset++];
                             for (int i = 0; i < BmsInstance.RS485ProtocolList.Count(); i++)
                             {
-                                if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == rs485Protocol)
+                                if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == rs485Serial)
                                 {
                                     BmsInstance.ProtocolSetting.RS485Protocol = i;
                                     break;
@@ -1699,16 +1674,15 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         if (_rpack.num == 0)
                         {
-                            var bytes = _rpack.Bytes;
                             // With num 0 and more than 25 bytes starting with 0xE5, the first 25
                             // bytes are compared with a fixed byte sequence. A match shows success
                             // and anything else shows an error. Both return without the watchdog
                             // reset.
-                            if (bytes.Length > 25 && bytes[0] == 0xE5)
+                            if (_rpack.Bytes.Length > 25 && _rpack.Bytes[0] == 0xE5)
                             {
-                                var va = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98,
+                                var expected = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98,
                                 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
-                                if (bytes.Take(25).SequenceEqual(va))
+                                if (_rpack.Bytes.Take(25).SequenceEqual(expected))
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
