@@ -77,17 +77,17 @@ namespace LorlaTec.Protocols._232Protocol
 
 						if (analogInfo != null && analogInfo.packs[0] != null)
 						{
-							var sum = 0.0;
+							var cellVoltageSum = 0.0;
 							BmsInstance.CurrentAdr = _rpack.adr;
-							foreach (var d in analogInfo.packs[0].SingleBatteryVoltages)
+							foreach (var voltage in analogInfo.packs[0].SingleBatteryVoltages)
 							{
-								sum += d;
+								cellVoltageSum += voltage;
 							}
 							// Reject the frame when the cell voltages do not add up to within ±20
 							// % of the reported pack voltage. For example, a pack total of 52000
 							// accepts a cell sum from 41600 to 62400. A rejected frame updates
 							// nothing and only bumps errIndex.
-							if (sum < analogInfo.packs[0].PackAllVoltage * 0.8 || sum > analogInfo.packs[0].PackAllVoltage * 1.2)
+							if (cellVoltageSum < analogInfo.packs[0].PackAllVoltage * 0.8 || cellVoltageSum > analogInfo.packs[0].PackAllVoltage * 1.2)
 							{
 								if (true == BootStrapper.Resolve<ConfigManager>().SysConfig.Log)
 								{
@@ -344,8 +344,8 @@ namespace LorlaTec.Protocols._232Protocol
 						GlobalMaster.RestoreStatus();
 						// The software version is a fixed 20-byte field, regardless of payload
 						// length.
-						string str = Encoding.ASCII.GetString(_rpack.Bytes, 0, 20).Replace("\0", "").Replace(" ", "");
-						BmsInstance.SoftWareVersion = str;
+						string softwareVersion = Encoding.ASCII.GetString(_rpack.Bytes, 0, 20).Replace("\0", "").Replace(" ", "");
+						BmsInstance.SoftWareVersion = softwareVersion;
 					}
 					break;
 				//软件及硬件版本号
@@ -355,12 +355,12 @@ namespace LorlaTec.Protocols._232Protocol
 						GlobalMaster.RestoreStatus();
 						// The last 10 bytes are the hardware version, and everything before them
 						// is the software version.
-						int num = _rpack.Bytes.Length - 10;
-						string str = Encoding.ASCII.GetString(_rpack.Bytes, 0, num).Replace("\0", "").Replace(" ", "");
-						BmsInstance.PACESoftWareVersion = str;
+						int versionLength = _rpack.Bytes.Length - 10;
+						string version = Encoding.ASCII.GetString(_rpack.Bytes, 0, versionLength).Replace("\0", "").Replace(" ", "");
+						BmsInstance.PACESoftWareVersion = version;
 
-						str = Encoding.ASCII.GetString(_rpack.Bytes, num, 10).Replace("\0", "").Replace(" ", "");
-						BmsInstance.HardwareVersion = str;
+						version = Encoding.ASCII.GetString(_rpack.Bytes, versionLength, 10).Replace("\0", "").Replace(" ", "");
+						BmsInstance.HardwareVersion = version;
 					}
 					break;
 				//BMS固定信息
@@ -373,39 +373,38 @@ namespace LorlaTec.Protocols._232Protocol
 						// BMS info and the rest form the pack info. PACKInfo changes only when the
 						// reply is longer than 20 characters, so a short reply leaves the previous
 						// pack info in place.
-						var length = _rpack.InfoLen / 2;
+						var infoLength = _rpack.InfoLen / 2;
 
-						byte[] bytes1 = new byte[20];
-						var flag = false;
-						var length1 = length - 20;
-						byte[] bytes2 = new byte[Math.Max(length1, 0)];
+						var hasPackInfo = false;
+						var packInfoLength = infoLength - 20;
+						byte[] packInfoBytes = new byte[Math.Max(packInfoLength, 0)];
 
-						var str1 = string.Empty;
-						var str2 = string.Empty;
-						for (int i = 0; i < length; i++)
+						var bmsInfo = string.Empty;
+						var packInfo = string.Empty;
+						for (int i = 0; i < infoLength; i++)
 						{
 							if (i <= 0x13)
 							{
-								var s = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-								str1 += s;
+								var character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+								bmsInfo += character;
 							}
 							else
 							{
-								flag = true;
-								if (i - 20 < length1)
+								hasPackInfo = true;
+								if (i - 20 < packInfoLength)
 								{
-									var s = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-									str2 += s;
+									var character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+									packInfo += character;
 								}
 							}
 						}
-						str1 = str1.Replace("\0", "").Replace(" ", "");
-						if (flag)
+						bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
+						if (hasPackInfo)
 						{
-							str2 = str2.Replace("\0", "").Replace(" ", "");
-							BmsInstance.PACKInfo = str2;
+							packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+							BmsInstance.PACKInfo = packInfo;
 						}
-						BmsInstance.BMSInfo = str1;
+						BmsInstance.BMSInfo = bmsInfo;
 					}
 					break;
 				#endregion
@@ -425,7 +424,6 @@ namespace LorlaTec.Protocols._232Protocol
 
 						try
 						{
-							byte[] recv = _rpack.Bytes;
 
 							var bdata = new SinglePackData();
 							bdata.PackNo = 1;
@@ -433,77 +431,76 @@ namespace LorlaTec.Protocols._232Protocol
 							// The year byte is an offset from 2000, so 24 becomes 2024. Here the
 							// fields are not zero-padded: 3 stays "3", unlike the clock reply
 							// 0xB1.
-							bdata.DataTime += ((recv[i++]) + 2000).ToString();
+							bdata.DataTime += ((_rpack.Bytes[i++]) + 2000).ToString();
 							bdata.DataTime += "-";
-							bdata.DataTime += (recv[i++]).ToString();
+							bdata.DataTime += (_rpack.Bytes[i++]).ToString();
 							bdata.DataTime += "-";
-							bdata.DataTime += (recv[i++]).ToString();
+							bdata.DataTime += (_rpack.Bytes[i++]).ToString();
 							bdata.DataTime += " ";
-							bdata.DataTime += (recv[i++]).ToString();
+							bdata.DataTime += (_rpack.Bytes[i++]).ToString();
 							bdata.DataTime += ":";
-							bdata.DataTime += (recv[i++]).ToString();
+							bdata.DataTime += (_rpack.Bytes[i++]).ToString();
 							bdata.DataTime += ":";
-							bdata.DataTime += (recv[i++]).ToString();
+							bdata.DataTime += (_rpack.Bytes[i++]).ToString();
 							bdata.Index = BmsInstance.BoardData.Count() + 1;
 							// A count byte precedes the cell voltages, and another count byte
 							// precedes the temperatures. Each value is 16-bit big-endian (high
 							// byte first).
-							var num1 = recv[i++];
-							for (int j = 0; j < num1; j++)
+							var cellCount = _rpack.Bytes[i++];
+							for (int j = 0; j < cellCount; j++)
 							{
-								ushort temp = (ushort)(((recv[i++]) << 8) + (recv[i++]));
-								var ss = (double)temp;
-								bdata.SingleBMSVoltages.Add(ss);
+								ushort voltage = (ushort)(((_rpack.Bytes[i++]) << 8) + (_rpack.Bytes[i++]));
+								bdata.SingleBMSVoltages.Add(voltage);
 							}
 
-							var num2 = recv[i++];
-							for (int j = 0; j < num2; j++)
+							var temperatureCount = _rpack.Bytes[i++];
+							for (int j = 0; j < temperatureCount; j++)
 							{
-								ushort temp = (ushort)(((recv[i++]) << 8) + (recv[i++]));
+								ushort rawTemperature = (ushort)(((_rpack.Bytes[i++]) << 8) + (_rpack.Bytes[i++]));
 								// Same 0.1 K encoding as the live data: 2980 → 25.0.
-								var tt = (temp - 2730) / 10.0;
-								bdata.Temperatures.Add(tt);
+								var temperature = (rawTemperature - 2730) / 10.0;
+								bdata.Temperatures.Add(temperature);
 							}
 							// Current is signed. For example, 0xFF38 → -200 → -2.00; the unsigned
 							// capacities and voltage are not.
-							bdata.Current = ((short)((recv[i++] << 8) + recv[i++])) / 100.0;
-							bdata.TotalVoltage = ((recv[i++] << 8) + recv[i++]) / 1000.0;
+							bdata.Current = ((short)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++])) / 100.0;
+							bdata.TotalVoltage = ((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]) / 1000.0;
 							// Capacities come in units of 10, so a raw 1000 gives 10000.
-							bdata.RemainingCapacity = ((recv[i++] << 8) + recv[i++]) * 10;
-							bdata.FullCapacity = ((recv[i++] << 8) + recv[i++]) * 10;
+							bdata.RemainingCapacity = ((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]) * 10;
+							bdata.FullCapacity = ((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]) * 10;
 
 							// SOC is remaining/full as a percentage, clamped to 0..100. For
 							// example, 5000/10000 gives 50.
-							var soctemp = Math.Round((double)bdata.RemainingCapacity / (double)bdata.FullCapacity * 100, 0);
-							if (soctemp > 100)
+							var soc = Math.Round(bdata.RemainingCapacity / bdata.FullCapacity * 100, 0);
+							if (soc > 100)
 							{
-								soctemp = 100;
+								soc = 100;
 							}
-							if (soctemp < 0)
+							if (soc < 0)
 							{
-								soctemp = 0;
+								soc = 0;
 							}
-							bdata.SOC = soctemp;
+							bdata.SOC = soc;
 
 							// The five bytes after the capacities are status bytes passed to the
 							// fault, protection and alarm text builders. The last one is optional
 							// and treated as 0 when the record ends early.
-							var adr = recv[i++];
-							var alarm1 = recv[i++];
-							var bms = recv[i++];
-							var can = recv[i++];
-							var chk = recv[i++];
-							byte cmd = 0x00;
-							if (recv.Count() >= i + 1)
-								cmd = recv[i++];
+							var protectStates1 = _rpack.Bytes[i++];
+							var protectStates2 = _rpack.Bytes[i++];
+							var faultStates = _rpack.Bytes[i++];
+							var alarmStates1 = _rpack.Bytes[i++];
+							var alarmStates2 = _rpack.Bytes[i++];
+							byte instructionStates = 0x00;
+							if (_rpack.Bytes.Count() >= i + 1)
+								instructionStates = _rpack.Bytes[i++];
 
 							bdata.SingleMaxVoltage = bdata.SingleBMSVoltages.Max();
 							bdata.SingleMinVoltage = bdata.SingleBMSVoltages.Min();
 							bdata.SingleVoltageDiff = bdata.SingleMaxVoltage - bdata.SingleMinVoltage;
 
-							bdata.ErrMsg = GetFaultStr(bms, 0);
-							bdata.ProtectMsg = GetProtectStr(adr, alarm1, cmd);
-							bdata.WarnningMsg = GetAlarmStr(can, chk);
+							bdata.ErrMsg = GetFaultStr(faultStates, 0);
+							bdata.ProtectMsg = GetProtectStr(protectStates1, protectStates2, instructionStates);
+							bdata.WarnningMsg = GetAlarmStr(alarmStates1, alarmStates2);
 
 							// Grid columns are generated from the cell and temperature counts of
 							// the first record only, until isGenedSaveRecordsCloumn is set.
@@ -538,21 +535,20 @@ namespace LorlaTec.Protocols._232Protocol
 					if (_rpack.Bytes != null)
 					{
 						GlobalMaster.RestoreStatus();
-						byte[] recv = _rpack.Bytes;
-						string b = string.Empty;
-						b += ((recv[0]) + 2000).ToString();
-						b += "-";
+						string bmsTime = string.Empty;
+						bmsTime += ((_rpack.Bytes[0]) + 2000).ToString();
+						bmsTime += "-";
 						// The clock fields are zero-padded to two digits, so 3 becomes "03".
-						b += (recv[1]).ToString("D2");
-						b += "-";
-						b += (recv[2]).ToString("D2");
-						b += " ";
-						b += (recv[3]).ToString("D2");
-						b += ":";
-						b += (recv[4]).ToString("D2");
-						b += ":";
-						b += (recv[5]).ToString("D2");
-						BmsInstance.BMSTime = b;
+						bmsTime += (_rpack.Bytes[1]).ToString("D2");
+						bmsTime += "-";
+						bmsTime += (_rpack.Bytes[2]).ToString("D2");
+						bmsTime += " ";
+						bmsTime += (_rpack.Bytes[3]).ToString("D2");
+						bmsTime += ":";
+						bmsTime += (_rpack.Bytes[4]).ToString("D2");
+						bmsTime += ":";
+						bmsTime += (_rpack.Bytes[5]).ToString("D2");
+						BmsInstance.BMSTime = bmsTime;
 
 						Task.Factory.StartNew(() =>
 						{
@@ -607,26 +603,25 @@ namespace LorlaTec.Protocols._232Protocol
 
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
 
-						byte[] b = _rpack.Bytes;
 						var index = 0;
 
-						BmsInstance.FormCfg1[0].IsEnable = (b[index++]) != 0x00;
+						BmsInstance.FormCfg1[0].IsEnable = (_rpack.Bytes[index++]) != 0x00;
 
-						var tempH = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						var tempL = (UInt16)(((b[index++]) << 8) + (b[index++]));
+						var warning = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						var protect = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
 
 						// Thresholds arrive in mV and are shown in volts with three decimals: 3650
 						// → "3.650".
-						BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(tempH / 1000.0, 3).ToString("F3"));
+						BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
 
-						BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(tempL / 1000.0, 3).ToString("F3"));
+						BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
 
-						var temp2 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(temp2 / 1000.0, 3).ToString("F3"));
-						var temp3 = ((b[index++]));
+						var recovery = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+						var delay = ((_rpack.Bytes[index++]));
 
 						// The delay byte is in units of 100, so 5 becomes 500.
-						BmsInstance.FormCfg1[0].SetProtectionDelayValue((temp3 * 100).ToString());
+						BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
 						break;
 					}
 					break;
@@ -665,22 +660,21 @@ namespace LorlaTec.Protocols._232Protocol
 
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
 
-						byte[] b = _rpack.Bytes;
 						var index = 0;
 
-						BmsInstance.FormCfg1[1].IsEnable = (b[index++]) != 0x00;
-						var tempH = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						var tempL = (UInt16)(((b[index++]) << 8) + (b[index++]));
+						BmsInstance.FormCfg1[1].IsEnable = (_rpack.Bytes[index++]) != 0x00;
+						var warning = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						var protect = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
 
-						BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(tempH / 1000.0, 3).ToString("F3"));
-						BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(tempL / 1000.0, 3).ToString("F3"));
+						BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+						BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
 
-						var temp2 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(temp2 / 1000.0, 3).ToString("F3"));
+						var recovery = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
 
-						var temp3 = (b[index++]);
+						var delay = (_rpack.Bytes[index++]);
 
-						BmsInstance.FormCfg1[1].SetProtectionDelayValue((temp3 * 100).ToString());
+						BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
 						break;
 					}
 					break;
@@ -719,23 +713,22 @@ namespace LorlaTec.Protocols._232Protocol
 
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
 
-						byte[] b = _rpack.Bytes;
 						var index = 0;
 
-						BmsInstance.FormCfg1[2].IsEnable = (b[index++]) != 0x00;
-						var tempH = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						var tempL = (UInt16)(((b[index++]) << 8) + (b[index++]));
+						BmsInstance.FormCfg1[2].IsEnable = (_rpack.Bytes[index++]) != 0x00;
+						var warning = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						var protect = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
 
-						BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(tempH / 1000.0, 3).ToString("F3"));
-						BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(tempL / 1000.0, 3).ToString("F3"));
+						BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+						BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
 
-						var temp2 = (UInt16)(((b[index++]) << 8) + (b[index++]));
+						var recovery = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
 
-						BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(temp2 / 1000.0, 3).ToString("F3"));
+						BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
 
-						var temp3 = (b[index++]);
+						var delay = (_rpack.Bytes[index++]);
 
-						BmsInstance.FormCfg1[2].SetProtectionDelayValue((temp3 * 100).ToString());
+						BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
 						break;
 					}
 					break;
@@ -774,23 +767,22 @@ namespace LorlaTec.Protocols._232Protocol
 
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
 
-						byte[] b = _rpack.Bytes;
 						var index = 0;
 
-						BmsInstance.FormCfg1[3].IsEnable = (b[index++]) != 0x00;
-						var tempH = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						var tempL = (UInt16)(((b[index++]) << 8) + (b[index++]));
+						BmsInstance.FormCfg1[3].IsEnable = (_rpack.Bytes[index++]) != 0x00;
+						var warning = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						var protect = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
 
-						BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(tempH / 1000.0, 3).ToString("F3"));
-						BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(tempL / 1000.0, 3).ToString("F3"));
+						BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+						BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
 
-						var temp2 = (UInt16)(((b[index++]) << 8) + (b[index++]));
+						var recovery = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
 
-						BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(temp2 / 1000.0, 3).ToString("F3"));
+						BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
 
-						var temp3 = (b[index++]);
+						var delay = (_rpack.Bytes[index++]);
 
-						BmsInstance.FormCfg1[3].SetProtectionDelayValue((temp3 * 100).ToString());
+						BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
 						break;
 					}
 					break;
@@ -829,17 +821,16 @@ namespace LorlaTec.Protocols._232Protocol
 
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
 
-						byte[] b = _rpack.Bytes;
 						var index = 0;
 
-						BmsInstance.BmsCfgs[0].IsEnable = (b[index++]) != 0x00;
-						var V = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.BmsCfgs[0].Configs[0].SetValue(V);
+						BmsInstance.BmsCfgs[0].IsEnable = (_rpack.Bytes[index++]) != 0x00;
+						var warning = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
 
-						var I = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.BmsCfgs[0].Configs[1].SetValue(I);
+						var protect = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.BmsCfgs[0].Configs[1].SetValue(protect);
 
-						var delay = b[index++];
+						var delay = _rpack.Bytes[index++];
 						BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
 						break;
 					}
@@ -879,20 +870,19 @@ namespace LorlaTec.Protocols._232Protocol
 
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
 
-						byte[] b = _rpack.Bytes;
 						var index = 0;
 
-						BmsInstance.BmsCfgs[2].IsEnable = (b[index++]) != 0x00;
+						BmsInstance.BmsCfgs[2].IsEnable = (_rpack.Bytes[index++]) != 0x00;
 
-						var tempH = (Int16)(((b[index++]) << 8) + (b[index++]));
+						var warning = (Int16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
 						// These values are signed 16-bit, but only the magnitude is stored, so the
 						// sign is dropped.
-						BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(tempH));
+						BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
 
-						var tempL = (Int16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(tempL));
-						var time = b[index++];
-						BmsInstance.BmsCfgs[2].Configs[2].SetValue(time * 100);
+						var protect = (Int16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protect));
+						var delay = _rpack.Bytes[index++];
+						BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
 						break;
 					}
 					break;
@@ -931,32 +921,31 @@ namespace LorlaTec.Protocols._232Protocol
 
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
 
-						byte[] b = _rpack.Bytes;
 						var index = 0;
 
-						BmsInstance.FormCfg2[0].IsEnable = (b[index++]) != 0x00;
-						var temp1 = (UInt16)(((b[index++]) << 8) + (b[index++]));
+						BmsInstance.FormCfg2[0].IsEnable = (_rpack.Bytes[index++]) != 0x00;
+						var chargeHighWarning = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
 						// Temperature thresholds are in 0.1 K and are shown in °C with a 273
 						// offset: 3230 → 50.00.
-						BmsInstance.FormCfg2[0].SetWarnningValue(((Math.Round(temp1 / 10.0, 2)) - 273).ToString("F2"));
+						BmsInstance.FormCfg2[0].SetWarnningValue(((Math.Round(chargeHighWarning / 10.0, 2)) - 273).ToString("F2"));
 
-						var temp2 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.FormCfg2[0].SetProtectValue(((Math.Round(temp2 / 10.0, 2)) - 273).ToString("F2"));
+						var chargeHighProtect = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.FormCfg2[0].SetProtectValue(((Math.Round(chargeHighProtect / 10.0, 2)) - 273).ToString("F2"));
 
-						var temp3 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.FormCfg2[0].SetProtectionRecoveryValue(((Math.Round(temp3 / 10.0, 2)) - 273).ToString("F2"));
+						var chargeHighRecovery = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.FormCfg2[0].SetProtectionRecoveryValue(((Math.Round(chargeHighRecovery / 10.0, 2)) - 273).ToString("F2"));
 
 						// A single enable byte governs both this entry and the one at index 0. The
 						// next three words belong to FormCfg2[2].
 						BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-						var temp4 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.FormCfg2[2].SetWarnningValue(((Math.Round(temp4 / 10.0, 2)) - 273).ToString("F2"));
+						var dischargeHighWarning = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.FormCfg2[2].SetWarnningValue(((Math.Round(dischargeHighWarning / 10.0, 2)) - 273).ToString("F2"));
 
-						var temp5 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.FormCfg2[2].SetProtectValue(((Math.Round(temp5 / 10.0, 2)) - 273).ToString("F2"));
+						var dischargeHighProtect = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.FormCfg2[2].SetProtectValue(((Math.Round(dischargeHighProtect / 10.0, 2)) - 273).ToString("F2"));
 
-						var temp6 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.FormCfg2[2].SetProtectionRecoveryValue(((Math.Round(temp6 / 10.0, 2)) - 273).ToString("F2"));
+						var dischargeHighRecovery = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.FormCfg2[2].SetProtectionRecoveryValue(((Math.Round(dischargeHighRecovery / 10.0, 2)) - 273).ToString("F2"));
 						break;
 					}
 					break;
@@ -995,29 +984,28 @@ namespace LorlaTec.Protocols._232Protocol
 
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
 
-						byte[] b = _rpack.Bytes;
 						var index = 0;
 
-						BmsInstance.FormCfg2[1].IsEnable = (b[index++]) != 0x00;
-						var temp1 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.FormCfg2[1].SetWarnningValue(((Math.Round(temp1 / 10.0, 2)) - 273).ToString("F2"));
+						BmsInstance.FormCfg2[1].IsEnable = (_rpack.Bytes[index++]) != 0x00;
+						var chargeLowWarning = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.FormCfg2[1].SetWarnningValue(((Math.Round(chargeLowWarning / 10.0, 2)) - 273).ToString("F2"));
 
-						var temp2 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.FormCfg2[1].SetProtectValue(((Math.Round(temp2 / 10.0, 2)) - 273).ToString("F2"));
+						var chargeLowProtect = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.FormCfg2[1].SetProtectValue(((Math.Round(chargeLowProtect / 10.0, 2)) - 273).ToString("F2"));
 
-						var temp3 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.FormCfg2[1].SetProtectionRecoveryValue(((Math.Round(temp3 / 10.0, 2)) - 273).ToString("F2"));
+						var chargeLowRecovery = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.FormCfg2[1].SetProtectionRecoveryValue(((Math.Round(chargeLowRecovery / 10.0, 2)) - 273).ToString("F2"));
 
 						// As in 0xDD, one enable byte is shared by the two entries.
 						BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-						var temp4 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.FormCfg2[3].SetWarnningValue(((Math.Round(temp4 / 10.0, 2)) - 273).ToString("F2"));
+						var dischargeLowWarning = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.FormCfg2[3].SetWarnningValue(((Math.Round(dischargeLowWarning / 10.0, 2)) - 273).ToString("F2"));
 
-						var temp5 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.FormCfg2[3].SetProtectValue(((Math.Round(temp5 / 10.0, 2)) - 273).ToString("F2"));
+						var dischargeLowProtect = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.FormCfg2[3].SetProtectValue(((Math.Round(dischargeLowProtect / 10.0, 2)) - 273).ToString("F2"));
 
-						var temp6 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.FormCfg2[3].SetProtectionRecoveryValue(((Math.Round(temp6 / 10.0, 2)) - 273).ToString("F2"));
+						var dischargeLowRecovery = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.FormCfg2[3].SetProtectionRecoveryValue(((Math.Round(dischargeLowRecovery / 10.0, 2)) - 273).ToString("F2"));
 						break;
 					}
 					break;
@@ -1056,15 +1044,14 @@ namespace LorlaTec.Protocols._232Protocol
 
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
 
-						byte[] b = _rpack.Bytes;
 						var index = 0;
 
-						var tempH = (Int16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(tempH));
+						var dischargeCurrentProtect2 = (Int16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(dischargeCurrentProtect2));
 
-						var time = b[index++];
+						var dischargeCurrentDelay2 = _rpack.Bytes[index++];
 						// This time byte uses a scale of 25, not 100: 4 → 100.
-						BmsInstance.BmsCfgs[2].Configs[4].SetValue(time * 25);
+						BmsInstance.BmsCfgs[2].Configs[4].SetValue(dischargeCurrentDelay2 * 25);
 						break;
 					}
 					break;
@@ -1103,12 +1090,11 @@ namespace LorlaTec.Protocols._232Protocol
 
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
 
-						byte[] b = _rpack.Bytes;
 						var index = 0;
 
 						// Only the first byte is read here, and index is not advanced.
-						var time = b[index];
-						BmsInstance.BmsCfgs[2].Configs[5].SetValue(time * 25);
+						var shortCircuitDelay = _rpack.Bytes[index];
+						BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
 						break;
 					}
 					break;
@@ -1148,14 +1134,13 @@ namespace LorlaTec.Protocols._232Protocol
 
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
 
-						byte[] b = _rpack.Bytes;
 						var index = 0;
 
-						var tempH = (UInt16)(((b[index++]) << 8) + (b[index++]));
+						var sleepVoltage = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
 						// The first word is divided by 1000, while the second is stored unscaled.
-						BmsInstance.BmsCfgs[3].Configs[2].SetValue(tempH / 1000.0);
-						var tempL = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.BmsCfgs[3].Configs[3].SetValue(tempL);
+						BmsInstance.BmsCfgs[3].Configs[2].SetValue(sleepVoltage / 1000.0);
+						var sleepDelay = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
 						break;
 					}
 					break;
@@ -1195,13 +1180,12 @@ namespace LorlaTec.Protocols._232Protocol
 
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
 
-						byte[] b = _rpack.Bytes;
 						var index = 0;
 
-						var tempH = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.BmsCfgs[3].Configs[0].SetValue(tempH / 1000.0);
-						var tempL = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.BmsCfgs[3].Configs[1].SetValue(tempL);
+						var balanceVoltage = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.BmsCfgs[3].Configs[0].SetValue(balanceVoltage / 1000.0);
+						var balanceVoltageDiff = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
 						break;
 					}
 					break;
@@ -1240,17 +1224,16 @@ namespace LorlaTec.Protocols._232Protocol
 
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
 
-						byte[] b = _rpack.Bytes;
 						var index = 0;
 
-						var tempH = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.BmsCfgs[1].Configs[0].SetValue(tempH / 1000.0);
-						var tempL = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.BmsCfgs[1].Configs[1].SetValue(tempL);
+						var cutOffVoltage = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / 1000.0);
+						var cutOffCurrent = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
 
-						var time = (b[index++]);
+						var lowWarning = (_rpack.Bytes[index++]);
 						// This time byte is stored raw, with no ×100 or ×25 scaling.
-						BmsInstance.BmsCfgs[1].Configs[2].SetValue(time);
+						BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowWarning);
 						break;
 					}
 					break;
@@ -1289,18 +1272,17 @@ namespace LorlaTec.Protocols._232Protocol
 
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
 
-						byte[] b = _rpack.Bytes;
 						var index = 0;
 
-						BmsInstance.FormCfg2[4].IsEnable = (b[index++]) != 0x00;
-						var temp1 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.FormCfg2[4].SetWarnningValue(((Math.Round(temp1 / 10.0, 2)) - 273).ToString("F2"));
+						BmsInstance.FormCfg2[4].IsEnable = (_rpack.Bytes[index++]) != 0x00;
+						var warning = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.FormCfg2[4].SetWarnningValue(((Math.Round(warning / 10.0, 2)) - 273).ToString("F2"));
 
-						var temp2 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.FormCfg2[4].SetProtectValue(((Math.Round(temp2 / 10.0, 2)) - 273).ToString("F2"));
+						var protect = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.FormCfg2[4].SetProtectValue(((Math.Round(protect / 10.0, 2)) - 273).ToString("F2"));
 
-						var temp3 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.FormCfg2[4].SetProtectionRecoveryValue(((Math.Round(temp3 / 10.0, 2)) - 273).ToString("F2"));
+						var recovery = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.FormCfg2[4].SetProtectionRecoveryValue(((Math.Round(recovery / 10.0, 2)) - 273).ToString("F2"));
 						break;
 					}
 					break;
@@ -1344,29 +1326,28 @@ namespace LorlaTec.Protocols._232Protocol
 						}
 						BmsInstance.ReadStatu = string.Empty;
 
-						byte[] b = _rpack.Bytes;
 						var index = 0;
 
-						BmsInstance.FormCfg2[6].IsEnable = (b[index++]) != 0x00;
-						var temp1 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.FormCfg2[6].SetWarnningValue(((Math.Round(temp1 / 10.0, 2)) - 273).ToString("F2"));
+						BmsInstance.FormCfg2[6].IsEnable = (_rpack.Bytes[index++]) != 0x00;
+						var highWarning = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.FormCfg2[6].SetWarnningValue(((Math.Round(highWarning / 10.0, 2)) - 273).ToString("F2"));
 
-						var temp2 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.FormCfg2[6].SetProtectValue(((Math.Round(temp2 / 10.0, 2)) - 273).ToString("F2"));
+						var highProtect = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.FormCfg2[6].SetProtectValue(((Math.Round(highProtect / 10.0, 2)) - 273).ToString("F2"));
 
-						var temp3 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.FormCfg2[6].SetProtectionRecoveryValue(((Math.Round(temp3 / 10.0, 2)) - 273).ToString("F2"));
+						var highRecovery = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.FormCfg2[6].SetProtectionRecoveryValue(((Math.Round(highRecovery / 10.0, 2)) - 273).ToString("F2"));
 
 						// As in 0xDD, one enable byte is shared, here by entries 6 and 5.
 						BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-						var temp4 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.FormCfg2[5].SetWarnningValue(((Math.Round(temp4 / 10.0, 2)) - 273).ToString("F2"));
+						var lowWarning = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.FormCfg2[5].SetWarnningValue(((Math.Round(lowWarning / 10.0, 2)) - 273).ToString("F2"));
 
-						var temp5 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.FormCfg2[5].SetProtectValue(((Math.Round(temp5 / 10.0, 2)) - 273).ToString("F2"));
+						var lowProtect = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.FormCfg2[5].SetProtectValue(((Math.Round(lowProtect / 10.0, 2)) - 273).ToString("F2"));
 
-						var temp6 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.FormCfg2[5].SetProtectionRecoveryValue(((Math.Round(temp6 / 10.0, 2)) - 273).ToString("F2"));
+						var lowRecovery = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.FormCfg2[5].SetProtectionRecoveryValue(((Math.Round(lowRecovery / 10.0, 2)) - 273).ToString("F2"));
 						break;
 					}
 					break;
@@ -1377,16 +1358,15 @@ namespace LorlaTec.Protocols._232Protocol
 					{
 						GlobalMaster.RestoreStatus();
 
-						byte[] b = _rpack.Bytes;
 						var index = 0;
 
-						var temp1 = (UInt16)(((b[index++]) << 8) + (b[index++]));
+						var remainingCapacity = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
 						// Each value arrives in units of 10: 150 → 1500.
-						BmsInstance.SystemCfgs[5].Configs[0].SetValue = temp1 * 10;
-						var temp2 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.SystemCfgs[5].Configs[1].SetValue = temp2 * 10;
-						var temp3 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.SystemCfgs[5].Configs[2].SetValue = temp3 * 10;
+						BmsInstance.SystemCfgs[5].Configs[0].SetValue = remainingCapacity * 10;
+						var fullCapacity = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.SystemCfgs[5].Configs[1].SetValue = fullCapacity * 10;
+						var designCapacity = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.SystemCfgs[5].Configs[2].SetValue = designCapacity * 10;
 						Task.Factory.StartNew(() =>
 						{
 							BmsInstance.ShowSuccess = true;
@@ -1401,11 +1381,10 @@ namespace LorlaTec.Protocols._232Protocol
 					{
 						GlobalMaster.RestoreStatus();
 
-						byte[] b = _rpack.Bytes;
 						var index = 0;
 
-						var temp1 = (UInt16)(((b[index++]) << 8) + (b[index++]));
-						BmsInstance.SystemCfgs[3].Configs[0].SetValue = temp1;
+						var startUpCurrent = (UInt16)(((_rpack.Bytes[index++]) << 8) + (_rpack.Bytes[index++]));
+						BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
 
 						Task.Factory.StartNew(() =>
 						{
@@ -1421,11 +1400,10 @@ namespace LorlaTec.Protocols._232Protocol
 					{
 						GlobalMaster.RestoreStatus();
 
-						byte[] b = _rpack.Bytes;
 						var index = 0;
 
-						var temp1 = (b[index++]);
-						BmsInstance.SystemCfgs[8].Configs[0].SetValue = temp1;
+						var lowSocThreshold = (_rpack.Bytes[index++]);
+						BmsInstance.SystemCfgs[8].Configs[0].SetValue = lowSocThreshold;
 
 						Task.Factory.StartNew(() =>
 						{
@@ -1441,11 +1419,10 @@ namespace LorlaTec.Protocols._232Protocol
 					{
 						GlobalMaster.RestoreStatus();
 
-						byte[] b = _rpack.Bytes;
 						var index = 0;
 
-						var temp1 = (b[index++]);
-						BmsInstance.SystemCfgs[8].Configs[1].SetValue = temp1;
+						var highSocThreshold = (_rpack.Bytes[index++]);
+						BmsInstance.SystemCfgs[8].Configs[1].SetValue = highSocThreshold;
 
 						Task.Factory.StartNew(() =>
 						{
@@ -1463,16 +1440,15 @@ namespace LorlaTec.Protocols._232Protocol
 					{
 						GlobalMaster.RestoreStatus();
 
-						byte[] b = _rpack.Bytes;
 						var index = 0;
 
 						// Exactly three bytes are expected. Any other length sets all three to -1,
 						// which marks them unknown.
-						if (b.Length == 0x03)
+						if (_rpack.Bytes.Length == 0x03)
 						{
-							BmsInstance.ProtocolSetting.CanProtocol = b[index++];
-							BmsInstance.ProtocolSetting.RS485Protocol = b[index++];
-							BmsInstance.ProtocolSetting.Mode = b[index++];
+							BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[index++];
+							BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[index++];
+							BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[index++];
 						}
 						else
 						{
@@ -1488,23 +1464,22 @@ namespace LorlaTec.Protocols._232Protocol
 					{
 						GlobalMaster.RestoreStatus();
 
-						byte[] b = _rpack.Bytes;
 						var index = 0;
 
-						var canNum = b[index++];
+						var canNum = _rpack.Bytes[index++];
 						BmsInstance.CANProtocolNumber = canNum;
 						for (int i = 0; i < canNum; i++)
 						{
 							// Items are appended, not replaced. Each listed serial becomes a
 							// ProtocolItem whose name is filled in by a later 0x61 reply.
-							BmsInstance.CANProtocolList.Add(new ProtocolItem(b[index++]));
+							BmsInstance.CANProtocolList.Add(new ProtocolItem(_rpack.Bytes[index++]));
 						}
 
-						var rs485Num = b[index++];
+						var rs485Num = _rpack.Bytes[index++];
 						BmsInstance.RS485ProtocolNumber = rs485Num;
 						for (int i = 0; i < rs485Num; i++)
 						{
-							BmsInstance.RS485ProtocolList.Add(new ProtocolItem(b[index++]));
+							BmsInstance.RS485ProtocolList.Add(new ProtocolItem(_rpack.Bytes[index++]));
 						}
 						break;
 					}
@@ -1514,22 +1489,21 @@ namespace LorlaTec.Protocols._232Protocol
 					{
 						GlobalMaster.RestoreStatus();
 
-						byte[] b = _rpack.Bytes;
 						var index = 0;
 
-						var num = b[index++];
+						var protocolCount = _rpack.Bytes[index++];
 
 						// The request bytes decide how to read the reply. [0] == 0 means plain
 						// ASCII names, [1] == 1 selects the RS485 list and anything else the CAN
 						// list, and [2] is the expected entry count. A count mismatch ignores the
 						// whole reply.
 						var isAscii = _rpack.PACKCOMMAND[0] == 0x00;
-						if (num == _rpack.PACKCOMMAND[2])
+						if (protocolCount == _rpack.PACKCOMMAND[2])
 						{
 							var list = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
-							for (int i = 0; i < num; i++)
+							for (int i = 0; i < protocolCount; i++)
 							{
-								var protocolNumber = b[index++];
+								var protocolNumber = _rpack.Bytes[index++];
 
 								string protocolStr = "";
 
@@ -1538,9 +1512,9 @@ namespace LorlaTec.Protocols._232Protocol
 									// Each name runs until a NUL byte or the end of the payload.
 									// The NUL is consumed, so the next entry starts right after
 									// it.
-									while (index < b.Length)
+									while (index < _rpack.Bytes.Length)
 									{
-										string ascii = Encoding.ASCII.GetString(b, index++, 1);
+										string ascii = Encoding.ASCII.GetString(_rpack.Bytes, index++, 1);
 										if (ascii == "\0") break;
 										protocolStr += ascii;
 									}
@@ -1548,9 +1522,9 @@ namespace LorlaTec.Protocols._232Protocol
 								else
 								{
 									List<byte> byteList = new List<byte>();
-									while (index < b.Length)
+									while (index < _rpack.Bytes.Length)
 									{
-										byte byteValue = b[index++];
+										byte byteValue = _rpack.Bytes[index++];
 										if (byteValue == 0) break;
 										byteList.Add(byteValue);
 									}
@@ -1586,12 +1560,11 @@ namespace LorlaTec.Protocols._232Protocol
 					{
 						GlobalMaster.RestoreStatus();
 
-						byte[] b = _rpack.Bytes;
 						var index = 0;
 
-						if (b.Length == 0x02)
+						if (_rpack.Bytes.Length == 0x02)
 						{
-							var canProtocol = b[index++];
+							var canProtocol = _rpack.Bytes[index++];
 							for (int i = 0; i < BmsInstance.CANProtocolList.Count(); i++)
 							{
 								if (BmsInstance.CANProtocolList[i].ProtocolSerial == canProtocol)
@@ -1604,7 +1577,7 @@ namespace LorlaTec.Protocols._232Protocol
 								}
 							}
 
-							var rs485Protocol = b[index++];
+							var rs485Protocol = _rpack.Bytes[index++];
 							for (int i = 0; i < BmsInstance.RS485ProtocolList.Count(); i++)
 							{
 								if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == rs485Protocol)
@@ -1635,18 +1608,17 @@ namespace LorlaTec.Protocols._232Protocol
 						GlobalMaster.RestoreStatus();
 						if (_rpack.num == 0)
 						{
-							byte[] b = _rpack.Bytes;
 
 							// Feedback is given only when the reply starts with 0xE5 and is longer
 							// than 25 bytes. Any other reply, or a nonzero num, shows nothing.
-							if (b.Length > 25)
+							if (_rpack.Bytes.Length > 25)
 							{
-								if (b[0] == 0xE5)
+								if (_rpack.Bytes[0] == 0xE5)
 								{
 									byte[] check = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };//复位寄存器的值是:
 									// Only the first 25 bytes are compared with the fixed prefix,
 									// so the register value that follows may vary.
-									var comparisonArray = b.Take(25);
+									var comparisonArray = _rpack.Bytes.Take(25);
 									var equal = comparisonArray.SequenceEqual(check);
 									if (equal)
 									{
