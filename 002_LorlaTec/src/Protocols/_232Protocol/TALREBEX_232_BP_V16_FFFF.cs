@@ -22,8 +22,7 @@ namespace LorlaTec.Protocols._232Protocol
     {
         public override void AnalyseData(RecivePack _rpack)
         {
-            byte cmd = _rpack.cmd;
-            switch (cmd)
+            switch (_rpack.cmd)
             {
                 case 99:
                     // For this command num == 9 is the board's refusal. The notice is raised on
@@ -76,15 +75,15 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         // A 255 in PACKCOMMAND[0] is passed to the parser as a flag. Only the
                         // first parsed pack (index 0) is used.
-                        PACKAnalog pACKAnalog = new PACKAnalog(_rpack.Bytes, _rpack.PACKCOMMAND[0] == 255, _rpack.adr, _rpack.InfoLen);
+                        PACKAnalog packAnalog = new PACKAnalog(_rpack.Bytes, _rpack.PACKCOMMAND[0] == 255, _rpack.adr, _rpack.InfoLen);
                         int index = 0;
-                        if (pACKAnalog != null && pACKAnalog.packs != null && pACKAnalog.packs.Length > index && pACKAnalog.packs[index] != null)
+                        if (packAnalog != null && packAnalog.packs != null && packAnalog.packs.Length > index && packAnalog.packs[index] != null)
                         {
                             BmsInstance.CurrentAdr = _rpack.adr;
-                            double PackSumVoltage = 0;
-                            foreach (double singleVotate in pACKAnalog.packs[index].SingleBatteryVoltages)
+                            double cellVoltageSum = 0;
+                            foreach (double cellVoltage in packAnalog.packs[index].SingleBatteryVoltages)
                             {
-                                PackSumVoltage += singleVotate;
+                                cellVoltageSum += cellVoltage;
                             }
                             // This is a plausibility check on the frame. The sum of the cell
                             // voltages must lie within 80% to 120% of the reported pack total, or
@@ -92,7 +91,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // a reported total of 52000 gives an accepted sum range of 41600 to
                             // 62400. Cell and pack values are compared directly, so they must
                             // arrive in the same unit.
-                            if (PackSumVoltage < (pACKAnalog.packs[index].PackAllVoltage) * 0.8 || PackSumVoltage > (pACKAnalog.packs[index].PackAllVoltage) * 1.2)
+                            if (cellVoltageSum < (packAnalog.packs[index].PackAllVoltage) * 0.8 || cellVoltageSum > (packAnalog.packs[index].PackAllVoltage) * 1.2)
                             {
                                 if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log == true)
                                 {
@@ -108,14 +107,14 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             // SelectPack is 1-based, and MonitoringData is indexed with SelectPack
                             // - 1. The pack total is divided by 1000 and the current by 100.
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllVoltage = (double)pACKAnalog.packs[index].PackAllVoltage / 1000.0;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = (double)pACKAnalog.packs[index].PackCurrent / 100.0;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOH = pACKAnalog.packs[index].SOH;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOC = pACKAnalog.packs[index].SOC;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Cycles = pACKAnalog.packs[index].Cycles;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].RemainingCapacity = pACKAnalog.packs[index].PackRemainingCapacity;
-                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].FullCapacity = pACKAnalog.packs[index].PackFullyCapacity;
-                            if (pACKAnalog.packs[index].BatteryNum > 0)
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllVoltage = packAnalog.packs[index].PackAllVoltage / 1000.0;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = packAnalog.packs[index].PackCurrent / 100.0;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOH = packAnalog.packs[index].SOH;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOC = packAnalog.packs[index].SOC;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Cycles = packAnalog.packs[index].Cycles;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].RemainingCapacity = packAnalog.packs[index].PackRemainingCapacity;
+                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].FullCapacity = packAnalog.packs[index].PackFullyCapacity;
+                            if (packAnalog.packs[index].BatteryNum > 0)
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(delegate
                                 {
@@ -124,54 +123,54 @@ namespace LorlaTec.Protocols._232Protocol
                                     // because Clear() discards them.
                                     if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Count > 0)
                                     {
-                                        ObservableCollection<PACKData.AlarmEnum> observableCollection = new ObservableCollection<PACKData.AlarmEnum>();
-                                        ObservableCollection<bool> observableCollection2 = new ObservableCollection<bool>();
+                                        ObservableCollection<PACKData.AlarmEnum> oldAlarms = new ObservableCollection<PACKData.AlarmEnum>();
+                                        ObservableCollection<bool> oldBalanced = new ObservableCollection<bool>();
                                         foreach (SingleBatteryVoltage singleBattery in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries)
                                         {
-                                            observableCollection.Add(singleBattery.Alarm);
-                                            observableCollection2.Add(singleBattery.IsBalanced);
+                                            oldAlarms.Add(singleBattery.Alarm);
+                                            oldBalanced.Add(singleBattery.IsBalanced);
                                         }
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Clear();
-                                        for (int j = 0; j < pACKAnalog.packs[index].BatteryNum; j++)
+                                        for (int j = 0; j < packAnalog.packs[index].BatteryNum; j++)
                                         {
                                             // Alarm and balance flags from the previous list are
                                             // carried over only when the old list held at least as
                                             // many cells as the new one. Otherwise every cell
                                             // starts as Normal and not balanced until the next
                                             // alarm reply arrives.
-                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(j + 1, pACKAnalog.packs[0].SingleBatteryVoltages[j], (pACKAnalog.packs[0].BatteryNum <= observableCollection.Count) ? observableCollection[j] : PACKData.AlarmEnum.Normal, (pACKAnalog.packs[0].BatteryNum <= observableCollection2.Count) ? observableCollection2[j] : false, false));
+                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(j + 1, packAnalog.packs[0].SingleBatteryVoltages[j], (packAnalog.packs[0].BatteryNum <= oldAlarms.Count) ? oldAlarms[j] : PACKData.AlarmEnum.Normal, (packAnalog.packs[0].BatteryNum <= oldBalanced.Count) ? oldBalanced[j] : false, false));
                                         }
                                     }
                                     else
                                     {
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Clear();
-                                        for (int k = 0; k < pACKAnalog.packs[index].BatteryNum; k++)
+                                        for (int k = 0; k < packAnalog.packs[index].BatteryNum; k++)
                                         {
-                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(k + 1, pACKAnalog.packs[index].SingleBatteryVoltages[k]));
+                                            BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(k + 1, packAnalog.packs[index].SingleBatteryVoltages[k]));
                                         }
                                     }
                                 });
                                 // Max/min indices are 1-based and point to the first cell holding
                                 // that value.
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage = pACKAnalog.packs[index].SingleBatteryVoltages.Max();
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage = pACKAnalog.packs[index].SingleBatteryVoltages.Min();
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleIndex = Array.IndexOf(pACKAnalog.packs[index].SingleBatteryVoltages, BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage) + 1;
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleIndex = Array.IndexOf(pACKAnalog.packs[index].SingleBatteryVoltages, BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage) + 1;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage = packAnalog.packs[index].SingleBatteryVoltages.Max();
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage = packAnalog.packs[index].SingleBatteryVoltages.Min();
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleIndex = Array.IndexOf(packAnalog.packs[index].SingleBatteryVoltages, BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage) + 1;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleIndex = Array.IndexOf(packAnalog.packs[index].SingleBatteryVoltages, BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage) + 1;
                                 BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].VoltageDifference = BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MaxSingleBatteryVoltage - BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].MinSingleBatteryVoltage;
                             }
-                            if (pACKAnalog.packs[index].TemperatureNum > 0)
+                            if (packAnalog.packs[index].TemperatureNum > 0)
                             {
                                 DispatcherHelper.CheckBeginInvokeOnUI(delegate
                                 {
                                     if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Count > 0)
                                     {
-                                        ObservableCollection<PACKData.AlarmEnum> observableCollection3 = new ObservableCollection<PACKData.AlarmEnum>();
-                                        foreach (TemperatureInfo temperature2 in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures)
+                                        ObservableCollection<PACKData.AlarmEnum> oldAlarms = new ObservableCollection<PACKData.AlarmEnum>();
+                                        foreach (TemperatureInfo temperature in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures)
                                         {
-                                            observableCollection3.Add(temperature2.Alarm);
+                                            oldAlarms.Add(temperature.Alarm);
                                         }
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Clear();
-                                        for (int l = 0; l < pACKAnalog.packs[index].TemperatureNum; l++)
+                                        for (int l = 0; l < packAnalog.packs[index].TemperatureNum; l++)
                                         {
                                             // The last two sensors are always labelled MOS and
                                             // environment, and every sensor before them gets a
@@ -179,39 +178,39 @@ namespace LorlaTec.Protocols._232Protocol
                                             // 6, sensors 1 to 4 are numbered, the fifth is MOS and
                                             // the sixth is environment. A pack reporting fewer
                                             // than two sensors loses that layout.
-                                            if (l < pACKAnalog.packs[index].TemperatureNum - 2)
+                                            if (l < packAnalog.packs[index].TemperatureNum - 2)
                                             {
                                                 // The raw value is in tenths of a kelvin with an
                                                 // offset of 2730. For example, 2980 becomes (2980 -
                                                 // 2730) * 0.1 = 25.0.
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (l + 1), Math.Round((double)(pACKAnalog.packs[index].Temperatures[l] - 2730) * 0.1, 1), (l < observableCollection3.Count()) ? observableCollection3[l] : PACKData.AlarmEnum.Normal));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (l + 1), Math.Round((packAnalog.packs[index].Temperatures[l] - 2730) * 0.1, 1), (l < oldAlarms.Count()) ? oldAlarms[l] : PACKData.AlarmEnum.Normal));
                                             }
-                                            else if (l == pACKAnalog.packs[index].TemperatureNum - 2)
+                                            else if (l == packAnalog.packs[index].TemperatureNum - 2)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((double)(pACKAnalog.packs[index].Temperatures[l] - 2730) * 0.1, 1), (l < observableCollection3.Count()) ? observableCollection3[l] : PACKData.AlarmEnum.Normal));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((packAnalog.packs[index].Temperatures[l] - 2730) * 0.1, 1), (l < oldAlarms.Count()) ? oldAlarms[l] : PACKData.AlarmEnum.Normal));
                                             }
-                                            else if (l == pACKAnalog.packs[index].TemperatureNum - 1)
+                                            else if (l == packAnalog.packs[index].TemperatureNum - 1)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((double)(pACKAnalog.packs[index].Temperatures[l] - 2730) * 0.1, 1), (l < observableCollection3.Count()) ? observableCollection3[l] : PACKData.AlarmEnum.Normal));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((packAnalog.packs[index].Temperatures[l] - 2730) * 0.1, 1), (l < oldAlarms.Count()) ? oldAlarms[l] : PACKData.AlarmEnum.Normal));
                                             }
                                         }
                                     }
                                     else
                                     {
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Clear();
-                                        for (int m = 0; m < pACKAnalog.packs[index].TemperatureNum; m++)
+                                        for (int m = 0; m < packAnalog.packs[index].TemperatureNum; m++)
                                         {
-                                            if (m < pACKAnalog.packs[index].TemperatureNum - 2)
+                                            if (m < packAnalog.packs[index].TemperatureNum - 2)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (m + 1), Math.Round((double)(pACKAnalog.packs[index].Temperatures[m] - 2730) * 0.1, 1)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (m + 1), Math.Round((packAnalog.packs[index].Temperatures[m] - 2730) * 0.1, 1)));
                                             }
-                                            else if (m == pACKAnalog.packs[index].TemperatureNum - 2)
+                                            else if (m == packAnalog.packs[index].TemperatureNum - 2)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((double)(pACKAnalog.packs[index].Temperatures[m] - 2730) * 0.1, 1)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((packAnalog.packs[index].Temperatures[m] - 2730) * 0.1, 1)));
                                             }
-                                            else if (m == pACKAnalog.packs[index].TemperatureNum - 1)
+                                            else if (m == packAnalog.packs[index].TemperatureNum - 1)
                                             {
-                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((double)(pACKAnalog.packs[index].Temperatures[m] - 2730) * 0.1, 1)));
+                                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((packAnalog.packs[index].Temperatures[m] - 2730) * 0.1, 1)));
                                             }
                                         }
                                     }
@@ -240,9 +239,9 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             // Any exception while parsing or applying the alarm frame is caught
                             // below, logged and counted as a discarded frame.
-                            PACKAlarms pACKAlarms = new PACKAlarms(_rpack.Bytes, false, _rpack.adr, _rpack.InfoLen);
+                            PACKAlarms packAlarms = new PACKAlarms(_rpack.Bytes, false, _rpack.adr, _rpack.InfoLen);
                             int index = 0;
-                            if (pACKAlarms == null || pACKAlarms.packs[index] == null)
+                            if (packAlarms == null || packAlarms.packs[index] == null)
                             {
                                 if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log == true)
                                 {
@@ -252,21 +251,21 @@ namespace LorlaTec.Protocols._232Protocol
                                 break;
                             }
                             BmsInstance.CurrentAdr = _rpack.adr;
-                            BmsInstance.VAlarm = pACKAlarms.packs[index].PACKAllVoltage;
+                            BmsInstance.VAlarm = packAlarms.packs[index].PACKAllVoltage;
                             bool[] balancedArray = BalancedStatus2Array(new byte[2]
                             {
-                                pACKAlarms.packs[index].EqualisationStates1,
-                                pACKAlarms.packs[index].EqualisationStates2
+                                packAlarms.packs[index].EqualisationStates1,
+                                packAlarms.packs[index].EqualisationStates2
                             });
                             // Alarms are applied only when the cell count already built by the
                             // analog reply matches the alarm array length. An alarm reply that
                             // arrives before any analog reply, or after the cell count changed,
                             // leaves the alarm states untouched.
-                            if (pACKAlarms.packs[index].SingleBatteryAlarms != null && BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Count == pACKAlarms.packs[index].SingleBatteryAlarms.Length)
+                            if (packAlarms.packs[index].SingleBatteryAlarms != null && BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Count == packAlarms.packs[index].SingleBatteryAlarms.Length)
                             {
-                                for (int i = 0; i < pACKAlarms.packs[index].SingleBatteryAlarms.Length; i++)
+                                for (int i = 0; i < packAlarms.packs[index].SingleBatteryAlarms.Length; i++)
                                 {
-                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].Alarm = pACKAlarms.packs[index].SingleBatteryAlarms[i];
+                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].Alarm = packAlarms.packs[index].SingleBatteryAlarms[i];
                                     // This assumes balancedArray has at least as many entries as
                                     // there are cells. It is built from two status bytes.
                                     BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].IsBalanced = balancedArray[i];
@@ -275,26 +274,26 @@ namespace LorlaTec.Protocols._232Protocol
                             // The same count-match rule applies to temperatures. The alarm array
                             // must line up one-to-one with the list built from the analog reply,
                             // including the MOS and environment entries.
-                            if (pACKAlarms.packs[index].TemperatureAlarms != null && BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Count == pACKAlarms.packs[index].TemperatureAlarms.Length)
+                            if (packAlarms.packs[index].TemperatureAlarms != null && BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Count == packAlarms.packs[index].TemperatureAlarms.Length)
                             {
-                                for (int j = 0; j < pACKAlarms.packs[index].TemperatureAlarms.Length; j++)
+                                for (int j = 0; j < packAlarms.packs[index].TemperatureAlarms.Length; j++)
                                 {
-                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures[j].Alarm = pACKAlarms.packs[index].TemperatureAlarms[j];
+                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures[j].Alarm = packAlarms.packs[index].TemperatureAlarms[j];
                                 }
                             }
                             BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                             BootStrapper.Resolve<TaskManager>().Analysed = true;
                             BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                             // Bit 7 of ProtectStates2 marks a fully charged pack.
-                            BmsInstance.PackStates.FullyCharge = (pACKAlarms.packs[index].ProtectStates2 & 0x80) == 128;
+                            BmsInstance.PackStates.FullyCharge = (packAlarms.packs[index].ProtectStates2 & 0x80) == 128;
                             // In InstructionsStates, bit 1 is the charge MOS, bit 2 is the
                             // discharge MOS, bit 7 is the heater, bit 5 is AC in and bit 0 is
                             // limit.
-                            BmsInstance.PackStates.UpdateChargeMOSState((pACKAlarms.packs[index].InstructionsStates & 2) == 2);
-                            BmsInstance.PackStates.UpdateDisChargeMOSState((pACKAlarms.packs[index].InstructionsStates & 4) == 4);
-                            BmsInstance.PackStates.UpdateHeaterEnable((pACKAlarms.packs[index].InstructionsStates & 0x80) == 128);
-                            BmsInstance.PackStates.ACin = (pACKAlarms.packs[index].InstructionsStates & 0x20) == 32;
-                            BmsInstance.PackStates.Limit = (pACKAlarms.packs[index].InstructionsStates & 1) == 1;
+                            BmsInstance.PackStates.UpdateChargeMOSState((packAlarms.packs[index].InstructionsStates & 2) == 2);
+                            BmsInstance.PackStates.UpdateDisChargeMOSState((packAlarms.packs[index].InstructionsStates & 4) == 4);
+                            BmsInstance.PackStates.UpdateHeaterEnable((packAlarms.packs[index].InstructionsStates & 0x80) == 128);
+                            BmsInstance.PackStates.ACin = (packAlarms.packs[index].InstructionsStates & 0x20) == 32;
+                            BmsInstance.PackStates.Limit = (packAlarms.packs[index].InstructionsStates & 1) == 1;
                             // The direction is taken from the sign of the current stored by the
                             // last analog reply. Positive means charging and negative means
                             // discharging, and exactly zero sets neither flag.
@@ -302,14 +301,14 @@ namespace LorlaTec.Protocols._232Protocol
                             BmsInstance.PackStates.NomalDisChargeCurrent = BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent < 0.0;
                             // The LED alarm (bit 5) and limit (bit 4) enables are inverted: a
                             // cleared bit means enabled. Beep (bit 0) uses a set bit.
-                            BmsInstance.PackStates.UpdateLEDAlarmEnable((pACKAlarms.packs[index].ControlStates & 0x20) != 32);
-                            BmsInstance.PackStates.UpdateLimitEnable((pACKAlarms.packs[index].ControlStates & 0x10) != 16);
-                            BmsInstance.PackStates.UpdateBeepAlarmEnable((pACKAlarms.packs[index].ControlStates & 1) == 1);
+                            BmsInstance.PackStates.UpdateLEDAlarmEnable((packAlarms.packs[index].ControlStates & 0x20) != 32);
+                            BmsInstance.PackStates.UpdateLimitEnable((packAlarms.packs[index].ControlStates & 0x10) != 16);
+                            BmsInstance.PackStates.UpdateBeepAlarmEnable((packAlarms.packs[index].ControlStates & 1) == 1);
                             // Fault, protection and warning texts are stored per pack, and the
                             // Current copies mirror the selected pack.
-                            BmsInstance.MalfunctionState[BmsInstance.SelectPack - 1] = GetFaultStr(pACKAlarms.packs[index].ErrStates);
-                            BmsInstance.ProtectionState[BmsInstance.SelectPack - 1] = GetProtectStr(pACKAlarms.packs[index].ProtectStates1, pACKAlarms.packs[index].ProtectStates2, pACKAlarms.packs[index].InstructionsStates);
-                            BmsInstance.WarnningState[BmsInstance.SelectPack - 1] = GetAlarmStr(pACKAlarms.packs[index].AlarmStates1, pACKAlarms.packs[index].AlarmStates2);
+                            BmsInstance.MalfunctionState[BmsInstance.SelectPack - 1] = GetFaultStr(packAlarms.packs[index].ErrStates);
+                            BmsInstance.ProtectionState[BmsInstance.SelectPack - 1] = GetProtectStr(packAlarms.packs[index].ProtectStates1, packAlarms.packs[index].ProtectStates2, packAlarms.packs[index].InstructionsStates);
+                            BmsInstance.WarnningState[BmsInstance.SelectPack - 1] = GetAlarmStr(packAlarms.packs[index].AlarmStates1, packAlarms.packs[index].AlarmStates2);
                             BmsInstance.CurrentMalfunctionState = BmsInstance.MalfunctionState[BmsInstance.SelectPack - 1];
                             BmsInstance.CurrentProtectionState = BmsInstance.ProtectionState[BmsInstance.SelectPack - 1];
                             BmsInstance.CurrentWarnningState = BmsInstance.WarnningState[BmsInstance.SelectPack - 1];
@@ -319,16 +318,16 @@ namespace LorlaTec.Protocols._232Protocol
                             // inverted, so a cleared bit gives true.
                             if (DefaultStatus)
                             {
-                                GlobalMaster.GetSystemConfig("0x99_0809").BValue = (pACKAlarms.packs[0].ControlStates & 8) != 8;
+                                GlobalMaster.GetSystemConfig("0x99_0809").BValue = (packAlarms.packs[0].ControlStates & 8) != 8;
                                 DefaultStatus = false;
                             }
                             GlobalMaster.RestoreStatus();
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
                             if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log == true)
                             {
-                                LogHelper.WriteLog("解析44命令失败,丢弃，" + ex2);
+                                LogHelper.WriteLog("解析44命令失败,丢弃，" + ex);
                             }
                             BootStrapper.Resolve<TaskManager>().errIndex++;
                         }
@@ -342,8 +341,8 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                         // The version field is a fixed 20-byte ASCII block. NUL padding and spaces
                         // are stripped before it is shown.
-                        string text = Encoding.ASCII.GetString(_rpack.Bytes, 0, 20).Replace("\0", "").Replace(" ", "");
-                        BmsInstance.SoftWareVersion = text;
+                        string softwareVersion = Encoding.ASCII.GetString(_rpack.Bytes, 0, 20).Replace("\0", "").Replace(" ", "");
+                        BmsInstance.SoftWareVersion = softwareVersion;
                         BmsInstance.CurrentAdr = _rpack.adr;
                         return;
                     }
@@ -358,38 +357,38 @@ namespace LorlaTec.Protocols._232Protocol
                         // InfoLen / 2 is taken as the number of payload bytes. The first 20 bytes
                         // are the BMS info text and anything past byte 20 is the pack info text.
                         // For example, InfoLen = 80 gives 40 bytes split 20 and 20.
-                        int num = _rpack.InfoLen / 2;
-                        bool flag = false;
-                        int num2 = num - 20;
-                        byte[] array2 = new byte[Math.Max(num2, 0)];
-                        string text2 = string.Empty;
-                        string text3 = string.Empty;
-                        for (int i = 0; i < num; i++)
+                        int payloadLength = _rpack.InfoLen / 2;
+                        bool hasPackInfo = false;
+                        int packInfoLength = payloadLength - 20;
+                        byte[] packInfoBytes = new byte[Math.Max(packInfoLength, 0)];
+                        string bmsInfo = string.Empty;
+                        string packInfo = string.Empty;
+                        for (int i = 0; i < payloadLength; i++)
                         {
                             if (i <= 19)
                             {
-                                string text4 = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                text2 += text4;
+                                string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                bmsInfo += character;
                             }
                             else
                             {
-                                flag = true;
-                                if (i - 20 < num2)
+                                hasPackInfo = true;
+                                if (i - 20 < packInfoLength)
                                 {
-                                    string text5 = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    text3 += text5;
+                                    string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                    packInfo += character;
                                 }
                             }
                         }
-                        text2 = text2.Replace("\0", "").Replace(" ", "");
+                        bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
                         // PACKInfo is replaced only when the reply carried more than 20 bytes. A
                         // short reply leaves the previous pack text in place.
-                        if (flag)
+                        if (hasPackInfo)
                         {
-                            text3 = text3.Replace("\0", "").Replace(" ", "");
-                            BmsInstance.PACKInfo = text3;
+                            packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                            BmsInstance.PACKInfo = packInfo;
                         }
-                        BmsInstance.BMSInfo = text2;
+                        BmsInstance.BMSInfo = bmsInfo;
                         return;
                     }
                     break;
@@ -408,85 +407,84 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         try
                         {
-                            byte[] bytes4 = _rpack.Bytes;
                             SinglePackData singlePackData = new SinglePackData();
                             singlePackData.PackNo = 1;
-                            int index = 0;
+                            int offset = 0;
                             string dataTime = string.Empty;
                             // Record layout starts with the time as year (offset from 2000),
                             // month, day, hour, minute and second, one byte each. Here the parts
                             // are not zero padded, unlike the clock reply.
-                            dataTime += (bytes4[index++] + 2000);
+                            dataTime += (_rpack.Bytes[offset++] + 2000);
                             dataTime += "-";
-                            dataTime += bytes4[index++];
+                            dataTime += _rpack.Bytes[offset++];
                             dataTime += "-";
-                            dataTime += bytes4[index++];
+                            dataTime += _rpack.Bytes[offset++];
                             dataTime += " ";
-                            dataTime += bytes4[index++];
+                            dataTime += _rpack.Bytes[offset++];
                             dataTime += ":";
-                            dataTime += bytes4[index++];
+                            dataTime += _rpack.Bytes[offset++];
                             dataTime += ":";
-                            dataTime += bytes4[index++];
+                            dataTime += _rpack.Bytes[offset++];
                             singlePackData.DataTime = dataTime;
                             singlePackData.Index = BmsInstance.BoardData.Count() + 1;
                             // The count byte is followed by that many big-endian 16-bit cell
-                            // voltages. Every read advances index, so the field order below must
+                            // voltages. Every read advances offset, so the field order below must
                             // match the board's record layout exactly.
-                            byte b = bytes4[index++];
-                            for (int i = 0; i < b; i++)
+                            byte cellCount = _rpack.Bytes[offset++];
+                            for (int i = 0; i < cellCount; i++)
                             {
-                                singlePackData.SingleBMSVoltages.Add((double)(ushort)((bytes4[index++] << 8) + bytes4[index++]));
+                                singlePackData.SingleBMSVoltages.Add((ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]));
                             }
-                            byte b2 = bytes4[index++];
-                            for (int j = 0; j < b2; j++)
+                            byte temperatureCount = _rpack.Bytes[offset++];
+                            for (int j = 0; j < temperatureCount; j++)
                             {
-                                ushort num2 = (ushort)((bytes4[index++] << 8) + bytes4[index++]);
+                                ushort rawTemperature = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                                 // This uses the same tenths-of-kelvin encoding as the live
                                 // temperatures. For example, 2980 becomes 25.0.
-                                double item = (double)(num2 - 2730) / 10.0;
-                                singlePackData.Temperatures.Add(item);
+                                double temperature = (rawTemperature - 2730) / 10.0;
+                                singlePackData.Temperatures.Add(temperature);
                             }
                             // The current is a signed big-endian 16-bit value in hundredths. For
                             // example, 0xFF38 is -200, which becomes -2.00, and a negative value
                             // means discharge.
-                            singlePackData.Current = (double)(short)((bytes4[index++] << 8) + bytes4[index++]) / 100.0;
-                            singlePackData.TotalVoltage = (double)(ushort)((bytes4[index++] << 8) + bytes4[index++]) / 1000.0;
+                            singlePackData.Current = (short)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) / 100.0;
+                            singlePackData.TotalVoltage = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) / 1000.0;
                             // Both capacities are stored on the board in units of 10.
-                            singlePackData.RemainingCapacity = (ushort)((bytes4[index++] << 8) + bytes4[index++]) * 10;
-                            singlePackData.FullCapacity = (ushort)((bytes4[index++] << 8) + bytes4[index++]) * 10;
+                            singlePackData.RemainingCapacity = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) * 10;
+                            singlePackData.FullCapacity = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) * 10;
                             // SOC is derived from the record rather than read from it, and it is
                             // clamped to 0..100. For example, remaining 4500 and full 5000 give
                             // 90.
-                            double num3 = Math.Round(singlePackData.RemainingCapacity / singlePackData.FullCapacity * 100.0);
-                            if (num3 > 100.0)
+                            double soc = Math.Round(singlePackData.RemainingCapacity / singlePackData.FullCapacity * 100.0);
+                            if (soc > 100.0)
                             {
-                                num3 = 100.0;
+                                soc = 100.0;
                             }
-                            if (num3 < 0.0)
+                            if (soc < 0.0)
                             {
-                                num3 = 0.0;
+                                soc = 0.0;
                             }
-                            singlePackData.SOC = num3;
-                            byte state = bytes4[index++];
-                            byte state2 = bytes4[index++];
-                            byte err = bytes4[index++];
-                            byte insStates = bytes4[index++];
-                            byte balancedState1 = bytes4[index++];
-                            byte balancedState = 0;
-                            // The second balance byte is optional. Shorter records leave it at 0
+                            singlePackData.SOC = soc;
+                            byte protectState1 = _rpack.Bytes[offset++];
+                            byte protectState2 = _rpack.Bytes[offset++];
+                            byte faultState = _rpack.Bytes[offset++];
+                            byte alarmState1 = _rpack.Bytes[offset++];
+                            byte alarmState2 = _rpack.Bytes[offset++];
+                            byte instructionState = 0;
+                            // The instruction-state byte is optional. Shorter records leave it at 0
                             // instead of throwing.
-                            if (bytes4.Count() >= index + 1)
+                            if (_rpack.Bytes.Count() >= offset + 1)
                             {
-                                balancedState = bytes4[index++];
+                                instructionState = _rpack.Bytes[offset++];
                             }
                             // Max() and Min() throw on a record with no cells. The catch below
                             // then ends the record reading.
                             singlePackData.SingleMaxVoltage = singlePackData.SingleBMSVoltages.Max();
                             singlePackData.SingleMinVoltage = singlePackData.SingleBMSVoltages.Min();
                             singlePackData.SingleVoltageDiff = singlePackData.SingleMaxVoltage - singlePackData.SingleMinVoltage;
-                            singlePackData.ErrMsg = GetFaultStr(err);
-                            singlePackData.ProtectMsg = GetProtectStr(state, state2, balancedState);
-                            singlePackData.WarnningMsg = GetAlarmStr(insStates, balancedState1);
+                            singlePackData.ErrMsg = GetFaultStr(faultState);
+                            singlePackData.ProtectMsg = GetProtectStr(protectState1, protectState2, instructionState);
+                            singlePackData.WarnningMsg = GetAlarmStr(alarmState1, alarmState2);
                             // The history grid columns are generated from the first record's cell
                             // and sensor counts, once per reading session.
                             if (!BmsInstance.isGenedSaveRecordsCloumn)
@@ -520,17 +518,16 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                        byte[] bytes14 = _rpack.Bytes;
-                        string text7 = string.Empty;
+                        string bmsTime = string.Empty;
                         // The clock reply uses the same six-byte layout as history records, but
                         // every part after the year is padded to two digits.
-                        text7 += (bytes14[0] + 2000);
-                        text7 = text7 + "-" + bytes14[1].ToString("D2");
-                        text7 = text7 + "-" + bytes14[2].ToString("D2");
-                        text7 = text7 + " " + bytes14[3].ToString("D2");
-                        text7 = text7 + ":" + bytes14[4].ToString("D2");
-                        text7 = text7 + ":" + bytes14[5].ToString("D2");
-                        BmsInstance.BMSTime = text7;
+                        bmsTime += (_rpack.Bytes[0] + 2000);
+                        bmsTime = bmsTime + "-" + _rpack.Bytes[1].ToString("D2");
+                        bmsTime = bmsTime + "-" + _rpack.Bytes[2].ToString("D2");
+                        bmsTime = bmsTime + " " + _rpack.Bytes[3].ToString("D2");
+                        bmsTime = bmsTime + ":" + _rpack.Bytes[4].ToString("D2");
+                        bmsTime = bmsTime + ":" + _rpack.Bytes[5].ToString("D2");
+                        BmsInstance.BMSTime = bmsTime;
                         Task.Factory.StartNew(delegate
                         {
                             BmsInstance.ShowSuccess = true;
@@ -583,22 +580,21 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(1/15)";
-                        byte[] bytes = _rpack.Bytes;
-                        int index = 0;
-                        BmsInstance.FormCfg1[0].IsEnable = bytes[index++] != 0;
+                        int offset = 0;
+                        BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[offset++] != 0;
                         // Thresholds are big-endian 16-bit values scaled by 1000 and shown with
                         // three decimals. For example, 3650 becomes 3.650.
-                        var num = (ushort)((bytes[index++] << 8) + bytes[index++]);
-                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round((double)num / 1000.0, 3).ToString("F3"));
-                        var num2 = (ushort)((bytes[index++] << 8) + bytes[index++]);
+                        var warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        var protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         // The field order in this group is: enable byte, warning, protection,
                         // recovery, then delay.
-                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round((double)num2 / 1000.0, 3).ToString("F3"));
-                        var num3 = (ushort)((bytes[index++] << 8) + bytes[index++]);
-                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round((double)num3 / 1000.0, 3).ToString("F3"));
-                        var num4 = bytes[index++];
+                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+                        var recovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        var delay = _rpack.Bytes[offset++];
                         // The delay byte is in units of 100. For example, 20 becomes 2000.
-                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((num4 * 100).ToString());
+                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
                         return;
                     }
                     break;
@@ -639,17 +635,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(2/15)";
-                        byte[] bytes6 = _rpack.Bytes;
-                        int index4 = 0;
-                        BmsInstance.FormCfg1[1].IsEnable = bytes6[index4++] != 0;
-                        var num5 = (ushort)((bytes6[index4++] << 8) + bytes6[index4++]);
-                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round((double)num5 / 1000.0, 3).ToString("F3"));
-                        var num6 = (ushort)((bytes6[index4++] << 8) + bytes6[index4++]);
-                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round((double)num6 / 1000.0, 3).ToString("F3"));
-                        var num7 = (ushort)((bytes6[index4++] << 8) + bytes6[index4++]);
-                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round((double)num7 / 1000.0, 3).ToString("F3"));
-                        var num8 = bytes6[index4++];
-                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((num8 * 100).ToString());
+                        int offset = 0;
+                        BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[offset++] != 0;
+                        var warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        var protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+                        var recovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        var delay = _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
                         return;
                     }
                     break;
@@ -690,17 +685,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(4/15)";
-                        byte[] bytes13 = _rpack.Bytes;
-                        int index7 = 0;
-                        BmsInstance.FormCfg1[2].IsEnable = bytes13[index7++] != 0;
-                        var num6 = (ushort)((bytes13[index7++] << 8) + bytes13[index7++]);
-                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round((double)num6 / 1000.0, 3).ToString("F3"));
-                        var num7 = (ushort)((bytes13[index7++] << 8) + bytes13[index7++]);
-                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round((double)num7 / 1000.0, 3).ToString("F3"));
-                        var num8 = (ushort)((bytes13[index7++] << 8) + bytes13[index7++]);
-                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round((double)num8 / 1000.0, 3).ToString("F3"));
-                        var num9 = bytes13[index7++];
-                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((num9 * 100).ToString());
+                        int offset = 0;
+                        BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[offset++] != 0;
+                        var warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        var protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+                        var recovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        var delay = _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
                         return;
                     }
                     break;
@@ -741,17 +735,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(3/15)";
-                        byte[] bytes16 = _rpack.Bytes;
-                        int index10 = 0;
-                        BmsInstance.FormCfg1[3].IsEnable = bytes16[index10++] != 0;
-                        var num12 = (ushort)((bytes16[index10++] << 8) + bytes16[index10++]);
-                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round((double)num12 / 1000.0, 3).ToString("F3"));
-                        var num13 = (ushort)((bytes16[index10++] << 8) + bytes16[index10++]);
-                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round((double)num13 / 1000.0, 3).ToString("F3"));
-                        var num14 = (ushort)((bytes16[index10++] << 8) + bytes16[index10++]);
-                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round((double)num14 / 1000.0, 3).ToString("F3"));
-                        var num15 = bytes16[index10++];
-                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((num15 * 100).ToString());
+                        int offset = 0;
+                        BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[offset++] != 0;
+                        var warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        var protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+                        var recovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        var delay = _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
                         return;
                     }
                     break;
@@ -792,15 +785,14 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(5/15)";
-                        byte[] bytes11 = _rpack.Bytes;
-                        int index5 = 0;
-                        BmsInstance.BmsCfgs[0].IsEnable = bytes11[index5++] != 0;
-                        var num = (ushort)((bytes11[index5++] << 8) + bytes11[index5++]);
-                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(num);
-                        var num2 = (ushort)((bytes11[index5++] << 8) + bytes11[index5++]);
-                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(num2);
-                        var b4 = bytes11[index5++];
-                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(b4 * 100);
+                        int offset = 0;
+                        BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[offset++] != 0;
+                        var warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
+                        var protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(protect);
+                        var delay = _rpack.Bytes[offset++];
+                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
                         return;
                     }
                     break;
@@ -841,17 +833,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(6/15)";
-                        byte[] bytes12 = _rpack.Bytes;
-                        int index6 = 0;
-                        BmsInstance.BmsCfgs[2].IsEnable = bytes12[index6++] != 0;
+                        int offset = 0;
+                        BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[offset++] != 0;
                         // The values are read as signed 16-bit because the board may send them
                         // with a negative sign. Only the magnitude is stored.
-                        var i = (short)((bytes12[index6++] << 8) + bytes12[index6++]);
-                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(i));
-                        var i2 = (short)((bytes12[index6++] << 8) + bytes12[index6++]);
-                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(i2));
-                        var b3 = bytes12[index6++];
-                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(b3 * 100);
+                        var warning = (short)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
+                        var protect = (short)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protect));
+                        var delay = _rpack.Bytes[offset++];
+                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
                         return;
                     }
                     break;
@@ -892,26 +883,25 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(9/15)";
-                        byte[] bytes9 = _rpack.Bytes;
-                        int index3 = 0;
-                        BmsInstance.FormCfg2[0].IsEnable = bytes9[index3++] != 0;
-                        var num10 = (ushort)((bytes9[index3++] << 8) + bytes9[index3++]);
+                        int offset = 0;
+                        BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[offset++] != 0;
+                        var chargeWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         // Temperature thresholds are in tenths of a kelvin, with an offset of 273
                         // rather than 273.15. For example, 3231 becomes 323.1 - 273 = 50.10.
-                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round((double)num10 / 10.0, 2) - 273.0).ToString("F2"));
-                        var num11 = (ushort)((bytes9[index3++] << 8) + bytes9[index3++]);
-                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round((double)num11 / 10.0, 2) - 273.0).ToString("F2"));
-                        var num12 = (ushort)((bytes9[index3++] << 8) + bytes9[index3++]);
-                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round((double)num12 / 10.0, 2) - 273.0).ToString("F2"));
+                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(chargeWarning / 10.0, 2) - 273.0).ToString("F2"));
+                        var chargeProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(chargeProtect / 10.0, 2) - 273.0).ToString("F2"));
+                        var chargeRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(chargeRecovery / 10.0, 2) - 273.0).ToString("F2"));
                         // This reply carries two threshold groups that share one enable byte. The
                         // second group copies the first group's flag.
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                        var num13 = (ushort)((bytes9[index3++] << 8) + bytes9[index3++]);
-                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round((double)num13 / 10.0, 2) - 273.0).ToString("F2"));
-                        var num14 = (ushort)((bytes9[index3++] << 8) + bytes9[index3++]);
-                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round((double)num14 / 10.0, 2) - 273.0).ToString("F2"));
-                        var num15 = (ushort)((bytes9[index3++] << 8) + bytes9[index3++]);
-                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round((double)num15 / 10.0, 2) - 273.0).ToString("F2"));
+                        var dischargeWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(dischargeWarning / 10.0, 2) - 273.0).ToString("F2"));
+                        var dischargeProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(dischargeProtect / 10.0, 2) - 273.0).ToString("F2"));
+                        var dischargeRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(dischargeRecovery / 10.0, 2) - 273.0).ToString("F2"));
                         return;
                     }
                     break;
@@ -952,24 +942,23 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(10/15)";
-                        byte[] bytes10 = _rpack.Bytes;
-                        int index4 = 0;
-                        BmsInstance.FormCfg2[1].IsEnable = bytes10[index4++] != 0;
-                        var num5 = (ushort)((bytes10[index4++] << 8) + bytes10[index4++]);
-                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round((double)num5 / 10.0, 2) - 273.0).ToString("F2"));
-                        var num6 = (ushort)((bytes10[index4++] << 8) + bytes10[index4++]);
-                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round((double)num6 / 10.0, 2) - 273.0).ToString("F2"));
-                        var num7 = (ushort)((bytes10[index4++] << 8) + bytes10[index4++]);
-                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round((double)num7 / 10.0, 2) - 273.0).ToString("F2"));
+                        int offset = 0;
+                        BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[offset++] != 0;
+                        var chargeWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(chargeWarning / 10.0, 2) - 273.0).ToString("F2"));
+                        var chargeProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(chargeProtect / 10.0, 2) - 273.0).ToString("F2"));
+                        var chargeRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(chargeRecovery / 10.0, 2) - 273.0).ToString("F2"));
                         // This uses the same shared-enable pairing as command 221, for groups 1
                         // and 3.
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                        var num8 = (ushort)((bytes10[index4++] << 8) + bytes10[index4++]);
-                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round((double)num8 / 10.0, 2) - 273.0).ToString("F2"));
-                        var num9 = (ushort)((bytes10[index4++] << 8) + bytes10[index4++]);
-                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round((double)num9 / 10.0, 2) - 273.0).ToString("F2"));
-                        var num10 = (ushort)((bytes10[index4++] << 8) + bytes10[index4++]);
-                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round((double)num10 / 10.0, 2) - 273.0).ToString("F2"));
+                        var dischargeWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(dischargeWarning / 10.0, 2) - 273.0).ToString("F2"));
+                        var dischargeProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(dischargeProtect / 10.0, 2) - 273.0).ToString("F2"));
+                        var dischargeRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(dischargeRecovery / 10.0, 2) - 273.0).ToString("F2"));
                         return;
                     }
                     break;
@@ -1010,13 +999,12 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(7/15)";
-                        byte[] bytes14 = _rpack.Bytes;
-                        int index8 = 0;
-                        var i8 = (short)((bytes14[index8++] << 8) + bytes14[index8++]);
-                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(i8));
-                        byte b15 = bytes14[index8++];
+                        int offset = 0;
+                        var protect = (short)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(protect));
+                        byte delay = _rpack.Bytes[offset++];
                         // This value is scaled by 25 per unit. For example, 4 becomes 100.
-                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(b15 * 25);
+                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(delay * 25);
                         return;
                     }
                     break;
@@ -1057,12 +1045,11 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(11/15)";
-                        byte[] bytes15 = _rpack.Bytes;
-                        int index9 = 0;
-                        byte b16 = bytes15[index9];
+                        int offset = 0;
+                        byte delay = _rpack.Bytes[offset];
                         // Only the first payload byte is used, with the same 25-per-unit scaling
                         // as command 227.
-                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(b16 * 25);
+                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(delay * 25);
                         return;
                     }
                     break;
@@ -1103,13 +1090,12 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(13/15)";
-                        byte[] bytes18 = _rpack.Bytes;
-                        int index12 = 0;
-                        var num10 = (ushort)((bytes18[index12++] << 8) + bytes18[index12++]);
+                        int offset = 0;
+                        var voltage = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         // The first value is scaled by 1000 and the second is stored raw.
-                        BmsInstance.BmsCfgs[3].Configs[2].SetValue((double)num10 / 1000.0);
-                        var num11 = (ushort)((bytes18[index12++] << 8) + bytes18[index12++]);
-                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(num11);
+                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(voltage / 1000.0);
+                        var delay = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(delay);
                         return;
                     }
                     break;
@@ -1150,12 +1136,11 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(12/15)";
-                        byte[] bytes17 = _rpack.Bytes;
-                        int index11 = 0;
-                        var num8 = (ushort)((bytes17[index11++] << 8) + bytes17[index11++]);
-                        BmsInstance.BmsCfgs[3].Configs[0].SetValue((double)num8 / 1000.0);
-                        var num9 = (ushort)((bytes17[index11++] << 8) + bytes17[index11++]);
-                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(num9);
+                        int offset = 0;
+                        var voltage = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(voltage / 1000.0);
+                        var voltageDifference = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(voltageDifference);
                         return;
                     }
                     break;
@@ -1196,15 +1181,14 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(8/15)";
-                        byte[] bytes13 = _rpack.Bytes;
-                        int index7 = 0;
-                        var num6 = (ushort)((bytes13[index7++] << 8) + bytes13[index7++]);
-                        BmsInstance.BmsCfgs[1].Configs[0].SetValue((double)num6 / 1000.0);
-                        var num7 = (ushort)((bytes13[index7++] << 8) + bytes13[index7++]);
-                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(num7);
-                        var b14 = bytes13[index7++];
+                        int offset = 0;
+                        var cutOffVoltage = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / 1000.0);
+                        var cutOffCurrent = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
+                        var lowWarning = _rpack.Bytes[offset++];
                         // The trailing byte is stored raw, with no scaling.
-                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(b14);
+                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowWarning);
                         return;
                     }
                     break;
@@ -1245,15 +1229,14 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(14/15)";
-                        byte[] bytes16 = _rpack.Bytes;
-                        int index10 = 0;
-                        BmsInstance.FormCfg2[4].IsEnable = bytes16[index10++] != 0;
-                        var num12 = (ushort)((bytes16[index10++] << 8) + bytes16[index10++]);
-                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round((double)num12 / 10.0, 2) - 273.0).ToString("F2"));
-                        var num13 = (ushort)((bytes16[index10++] << 8) + bytes16[index10++]);
-                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round((double)num13 / 10.0, 2) - 273.0).ToString("F2"));
-                        var num14 = (ushort)((bytes16[index10++] << 8) + bytes16[index10++]);
-                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round((double)num14 / 10.0, 2) - 273.0).ToString("F2"));
+                        int offset = 0;
+                        BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[offset++] != 0;
+                        var warning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273.0).ToString("F2"));
+                        var protect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(protect / 10.0, 2) - 273.0).ToString("F2"));
+                        var recovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273.0).ToString("F2"));
                         return;
                     }
                     break;
@@ -1297,24 +1280,23 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = string.Empty;
-                        byte[] bytes7 = _rpack.Bytes;
-                        int index = 0;
-                        BmsInstance.FormCfg2[6].IsEnable = bytes7[index++] != 0;
-                        var num = (ushort)((bytes7[index++] << 8) + bytes7[index++]);
-                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round((double)num / 10.0, 2) - 273.0).ToString("F2"));
-                        var num2 = (ushort)((bytes7[index++] << 8) + bytes7[index++]);
-                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round((double)num2 / 10.0, 2) - 273.0).ToString("F2"));
-                        var num3 = (ushort)((bytes7[index++] << 8) + bytes7[index++]);
-                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round((double)num3 / 10.0, 2) - 273.0).ToString("F2"));
+                        int offset = 0;
+                        BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[offset++] != 0;
+                        var highWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(highWarning / 10.0, 2) - 273.0).ToString("F2"));
+                        var highProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(highProtect / 10.0, 2) - 273.0).ToString("F2"));
+                        var highRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(highRecovery / 10.0, 2) - 273.0).ToString("F2"));
                         // In this pairing the enable byte belongs to group 6, and group 5 copies
                         // it. The order is reversed from commands 221 and 223.
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                        var num4 = (ushort)((bytes7[index++] << 8) + bytes7[index++]);
-                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round((double)num4 / 10.0, 2) - 273.0).ToString("F2"));
-                        var num5 = (ushort)((bytes7[index++] << 8) + bytes7[index++]);
-                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round((double)num5 / 10.0, 2) - 273.0).ToString("F2"));
-                        var num6 = (ushort)((bytes7[index++] << 8) + bytes7[index++]);
-                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round((double)num6 / 10.0, 2) - 273.0).ToString("F2"));
+                        var lowWarning = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(lowWarning / 10.0, 2) - 273.0).ToString("F2"));
+                        var lowProtect = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(lowProtect / 10.0, 2) - 273.0).ToString("F2"));
+                        var lowRecovery = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(lowRecovery / 10.0, 2) - 273.0).ToString("F2"));
                         return;
                     }
                     break;
@@ -1324,16 +1306,15 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                        byte[] bytes16 = _rpack.Bytes;
-                        int index7 = 0;
-                        var num2 = (ushort)((bytes16[index7++] << 8) + bytes16[index7++]);
+                        int offset = 0;
+                        var remainingCapacity = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         // All three values are stored on the board in units of 10. For example,
                         // 500 becomes 5000.
-                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = num2 * 10;
-                        var num3 = (ushort)((bytes16[index7++] << 8) + bytes16[index7++]);
-                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = num3 * 10;
-                        var num4 = (ushort)((bytes16[index7++] << 8) + bytes16[index7++]);
-                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = num4 * 10;
+                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = remainingCapacity * 10;
+                        var fullCapacity = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = fullCapacity * 10;
+                        var designCapacity = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = designCapacity * 10;
                         Task.Factory.StartNew(delegate
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1349,11 +1330,10 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                        byte[] bytes13 = _rpack.Bytes;
-                        int index3 = 0;
-                        var num7 = (ushort)((bytes13[index3++] << 8) + bytes13[index3++]);
+                        int offset = 0;
+                        var startUpCurrent = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         // This value is stored without scaling.
-                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = num7;
+                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
                         Task.Factory.StartNew(delegate
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1369,28 +1349,27 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                        byte[] bytes8 = _rpack.Bytes;
-                        int index3 = 0;
+                        int offset = 0;
                         // Exactly three bytes are expected: CAN code, RS485 code and mode. Any
                         // other length resets all three to -1, which marks them as unknown.
-                        if (bytes8.Length == 3)
+                        if (_rpack.Bytes.Length == 3)
                         {
-                            byte b5 = bytes8[index3++];
-                            byte b6 = bytes8[index3++];
-                            BmsInstance.ProtocolSetting.Mode = bytes8[index3++];
+                            byte canCode = _rpack.Bytes[offset++];
+                            byte rs485Code = _rpack.Bytes[offset++];
+                            BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[offset++];
                             for (int i = 0; i < CANProtocolCodes.Count(); i++)
                             {
                                 // The loop does not stop at the first match, so a duplicate code
                                 // resolves to the last matching index. An unmatched code leaves
                                 // the previous selection unchanged.
-                                if (CANProtocolCodes[i].Code == b5)
+                                if (CANProtocolCodes[i].Code == canCode)
                                 {
                                     BmsInstance.ProtocolSetting.CanProtocol = i;
                                 }
                             }
                             for (int j = 0; j < RS485ProtocolCodes.Count(); j++)
                             {
-                                if (RS485ProtocolCodes[j].Code == b6)
+                                if (RS485ProtocolCodes[j].Code == rs485Code)
                                 {
                                     BmsInstance.ProtocolSetting.RS485Protocol = j;
                                 }
@@ -1409,21 +1388,20 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                        byte[] bytes7 = _rpack.Bytes;
-                        int index = 0;
-                        byte b4 = bytes7[index++];
-                        BmsInstance.CANProtocolNumber = b4;
+                        int offset = 0;
+                        byte canCount = _rpack.Bytes[offset++];
+                        BmsInstance.CANProtocolNumber = canCount;
                         // Entries are appended and the lists are never cleared here. A repeated
                         // reply therefore adds duplicate protocol entries.
-                        for (int i = 0; i < b4; i++)
+                        for (int i = 0; i < canCount; i++)
                         {
-                            BmsInstance.CANProtocolList.Add(new ProtocolItem(bytes7[index++]));
+                            BmsInstance.CANProtocolList.Add(new ProtocolItem(_rpack.Bytes[offset++]));
                         }
-                        byte b5 = bytes7[index++];
-                        BmsInstance.RS485ProtocolNumber = b5;
-                        for (int j = 0; j < b5; j++)
+                        byte rs485Count = _rpack.Bytes[offset++];
+                        BmsInstance.RS485ProtocolNumber = rs485Count;
+                        for (int j = 0; j < rs485Count; j++)
                         {
-                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(bytes7[index++]));
+                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(_rpack.Bytes[offset++]));
                         }
                         return;
                     }
@@ -1432,67 +1410,66 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] bytes = _rpack.Bytes;
-                        int index = 0;
-                        byte b = bytes[index++];
+                        int offset = 0;
+                        byte nameCount = _rpack.Bytes[offset++];
                         bool isChinese = _rpack.PACKCOMMAND[0] == 0;
                         // The name list is accepted only when its count equals the count requested
                         // in PACKCOMMAND[2]. PACKCOMMAND[1] == 1 selects the RS485 list, and any
                         // other value selects CAN.
-                        if (b == _rpack.PACKCOMMAND[2])
+                        if (nameCount == _rpack.PACKCOMMAND[2])
                         {
-                            ObservableCollection<ProtocolItem> observableCollection = ((_rpack.PACKCOMMAND[1] == 1) ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList);
-                            for (int i = 0; i < b; i++)
+                            ObservableCollection<ProtocolItem> protocolList = ((_rpack.PACKCOMMAND[1] == 1) ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList);
+                            for (int i = 0; i < nameCount; i++)
                             {
-                                byte protocolNumber = bytes[index++];
-                                string text = "";
+                                byte protocolNumber = _rpack.Bytes[offset++];
+                                string protocolName = "";
                                 // Each name is NUL-terminated. In this branch it is read one byte
                                 // at a time as ASCII.
                                 if (isChinese)
                                 {
-                                    while (index < bytes.Length)
+                                    while (offset < _rpack.Bytes.Length)
                                     {
-                                        string @string = Encoding.ASCII.GetString(bytes, index++, 1);
-                                        if (@string == "\0")
+                                        string character = Encoding.ASCII.GetString(_rpack.Bytes, offset++, 1);
+                                        if (character == "\0")
                                         {
                                             break;
                                         }
-                                        text += @string;
+                                        protocolName += character;
                                     }
                                 }
                                 else
                                 {
-                                    List<byte> list = new List<byte>();
-                                    while (index < bytes.Length)
+                                    List<byte> nameBytes = new List<byte>();
+                                    while (offset < _rpack.Bytes.Length)
                                     {
-                                        byte b2 = bytes[index++];
-                                        if (b2 == 0)
+                                        byte nameByte = _rpack.Bytes[offset++];
+                                        if (nameByte == 0)
                                         {
                                             break;
                                         }
-                                        list.Add(b2);
+                                        nameBytes.Add(nameByte);
                                     }
-                                    string hex = BitConverter.ToString(list.ToArray()).Replace("-", "");
+                                    string hex = BitConverter.ToString(nameBytes.ToArray()).Replace("-", "");
                                     // Names whose first byte has a high nibble of E are decoded as
                                     // UTF-8, where such a byte begins a three-byte sequence. All
                                     // others are decoded as GB2312, which .NET Framework provides
                                     // without extra registration.
                                     if (hex.StartsWith("E"))
                                     {
-                                        text = Encoding.UTF8.GetString(list.ToArray());
+                                        protocolName = Encoding.UTF8.GetString(nameBytes.ToArray());
                                     }
                                     else
                                     {
-                                        Encoding gB = Encoding.GetEncoding("GB2312");
-                                        text = gB.GetString(list.ToArray());
+                                        Encoding gb2312 = Encoding.GetEncoding("GB2312");
+                                        protocolName = gb2312.GetString(nameBytes.ToArray());
                                     }
                                 }
                                 // The name is matched by protocol serial, not by position, so the
                                 // order of entries in the reply does not matter.
-                                ProtocolItem protocolItem = observableCollection.FirstOrDefault((ProtocolItem n) => n.ProtocolSerial == protocolNumber);
+                                ProtocolItem protocolItem = protocolList.FirstOrDefault((ProtocolItem n) => n.ProtocolSerial == protocolNumber);
                                 if (protocolItem != null)
                                 {
-                                    protocolItem.ProtocolName = text;
+                                    protocolItem.ProtocolName = protocolName;
                                 }
                             }
                             return;
@@ -1505,25 +1482,24 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                        byte[] bytes5 = _rpack.Bytes;
-                        int index = 0;
-                        if (bytes5.Length == 2)
+                        int offset = 0;
+                        if (_rpack.Bytes.Length == 2)
                         {
-                            byte b = bytes5[index++];
+                            byte canSerial = _rpack.Bytes[offset++];
                             // The CAN and RS485 selections each take the first matching serial. An
                             // unmatched serial leaves the previous selection unchanged.
                             for (int i = 0; i < BmsInstance.CANProtocolList.Count(); i++)
                             {
-                                if (BmsInstance.CANProtocolList[i].ProtocolSerial == b)
+                                if (BmsInstance.CANProtocolList[i].ProtocolSerial == canSerial)
                                 {
                                     BmsInstance.ProtocolSetting.CanProtocol = i;
                                     break;
                                 }
                             }
-                            byte b2 = bytes5[index++];
+                            byte rs485Serial = _rpack.Bytes[offset++];
                             for (int j = 0; j < BmsInstance.RS485ProtocolList.Count(); j++)
                             {
-                                if (BmsInstance.RS485ProtocolList[j].ProtocolSerial == b2)
+                                if (BmsInstance.RS485ProtocolList[j].ProtocolSerial == rs485Serial)
                                 {
                                     BmsInstance.ProtocolSetting.RS485Protocol = j;
                                     break;
@@ -1547,16 +1523,15 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         if (_rpack.num == 0)
                         {
-                            byte[] bytes11 = _rpack.Bytes;
                             // The reply is reported as a success only when the payload is longer
                             // than 25 bytes and its first 25 bytes equal this fixed prefix
                             // exactly. Any other payload starting with the same first byte shows
                             // the error flag. Payloads that start with a different byte, and
                             // replies with a nonzero num, fall through without showing either
                             // flag.
-                            if (bytes11.Length > 25 && bytes11[0] == 229)
+                            if (_rpack.Bytes.Length > 25 && _rpack.Bytes[0] == 229)
                             {
-                                byte[] t = new byte[25]
+                                byte[] expectedPrefix = new byte[25]
                                 {
                                     229, 164, 141, 228, 189, 141, 229, 175, 132, 229,
                                     173, 152, 229, 153, 168, 231, 154, 132, 229, 128,
@@ -1565,7 +1540,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 // Take(25) with SequenceEqual compares the bytes in order. One
                                 // differing byte anywhere in the prefix sends the reply to the
                                 // error path.
-                                if (bytes11.Take(25).SequenceEqual(t))
+                                if (_rpack.Bytes.Take(25).SequenceEqual(expectedPrefix))
                                 {
                                     Task.Factory.StartNew(delegate
                                     {
