@@ -94,21 +94,21 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
 
                 if (result != null && result.packs[0] != null)
                 {
-                    double allPackCurrent = 0;
+                    double cellVoltageSum = 0;
                     BmsInstance.CurrentAdr = _rpack.adr;
-                    // Despite its name, allPackCurrent is the sum of the cell voltages. It is used
+                    // cellVoltageSum is the sum of the cell voltages. It is used
                     // only for the plausibility check below.
                     foreach (var item in result.packs[0].SingleBatteryVoltages)
                     {
-                        allPackCurrent += item;
+                        cellVoltageSum += item;
                     }
 
                     // The frame is rejected unless the summed cell voltages fall within 80 to 120
                     // percent of the reported pack voltage. Example: a pack voltage of 52000
                     // accepts sums from 41600 to 62400. A rejected frame leaves all monitoring
                     // data unchanged and only bumps errIndex.
-                    if (allPackCurrent < (result.packs[0].PackAllVoltage * 0.8) ||
-                        allPackCurrent > (result.packs[0].PackAllVoltage * 1.2))
+                    if (cellVoltageSum < (result.packs[0].PackAllVoltage * 0.8) ||
+                        cellVoltageSum > (result.packs[0].PackAllVoltage * 1.2))
                     {
                         if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log == true)
                         {
@@ -431,10 +431,10 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
                 BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                 //固定长度为20
                 var len = _rpack.InfoLen / 2;
-                bool hasM = false;
-                var mLen = len - 20;
-                string str1 = string.Empty;
-                string str2 = string.Empty;
+                bool hasPackInfo = false;
+                var packInfoLength = len - 20;
+                string bmsInfo = string.Empty;
+                string packInfo = string.Empty;
 
                 // Bytes 0 to 19 form the BMS info string. Any bytes beyond that become the PACK
                 // info string, which is updated only when len exceeds 20.
@@ -444,33 +444,33 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
                     {
                         // The full payload is decoded again for every character. Substring throws
                         // if len exceeds the payload length.
-                        var tem = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                        str1 += tem;
+                        var character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                        bmsInfo += character;
                     }
                     else
                     {
-                        hasM = true;
+                        hasPackInfo = true;
 
-                        // mLen equals len - 20, so this check is always true within the loop. It
-                        // limits str2 to the same range the loop already covers.
-                        if ((i - 20) < mLen)
+                        // packInfoLength equals len - 20, so this check is always true within the loop.
+                        // It limits packInfo to the same range the loop already covers.
+                        if ((i - 20) < packInfoLength)
                         {
-                            var tem = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                            str2 += tem;
+                            var character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                            packInfo += character;
                         }
                     }
 
                 }
 
-                str1 = str1.Replace("\0", "").Replace(" ", "");
+                bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
 
-                if (hasM)
+                if (hasPackInfo)
                 {
-                    str2 = str2.Replace("\0", "").Replace(" ", "");
-                    BmsInstance.PACKInfo = str2;
+                    packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                    BmsInstance.PACKInfo = packInfo;
                 }
 
-                BmsInstance.BMSInfo = str1;
+                BmsInstance.BMSInfo = bmsInfo;
             }
         }
         else if (cmd == (byte)ProtocolEnums.PACECOMMAND.READBOARDRECORDS)
@@ -490,11 +490,9 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
                 }
                 try
                 {
-                    var bytes = _rpack.Bytes;
+                    SinglePackData record = new SinglePackData();
 
-                    SinglePackData _s = new SinglePackData();
-
-                    _s.PackNo = 1;
+                    record.PackNo = 1;
 
                     // Record layout, in order: six date/time bytes, then a cell count followed by
                     // 2-byte voltages, then a temperature count followed by 2-byte temperatures.
@@ -502,71 +500,71 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
                     // each), then five status bytes and an optional command byte. All multi-byte
                     // values are big-endian.
                     int idx = 0;
-                    string t = string.Empty;
+                    string dataTime = string.Empty;
                     // The year byte is an offset from 2000: 24 -> "2024". The other fields are not
                     // zero-padded, so 2024-3-5 9:7:2 is a possible result.
-                    t += (bytes[idx++] + 2000).ToString();
-                    t += "-";
-                    t += bytes[idx++].ToString();
-                    t += "-";
-                    t += bytes[idx++].ToString();
-                    t += " ";
-                    t += bytes[idx++].ToString();
-                    t += ":";
-                    t += bytes[idx++].ToString();
-                    t += ":";
-                    t += bytes[idx++].ToString();
+                    dataTime += (_rpack.Bytes[idx++] + 2000).ToString();
+                    dataTime += "-";
+                    dataTime += _rpack.Bytes[idx++].ToString();
+                    dataTime += "-";
+                    dataTime += _rpack.Bytes[idx++].ToString();
+                    dataTime += " ";
+                    dataTime += _rpack.Bytes[idx++].ToString();
+                    dataTime += ":";
+                    dataTime += _rpack.Bytes[idx++].ToString();
+                    dataTime += ":";
+                    dataTime += _rpack.Bytes[idx++].ToString();
 
-                    _s.DataTime = t;
+                    record.DataTime = dataTime;
 
                     // Index is 1-based and follows the count of records already added. Because Add
                     // is queued to the UI thread, two records parsed before either is added can
                     // receive the same Index.
-                    _s.Index = BmsInstance.BoardData.Count() + 1;
+                    record.Index = BmsInstance.BoardData.Count() + 1;
 
-                    var voltage = bytes[idx++];
+                    var cellCount = _rpack.Bytes[idx++];
 
-                    for (int j = 0; j < voltage; j++)
+                    for (int j = 0; j < cellCount; j++)
                     {
                         // Both increments in one expression are evaluated left to right in C#, so
                         // the high byte comes first. Example: 0x0C 0xE4 -> 3300.
-                        _s.SingleBMSVoltages.Add((UInt16)((bytes[idx++] << 8) + bytes[idx++]));
+                        record.SingleBMSVoltages.Add((UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]));
                     }
 
-                    var temLen = bytes[idx++];
+                    var temperatureCount = _rpack.Bytes[idx++];
 
-                    for (int j = 0; j < temLen; j++)
+                    for (int j = 0; j < temperatureCount; j++)
                     {
-                        double tem = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                        double temperature = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                        tem = (tem - 2730) / 10;
+                        temperature = (temperature - 2730) / 10;
 
-                        _s.Temperatures.Add(tem);
+                        record.Temperatures.Add(temperature);
                     }
 
                     // Current is read as signed 16 bits, so discharge is negative: 0xFB 0x1E ->
                     // -1250 -> -12.50.
-                    _s.Current = (Int16)((bytes[idx++] << 8) + bytes[idx++]);
-                    _s.Current /= 100.0;
+                    record.Current = (Int16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
+                    record.Current /= 100.0;
 
-                    _s.TotalVoltage = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
-                    _s.TotalVoltage /= 1000.0;
+                    record.TotalVoltage = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
+                    record.TotalVoltage /= 1000.0;
 
                     // Both capacities are multiplied by 10 after reading. Only their ratio is used
                     // for SOC, so the factor cancels out there.
-                    _s.RemainingCapacity = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                    record.RemainingCapacity = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                    _s.RemainingCapacity *= 10;
+                    record.RemainingCapacity *= 10;
 
-                    _s.FullCapacity = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                    record.FullCapacity = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                    _s.FullCapacity *= 10;
+                    record.FullCapacity *= 10;
 
                     // SOC is the percentage of remaining over full capacity, rounded and clamped
                     // to 0 to 100. Example: remaining 9500 and full 10000 give 95. A zero full
                     // capacity gives NaN or infinity from the double division. Infinity is clamped
                     // to 100, while NaN passes both checks.
-                    double soc = Math.Round(_s.RemainingCapacity / _s.FullCapacity * 100, 0);
+                    double soc = Math.Round(record.RemainingCapacity / record.FullCapacity * 100, 0);
 
                     if (soc > 100)
                     {
@@ -578,51 +576,50 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
                         soc = 0;
                     }
 
-                    _s.SOC = soc;
+                    record.SOC = soc;
 
-                    var adr = bytes[idx++];
-                    var Protection = bytes[idx++];
-                    var ErrorFormat = bytes[idx++];
-                    var Warnning = bytes[idx++];
-                    var CheckVal = bytes[idx++];
+                    var protectState1 = _rpack.Bytes[idx++];
+                    var protectState2 = _rpack.Bytes[idx++];
+                    var faultState = _rpack.Bytes[idx++];
+                    var alarmState1 = _rpack.Bytes[idx++];
+                    var alarmState2 = _rpack.Bytes[idx++];
 
                     byte recordCmd = 0;
 
 
                     // The command byte after the five status bytes is read only if the payload
                     // contains it. Otherwise it stays 0.
-                    if (bytes.Count() >= (idx + 1))
+                    if (_rpack.Bytes.Count() >= (idx + 1))
                     {
-                        recordCmd = bytes[idx++];
+                        recordCmd = _rpack.Bytes[idx++];
                     }
 
 
                     // Max and Min throw on an empty voltage list. When a record has a cell count
                     // of 0, the catch ends the history read.
-                    _s.SingleMaxVoltage = _s.SingleBMSVoltages.Max();
-                    _s.SingleMinVoltage = _s.SingleBMSVoltages.Min();
-                    _s.SingleVoltageDiff = _s.SingleMaxVoltage - _s.SingleMinVoltage;
+                    record.SingleMaxVoltage = record.SingleBMSVoltages.Max();
+                    record.SingleMinVoltage = record.SingleBMSVoltages.Min();
+                    record.SingleVoltageDiff = record.SingleMaxVoltage - record.SingleMinVoltage;
 
-                    _s.ErrMsg = GetFaultStr(ErrorFormat, 0);
+                    record.ErrMsg = GetFaultStr(faultState, 0);
                     // The record status bytes are passed to the shared fault, protect and alarm
-                    // formatters in the argument positions these calls define. The variable names
-                    // do not match those positions.
-                    _s.ProtectMsg = GetProtectStr(adr, Protection, recordCmd);
-                    _s.WarnningMsg = GetAlarmStr(Warnning, CheckVal);
+                    // formatters in the argument positions these calls define.
+                    record.ProtectMsg = GetProtectStr(protectState1, protectState2, recordCmd);
+                    record.WarnningMsg = GetAlarmStr(alarmState1, alarmState2);
 
                     // The request to generate grid columns is sent while isGenedSaveRecordsCloumn
                     // is false. The columns are sized from this record's cell and temperature
                     // counts.
                     if (!BmsInstance.isGenedSaveRecordsCloumn)
                     {
-                        GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<DynamicBMSTEM>(new DynamicBMSTEM(_s.SingleBMSVoltages.Count(), _s.Temperatures.Count()), "GenBoardColumn");
+                        GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<DynamicBMSTEM>(new DynamicBMSTEM(record.SingleBMSVoltages.Count(), record.Temperatures.Count()), "GenBoardColumn");
                     }
 
                     // BoardData is bound to the grid, so the add and the scroll-to-last message
                     // both run on the UI thread.
                     DispatcherHelper.CheckBeginInvokeOnUI(() =>
                     {
-                        BmsInstance.BoardData.Add(_s);
+                        BmsInstance.BoardData.Add(record);
 
                         GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<object>(new object(), "ScrollLast1");
                     });
@@ -646,24 +643,23 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
                 BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                 BootStrapper.Resolve<TaskManager>().Analysed = true;
                 BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                var bytes = _rpack.Bytes;
 
-                string dt = string.Empty;
+                string bmsTime = string.Empty;
                 // The start time uses the same year-offset layout as a record, but every field
                 // after the year is padded to two digits: 24,3,5,9,7,2 -> "2024-03-05 09:07:02".
-                dt += (bytes[0] + 2000).ToString();
-                dt += "-";
-                dt += bytes[1].ToString("D2");
-                dt += "-";
-                dt += bytes[2].ToString("D2");
-                dt += " ";
-                dt += bytes[3].ToString("D2");
-                dt += ":";
-                dt += bytes[4].ToString("D2");
-                dt += ":";
-                dt += bytes[5].ToString("D2");
+                bmsTime += (_rpack.Bytes[0] + 2000).ToString();
+                bmsTime += "-";
+                bmsTime += _rpack.Bytes[1].ToString("D2");
+                bmsTime += "-";
+                bmsTime += _rpack.Bytes[2].ToString("D2");
+                bmsTime += " ";
+                bmsTime += _rpack.Bytes[3].ToString("D2");
+                bmsTime += ":";
+                bmsTime += _rpack.Bytes[4].ToString("D2");
+                bmsTime += ":";
+                bmsTime += _rpack.Bytes[5].ToString("D2");
 
-                BmsInstance.BMSTime = dt;
+                BmsInstance.BMSTime = bmsTime;
 
                 Task.Factory.StartNew(() =>
                 {
@@ -722,30 +718,29 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
 
                 BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
 
-                var bytes = _rpack.Bytes;
                 int idx = 0;
 
                 // Voltage-group payload: an enable byte, then warning, protect and recovery values
                 // (big-endian, /1000, shown with three decimals), then a delay byte times 100.
                 // Example: 0x0E 0x10 -> 3600 -> "3.600", and delay 30 -> "3000".
-                BmsInstance.FormCfg1[0].IsEnable = bytes[idx++] != 0 ? true : false;
+                BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[idx++] != 0 ? true : false;
 
                 // Each value is cast to UInt16 so that the two-byte sum is read as unsigned.
-                UInt16 temp = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                UInt16 threshold = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
+                BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(threshold / 1000.0, 3).ToString("F3"));
 
-                temp = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                threshold = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
+                BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(threshold / 1000.0, 3).ToString("F3"));
 
-                temp = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                threshold = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
+                BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(threshold / 1000.0, 3).ToString("F3"));
 
-                byte temp1 = bytes[idx++];
+                byte delay = _rpack.Bytes[idx++];
 
-                BmsInstance.FormCfg1[0].SetProtectionDelayValue((temp1 * 100).ToString());
+                BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
 
 
             }
@@ -794,26 +789,25 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
 
                 BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
 
-                var bytes = _rpack.Bytes;
                 int idx = 0;
 
-                BmsInstance.FormCfg1[1].IsEnable = bytes[idx++] != 0 ? true : false;
+                BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[idx++] != 0 ? true : false;
 
-                UInt16 temp = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                UInt16 threshold = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
+                BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(threshold / 1000.0, 3).ToString("F3"));
 
-                temp = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                threshold = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
+                BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(threshold / 1000.0, 3).ToString("F3"));
 
-                temp = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                threshold = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
+                BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(threshold / 1000.0, 3).ToString("F3"));
 
-                byte temp1 = bytes[idx++];
+                byte delay = _rpack.Bytes[idx++];
 
-                BmsInstance.FormCfg1[1].SetProtectionDelayValue((temp1 * 100).ToString());
+                BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
             }
         }
         else if (cmd == (byte)ProtocolEnums.PACECOMMAND.POWERGROUPSET4)
@@ -861,26 +855,25 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
 
                 BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
 
-                var bytes = _rpack.Bytes;
                 int idx = 0;
 
-                BmsInstance.FormCfg1[2].IsEnable = bytes[idx++] != 0 ? true : false;
+                BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[idx++] != 0 ? true : false;
 
-                UInt16 temp = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                UInt16 threshold = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
+                BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(threshold / 1000.0, 3).ToString("F3"));
 
-                temp = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                threshold = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
+                BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(threshold / 1000.0, 3).ToString("F3"));
 
-                temp = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                threshold = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
+                BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(threshold / 1000.0, 3).ToString("F3"));
 
-                byte temp1 = bytes[idx++];
+                byte delay = _rpack.Bytes[idx++];
 
-                BmsInstance.FormCfg1[2].SetProtectionDelayValue((temp1 * 100).ToString());
+                BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
             }
         }
         else if (cmd == (byte)ProtocolEnums.PACECOMMAND.POWERGROUPSET3)
@@ -927,26 +920,25 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
 
                 BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
 
-                var bytes = _rpack.Bytes;
                 int idx = 0;
 
-                BmsInstance.FormCfg1[3].IsEnable = bytes[idx++] != 0 ? true : false;
+                BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[idx++] != 0 ? true : false;
 
-                UInt16 temp = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                UInt16 threshold = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
+                BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(threshold / 1000.0, 3).ToString("F3"));
 
-                temp = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                threshold = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
+                BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(threshold / 1000.0, 3).ToString("F3"));
 
-                temp = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                threshold = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
+                BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(threshold / 1000.0, 3).ToString("F3"));
 
-                byte temp1 = bytes[idx++];
+                byte delay = _rpack.Bytes[idx++];
 
-                BmsInstance.FormCfg1[3].SetProtectionDelayValue((temp1 * 100).ToString());
+                BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
             }
         }
         else if (cmd == (byte)ProtocolEnums.PACECOMMAND.POWERGROUPSET5)
@@ -993,25 +985,24 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
 
                 BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
 
-                var bytes = _rpack.Bytes;
                 int idx = 0;
 
-                BmsInstance.BmsCfgs[0].IsEnable = bytes[idx++] != 0 ? true : false;
+                BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[idx++] != 0 ? true : false;
 
                 // These two values are read as signed and then cast back to UInt16. A negative raw
                 // value therefore arrives as its unsigned equivalent: -1 -> 65535.
-                var t1 = (Int16)((bytes[idx++] << 8) + bytes[idx++]);
+                var warning = (Int16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.BmsCfgs[0].Configs[0].SetValue((UInt16)t1);
+                BmsInstance.BmsCfgs[0].Configs[0].SetValue((UInt16)warning);
 
-                var t2 = (Int16)((bytes[idx++] << 8) + bytes[idx++]);
+                var protect = (Int16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.BmsCfgs[0].Configs[1].SetValue((UInt16)t2);
+                BmsInstance.BmsCfgs[0].Configs[1].SetValue((UInt16)protect);
 
-                byte t3 = bytes[idx++];
+                byte delay = _rpack.Bytes[idx++];
 
                 // The delay byte is scaled by 100 here as well: 20 -> 2000.
-                BmsInstance.BmsCfgs[0].Configs[2].SetValue(t3 * 100);
+                BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
             }
         }
         else if (cmd == (byte)ProtocolEnums.PACECOMMAND.POWERGROUPSET6)
@@ -1058,24 +1049,23 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
 
                 BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
 
-                var bytes = _rpack.Bytes;
                 int idx = 0;
 
-                BmsInstance.BmsCfgs[2].IsEnable = bytes[idx++] != 0 ? true : false;
+                BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[idx++] != 0 ? true : false;
 
                 // The signed values are stored by absolute value, so a threshold sent as negative
                 // shows as positive: -3000 -> 3000. Math.Abs throws for -32768.
-                var t1 = Math.Abs((Int16)((bytes[idx++] << 8) + bytes[idx++]));
+                var warning = Math.Abs((Int16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]));
 
-                BmsInstance.BmsCfgs[2].Configs[0].SetValue(t1);
+                BmsInstance.BmsCfgs[2].Configs[0].SetValue(warning);
 
-                var t2 = Math.Abs((Int16)((bytes[idx++] << 8) + bytes[idx++]));
+                var protect = Math.Abs((Int16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]));
 
-                BmsInstance.BmsCfgs[2].Configs[1].SetValue(t2);
+                BmsInstance.BmsCfgs[2].Configs[1].SetValue(protect);
 
-                byte t3 = bytes[idx++];
+                byte delay = _rpack.Bytes[idx++];
 
-                BmsInstance.BmsCfgs[2].Configs[2].SetValue(t3 * 100);
+                BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
             }
         }
         else if (cmd == (byte)ProtocolEnums.PACECOMMAND.POWERGROUPSET7)
@@ -1122,41 +1112,40 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
 
                 BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
 
-                var bytes = _rpack.Bytes;
                 int idx = 0;
 
                 // Temperature-group payload: an enable byte, then two sets of three big-endian
                 // values. Each value is converted as raw/10 - 273 with two decimals. Example: 3230
                 // -> 50.00.
-                BmsInstance.FormCfg2[0].IsEnable = bytes[idx++] != 0 ? true : false;
+                BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[idx++] != 0 ? true : false;
 
-                var t1 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                var warning = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(t1 / 10.0, 2) - 273).ToString("F2"));
+                BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
 
-                var t2 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                var protect = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(t2 / 10.0, 2) - 273).ToString("F2"));
+                BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(protect / 10.0, 2) - 273).ToString("F2"));
 
-                var t3 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                var recovery = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(t3 / 10.0, 2) - 273).ToString("F2"));
+                BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
 
                 // The second group gets no enable byte of its own. It copies the enable of the
                 // first group, and its values continue at byte 7.
                 BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
 
-                t1 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                warning = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(t1 / 10.0, 2) - 273).ToString("F2"));
+                BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
 
-                t2 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                protect = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(t2 / 10.0, 2) - 273).ToString("F2"));
+                BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(protect / 10.0, 2) - 273).ToString("F2"));
 
-                t3 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                recovery = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(t3 / 10.0, 2) - 273).ToString("F2"));
+                BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
             }
         }
         else if (cmd == (byte)ProtocolEnums.PACECOMMAND.POWERGROUPSET8)
@@ -1203,36 +1192,35 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
 
                 BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
 
-                var bytes = _rpack.Bytes;
                 int idx = 0;
 
-                BmsInstance.FormCfg2[1].IsEnable = bytes[idx++] != 0 ? true : false;
+                BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[idx++] != 0 ? true : false;
 
-                var t1 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                var warning = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(t1 / 10.0, 2) - 273).ToString("F2"));
+                BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
 
-                var t2 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                var protect = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(t2 / 10.0, 2) - 273).ToString("F2"));
+                BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(protect / 10.0, 2) - 273).ToString("F2"));
 
-                var t3 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                var recovery = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(t3 / 10.0, 2) - 273).ToString("F2"));
+                BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
 
                 BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                t1 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                warning = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(t1 / 10.0, 2) - 273).ToString("F2"));
+                BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
 
 
-                t2 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                protect = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(t2 / 10.0, 2) - 273).ToString("F2"));
+                BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(protect / 10.0, 2) - 273).ToString("F2"));
 
-                t3 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                recovery = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(t3 / 10.0, 2) - 273).ToString("F2"));
+                BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
             }
         }
         else if (cmd == (byte)ProtocolEnums.PACECOMMAND.POWERGROUPSET14)
@@ -1279,18 +1267,17 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
 
                 BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
 
-                var bytes = _rpack.Bytes;
                 int idx = 0;
-                var t3 = (Int16)((bytes[idx++] << 8) + bytes[idx++]);
+                var protect = (Int16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
                 // Only the absolute value of the signed threshold is stored.
-                BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(t3));
+                BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(protect));
 
-                byte t4 = bytes[idx++];
+                byte delay = _rpack.Bytes[idx++];
 
                 // Both this byte and the one in the next reply are scaled by 25 rather than 100: 4
                 // -> 100.
-                BmsInstance.BmsCfgs[2].Configs[4].SetValue(t4 * 25);
+                BmsInstance.BmsCfgs[2].Configs[4].SetValue(delay * 25);
             }
         }
         else if (cmd == (byte)ProtocolEnums.PACECOMMAND.POWERGROUPSET15)
@@ -1337,13 +1324,12 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
 
                 BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
 
-                var bytes = _rpack.Bytes;
                 int idx = 0;
 
                 // This reply carries a single byte, so idx is not advanced.
-                byte t6 = bytes[idx];
+                byte delay = _rpack.Bytes[idx];
 
-                BmsInstance.BmsCfgs[2].Configs[5].SetValue(t6 * 25);
+                BmsInstance.BmsCfgs[2].Configs[5].SetValue(delay * 25);
             }
         }
         else if (cmd == (byte)ProtocolEnums.PACECOMMAND.POWERGROUPSET10)
@@ -1390,17 +1376,16 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
 
                 BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
 
-                var bytes = _rpack.Bytes;
                 int idx = 0;
 
-                UInt16 t1 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                UInt16 voltage = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
                 // The first value is a voltage scaled by /1000. The second is stored raw.
-                BmsInstance.BmsCfgs[3].Configs[2].SetValue(t1 / 1000.0);
+                BmsInstance.BmsCfgs[3].Configs[2].SetValue(voltage / 1000.0);
 
-                UInt16 t2 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                UInt16 delay = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.BmsCfgs[3].Configs[3].SetValue(t2);
+                BmsInstance.BmsCfgs[3].Configs[3].SetValue(delay);
             }
         }
         else if (cmd == (byte)ProtocolEnums.PACECOMMAND.POWERGROUPSET11)
@@ -1446,15 +1431,14 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
 
                 BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
 
-                var bytes = _rpack.Bytes;
                 int idx = 0;
-                UInt16 t1 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                UInt16 voltage = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.BmsCfgs[3].Configs[0].SetValue(t1 / 1000.0);
+                BmsInstance.BmsCfgs[3].Configs[0].SetValue(voltage / 1000.0);
 
-                UInt16 t2 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                UInt16 voltageDifference = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.BmsCfgs[3].Configs[1].SetValue(t2);
+                BmsInstance.BmsCfgs[3].Configs[1].SetValue(voltageDifference);
             }
         }
         else if (cmd == (byte)ProtocolEnums.PACECOMMAND.POWERGROUPSET9)
@@ -1500,22 +1484,21 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
 
                 BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
 
-                var bytes = _rpack.Bytes;
                 int idx = 0;
 
-                UInt16 t1 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                UInt16 cutOffVoltage = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.BmsCfgs[1].Configs[0].SetValue(t1 / 1000.0);
+                BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / 1000.0);
 
-                UInt16 t2 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                UInt16 cutOffCurrent = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.BmsCfgs[1].Configs[1].SetValue(t2);
+                BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
 
-                var t3 = bytes[idx++];
+                var lowWarning = _rpack.Bytes[idx++];
 
                 // This third byte is stored without scaling, unlike the delay bytes in the other
                 // groups.
-                BmsInstance.BmsCfgs[1].Configs[2].SetValue(t3);
+                BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowWarning);
             }
         }
         else if (cmd == (byte)ProtocolEnums.PACECOMMAND.POWERGROUPSET12)
@@ -1562,21 +1545,20 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
 
                 BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
 
-                var bytes = _rpack.Bytes;
                 int idx = 0;
 
-                BmsInstance.FormCfg2[4].IsEnable = bytes[idx++] != 0 ? true : false;
+                BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[idx++] != 0 ? true : false;
 
-                var t1 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                var warning = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(t1 / 10.0, 2) - 273).ToString("F2"));
+                BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
 
-                var t2 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                var protect = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(t2 / 10.0, 2) - 273).ToString("F2"));
-                var t3 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(protect / 10.0, 2) - 273).ToString("F2"));
+                var recovery = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(t3 / 10.0, 2) - 273).ToString("F2"));
+                BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
             }
         }
         else if (cmd == (byte)ProtocolEnums.PACECOMMAND.Q5SETGET)
@@ -1624,40 +1606,39 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
 
                 BmsInstance.ReadStatu = string.Empty;
 
-                var bytes = _rpack.Bytes;
                 int idx = 0;
 
-                BmsInstance.FormCfg2[6].IsEnable = bytes[idx++] != 0 ? true : false;
+                BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[idx++] != 0 ? true : false;
 
-                var t1 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                var warning = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(t1 / 10.0, 2) - 273).ToString("F2"));
+                BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
 
-                var t2 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                var protect = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(t2 / 10.0, 2) - 273).ToString("F2"));
+                BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(protect / 10.0, 2) - 273).ToString("F2"));
 
-                var t3 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                var recovery = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(t3 / 10.0, 2) - 273).ToString("F2"));
+                BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
 
 
                 // Group 5 reuses the enable flag of group 6 and is parsed second, after group 6's
                 // values.
                 BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
 
-                t1 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                warning = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(t1 / 10.0, 2) - 273).ToString("F2"));
+                BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
 
 
-                t2 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                protect = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(t2 / 10.0, 2) - 273).ToString("F2"));
+                BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(protect / 10.0, 2) - 273).ToString("F2"));
 
-                t3 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                recovery = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(t3 / 10.0, 2) - 273).ToString("F2"));
+                BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
             }
         }
         else if (cmd == (byte)ProtocolEnums.PACECOMMAND.Q6SETGET)
@@ -1667,21 +1648,20 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
                 BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                 BootStrapper.Resolve<TaskManager>().Analysed = true;
                 BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                var bytes = _rpack.Bytes;
                 int idx = 0;
 
-                var t1 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                var remainingCapacity = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
                 // These three values are stored times 10: 500 -> 5000.
-                BmsInstance.SystemCfgs[5].Configs[0].SetValue = t1 * 10;
+                BmsInstance.SystemCfgs[5].Configs[0].SetValue = remainingCapacity * 10;
 
-                var t2 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                var fullCapacity = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.SystemCfgs[5].Configs[1].SetValue = t2 * 10;
+                BmsInstance.SystemCfgs[5].Configs[1].SetValue = fullCapacity * 10;
 
-                var t3 = (UInt16)((bytes[idx++] << 8) + bytes[idx++]);
+                var designCapacity = (UInt16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
-                BmsInstance.SystemCfgs[5].Configs[2].SetValue = t3 * 10;
+                BmsInstance.SystemCfgs[5].Configs[2].SetValue = designCapacity * 10;
 
                 Task.Factory.StartNew(() =>
                 {
@@ -1698,13 +1678,12 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
                 BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                 BootStrapper.Resolve<TaskManager>().Analysed = true;
                 BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                var bytes = _rpack.Bytes;
                 int idx = 0;
 
-                var t1 = (Int16)((bytes[idx++] << 8) + bytes[idx++]);
+                var startUpCurrent = (Int16)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
 
                 // A negative signed value is kept as its unsigned equivalent.
-                BmsInstance.SystemCfgs[3].Configs[0].SetValue = (UInt16)t1;
+                BmsInstance.SystemCfgs[3].Configs[0].SetValue = (UInt16)startUpCurrent;
 
                 Task.Factory.StartNew(() =>
                 {
@@ -1721,17 +1700,16 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
                 BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                 BootStrapper.Resolve<TaskManager>().Analysed = true;
                 BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                var bytes = _rpack.Bytes;
 
                 int idx = 0;
 
                 // A three-byte reply gives the CAN protocol, the RS485 protocol and the mode. Any
                 // other length sets all three to -1.
-                if (bytes.Length == 3)
+                if (_rpack.Bytes.Length == 3)
                 {
-                    BmsInstance.ProtocolSetting.CanProtocol = bytes[idx++];
-                    BmsInstance.ProtocolSetting.RS485Protocol = bytes[idx++];
-                    BmsInstance.ProtocolSetting.Mode = bytes[idx++];
+                    BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[idx++];
+                    BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[idx++];
+                    BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[idx++];
                 }
                 else
                 {
@@ -1748,29 +1726,28 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
                 BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                 BootStrapper.Resolve<TaskManager>().Analysed = true;
                 BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                var bytes = _rpack.Bytes;
 
                 int idx = 0;
 
                 // The payload is a CAN count followed by that many protocol numbers, then an RS485
                 // count followed by its numbers. The lists are only appended to, so a repeated
                 // reply duplicates entries unless the lists are cleared elsewhere.
-                var t1 = bytes[idx++];
+                var canCount = _rpack.Bytes[idx++];
 
-                BmsInstance.CANProtocolNumber = t1;
+                BmsInstance.CANProtocolNumber = canCount;
 
-                for (int i = 0; i < t1; i++)
+                for (int i = 0; i < canCount; i++)
                 {
-                    BmsInstance.CANProtocolList.Add(new Model.Setting.ProtocolItem(bytes[idx++]));
+                    BmsInstance.CANProtocolList.Add(new Model.Setting.ProtocolItem(_rpack.Bytes[idx++]));
                 }
 
-                var t2 = bytes[idx++];
+                var rs485Count = _rpack.Bytes[idx++];
 
-                BmsInstance.RS485ProtocolNumber = t2;
+                BmsInstance.RS485ProtocolNumber = rs485Count;
 
-                for (int i = 0; i < t2; i++)
+                for (int i = 0; i < rs485Count; i++)
                 {
-                    BmsInstance.RS485ProtocolList.Add(new Model.Setting.ProtocolItem(bytes[idx++]));
+                    BmsInstance.RS485ProtocolList.Add(new Model.Setting.ProtocolItem(_rpack.Bytes[idx++]));
                 }
             }
         }
@@ -1779,49 +1756,48 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
             if (_rpack.Bytes != null)
             {
                 GlobalMaster.RestoreStatus();
-                var bytes = _rpack.Bytes;
 
                 int idx = 0;
 
-                byte num = bytes[idx++];
+                byte nameCount = _rpack.Bytes[idx++];
 
                 // How names are decoded is decided by the request bytes kept on the pack. Byte 0
                 // selects ASCII, byte 1 equal to 1 selects the RS485 list, and byte 2 is the
                 // expected entry count. A reply whose count differs is ignored.
                 bool isAscii = _rpack.PACKCOMMAND[0] == 0x00;
-                if (num == _rpack.PACKCOMMAND[2])
+                if (nameCount == _rpack.PACKCOMMAND[2])
                 {
                     var target = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
-                    for (int i = 0; i < num; i++)
+                    for (int i = 0; i < nameCount; i++)
                     {
-                        var protocolNumber = bytes[idx++];
+                        var protocolNumber = _rpack.Bytes[idx++];
                         List<byte> buffer = new List<byte>();
                         string name = "";
                         if (isAscii)
                         {
                             // Each name ends at a NUL or at the end of the payload, and the next
                             // entry starts right after that terminator.
-                            while (idx < bytes.Length)
+                            while (idx < _rpack.Bytes.Length)
                             {
-                                var tem = Encoding.ASCII.GetString(bytes, idx++, 1);
-                                if (tem == "\0")
+                                var character = Encoding.ASCII.GetString(_rpack.Bytes, idx++, 1);
+                                if (character == "\0")
                                 {
                                     break;
                                 }
 
-                                name += tem;
+                                name += character;
                             }
                         }
                         else
                         {
-                            while (idx < bytes.Length)
+                            while (idx < _rpack.Bytes.Length)
                             {
-                                var tem = bytes[idx++];
-                                if (tem == 0x00)
+                                var nameByte = _rpack.Bytes[idx++];
+                                if (nameByte == 0x00)
                                 {
                                     break;
                                 }
-                                buffer.Add(tem);
+                                buffer.Add(nameByte);
                             }
 
                             // A buffer whose first hex digit is E is decoded as UTF-8. Any other
@@ -1854,31 +1830,30 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
                 BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                 BootStrapper.Resolve<TaskManager>().Analysed = true;
                 BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                var bytes = _rpack.Bytes;
 
                 int idx = 0;
 
                 // The two bytes are protocol numbers, and they are converted to list positions for
                 // the selectors. A number not in the list leaves the previous selection unchanged.
                 // Mode -2 marks this reply type, as distinct from the -1 of the three-byte reply.
-                if (bytes.Length == 2)
+                if (_rpack.Bytes.Length == 2)
                 {
-                    var t1 = bytes[idx++];
+                    var canSerial = _rpack.Bytes[idx++];
 
                     for (int i = 0; i < BmsInstance.CANProtocolList.Count(); i++)
                     {
-                        if (BmsInstance.CANProtocolList[i].ProtocolSerial == t1)
+                        if (BmsInstance.CANProtocolList[i].ProtocolSerial == canSerial)
                         {
                             BmsInstance.ProtocolSetting.CanProtocol = i;
                             break;
                         }
                     }
 
-                    var t2 = bytes[idx++];
+                    var rs485Serial = _rpack.Bytes[idx++];
 
                     for (int i = 0; i < BmsInstance.RS485ProtocolList.Count(); i++)
                     {
-                        if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == t2)
+                        if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == rs485Serial)
                         {
                             BmsInstance.ProtocolSetting.RS485Protocol = i;
                             break;
@@ -1903,14 +1878,13 @@ public partial class TALREBEX_232_BP_V24 : RS232Protocal
 
                 if (_rpack.num == 0)
                 {
-                    var bytes = _rpack.Bytes;
                     // Success is decided by comparing the first 25 payload bytes with a fixed byte
                     // sequence. A payload that does not begin with 0xE5 or is 25 bytes or shorter
                     // shows neither success nor error.
-                    if (bytes.Length > 25 && bytes[0] == 0xE5)
+                    if (_rpack.Bytes.Length > 25 && _rpack.Bytes[0] == 0xE5)
                     {
                         var expectCode = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
-                        if (bytes.Take(25).SequenceEqual(expectCode))
+                        if (_rpack.Bytes.Take(25).SequenceEqual(expectCode))
                         {
                             Task.Factory.StartNew(() =>
                             {
