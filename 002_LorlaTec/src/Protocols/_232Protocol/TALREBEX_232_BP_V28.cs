@@ -451,109 +451,108 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         try
                         {
-                            byte[] Hex = _rpack.Bytes;
-                            SinglePackData _Data = new SinglePackData();
-                            _Data.PackNo = 1;
+                            SinglePackData record = new SinglePackData();
+                            record.PackNo = 1;
                             int offset = 0;
                             string time = string.Empty;
                             // Record layout: year offset from 2000, then month, day, hour, minute
                             // and second, one byte each. Unlike 0xB1, the fields are not
                             // zero-padded.
-                            time = time + (Hex[offset++] + 2000).ToString();
+                            time = time + (_rpack.Bytes[offset++] + 2000).ToString();
                             time += "-";
-                            time += (Hex[offset++]).ToString();
+                            time += (_rpack.Bytes[offset++]).ToString();
                             time += "-";
-                            time += (Hex[offset++]).ToString();
+                            time += (_rpack.Bytes[offset++]).ToString();
                             time += " ";
-                            time += (Hex[offset++]).ToString();
+                            time += (_rpack.Bytes[offset++]).ToString();
                             time += ":";
-                            time += (Hex[offset++]).ToString();
+                            time += (_rpack.Bytes[offset++]).ToString();
                             time += ":";
-                            time += (Hex[offset++]).ToString();
+                            time += (_rpack.Bytes[offset++]).ToString();
 
-                            _Data.DataTime = time;
+                            record.DataTime = time;
                             // The record number is taken from the count before the asynchronous UI
                             // add below. Two records parsed before the UI thread runs would
                             // therefore get the same number.
-                            _Data.Index = BmsInstance.BoardData.Count() + 1;
+                            record.Index = BmsInstance.BoardData.Count() + 1;
                             // A cell count byte is followed by that many big-endian 16-bit
                             // voltages. The temperature block that follows has the same
                             // count-then-values shape.
-                            int munum = Hex[offset++];
-                            for (int i = 0; i < munum; i++)
+                            int cellCount = _rpack.Bytes[offset++];
+                            for (int i = 0; i < cellCount; i++)
                             {
                                 // C# evaluates operands left to right, so the first offset++ reads
                                 // the high byte and the second reads the low byte. Every
                                 // big-endian read in this method depends on that order.
-                                _Data.SingleBMSVoltages.Add((ushort)((Hex[offset++] << 8) + Hex[offset++]));
+                                record.SingleBMSVoltages.Add((ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]));
                             }
 
-                            int TemperatureNum = Hex[offset++];
+                            int TemperatureNum = _rpack.Bytes[offset++];
                             for (int i = 0; i < TemperatureNum; i++)
                             {
                                 // Same tenths-of-kelvin encoding as the live data. Example: 0x0BA4
                                 // (2980) gives 25.0.
-                                double Temperature = ((ushort)((Hex[offset++] << 8) + Hex[offset++]) - 2730) / 10.0;
-                                _Data.Temperatures.Add(Temperature);
+                                double Temperature = ((ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) - 2730) / 10.0;
+                                record.Temperatures.Add(Temperature);
                             }
 
 
                             // Current is a signed 16-bit value in hundredths. Example: 0xFB1E is
                             // -1250, which gives -12.5; a negative value is the discharge
                             // direction used in 0x44.
-                            _Data.Current = (short)((Hex[offset++] << 8) + Hex[offset++]) / 100.0;
-                            _Data.TotalVoltage = (ushort)((Hex[offset++] << 8) + Hex[offset++]) / 1000.0;
+                            record.Current = (short)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) / 100.0;
+                            record.TotalVoltage = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) / 1000.0;
                             // Capacities are sent in units of 10. Example: raw 500 is stored as
                             // 5000.
-                            _Data.RemainingCapacity = (ushort)((Hex[offset++] << 8) + Hex[offset++]) * 10;
-                            _Data.FullCapacity = (ushort)((Hex[offset++] << 8) + Hex[offset++]) * 10;
+                            record.RemainingCapacity = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) * 10;
+                            record.FullCapacity = (ushort)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) * 10;
                             // SOC is recomputed from the capacities, not read from the record,
                             // then rounded to a whole percent and clamped to 0..100. Example: 5000
                             // / 10000 * 100 = 50.
-                            _Data.SOC = Math.Round(_Data.RemainingCapacity / _Data.FullCapacity * 100, 0);
-                            if (_Data.SOC > 100) { _Data.SOC = 100; }
-                            if (_Data.SOC < 0) { _Data.SOC = 0; }
+                            record.SOC = Math.Round(record.RemainingCapacity / record.FullCapacity * 100, 0);
+                            if (record.SOC > 100) { record.SOC = 100; }
+                            if (record.SOC < 0) { record.SOC = 0; }
 
 
                             // Two protection bytes, one fault byte and two alarm bytes follow,
                             // always present. Fewer bytes make the indexing throw, and the catch
                             // below ends the history read.
-                            byte Pro1 = Hex[offset++];
-                            byte Pro2 = Hex[offset++];
-                            byte Err = Hex[offset++];
-                            byte Alarm1 = Hex[offset++];
-                            byte Alarm2 = Hex[offset++];
+                            byte Pro1 = _rpack.Bytes[offset++];
+                            byte Pro2 = _rpack.Bytes[offset++];
+                            byte Err = _rpack.Bytes[offset++];
+                            byte Alarm1 = _rpack.Bytes[offset++];
+                            byte Alarm2 = _rpack.Bytes[offset++];
                             byte cmd = 0;
                             // A trailing instruction-state byte is optional. Without it cmd stays
                             // 0 and only the two protection bytes feed the protection text.
-                            if (Hex.Count() >= (offset + 1))
+                            if (_rpack.Bytes.Count() >= (offset + 1))
                             {
-                                cmd = Hex[offset++];
+                                cmd = _rpack.Bytes[offset++];
                             }
 
                             // Max and Min throw when the record has no cell voltages; the catch
                             // below then stops history reading.
-                            _Data.SingleMaxVoltage = _Data.SingleBMSVoltages.Max();
-                            _Data.SingleMinVoltage = _Data.SingleBMSVoltages.Min();
-                            _Data.SingleVoltageDiff = _Data.SingleMaxVoltage - _Data.SingleMinVoltage;
+                            record.SingleMaxVoltage = record.SingleBMSVoltages.Max();
+                            record.SingleMinVoltage = record.SingleBMSVoltages.Min();
+                            record.SingleVoltageDiff = record.SingleMaxVoltage - record.SingleMinVoltage;
 
-                            _Data.ErrMsg = GetFaultStr(Err, 0);
-                            _Data.ProtectMsg = GetProtectStr(Pro1, Pro2, cmd);
-                            _Data.WarnningMsg = GetAlarmStr(Alarm1, Alarm2);
+                            record.ErrMsg = GetFaultStr(Err, 0);
+                            record.ProtectMsg = GetProtectStr(Pro1, Pro2, cmd);
+                            record.WarnningMsg = GetAlarmStr(Alarm1, Alarm2);
 
                             // The grid columns depend on the cell and temperature counts of a
                             // record. They are requested from the first record only, and every
                             // later record is assumed to have the same shape.
                             if (!BmsInstance.isGenedSaveRecordsCloumn)
                             {
-                                Messenger.Default.Send(new DynamicBMSTEM(_Data.SingleBMSVoltages.Count(), _Data.Temperatures.Count()), "GenBoardColumn");
+                                Messenger.Default.Send(new DynamicBMSTEM(record.SingleBMSVoltages.Count(), record.Temperatures.Count()), "GenBoardColumn");
                             }
 
                             // BoardData is bound to the history grid, so adding to it and
                             // scrolling to the last row happen on the UI thread.
                             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
-                                BmsInstance.BoardData.Add(_Data);
+                                BmsInstance.BoardData.Add(record);
                                 Messenger.Default.Send(new object(), "ScrollLast1");
                             });
                         }
@@ -574,21 +573,20 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                        byte[] Hex = _rpack.Bytes;
                         string Time = string.Empty;
                         // Same six-byte date/time layout as a history record, but month through
                         // second are zero-padded to two digits.
-                        Time = Time + (Hex[0] + 2000).ToString();
+                        Time = Time + (_rpack.Bytes[0] + 2000).ToString();
                         Time += "-";
-                        Time += Hex[1].ToString("D2");
+                        Time += _rpack.Bytes[1].ToString("D2");
                         Time += "-";
-                        Time += Hex[2].ToString("D2");
+                        Time += _rpack.Bytes[2].ToString("D2");
                         Time += " ";
-                        Time += Hex[3].ToString("D2");
+                        Time += _rpack.Bytes[3].ToString("D2");
                         Time += ":";
-                        Time += Hex[4].ToString("D2");
+                        Time += _rpack.Bytes[4].ToString("D2");
                         Time += ":";
-                        Time += Hex[5].ToString("D2");
+                        Time += _rpack.Bytes[5].ToString("D2");
 
                         BmsInstance.BMSTime = Time;
 
@@ -646,20 +644,19 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
 
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
                         // Each cell-voltage threshold block has the same layout: an enable byte,
                         // warning, protection and recovery voltages as big-endian values in mV,
                         // then a delay byte.
-                        BmsInstance.FormCfg1[0].IsEnable = (data[start++] != 0x00) ? true : false;
-                        ushort Voltage = (ushort)((data[start++] << 8) + data[start++]);
+                        BmsInstance.FormCfg1[0].IsEnable = (_rpack.Bytes[start++] != 0x00) ? true : false;
+                        ushort Voltage = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         // mV to V with three decimals. Example: 3650 gives "3.650".
                         BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round((Voltage / 1000.0), 3).ToString("F3"));
-                        ushort Voltage2 = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort Voltage2 = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg1[0].SetProtectValue(Math.Round((Voltage2 / 1000.0), 3).ToString("F3"));
-                        ushort DVoltage = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort DVoltage = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round((DVoltage / 1000.0), 3).ToString("F3"));
-                        byte ProecDelay = data[start++];
+                        byte ProecDelay = _rpack.Bytes[start++];
                         // The delay byte is in units of 100. Example: 30 gives "3000".
                         BmsInstance.FormCfg1[0].SetProtectionDelayValue((ProecDelay * 100).ToString());
                     }
@@ -701,17 +698,16 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
 
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
                         // Same layout as 0xD1, written into the second FormCfg1 entry.
-                        BmsInstance.FormCfg1[1].IsEnable = (data[start++] != 0x00) ? true : false;
-                        ushort Voltage = (ushort)((data[start++] << 8) + data[start++]);
+                        BmsInstance.FormCfg1[1].IsEnable = (_rpack.Bytes[start++] != 0x00) ? true : false;
+                        ushort Voltage = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round((Voltage / 1000.0), 3).ToString("F3"));
-                        ushort Voltage2 = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort Voltage2 = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg1[1].SetProtectValue(Math.Round((Voltage2 / 1000.0), 3).ToString("F3"));
-                        ushort DVoltage = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort DVoltage = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round((DVoltage / 1000.0), 3).ToString("F3"));
-                        byte ProecDelay = data[start++];
+                        byte ProecDelay = _rpack.Bytes[start++];
                         BmsInstance.FormCfg1[1].SetProtectionDelayValue((ProecDelay * 100).ToString());
 
                     }
@@ -753,17 +749,16 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
 
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
                         // Same layout as 0xD1, written into the third FormCfg1 entry.
-                        BmsInstance.FormCfg1[2].IsEnable = (data[start++] != 0x00) ? true : false;
-                        ushort Voltage = (ushort)((data[start++] << 8) + data[start++]);
+                        BmsInstance.FormCfg1[2].IsEnable = (_rpack.Bytes[start++] != 0x00) ? true : false;
+                        ushort Voltage = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round((Voltage / 1000.0), 3).ToString("F3"));
-                        ushort Voltage2 = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort Voltage2 = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg1[2].SetProtectValue(Math.Round((Voltage2 / 1000.0), 3).ToString("F3"));
-                        ushort DVoltage = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort DVoltage = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round((DVoltage / 1000.0), 3).ToString("F3"));
-                        byte ProecDelay = data[start++];
+                        byte ProecDelay = _rpack.Bytes[start++];
                         BmsInstance.FormCfg1[2].SetProtectionDelayValue((ProecDelay * 100).ToString());
 
                     }
@@ -806,17 +801,16 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
 
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
                         // Same layout as 0xD1, written into the fourth FormCfg1 entry.
-                        BmsInstance.FormCfg1[3].IsEnable = (data[start++] != 0x00) ? true : false;
-                        ushort Voltage = (ushort)((data[start++] << 8) + data[start++]);
+                        BmsInstance.FormCfg1[3].IsEnable = (_rpack.Bytes[start++] != 0x00) ? true : false;
+                        ushort Voltage = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round((Voltage / 1000.0), 3).ToString("F3"));
-                        ushort Voltage2 = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort Voltage2 = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg1[3].SetProtectValue(Math.Round((Voltage2 / 1000.0), 3).ToString("F3"));
-                        ushort DVoltage = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort DVoltage = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round((DVoltage / 1000.0), 3).ToString("F3"));
-                        byte ProecDelay = data[start++];
+                        byte ProecDelay = _rpack.Bytes[start++];
                         BmsInstance.FormCfg1[3].SetProtectionDelayValue((ProecDelay * 100).ToString());
                     }
                     break;
@@ -858,16 +852,15 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
 
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
-                        BmsInstance.BmsCfgs[0].IsEnable = (data[start++] != 0x00) ? true : false;
+                        BmsInstance.BmsCfgs[0].IsEnable = (_rpack.Bytes[start++] != 0x00) ? true : false;
                         // Current and time are stored unscaled; only the recovery byte is
                         // multiplied by 100.
-                        ushort Current = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort Current = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.BmsCfgs[0].Configs[0].SetValue(Current);
-                        ushort Time = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort Time = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.BmsCfgs[0].Configs[1].SetValue(Time);
-                        byte Recover = data[start++];
+                        byte Recover = _rpack.Bytes[start++];
                         BmsInstance.BmsCfgs[0].Configs[2].SetValue(Recover * 100);
                     }
                     break;
@@ -910,16 +903,15 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
 
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
-                        BmsInstance.BmsCfgs[2].IsEnable = (data[start++] != 0x00) ? true : false;
+                        BmsInstance.BmsCfgs[2].IsEnable = (_rpack.Bytes[start++] != 0x00) ? true : false;
                         // The two currents are signed 16-bit values and only their magnitude is
                         // shown. Example: 0xFF38 is -200, which is shown as 200.
-                        short Current = (short)((data[start++] << 8) + data[start++]);
+                        short Current = (short)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(Current));
-                        short Current1 = (short)((data[start++] << 8) + data[start++]);
+                        short Current1 = (short)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(Current1));
-                        byte Recover = data[start++];
+                        byte Recover = _rpack.Bytes[start++];
                         BmsInstance.BmsCfgs[2].Configs[2].SetValue(Recover * 100);
                     }
                     break;
@@ -960,28 +952,27 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
 
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
                         // One reply carries a high-temperature group and a low-temperature group,
                         // each with three thresholds. A single enable byte drives both, so entry 2
                         // copies the enable state of entry 0.
-                        BmsInstance.FormCfg2[0].IsEnable = (data[start++] != 0x00) ? true : false;
-                        ushort HT = (ushort)((data[start++] << 8) + data[start++]);
+                        BmsInstance.FormCfg2[0].IsEnable = (_rpack.Bytes[start++] != 0x00) ? true : false;
+                        ushort HT = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         // Thresholds are tenths of a kelvin, converted with a 273 offset. Example:
                         // 3180 gives 318.0 - 273 = "45.00". The 273 matches the 2730 used for live
                         // temperatures.
                         BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round((HT / 10.0), 2) - 273).ToString("F2"));
-                        ushort HT1 = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort HT1 = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg2[0].SetProtectValue((Math.Round((HT1 / 10.0), 2) - 273).ToString("F2"));
-                        ushort HTR = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort HTR = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round((HTR / 10.0), 2) - 273).ToString("F2"));
 
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                        ushort LT = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort LT = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round((LT / 10.0), 2) - 273).ToString("F2"));
-                        ushort LT1 = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort LT1 = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg2[2].SetProtectValue((Math.Round((LT1 / 10.0), 2) - 273).ToString("F2"));
-                        ushort LTR = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort LTR = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round((LTR / 10.0), 2) - 273).ToString("F2"));
                     }
                     break;
@@ -1022,23 +1013,22 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
 
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
                         // Same layout as 0xDD, for FormCfg2 entries 1 (high) and 3 (low).
-                        BmsInstance.FormCfg2[1].IsEnable = (data[start++] != 0x00) ? true : false;
-                        ushort HT = (ushort)((data[start++] << 8) + data[start++]);
+                        BmsInstance.FormCfg2[1].IsEnable = (_rpack.Bytes[start++] != 0x00) ? true : false;
+                        ushort HT = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round((HT / 10.0), 2) - 273).ToString("F2"));
-                        ushort HT1 = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort HT1 = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg2[1].SetProtectValue((Math.Round((HT1 / 10.0), 2) - 273).ToString("F2"));
-                        ushort HTR = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort HTR = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round((HTR / 10.0), 2) - 273).ToString("F2"));
 
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                        ushort LT = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort LT = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round((LT / 10.0), 2) - 273).ToString("F2"));
-                        ushort LT1 = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort LT1 = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg2[3].SetProtectValue((Math.Round((LT1 / 10.0), 2) - 273).ToString("F2"));
-                        ushort LTR = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort LTR = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round((LTR / 10.0), 2) - 273).ToString("F2"));
                     }
                     break;
@@ -1080,13 +1070,12 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
 
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
                         // Signed current, shown as a magnitude as in 0xDB. The byte after it is in
                         // units of 25. Example: 4 gives 100.
-                        short Current = (short)((data[start++] << 8) + data[start++]);
+                        short Current = (short)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(Current));
-                        byte Recover = data[start++];
+                        byte Recover = _rpack.Bytes[start++];
                         BmsInstance.BmsCfgs[2].Configs[4].SetValue(Recover * 25);
                     }
                     break;
@@ -1126,11 +1115,10 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
                         // This reply carries a single byte, scaled by 25 like the 0xE3 recovery
                         // value.
-                        byte Recover = data[start];
+                        byte Recover = _rpack.Bytes[start];
                         BmsInstance.BmsCfgs[2].Configs[5].SetValue(Recover * 25);
                     }
                     break;
@@ -1171,14 +1159,13 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
 
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
                         // Voltage in mV is shown in volts; the time that follows is stored
                         // unscaled. Example: 2800 gives 2.8.
-                        ushort v2 = (ushort)((data[start++] << 8) + data[start++]);
-                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(v2 / 1000.0);
-                        ushort t2 = (ushort)((data[start++] << 8) + data[start++]);
-                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(t2);
+                        ushort voltage = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
+                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(voltage / 1000.0);
+                        ushort delay = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
+                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(delay);
 
 
 
@@ -1222,14 +1209,13 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
                         // Same voltage-then-time layout as 0xA0, for the first two entries of
                         // BmsCfgs[3].
-                        ushort v1 = (ushort)((data[start++] << 8) + data[start++]);
-                        BmsInstance.BmsCfgs[3].Configs[0].SetValue((double)v1 / 1000.0);
-                        ushort t1 = (ushort)((data[start++] << 8) + data[start++]);
-                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(t1);
+                        ushort voltage = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
+                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(voltage / 1000.0);
+                        ushort voltageDifference = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
+                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(voltageDifference);
 
 
                     }
@@ -1271,15 +1257,14 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
-                        ushort v1 = (ushort)((data[start++] << 8) + data[start++]);
-                        BmsInstance.BmsCfgs[1].Configs[0].SetValue((double)v1 / 1000.0);
-                        ushort t1 = (ushort)((data[start++] << 8) + data[start++]);
-                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(t1);
+                        ushort cutOffVoltage = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
+                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / 1000.0);
+                        ushort cutOffCurrent = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
+                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
                         // Here the trailing byte is stored as sent, with no scaling, unlike the
                         // 100× and 25× bytes in the other groups.
-                        byte Recover = data[start++];
+                        byte Recover = _rpack.Bytes[start++];
                         BmsInstance.BmsCfgs[1].Configs[2].SetValue(Recover);
                     }
                     break;
@@ -1319,14 +1304,13 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
-                        BmsInstance.FormCfg2[4].IsEnable = (data[start++] != 0x00) ? true : false;
-                        ushort HT = (ushort)((data[start++] << 8) + data[start++]);
+                        BmsInstance.FormCfg2[4].IsEnable = (_rpack.Bytes[start++] != 0x00) ? true : false;
+                        ushort HT = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round((HT / 10.0), 2) - 273).ToString("F2"));
-                        ushort HT1 = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort HT1 = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg2[4].SetProtectValue((Math.Round((HT1 / 10.0), 2) - 273).ToString("F2"));
-                        ushort HTR = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort HTR = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round((HTR / 10.0), 2) - 273).ToString("F2"));
                     }
                     break;
@@ -1371,25 +1355,24 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         BmsInstance.ReadStatu = "";
 
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
                         // FormCfg2 entries 6 and 5 share one enable byte. Here the high group
                         // fills index 6 and the low group fills index 5, the reverse of the
                         // 0xDD/0xDF index order.
-                        BmsInstance.FormCfg2[6].IsEnable = (data[start++] != 0x00) ? true : false;
-                        ushort HT = (ushort)((data[start++] << 8) + data[start++]);
+                        BmsInstance.FormCfg2[6].IsEnable = (_rpack.Bytes[start++] != 0x00) ? true : false;
+                        ushort HT = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round((HT / 10.0), 2) - 273).ToString("F2"));
-                        ushort HT1 = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort HT1 = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg2[6].SetProtectValue((Math.Round((HT1 / 10.0), 2) - 273).ToString("F2"));
-                        ushort HTR = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort HTR = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round((HTR / 10.0), 2) - 273).ToString("F2"));
 
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                        ushort LT = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort LT = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round((LT / 10.0), 2) - 273).ToString("F2"));
-                        ushort LT1 = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort LT1 = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg2[5].SetProtectValue((Math.Round((LT1 / 10.0), 2) - 273).ToString("F2"));
-                        ushort LTR = (ushort)((data[start++] << 8) + data[start++]);
+                        ushort LTR = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
                         BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round((LTR / 10.0), 2) - 273).ToString("F2"));
                     }
                     break;
@@ -1399,16 +1382,15 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
                         // All three values are sent in units of 10. Example: raw 150 is stored as
                         // 1500.
-                        ushort K1 = (ushort)((data[start++] << 8) + data[start++]);
-                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = K1 * 10;
-                        ushort F1 = (ushort)((data[start++] << 8) + data[start++]);
-                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = F1 * 10;
-                        ushort T1 = (ushort)((data[start++] << 8) + data[start++]);
-                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = T1 * 10;
+                        ushort remainingCapacity = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
+                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = remainingCapacity * 10;
+                        ushort fullCapacity = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
+                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = fullCapacity * 10;
+                        ushort designCapacity = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
+                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = designCapacity * 10;
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1423,10 +1405,9 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
-                        ushort SHCU = (ushort)((data[start++] << 8) + data[start++]);
-                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = SHCU;
+                        ushort startUpCurrent = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);
+                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1441,15 +1422,14 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
                         // Exactly three bytes (CAN, RS485, mode) are accepted. Any other length
                         // sets all three to -1, which marks them as unknown.
-                        if (data.Length == 3)
+                        if (_rpack.Bytes.Length == 3)
                         {
-                            BmsInstance.ProtocolSetting.CanProtocol = data[start++];
-                            BmsInstance.ProtocolSetting.RS485Protocol = data[start++];
-                            BmsInstance.ProtocolSetting.Mode = data[start++];
+                            BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[start++];
+                            BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[start++];
+                            BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[start++];
                         }
                         else
                         {
@@ -1465,23 +1445,22 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
                         // Each list is a count byte followed by that many protocol serial numbers,
                         // CAN first, then RS485. Entries are appended to the existing lists
                         // without clearing them.
-                        byte canProtocol = data[start++];
+                        byte canProtocol = _rpack.Bytes[start++];
                         BmsInstance.CANProtocolNumber = canProtocol;
                         for (int i = 0; i < canProtocol; i++)
                         {
-                            BmsInstance.CANProtocolList.Add(new ProtocolItem(data[start++]));
+                            BmsInstance.CANProtocolList.Add(new ProtocolItem(_rpack.Bytes[start++]));
                         }
 
-                        byte rs485Protocol = data[start++];
+                        byte rs485Protocol = _rpack.Bytes[start++];
                         BmsInstance.RS485ProtocolNumber = rs485Protocol;
                         for (int i = 0; i < rs485Protocol; i++)
                         {
-                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(data[start++]));
+                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(_rpack.Bytes[start++]));
                         }
                     }
                     break;
@@ -1490,60 +1469,59 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         GlobalMaster.RestoreStatus();
 
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
-                        byte packnum = data[start++];
+                        byte nameCount = _rpack.Bytes[start++];
 
                         // PACKCOMMAND holds the request bytes echoed with this reply. Byte 0
                         // selects the name encoding, byte 1 selects the target list (0x01 for
                         // RS485) and byte 2 is the expected name count. A reply whose count
                         // differs is ignored.
-                        bool isRs485 = _rpack.PACKCOMMAND[0] == 0x00;
-                        if (packnum == _rpack.PACKCOMMAND[2])
+                        bool isAscii = _rpack.PACKCOMMAND[0] == 0x00;
+                        if (nameCount == _rpack.PACKCOMMAND[2])
                         {
-                            var list = _rpack.PACKCOMMAND[1] == 0x01 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
-                            for (int i = 0; i < packnum; i++)
+                            var protocolList = _rpack.PACKCOMMAND[1] == 0x01 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
+                            for (int i = 0; i < nameCount; i++)
                             {
-                                byte protocolNumber = data[start++];
+                                byte protocolNumber = _rpack.Bytes[start++];
                                 string name = "";
-                                if (isRs485)
+                                if (isAscii)
                                 {
                                     // Each name is NUL-terminated. The loop stops at the
                                     // terminator or at the end of the data, so a missing final NUL
                                     // still yields the name.
-                                    while(start < data.Length) 
+                                    while(start < _rpack.Bytes.Length) 
                                     {
-                                        string letter = Encoding.ASCII.GetString(data, start++, 1);
+                                        string letter = Encoding.ASCII.GetString(_rpack.Bytes, start++, 1);
                                         if (letter == "\0") break; // 遇到 0 号字符就退出循环
                                         name += letter;
                                     }
                                 }
                                 else
                                 {
-                                    List<byte> bBytes = new List<byte>();
-                                    while (start < data.Length)
+                                    List<byte> nameBytes = new List<byte>();
+                                    while (start < _rpack.Bytes.Length)
                                     {
-                                        byte letter = data[start++];
+                                        byte letter = _rpack.Bytes[start++];
                                         if (letter == 0) break; // 遇到 0 号字符就退出循环
-                                        bBytes.Add(letter);
+                                        nameBytes.Add(letter);
                                     }
                                     // Checks whether the first hex digit is E, that is, the first
                                     // byte is in 0xE0..0xEF. Such a byte is treated as UTF-8,
                                     // where it begins a three-byte character. Anything else,
                                     // including an empty name, is decoded as GB2312.
-                                    if (BitConverter.ToString(bBytes.ToArray()).Replace("-", "").StartsWith("E"))
+                                    if (BitConverter.ToString(nameBytes.ToArray()).Replace("-", "").StartsWith("E"))
                                     {
-                                        name = Encoding.UTF8.GetString(bBytes.ToArray());
+                                        name = Encoding.UTF8.GetString(nameBytes.ToArray());
                                     }
                                     else
                                     {
-                                        name = Encoding.GetEncoding("GB2312").GetString(bBytes.ToArray());
+                                        name = Encoding.GetEncoding("GB2312").GetString(nameBytes.ToArray());
                                     }
                                 }
 
                                 // Names are matched to entries by serial number. Serials not
                                 // present from an earlier 0x60 reply are skipped.
-                                var item = list.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
+                                var item = protocolList.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
                                 if (item != null)
                                 {
                                     item.ProtocolName = name;
@@ -1558,27 +1536,26 @@ namespace LorlaTec.Protocols._232Protocol
                         BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                         BootStrapper.Resolve<TaskManager>().Analysed = true;
                         BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
                         // The reply carries one CAN and one RS485 serial. These are turned into
                         // positions in the lists loaded by 0x60. A serial not found in its list
                         // leaves the previous position. Mode -2 distinguishes this reply from the
                         // three-byte 0xEB form.
-                        if (data.Length == 2)
+                        if (_rpack.Bytes.Length == 2)
                         {
-                            byte Can = data[start++];
+                            byte canSerial = _rpack.Bytes[start++];
                             for (int i = 0; i < BmsInstance.CANProtocolList.Count(); i++)
                             {
-                                if (BmsInstance.CANProtocolList[i].ProtocolSerial == Can)
+                                if (BmsInstance.CANProtocolList[i].ProtocolSerial == canSerial)
                                 {
                                     BmsInstance.ProtocolSetting.CanProtocol = i;
                                     break;
                                 }
                             }
-                            byte RS485 = data[start++];
+                            byte rs485Serial = _rpack.Bytes[start++];
                             for (int i = 0; i < BmsInstance.RS485ProtocolList.Count(); i++)
                             {
-                                if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == RS485)
+                                if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == rs485Serial)
                                 {
                                     BmsInstance.ProtocolSetting.RS485Protocol = i;
                                     break;
@@ -1612,15 +1589,14 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
                         // The first byte is a support flag: 1 means data follows, 0 means the
                         // feature is unsupported, and anything else is an error.
-                        switch (data[start++])
+                        switch (_rpack.Bytes[start++])
                         {
                             case 1:
                                 {
-                                    switch (data[start++]) //工作模式
+                                    switch (_rpack.Bytes[start++]) //工作模式
                                     {
                                         case 0x00:
                                             BmsInstance.SystemCfgs[8].Configs[0].SetStrValue = ResourceManager.Current.GetStringResourceByKey("Offline");
@@ -1653,25 +1629,25 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.SystemCfgs[8].Configs[1].SetStrValue = macHexString;
                                     start += 6;
 
-                                    byte codeLen = data[start++];
+                                    byte codeLen = _rpack.Bytes[start++];
                                     string code = Encoding.ASCII.GetString(_rpack.Bytes, start, codeLen).Replace("\0", "").Trim();
                                     BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = code;
                                     start += codeLen;
 
-                                    byte SnLen = data[start++];
+                                    byte SnLen = _rpack.Bytes[start++];
                                     string Sn = Encoding.ASCII.GetString(_rpack.Bytes, start, SnLen).Replace("\0", "").Trim();
                                     BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = Sn;
                                     start += SnLen;
 
-                                    byte pair = data[start++];
+                                    byte pair = _rpack.Bytes[start++];
                                     BmsInstance.SystemCfgs[8].Configs[4].SetStrValue = pair.ToString();
 
-                                    byte verLen = data[start++];
+                                    byte verLen = _rpack.Bytes[start++];
                                     string ver = Encoding.ASCII.GetString(_rpack.Bytes, start, verLen).Replace("\0", "").Trim();
                                     BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = ver;
                                     start +=  verLen;
 
-                                    byte sverLen = data[start++];
+                                    byte sverLen = _rpack.Bytes[start++];
                                     string sver = Encoding.ASCII.GetString(_rpack.Bytes, start, sverLen).Replace("\0", "").Replace(" ", "");
                                     BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = sver;
                                     Task.Factory.StartNew(() =>
@@ -1720,13 +1696,12 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
                         // Same support flag as 0x64. A 1 is followed by a length byte and that
                         // many ASCII characters.
-                        if (data[start++] == 1)
+                        if (_rpack.Bytes[start++] == 1)
                         {
-                            byte byteLen = data[start++];
+                            byte byteLen = _rpack.Bytes[start++];
                             string dms = Encoding.ASCII.GetString(_rpack.Bytes, start, byteLen).Replace("\0", "").Replace(" ", "");
                             BmsInstance.SystemCfgs[9].Configs[0].SetStrValue = dms;
                             Task.Factory.StartNew(() =>
@@ -1738,7 +1713,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            if (data[0] == 0)
+                            if (_rpack.Bytes[0] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1774,17 +1749,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        byte[] data = _rpack.Bytes;
                         int start = 0;
                         // A zero byte selects the external clock text; any other value selects
                         // internal. The next byte maps 0 to normal and any other value to
                         // abnormal.
-                        BmsInstance.MCUFreqClockType = data[start++] == 0 ? ResourceManager.Current.GetStringResourceByKey("external") : ResourceManager.Current.GetStringResourceByKey("internal"); //MCU频率选择
+                        BmsInstance.MCUFreqClockType = _rpack.Bytes[start++] == 0 ? ResourceManager.Current.GetStringResourceByKey("external") : ResourceManager.Current.GetStringResourceByKey("internal"); //MCU频率选择
 
-                        BmsInstance.AbnormalStatusOfMCU = data[start++] == 0 ? ResourceManager.Current.GetStringResourceByKey("normal") : ResourceManager.Current.GetStringResourceByKey("abnormal"); //串口发送异常
+                        BmsInstance.AbnormalStatusOfMCU = _rpack.Bytes[start++] == 0 ? ResourceManager.Current.GetStringResourceByKey("normal") : ResourceManager.Current.GetStringResourceByKey("abnormal"); //串口发送异常
                         // 16-bit big-endian counter, shown as the raw number without scaling.
-                        ushort rxrecnt1 = (ushort)((data[start++] << 8) + data[start++]);//内部MCU运行时间
-                        BmsInstance.InternalMCUOperatingTime = rxrecnt1.ToString();
+                        ushort mcuOperatingTime = (ushort)((_rpack.Bytes[start++] << 8) + _rpack.Bytes[start++]);//内部MCU运行时间
+                        BmsInstance.InternalMCUOperatingTime = mcuOperatingTime.ToString();
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1799,14 +1773,13 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         if (_rpack.num == 0)
                         {
-                            byte[] data = _rpack.Bytes;
                             // Success is recognised only by comparing the first 25 bytes with a
                             // fixed byte sequence. Shorter replies, or ones with a different first
                             // byte, give no feedback at all.
-                            if (data.Length > 25 && data[0] == 0xE5)
+                            if (_rpack.Bytes.Length > 25 && _rpack.Bytes[0] == 0xE5)
                             {
                                 byte[] successMessage = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
-                                if (data.Take(25).SequenceEqual(successMessage))
+                                if (_rpack.Bytes.Take(25).SequenceEqual(successMessage))
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
