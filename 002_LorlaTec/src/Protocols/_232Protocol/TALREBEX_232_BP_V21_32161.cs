@@ -89,9 +89,9 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                         BmsInstance.CurrentAdr = _rpack.adr;
 
                         // 校验电池单体电压之和与整组电压的一致性（误差20%容差）
-                        foreach (var v in analog.packs[0].SingleBatteryVoltages)
+                        foreach (var cellVoltage in analog.packs[0].SingleBatteryVoltages)
                         {
-                            cellSum += v;
+                            cellSum += cellVoltage;
                         }
 
                         // Rejects the frame if the sum of the cell voltages is more than 20% away
@@ -407,11 +407,11 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                     int length = _rpack.InfoLen / 2;
                     byte[] byteArr = new byte[20];
 
-                    bool more = false;
-                    int moreLen = length - 20;
-                    byte[] byteArrMore = new byte[Math.Max(moreLen, 0)];
-                    string bmStr = string.Empty;
-                    string mStr = string.Empty;
+                    bool hasPackInfo = false;
+                    int packInfoLength = length - 20;
+                    byte[] byteArrMore = new byte[Math.Max(packInfoLength, 0)];
+                    string bmsInfo = string.Empty;
+                    string packInfo = string.Empty;
 
                     for (int i = 0; i < length; i++)
                     {
@@ -419,31 +419,31 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                         {
                             // The whole buffer is decoded again for each character. Only position
                             // i is kept.
-                            var ss = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                            bmStr += ss;
+                            var character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                            bmsInfo += character;
                         }
                         else
                         {
-                            more = true;
-                            if (i - 20 < moreLen)
+                            hasPackInfo = true;
+                            if (i - 20 < packInfoLength)
                             {
-                                var ss = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                mStr += ss;
+                                var character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                packInfo += character;
                             }
                         }
                     }
 
-                    bmStr = bmStr.Replace("\0", "").Replace(" ", "");
+                    bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
 
                     // PACKInfo is updated only when the reply is longer than 20 bytes. Otherwise
                     // it keeps its previous value.
-                    if (more)
+                    if (hasPackInfo)
                     {
-                        mStr = mStr.Replace("\0", "").Replace(" ", "");
-                        BmsInstance.PACKInfo = mStr;
+                        packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                        BmsInstance.PACKInfo = packInfo;
                     }
 
-                    BmsInstance.BMSInfo = bmStr;
+                    BmsInstance.BMSInfo = bmsInfo;
                 }
                 break;
             case (byte)BMSCommand.RecordedData:
@@ -460,64 +460,63 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
 
                     try
                     {
-                        byte[] info = _rpack.Bytes;
                         SinglePackData single = new SinglePackData();
                         single.PackNo = 1;
                         int index = 0;
-                        var str = string.Empty;
+                        var dataTime = string.Empty;
                         //  5 年 数据
-                        str += info[index++] + 2000;
+                        dataTime += _rpack.Bytes[index++] + 2000;
                         //  6 月 数据
-                        str += ("-");
-                        str += info[index++];
+                        dataTime += ("-");
+                        dataTime += _rpack.Bytes[index++];
                         //  7 日 数据
-                        str += ("-");
-                        str += info[index++];
+                        dataTime += ("-");
+                        dataTime += _rpack.Bytes[index++];
                         //  8 时 数据
-                        str += (" ");
-                        str += info[index++];
+                        dataTime += (" ");
+                        dataTime += _rpack.Bytes[index++];
                         //  9 分 数据
-                        str += (":");
-                        str += info[index++];
+                        dataTime += (":");
+                        dataTime += _rpack.Bytes[index++];
                         //  10 秒 数据
-                        str += (":");
-                        str += info[index++];
+                        dataTime += (":");
+                        dataTime += _rpack.Bytes[index++];
 
-                        single.DataTime = str;
+                        single.DataTime = dataTime;
                         // The row number is one past the rows already held. It is taken before the
                         // UI add below.
                         single.Index = BmsInstance.BoardData.Count() + 1;
                         // 11 BMS总节数
 
-                        int n = info[index++];
+                        int cellCount = _rpack.Bytes[index++];
 
-                        for (int i = 0; i < n; i++)
+                        for (int i = 0; i < cellCount; i++)
                         {
-                            // Cell voltages are big-endian 16-bit pairs. There are n of them,
-                            // where n is the count byte just read.
-                            single.SingleBMSVoltages.Add((ushort)(info[index++] << 8) + info[index++]);
+                            // Cell voltages are big-endian 16-bit pairs. There are cellCount of
+                            // them, where cellCount is the count byte just read.
+                            single.SingleBMSVoltages.Add((ushort)(_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         }
 
                         // 温度
-                        var tNum = info[index++];
+                        var tNum = _rpack.Bytes[index++];
                         for (int i = 0; i < tNum; i++)
                         {
                             // This is the same 0.1 K encoding as the live data. For example,
                             // 0x0BBA = 3002 gives 27.2.
-                            double temperature = (double)(((ushort)(info[index++] << 8) + info[index++]) - 2730) / 10;
+                            double temperature = (double)(((ushort)(_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) - 2730) / 10;
                             single.Temperatures.Add(temperature);
                         }
 
                         // 电流
-                        single.Current = (double)((short)(info[index++] << 8) + info[index++]) / 100;
+                        single.Current = (double)((short)(_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) / 100;
                         // 总压
-                        single.TotalVoltage = ((ushort)(info[index++] << 8) + info[index++]) / 1000.0;
+                        single.TotalVoltage = ((ushort)(_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) / 1000.0;
 
                         // 剩余容量
-                        single.RemainingCapacity = ((ushort)(info[index++] << 8) + info[index++]) * 10;
+                        single.RemainingCapacity = ((ushort)(_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) * 10;
 
                         // 满充容量
-                        single.FullCapacity = ((ushort)(info[index++] << 8) + info[index++]) * 10;
+                        single.FullCapacity = ((ushort)(_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) * 10;
                         // SOC
                         double soc = Math.Round((single.RemainingCapacity / single.FullCapacity) * 100, 0);
                         // The SOC is clamped to the range 0 to 100.
@@ -533,24 +532,24 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                         single.SOC = soc;
 
                         // Flag1
-                        byte flag1 = info[index++];
+                        byte flag1 = _rpack.Bytes[index++];
                         // Flag2
-                        byte flag2 = info[index++];
+                        byte flag2 = _rpack.Bytes[index++];
                         // Flag3
-                        byte flag3 = info[index++];
+                        byte flag3 = _rpack.Bytes[index++];
                         // Flag4
-                        byte flag4 = info[index++];
+                        byte flag4 = _rpack.Bytes[index++];
 
                         // 校验
-                        byte check = info[index++];
+                        byte check = _rpack.Bytes[index++];
 
                         // The fifth flag byte is optional. When the record ends at the check byte
                         // it stays 0.
                         byte flag5 = 0;
 
-                        if (info.Count() >= index + 1)
+                        if (_rpack.Bytes.Count() >= index + 1)
                         {
-                            flag5 = info[index++];
+                            flag5 = _rpack.Bytes[index++];
                         }
 
                         single.SingleMaxVoltage = single.SingleBMSVoltages.Max();
@@ -594,21 +593,20 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                 if (_rpack.Bytes != null)
                 {
                     GlobalMaster.RestoreStatus();
-                    var timeModel = _rpack.Bytes;
-                    var outStr = string.Empty;
+                    var bmsTime = string.Empty;
                     // The year is an offset from 2000. The other fields are padded to two digits.
-                    outStr += timeModel[0] + 2000;
-                    outStr += ("-");
-                    outStr += timeModel[1].ToString("D2");
-                    outStr += ("-");
-                    outStr += timeModel[2].ToString("D2");
-                    outStr += (" ");
-                    outStr += timeModel[3].ToString("D2");
-                    outStr += (":");
-                    outStr += timeModel[4].ToString("D2");
-                    outStr += (":");
-                    outStr += timeModel[5].ToString("D2");
-                    BmsInstance.BMSTime = outStr;
+                    bmsTime += _rpack.Bytes[0] + 2000;
+                    bmsTime += ("-");
+                    bmsTime += _rpack.Bytes[1].ToString("D2");
+                    bmsTime += ("-");
+                    bmsTime += _rpack.Bytes[2].ToString("D2");
+                    bmsTime += (" ");
+                    bmsTime += _rpack.Bytes[3].ToString("D2");
+                    bmsTime += (":");
+                    bmsTime += _rpack.Bytes[4].ToString("D2");
+                    bmsTime += (":");
+                    bmsTime += _rpack.Bytes[5].ToString("D2");
+                    BmsInstance.BMSTime = bmsTime;
 
                     _ = Task.Factory.StartNew(() =>
                     {
@@ -654,28 +652,27 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                     }
 
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
-                    var models = _rpack.Bytes;
                     int idx = 0;
 
                     //1 软件过压报警使能
-                    BmsInstance.FormCfg1[0].IsEnable = models[idx++] != 0;
+                    BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[idx++] != 0;
 
                     //1 软件过压报警阈值
-                    var wvolt = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var wvolt = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(((double)wvolt) / 1000, 3).ToString("F3"));
 
                     //2 硬件过压报警阈值
-                    var volt = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var volt = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(((double)volt) / 1000, 3).ToString("F3"));
 
 
                     //3 恢复阈值
-                    var recvolt = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var recvolt = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(((double)recvolt) / 1000, 3).ToString("F3"));
 
                     //4 过压保护延迟
 
-                    var times = models[idx++];
+                    var times = _rpack.Bytes[idx++];
                     // The delay byte is in steps of 100. For example, 30 is shown as "3000".
                     BmsInstance.FormCfg1[0].SetProtectionDelayValue((times * 100).ToString());
                 }
@@ -712,26 +709,25 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
-                    var models = _rpack.Bytes;
                     int idx = 0;
 
                     //1 软件过压报警使能
-                    BmsInstance.FormCfg1[1].IsEnable = models[idx++] != 0;
+                    BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[idx++] != 0;
 
                     //1 软件过压报警阈值
-                    var wvolt = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var wvolt = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(((double)wvolt) / 1000, 3).ToString("F3"));
 
                     //2 硬件过压报警阈值
-                    var volt = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var volt = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(((double)volt) / 1000, 3).ToString("F3"));
 
                     //3 恢复阈值
-                    var recvolt = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var recvolt = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(((double)recvolt) / 1000, 3).ToString("F3"));
 
                     //4 过压保护延迟
-                    var times = models[idx++];
+                    var times = _rpack.Bytes[idx++];
                     BmsInstance.FormCfg1[1].SetProtectionDelayValue((times * 100).ToString());
                 }
                 break;
@@ -767,26 +763,25 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
-                    var models = _rpack.Bytes;
                     int idx = 0;
 
                     //1 软件过压报警使能
-                    BmsInstance.FormCfg1[2].IsEnable = models[idx++] != 0;
+                    BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[idx++] != 0;
 
                     //1 软件过压报警阈值
-                    var wvolt = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var wvolt = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(((double)wvolt) / 1000, 3).ToString("F3"));
 
                     //2 硬件过压报警阈值
-                    var volt = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var volt = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(((double)volt) / 1000, 3).ToString("F3"));
 
                     //3 恢复阈值
-                    var recvolt = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var recvolt = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(((double)recvolt) / 1000, 3).ToString("F3"));
 
                     //4 过压保护延迟
-                    var times = models[idx++];
+                    var times = _rpack.Bytes[idx++];
                     BmsInstance.FormCfg1[2].SetProtectionDelayValue((times * 100).ToString());
                 }
                 break;
@@ -822,26 +817,25 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-                    var models = _rpack.Bytes;
                     int idx = 0;
 
                     //1 软件过压报警使能
-                    BmsInstance.FormCfg1[3].IsEnable = models[idx++] != 0;
+                    BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[idx++] != 0;
 
                     //1 软件过压报警阈值
-                    var wvolt = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var wvolt = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(((double)wvolt) / 1000, 3).ToString("F3"));
 
                     //2 硬件过压报警阈值
-                    var volt = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var volt = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(((double)volt) / 1000, 3).ToString("F3"));
 
                     //3 恢复阈值
-                    var recvolt = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var recvolt = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(((double)recvolt) / 1000, 3).ToString("F3"));
 
                     //4 过压保护延迟
-                    var times = models[idx++];
+                    var times = _rpack.Bytes[idx++];
                     BmsInstance.FormCfg1[3].SetProtectionDelayValue((times * 100).ToString());
                 }
                 break;
@@ -877,24 +871,23 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-                    var models = _rpack.Bytes;
                     int idx = 0;
 
                     //1 充电允许
-                    BmsInstance.BmsCfgs[0].IsEnable = models[idx++] != 0;
+                    BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[idx++] != 0;
 
                     //1 充电截止电压
-                    var volt = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var volt = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     // These raw values are passed on unscaled. Only the last byte is multiplied by
                     // 100.
                     BmsInstance.BmsCfgs[0].Configs[0].SetValue(volt);
 
                     //2 放电截止电压
-                    var dvolt = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var dvolt = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.BmsCfgs[0].Configs[1].SetValue(dvolt);
 
                     //3 充放电滚动电压
-                    var times = models[idx++];
+                    var times = _rpack.Bytes[idx++];
                     BmsInstance.BmsCfgs[0].Configs[2].SetValue(times * 100);
                 }
                 break;
@@ -930,22 +923,21 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-                    var models = _rpack.Bytes;
                     int idx = 0;
 
                     //1 放电允许
-                    BmsInstance.BmsCfgs[2].IsEnable = models[idx++] != 0;
+                    BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[idx++] != 0;
 
                     //1 充电截止电压
-                    var volt = (short)((models[idx++] << 8) + models[idx++]);
+                    var volt = (short)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(volt));
 
                     //2 放电截止电压
-                    var dvolt = (short)((models[idx++] << 8) + models[idx++]);
+                    var dvolt = (short)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(dvolt));
 
                     //3 充放电滚动电压
-                    var times = models[idx++];
+                    var times = _rpack.Bytes[idx++];
                     BmsInstance.BmsCfgs[2].Configs[2].SetValue(times * 100);
                 }
                 break;
@@ -981,36 +973,35 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
-                    var models = _rpack.Bytes;
                     int idx = 0;
 
                     //1 充电高温报警使能
-                    BmsInstance.FormCfg2[0].IsEnable = models[idx++] != 0;
+                    BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[idx++] != 0;
 
                     //1 充电高温报警阈值
-                    var wtem = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var wtem = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     // Temperature thresholds are in 0.1 K, and 273 (not 273.15) is subtracted. For
                     // example, 3231 gives 50.10.
                     BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(((double)wtem) / 10, 2) - 273).ToString("F2"));
 
                     //1 充电高温保护阈值
-                    var temp = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var temp = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(((double)temp) / 10, 2) - 273).ToString("F2"));
 
                     //2 充电高温保护恢复阈值
-                    var rectemp = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var rectemp = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(((double)rectemp) / 10, 2) - 273).ToString("F2"));
 
                     // The second group of three values in this reply has no enable byte of its
                     // own. It shares the first group's enable.
                     BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                    var wdtem = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var wdtem = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(((double)wdtem) / 10, 2) - 273).ToString("F2"));
 
-                    var dtemp = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var dtemp = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(((double)dtemp) / 10, 2) - 273).ToString("F2"));
 
-                    var recdtemp = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var recdtemp = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(((double)recdtemp) / 10, 2) - 273).ToString("F2"));
                 }
                 break;
@@ -1046,33 +1037,32 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-                    var models = _rpack.Bytes;
                     int idx = 0;
 
                     // 充电低温报警使能
-                    BmsInstance.FormCfg2[1].IsEnable = models[idx++] != 0;
+                    BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[idx++] != 0;
 
                     //1 充电低温报警阈值
-                    var wtem = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var wtem = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(((double)wtem) / 10, 2) - 273).ToString("F2"));
 
                     //1 充电低温保护阈值
-                    var temp = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var temp = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(((double)temp) / 10, 2) - 273).ToString("F2"));
 
                     //2 充电低温保护恢复阈值
-                    var rectemp = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var rectemp = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(((double)rectemp) / 10, 2) - 273).ToString("F2"));
 
 
                     BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                    var wdtem = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var wdtem = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(((double)wdtem) / 10, 2) - 273).ToString("F2"));
 
-                    var dtemp = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var dtemp = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(((double)dtemp) / 10, 2) - 273).ToString("F2"));
 
-                    var recdtemp = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var recdtemp = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(((double)recdtemp) / 10, 2) - 273).ToString("F2"));
                 }
                 break;
@@ -1108,15 +1098,14 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-                    var models = _rpack.Bytes;
                     int idx = 0;
 
                     //1 充电最大电流
-                    var cv = (short)((models[idx++] << 8) + models[idx++]);
+                    var cv = (short)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(cv));
 
                     //2 电流高限检测间隔时间
-                    var times = models[idx++];
+                    var times = _rpack.Bytes[idx++];
                     // The interval byte is in steps of 25. For example, 4 gives 100.
                     BmsInstance.BmsCfgs[2].Configs[4].SetValue(times * 25);
                 }
@@ -1156,13 +1145,12 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
 
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
 
-                    var models = _rpack.Bytes;
 
                     int idx = 0;
 
 
                     // 1 放电电流高限检测间隔时间
-                    var times = models[idx++];
+                    var times = _rpack.Bytes[idx++];
                     BmsInstance.BmsCfgs[2].Configs[5].SetValue(times * 25);
                 }
                 break;
@@ -1198,17 +1186,16 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
-                    var models = _rpack.Bytes;
                     int idx = 0;
 
                     // 充电电流阈值
-                    var cv = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var cv = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     // The threshold is in thousandths. The following interval is passed on
                     // unscaled as a 16-bit value.
                     BmsInstance.BmsCfgs[3].Configs[2].SetValue(((double)cv) / 1000);
 
                     // 充电电流高限检测间隔时间
-                    var times = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var times = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.BmsCfgs[3].Configs[3].SetValue(times);
                 }
                 break;
@@ -1244,15 +1231,14 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-                    var models = _rpack.Bytes;
                     int idx = 0;
 
                     // 放电电流阈值
-                    var dv = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var dv = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.BmsCfgs[3].Configs[0].SetValue((((double)dv) / 1000));
 
                     // 放电电流高限检测间隔时间
-                    var times = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var times = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.BmsCfgs[3].Configs[1].SetValue(times);
                 }
                 break;
@@ -1290,20 +1276,19 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-                    var models = _rpack.Bytes;
                     int idx = 0;
 
                     //均衡电压启动阈值
-                    var cv = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var cv = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.BmsCfgs[1].Configs[0].SetValue(((double)cv) / 1000);
 
                     //均衡电压持续检测时间
-                    var times = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var times = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     // The last byte is a single unscaled value.
                     BmsInstance.BmsCfgs[1].Configs[1].SetValue(times);
 
                     //均衡电压与包内最低电压差
-                    var diff = models[idx++];
+                    var diff = _rpack.Bytes[idx++];
                     BmsInstance.BmsCfgs[1].Configs[2].SetValue(diff);
                 }
                 break;
@@ -1339,23 +1324,22 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                         });
                     }
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-                    var models = _rpack.Bytes;
                     int idx = 0;
 
 
                     //1 充电低温报警使能
-                    BmsInstance.FormCfg2[4].IsEnable = models[idx++] != 0;
+                    BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[idx++] != 0;
 
                     //1 充电低温报警阈值
-                    var wtem = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var wtem = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(((double)wtem) / 10, 2) - 273).ToString("F2"));
 
                     //1 充电低温保护阈值
-                    var temp = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var temp = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(((double)temp) / 10, 2) - 273).ToString("F2"));
 
                     //2 充电低温保护恢复阈值
-                    var rectemp = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var rectemp = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(((double)rectemp) / 10, 2) - 273).ToString("F2"));
                 }
                 break;
@@ -1396,34 +1380,33 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
 
                     BmsInstance.ReadStatu = string.Empty;
 
-                    var models = _rpack.Bytes;
                     int idx = 0;
 
 
                     //1 继电器关闭延迟报警使能
-                    BmsInstance.FormCfg2[6].IsEnable = models[idx++] != 0;
+                    BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[idx++] != 0;
 
                     //1 继电器关闭延迟高温报警阈值
-                    var wtem = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var wtem = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(((double)wtem) / 10, 2) - 273).ToString("F2"));
 
                     //1 继电器关闭延迟高温报警保护阈值
-                    var temp = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var temp = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(((double)temp) / 10, 2) - 273).ToString("F2"));
 
                     //2 继电器关闭延迟高温报警恢复阈值
-                    var rectemp = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var rectemp = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(((double)rectemp) / 10, 2) - 273).ToString("F2"));
 
 
                     BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                    var wdtem = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var wdtem = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(((double)wdtem) / 10, 2) - 273).ToString("F2"));
 
-                    var dtemp = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var dtemp = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(((double)dtemp) / 10, 2) - 273).ToString("F2"));
 
-                    var recdtemp = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var recdtemp = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(((double)recdtemp) / 10, 2) - 273).ToString("F2"));
                 }
                 break;
@@ -1433,20 +1416,19 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                 {
                     GlobalMaster.RestoreStatus();
 
-                    var models = _rpack.Bytes;
                     int idx = 0;
 
                     // 电流通道系数
-                    var sample = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var sample = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     // All three values are stored times 10.
                     BmsInstance.SystemCfgs[5].Configs[0].SetValue = sample * 10;
 
                     // 电压校准系数
-                    var volt = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var volt = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.SystemCfgs[5].Configs[1].SetValue = volt * 10;
 
                     // 电池容量
-                    var configs = (ushort)((models[idx++] << 8) + models[idx++]);
+                    var configs = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
                     BmsInstance.SystemCfgs[5].Configs[2].SetValue = configs * 10;
 
                     Task.Factory.StartNew(() =>
@@ -1461,11 +1443,10 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                 if (_rpack.Bytes != null)
                 {
                     GlobalMaster.RestoreStatus();
-                    var models = _rpack.Bytes;
                     int idx = 0;
 
-                    var fc = (ushort)((models[idx++] << 8) + models[idx++]);
-                    BmsInstance.SystemCfgs[3].Configs[0].SetValue = fc;
+                    var startUpCurrent = (ushort)((_rpack.Bytes[idx++] << 8) + _rpack.Bytes[idx++]);
+                    BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
 
                     Task.Factory.StartNew(() =>
                     {
@@ -1479,15 +1460,14 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                 if (_rpack.Bytes != null)
                 {
                     GlobalMaster.RestoreStatus();
-                    var models = _rpack.Bytes;
                     int idx = 0;
                     // Exactly three bytes are expected. Any other length marks all three settings
                     // as -1.
-                    if (models.Length == 3)
+                    if (_rpack.Bytes.Length == 3)
                     {
-                        BmsInstance.ProtocolSetting.CanProtocol = models[idx++];
-                        BmsInstance.ProtocolSetting.RS485Protocol = models[idx++];
-                        BmsInstance.ProtocolSetting.Mode = models[idx++];
+                        BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[idx++];
+                        BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[idx++];
+                        BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[idx++];
                     }
                     else
                     {
@@ -1503,20 +1483,19 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                 if (_rpack.Bytes != null)
                 {
                     GlobalMaster.RestoreStatus();
-                    var models = _rpack.Bytes;
                     int idx = 0;
-                    var canNum = models[idx++];
+                    var canNum = _rpack.Bytes[idx++];
                     BmsInstance.CANProtocolNumber = canNum;
                     for (int i = 0; i < canNum; i++)
                     {
-                        BmsInstance.CANProtocolList.Add(new ProtocolItem(models[idx++]));
+                        BmsInstance.CANProtocolList.Add(new ProtocolItem(_rpack.Bytes[idx++]));
                     }
 
-                    var rs485Num = models[idx++];
+                    var rs485Num = _rpack.Bytes[idx++];
                     BmsInstance.RS485ProtocolNumber = rs485Num;
                     for (int i = 0; i < rs485Num; i++)
                     {
-                        BmsInstance.RS485ProtocolList.Add(new ProtocolItem(models[idx++]));
+                        BmsInstance.RS485ProtocolList.Add(new ProtocolItem(_rpack.Bytes[idx++]));
                     }
                 }
                 break;
@@ -1524,72 +1503,71 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                 if (_rpack.Bytes != null)
                 {
                     GlobalMaster.RestoreStatus();
-                    var models = _rpack.Bytes;
                     int idx = 0;
                     // header : device   模式 device 列表
 
-                    var num = models[idx++];
+                    var nameCount = _rpack.Bytes[idx++];
 
                     // PACKCOMMAND carries the request. Byte 0 selects the name encoding mode, byte
                     // 1 selects the RS485 list when it is 1 (otherwise the CAN list), and byte 2
                     // is the expected entry count.
-                    var byteMode = _rpack.PACKCOMMAND[0] == 0;
+                    var isAscii = _rpack.PACKCOMMAND[0] == 0;
 
 
                     // Names are applied only when the reply's count matches the requested count.
-                    if (num == _rpack.PACKCOMMAND[2])
+                    if (nameCount == _rpack.PACKCOMMAND[2])
                     {
-                        var mdl = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
+                        var protocolList = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
 
-                        for (int i = 0; i < num; i++)
+                        for (int i = 0; i < nameCount; i++)
                         {
-                            var protocolNumber = models[idx++];
+                            var protocolNumber = _rpack.Bytes[idx++];
                             string name = "";
 
-                            if (byteMode)
+                            if (isAscii)
                             {
                                 // Each name is null-terminated ASCII. The last name may end at the
                                 // end of the buffer.
-                                while (idx < models.Length)
+                                while (idx < _rpack.Bytes.Length)
                                 {
-                                    string c = Encoding.ASCII.GetString(models, idx++, 1);
-                                    if (c == "\0")
+                                    string character = Encoding.ASCII.GetString(_rpack.Bytes, idx++, 1);
+                                    if (character == "\0")
                                     {
                                         break;
                                     }
 
-                                    name += c;
+                                    name += character;
                                 }
                             }
                             else
                             {
-                                var listByte = new List<byte>();
-                                while (idx < models.Length)
+                                var nameBytes = new List<byte>();
+                                while (idx < _rpack.Bytes.Length)
                                 {
-                                    var b = models[idx++];
-                                    if (b == 0)
+                                    var nameByte = _rpack.Bytes[idx++];
+                                    if (nameByte == 0)
                                     {
                                         break;
                                     }
-                                    listByte.Add(b);
+                                    nameBytes.Add(nameByte);
                                 }
 
 
                                 // A first byte from 0xE0 to 0xEF is decoded as UTF-8. Anything
                                 // else is decoded as GB2312.
-                                if (BitConverter.ToString(listByte.ToArray()).Replace("-", "").StartsWith("E"))
+                                if (BitConverter.ToString(nameBytes.ToArray()).Replace("-", "").StartsWith("E"))
                                 {
-                                    name = Encoding.UTF8.GetString(listByte.ToArray());
+                                    name = Encoding.UTF8.GetString(nameBytes.ToArray());
                                 }
                                 else
                                 {
-                                    name = Encoding.GetEncoding("GB2312").GetString(listByte.ToArray());
+                                    name = Encoding.GetEncoding("GB2312").GetString(nameBytes.ToArray());
                                 }
                             }
 
                             // A name is applied only to a protocol already in the list. Unknown
                             // serial numbers are ignored.
-                            var item = mdl.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
+                            var item = protocolList.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
                             if (item != null)
                             {
                                 item.ProtocolName = name;
@@ -1602,18 +1580,17 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                 if (_rpack.Bytes != null)
                 {
                     GlobalMaster.RestoreStatus();
-                    var models = _rpack.Bytes;
                     int idx = 0;
 
-                    if (models.Length == 2)
+                    if (_rpack.Bytes.Length == 2)
                     {
                         // canprotrol
-                        var cnt = models[idx++];
+                        var canSerial = _rpack.Bytes[idx++];
                         for (int i = 0; i < BmsInstance.CANProtocolList.Count(); i++)
                         {
                             // The index in the list is stored, not the serial number. If no entry
                             // matches, the previous value is kept.
-                            if (BmsInstance.CANProtocolList[i].ProtocolSerial == cnt)
+                            if (BmsInstance.CANProtocolList[i].ProtocolSerial == canSerial)
                             {
                                 BmsInstance.ProtocolSetting.CanProtocol = i;
                                 break;
@@ -1621,10 +1598,10 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                         }
 
                         // 485protrol
-                        var rnt = models[idx++];
+                        var rs485Serial = _rpack.Bytes[idx++];
                         for (int i = 0; i < BmsInstance.RS485ProtocolList.Count(); i++)
                         {
-                            if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == rnt)
+                            if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == rs485Serial)
                             {
                                 BmsInstance.ProtocolSetting.RS485Protocol = i;
                                 break;
@@ -1649,12 +1626,11 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                     GlobalMaster.RestoreStatus();
                     if (_rpack.num == 0)
                     {
-                        byte[] models = _rpack.Bytes;
                         // Success is shown only when num is 0, the reply is longer than 25 bytes,
                         // and it starts with this fixed prefix. Any other shape shows nothing.
-                        if (models.Length > 25 && models[0] == 0xE5)
+                        if (_rpack.Bytes.Length > 25 && _rpack.Bytes[0] == 0xE5)
                         {
-                            byte[] arr = new byte[]
+                            byte[] expectedPrefix = new byte[]
                             {
                                 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D,
                                 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98,
@@ -1662,7 +1638,7 @@ public partial class TALREBEX_232_BP_V21_32161 : RS232Protocal
                                 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A
                             };
 
-                            if (models.Take(25).SequenceEqual(arr))
+                            if (_rpack.Bytes.Take(25).SequenceEqual(expectedPrefix))
                             {
                                 _ = Task.Factory.StartNew(() =>
                                 {
