@@ -25,9 +25,8 @@ namespace LorlaTec.Protocols._232Protocol
         #region 本机通讯协议
         public override void AnalyseData(RecivePack _rpack)
         {
-            byte _rcmd = _rpack.cmd;
 
-            switch (_rcmd)
+            switch (_rpack.cmd)
             {
                 #region 0x63：切换主机地址
                 case (byte)HSCMDDefine.MasterID:
@@ -66,8 +65,8 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         GlobalMaster.RestoreStatus();
                         // Zero bytes and spaces used as padding are removed from the text.
-                        string str1 = Encoding.ASCII.GetString(_rpack.Bytes, 0, _rpack.Bytes.Length).Replace("\0", "").Replace(" ", "");
-                        BmsInstance.OldProtocol = str1;
+                        string oldProtocol = Encoding.ASCII.GetString(_rpack.Bytes, 0, _rpack.Bytes.Length).Replace("\0", "").Replace(" ", "");
+                        BmsInstance.OldProtocol = oldProtocol;
                     }
                     break;
                 #endregion
@@ -367,8 +366,8 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         // The software version is always read from the first 20 bytes, whatever
                         // the frame length.
-                        string str2 = Encoding.ASCII.GetString(_rpack.Bytes, 0, 20).Replace("\0", "").Replace(" ", "");
-                        BmsInstance.SoftWareVersion = str2;
+                        string softwareVersion = Encoding.ASCII.GetString(_rpack.Bytes, 0, 20).Replace("\0", "").Replace(" ", "");
+                        BmsInstance.SoftWareVersion = softwareVersion;
                     }
                     break;
                 #endregion
@@ -381,10 +380,10 @@ namespace LorlaTec.Protocols._232Protocol
                         // is the PACE software version. A frame shorter than 10 bytes makes the
                         // cutoff negative, and GetString then throws.
                         int _cutoff = _rpack.Bytes.Length - 10;
-                        string str3 = Encoding.ASCII.GetString(_rpack.Bytes, 0, _cutoff).Replace("\0", "").Replace(" ", "");
-                        BmsInstance.PACESoftWareVersion = str3;
-                        string str4 = Encoding.ASCII.GetString(_rpack.Bytes, _cutoff, 10).Replace("\0", "").Replace(" ", "");
-                        BmsInstance.HardwareVersion = str4;
+                        string paceSoftwareVersion = Encoding.ASCII.GetString(_rpack.Bytes, 0, _cutoff).Replace("\0", "").Replace(" ", "");
+                        BmsInstance.PACESoftWareVersion = paceSoftwareVersion;
+                        string hardwareVersion = Encoding.ASCII.GetString(_rpack.Bytes, _cutoff, 10).Replace("\0", "").Replace(" ", "");
+                        BmsInstance.HardwareVersion = hardwareVersion;
                     }
                     break;
                 #endregion
@@ -408,16 +407,16 @@ namespace LorlaTec.Protocols._232Protocol
                             {
                                 // The whole payload is decoded again for every character. Only the
                                 // character at position i is kept.
-                                string _temp = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                _bmsStr += _temp;
+                                string _character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                _bmsStr += _character;
                             }
                             else
                             {
                                 _needPack = true;
                                 if (i - 20 < _packLength)
                                 {
-                                    string _temp = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    _packStr += _temp;
+                                    string _character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                    _packStr += _character;
                                 }
                             }
                         }
@@ -448,7 +447,6 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             try
                             {
-                                byte[] arrData = _rpack.Bytes;
                                 SinglePackData _pack = new SinglePackData();
 
                                 _pack.PackNo = 1;
@@ -458,17 +456,17 @@ namespace LorlaTec.Protocols._232Protocol
                                 string _time = string.Empty;
                                 // The year is stored as an offset from 2000. Fields are not
                                 // zero-padded, so 2024-3-5 9:7:2 is shown as is.
-                                _time += (arrData[index++] + 2000);
+                                _time += (_rpack.Bytes[index++] + 2000);
                                 _time += "-";
-                                _time += arrData[index++];
+                                _time += _rpack.Bytes[index++];
                                 _time += "-";
-                                _time += arrData[index++];
+                                _time += _rpack.Bytes[index++];
                                 _time += " ";
-                                _time += arrData[index++];
+                                _time += _rpack.Bytes[index++];
                                 _time += ":";
-                                _time += arrData[index++];
+                                _time += _rpack.Bytes[index++];
                                 _time += ":";
-                                _time += arrData[index++];
+                                _time += _rpack.Bytes[index++];
                                 _pack.DataTime = _time;
                                 // The row number is the count before the row is added. Rows are
                                 // added on the UI thread, so two frames processed before either
@@ -478,32 +476,32 @@ namespace LorlaTec.Protocols._232Protocol
                                 #region 单体电压
                                 // The layout is a cell count followed by big-endian 16-bit cell
                                 // voltages, then a probe count followed by 16-bit temperatures.
-                                int _singleBATCount = arrData[index++];
+                                int _singleBATCount = _rpack.Bytes[index++];
 
                                 for (int i = 0; i < _singleBATCount; i++)
                                 {
-                                    _pack.SingleBMSVoltages.Add((UInt16)((arrData[index++] << 8) + arrData[index++]));
+                                    _pack.SingleBMSVoltages.Add((UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]));
                                 }
                                 #endregion
                                 #region 温度
-                                int _tempCount = arrData[index++];
+                                int _tempCount = _rpack.Bytes[index++];
 
 
                                 for (int i = 0; i < _tempCount; i++)
                                 {
                                     // This uses the same 2730 offset in tenths of a kelvin as the
                                     // live data. For example, 2980 gives 25.0.
-                                    _pack.Temperatures.Add((((UInt16)((arrData[index++] << 8) + arrData[index++])) - 2730) / 10d);
+                                    _pack.Temperatures.Add((((UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++])) - 2730) / 10d);
                                 }
                                 #endregion
 
                                 // Current is a signed 16-bit value in hundredths of an amp, so
                                 // 0xFF38 gives -2.00. Voltage is in millivolts.
-                                _pack.Current = (Int16)((arrData[index++] << 8) + arrData[index++]) / 100d;
-                                _pack.TotalVoltage = (UInt16)((arrData[index++] << 8) + arrData[index++]) / 1000d;
+                                _pack.Current = (Int16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) / 100d;
+                                _pack.TotalVoltage = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) / 1000d;
                                 // Capacities are scaled by 10 from the raw 16-bit value.
-                                _pack.RemainingCapacity = (UInt16)((arrData[index++] << 8) + arrData[index++]) * 10;
-                                _pack.FullCapacity = (UInt16)((arrData[index++] << 8) + arrData[index++]) * 10;
+                                _pack.RemainingCapacity = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) * 10;
+                                _pack.FullCapacity = (UInt16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) * 10;
                                 // SOC is clamped to the range 0 to 100.
                                 double _soc = Math.Round(_pack.RemainingCapacity / _pack.FullCapacity * 100);
                                 if (_soc > 100)
@@ -512,19 +510,18 @@ namespace LorlaTec.Protocols._232Protocol
                                     _soc = 0;
                                 _pack.SOC = _soc;
 
-                                // The five status bytes that follow are named _adr, _and, _bms,
-                                // _can and _chk. Those names do not match their meaning: they feed
-                                // the protection, fault and alarm text below.
-                                byte _adr = arrData[index++];
-                                byte _and = arrData[index++];
-                                byte _bms = arrData[index++];
-                                byte _can = arrData[index++];
-                                byte _chk = arrData[index++];
-                                byte _cmd = 0;
+                                // The five status bytes that follow feed the protection, fault and alarm
+                                // text below.
+                                byte _protectState1 = _rpack.Bytes[index++];
+                                byte _protectState2 = _rpack.Bytes[index++];
+                                byte _faultState = _rpack.Bytes[index++];
+                                byte _alarmState1 = _rpack.Bytes[index++];
+                                byte _alarmState2 = _rpack.Bytes[index++];
+                                byte _protectState3 = 0;
                                 // The third protection byte is optional. When the record ends
                                 // early, it is treated as 0.
-                                if (arrData.Count() >= index + 1)
-                                    _cmd = arrData[index++];
+                                if (_rpack.Bytes.Count() >= index + 1)
+                                    _protectState3 = _rpack.Bytes[index++];
 
                                 // Max and Min need at least one cell. A record with a cell count
                                 // of zero throws here, and the catch stops the reading.
@@ -532,9 +529,9 @@ namespace LorlaTec.Protocols._232Protocol
                                 _pack.SingleMinVoltage = _pack.SingleBMSVoltages.Min();
                                 _pack.SingleVoltageDiff = _pack.SingleMaxVoltage - _pack.SingleMinVoltage;
 
-                                _pack.ErrMsg = GetFaultStr(_bms, 0);
-                                _pack.ProtectMsg = GetProtectStr(_adr, _and, _cmd);
-                                _pack.WarnningMsg = GetAlarmStr(_can, _chk);
+                                _pack.ErrMsg = GetFaultStr(_faultState, 0);
+                                _pack.ProtectMsg = GetProtectStr(_protectState1, _protectState2, _protectState3);
+                                _pack.WarnningMsg = GetAlarmStr(_alarmState1, _alarmState2);
 
                                 // The column generation message is sent while
                                 // isGenedSaveRecordsCloumn is false. The column counts come from
@@ -572,21 +569,20 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] _times = _rpack.Bytes;
                         string _time = string.Empty;
                         // Unlike the record timestamp, the month, day and time fields are padded
                         // to two digits. For example, bytes 24,3,5,9,7,2 give 2024-03-05 09:07:02.
-                        _time += (_times[0] + 2000);
+                        _time += (_rpack.Bytes[0] + 2000);
                         _time += "-";
-                        _time += _times[1].ToString("D2");
+                        _time += _rpack.Bytes[1].ToString("D2");
                         _time += "-";
-                        _time += _times[2].ToString("D2");
+                        _time += _rpack.Bytes[2].ToString("D2");
                         _time += " ";
-                        _time += _times[3].ToString("D2");
+                        _time += _rpack.Bytes[3].ToString("D2");
                         _time += ":";
-                        _time += _times[4].ToString("D2");
+                        _time += _rpack.Bytes[4].ToString("D2");
                         _time += ":";
-                        _time += _times[5].ToString("D2");
+                        _time += _rpack.Bytes[5].ToString("D2");
                         BmsInstance.BMSTime = _time;
 
                         Task.Factory.StartNew(() =>
@@ -639,23 +635,22 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
-                        byte[] _byte = _rpack.Bytes;
                         int _packIndex = 0;
 
                         // Each alarm page starts with an enable byte, followed by three big-endian
                         // 16-bit values (warning, protect, recovery) and a one-byte delay.
-                        BmsInstance.FormCfg1[0].IsEnable = _byte[_packIndex++] != 0 ? true : false;
-                        UInt16 _value00 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
+                        BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[_packIndex++] != 0 ? true : false;
+                        UInt16 _warning = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
                         // Voltage thresholds are in millivolts and shown with 3 decimals. For
                         // example, 3650 gives "3.650".
-                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(_value00 / 1000.0, 3).ToString("F3"));
-                        UInt16 _value01 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(_value01 / 1000.0, 3).ToString("F3"));
-                        UInt16 _value02 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(_value02 / 1000.0, 3).ToString("F3"));
-                        byte _value03 = _byte[_packIndex++];
+                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(_warning / 1000.0, 3).ToString("F3"));
+                        UInt16 _protect = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(_protect / 1000.0, 3).ToString("F3"));
+                        UInt16 _recovery = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(_recovery / 1000.0, 3).ToString("F3"));
+                        byte _delay = _rpack.Bytes[_packIndex++];
                         // The delay byte counts 100 ms steps. For example, 5 gives "500".
-                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((_value03 * 100).ToString());
+                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((_delay * 100).ToString());
                     }
                     break;
                 #endregion
@@ -696,17 +691,16 @@ namespace LorlaTec.Protocols._232Protocol
                         }
 
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
-                        byte[] _byte = _rpack.Bytes;
                         int _packIndex = 0;
-                        BmsInstance.FormCfg1[1].IsEnable = _byte[_packIndex++] != 0 ? true : false;
-                        UInt16 _value04 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(_value04 / 1000.0, 3).ToString("F3"));
-                        UInt16 _value05 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(_value05 / 1000.0, 3).ToString("F3"));
-                        UInt16 _value06 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(_value06 / 1000.0, 3).ToString("F3"));
-                        byte _value07 = _byte[_packIndex++];
-                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((_value07 * 100).ToString());
+                        BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[_packIndex++] != 0 ? true : false;
+                        UInt16 _warning = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(_warning / 1000.0, 3).ToString("F3"));
+                        UInt16 _protect = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(_protect / 1000.0, 3).ToString("F3"));
+                        UInt16 _recovery = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(_recovery / 1000.0, 3).ToString("F3"));
+                        byte _delay = _rpack.Bytes[_packIndex++];
+                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((_delay * 100).ToString());
                     }
                     break;
                 #endregion
@@ -745,18 +739,17 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
-                        byte[] _byte = _rpack.Bytes;
                         int _packIndex = 0;
 
-                        BmsInstance.FormCfg1[2].IsEnable = _byte[_packIndex++] != 0 ? true : false;
-                        UInt16 _value08 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(_value08 / 1000.0, 3).ToString("F3"));
-                        UInt16 _value09 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(_value09 / 1000.0, 3).ToString("F3"));
-                        UInt16 _value10 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(_value10 / 1000.0, 3).ToString("F3"));
-                        byte _value11 = _byte[_packIndex++];
-                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((_value11 * 100).ToString());
+                        BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[_packIndex++] != 0 ? true : false;
+                        UInt16 _warning = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(_warning / 1000.0, 3).ToString("F3"));
+                        UInt16 _protect = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(_protect / 1000.0, 3).ToString("F3"));
+                        UInt16 _recovery = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(_recovery / 1000.0, 3).ToString("F3"));
+                        byte _delay = _rpack.Bytes[_packIndex++];
+                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((_delay * 100).ToString());
                     }
                     break;
                 #endregion
@@ -795,18 +788,17 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-                        byte[] _byte = _rpack.Bytes;
                         int _packIndex = 0;
 
-                        BmsInstance.FormCfg1[3].IsEnable = _byte[_packIndex++] != 0 ? true : false;
-                        UInt16 _value12 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(_value12 / 1000.0, 3).ToString("F3"));
-                        UInt16 _value13 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(_value13 / 1000.0, 3).ToString("F3"));
-                        UInt16 _value14 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(_value14 / 1000.0, 3).ToString("F3"));
-                        byte _value15 = _byte[_packIndex++];
-                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((_value15 * 100).ToString());
+                        BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[_packIndex++] != 0 ? true : false;
+                        UInt16 _warning = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(_warning / 1000.0, 3).ToString("F3"));
+                        UInt16 _protect = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(_protect / 1000.0, 3).ToString("F3"));
+                        UInt16 _recovery = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(_recovery / 1000.0, 3).ToString("F3"));
+                        byte _delay = _rpack.Bytes[_packIndex++];
+                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((_delay * 100).ToString());
                     }
                     break;
                 #endregion
@@ -845,17 +837,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-                        byte[] _byte = _rpack.Bytes;
                         int _packIndex = 0;
                         // This page writes into BmsCfgs[0] as raw integers. No unit conversion is
                         // applied here, except the delay × 100.
-                        BmsInstance.BmsCfgs[0].IsEnable = _byte[_packIndex++] != 0 ? true : false;
-                        UInt16 _value16 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(_value16);
-                        UInt16 _value17 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(_value17);
-                        byte _value18 = _byte[_packIndex++];
-                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(_value18 * 100);
+                        BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[_packIndex++] != 0 ? true : false;
+                        UInt16 _warning = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(_warning);
+                        UInt16 _protect = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(_protect);
+                        byte _delay = _rpack.Bytes[_packIndex++];
+                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(_delay * 100);
                     }
                     break;
                 #endregion
@@ -894,18 +885,17 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-                        byte[] _byte = _rpack.Bytes;
                         int _packIndex = 0;
 
-                        BmsInstance.BmsCfgs[2].IsEnable = _byte[_packIndex++] != 0 ? true : false;
+                        BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[_packIndex++] != 0 ? true : false;
                         // Current thresholds are read as signed values. Only the magnitude is
                         // stored, because discharge limits can arrive as negative numbers.
-                        Int16 _value19 = (short)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(_value19));
-                        Int16 _value20 = (short)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(_value20));
-                        byte _value21 = _byte[_packIndex++];
-                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(_value21 * 100);
+                        Int16 _warning = (short)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(_warning));
+                        Int16 _protect = (short)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(_protect));
+                        byte _delay = _rpack.Bytes[_packIndex++];
+                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(_delay * 100);
                     }
                     break;
                 #endregion
@@ -944,28 +934,27 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
-                        byte[] _byte = _rpack.Bytes;
                         int _packIndex = 0;
 
-                        BmsInstance.FormCfg2[0].IsEnable = _byte[_packIndex++] != 0 ? true : false;
-                        UInt16 _value22 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
+                        BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[_packIndex++] != 0 ? true : false;
+                        UInt16 _chargeWarning = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
                         // Temperature thresholds are tenths of a kelvin minus 273. For example,
                         // 3230 gives 323.0 - 273 = 50.00.
-                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(_value22 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 _value23 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(_value23 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 _value24 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(_value24 / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(_chargeWarning / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 _chargeProtect = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(_chargeProtect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 _chargeRecovery = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(_chargeRecovery / 10.0, 2) - 273).ToString("F2"));
 
                         // One enable byte covers both groups on this page. Entry 2 copies the
                         // enable of entry 0 and its three values follow right after.
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                        UInt16 _value26 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(_value26 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 _value27 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(_value27 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 _value28 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(_value28 / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 _dischargeWarning = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(_dischargeWarning / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 _dischargeProtect = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(_dischargeProtect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 _dischargeRecovery = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(_dischargeRecovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 #endregion
@@ -1004,25 +993,24 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-                        byte[] _byte = _rpack.Bytes;
                         int _packIndex = 0;
 
-                        BmsInstance.FormCfg2[1].IsEnable = _byte[_packIndex++] != 0 ? true : false;
-                        UInt16 _value29 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(_value29 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 _value30 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(_value30 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 _value31 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(_value31 / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[_packIndex++] != 0 ? true : false;
+                        UInt16 _chargeWarning = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(_chargeWarning / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 _chargeProtect = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(_chargeProtect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 _chargeRecovery = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(_chargeRecovery / 10.0, 2) - 273).ToString("F2"));
 
                         // Entry 3 shares the enable flag of entry 1 in the same way.
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                        UInt16 _value33 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(_value33 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 _value34 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(_value34 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 _value35 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(_value35 / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 _dischargeWarning = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(_dischargeWarning / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 _dischargeProtect = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(_dischargeProtect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 _dischargeRecovery = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(_dischargeRecovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 #endregion
@@ -1061,13 +1049,12 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-                        byte[] _byte = _rpack.Bytes;
                         int _packIndex = 0;
-                        Int16 _value36 = (short)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(_value36));
-                        byte _value37 = _byte[_packIndex++];
+                        Int16 _protect = (short)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(_protect));
+                        byte _delay = _rpack.Bytes[_packIndex++];
                         // These values count steps of 25. For example, a byte of 4 gives 100.
-                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(_value37 * 25);
+                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(_delay * 25);
                     }
                     break;
                 #endregion
@@ -1106,11 +1093,10 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-                        byte[] _byte = _rpack.Bytes;
                         int _packIndex = 0;
                         // The index is not advanced because this page carries only one byte.
-                        byte _value38 = _byte[_packIndex];
-                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(_value38 * 25);
+                        byte _delay = _rpack.Bytes[_packIndex];
+                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(_delay * 25);
                     }
                     break;
                 #endregion
@@ -1149,14 +1135,13 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
-                        byte[] _byte = _rpack.Bytes;
                         int _packIndex = 0;
 
-                        UInt16 _value41 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
+                        UInt16 _voltage = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
                         // The first value is divided by 1000 into volts. The second is kept raw.
-                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(_value41 / 1000.0);
-                        UInt16 _value42 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(_value42);
+                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(_voltage / 1000.0);
+                        UInt16 _delay = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(_delay);
                     }
                     break;
                 #endregion
@@ -1195,13 +1180,12 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-                        byte[] _byte = _rpack.Bytes;
                         int _packIndex = 0;
 
-                        UInt16 _value39 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(_value39 / 1000.0);
-                        UInt16 _value40 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(_value40);
+                        UInt16 _voltage = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(_voltage / 1000.0);
+                        UInt16 _voltageDifference = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(_voltageDifference);
                     }
                     break;
                 #endregion
@@ -1240,16 +1224,14 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-                        byte[] _byte = _rpack.Bytes;
                         int _packIndex = 0;
-                        UInt16 _value32 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(_value32 / 1000.0);
-                        UInt16 _value25 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(_value25);
-                        // This local is separate from the _value16 in the 0xD9 case because each
-                        // case body is its own block. The byte is stored without scaling.
-                        byte _value16 = _byte[_packIndex++];
-                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(_value16);
+                        UInt16 _cutOffVoltage = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(_cutOffVoltage / 1000.0);
+                        UInt16 _cutOffCurrent = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(_cutOffCurrent);
+                        // The byte is stored without scaling.
+                        byte _lowWarning = _rpack.Bytes[_packIndex++];
+                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(_lowWarning);
                     }
                     break;
                 #endregion
@@ -1288,16 +1270,15 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-                        byte[] _byte = _rpack.Bytes;
                         int _packIndex = 0;
 
-                        BmsInstance.FormCfg2[4].IsEnable = _byte[_packIndex++] != 0 ? true : false;
-                        UInt16 _value43 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(_value43 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 _value44 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(_value44 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 _value45 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(_value45 / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[_packIndex++] != 0 ? true : false;
+                        UInt16 _warning = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(_warning / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 _protect = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(_protect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 _recovery = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(_recovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 #endregion
@@ -1341,24 +1322,23 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = string.Empty;
-                        byte[] _byte = _rpack.Bytes;
                         int _packIndex = 0;
 
-                        BmsInstance.FormCfg2[6].IsEnable = _byte[_packIndex++] != 0 ? true : false;
-                        UInt16 _value46 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(_value46 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 _value47 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(_value47 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 _value48 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(_value48 / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[_packIndex++] != 0 ? true : false;
+                        UInt16 _highWarning = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(_highWarning / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 _highProtect = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(_highProtect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 _highRecovery = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(_highRecovery / 10.0, 2) - 273).ToString("F2"));
 
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                        UInt16 _value49 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(_value49 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 _value50 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(_value50 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 _value51 = (ushort)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
-                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(_value51 / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 _lowWarning = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(_lowWarning / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 _lowProtect = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(_lowProtect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 _lowRecovery = (ushort)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
+                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(_lowRecovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 #endregion
@@ -1368,12 +1348,11 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] _byte = _rpack.Bytes;
                         int _packIndex = 0;
                         // Balance settings are raw 16-bit values multiplied by 10.
-                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = ((UInt16)((_byte[_packIndex++] << 8) + _byte[_packIndex++])) * 10;
-                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = ((UInt16)((_byte[_packIndex++] << 8) + _byte[_packIndex++])) * 10;
-                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = ((UInt16)((_byte[_packIndex++] << 8) + _byte[_packIndex++])) * 10;
+                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = ((UInt16)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++])) * 10;
+                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = ((UInt16)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++])) * 10;
+                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = ((UInt16)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++])) * 10;
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1388,10 +1367,9 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] _byte = _rpack.Bytes;
                         int _packIndex = 0;
 
-                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = (UInt16)((_byte[_packIndex++] << 8) + _byte[_packIndex++]);
+                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = (UInt16)((_rpack.Bytes[_packIndex++] << 8) + _rpack.Bytes[_packIndex++]);
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1406,15 +1384,14 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] _byte = _rpack.Bytes;
                         int _packIndex = 0;
                         // Exactly three bytes are expected: CAN protocol, RS485 protocol and mode.
                         // Any other length sets all three to -1.
-                        if (_byte.Length == 3)
+                        if (_rpack.Bytes.Length == 3)
                         {
-                            BmsInstance.ProtocolSetting.CanProtocol = _byte[_packIndex++];
-                            BmsInstance.ProtocolSetting.RS485Protocol = _byte[_packIndex++];
-                            BmsInstance.ProtocolSetting.Mode = _byte[_packIndex++];
+                            BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[_packIndex++];
+                            BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[_packIndex++];
+                            BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[_packIndex++];
                         }
                         else
                         {
@@ -1430,25 +1407,24 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] _byte = _rpack.Bytes;
                         int _packIndex = 0;
-                        byte _can = _byte[_packIndex++];
-                        BmsInstance.CANProtocolNumber = _can;
+                        byte _canCount = _rpack.Bytes[_packIndex++];
+                        BmsInstance.CANProtocolNumber = _canCount;
                         // The list is a count byte followed by that many protocol numbers, first
                         // for CAN and then for RS485. Entries are appended to the lists without
                         // clearing them first.
-                        for (int i = 0; i < _can; i++)
+                        for (int i = 0; i < _canCount; i++)
                         {
                             // This adds to a collection that may be bound to the UI from outside
                             // the UI thread.
-                            BmsInstance.CANProtocolList.Add(new Model.Setting.ProtocolItem(_byte[_packIndex++]));
+                            BmsInstance.CANProtocolList.Add(new Model.Setting.ProtocolItem(_rpack.Bytes[_packIndex++]));
                         }
 
-                        byte _485 = _byte[_packIndex++];
-                        BmsInstance.RS485ProtocolNumber = _485;
-                        for (int i = 0; i < _485; i++)
+                        byte _rs485Count = _rpack.Bytes[_packIndex++];
+                        BmsInstance.RS485ProtocolNumber = _rs485Count;
+                        for (int i = 0; i < _rs485Count; i++)
                         {
-                            BmsInstance.RS485ProtocolList.Add(new Model.Setting.ProtocolItem(_byte[_packIndex++]));
+                            BmsInstance.RS485ProtocolList.Add(new Model.Setting.ProtocolItem(_rpack.Bytes[_packIndex++]));
                         }
                     }
                     break;
@@ -1458,71 +1434,69 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] _byte = _rpack.Bytes;
                         int _packIndex = 0;
-                        string str1 = string.Empty;
-                        byte _number = _byte[_packIndex++];
+                        byte _nameCount = _rpack.Bytes[_packIndex++];
                         // PACKCOMMAND holds the request that produced this reply. Byte 0 selects
                         // the text format, byte 1 picks RS485 (0x01) or CAN, and byte 2 is the
                         // expected number of names.
-                        bool _isUTF8 = _rpack.PACKCOMMAND[0] == 0x00;
+                        bool _isAscii = _rpack.PACKCOMMAND[0] == 0x00;
                         // The reply is ignored unless its count matches the request. This stops
                         // names being applied to the wrong list.
-                        if (_number == _rpack.PACKCOMMAND[2])
+                        if (_nameCount == _rpack.PACKCOMMAND[2])
                         {
-                            ObservableCollection<Model.Setting.ProtocolItem> _items = _rpack.PACKCOMMAND[1] == 0x01 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
-                            for (int i = 0; i < _number; i++)
+                            ObservableCollection<Model.Setting.ProtocolItem> _protocolList = _rpack.PACKCOMMAND[1] == 0x01 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
+                            for (int i = 0; i < _nameCount; i++)
                             {
-                                byte protocolNumber = _byte[_packIndex++];
+                                byte protocolNumber = _rpack.Bytes[_packIndex++];
                                 string protocolName = "";
-                                if (_isUTF8)
+                                if (_isAscii)
                                 {
                                     // Each name runs until a zero byte or the end of the frame,
                                     // whichever comes first.
-                                    while (_packIndex < _byte.Length)
+                                    while (_packIndex < _rpack.Bytes.Length)
                                     {
                                         // 解析每个字符
-                                        string tempp = Encoding.ASCII.GetString(_byte, _packIndex++, 1);
-                                        if (tempp == "\0") // 判断是否为结束标记
+                                        string _character = Encoding.ASCII.GetString(_rpack.Bytes, _packIndex++, 1);
+                                        if (_character == "\0") // 判断是否为结束标记
                                         {
                                             break;
                                         }
-                                        protocolName += tempp;
+                                        protocolName += _character;
                                     }
                                 }
                                 else
                                 {
-                                    List<byte> _byteList = new List<byte>();
-                                    while (_packIndex < _byte.Length)
+                                    List<byte> _nameBytes = new List<byte>();
+                                    while (_packIndex < _rpack.Bytes.Length)
                                     {
                                         // 解析每个字符
-                                        byte tempp = _byte[_packIndex++];
-                                        if (tempp == 0) // 判断是否为结束标记
+                                        byte _nameByte = _rpack.Bytes[_packIndex++];
+                                        if (_nameByte == 0) // 判断是否为结束标记
                                         {
                                             break;
                                         }
-                                        _byteList.Add(tempp);
+                                        _nameBytes.Add(_nameByte);
                                     }
-                                    string _charset = BitConverter.ToString(_byteList.ToArray()).Replace("-", "");
+                                    string _hex = BitConverter.ToString(_nameBytes.ToArray()).Replace("-", "");
                                     // Names whose first hex digit is E are decoded as UTF-8, and
                                     // all others as GB2312. This test looks only at the first
                                     // byte.
-                                    if (_charset.StartsWith("E"))
+                                    if (_hex.StartsWith("E"))
                                     {
-                                        protocolName = System.Text.Encoding.UTF8.GetString(_byteList.ToArray());
+                                        protocolName = System.Text.Encoding.UTF8.GetString(_nameBytes.ToArray());
                                     }
                                     else
                                     {
                                         // GB2312 is available in .NET Framework without extra
                                         // registration.
                                         Encoding _encoding = Encoding.GetEncoding("GB2312");
-                                        protocolName = _encoding.GetString(_byteList.ToArray());
+                                        protocolName = _encoding.GetString(_nameBytes.ToArray());
                                     }
 
                                 }
                                 // Names whose number is not in the list read by 0x60 are dropped.
                                 // This makes 0x60 a prerequisite for 0x61.
-                                Model.Setting.ProtocolItem item = _items.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
+                                Model.Setting.ProtocolItem item = _protocolList.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
                                 if (item != null)
                                 {
                                     item.ProtocolName = protocolName;
@@ -1537,26 +1511,25 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] _byte = _rpack.Bytes;
                         int _packIndex = 0;
-                        if (_byte.Length == 2)
+                        if (_rpack.Bytes.Length == 2)
                         {
-                            byte can = _byte[_packIndex++];
+                            byte canSerial = _rpack.Bytes[_packIndex++];
                             // The protocol number is mapped to its position in the list, because
                             // the settings store the list index. When no entry matches, the
                             // previous index stays.
                             for (int i = 0; i < BmsInstance.CANProtocolList.Count(); i++)
                             {
-                                if (BmsInstance.CANProtocolList[i].ProtocolSerial == can)
+                                if (BmsInstance.CANProtocolList[i].ProtocolSerial == canSerial)
                                 {
                                     BmsInstance.ProtocolSetting.CanProtocol = i;
                                     break;
                                 }
                             }
-                            byte rs485 = _byte[_packIndex++];
+                            byte rs485Serial = _rpack.Bytes[_packIndex++];
                             for (int i = 0; i < BmsInstance.RS485ProtocolList.Count(); i++)
                             {
-                                if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == rs485)
+                                if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == rs485Serial)
                                 {
                                     BmsInstance.ProtocolSetting.RS485Protocol = i;
                                     break;
@@ -1583,17 +1556,16 @@ namespace LorlaTec.Protocols._232Protocol
                         // A nonzero reply code produces no banner in this case.
                         if (_rpack.num == 0)
                         {
-                            byte[] _bytes = _rpack.Bytes;
                             // A generic reply is checked against a fixed 25-byte prefix. Only a
                             // matching prefix counts as success, and any other reply starting with
                             // 0xE5 shows the error banner.
-                            if (_bytes.Length > 25 && _bytes[0] == 0xE5)
+                            if (_rpack.Bytes.Length > 25 && _rpack.Bytes[0] == 0xE5)
                             {
                                 byte[] success = new byte[25] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
 
                                 // Take(25) is within range because the length check above requires
                                 // more than 25 bytes.
-                                if (_bytes.Take(25).SequenceEqual(success))
+                                if (_rpack.Bytes.Take(25).SequenceEqual(success))
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
