@@ -369,8 +369,8 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         // Only the first 20 bytes are read as the version string, with NULs and
                         // spaces stripped.
-                        var value2 = (Encoding.ASCII.GetString(_rpack.Bytes, 0, 20) ?? string.Empty).Replace("\0", string.Empty).Replace(" ", string.Empty);
-                        BmsInstance.SoftWareVersion = value2;
+                        var softwareVersion = (Encoding.ASCII.GetString(_rpack.Bytes, 0, 20) ?? string.Empty).Replace("\0", string.Empty).Replace(" ", string.Empty);
+                        BmsInstance.SoftWareVersion = softwareVersion;
                         BmsInstance.CurrentAdr = _rpack.adr;
                     }
                     break;
@@ -381,41 +381,41 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         // InfoLen is halved to get the byte count, so 80 gives 40 bytes. Bytes 0
                         // to 19 form the BMS info and bytes from 20 onward form the pack info.
-                        int s = _rpack.InfoLen / 2;
-                        byte[] firstB = new byte[20];
-                        bool IsBms = false;
-                        int c = s - 20;
-                        byte[] secondB = new byte[Math.Max(c, 0)];
-                        string value3 = string.Empty;
-                        string value4 = string.Empty;
-                        for (int i = 0; i < s; i++)
+                        int payloadLength = _rpack.InfoLen / 2;
+                        byte[] bmsInfoBytes = new byte[20];
+                        bool hasPackInfo = false;
+                        int packInfoLength = payloadLength - 20;
+                        byte[] packInfoBytes = new byte[Math.Max(packInfoLength, 0)];
+                        string bmsInfo = string.Empty;
+                        string packInfo = string.Empty;
+                        for (int i = 0; i < payloadLength; i++)
                         {
                             if (i <= 19)
                             {
                                 // The whole payload is re-decoded for each character. Only the
                                 // character at position i is kept.
-                                string value = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                value3 += value;
+                                string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                bmsInfo += character;
                             }
                             else
                             {
-                                IsBms = true;
-                                if (i - 20 < c)
+                                hasPackInfo = true;
+                                if (i - 20 < packInfoLength)
                                 {
-                                    string value = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    value4 += value;
+                                    string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                    packInfo += character;
                                 }
                             }
                         }
-                        value3 = value3.Replace("\0", string.Empty).Replace(" ", string.Empty);
+                        bmsInfo = bmsInfo.Replace("\0", string.Empty).Replace(" ", string.Empty);
                         // PACKInfo is updated only when the reply is longer than 20 bytes. A
                         // shorter reply leaves the previous pack text in place.
-                        if (IsBms)
+                        if (hasPackInfo)
                         {
-                            value4 = value4.Replace("\0", string.Empty).Replace(" ", string.Empty);
-                            BmsInstance.PACKInfo = value4;
+                            packInfo = packInfo.Replace("\0", string.Empty).Replace(" ", string.Empty);
+                            BmsInstance.PACKInfo = packInfo;
                         }
-                        BmsInstance.BMSInfo = value3;
+                        BmsInstance.BMSInfo = bmsInfo;
                     }
                     break;
                 case 0xA1:
@@ -431,99 +431,96 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         try
                         {
-                            var data = _rpack.Bytes;
-                            SinglePackData TempPackData = new SinglePackData();
-                            TempPackData.PackNo = 1;
-                            int index = 0;
-                            string value = string.Empty;
+                            SinglePackData record = new SinglePackData();
+                            record.PackNo = 1;
+                            int offset = 0;
+                            string dataTime = string.Empty;
                             // The year byte is an offset from 2000, so 24 becomes 2024. Month, day
                             // and time fields are not zero-padded here, so 3 stays "3".
-                            var value2 = data[index++] + 2000;
-                            value += value2.ToString();
-                            value += "-";
-                            value += data[index++].ToString();
-                            value += "-";
-                            value += data[index++].ToString();
-                            value += " ";
-                            value += data[index++].ToString();
-                            value += ":";
-                            value += data[index++].ToString();
-                            value += ":";
-                            value += data[index++].ToString();
-                            TempPackData.DataTime = value;
+                            var year = _rpack.Bytes[offset++] + 2000;
+                            dataTime += year.ToString();
+                            dataTime += "-";
+                            dataTime += _rpack.Bytes[offset++].ToString();
+                            dataTime += "-";
+                            dataTime += _rpack.Bytes[offset++].ToString();
+                            dataTime += " ";
+                            dataTime += _rpack.Bytes[offset++].ToString();
+                            dataTime += ":";
+                            dataTime += _rpack.Bytes[offset++].ToString();
+                            dataTime += ":";
+                            dataTime += _rpack.Bytes[offset++].ToString();
+                            record.DataTime = dataTime;
                             // Record numbers are 1-based and follow the count already in
                             // BoardData. The count is read here, before the UI-thread Add, so two
                             // replies handled before either Add runs get the same number.
-                            TempPackData.Index = BmsInstance.BoardData.Count() + 1;
+                            record.Index = BmsInstance.BoardData.Count() + 1;
                             // The record layout is: six time bytes, a cell count, 2-byte cells, a
                             // temperature count, 2-byte temperatures, then current, total voltage,
                             // two capacities, five status bytes and one optional byte.
-                            int QF = data[index++];
-                            for (int i = 0; i < QF; i++)
+                            int cellCount = _rpack.Bytes[offset++];
+                            for (int i = 0; i < cellCount; i++)
                             {
                                 // Multi-byte fields are big-endian with the high byte first, so
                                 // 0x0C 0xE4 gives 3300. The two reads happen left to right, so
-                                // index advances correctly.
-                                TempPackData.SingleBMSVoltages.Add((UInt16)((data[index++] << 8) + data[index++]));
+                                // offset advances correctly.
+                                record.SingleBMSVoltages.Add((UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]));
                             }
-                            int WD = data[index++];
-                            for (int i = 0; i < WD; i++)
+                            int temperatureCount = _rpack.Bytes[offset++];
+                            for (int i = 0; i < temperatureCount; i++)
                             {
                                 // Same temperature scale as 0x42: 2980 gives 25.0 °C.
-                                double TEM = (Convert.ToUInt16(((data[index++] << 8) + data[index++])) - 2730) / 10.0;
-                                TempPackData.Temperatures.Add(TEM);
+                                double temperature = (Convert.ToUInt16(((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++])) - 2730) / 10.0;
+                                record.Temperatures.Add(temperature);
                             }
                             // The current is signed, so 0xFF 0x38 is -200, shown as -2.00.
-                            TempPackData.Current = (Int16)((data[index++] << 8) + data[index++]) / 100.0;
-                            TempPackData.TotalVoltage = Convert.ToUInt16(((data[index++] << 8) + data[index++])) / 1000.0;
+                            record.Current = (Int16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) / 100.0;
+                            record.TotalVoltage = Convert.ToUInt16(((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++])) / 1000.0;
                             // Both capacities are multiplied by 10, so a raw 1000 is stored as
                             // 10000.
-                            TempPackData.RemainingCapacity = Convert.ToUInt16(((data[index++] << 8) + data[index++])) * 10;
-                            TempPackData.FullCapacity = Convert.ToUInt16(((data[index++] << 8) + data[index++])) * 10;
+                            record.RemainingCapacity = Convert.ToUInt16(((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++])) * 10;
+                            record.FullCapacity = Convert.ToUInt16(((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++])) * 10;
                             // SOC is recomputed from the two capacities rather than read from the
                             // board. For example, 5000 / 10000 gives 50, and the result is clamped
                             // to the range 0 to 100.
-                            double SOC = Math.Round(((double)TempPackData.RemainingCapacity / TempPackData.FullCapacity) * 100, 0);
-                            if (SOC > 100) { SOC = 100; }
-                            if (SOC < 0) { SOC = 0; }
-                            TempPackData.SOC = SOC;
-                            // These local names do not match their use. The byte named addr feeds
-                            // the fault text, cmmFault and generalAlarm feed the protection text,
-                            // and hardwareFault and RunStatus feed the warning text, mirroring the
-                            // argument order used for 0x44.
-                            byte cmmFault = data[index++];
-                            byte generalAlarm = data[index++];
-                            byte addr = data[index++];
-                            byte hardwareFault = data[index++];
-                            byte RunStatus = data[index++];
-                            byte _OtherParams = 0;//添加其他参数
+                            double soc = Math.Round((record.RemainingCapacity / record.FullCapacity) * 100, 0);
+                            if (soc > 100) { soc = 100; }
+                            if (soc < 0) { soc = 0; }
+                            record.SOC = soc;
+                            // The status bytes feed the protection, fault and warning text below,
+                            // mirroring the argument order used for 0x44.
+                            byte protectState1 = _rpack.Bytes[offset++];
+                            byte protectState2 = _rpack.Bytes[offset++];
+                            byte faultState = _rpack.Bytes[offset++];
+                            byte alarmState1 = _rpack.Bytes[offset++];
+                            byte alarmState2 = _rpack.Bytes[offset++];
+                            byte instructionState = 0;//添加其他参数
                             // The trailing byte is read only if present. When it is absent, the
                             // protection text receives 0 for it.
-                            if (data.Count() >= index + 1)
+                            if (_rpack.Bytes.Count() >= offset + 1)
                             {
-                                _OtherParams = data[index++];
+                                instructionState = _rpack.Bytes[offset++];
                             }
                             // Max and Min throw on an empty cell list. The catch then stops record
                             // reading.
-                            TempPackData.SingleMaxVoltage = TempPackData.SingleBMSVoltages.Max();
-                            TempPackData.SingleMinVoltage = TempPackData.SingleBMSVoltages.Min();
-                            TempPackData.SingleVoltageDiff = TempPackData.SingleMaxVoltage - TempPackData.SingleMinVoltage;
-                            TempPackData.ErrMsg = GetFaultStr(addr);
-                            TempPackData.ProtectMsg = GetProtectStr(cmmFault, generalAlarm, _OtherParams);
-                            TempPackData.WarnningMsg = GetAlarmStr(hardwareFault, RunStatus);
+                            record.SingleMaxVoltage = record.SingleBMSVoltages.Max();
+                            record.SingleMinVoltage = record.SingleBMSVoltages.Min();
+                            record.SingleVoltageDiff = record.SingleMaxVoltage - record.SingleMinVoltage;
+                            record.ErrMsg = GetFaultStr(faultState);
+                            record.ProtectMsg = GetProtectStr(protectState1, protectState2, instructionState);
+                            record.WarnningMsg = GetAlarmStr(alarmState1, alarmState2);
 
                             // Grid columns are requested, sized from this record's cell and
                             // temperature counts, before any row is added. The flag that
                             // suppresses repeat requests is not set in this method.
                             if (!BmsInstance.isGenedSaveRecordsCloumn)
                             {
-                                Messenger.Default.Send<DynamicBMSTEM>(new DynamicBMSTEM(TempPackData.SingleBMSVoltages.Count(), TempPackData.Temperatures.Count()), "GenBoardColumn");
+                                Messenger.Default.Send<DynamicBMSTEM>(new DynamicBMSTEM(record.SingleBMSVoltages.Count(), record.Temperatures.Count()), "GenBoardColumn");
                             }
                             // The row is added and the grid scrolled on the UI thread, because
                             // BoardData is bound to the view.
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
-                                BmsInstance.BoardData.Add(TempPackData);
+                                BmsInstance.BoardData.Add(record);
                                 Messenger.Default.Send(new object(), "ScrollLast1");
                             });
                         }
@@ -544,23 +541,22 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var data = _rpack.Bytes;
-                        string value = string.Empty;
+                        string bmsTime = string.Empty;
                         // The board time uses the same year offset as the records, but each field
                         // is zero-padded to two digits, so 3 becomes "03".
-                        var value2 = data[0] + 2000;
-                        value += value2.ToString();
-                        value += "-";
-                        value += data[1].ToString("D2");
-                        value += "-";
-                        value += data[2].ToString("D2");
-                        value += " ";
-                        value += data[3].ToString("D2");
-                        value += ":";
-                        value += data[4].ToString("D2");
-                        value += ":";
-                        value += data[5].ToString("D2");
-                        BmsInstance.BMSTime = value;
+                        var year = _rpack.Bytes[0] + 2000;
+                        bmsTime += year.ToString();
+                        bmsTime += "-";
+                        bmsTime += _rpack.Bytes[1].ToString("D2");
+                        bmsTime += "-";
+                        bmsTime += _rpack.Bytes[2].ToString("D2");
+                        bmsTime += " ";
+                        bmsTime += _rpack.Bytes[3].ToString("D2");
+                        bmsTime += ":";
+                        bmsTime += _rpack.Bytes[4].ToString("D2");
+                        bmsTime += ":";
+                        bmsTime += _rpack.Bytes[5].ToString("D2");
+                        BmsInstance.BMSTime = bmsTime;
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -608,22 +604,21 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(1/15)";
-                        var data = _rpack.Bytes;
-                        int i = 0;
+                        int offset = 0;
                         // The payload layout is: enable byte, warning value, protection value,
                         // recovery value (two bytes each), then the delay byte, for 8 bytes in
                         // all.
-                        BmsInstance.FormCfg1[0].IsEnable = data[i++] != 0;
+                        BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[offset++] != 0;
                         // The voltage thresholds are stored in thousandths, so 3650 shows as
                         // "3.650". The delay byte is scaled by 100, so 30 becomes 3000.
-                        UInt16 nValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(nValue / 1000.0, 3).ToString("F3"));
-                        UInt16 PValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(PValue / 1000.0, 3).ToString("F3"));
-                        UInt16 PRValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(PRValue / 1000.0, 3).ToString("F3"));
-                        byte byValue = data[i++];
-                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((byValue * 100).ToString());
+                        UInt16 warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        UInt16 protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+                        UInt16 recovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        byte delay = _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xD2:
@@ -660,17 +655,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(2/15)";
-                        var data = _rpack.Bytes;
-                        int i = 0;
-                        BmsInstance.FormCfg1[1].IsEnable = data[i++] != 0;
-                        UInt16 nValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(nValue / 1000.0, 3).ToString("F3"));
-                        UInt16 PValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(PValue / 1000.0, 3).ToString("F3"));
-                        UInt16 PRValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(PRValue / 1000.0, 3).ToString("F3"));
-                        byte byValue = data[i++];
-                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((byValue * 100).ToString());
+                        int offset = 0;
+                        BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[offset++] != 0;
+                        UInt16 warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        UInt16 protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+                        UInt16 recovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        byte delay = _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xD4:
@@ -707,16 +701,15 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(4/15)";
-                        var data = _rpack.Bytes;
-                        int i = 0;
-                        BmsInstance.FormCfg1[2].IsEnable = data[i++] != 0;
-                        UInt16 nValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(nValue / 1000.0, 3).ToString("F3")); UInt16 PValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(PValue / 1000.0, 3).ToString("F3"));
-                        UInt16 PRValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(PRValue / 1000.0, 3).ToString("F3"));
-                        byte byValue = data[i++];
-                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((byValue * 100).ToString());
+                        int offset = 0;
+                        BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[offset++] != 0;
+                        UInt16 warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3")); UInt16 protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+                        UInt16 recovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        byte delay = _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xD6:
@@ -753,17 +746,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(3/15)";
-                        var data = _rpack.Bytes;
-                        int i = 0;
-                        BmsInstance.FormCfg1[3].IsEnable = data[i++] != 0;
-                        UInt16 nValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(nValue / 1000.0, 3).ToString("F3"));
-                        UInt16 PValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(PValue / 1000.0, 3).ToString("F3"));
-                        UInt16 PRValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(PRValue / 1000.0, 3).ToString("F3"));
-                        byte byValue = data[i++];
-                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((byValue * 100).ToString());
+                        int offset = 0;
+                        BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[offset++] != 0;
+                        UInt16 warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        UInt16 protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(protect / 1000.0, 3).ToString("F3"));
+                        UInt16 recovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        byte delay = _rpack.Bytes[offset++];
+                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xD8:
@@ -800,17 +792,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(5/15)";
-                        var data = _rpack.Bytes;
-                        int i = 0;
+                        int offset = 0;
                         // The first byte is the enable flag, followed by two 2-byte values passed
                         // through unscaled and a delay byte multiplied by 100.
-                        BmsInstance.BmsCfgs[0].IsEnable = data[i++] != 0;
-                        UInt16 value40 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(value40);
-                        UInt16 value41 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(value41);
-                        byte value42 = data[i++];
-                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(value42 * 100);
+                        BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[offset++] != 0;
+                        UInt16 warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
+                        UInt16 protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(protect);
+                        byte delay = _rpack.Bytes[offset++];
+                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
                     }
                     break;
                 case 0xDA:
@@ -847,17 +838,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(6/15)";
-                        var data = _rpack.Bytes;
-                        int i = 0;
-                        BmsInstance.BmsCfgs[2].IsEnable = data[i++] != 0;
+                        int offset = 0;
+                        BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[offset++] != 0;
                         // These values are read as signed and stored as their magnitude, so
                         // 0xFC18, which is -1000, is stored as 1000.
-                        Int16 value48 = (Int16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(value48));
-                        Int16 value49 = (Int16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(value49));
-                        byte value50 = data[i++];
-                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(value50 * 100);
+                        Int16 warning = (Int16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
+                        Int16 protect = (Int16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protect));
+                        byte delay = _rpack.Bytes[offset++];
+                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
                     }
                     break;
                 case 0xDC:
@@ -894,29 +884,28 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(9/15)";
-                        var data = _rpack.Bytes;
-                        int i = 0;
+                        int offset = 0;
                         // The layout is an enable byte followed by six 2-byte values: warning,
                         // protection and recovery for the first set, then the same three for the
                         // second. That makes 13 bytes in all.
-                        BmsInstance.FormCfg2[0].IsEnable = data[i++] != 0;
-                        UInt16 nValue = (UInt16)((data[i++] << 8) + data[i++]);
+                        BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[offset++] != 0;
+                        UInt16 chargeWarning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         // Temperature thresholds are in tenths of a kelvin with 273 subtracted,
                         // not 273.15. For example, 2981 gives 298.1 - 273 = "25.10".
-                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(nValue / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 PValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(PValue / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 PRValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(PRValue / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(chargeWarning / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 chargeProtect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(chargeProtect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 chargeRecovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(chargeRecovery / 10.0, 2) - 273).ToString("F2"));
                         // One reply carries two threshold sets. The second set has no enable byte
                         // of its own and copies the enable flag of the first.
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                        UInt16 nValue2 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(nValue2 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 PValue2 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(PValue2 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 PRValue2 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(PRValue2 / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 dischargeWarning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(dischargeWarning / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 dischargeProtect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(dischargeProtect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 dischargeRecovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(dischargeRecovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xDE:
@@ -953,23 +942,22 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(10/15)";
-                        var data = _rpack.Bytes;
-                        int i = 0;
-                        BmsInstance.FormCfg2[1].IsEnable = data[i++] != 0;
-                        UInt16 nValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(nValue / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 PValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(PValue / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 PRValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(PRValue / 10.0, 2) - 273).ToString("F2"));
+                        int offset = 0;
+                        BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[offset++] != 0;
+                        UInt16 chargeWarning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(chargeWarning / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 chargeProtect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(chargeProtect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 chargeRecovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(chargeRecovery / 10.0, 2) - 273).ToString("F2"));
                         // The same pairing applies here: entry 3 follows entry 1's enable flag.
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                        UInt16 nValue2 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(nValue2 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 PValue2 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(PValue2 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 PRValue2 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(PRValue2 / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 dischargeWarning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(dischargeWarning / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 dischargeProtect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(dischargeProtect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 dischargeRecovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(dischargeRecovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xE2:
@@ -1006,13 +994,12 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(7/15)";
-                        var data = _rpack.Bytes;
-                        int i = 0;
-                        Int16 value56 = (Int16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(value56));
-                        byte value57 = data[i++];
+                        int offset = 0;
+                        Int16 protect = (Int16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(protect));
+                        byte delay = _rpack.Bytes[offset++];
                         // This value is one byte scaled by 25, so 4 becomes 100.
-                        BmsInstance.BmsCfgs[2].Configs[4].SetValue((value57 * 25));
+                        BmsInstance.BmsCfgs[2].Configs[4].SetValue((delay * 25));
                     }
                     break;
                 case 0xE4:
@@ -1049,11 +1036,10 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(11/15)";
-                        var data = _rpack.Bytes;
-                        int i = 0;
-                        byte value64 = data[i];
+                        int offset = 0;
+                        byte delay = _rpack.Bytes[offset];
                         // A single byte is scaled by 25.
-                        BmsInstance.BmsCfgs[2].Configs[5].SetValue((value64 * 25));
+                        BmsInstance.BmsCfgs[2].Configs[5].SetValue((delay * 25));
                     }
                     break;
                 case 0xA8:
@@ -1090,14 +1076,13 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(13/15)";
-                        var data = _rpack.Bytes;
-                        int i = 0;
-                        UInt16 value66 = (UInt16)((data[i++] << 8) + data[i++]);
+                        int offset = 0;
+                        UInt16 voltage = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         // The first value is scaled by 1/1000 and the second is passed through
                         // raw.
-                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(value66 / 1000.0);
-                        UInt16 value67 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(value67);
+                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(voltage / 1000.0);
+                        UInt16 delay = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(delay);
                     }
                     break;
                 case 0xB5:
@@ -1134,12 +1119,11 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(12/15)";
-                        var data = _rpack.Bytes;
-                        int i = 0;
-                        UInt16 value62 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.BmsCfgs[3].Configs[0].SetValue((value62 / 1000.0));
-                        UInt16 value63 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(value63);
+                        int offset = 0;
+                        UInt16 voltage = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[3].Configs[0].SetValue((voltage / 1000.0));
+                        UInt16 voltageDifference = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(voltageDifference);
                     }
                     break;
                 case 0xAE:
@@ -1175,16 +1159,15 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(8/15)";
-                        var data = _rpack.Bytes;
-                        int i = 0;
-                        UInt16 value59 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.BmsCfgs[1].Configs[0].SetValue((value59 / 1000.0));
-                        UInt16 value60 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(value60);
-                        byte value61 = data[i++];
+                        int offset = 0;
+                        UInt16 cutOffVoltage = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[1].Configs[0].SetValue((cutOffVoltage / 1000.0));
+                        UInt16 cutOffCurrent = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
+                        byte lowWarning = _rpack.Bytes[offset++];
                         // The trailing byte is stored raw, unlike the ×100 delay bytes in the
                         // other replies.
-                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(value61);
+                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowWarning);
                     }
                     break;
                 case 0xE0:
@@ -1221,15 +1204,14 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(14/15)";
-                        var data = _rpack.Bytes;
-                        int i = 0;
-                        BmsInstance.FormCfg2[4].IsEnable = data[i++] != 0;
-                        UInt16 nValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(nValue / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 PValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(PValue / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 PRValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(PRValue / 10.0, 2) - 273).ToString("F2"));
+                        int offset = 0;
+                        BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[offset++] != 0;
+                        UInt16 warning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 protect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(protect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 recovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xE6:
@@ -1270,39 +1252,37 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = string.Empty;
-                        var data = _rpack.Bytes;
-                        int i = 0;
-                        BmsInstance.FormCfg2[6].IsEnable = data[i++] != 0;
-                        UInt16 nValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(nValue / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 PValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(PValue / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 PRValue = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(PRValue / 10.0, 2) - 273).ToString("F2"));
+                        int offset = 0;
+                        BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[offset++] != 0;
+                        UInt16 highWarning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(highWarning / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 highProtect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(highProtect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 highRecovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(highRecovery / 10.0, 2) - 273).ToString("F2"));
                         // Entry 5 takes its enable flag from entry 6, which is read first in this
                         // reply.
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                        UInt16 nValue2 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(nValue2 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 PValue2 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(PValue2 / 10.0, 2) - 273).ToString("F2"));
-                        UInt16 PRValue2 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(PRValue2 / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 lowWarning = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(lowWarning / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 lowProtect = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(lowProtect / 10.0, 2) - 273).ToString("F2"));
+                        UInt16 lowRecovery = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(lowRecovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xA6:
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var data = _rpack.Bytes;
-                        int i = 0;
-                        UInt16 value37 = (UInt16)((data[i++] << 8) + data[i++]);
+                        int offset = 0;
+                        UInt16 remainingCapacity = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
                         // Each of the three values is scaled by 10, so 500 becomes 5000.
-                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = (value37 * 10);
-                        UInt16 value38 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = (value38 * 10);
-                        UInt16 value39 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = (value39 * 10);
+                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = (remainingCapacity * 10);
+                        UInt16 fullCapacity = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = (fullCapacity * 10);
+                        UInt16 designCapacity = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = (designCapacity * 10);
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1315,10 +1295,9 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var data = _rpack.Bytes;
-                        int i = 0;
+                        int offset = 0;
                         // Only the first payload byte is used.
-                        BmsInstance.SystemCfgs[8].Configs[0].SetValue = data[i];
+                        BmsInstance.SystemCfgs[8].Configs[0].SetValue = _rpack.Bytes[offset];
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1331,9 +1310,8 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var data = _rpack.Bytes;
-                        int i = 0;
-                        BmsInstance.SystemCfgs[8].Configs[1].SetValue = data[i];
+                        int offset = 0;
+                        BmsInstance.SystemCfgs[8].Configs[1].SetValue = _rpack.Bytes[offset];
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1346,10 +1324,9 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var data = _rpack.Bytes;
-                        int i = 0;
-                        UInt16 value44 = (UInt16)((data[i++] << 8) + data[i++]);
-                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = value44;
+                        int offset = 0;
+                        UInt16 startUpCurrent = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]);
+                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1362,28 +1339,27 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var value7 = _rpack.Bytes;
-                        int i = 0;
+                        int offset = 0;
                         // Exactly three bytes are expected: CAN code, RS485 code and mode. Any
                         // other length sets all three to -1, which marks the setting as unknown.
-                        if (value7.Length == 3)
+                        if (_rpack.Bytes.Length == 3)
                         {
-                            var s1 = value7[i++];
-                            var s2 = value7[i++];
-                            BmsInstance.ProtocolSetting.Mode = value7[i++];
+                            var canCode = _rpack.Bytes[offset++];
+                            var rs485Code = _rpack.Bytes[offset++];
+                            BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[offset++];
                             // The stored value is the list position whose Code matches, not the
                             // code itself. There is no break, so if codes repeat the last match
                             // wins. If nothing matches, the previous selection is kept.
                             for (int j = 0; j < CANProtocolCodes.Count(); j++)
                             {
-                                if (CANProtocolCodes[j].Code == s1)
+                                if (CANProtocolCodes[j].Code == canCode)
                                 {
                                     BmsInstance.ProtocolSetting.CanProtocol = j;
                                 }
                             }
                             for (int j = 0; j < RS485ProtocolCodes.Count(); j++)
                             {
-                                if (RS485ProtocolCodes[j].Code == s2)
+                                if (RS485ProtocolCodes[j].Code == rs485Code)
                                 {
                                     BmsInstance.ProtocolSetting.RS485Protocol = j;
                                 }
@@ -1401,24 +1377,23 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var value8 = _rpack.Bytes;
 
 
-                        int i = 0;
-                        var Number1 = value8[i++];
-                        BmsInstance.CANProtocolNumber = Number1;
+                        int offset = 0;
+                        var canCount = _rpack.Bytes[offset++];
+                        BmsInstance.CANProtocolNumber = canCount;
                         // The payload is a count followed by that many protocol numbers, first for
                         // CAN and then for RS485. The lists are appended to, not cleared, so a
                         // repeated reply adds duplicates.
-                        for (int s = 0; s < Number1; s++)
+                        for (int s = 0; s < canCount; s++)
                         {
-                            BmsInstance.CANProtocolList.Add(new ProtocolItem(value8[i++]));
+                            BmsInstance.CANProtocolList.Add(new ProtocolItem(_rpack.Bytes[offset++]));
                         }
-                        var Number2 = value8[i++];
-                        BmsInstance.RS485ProtocolNumber = Number2;
-                        for (int s = 0; s < Number2; s++)
+                        var rs485Count = _rpack.Bytes[offset++];
+                        BmsInstance.RS485ProtocolNumber = rs485Count;
+                        for (int s = 0; s < rs485Count; s++)
                         {
-                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(value8[i++]));
+                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(_rpack.Bytes[offset++]));
                         }
 
                     }
@@ -1427,74 +1402,73 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var data = _rpack.Bytes;
-                        int i = 0;
+                        int offset = 0;
 
 
-                        var num1 = data[i++];
+                        var nameCount = _rpack.Bytes[offset++];
                         // A PACKCOMMAND[0] of zero means names are plain ASCII. Otherwise the raw
                         // bytes are decoded as UTF-8 or GB2312.
-                        bool XOREx = _rpack.PACKCOMMAND[0] == 0x00;
+                        bool isAscii = _rpack.PACKCOMMAND[0] == 0x00;
 
                         // The reply is applied only if its name count equals the count echoed in
                         // PACKCOMMAND[2]. A PACKCOMMAND[1] of 0x01 selects the RS485 list; any
                         // other value selects CAN.
-                        if (num1 == _rpack.PACKCOMMAND[2])
+                        if (nameCount == _rpack.PACKCOMMAND[2])
                         {
-                            var list = _rpack.PACKCOMMAND[1] == 0x01 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
-                            for (int s = 0; s < num1; s++)
+                            var protocolList = _rpack.PACKCOMMAND[1] == 0x01 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
+                            for (int s = 0; s < nameCount; s++)
                             {
                                 // Each entry is a protocol number followed by a NUL-terminated
                                 // name. The loop stops at the end of the data, even if no
                                 // terminator is found.
-                                byte protocolNumber = data[i++];
-                                string temp = "";
-                                if (XOREx)
+                                byte protocolNumber = _rpack.Bytes[offset++];
+                                string protocolName = "";
+                                if (isAscii)
                                 {
-                                    while (i < data.Length)
+                                    while (offset < _rpack.Bytes.Length)
                                     {
-                                        string reversedByte = Encoding.ASCII.GetString(data, i++, 1);
-                                        if (reversedByte == "\0")
+                                        string character = Encoding.ASCII.GetString(_rpack.Bytes, offset++, 1);
+                                        if (character == "\0")
                                         {
                                             break;
                                         }
-                                        temp += reversedByte;
+                                        protocolName += character;
                                     }
                                 }
                                 else
                                 {
-                                    List<byte> bytes = new List<byte>();
-                                    while (i < data.Length)
+                                    List<byte> nameBytes = new List<byte>();
+                                    while (offset < _rpack.Bytes.Length)
                                     {
-                                        byte readB = data[i++];
-                                        if (readB == 0)
+                                        byte nameByte = _rpack.Bytes[offset++];
+                                        if (nameByte == 0)
                                         {
                                             break;
                                         }
-                                        bytes.Add(readB);
+                                        nameBytes.Add(nameByte);
                                     }
-                                    var _hex = BitConverter.ToString(bytes.ToArray()).Replace("-", "");
+                                    var _hex = BitConverter.ToString(nameBytes.ToArray()).Replace("-", "");
                                     // If the first byte's high nibble is E, the name is treated as
                                     // UTF-8, since that nibble starts a three-byte UTF-8 sequence.
                                     // Otherwise it is decoded as GB2312. An empty name gives an
                                     // empty hex string and takes the GB2312 path.
                                     if (_hex.StartsWith("E"))
                                     {
-                                        temp = Encoding.UTF8.GetString(bytes.ToArray());
+                                        protocolName = Encoding.UTF8.GetString(nameBytes.ToArray());
                                     }
                                     else
                                     {
-                                        temp = Encoding.GetEncoding("GB2312").GetString(bytes.ToArray());
+                                        protocolName = Encoding.GetEncoding("GB2312").GetString(nameBytes.ToArray());
                                     }
 
                                 }
 
                                 // Names are matched by protocol number. Numbers not already listed
                                 // by 0x60 are ignored.
-                                var protojectItem = list.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
-                                if (protojectItem != null)
+                                var protocolItem = protocolList.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
+                                if (protocolItem != null)
                                 {
-                                    protojectItem.ProtocolName = temp;
+                                    protocolItem.ProtocolName = protocolName;
                                 }
                             }
                         }
@@ -1505,28 +1479,27 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var value8 = _rpack.Bytes;
 
 
-                        int i = 0;
+                        int offset = 0;
                         // Two bytes carry the CAN and RS485 protocol numbers, matched against the
                         // lists filled by 0x60. Unlike 0xEB, the first match wins.
-                        if (value8.Length == 2)
+                        if (_rpack.Bytes.Length == 2)
                         {
-                            var s1 = value8[i++];
+                            var canSerial = _rpack.Bytes[offset++];
                             for (int j = 0; j < BmsInstance.CANProtocolList.Count(); j++)
                             {
-                                if (BmsInstance.CANProtocolList[j].ProtocolSerial == s1)
+                                if (BmsInstance.CANProtocolList[j].ProtocolSerial == canSerial)
                                 {
                                     BmsInstance.ProtocolSetting.CanProtocol = j;
                                     break;
                                 }
                             }
 
-                            var s2 = value8[i++];
+                            var rs485Serial = _rpack.Bytes[offset++];
                             for (int j = 0; j < BmsInstance.RS485ProtocolList.Count(); j++)
                             {
-                                if (BmsInstance.RS485ProtocolList[j].ProtocolSerial == s2)
+                                if (BmsInstance.RS485ProtocolList[j].ProtocolSerial == rs485Serial)
                                 {
                                     BmsInstance.ProtocolSetting.RS485Protocol = j;
                                     break;
@@ -1553,14 +1526,13 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         if (_rpack.num == 0)
                         {
-                            var data = _rpack.Bytes;
                             // A success reply with a payload longer than 25 bytes and a first byte
                             // of 0xE5 is judged by its first 25 bytes. Any other payload shows
                             // nothing.
-                            if (data.Length > 25 && data[0] == 0xE5)
+                            if (_rpack.Bytes.Length > 25 && _rpack.Bytes[0] == 0xE5)
                             {
                                 byte[] header = { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
-                                byte[] firstTwentyFiveBytes = data.Take(25).ToArray();
+                                byte[] firstTwentyFiveBytes = _rpack.Bytes.Take(25).ToArray();
                                 // Only an exact match with the fixed 25-byte prefix counts as
                                 // success. Anything else raises the error flag for two seconds.
                                 if (firstTwentyFiveBytes.SequenceEqual(header))
