@@ -26,8 +26,7 @@ namespace LorlaTec.Protocols._232Protocol
             // Each reply is handled by its command byte. Almost every branch first drops a reply
             // whose payload is null, then clears the per-pack timeout counters and sets Analysed
             // so the polling task sees the reply as consumed.
-            byte cmd = _rpack.cmd;
-            switch (cmd)
+            switch (_rpack.cmd)
             {
                 // A reply to the switch-to-upgrade-mode request is judged by num alone. A value of
                 // 9 is reported to the operator as a failed toggle. Any other value shows the
@@ -72,8 +71,8 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         // NUL padding and spaces are stripped from the whole payload, so a padded
                         // fixed-width field becomes a compact string.
-                        string str1 = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, 0, _rpack.Bytes.Length).Replace("\0", "").Replace(" ", "");
-                        BmsInstance.OldProtocol = str1;
+                        string oldProtocol = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, 0, _rpack.Bytes.Length).Replace("\0", "").Replace(" ", "");
+                        BmsInstance.OldProtocol = oldProtocol;
                         break;
                     }
                     break;
@@ -96,7 +95,7 @@ namespace LorlaTec.Protocols._232Protocol
                     }
                     else
                     {
-                        double sum;
+                        double cellVoltageSum;
                         // PACKAnalog parses the payload for address adr using InfoLen. A null
                         // first pack means the frame could not be parsed, and it is counted in
                         // errIndex below.
@@ -104,20 +103,20 @@ namespace LorlaTec.Protocols._232Protocol
                                 _rpack.adr, _rpack.InfoLen);
                         if (analog.packs[0] != null)
                         {
-                            sum = 0;
+                            cellVoltageSum = 0;
 
                             // CurrentAdr is set before the voltage check, so it changes even when
                             // the frame is later discarded.
                             BmsInstance.CurrentAdr = _rpack.adr;
-                            foreach (var bV in analog.packs[0].SingleBatteryVoltages)
+                            foreach (var cellVoltage in analog.packs[0].SingleBatteryVoltages)
                             {
-                                sum += bV;
+                                cellVoltageSum += cellVoltage;
                             }
                             // This is a consistency check. The sum of the cell voltages must lie
                             // within ±20% of the reported pack voltage, or the whole frame is
                             // dropped. Example: a pack total of 52000 accepts a cell sum from
                             // 41600 to 62400.
-                            if (sum < analog.packs[0].PackAllVoltage * 0.8 || sum > analog.packs[0].PackAllVoltage * 1.2)
+                            if (cellVoltageSum < analog.packs[0].PackAllVoltage * 0.8 || cellVoltageSum > analog.packs[0].PackAllVoltage * 1.2)
                             {
                                 if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log)//日志开关打开，则入库
                                 {
@@ -158,18 +157,18 @@ namespace LorlaTec.Protocols._232Protocol
                                         // The alarm and balance flags last set by the 0x44 reply
                                         // are saved before the clear. Otherwise every 0x42 refresh
                                         // would wipe them until the next 0x44 arrived.
-                                        ObservableCollection<AlarmEnum> alarms1 = new ObservableCollection<AlarmEnum>();
-                                        ObservableCollection<bool> isBalances = new ObservableCollection<bool>();
-                                        foreach (SingleBatteryVoltage p in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries)
+                                        ObservableCollection<AlarmEnum> oldAlarms = new ObservableCollection<AlarmEnum>();
+                                        ObservableCollection<bool> oldBalanced = new ObservableCollection<bool>();
+                                        foreach (SingleBatteryVoltage singleBattery in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries)
                                         {
-                                            alarms1.Add(p.Alarm);
-                                            isBalances.Add(p.IsBalanced);
+                                            oldAlarms.Add(singleBattery.Alarm);
+                                            oldBalanced.Add(singleBattery.IsBalanced);
                                         }
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Clear();
                                         for (int i = 0; i < analog.packs[0].BatteryNum; i++)
                                         {
                                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Add(new SingleBatteryVoltage(i + 1, analog.packs[0].SingleBatteryVoltages[i],
-                                    analog.packs[0].BatteryNum <= alarms1.Count ? alarms1[i] : 0, analog.packs[0].BatteryNum <= isBalances.Count ? isBalances[i] : false, false));
+                                    analog.packs[0].BatteryNum <= oldAlarms.Count ? oldAlarms[i] : 0, analog.packs[0].BatteryNum <= oldBalanced.Count ? oldBalanced[i] : false, false));
                                         }
                                     }
                                     else
@@ -203,10 +202,10 @@ namespace LorlaTec.Protocols._232Protocol
                                     {
                                         // Probe alarms set by 0x44 are kept across the rebuild, in
                                         // the same way as the cell alarms.
-                                        ObservableCollection<AlarmEnum> alarms2 = new ObservableCollection<AlarmEnum>();
-                                        foreach (TemperatureInfo p in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures)
+                                        ObservableCollection<AlarmEnum> oldAlarms = new ObservableCollection<AlarmEnum>();
+                                        foreach (TemperatureInfo temperature in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures)
                                         {
-                                            alarms2.Add(p.Alarm);
+                                            oldAlarms.Add(temperature.Alarm);
                                         }
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Clear();
                                         for (int i = 0; i < analog.packs[0].TemperatureNum; i++)
@@ -215,19 +214,19 @@ namespace LorlaTec.Protocols._232Protocol
                                             // Example: 2980 gives (2980 - 2730) × 0.1 = 25.0 °C.
                                             if (i < analog.packs[0].TemperatureNum - 2)
                                                 BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1).ToString(),
-                                        Math.Round((analog.packs[0].Temperatures[i] - 2730) * 0.1, 1), i < alarms2.Count() ? alarms2[i] : 0)
+                                        Math.Round((analog.packs[0].Temperatures[i] - 2730) * 0.1, 1), i < oldAlarms.Count() ? oldAlarms[i] : 0)
                                         );
                                             else
                                             if (i == analog.packs[0].TemperatureNum - 2)
                                                 //"MOSTemperature"
                                                 BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"),
-                                        Math.Round((analog.packs[0].Temperatures[i] - 2730) * 0.1, 1), i < alarms2.Count() ? alarms2[i] : 0)
+                                        Math.Round((analog.packs[0].Temperatures[i] - 2730) * 0.1, 1), i < oldAlarms.Count() ? oldAlarms[i] : 0)
                                         );
                                             else
                                             if (i == analog.packs[0].TemperatureNum - 1)
                                                 //"ENVTemperature"
                                                 BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"),
-                                        Math.Round((analog.packs[0].Temperatures[i] - 2730) * 0.1, 1), i < alarms2.Count() ? alarms2[i] : 0)
+                                        Math.Round((analog.packs[0].Temperatures[i] - 2730) * 0.1, 1), i < oldAlarms.Count() ? oldAlarms[i] : 0)
                                         );
                                         }
                                     }
@@ -286,49 +285,49 @@ namespace LorlaTec.Protocols._232Protocol
                     // short frame is logged and counted instead of ending the receive loop.
                     try
                     {
-                        LorlaTec.Interface.PACKAlarms pACKAlarms_CMD = new LorlaTec.Interface.PACKAlarms(_rpack.Bytes,
+                        LorlaTec.Interface.PACKAlarms packAlarms = new LorlaTec.Interface.PACKAlarms(_rpack.Bytes,
                                 _rpack.adr, _rpack.InfoLen);
-                        if (pACKAlarms_CMD.packs[0] != null)
+                        if (packAlarms.packs[0] != null)
                         {
 
-                            BmsInstance.VAlarm = pACKAlarms_CMD.packs[0].PACKAllVoltage;
+                            BmsInstance.VAlarm = packAlarms.packs[0].PACKAllVoltage;
                             // The two equalisation bytes are expanded into one flag per cell, in
                             // the order the helper produces them. The flags are applied by cell
                             // index below.
-                            bool[] bools = BalancedStatus2Array(new byte[]{ pACKAlarms_CMD.packs[0].EqualisationStates1,
-                                                                            pACKAlarms_CMD.packs[0].EqualisationStates2});
+                            bool[] balanceFlags = BalancedStatus2Array(new byte[]{ packAlarms.packs[0].EqualisationStates1,
+                                                                            packAlarms.packs[0].EqualisationStates2});
                             // Alarms are applied only when the cell count matches the rows built
                             // by 0x42. If 0x42 has not arrived yet, or reported a different count,
                             // the per-cell alarms from this frame are ignored.
-                            if (pACKAlarms_CMD.packs[0].SingleBatteryAlarms != null && BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Count == pACKAlarms_CMD.packs[0].SingleBatteryAlarms.Length)
+                            if (packAlarms.packs[0].SingleBatteryAlarms != null && BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Count == packAlarms.packs[0].SingleBatteryAlarms.Length)
                             {
-                                for (int i = 0; i < pACKAlarms_CMD.packs[0].SingleBatteryAlarms.Length; i++)
+                                for (int i = 0; i < packAlarms.packs[0].SingleBatteryAlarms.Length; i++)
                                 {
-                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].Alarm = pACKAlarms_CMD.packs[0].SingleBatteryAlarms[i];
-                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].IsBalanced = bools[i];
+                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].Alarm = packAlarms.packs[0].SingleBatteryAlarms[i];
+                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].IsBalanced = balanceFlags[i];
                                 }
                             }
                             // Probe alarms have the same count guard. The order must match the row
                             // order built in 0x42, including the MOS and environment rows at the
                             // end.
-                            if (pACKAlarms_CMD.packs[0].TemperatureAlarms != null && BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Count == pACKAlarms_CMD.packs[0].TemperatureAlarms.Length)
+                            if (packAlarms.packs[0].TemperatureAlarms != null && BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Count == packAlarms.packs[0].TemperatureAlarms.Length)
                             {
-                                for (int i = 0; i < pACKAlarms_CMD.packs[0].TemperatureAlarms.Length; i++)
+                                for (int i = 0; i < packAlarms.packs[0].TemperatureAlarms.Length; i++)
                                 {
-                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures[i].Alarm = pACKAlarms_CMD.packs[0].TemperatureAlarms[i];
+                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures[i].Alarm = packAlarms.packs[0].TemperatureAlarms[i];
                                 }
                             }
                             // Bit 0x80 of the second protection byte is shown as the fully charged
                             // state.
-                            BmsInstance.PackStates.FullyCharge = (pACKAlarms_CMD.packs[0].ProtectStates2 & 0x80) == 0x80;
+                            BmsInstance.PackStates.FullyCharge = (packAlarms.packs[0].ProtectStates2 & 0x80) == 0x80;
                             // In InstructionsStates, 0x02 is charge MOS, 0x04 is discharge MOS,
                             // 0x80 is heater, 0x20 is AC input, and 0x01 is current limiting.
-                            BmsInstance.PackStates.UpdateChargeMOSState((pACKAlarms_CMD.packs[0].InstructionsStates & 0x02) == 0x02);
-                            BmsInstance.PackStates.UpdateDisChargeMOSState((pACKAlarms_CMD.packs[0].InstructionsStates & 0x04) == 0x04);
-                            BmsInstance.PackStates.UpdateHeaterEnable((pACKAlarms_CMD.packs[0].InstructionsStates & 0x80) == 0x80);
-                            BmsInstance.PackStates.ACin = (pACKAlarms_CMD.packs[0].InstructionsStates & 0x20) == 0x20;
-                            BmsInstance.PackStates.Limit = (pACKAlarms_CMD.packs[0].InstructionsStates & 0x01) == 0x01;
-                            BmsInstance.PackStates.UpdateSystemLockEnable((pACKAlarms_CMD.packs[0].ControlStates & 0x40) == 0x40);
+                            BmsInstance.PackStates.UpdateChargeMOSState((packAlarms.packs[0].InstructionsStates & 0x02) == 0x02);
+                            BmsInstance.PackStates.UpdateDisChargeMOSState((packAlarms.packs[0].InstructionsStates & 0x04) == 0x04);
+                            BmsInstance.PackStates.UpdateHeaterEnable((packAlarms.packs[0].InstructionsStates & 0x80) == 0x80);
+                            BmsInstance.PackStates.ACin = (packAlarms.packs[0].InstructionsStates & 0x20) == 0x20;
+                            BmsInstance.PackStates.Limit = (packAlarms.packs[0].InstructionsStates & 0x01) == 0x01;
+                            BmsInstance.PackStates.UpdateSystemLockEnable((packAlarms.packs[0].ControlStates & 0x40) == 0x40);
 
                             // Charge or discharge direction comes from the sign of the current
                             // stored by the last 0x42, not from this frame. Zero sets both flags
@@ -339,15 +338,15 @@ namespace LorlaTec.Protocols._232Protocol
                             // Control bits 0x20 and 0x10 are inverted: a set bit means the LED
                             // alarm or the limit function is off. Beep (0x01) and system lock
                             // (0x40) are not inverted.
-                            BmsInstance.PackStates.UpdateLEDAlarmEnable(!((pACKAlarms_CMD.packs[0].ControlStates & 0x20) == 0x20));
-                            BmsInstance.PackStates.UpdateLimitEnable(!((pACKAlarms_CMD.packs[0].ControlStates & 0x10) == 0x10));
-                            BmsInstance.PackStates.UpdateBeepAlarmEnable((pACKAlarms_CMD.packs[0].ControlStates & 0x01) == 0x01);
+                            BmsInstance.PackStates.UpdateLEDAlarmEnable(!((packAlarms.packs[0].ControlStates & 0x20) == 0x20));
+                            BmsInstance.PackStates.UpdateLimitEnable(!((packAlarms.packs[0].ControlStates & 0x10) == 0x10));
+                            BmsInstance.PackStates.UpdateBeepAlarmEnable((packAlarms.packs[0].ControlStates & 0x01) == 0x01);
                             // Decoded text is stored per pack first. The Current* copies below
                             // then point the display at the selected pack.
-                            BmsInstance.MalfunctionState[BmsInstance.SelectPack - 1] = GetFaultStr(pACKAlarms_CMD.packs[0].ErrStates, pACKAlarms_CMD.packs[0].ErrStates2);
-                            BmsInstance.ProtectionState[BmsInstance.SelectPack - 1] = GetProtectStr(pACKAlarms_CMD.packs[0].ProtectStates1, pACKAlarms_CMD.packs[0].ProtectStates2,
-                                pACKAlarms_CMD.packs[0].InstructionsStates);
-                            BmsInstance.WarnningState[BmsInstance.SelectPack - 1] = GetAlarmStr(pACKAlarms_CMD.packs[0].AlarmStates1, pACKAlarms_CMD.packs[0].AlarmStates2);
+                            BmsInstance.MalfunctionState[BmsInstance.SelectPack - 1] = GetFaultStr(packAlarms.packs[0].ErrStates, packAlarms.packs[0].ErrStates2);
+                            BmsInstance.ProtectionState[BmsInstance.SelectPack - 1] = GetProtectStr(packAlarms.packs[0].ProtectStates1, packAlarms.packs[0].ProtectStates2,
+                                packAlarms.packs[0].InstructionsStates);
+                            BmsInstance.WarnningState[BmsInstance.SelectPack - 1] = GetAlarmStr(packAlarms.packs[0].AlarmStates1, packAlarms.packs[0].AlarmStates2);
 
                             BmsInstance.CurrentMalfunctionState = BmsInstance.MalfunctionState[BmsInstance.SelectPack - 1];
                             BmsInstance.CurrentProtectionState = BmsInstance.ProtectionState[BmsInstance.SelectPack - 1];
@@ -358,7 +357,7 @@ namespace LorlaTec.Protocols._232Protocol
                             if (DefaultStatus)
                             {
                                 var AlarmLedDefault = GlobalMaster.GetSystemConfig("0x99_0809");
-                                AlarmLedDefault.BValue = (pACKAlarms_CMD.packs[0].ControlStates & 0x08) == 0x08 ? false : true;
+                                AlarmLedDefault.BValue = (packAlarms.packs[0].ControlStates & 0x08) == 0x08 ? false : true;
                                 DefaultStatus = false;
                             }
 
@@ -408,10 +407,10 @@ namespace LorlaTec.Protocols._232Protocol
                     // Example: 30 bytes gives 20 bytes of software version and 10 of hardware
                     // version.
                     int len = _rpack.Bytes.Length - 10;
-                    string str = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, 0, len).Replace("\0", "").Replace(" ", "");
-                    BmsInstance.PACESoftWareVersion = str;
-                    string str2 = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, len, 10).Replace("\0", "").Replace(" ", "");
-                    BmsInstance.HardwareVersion = str2;
+                    string paceSoftwareVersion = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, 0, len).Replace("\0", "").Replace(" ", "");
+                    BmsInstance.PACESoftWareVersion = paceSoftwareVersion;
+                    string hardwareVersion = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, len, 10).Replace("\0", "").Replace(" ", "");
+                    BmsInstance.HardwareVersion = hardwareVersion;
                     break;
 
                 case 0xC2:
@@ -424,10 +423,10 @@ namespace LorlaTec.Protocols._232Protocol
                     // InfoLen 80 means 40 bytes, which gives a 20-byte BMS serial followed by a
                     // 20-byte pack serial.
                     int length = _rpack.InfoLen / 2;
-                    byte[] arr_value1 = new byte[20];
-                    bool haspack = false;
-                    int leng = length - 20;
-                    byte[] arr_value2 = new byte[Math.Max(leng, 0)];
+                    byte[] bmsInfoBytes = new byte[20];
+                    bool hasPackInfo = false;
+                    int packInfoLength = length - 20;
+                    byte[] packInfoBytes = new byte[Math.Max(packInfoLength, 0)];
                     string? serial_bms = string.Empty;
                     string? serial_pack = string.Empty;
                     for (int i = 0; i < length; i++)
@@ -436,23 +435,23 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             // The payload is decoded one character at a time at index i. The first
                             // 20 characters are the BMS serial and the rest are the pack serial.
-                            string? str3 = System.Text.Encoding.ASCII.GetString((byte[])_rpack.Bytes).Substring(i, 1);
-                            serial_bms += str3;
+                            string? character = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                            serial_bms += character;
                         }
                         else
                         {
-                            haspack = true;
-                            if (i - 20 < leng)
+                            hasPackInfo = true;
+                            if (i - 20 < packInfoLength)
                             {
-                                string? str4 = System.Text.Encoding.ASCII.GetString((byte[])_rpack.Bytes).Substring(i, 1);
-                                serial_pack += str4;
+                                string? character = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                serial_pack += character;
                             }
                         }
                     }
                     serial_bms = serial_bms.Replace("\0", "").Replace(" ", "");
                     // PACKInfo is updated only when the reply goes past 20 bytes. A BMS-only reply
                     // keeps the previous pack serial.
-                    if (haspack)
+                    if (hasPackInfo)
                     {
                         serial_pack = serial_pack.Replace("\0", "").Replace(" ", "");
                         BmsInstance.PACKInfo = serial_pack;
@@ -479,26 +478,25 @@ namespace LorlaTec.Protocols._232Protocol
                     }
                     try
                     {
-                        var data = _rpack.Bytes;
                         SinglePackData singlePackData = new SinglePackData();
                         singlePackData.PackNo = 1;
-                        int i = 0;
-                        string timestr = string.Empty;
+                        int offset = 0;
+                        string dataTime = string.Empty;
                         // The record starts with six bytes: year offset from 2000, then month,
                         // day, hour, minute and second. They are not zero-padded, so 24,3,5,9,7,2
                         // becomes "2024-3-5 9:7:2".
-                        timestr += (data[i++] + 2000);
-                        timestr += "-";
-                        timestr += data[i++];
-                        timestr += "-";
-                        timestr += data[i++];
-                        timestr += " ";
-                        timestr += data[i++];
-                        timestr += ":";
-                        timestr += data[i++];
-                        timestr += ":";
-                        timestr += data[i++];
-                        singlePackData.DataTime = timestr;
+                        dataTime += (_rpack.Bytes[offset++] + 2000);
+                        dataTime += "-";
+                        dataTime += _rpack.Bytes[offset++];
+                        dataTime += "-";
+                        dataTime += _rpack.Bytes[offset++];
+                        dataTime += " ";
+                        dataTime += _rpack.Bytes[offset++];
+                        dataTime += ":";
+                        dataTime += _rpack.Bytes[offset++];
+                        dataTime += ":";
+                        dataTime += _rpack.Bytes[offset++];
+                        singlePackData.DataTime = dataTime;
                         // The index is numbered 1-based from the rows already collected. Rows are
                         // added on the dispatcher, so two records decoded before the UI catches up
                         // can get the same number.
@@ -506,26 +504,26 @@ namespace LorlaTec.Protocols._232Protocol
 
                         // A count byte comes before each list: cell voltages as big-endian mV
                         // words, then temperatures as big-endian 0.1 K words.
-                        int lenth1 = data[i++];
-                        for (int j = 0; j < lenth1; j++)
+                        int cellCount = _rpack.Bytes[offset++];
+                        for (int j = 0; j < cellCount; j++)
                         {
-                            singlePackData.SingleBMSVoltages.Add((UInt16)((data[i++] << 8) + data[i++]));
+                            singlePackData.SingleBMSVoltages.Add((UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]));
                         }
-                        int lenth2 = data[i++];
-                        for (int j = 0; j < lenth2; j++)
+                        int temperatureCount = _rpack.Bytes[offset++];
+                        for (int j = 0; j < temperatureCount; j++)
                         {
                             // Example: 0x0B,0xB8 is 3000, and (3000 - 2730) / 10 gives 27.0 °C.
-                            double temp = ((UInt16)((data[i++] << 8) + data[i++]) - 2730) / 10.0;
-                            singlePackData.Temperatures.Add(temp);
+                            double temperature = ((UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) - 2730) / 10.0;
+                            singlePackData.Temperatures.Add(temperature);
                         }
                         // Current is a signed word in 10 mA steps, so 0xFF,0x38 is -200, which
                         // gives -2.00 A. The other words are unsigned.
-                        singlePackData.Current = (Int16)((data[i++] << 8) + data[i++]) / 100.0;
-                        singlePackData.TotalVoltage = (UInt16)((data[i++] << 8) + data[i++]) / 1000.0;
+                        singlePackData.Current = (Int16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) / 100.0;
+                        singlePackData.TotalVoltage = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) / 1000.0;
                         // Capacity words are stored in units of 10. Example: 0x03,0xE8 is 1000,
                         // which stores 10000.
-                        singlePackData.RemainingCapacity = (UInt16)((data[i++] << 8) + data[i++]) * 10;
-                        singlePackData.FullCapacity = (UInt16)((data[i++] << 8) + data[i++]) * 10;
+                        singlePackData.RemainingCapacity = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) * 10;
+                        singlePackData.FullCapacity = (UInt16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) * 10;
                         double soc = Math.Round((singlePackData.RemainingCapacity / singlePackData.FullCapacity) * 100, 0);
                         // SOC is clamped to the range 0 to 100.
                         if (soc > 100)
@@ -534,26 +532,26 @@ namespace LorlaTec.Protocols._232Protocol
                             soc = 0;
 
                         singlePackData.SOC = soc;
-                        // These five bytes are read by position. Their local names do not describe
-                        // them. They feed the protect, fault and warning decoders below.
-                        byte adr = data[i++];
-                        byte date = data[i++];
-                        byte bms = data[i++];
-                        byte can = data[i++];
-                        byte chk = data[i++];
-                        byte cmdState = 0;
+                        // These five bytes are read by position. They feed the protect, fault and
+                        // warning decoders below.
+                        byte protectState1 = _rpack.Bytes[offset++];
+                        byte protectState2 = _rpack.Bytes[offset++];
+                        byte faultState = _rpack.Bytes[offset++];
+                        byte alarmState1 = _rpack.Bytes[offset++];
+                        byte alarmState2 = _rpack.Bytes[offset++];
+                        byte instructionState = 0;
                         //兼容旧板子
-                        if (data.Count() >= i + 1)
-                            cmdState = data[i++];
+                        if (_rpack.Bytes.Count() >= offset + 1)
+                            instructionState = _rpack.Bytes[offset++];
 
                         // Max and Min throw on a record with no cells. The catch below then ends
                         // the history read.
                         singlePackData.SingleMaxVoltage = singlePackData.SingleBMSVoltages.Max();
                         singlePackData.SingleMinVoltage = singlePackData.SingleBMSVoltages.Min();
                         singlePackData.SingleVoltageDiff = singlePackData.SingleMaxVoltage - singlePackData.SingleMinVoltage;
-                        singlePackData.ErrMsg = GetFaultStr(bms, 0);
-                        singlePackData.ProtectMsg = GetProtectStr(adr, date, cmdState);
-                        singlePackData.WarnningMsg = GetAlarmStr(can, chk);
+                        singlePackData.ErrMsg = GetFaultStr(faultState, 0);
+                        singlePackData.ProtectMsg = GetProtectStr(protectState1, protectState2, instructionState);
+                        singlePackData.WarnningMsg = GetAlarmStr(alarmState1, alarmState2);
 
                         // History grid columns are sized from the first record's cell and probe
                         // counts, and only once per read session.
@@ -586,22 +584,21 @@ namespace LorlaTec.Protocols._232Protocol
                     BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                     BootStrapper.Resolve<TaskManager>().Analysed = true;
                     BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                    byte[] arr_timestamp2 = _rpack.Bytes;
-                    string timestr2 = string.Empty;
+                    string bmsTime = string.Empty;
                     // The BMS clock uses the same six-byte layout as history records, but every
                     // field after the year is zero-padded to two digits.
-                    timestr2 += (arr_timestamp2[0] + 2000);
-                    timestr2 += "-";
-                    timestr2 += arr_timestamp2[1].ToString("D2");
-                    timestr2 += "-";
-                    timestr2 += arr_timestamp2[2].ToString("D2");
-                    timestr2 += " ";
-                    timestr2 += arr_timestamp2[3].ToString("D2");
-                    timestr2 += ":";
-                    timestr2 += arr_timestamp2[4].ToString("D2");
-                    timestr2 += ":";
-                    timestr2 += arr_timestamp2[5].ToString("D2");
-                    BmsInstance.BMSTime = timestr2;
+                    bmsTime += (_rpack.Bytes[0] + 2000);
+                    bmsTime += "-";
+                    bmsTime += _rpack.Bytes[1].ToString("D2");
+                    bmsTime += "-";
+                    bmsTime += _rpack.Bytes[2].ToString("D2");
+                    bmsTime += " ";
+                    bmsTime += _rpack.Bytes[3].ToString("D2");
+                    bmsTime += ":";
+                    bmsTime += _rpack.Bytes[4].ToString("D2");
+                    bmsTime += ":";
+                    bmsTime += _rpack.Bytes[5].ToString("D2");
+                    BmsInstance.BMSTime = bmsTime;
                     Task.Factory.StartNew(() =>
                     {
                         BmsInstance.ShowSuccess = true;
@@ -660,18 +657,17 @@ namespace LorlaTec.Protocols._232Protocol
                     // as big-endian mV words, then one delay byte in 100 ms steps. Example:
                     // 0x0E,0x74 is 3700, shown as "3.700", and a delay byte of 5 is shown as
                     // "500".
-                    byte[] arr_cfg1 = _rpack.Bytes;
                     int idx1 = 0;
                     // The read replies parse their payload even when num is non-zero.
-                    BmsInstance.FormCfg1[0].IsEnable = arr_cfg1[idx1++] != 0;
-                    UInt16 v_cell1 = (UInt16)((arr_cfg1[idx1++] << 8) + arr_cfg1[idx1++]);
-                    BmsInstance.FormCfg1[0].SetWarnningValue((Math.Round(v_cell1 / 1000.0, 3)).ToString("F3"));
-                    UInt16 v_cell2 = (UInt16)((arr_cfg1[idx1++] << 8) + arr_cfg1[idx1++]);
-                    BmsInstance.FormCfg1[0].SetProtectValue((Math.Round(v_cell2 / 1000.0, 3)).ToString("F3"));
-                    UInt16 v_cell3 = (UInt16)((arr_cfg1[idx1++] << 8) + arr_cfg1[idx1++]);
-                    BmsInstance.FormCfg1[0].SetProtectionRecoveryValue((Math.Round(v_cell3 / 1000.0, 3)).ToString("F3"));
-                    byte t_cell4 = arr_cfg1[idx1++];
-                    BmsInstance.FormCfg1[0].SetProtectionDelayValue((t_cell4 * 100).ToString());
+                    BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[idx1++] != 0;
+                    UInt16 cellOverChargeWarning = (UInt16)((_rpack.Bytes[idx1++] << 8) + _rpack.Bytes[idx1++]);
+                    BmsInstance.FormCfg1[0].SetWarnningValue((Math.Round(cellOverChargeWarning / 1000.0, 3)).ToString("F3"));
+                    UInt16 cellOverChargeProtect = (UInt16)((_rpack.Bytes[idx1++] << 8) + _rpack.Bytes[idx1++]);
+                    BmsInstance.FormCfg1[0].SetProtectValue((Math.Round(cellOverChargeProtect / 1000.0, 3)).ToString("F3"));
+                    UInt16 cellOverChargeRecovery = (UInt16)((_rpack.Bytes[idx1++] << 8) + _rpack.Bytes[idx1++]);
+                    BmsInstance.FormCfg1[0].SetProtectionRecoveryValue((Math.Round(cellOverChargeRecovery / 1000.0, 3)).ToString("F3"));
+                    byte cellOverChargeDelay = _rpack.Bytes[idx1++];
+                    BmsInstance.FormCfg1[0].SetProtectionDelayValue((cellOverChargeDelay * 100).ToString());
                     break;
                 case 0xD2:
                     if (_rpack.Bytes is null)
@@ -714,17 +710,16 @@ namespace LorlaTec.Protocols._232Protocol
 
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
 
-                    byte[] arr_cfg1_P = _rpack.Bytes;
                     int idx1_P = 0;
-                    BmsInstance.FormCfg1[1].IsEnable = arr_cfg1_P[idx1_P++] != 0;
-                    UInt16 P_v_cell1 = (UInt16)((arr_cfg1_P[idx1_P++] << 8) + arr_cfg1_P[idx1_P++]);
-                    BmsInstance.FormCfg1[1].SetWarnningValue((Math.Round(P_v_cell1 / 1000.0, 3)).ToString("F3"));
-                    UInt16 P_v_cell2 = (UInt16)((arr_cfg1_P[idx1_P++] << 8) + arr_cfg1_P[idx1_P++]);
-                    BmsInstance.FormCfg1[1].SetProtectValue((Math.Round(P_v_cell2 / 1000.0, 3)).ToString("F3"));
-                    UInt16 P_v_cell3 = (UInt16)((arr_cfg1_P[idx1_P++] << 8) + arr_cfg1_P[idx1_P++]);
-                    BmsInstance.FormCfg1[1].SetProtectionRecoveryValue((Math.Round(P_v_cell3 / 1000.0, 3)).ToString("F3"));
-                    byte P_t_cell4 = arr_cfg1_P[idx1_P++];
-                    BmsInstance.FormCfg1[1].SetProtectionDelayValue((P_t_cell4 * 100).ToString());
+                    BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[idx1_P++] != 0;
+                    UInt16 cellOverDischargeWarning = (UInt16)((_rpack.Bytes[idx1_P++] << 8) + _rpack.Bytes[idx1_P++]);
+                    BmsInstance.FormCfg1[1].SetWarnningValue((Math.Round(cellOverDischargeWarning / 1000.0, 3)).ToString("F3"));
+                    UInt16 cellOverDischargeProtect = (UInt16)((_rpack.Bytes[idx1_P++] << 8) + _rpack.Bytes[idx1_P++]);
+                    BmsInstance.FormCfg1[1].SetProtectValue((Math.Round(cellOverDischargeProtect / 1000.0, 3)).ToString("F3"));
+                    UInt16 cellOverDischargeRecovery = (UInt16)((_rpack.Bytes[idx1_P++] << 8) + _rpack.Bytes[idx1_P++]);
+                    BmsInstance.FormCfg1[1].SetProtectionRecoveryValue((Math.Round(cellOverDischargeRecovery / 1000.0, 3)).ToString("F3"));
+                    byte cellOverDischargeDelay = _rpack.Bytes[idx1_P++];
+                    BmsInstance.FormCfg1[1].SetProtectionDelayValue((cellOverDischargeDelay * 100).ToString());
                     break;
                 case 0xD4:
                     if (_rpack.Bytes is null)
@@ -767,17 +762,16 @@ namespace LorlaTec.Protocols._232Protocol
 
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
 
-                    byte[] arr_cfg1_S = _rpack.Bytes;
                     int idx1_S = 0;
-                    BmsInstance.FormCfg1[2].IsEnable = arr_cfg1_S[idx1_S++] != 0;
-                    UInt16 S_v_cell1 = (UInt16)((arr_cfg1_S[idx1_S++] << 8) + arr_cfg1_S[idx1_S++]);
-                    BmsInstance.FormCfg1[2].SetWarnningValue((Math.Round(S_v_cell1 / 1000.0, 3)).ToString("F3"));
-                    UInt16 S_v_cell2 = (UInt16)((arr_cfg1_S[idx1_S++] << 8) + arr_cfg1_S[idx1_S++]);
-                    BmsInstance.FormCfg1[2].SetProtectValue((Math.Round(S_v_cell2 / 1000.0, 3)).ToString("F3"));
-                    UInt16 S_v_cell3 = (UInt16)((arr_cfg1_S[idx1_S++] << 8) + arr_cfg1_S[idx1_S++]);
-                    BmsInstance.FormCfg1[2].SetProtectionRecoveryValue((Math.Round(S_v_cell3 / 1000.0, 3)).ToString("F3"));
-                    byte S_t_cell4 = arr_cfg1_S[idx1_S++];
-                    BmsInstance.FormCfg1[2].SetProtectionDelayValue((S_t_cell4 * 100).ToString());
+                    BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[idx1_S++] != 0;
+                    UInt16 packOverDischargeWarning = (UInt16)((_rpack.Bytes[idx1_S++] << 8) + _rpack.Bytes[idx1_S++]);
+                    BmsInstance.FormCfg1[2].SetWarnningValue((Math.Round(packOverDischargeWarning / 1000.0, 3)).ToString("F3"));
+                    UInt16 packOverDischargeProtect = (UInt16)((_rpack.Bytes[idx1_S++] << 8) + _rpack.Bytes[idx1_S++]);
+                    BmsInstance.FormCfg1[2].SetProtectValue((Math.Round(packOverDischargeProtect / 1000.0, 3)).ToString("F3"));
+                    UInt16 packOverDischargeRecovery = (UInt16)((_rpack.Bytes[idx1_S++] << 8) + _rpack.Bytes[idx1_S++]);
+                    BmsInstance.FormCfg1[2].SetProtectionRecoveryValue((Math.Round(packOverDischargeRecovery / 1000.0, 3)).ToString("F3"));
+                    byte packOverDischargeDelay = _rpack.Bytes[idx1_S++];
+                    BmsInstance.FormCfg1[2].SetProtectionDelayValue((packOverDischargeDelay * 100).ToString());
                     break;
                 case 0xD6:
                     if (_rpack.Bytes is null)
@@ -820,17 +814,16 @@ namespace LorlaTec.Protocols._232Protocol
 
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
 
-                    byte[] arr_cfg1_A = _rpack.Bytes;
                     int idx1_A = 0;
-                    BmsInstance.FormCfg1[3].IsEnable = arr_cfg1_A[idx1_A++] != 0;
-                    UInt16 A_v_cell1 = (UInt16)((arr_cfg1_A[idx1_A++] << 8) + arr_cfg1_A[idx1_A++]);
-                    BmsInstance.FormCfg1[3].SetWarnningValue((Math.Round(A_v_cell1 / 1000.0, 3)).ToString("F3"));
-                    UInt16 A_v_cell2 = (UInt16)((arr_cfg1_A[idx1_A++] << 8) + arr_cfg1_A[idx1_A++]);
-                    BmsInstance.FormCfg1[3].SetProtectValue((Math.Round(A_v_cell2 / 1000.0, 3)).ToString("F3"));
-                    UInt16 A_v_cell3 = (UInt16)((arr_cfg1_A[idx1_A++] << 8) + arr_cfg1_A[idx1_A++]);
-                    BmsInstance.FormCfg1[3].SetProtectionRecoveryValue((Math.Round(A_v_cell3 / 1000.0, 3)).ToString("F3"));
-                    byte A_t_cell4 = arr_cfg1_A[idx1_A++];
-                    BmsInstance.FormCfg1[3].SetProtectionDelayValue((A_t_cell4 * 100).ToString());
+                    BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[idx1_A++] != 0;
+                    UInt16 packOverChargeWarning = (UInt16)((_rpack.Bytes[idx1_A++] << 8) + _rpack.Bytes[idx1_A++]);
+                    BmsInstance.FormCfg1[3].SetWarnningValue((Math.Round(packOverChargeWarning / 1000.0, 3)).ToString("F3"));
+                    UInt16 packOverChargeProtect = (UInt16)((_rpack.Bytes[idx1_A++] << 8) + _rpack.Bytes[idx1_A++]);
+                    BmsInstance.FormCfg1[3].SetProtectValue((Math.Round(packOverChargeProtect / 1000.0, 3)).ToString("F3"));
+                    UInt16 packOverChargeRecovery = (UInt16)((_rpack.Bytes[idx1_A++] << 8) + _rpack.Bytes[idx1_A++]);
+                    BmsInstance.FormCfg1[3].SetProtectionRecoveryValue((Math.Round(packOverChargeRecovery / 1000.0, 3)).ToString("F3"));
+                    byte packOverChargeDelay = _rpack.Bytes[idx1_A++];
+                    BmsInstance.FormCfg1[3].SetProtectionDelayValue((packOverChargeDelay * 100).ToString());
                     break;
                 case 0xD8:
                     if (_rpack.Bytes is null)
@@ -872,17 +865,16 @@ namespace LorlaTec.Protocols._232Protocol
                     }
 
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-                    byte[] arr_DSG_CFG = _rpack.Bytes;
                     int idx_DSG_CFG = 0;
-                    BmsInstance.BmsCfgs[0].IsEnable = arr_DSG_CFG[idx_DSG_CFG++] != 0;
+                    BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[idx_DSG_CFG++] != 0;
                     // These two words and the delay byte are passed raw to SetValue. Only the
                     // delay is scaled, by 100.
-                    UInt16 v_c_low = (UInt16)((arr_DSG_CFG[idx_DSG_CFG++] << 8) + arr_DSG_CFG[idx_DSG_CFG++]);
-                    BmsInstance.BmsCfgs[0].Configs[0].SetValue(v_c_low);
-                    UInt16 t_c_low = (UInt16)((arr_DSG_CFG[idx_DSG_CFG++] << 8) + arr_DSG_CFG[idx_DSG_CFG++]);
-                    BmsInstance.BmsCfgs[0].Configs[1].SetValue(t_c_low);
-                    byte C_time = arr_DSG_CFG[idx_DSG_CFG++];
-                    BmsInstance.BmsCfgs[0].Configs[2].SetValue(C_time * 100);
+                    UInt16 chargeCurrentWarning = (UInt16)((_rpack.Bytes[idx_DSG_CFG++] << 8) + _rpack.Bytes[idx_DSG_CFG++]);
+                    BmsInstance.BmsCfgs[0].Configs[0].SetValue(chargeCurrentWarning);
+                    UInt16 chargeCurrentProtect = (UInt16)((_rpack.Bytes[idx_DSG_CFG++] << 8) + _rpack.Bytes[idx_DSG_CFG++]);
+                    BmsInstance.BmsCfgs[0].Configs[1].SetValue(chargeCurrentProtect);
+                    byte chargeCurrentDelay = _rpack.Bytes[idx_DSG_CFG++];
+                    BmsInstance.BmsCfgs[0].Configs[2].SetValue(chargeCurrentDelay * 100);
                     break;
                 case 0xDA:
                     if (_rpack.Bytes is null)
@@ -925,17 +917,16 @@ namespace LorlaTec.Protocols._232Protocol
 
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
 
-                    byte[] arr_cur_port = _rpack.Bytes;
                     int idx_cur_port = 0;
-                    BmsInstance.BmsCfgs[2].IsEnable = arr_cur_port[idx_cur_port++] != 0;
+                    BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[idx_cur_port++] != 0;
                     // Current limits are signed words shown as magnitudes, so charge and discharge
                     // limits both appear as positive values.
-                    Int16 c_high = (Int16)((arr_cur_port[idx_cur_port++] << 8) + arr_cur_port[idx_cur_port++]);
-                    BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(c_high));
-                    Int16 d_high = (Int16)((arr_cur_port[idx_cur_port++] << 8) + arr_cur_port[idx_cur_port++]);
-                    BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(d_high));
-                    byte st_time = arr_cur_port[idx_cur_port++];
-                    BmsInstance.BmsCfgs[2].Configs[2].SetValue(st_time * 100);
+                    Int16 dischargeCurrentWarning = (Int16)((_rpack.Bytes[idx_cur_port++] << 8) + _rpack.Bytes[idx_cur_port++]);
+                    BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(dischargeCurrentWarning));
+                    Int16 dischargeCurrentProtect = (Int16)((_rpack.Bytes[idx_cur_port++] << 8) + _rpack.Bytes[idx_cur_port++]);
+                    BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(dischargeCurrentProtect));
+                    byte dischargeCurrentDelay = _rpack.Bytes[idx_cur_port++];
+                    BmsInstance.BmsCfgs[2].Configs[2].SetValue(dischargeCurrentDelay * 100);
                     break;
                 case 0xDC:
                     if (_rpack.Bytes is null)
@@ -977,27 +968,26 @@ namespace LorlaTec.Protocols._232Protocol
                     }
 
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
-                    byte[] arr_BCFG2 = _rpack.Bytes;
                     int idx_BCFG2 = 0;
-                    BmsInstance.FormCfg2[0].IsEnable = arr_BCFG2[idx_BCFG2++] != 0;
-                    UInt16 v_btemp1 = (UInt16)((arr_BCFG2[idx_BCFG2++] << 8) + arr_BCFG2[idx_BCFG2++]);
+                    BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[idx_BCFG2++] != 0;
+                    UInt16 chargeHighTempWarning = (UInt16)((_rpack.Bytes[idx_BCFG2++] << 8) + _rpack.Bytes[idx_BCFG2++]);
                     // Temperature thresholds are in 0.1 K, rounded, then reduced by 273. Example:
                     // 3281 gives 328.1 - 273 = 55.1, shown as "55.10".
-                    BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(v_btemp1 / 10.0, 2) - 273).ToString("F2"));
-                    UInt16 v_btemp2 = (UInt16)((arr_BCFG2[idx_BCFG2++] << 8) + arr_BCFG2[idx_BCFG2++]);
-                    BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(v_btemp2 / 10.0, 2) - 273).ToString("F2"));
-                    UInt16 v_btemp3 = (UInt16)((arr_BCFG2[idx_BCFG2++] << 8) + arr_BCFG2[idx_BCFG2++]);
-                    BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(v_btemp3 / 10.0, 2) - 273).ToString("F2"));
+                    BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(chargeHighTempWarning / 10.0, 2) - 273).ToString("F2"));
+                    UInt16 chargeHighTempProtect = (UInt16)((_rpack.Bytes[idx_BCFG2++] << 8) + _rpack.Bytes[idx_BCFG2++]);
+                    BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(chargeHighTempProtect / 10.0, 2) - 273).ToString("F2"));
+                    UInt16 chargeHighTempRecovery = (UInt16)((_rpack.Bytes[idx_BCFG2++] << 8) + _rpack.Bytes[idx_BCFG2++]);
+                    BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(chargeHighTempRecovery / 10.0, 2) - 273).ToString("F2"));
 
                     // A single enable byte covers both the charge set (index 0) and the discharge
                     // set (index 2). The discharge words come right after the charge words.
                     BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                    UInt16 v_dis_bemp1 = (UInt16)((arr_BCFG2[idx_BCFG2++] << 8) + arr_BCFG2[idx_BCFG2++]);
-                    BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(v_dis_bemp1 / 10.0, 2) - 273).ToString("F2"));
-                    UInt16 v_dis_bemp2 = (UInt16)((arr_BCFG2[idx_BCFG2++] << 8) + arr_BCFG2[idx_BCFG2++]);
-                    BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(v_dis_bemp2 / 10.0, 2) - 273).ToString("F2"));
-                    UInt16 v_dis_bemp3 = (UInt16)((arr_BCFG2[idx_BCFG2++] << 8) + arr_BCFG2[idx_BCFG2++]);
-                    BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(v_dis_bemp3 / 10.0, 2) - 273).ToString("F2"));
+                    UInt16 dischargeHighTempWarning = (UInt16)((_rpack.Bytes[idx_BCFG2++] << 8) + _rpack.Bytes[idx_BCFG2++]);
+                    BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(dischargeHighTempWarning / 10.0, 2) - 273).ToString("F2"));
+                    UInt16 dischargeHighTempProtect = (UInt16)((_rpack.Bytes[idx_BCFG2++] << 8) + _rpack.Bytes[idx_BCFG2++]);
+                    BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(dischargeHighTempProtect / 10.0, 2) - 273).ToString("F2"));
+                    UInt16 dischargeHighTempRecovery = (UInt16)((_rpack.Bytes[idx_BCFG2++] << 8) + _rpack.Bytes[idx_BCFG2++]);
+                    BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(dischargeHighTempRecovery / 10.0, 2) - 273).ToString("F2"));
                     break;
                 case 0xDE:
                     if (_rpack.Bytes is null)
@@ -1039,24 +1029,23 @@ namespace LorlaTec.Protocols._232Protocol
                     }
 
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-                    byte[] arr_CFG5 = _rpack.Bytes;
                     int idx_CFG5 = 0;
-                    BmsInstance.FormCfg2[1].IsEnable = arr_CFG5[idx_CFG5++] != 0;
-                    UInt16 v_mbtemp1 = (UInt16)((arr_CFG5[idx_CFG5++] << 8) + arr_CFG5[idx_CFG5++]);
-                    BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(v_mbtemp1 / 10.0, 2) - 273).ToString("F2"));
-                    UInt16 v_mbtemp2 = (UInt16)((arr_CFG5[idx_CFG5++] << 8) + arr_CFG5[idx_CFG5++]);
-                    BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(v_mbtemp2 / 10.0, 2) - 273).ToString("F2"));
-                    UInt16 v_mbtemp3 = (UInt16)((arr_CFG5[idx_CFG5++] << 8) + arr_CFG5[idx_CFG5++]);
-                    BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(v_mbtemp3 / 10.0, 2) - 273).ToString("F2"));
+                    BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[idx_CFG5++] != 0;
+                    UInt16 chargeLowTempWarning = (UInt16)((_rpack.Bytes[idx_CFG5++] << 8) + _rpack.Bytes[idx_CFG5++]);
+                    BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(chargeLowTempWarning / 10.0, 2) - 273).ToString("F2"));
+                    UInt16 chargeLowTempProtect = (UInt16)((_rpack.Bytes[idx_CFG5++] << 8) + _rpack.Bytes[idx_CFG5++]);
+                    BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(chargeLowTempProtect / 10.0, 2) - 273).ToString("F2"));
+                    UInt16 chargeLowTempRecovery = (UInt16)((_rpack.Bytes[idx_CFG5++] << 8) + _rpack.Bytes[idx_CFG5++]);
+                    BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(chargeLowTempRecovery / 10.0, 2) - 273).ToString("F2"));
 
                     // Indices 1 and 3 share one enable byte, in the same way as 0 and 2.
                     BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                    UInt16 v_mdis_bemp1 = (UInt16)((arr_CFG5[idx_CFG5++] << 8) + arr_CFG5[idx_CFG5++]);
-                    BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(v_mdis_bemp1 / 10.0, 2) - 273).ToString("F2"));
-                    UInt16 v_mdis_bemp2 = (UInt16)((arr_CFG5[idx_CFG5++] << 8) + arr_CFG5[idx_CFG5++]);
-                    BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(v_mdis_bemp2 / 10.0, 2) - 273).ToString("F2"));
-                    UInt16 v_mdis_bemp3 = (UInt16)((arr_CFG5[idx_CFG5++] << 8) + arr_CFG5[idx_CFG5++]);
-                    BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(v_mdis_bemp3 / 10.0, 2) - 273).ToString("F2"));
+                    UInt16 dischargeLowTempWarning = (UInt16)((_rpack.Bytes[idx_CFG5++] << 8) + _rpack.Bytes[idx_CFG5++]);
+                    BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(dischargeLowTempWarning / 10.0, 2) - 273).ToString("F2"));
+                    UInt16 dischargeLowTempProtect = (UInt16)((_rpack.Bytes[idx_CFG5++] << 8) + _rpack.Bytes[idx_CFG5++]);
+                    BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(dischargeLowTempProtect / 10.0, 2) - 273).ToString("F2"));
+                    UInt16 dischargeLowTempRecovery = (UInt16)((_rpack.Bytes[idx_CFG5++] << 8) + _rpack.Bytes[idx_CFG5++]);
+                    BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(dischargeLowTempRecovery / 10.0, 2) - 273).ToString("F2"));
                     break;
                 case 0xE2:
                     if (_rpack.Bytes is null)
@@ -1098,16 +1087,15 @@ namespace LorlaTec.Protocols._232Protocol
                     }
 
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-                    byte[] arr_cur_limit = _rpack.Bytes;
                     int idx_cur_limit = 0;
 
                     // Unlike the other threshold blocks, this reply has no enable byte. It starts
                     // directly with a signed word, followed by one rate byte in steps of 25.
                     // Example: 4 gives 100.
-                    Int16 c_rate = (Int16)((arr_cur_limit[idx_cur_limit++] << 8) + arr_cur_limit[idx_cur_limit++]);
-                    BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(c_rate));
-                    byte d_rate = arr_cur_limit[idx_cur_limit++];
-                    BmsInstance.BmsCfgs[2].Configs[4].SetValue(d_rate * 25);
+                    Int16 dischargeCurrent2Protect = (Int16)((_rpack.Bytes[idx_cur_limit++] << 8) + _rpack.Bytes[idx_cur_limit++]);
+                    BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(dischargeCurrent2Protect));
+                    byte dischargeCurrent2Delay = _rpack.Bytes[idx_cur_limit++];
+                    BmsInstance.BmsCfgs[2].Configs[4].SetValue(dischargeCurrent2Delay * 25);
                     break;
                 case 0xE4:
                     if (_rpack.Bytes is null)
@@ -1149,11 +1137,10 @@ namespace LorlaTec.Protocols._232Protocol
                     }
 
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-                    byte[] arr_cur_limit2 = _rpack.Bytes;
                     int idx_cur_limit2 = 0;
                     // This block is a single byte in steps of 25.
-                    byte limit_rate = arr_cur_limit2[idx_cur_limit2];
-                    BmsInstance.BmsCfgs[2].Configs[5].SetValue(limit_rate * 25);
+                    byte shortCircuitDelay = _rpack.Bytes[idx_cur_limit2];
+                    BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
                     break;
                 case 0xA8:
                     if (_rpack.Bytes is null)
@@ -1195,14 +1182,13 @@ namespace LorlaTec.Protocols._232Protocol
                     }
 
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
-                    byte[] arr_BCFG_2 = _rpack.Bytes;
                     int idx_BCFG_2 = 0;
-                    UInt16 v_cur3 = (UInt16)((arr_BCFG_2[idx_BCFG_2++] << 8) + arr_BCFG_2[idx_BCFG_2++]);
+                    UInt16 hibernateVoltage = (UInt16)((_rpack.Bytes[idx_BCFG_2++] << 8) + _rpack.Bytes[idx_BCFG_2++]);
                     // The first word of each pair is divided by 1000. The second word is passed
                     // as-is.
-                    BmsInstance.BmsCfgs[3].Configs[2].SetValue(v_cur3 / 1000.0);
-                    UInt16 v_cur4 = (UInt16)((arr_BCFG_2[idx_BCFG_2++] << 8) + arr_BCFG_2[idx_BCFG_2++]);
-                    BmsInstance.BmsCfgs[3].Configs[3].SetValue(v_cur4);
+                    BmsInstance.BmsCfgs[3].Configs[2].SetValue(hibernateVoltage / 1000.0);
+                    UInt16 hibernateDelay = (UInt16)((_rpack.Bytes[idx_BCFG_2++] << 8) + _rpack.Bytes[idx_BCFG_2++]);
+                    BmsInstance.BmsCfgs[3].Configs[3].SetValue(hibernateDelay);
                     break;
                 case 0xB5:
                     if (_rpack.Bytes is null)
@@ -1244,13 +1230,12 @@ namespace LorlaTec.Protocols._232Protocol
                     }
 
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-                    byte[] arr_BCFG = _rpack.Bytes;
                     int idx_BCFG = 0;
 
-                    UInt16 v_cur1 = (UInt16)((arr_BCFG[idx_BCFG++] << 8) + arr_BCFG[idx_BCFG++]);
-                    BmsInstance.BmsCfgs[3].Configs[0].SetValue(v_cur1 / 1000.0);
-                    UInt16 v_cur2 = (UInt16)((arr_BCFG[idx_BCFG++] << 8) + arr_BCFG[idx_BCFG++]);
-                    BmsInstance.BmsCfgs[3].Configs[1].SetValue(v_cur2);
+                    UInt16 balanceVoltage = (UInt16)((_rpack.Bytes[idx_BCFG++] << 8) + _rpack.Bytes[idx_BCFG++]);
+                    BmsInstance.BmsCfgs[3].Configs[0].SetValue(balanceVoltage / 1000.0);
+                    UInt16 balanceVoltageDifference = (UInt16)((_rpack.Bytes[idx_BCFG++] << 8) + _rpack.Bytes[idx_BCFG++]);
+                    BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDifference);
                     break;
                 case 0xAE:
                     if (_rpack.Bytes is null)
@@ -1292,15 +1277,14 @@ namespace LorlaTec.Protocols._232Protocol
                     }
 
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-                    byte[] arr_DSG_CFG2 = _rpack.Bytes;
                     int idx_DSG_CFG2 = 0;
-                    UInt16 v_D_low = (UInt16)((arr_DSG_CFG2[idx_DSG_CFG2++] << 8) + arr_DSG_CFG2[idx_DSG_CFG2++]);
-                    BmsInstance.BmsCfgs[1].Configs[0].SetValue(v_D_low / 1000.0);
-                    UInt16 t_D_low = (UInt16)((arr_DSG_CFG2[idx_DSG_CFG2++] << 8) + arr_DSG_CFG2[idx_DSG_CFG2++]);
-                    BmsInstance.BmsCfgs[1].Configs[1].SetValue(t_D_low);
-                    byte D_time = arr_DSG_CFG2[idx_DSG_CFG2++];
+                    UInt16 cutOffVoltage = (UInt16)((_rpack.Bytes[idx_DSG_CFG2++] << 8) + _rpack.Bytes[idx_DSG_CFG2++]);
+                    BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / 1000.0);
+                    UInt16 cutOffCurrent = (UInt16)((_rpack.Bytes[idx_DSG_CFG2++] << 8) + _rpack.Bytes[idx_DSG_CFG2++]);
+                    BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
+                    byte lowWarning = _rpack.Bytes[idx_DSG_CFG2++];
                     // This delay byte is not multiplied by 100, unlike the other delay fields.
-                    BmsInstance.BmsCfgs[1].Configs[2].SetValue(D_time);
+                    BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowWarning);
                     break;
                 case 0xE0:
                     if (_rpack.Bytes is null)
@@ -1342,15 +1326,14 @@ namespace LorlaTec.Protocols._232Protocol
                     }
 
                     BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-                    byte[] arr_CFG4 = _rpack.Bytes;
                     int idx_CFG4 = 0;
-                    BmsInstance.FormCfg2[4].IsEnable = arr_CFG4[idx_CFG4++] != 0;
-                    UInt16 v_ctemp1 = (UInt16)((arr_CFG4[idx_CFG4++] << 8) + arr_CFG4[idx_CFG4++]);
-                    BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(v_ctemp1 / 10.0, 2) - 273).ToString("F2"));
-                    UInt16 v_ctemp2 = (UInt16)((arr_CFG4[idx_CFG4++] << 8) + arr_CFG4[idx_CFG4++]);
-                    BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(v_ctemp2 / 10.0, 2) - 273).ToString("F2"));
-                    UInt16 v_ctemp3 = (UInt16)((arr_CFG4[idx_CFG4++] << 8) + arr_CFG4[idx_CFG4++]);
-                    BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(v_ctemp3 / 10.0, 2) - 273).ToString("F2"));
+                    BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[idx_CFG4++] != 0;
+                    UInt16 mosHighTempWarning = (UInt16)((_rpack.Bytes[idx_CFG4++] << 8) + _rpack.Bytes[idx_CFG4++]);
+                    BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(mosHighTempWarning / 10.0, 2) - 273).ToString("F2"));
+                    UInt16 mosHighTempProtect = (UInt16)((_rpack.Bytes[idx_CFG4++] << 8) + _rpack.Bytes[idx_CFG4++]);
+                    BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(mosHighTempProtect / 10.0, 2) - 273).ToString("F2"));
+                    UInt16 mosHighTempRecovery = (UInt16)((_rpack.Bytes[idx_CFG4++] << 8) + _rpack.Bytes[idx_CFG4++]);
+                    BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(mosHighTempRecovery / 10.0, 2) - 273).ToString("F2"));
                     break;
                 case 0xE6:
                     if (_rpack.Bytes is null)
@@ -1394,25 +1377,24 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                     }
                     BmsInstance.ReadStatu = string.Empty;
-                    byte[] arr_CFG6 = _rpack.Bytes;
                     int idx_CFG6 = 0;
                     // In this reply index 6 holds the enable byte and comes before index 5. Index
                     // 5 copies its enable state and reads the second triple of words.
-                    BmsInstance.FormCfg2[6].IsEnable = arr_CFG6[idx_CFG6++] != 0;
-                    UInt16 v_etemp1 = (UInt16)((arr_CFG6[idx_CFG6++] << 8) + arr_CFG6[idx_CFG6++]);
-                    BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(v_etemp1 / 10.0, 2) - 273).ToString("F2"));
-                    UInt16 v_etemp2 = (UInt16)((arr_CFG6[idx_CFG6++] << 8) + arr_CFG6[idx_CFG6++]);
-                    BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(v_etemp2 / 10.0, 2) - 273).ToString("F2"));
-                    UInt16 v_etemp3 = (UInt16)((arr_CFG6[idx_CFG6++] << 8) + arr_CFG6[idx_CFG6++]);
-                    BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(v_etemp3 / 10.0, 2) - 273).ToString("F2"));
+                    BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[idx_CFG6++] != 0;
+                    UInt16 ambientHighTempWarning = (UInt16)((_rpack.Bytes[idx_CFG6++] << 8) + _rpack.Bytes[idx_CFG6++]);
+                    BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(ambientHighTempWarning / 10.0, 2) - 273).ToString("F2"));
+                    UInt16 ambientHighTempProtect = (UInt16)((_rpack.Bytes[idx_CFG6++] << 8) + _rpack.Bytes[idx_CFG6++]);
+                    BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(ambientHighTempProtect / 10.0, 2) - 273).ToString("F2"));
+                    UInt16 ambientHighTempRecovery = (UInt16)((_rpack.Bytes[idx_CFG6++] << 8) + _rpack.Bytes[idx_CFG6++]);
+                    BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(ambientHighTempRecovery / 10.0, 2) - 273).ToString("F2"));
 
                     BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                    UInt16 v_etemp4 = (UInt16)((arr_CFG6[idx_CFG6++] << 8) + arr_CFG6[idx_CFG6++]);
-                    BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(v_etemp4 / 10.0, 2) - 273).ToString("F2"));
-                    UInt16 v_etemp5 = (UInt16)((arr_CFG6[idx_CFG6++] << 8) + arr_CFG6[idx_CFG6++]);
-                    BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(v_etemp5 / 10.0, 2) - 273).ToString("F2"));
-                    UInt16 v_etemp6 = (UInt16)((arr_CFG6[idx_CFG6++] << 8) + arr_CFG6[idx_CFG6++]);
-                    BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(v_etemp6 / 10.0, 2) - 273).ToString("F2"));
+                    UInt16 ambientLowTempWarning = (UInt16)((_rpack.Bytes[idx_CFG6++] << 8) + _rpack.Bytes[idx_CFG6++]);
+                    BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(ambientLowTempWarning / 10.0, 2) - 273).ToString("F2"));
+                    UInt16 ambientLowTempProtect = (UInt16)((_rpack.Bytes[idx_CFG6++] << 8) + _rpack.Bytes[idx_CFG6++]);
+                    BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(ambientLowTempProtect / 10.0, 2) - 273).ToString("F2"));
+                    UInt16 ambientLowTempRecovery = (UInt16)((_rpack.Bytes[idx_CFG6++] << 8) + _rpack.Bytes[idx_CFG6++]);
+                    BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(ambientLowTempRecovery / 10.0, 2) - 273).ToString("F2"));
                     break;
                 case 0xA6:
                     if (_rpack.Bytes is null)
@@ -1422,16 +1404,15 @@ namespace LorlaTec.Protocols._232Protocol
                     BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                     BootStrapper.Resolve<TaskManager>().Analysed = true;
                     BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                    byte[] arr_sys5 = _rpack.Bytes;
                     int idx_sys5 = 0;
-                    UInt16 sys5_value1 = (UInt16)((arr_sys5[idx_sys5++] << 8) + arr_sys5[idx_sys5++]);
+                    UInt16 remainingCapacity = (UInt16)((_rpack.Bytes[idx_sys5++] << 8) + _rpack.Bytes[idx_sys5++]);
                     // The three words are stored in units of 10. Example: 0x00,0x64 is 100, which
                     // stores 1000.
-                    BmsInstance.SystemCfgs[5].Configs[0].SetValue = sys5_value1 * 10;
-                    UInt16 sys5_value2 = (UInt16)((arr_sys5[idx_sys5++] << 8) + arr_sys5[idx_sys5++]);
-                    BmsInstance.SystemCfgs[5].Configs[1].SetValue = sys5_value2 * 10;
-                    UInt16 sys5_value3 = (UInt16)((arr_sys5[idx_sys5++] << 8) + arr_sys5[idx_sys5++]);
-                    BmsInstance.SystemCfgs[5].Configs[2].SetValue = sys5_value3 * 10;
+                    BmsInstance.SystemCfgs[5].Configs[0].SetValue = remainingCapacity * 10;
+                    UInt16 fullCapacity = (UInt16)((_rpack.Bytes[idx_sys5++] << 8) + _rpack.Bytes[idx_sys5++]);
+                    BmsInstance.SystemCfgs[5].Configs[1].SetValue = fullCapacity * 10;
+                    UInt16 designCapacity = (UInt16)((_rpack.Bytes[idx_sys5++] << 8) + _rpack.Bytes[idx_sys5++]);
+                    BmsInstance.SystemCfgs[5].Configs[2].SetValue = designCapacity * 10;
                     Task.Factory.StartNew(() =>
                     {
                         BmsInstance.ShowSuccess = true;
@@ -1447,10 +1428,9 @@ namespace LorlaTec.Protocols._232Protocol
                     BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                     BootStrapper.Resolve<TaskManager>().Analysed = true;
                     BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                    byte[] arr_sys3 = _rpack.Bytes;
                     int idx_sys3 = 0;
-                    UInt16 sys3_value = (UInt16)((arr_sys3[idx_sys3++] << 8) + arr_sys3[idx_sys3++]);
-                    BmsInstance.SystemCfgs[3].Configs[0].SetValue = sys3_value;
+                    UInt16 startUpCurrent = (UInt16)((_rpack.Bytes[idx_sys3++] << 8) + _rpack.Bytes[idx_sys3++]);
+                    BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
                     Task.Factory.StartNew(() =>
                     {
                         BmsInstance.ShowSuccess = true;
@@ -1466,15 +1446,14 @@ namespace LorlaTec.Protocols._232Protocol
                     BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                     BootStrapper.Resolve<TaskManager>().Analysed = true;
                     BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                    byte[] arr_mode = _rpack.Bytes;
                     int idx_mode = 0;
                     // Exactly three bytes are expected: CAN protocol, RS485 protocol and mode. Any
                     // other length sets all three to -1.
-                    if (arr_mode.Length == 3)
+                    if (_rpack.Bytes.Length == 3)
                     {
-                        BmsInstance.ProtocolSetting.CanProtocol = arr_mode[idx_mode++];
-                        BmsInstance.ProtocolSetting.RS485Protocol = arr_mode[idx_mode++];
-                        BmsInstance.ProtocolSetting.Mode = arr_mode[idx_mode++];
+                        BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[idx_mode++];
+                        BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[idx_mode++];
+                        BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[idx_mode++];
                     }
                     else
                     {
@@ -1491,23 +1470,22 @@ namespace LorlaTec.Protocols._232Protocol
                     BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                     BootStrapper.Resolve<TaskManager>().Analysed = true;
                     BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                    byte[] arr_protocols = _rpack.Bytes;
                     int idx_protocols = 0;
                     // The protocol list reply is a count byte followed by that many serials for
                     // CAN, then the same for RS485.
-                    byte canCount = arr_protocols[idx_protocols++];
+                    byte canCount = _rpack.Bytes[idx_protocols++];
                     BmsInstance.CANProtocolNumber = canCount;
                     for (int j = 0; j < canCount; j++)
                     {
                         // Items are appended without clearing the lists first, so repeating this
                         // request adds duplicate entries.
-                        BmsInstance.CANProtocolList.Add(new ProtocolItem(arr_protocols[idx_protocols++]));
+                        BmsInstance.CANProtocolList.Add(new ProtocolItem(_rpack.Bytes[idx_protocols++]));
                     }
-                    byte rs485Count = arr_protocols[idx_protocols++];
+                    byte rs485Count = _rpack.Bytes[idx_protocols++];
                     BmsInstance.RS485ProtocolNumber = rs485Count;
                     for (int j = 0; j < rs485Count; j++)
                     {
-                        BmsInstance.RS485ProtocolList.Add(new ProtocolItem(arr_protocols[idx_protocols++]));
+                        BmsInstance.RS485ProtocolList.Add(new ProtocolItem(_rpack.Bytes[idx_protocols++]));
                     }
                     break;
                 case 0x61:
@@ -1516,9 +1494,8 @@ namespace LorlaTec.Protocols._232Protocol
                         break;
                     }
                     GlobalMaster.RestoreStatus();
-                    byte[] arr_names = _rpack.Bytes;
                     int idx_names = 0;
-                    byte nameCount = arr_names[idx_names++];
+                    byte nameCount = _rpack.Bytes[idx_names++];
                     // PACKCOMMAND is the request this reply answers. Byte 0 selects ASCII names,
                     // byte 1 equal to 1 selects the RS485 list instead of CAN, and byte 2 is the
                     // expected name count. A count mismatch discards the whole reply.
@@ -1530,35 +1507,35 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             // Each entry is a serial byte followed by a NUL-terminated name.
                             // Running out of payload also ends a name.
-                            byte protocolNumber = arr_names[idx_names++];
+                            byte protocolNumber = _rpack.Bytes[idx_names++];
                             string protocolName = "";
                             if (isAscii)
                             {
-                                while (idx_names < arr_names.Length)
+                                while (idx_names < _rpack.Bytes.Length)
                                 {
-                                    string ch = System.Text.Encoding.ASCII.GetString(arr_names, idx_names++, 1);
-                                    if (ch == "\0")
+                                    string character = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, idx_names++, 1);
+                                    if (character == "\0")
                                         break;
-                                    protocolName += ch;
+                                    protocolName += character;
                                 }
                             }
                             else
                             {
-                                List<byte> rawName = new List<byte>();
-                                while (idx_names < arr_names.Length)
+                                List<byte> nameBytes = new List<byte>();
+                                while (idx_names < _rpack.Bytes.Length)
                                 {
-                                    byte b = arr_names[idx_names++];
-                                    if (b == 0)
+                                    byte nameByte = _rpack.Bytes[idx_names++];
+                                    if (nameByte == 0)
                                         break;
-                                    rawName.Add(b);
+                                    nameBytes.Add(nameByte);
                                 }
                                 // A hex string starting with "E" means the first byte is
                                 // 0xE0–0xEF, which is a UTF-8 three-byte lead byte. Names starting
                                 // that way are decoded as UTF-8 and all others as GB2312.
-                                if (BitConverter.ToString(rawName.ToArray()).Replace("-", "").StartsWith("E"))
-                                    protocolName = System.Text.Encoding.UTF8.GetString(rawName.ToArray());
+                                if (BitConverter.ToString(nameBytes.ToArray()).Replace("-", "").StartsWith("E"))
+                                    protocolName = System.Text.Encoding.UTF8.GetString(nameBytes.ToArray());
                                 else
-                                    protocolName = System.Text.Encoding.GetEncoding("GB2312").GetString(rawName.ToArray());
+                                    protocolName = System.Text.Encoding.GetEncoding("GB2312").GetString(nameBytes.ToArray());
                             }
                             // A name whose serial is not in the list is ignored. Only protocols
                             // received through 0x60 can be named.
@@ -1576,14 +1553,13 @@ namespace LorlaTec.Protocols._232Protocol
                     BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                     BootStrapper.Resolve<TaskManager>().Analysed = true;
                     BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                    byte[] arr_current = _rpack.Bytes;
                     int idx_current = 0;
                     // The reply holds one CAN serial and one RS485 serial. Each is converted to
                     // its position in the matching list. A serial that is not in a list leaves the
                     // previous selection unchanged.
-                    if (arr_current.Length == 2)
+                    if (_rpack.Bytes.Length == 2)
                     {
-                        byte canSerial = arr_current[idx_current++];
+                        byte canSerial = _rpack.Bytes[idx_current++];
                         for (int k = 0; k < BmsInstance.CANProtocolList.Count(); k++)
                         {
                             if (BmsInstance.CANProtocolList[k].ProtocolSerial == canSerial)
@@ -1592,7 +1568,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 break;
                             }
                         }
-                        byte rs485Serial = arr_current[idx_current++];
+                        byte rs485Serial = _rpack.Bytes[idx_current++];
                         for (int k = 0; k < BmsInstance.RS485ProtocolList.Count(); k++)
                         {
                             if (BmsInstance.RS485ProtocolList[k].ProtocolSerial == rs485Serial)
@@ -1631,14 +1607,13 @@ namespace LorlaTec.Protocols._232Protocol
                         });
                         break;
                     }
-                    byte[] arr_net = _rpack.Bytes;
                     int idx_net = 0;
                     // A leading 1 means network information follows. It is laid out as a state
                     // byte, a 6-byte MAC, two length-prefixed strings, one plain byte, and two
                     // more length-prefixed strings.
-                    if (arr_net[idx_net++] == 1)
+                    if (_rpack.Bytes[idx_net++] == 1)
                     {
-                        byte netState = arr_net[idx_net++];
+                        byte netState = _rpack.Bytes[idx_net++];
                         switch (netState)
                         {
                             case 0:
@@ -1666,23 +1641,23 @@ namespace LorlaTec.Protocols._232Protocol
                         string mac = BitConverter.ToString(macBytes).Replace("-", "");
                         BmsInstance.SystemCfgs[8].Configs[1].SetStrValue = mac;
                         idx_net += 6;
-                        byte fieldLen1 = arr_net[idx_net++];
+                        byte fieldLen1 = _rpack.Bytes[idx_net++];
                         // Each length byte tells how far to advance, so a wrong length shifts
                         // every field after it.
                         string field1 = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, idx_net, fieldLen1).Replace("\0", "").Trim();
                         BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = field1;
                         idx_net += fieldLen1;
-                        byte fieldLen2 = arr_net[idx_net++];
+                        byte fieldLen2 = _rpack.Bytes[idx_net++];
                         string field2 = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, idx_net, fieldLen2).Replace("\0", "").Trim();
                         BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = field2;
                         idx_net += fieldLen2;
-                        byte field3 = arr_net[idx_net++];
+                        byte field3 = _rpack.Bytes[idx_net++];
                         BmsInstance.SystemCfgs[8].Configs[4].SetStrValue = field3.ToString();
-                        byte fieldLen4 = arr_net[idx_net++];
+                        byte fieldLen4 = _rpack.Bytes[idx_net++];
                         string field4 = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, idx_net, fieldLen4).Replace("\0", "").Trim();
                         BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = field4;
                         idx_net += fieldLen4;
-                        byte fieldLen5 = arr_net[idx_net++];
+                        byte fieldLen5 = _rpack.Bytes[idx_net++];
                         string field5 = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, idx_net, fieldLen5).Replace("\0", "").Replace(" ", "");
                         BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = field5;
                         Task.Factory.StartNew(() =>
@@ -1692,7 +1667,7 @@ namespace LorlaTec.Protocols._232Protocol
                             BmsInstance.ShowSuccess = false;
                         });
                     }
-                    else if (arr_net[0] == 0)
+                    else if (_rpack.Bytes[0] == 0)
                     {
                         Task.Factory.StartNew(() =>
                         {
@@ -1717,14 +1692,13 @@ namespace LorlaTec.Protocols._232Protocol
                     GlobalMaster.RestoreStatus();
                     if (_rpack.num == 0)
                     {
-                        byte[] arr_reply = _rpack.Bytes;
                         // A success reply is recognised only when its first 25 bytes equal this
                         // fixed byte sequence. Shorter payloads, or payloads not starting with
                         // 229, show nothing.
-                        if (arr_reply.Length > 25 && arr_reply[0] == 229)
+                        if (_rpack.Bytes.Length > 25 && _rpack.Bytes[0] == 229)
                         {
                             byte[] resetPrefix = new byte[] { 229, 164, 141, 228, 189, 141, 229, 175, 132, 229, 173, 152, 229, 153, 168, 231, 154, 132, 229, 128, 188, 230, 152, 175, 58 };
-                            if (arr_reply.Take(25).SequenceEqual(resetPrefix))
+                            if (_rpack.Bytes.Take(25).SequenceEqual(resetPrefix))
                             {
                                 Task.Factory.StartNew(() =>
                                 {
