@@ -21,38 +21,23 @@ namespace LorlaTec.Protocols._232Protocol
 		/// </summary>
 		public override void SetParamSetting()
 		{
-			TaskManager instance = BootStrapper.Resolve<TaskManager>();
+			TaskManager taskManager = BootStrapper.Resolve<TaskManager>();
 			this.BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Writing") + "(0/15)";
-			SendPack transfer = base.SetSingleOverChargeParameters(this.BmsInstance);
-			instance.Transfer_Enqueue(transfer);
-			SendPack transfer2 = base.SetSingleOverDisChargeParameters(this.BmsInstance);
-			instance.Transfer_Enqueue(transfer2);
-			SendPack transfer3 = base.SetTotalOverChargeParameters(this.BmsInstance);
-			instance.Transfer_Enqueue(transfer3);
-			SendPack transfer4 = base.SetTotalOverDisChargeParameters(this.BmsInstance);
-			instance.Transfer_Enqueue(transfer4);
-			SendPack transfer5 = base.SetChargeOverCurrentParameters(this.BmsInstance);
-			instance.Transfer_Enqueue(transfer5);
-			SendPack transfer6 = base.SetDisChargeOverCurrent1Parameters(this.BmsInstance);
-			instance.Transfer_Enqueue(transfer6);
-			SendPack transfer7 = base.SetDisChargeOverCurrent2Parameters(this.BmsInstance);
-			instance.Transfer_Enqueue(transfer7);
-			SendPack transfer8 = base.SetFullParametersAndBatteryAlarm(this.BmsInstance);
-			instance.Transfer_Enqueue(transfer8);
-			SendPack transfer9 = base.SetBatteryHighTemperatureParameters(this.BmsInstance);
-			instance.Transfer_Enqueue(transfer9);
-			SendPack transfer10 = base.SetBatteryLowTemperatureParameters(this.BmsInstance);
-			instance.Transfer_Enqueue(transfer10);
-			SendPack transfer11 = base.SetShortCircuitDelayParameters(this.BmsInstance);
-			instance.Transfer_Enqueue(transfer11);
-			SendPack transfer12 = base.SetEqualizationParameters(this.BmsInstance);
-			instance.Transfer_Enqueue(transfer12);
-			SendPack transfer13 = base.SetSingleHibernateParameter(this.BmsInstance);
-			instance.Transfer_Enqueue(transfer13);
-			SendPack transfer14 = base.SetMOSFETHighTemperatureParameters(this.BmsInstance);
-			instance.Transfer_Enqueue(transfer14);
-			SendPack transfer15 = base.SetAmbientTemperatureParameters(this.BmsInstance);
-			instance.Transfer_Enqueue(transfer15);
+			taskManager.Transfer_Enqueue(base.SetSingleOverChargeParameters(this.BmsInstance));
+			taskManager.Transfer_Enqueue(base.SetSingleOverDisChargeParameters(this.BmsInstance));
+			taskManager.Transfer_Enqueue(base.SetTotalOverChargeParameters(this.BmsInstance));
+			taskManager.Transfer_Enqueue(base.SetTotalOverDisChargeParameters(this.BmsInstance));
+			taskManager.Transfer_Enqueue(base.SetChargeOverCurrentParameters(this.BmsInstance));
+			taskManager.Transfer_Enqueue(base.SetDisChargeOverCurrent1Parameters(this.BmsInstance));
+			taskManager.Transfer_Enqueue(base.SetDisChargeOverCurrent2Parameters(this.BmsInstance));
+			taskManager.Transfer_Enqueue(base.SetFullParametersAndBatteryAlarm(this.BmsInstance));
+			taskManager.Transfer_Enqueue(base.SetBatteryHighTemperatureParameters(this.BmsInstance));
+			taskManager.Transfer_Enqueue(base.SetBatteryLowTemperatureParameters(this.BmsInstance));
+			taskManager.Transfer_Enqueue(base.SetShortCircuitDelayParameters(this.BmsInstance));
+			taskManager.Transfer_Enqueue(base.SetEqualizationParameters(this.BmsInstance));
+			taskManager.Transfer_Enqueue(base.SetSingleHibernateParameter(this.BmsInstance));
+			taskManager.Transfer_Enqueue(base.SetMOSFETHighTemperatureParameters(this.BmsInstance));
+			taskManager.Transfer_Enqueue(base.SetAmbientTemperatureParameters(this.BmsInstance));
 		}
 
 		/// <summary>
@@ -62,38 +47,23 @@ namespace LorlaTec.Protocols._232Protocol
 		/// </summary>
 		public override void GetParamSetting()
 		{
-			TaskManager instance = BootStrapper.Resolve<TaskManager>();
+			TaskManager taskManager = BootStrapper.Resolve<TaskManager>();
 			this.BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(0/15)";
-			SendPack transfer = base.ReadSingleOverChargeParameters(this.BmsInstance.Adr);
-			instance.Transfer_Enqueue(transfer);
-			SendPack transfer2 = base.ReadSingleOverDisChargeParameters(this.BmsInstance.Adr);
-			instance.Transfer_Enqueue(transfer2);
-			SendPack transfer3 = base.ReadTotalOverDisChargeParameters(this.BmsInstance.Adr);
-			instance.Transfer_Enqueue(transfer3);
-			SendPack transfer4 = base.ReadTotalOverChargeParameters(this.BmsInstance.Adr);
-			instance.Transfer_Enqueue(transfer4);
-			SendPack transfer5 = base.ReadChargeOverCurrentParameters(this.BmsInstance.Adr);
-			instance.Transfer_Enqueue(transfer5);
-			SendPack transfer6 = base.ReadDisChargeOverCurrent1Parameters(this.BmsInstance.Adr);
-			instance.Transfer_Enqueue(transfer6);
-			SendPack transfer7 = base.ReadDisChargeOverCurrent2Parameters(this.BmsInstance.Adr);
-			instance.Transfer_Enqueue(transfer7);
-			SendPack transfer8 = base.ReadFullParametersAndBatteryAlarm(this.BmsInstance.Adr);
-			instance.Transfer_Enqueue(transfer8);
-			SendPack transfer9 = base.ReadBatteryHighTemperatureParameters(this.BmsInstance.Adr);
-			instance.Transfer_Enqueue(transfer9);
-			SendPack transfer10 = base.ReadBatteryLowTemperatureParameters(this.BmsInstance.Adr);
-			instance.Transfer_Enqueue(transfer10);
-			SendPack transfer11 = base.ReadShortCircuitDelayParameters(this.BmsInstance.Adr);
-			instance.Transfer_Enqueue(transfer11);
-			SendPack transfer12 = base.GetEqualizationParameters(this.BmsInstance.Adr);
-			instance.Transfer_Enqueue(transfer12);
-			SendPack transfer13 = base.ReadSingleHibernateParameter(this.BmsInstance.Adr);
-			instance.Transfer_Enqueue(transfer13);
-			SendPack transfer14 = base.ReadMOSFETHighTemperatureParameters(this.BmsInstance.Adr);
-			instance.Transfer_Enqueue(transfer14);
-			SendPack transfer15 = base.ReadAmbientTemperatureParameters(this.BmsInstance.Adr);
-			instance.Transfer_Enqueue(transfer15);
+			taskManager.Transfer_Enqueue(base.ReadSingleOverChargeParameters(this.BmsInstance.Adr));
+			taskManager.Transfer_Enqueue(base.ReadSingleOverDisChargeParameters(this.BmsInstance.Adr));
+			taskManager.Transfer_Enqueue(base.ReadTotalOverDisChargeParameters(this.BmsInstance.Adr));
+			taskManager.Transfer_Enqueue(base.ReadTotalOverChargeParameters(this.BmsInstance.Adr));
+			taskManager.Transfer_Enqueue(base.ReadChargeOverCurrentParameters(this.BmsInstance.Adr));
+			taskManager.Transfer_Enqueue(base.ReadDisChargeOverCurrent1Parameters(this.BmsInstance.Adr));
+			taskManager.Transfer_Enqueue(base.ReadDisChargeOverCurrent2Parameters(this.BmsInstance.Adr));
+			taskManager.Transfer_Enqueue(base.ReadFullParametersAndBatteryAlarm(this.BmsInstance.Adr));
+			taskManager.Transfer_Enqueue(base.ReadBatteryHighTemperatureParameters(this.BmsInstance.Adr));
+			taskManager.Transfer_Enqueue(base.ReadBatteryLowTemperatureParameters(this.BmsInstance.Adr));
+			taskManager.Transfer_Enqueue(base.ReadShortCircuitDelayParameters(this.BmsInstance.Adr));
+			taskManager.Transfer_Enqueue(base.GetEqualizationParameters(this.BmsInstance.Adr));
+			taskManager.Transfer_Enqueue(base.ReadSingleHibernateParameter(this.BmsInstance.Adr));
+			taskManager.Transfer_Enqueue(base.ReadMOSFETHighTemperatureParameters(this.BmsInstance.Adr));
+			taskManager.Transfer_Enqueue(base.ReadAmbientTemperatureParameters(this.BmsInstance.Adr));
 		}
 
 		/// <summary>
@@ -150,19 +120,19 @@ namespace LorlaTec.Protocols._232Protocol
 					// The same applies here to RS485ProtocolList.
 					_485ProtocolList = this.BmsInstance.RS485ProtocolList.Skip(start).Take(num).ToList<ProtocolItem>();
 					num = _485ProtocolList.Count;
-					byte[] data2 = new byte[num + 3];
-					data2[0] = (byte)((language == LanguageTypeEnum.ZH_CN) ? 0 : 1);
+					byte[] data = new byte[num + 3];
+					data[0] = (byte)((language == LanguageTypeEnum.ZH_CN) ? 0 : 1);
 					// A bus byte of 1 selects RS485, where the CAN branch above sends 0.
-					data2[1] = 1;
-					data2[2] = (byte)num;
+					data[1] = 1;
+					data[2] = (byte)num;
 					for (int j = 0; j < num; j++)
 					{
-						data2[j + 3] = _485ProtocolList[j].ProtocolSerial;
+						data[j + 3] = _485ProtocolList[j].ProtocolSerial;
 					}
-					byte[] packCommand2 = this.GenCommand(data2, adr, (byte)cmd);
-					sendPack.Command = packCommand2;
+					byte[] packCommand = this.GenCommand(data, adr, (byte)cmd);
+					sendPack.Command = packCommand;
 					sendPack.Cmd = (byte)cmd;
-					sendPack.PackCommand = data2;
+					sendPack.PackCommand = data;
 				}
 			}
 			return sendPack;
