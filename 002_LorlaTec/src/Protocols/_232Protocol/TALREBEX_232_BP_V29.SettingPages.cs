@@ -372,9 +372,9 @@ namespace LorlaTec.Protocols._232Protocol
             SystemConfig remainCapacity = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_RemainingCapacity"), 0, BmsInstance);
             remainCapacity.IsTextBox = true;
             electricity.Configs.Add(remainCapacity);
-            SystemConfig fullicapacity = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_FullyCapacity"), 0, BmsInstance);
-            fullicapacity.IsTextBox = true;
-            electricity.Configs.Add(fullicapacity);
+            SystemConfig fullCapacity = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_FullyCapacity"), 0, BmsInstance);
+            fullCapacity.IsTextBox = true;
+            electricity.Configs.Add(fullCapacity);
             SystemConfig designCapacity = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_DesignCapacity"), 0, BmsInstance);
             designCapacity.IsTextBox = true;
             electricity.Configs.Add(designCapacity);
@@ -427,14 +427,14 @@ namespace LorlaTec.Protocols._232Protocol
             #region 充电次数
             SystemSettingPack setCycleNumber = new SystemSettingPack(BmsInstance);
             setCycleNumber.Title = ResourceManager.Current.GetStringResourceByKey("SysConfig_Circle");
-            SystemConfig cacCycle = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_CircleTimes"), 0, BmsInstance);
-            cacCycle.SetItemSource(0, 1, 0xFFFF);
-            cacCycle.IsTextBox = true;
-            cacCycle.CanWrite = true;
+            SystemConfig cycleCount = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_CircleTimes"), 0, BmsInstance);
+            cycleCount.SetItemSource(0, 1, 0xFFFF);
+            cycleCount.IsTextBox = true;
+            cycleCount.CanWrite = true;
             // Only values from 0 to 65534 are sent. 0xFFFF itself and negatives are dropped
-            // silently with no notice. The check reads [6][0], which is cacCycle only while the
+            // silently with no notice. The check reads [6][0], which is cycleCount only while the
             // cycle group stays seventh.
-            cacCycle.Write = new RelayCommand(() =>
+            cycleCount.Write = new RelayCommand(() =>
             {
                 BMS bms = BootStrapper.Resolve<BMS>();
                 // This range check runs on the UI thread before connection state is looked at.
@@ -458,7 +458,7 @@ namespace LorlaTec.Protocols._232Protocol
                     }
                 }
             }, false);
-            setCycleNumber.Configs.Add(cacCycle);
+            setCycleNumber.Configs.Add(cycleCount);
             settingPack.Add(setCycleNumber);
             #endregion
             #region 产品信息
@@ -525,22 +525,22 @@ namespace LorlaTec.Protocols._232Protocol
             license.Title = ResourceManager.Current.GetStringResourceByKey("B35ModuleInfo");
             // Entry order is 0 status, 1 MAC, 2 firmware, 3 license, 4 rssi, 5 ssid, 6 password.
             // The insert below reads positions 1 to 6 in that order to fill its columns.
-            SystemConfig vcurrent = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("ModuleCurrentStatus"), 0, BmsInstance);
-            vcurrent.IsText = true;
-            vcurrent.IsTextBox = true;
-            license.Configs.Add(vcurrent);
+            SystemConfig moduleStatus = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("ModuleCurrentStatus"), 0, BmsInstance);
+            moduleStatus.IsText = true;
+            moduleStatus.IsTextBox = true;
+            license.Configs.Add(moduleStatus);
             SystemConfig macaddress = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("MACAddress"), 0, BmsInstance);
             macaddress.IsText = true;
             macaddress.IsTextBox = true;
             license.Configs.Add(macaddress);
-            SystemConfig fw = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("FirmwareVersion"), 0, BmsInstance);
-            fw.IsText = true;
-            fw.IsTextBox = true;
-            license.Configs.Add(fw);
-            SystemConfig lc = new SystemConfig("license", 0, BmsInstance);
-            lc.IsText = true;
-            lc.IsTextBox = true;
-            license.Configs.Add(lc);
+            SystemConfig firmwareVersion = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("FirmwareVersion"), 0, BmsInstance);
+            firmwareVersion.IsText = true;
+            firmwareVersion.IsTextBox = true;
+            license.Configs.Add(firmwareVersion);
+            SystemConfig moduleLicense = new SystemConfig("license", 0, BmsInstance);
+            moduleLicense.IsText = true;
+            moduleLicense.IsTextBox = true;
+            license.Configs.Add(moduleLicense);
             SystemConfig rssi = new SystemConfig("rssi", 0, BmsInstance);
             rssi.IsText = true;
             rssi.IsTextBox = true;
@@ -583,40 +583,40 @@ namespace LorlaTec.Protocols._232Protocol
                 // CREATE TABLE IF NOT EXISTS runs on every write, so the first write after a fresh
                 // database creates the table and later writes leave it unchanged. Changing a
                 // column here does not alter a table that already exists.
-                StringBuilder sb = new StringBuilder();
-                sb.AppendLine("CREATE TABLE IF NOT EXISTS 'ModelTestInfoTable' (");
-                sb.AppendLine("`Id` INTEGER PRIMARY KEY AUTOINCREMENT,");
-                sb.AppendLine("`date_time` DATE NOT NULL,");
-                sb.AppendLine("`MacAddress` VARCHAR(80) NOT NULL,");
-                sb.AppendLine("`FirmwareVersion` VARCHAR(80) NOT NULL,");
-                sb.AppendLine("`License` VARCHAR(80) NOT NULL,");
-                sb.AppendLine("`rssi` VARCHAR(80) NOT NULL,");
-                sb.AppendLine("`ssid` VARCHAR(80) NOT NULL,");
-                sb.AppendLine("`Password` VARCHAR(80) NOT NULL");
-                sb.AppendLine(");");
-                SQLiteHelper.ExecuteNonQuery(sb.ToString());
-                StringBuilder sb1 = new StringBuilder();
+                StringBuilder createTableSql = new StringBuilder();
+                createTableSql.AppendLine("CREATE TABLE IF NOT EXISTS 'ModelTestInfoTable' (");
+                createTableSql.AppendLine("`Id` INTEGER PRIMARY KEY AUTOINCREMENT,");
+                createTableSql.AppendLine("`date_time` DATE NOT NULL,");
+                createTableSql.AppendLine("`MacAddress` VARCHAR(80) NOT NULL,");
+                createTableSql.AppendLine("`FirmwareVersion` VARCHAR(80) NOT NULL,");
+                createTableSql.AppendLine("`License` VARCHAR(80) NOT NULL,");
+                createTableSql.AppendLine("`rssi` VARCHAR(80) NOT NULL,");
+                createTableSql.AppendLine("`ssid` VARCHAR(80) NOT NULL,");
+                createTableSql.AppendLine("`Password` VARCHAR(80) NOT NULL");
+                createTableSql.AppendLine(");");
+                SQLiteHelper.ExecuteNonQuery(createTableSql.ToString());
+                StringBuilder insertSql = new StringBuilder();
                 // The column list must stay in step with the values appended below, which run from
                 // Configs[1] to Configs[6]. Configs[0], the status text, is never stored.
-                sb1.AppendLine("INSERT INTO ModelTestInfoTable (date_time, MacAddress, FirmwareVersion, License, rssi, ssid, Password) VALUES(");
+                insertSql.AppendLine("INSERT INTO ModelTestInfoTable (date_time, MacAddress, FirmwareVersion, License, rssi, ssid, Password) VALUES(");
                 // The timestamp is local time, formatted as text, for example '2024-01-31
                 // 08:05:09'.
-                sb1.AppendLine(string.Format("'{0:yyyy-MM-dd HH:mm:ss}',", DateTime.Now));
+                insertSql.AppendLine(string.Format("'{0:yyyy-MM-dd HH:mm:ss}',", DateTime.Now));
                 // Each value is wrapped in single quotes after EscapeSql doubles any quote inside
                 // it. A null value concatenates as an empty string, so it is stored as '' and
                 // still satisfies NOT NULL.
-                sb1.AppendLine("'" + EscapeSql(BmsInstance.SystemCfgs[8].Configs[1].SetStrValue) + "',");
-                sb1.AppendLine("'" + EscapeSql(BmsInstance.SystemCfgs[8].Configs[2].SetStrValue) + "',");
-                sb1.AppendLine("'" + EscapeSql(BmsInstance.SystemCfgs[8].Configs[3].SetStrValue) + "',");
-                sb1.AppendLine("'" + EscapeSql(BmsInstance.SystemCfgs[8].Configs[4].SetStrValue) + "',");
-                sb1.AppendLine("'" + EscapeSql(BmsInstance.SystemCfgs[8].Configs[5].SetStrValue) + "',");
-                sb1.AppendLine("'" + EscapeSql(BmsInstance.SystemCfgs[8].Configs[6].SetStrValue) + "'");
-                sb1.AppendLine(");");
+                insertSql.AppendLine("'" + EscapeSql(BmsInstance.SystemCfgs[8].Configs[1].SetStrValue) + "',");
+                insertSql.AppendLine("'" + EscapeSql(BmsInstance.SystemCfgs[8].Configs[2].SetStrValue) + "',");
+                insertSql.AppendLine("'" + EscapeSql(BmsInstance.SystemCfgs[8].Configs[3].SetStrValue) + "',");
+                insertSql.AppendLine("'" + EscapeSql(BmsInstance.SystemCfgs[8].Configs[4].SetStrValue) + "',");
+                insertSql.AppendLine("'" + EscapeSql(BmsInstance.SystemCfgs[8].Configs[5].SetStrValue) + "',");
+                insertSql.AppendLine("'" + EscapeSql(BmsInstance.SystemCfgs[8].Configs[6].SetStrValue) + "'");
+                insertSql.AppendLine(");");
                 // The result is the affected row count. A count of 1 shows the success notice, and
                 // 0 or less shows the fault notice. Exceptions thrown by the helper are not caught
                 // here.
-                int index = SQLiteHelper.ExecuteNonQuery(sb1.ToString());
-                if (index > 0)
+                int affectedRows = SQLiteHelper.ExecuteNonQuery(insertSql.ToString());
+                if (affectedRows > 0)
                     Panuon.UI.Silver.Notice.Show(ResourceManager.Current.GetStringResourceByKey("WriteParameterSuccessful"), ResourceManager.Current.GetStringResourceByKey("WriteParameter"), 3, Panuon.UI.Silver.MessageBoxIcon.Success);
                 else
                     Panuon.UI.Silver.Notice.Show(ResourceManager.Current.GetStringResourceByKey("Fault"), ResourceManager.Current.GetStringResourceByKey("WriteParameter"), 3,Panuon.UI.Silver.MessageBoxIcon.Error);
@@ -627,10 +627,10 @@ namespace LorlaTec.Protocols._232Protocol
             cloudkey.IsHide = true;
             cloudkey.Title = ResourceManager.Current.GetStringResourceByKey("B35ModuleSN");
             // This single entry is read as [9][0] by the write handler below.
-            SystemConfig lisence = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("B35ModuleSN"), 0, BmsInstance);
-            lisence.IsText = true;
-            lisence.IsTextBox = true;
-            cloudkey.Configs.Add(lisence);
+            SystemConfig moduleSn = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("B35ModuleSN"), 0, BmsInstance);
+            moduleSn.IsText = true;
+            moduleSn.IsTextBox = true;
+            cloudkey.Configs.Add(moduleSn);
             cloudkey.HasRead = true;
             cloudkey.Read = new RelayCommand(() =>
             {
@@ -698,10 +698,10 @@ namespace LorlaTec.Protocols._232Protocol
             bluetoothname.IsText = true;
             bluetoothname.IsTextBox = true;
             ForBlueToothName.Configs.Add(bluetoothname);
-            SystemConfig bluetoothsW = new SystemConfig("rssi", 0, BmsInstance);
-            bluetoothsW.IsText = true;
-            bluetoothsW.IsTextBox = true;
-            ForBlueToothName.Configs.Add(bluetoothsW);
+            SystemConfig bluetoothRssi = new SystemConfig("rssi", 0, BmsInstance);
+            bluetoothRssi.IsText = true;
+            bluetoothRssi.IsTextBox = true;
+            ForBlueToothName.Configs.Add(bluetoothRssi);
 
             ForBlueToothName.HasRead = true;
         ForBlueToothName.Read = new RelayCommand(() =>
@@ -724,27 +724,28 @@ namespace LorlaTec.Protocols._232Protocol
                         return;
                     }
                     if (!taskManager.StopPolling(true)) return;
-                    SendPack temp = new SendPack();
+                    SendPack sendPack = new SendPack();
                     // The module frames are built here rather than through CommunicationLink. The
                     // payload is wrapped by GenB35CMD with a sub-command, 0x0F04 here, then framed
                     // by GenCommand with the BMS address and command byte 0x67.
                     byte cmd = 0x67;
-                    string s = bms.SystemCfgs[10].Configs[0].SetStrValue;
+                    string fieldValue = bms.SystemCfgs[10].Configs[0].SetStrValue;
                     // The payload is one length byte followed by the name's ASCII bytes. For
                     // example, "AB" becomes [2, 'A', 'B'], three bytes in all.
-                    byte[] data = new byte[s.Length + 1];
+                    byte[] payload = new byte[fieldValue.Length + 1];
                     // The (byte) cast keeps only the low 8 bits of the length. A 300-character
                     // name would carry a prefix of 44 while 300 bytes follow.
-                    data[0] = (byte)s.Length;
-                    // ASCII encoding yields one byte per char, so temp1.Length equals s.Length and
-                    // the copy fills the array exactly. Non-ASCII characters are sent as '?'.
-                    byte[] temp1 = System.Text.Encoding.ASCII.GetBytes(s);
-                    Array.Copy(temp1, 0, data, 1, temp1.Length);
-                    byte[] data2 = GenB35CMD(data, 0x0F04);
-                    byte[] data1 = GenCommand(data2, bms.Adr, cmd);
-                    temp.Command = data1;
-                    temp.Cmd = cmd;
-                    taskManager.Transfer_Enqueue(temp);
+                    payload[0] = (byte)fieldValue.Length;
+                    // ASCII encoding yields one byte per char, so fieldBytes.Length equals
+                    // fieldValue.Length and the copy fills the array exactly. Non-ASCII characters
+                    // are sent as '?'.
+                    byte[] fieldBytes = System.Text.Encoding.ASCII.GetBytes(fieldValue);
+                    Array.Copy(fieldBytes, 0, payload, 1, fieldBytes.Length);
+                    byte[] moduleCommand = GenB35CMD(payload, 0x0F04);
+                    byte[] frame = GenCommand(moduleCommand, bms.Adr, cmd);
+                    sendPack.Command = frame;
+                    sendPack.Cmd = cmd;
+                    taskManager.Transfer_Enqueue(sendPack);
                     // Polling stays paused for three seconds after the frame is queued, and this
                     // worker thread is blocked for that time. Polling resumes only after the wait.
                     Thread.Sleep(3000);
@@ -759,14 +760,14 @@ namespace LorlaTec.Protocols._232Protocol
             ForSSID.Title = ResourceManager.Current.GetStringResourceByKey("ForSSID");
             // Entry 0, the SSID, at [11][0], is what the handler sends. The second entry's label
             // is the literal "rssi".
-            SystemConfig ssid1 = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SSID"), 0, BmsInstance);
-            ssid1.IsText = true;
-            ssid1.IsTextBox = true;
-            ForSSID.Configs.Add(ssid1);
-            SystemConfig sswid = new SystemConfig("rssi", 0, BmsInstance);
-            sswid.IsText = true;
-            sswid.IsTextBox = true;
-            ForSSID.Configs.Add(sswid);
+            SystemConfig ssidName = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SSID"), 0, BmsInstance);
+            ssidName.IsText = true;
+            ssidName.IsTextBox = true;
+            ForSSID.Configs.Add(ssidName);
+            SystemConfig ssidRssi = new SystemConfig("rssi", 0, BmsInstance);
+            ssidRssi.IsText = true;
+            ssidRssi.IsTextBox = true;
+            ForSSID.Configs.Add(ssidRssi);
 
             ForSSID.HasRead = true;
             ForSSID.Read = new RelayCommand(() =>
@@ -789,20 +790,20 @@ namespace LorlaTec.Protocols._232Protocol
                             return;
                         }
                         if (!taskManager.StopPolling(true)) return;
-                        SendPack temp = new SendPack();
+                        SendPack sendPack = new SendPack();
                         byte cmd = 0x67;
                         // The framing is the same as the Bluetooth name (length byte plus ASCII
                         // bytes) but uses sub-command 0x0F05.
-                        string s = bms.SystemCfgs[11].Configs[0].SetStrValue;
-                        byte[] data = new byte[s.Length + 1];
-                        data[0] = (byte)s.Length;
-                        byte[] temp1 = System.Text.Encoding.ASCII.GetBytes(s);
-                        Array.Copy(temp1, 0, data, 1, temp1.Length);
-                        byte[] data2 = GenB35CMD(data, 0x0F05);
-                        byte[] data1 = GenCommand(data2, bms.Adr, cmd);
-                        temp.Command = data1;
-                        temp.Cmd = cmd;
-                        taskManager.Transfer_Enqueue(temp);
+                        string fieldValue = bms.SystemCfgs[11].Configs[0].SetStrValue;
+                        byte[] payload = new byte[fieldValue.Length + 1];
+                        payload[0] = (byte)fieldValue.Length;
+                        byte[] fieldBytes = System.Text.Encoding.ASCII.GetBytes(fieldValue);
+                        Array.Copy(fieldBytes, 0, payload, 1, fieldBytes.Length);
+                        byte[] moduleCommand = GenB35CMD(payload, 0x0F05);
+                        byte[] frame = GenCommand(moduleCommand, bms.Adr, cmd);
+                        sendPack.Command = frame;
+                        sendPack.Cmd = cmd;
+                        taskManager.Transfer_Enqueue(sendPack);
                         Thread.Sleep(3000);
                         taskManager.ContinuePolling(true);
                     });
@@ -815,14 +816,14 @@ namespace LorlaTec.Protocols._232Protocol
             // The title is a fixed English string, not a resource lookup, and the prompts below
             // use the literal field names too.
             Network.Title = "Connect Network";
-            SystemConfig ssidyy = new SystemConfig("ssid", 0, BmsInstance);
-            ssidyy.IsText = true;
-            ssidyy.IsTextBox = true;
-            Network.Configs.Add(ssidyy);
-            SystemConfig passwordyy = new SystemConfig("password", 0, BmsInstance);
-            passwordyy.IsText = true;
-            passwordyy.IsTextBox = true;
-            Network.Configs.Add(passwordyy);
+            SystemConfig connectSsid = new SystemConfig("ssid", 0, BmsInstance);
+            connectSsid.IsText = true;
+            connectSsid.IsTextBox = true;
+            Network.Configs.Add(connectSsid);
+            SystemConfig connectPassword = new SystemConfig("password", 0, BmsInstance);
+            connectPassword.IsText = true;
+            connectPassword.IsTextBox = true;
+            Network.Configs.Add(connectPassword);
             // This group exposes a Connect action instead of Read or Write.
             Network.HasConnect = true;
             Network.Connect = new RelayCommand(() =>
@@ -855,29 +856,29 @@ namespace LorlaTec.Protocols._232Protocol
                             return;
                         }
                         if (!taskManager.StopPolling(true)) return;
-                        SendPack cmdTemp = new SendPack();
+                        SendPack sendPack = new SendPack();
                         byte cmd = 0x67;
-                        string s = bms.SystemCfgs[12].Configs[0].SetStrValue;
-                        string s1 = bms.SystemCfgs[12].Configs[1].SetStrValue;
+                        string ssidValue = bms.SystemCfgs[12].Configs[0].SetStrValue;
+                        string passwordValue = bms.SystemCfgs[12].Configs[1].SetStrValue;
                         // The payload is two length-prefixed ASCII strings back to back, so its
                         // size is both lengths plus 2. For example, ssid "AB" and password "xyz"
                         // give 7 bytes: [2, 'A', 'B', 3, 'x', 'y', 'z'].
-                        byte[] data = new byte[s.Length + s1.Length + 2];
-                        data[0] = (byte)s.Length;
-                        byte[] temp1 = System.Text.Encoding.ASCII.GetBytes(s);
-                        Array.Copy(temp1, 0, data, 1, temp1.Length);
+                        byte[] payload = new byte[ssidValue.Length + passwordValue.Length + 2];
+                        payload[0] = (byte)ssidValue.Length;
+                        byte[] ssidBytes = System.Text.Encoding.ASCII.GetBytes(ssidValue);
+                        Array.Copy(ssidBytes, 0, payload, 1, ssidBytes.Length);
                         // The password's length byte goes straight after the SSID bytes, at offset
-                        // s.Length + 1. Its text starts one byte later, at s.Length + 2.
-                        data[s.Length + 1] = (byte)s1.Length;
-                        byte[] temp2 = System.Text.Encoding.ASCII.GetBytes(s1);
-                        Array.Copy(temp2, 0, data, s.Length + 2, temp2.Length);
+                        // ssidValue.Length + 1. Its text starts one byte later, at ssidValue.Length + 2.
+                        payload[ssidValue.Length + 1] = (byte)passwordValue.Length;
+                        byte[] passwordBytes = System.Text.Encoding.ASCII.GetBytes(passwordValue);
+                        Array.Copy(passwordBytes, 0, payload, ssidValue.Length + 2, passwordBytes.Length);
                         // Sub-command 0x0F03 marks this as the combined SSID and password frame,
                         // wrapped and framed the same way as the other module frames.
-                        byte[] data2 = GenB35CMD(data, 0x0F03);
-                        byte[] data1 = GenCommand(data2, bms.Adr, cmd);
-                        cmdTemp.Command = data1;
-                        cmdTemp.Cmd = cmd;
-                        taskManager.Transfer_Enqueue(cmdTemp);
+                        byte[] moduleCommand = GenB35CMD(payload, 0x0F03);
+                        byte[] frame = GenCommand(moduleCommand, bms.Adr, cmd);
+                        sendPack.Command = frame;
+                        sendPack.Cmd = cmd;
+                        taskManager.Transfer_Enqueue(sendPack);
                         // This uses the same three-second hold before polling resumes as the other
                         // module frames.
                         Thread.Sleep(3000);
