@@ -254,14 +254,14 @@ namespace LorlaTec.Protocols._232Protocol
             result.Add(BMS_NUM_Setting);
             #endregion
             #region 系统配置-启动放电电流设置
-            SystemSettingPack GQFZSet = new SystemSettingPack(BmsInstance);
-            GQFZSet.Title = ResourceManager.Current.GetStringResourceByKey("SysConfig_StartUpCurrentSetting");
+            SystemSettingPack startUpCurrentSetting = new SystemSettingPack(BmsInstance);
+            startUpCurrentSetting.Title = ResourceManager.Current.GetStringResourceByKey("SysConfig_StartUpCurrentSetting");
 
-            SystemConfig qdfdl = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_StartUpCurrent"), 0, BmsInstance);
-            qdfdl.SetItemSource(1, 1, 350);
-            qdfdl.CanWrite = true;
-            qdfdl.IsTextBox = true;
-            qdfdl.Write = new RelayCommand(() =>
+            SystemConfig startUpCurrent = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_StartUpCurrent"), 0, BmsInstance);
+            startUpCurrent.SetItemSource(1, 1, 350);
+            startUpCurrent.CanWrite = true;
+            startUpCurrent.IsTextBox = true;
+            startUpCurrent.Write = new RelayCommand(() =>
             {
                 BMS bms = BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = BootStrapper.Resolve<ConfigManager>();
@@ -281,8 +281,8 @@ namespace LorlaTec.Protocols._232Protocol
                     });
                 }
             });
-            qdfdl.CanRead = true;
-            qdfdl.Read = new RelayCommand(() =>
+            startUpCurrent.CanRead = true;
+            startUpCurrent.Read = new RelayCommand(() =>
             {
                 BMS bms = BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = BootStrapper.Resolve<ConfigManager>();
@@ -302,14 +302,14 @@ namespace LorlaTec.Protocols._232Protocol
                     });
                 }
             });
-            GQFZSet.Configs.Add(qdfdl);
+            startUpCurrentSetting.Configs.Add(startUpCurrent);
             // This config is registered under the key "0x99_0809" and not bound to BmsInstance.
             // The write handler looks it up by that key, so the string must match in both places.
-            SystemConfig hjqdw = new SystemConfig("0x99_0809", GlobalMaster.GetStringResourceByKey("SysConfig_LimitGear"), 0);
-            hjqdw.SetItemSource(5, 1, 100);
-            hjqdw.IsCheckBox = true;
-            hjqdw.CanWrite = true;
-            hjqdw.Write = new RelayCommand(() =>
+            SystemConfig limitGear = new SystemConfig("0x99_0809", GlobalMaster.GetStringResourceByKey("SysConfig_LimitGear"), 0);
+            limitGear.SetItemSource(5, 1, 100);
+            limitGear.IsCheckBox = true;
+            limitGear.CanWrite = true;
+            limitGear.Write = new RelayCommand(() =>
             {
                 BMS bms = BootStrapper.Resolve<BMS>();
                 TaskManager taskManager = BootStrapper.Resolve<TaskManager>();
@@ -330,10 +330,10 @@ namespace LorlaTec.Protocols._232Protocol
                     });
                 }
             });
-            hjqdw.CanRead = true;
+            limitGear.CanRead = true;
             // Read sends nothing on the link. It only sets DefaultStatus on a pool thread when
             // connected.
-            hjqdw.Read = new RelayCommand(() =>
+            limitGear.Read = new RelayCommand(() =>
             {
                 BMS bms = BootStrapper.Resolve<BMS>();
                 if (bms.IsConnect)
@@ -344,18 +344,18 @@ namespace LorlaTec.Protocols._232Protocol
                     });
                 }
             });
-            GQFZSet.Configs.Add(hjqdw);
-            result.Add(GQFZSet);
+            startUpCurrentSetting.Configs.Add(limitGear);
+            result.Add(startUpCurrentSetting);
             #endregion
             #region 系统配置-间歇充电设置
-            SystemSettingPack JXCD = new SystemSettingPack(BmsInstance);
-            JXCD.Title = ResourceManager.Current.GetStringResourceByKey("SysConfig_IntermitentChargeSetting");
+            SystemSettingPack intermittentChargeSetting = new SystemSettingPack(BmsInstance);
+            intermittentChargeSetting.Title = ResourceManager.Current.GetStringResourceByKey("SysConfig_IntermitentChargeSetting");
 
-            SystemConfig jxcdsoc = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_IntermitentChargeLimit"), 0, BmsInstance);
-            jxcdsoc.IsComboBox = true;
-            jxcdsoc.SetItemSource(75, 1, 96);
-            jxcdsoc.CanWrite = true;
-            jxcdsoc.Write = new RelayCommand(() =>
+            SystemConfig intermittentChargeLimit = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_IntermitentChargeLimit"), 0, BmsInstance);
+            intermittentChargeLimit.IsComboBox = true;
+            intermittentChargeLimit.SetItemSource(75, 1, 96);
+            intermittentChargeLimit.CanWrite = true;
+            intermittentChargeLimit.Write = new RelayCommand(() =>
             {
                 BMS bms = BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = BootStrapper.Resolve<ConfigManager>();
@@ -375,27 +375,27 @@ namespace LorlaTec.Protocols._232Protocol
                     });
                 }
             });
-            JXCD.Configs.Add(jxcdsoc);
-            result.Add(JXCD);
+            intermittentChargeSetting.Configs.Add(intermittentChargeLimit);
+            result.Add(intermittentChargeSetting);
             #endregion
             #region 系统配置-电量信息
-            SystemSettingPack DLInfo = new SystemSettingPack(BmsInstance);
-            DLInfo.Title = ResourceManager.Current.GetStringResourceByKey("SysConfig_Electricity");
-            SystemConfig Upgradeable = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_RemainingCapacity"), 0, BmsInstance);
-            Upgradeable.IsTextBox = true;
-            DLInfo.Configs.Add(Upgradeable);
-            SystemConfig Offline = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_FullyCapacity"), 0, BmsInstance);
-            Offline.IsTextBox = true;
-            DLInfo.Configs.Add(Offline);
-            SystemConfig designsoc = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_DesignCapacity"), 0, BmsInstance);
-            designsoc.IsTextBox = true;
-            DLInfo.Configs.Add(designsoc);
+            SystemSettingPack capacityInfo = new SystemSettingPack(BmsInstance);
+            capacityInfo.Title = ResourceManager.Current.GetStringResourceByKey("SysConfig_Electricity");
+            SystemConfig remainingCapacity = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_RemainingCapacity"), 0, BmsInstance);
+            remainingCapacity.IsTextBox = true;
+            capacityInfo.Configs.Add(remainingCapacity);
+            SystemConfig fullCapacity = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_FullyCapacity"), 0, BmsInstance);
+            fullCapacity.IsTextBox = true;
+            capacityInfo.Configs.Add(fullCapacity);
+            SystemConfig designCapacity = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_DesignCapacity"), 0, BmsInstance);
+            designCapacity.IsTextBox = true;
+            capacityInfo.Configs.Add(designCapacity);
 
-            DLInfo.HasRead = true;
-            DLInfo.HasWrite = true;
+            capacityInfo.HasRead = true;
+            capacityInfo.HasWrite = true;
             // One write sends remaining, full and design capacity together, so the whole pack has
             // a single Write and Read instead of one per field.
-            DLInfo.Write = new RelayCommand(() =>
+            capacityInfo.Write = new RelayCommand(() =>
             {
                 BMS bms = BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = BootStrapper.Resolve<ConfigManager>();
@@ -415,7 +415,7 @@ namespace LorlaTec.Protocols._232Protocol
                     });
                 }
             });
-            DLInfo.Read = new RelayCommand(() =>
+            capacityInfo.Read = new RelayCommand(() =>
             {
                 BMS bms = BootStrapper.Resolve<BMS>();
                 ConfigManager configManager = BootStrapper.Resolve<ConfigManager>();
@@ -437,11 +437,11 @@ namespace LorlaTec.Protocols._232Protocol
                     });
                 }
             });
-            result.Add(DLInfo);
+            result.Add(capacityInfo);
             #endregion
             #region 系统配置-循环次数
-            SystemSettingPack xhcs = new SystemSettingPack(BmsInstance);
-            xhcs.Title = ResourceManager.Current.GetStringResourceByKey("SysConfig_Circle");
+            SystemSettingPack cycleSetting = new SystemSettingPack(BmsInstance);
+            cycleSetting.Title = ResourceManager.Current.GetStringResourceByKey("SysConfig_Circle");
 
             SystemConfig cyclecount = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SysConfig_CircleTimes"), 0, BmsInstance);
             cyclecount.SetItemSource(0, 1, 65535);
@@ -471,8 +471,8 @@ namespace LorlaTec.Protocols._232Protocol
                     }
                 }
             });
-            xhcs.Configs.Add(cyclecount);
-            result.Add(xhcs);
+            cycleSetting.Configs.Add(cyclecount);
+            result.Add(cycleSetting);
             #endregion     
             #region 系统配置-产品信息
             SystemSettingPack Product = new SystemSettingPack(BmsInstance);
@@ -598,39 +598,39 @@ namespace LorlaTec.Protocols._232Protocol
             // one row in a local SQLite table, on the UI thread, connected or not.
             B35Info.Write = new RelayCommand(() =>
             {
-                var InsertSqlStr = new StringBuilder();
+                var createTableSql = new StringBuilder();
                 // The table is created on first use, so the insert below never depends on a prior
                 // setup step.
-                InsertSqlStr.AppendLine("CREATE TABLE IF NOT EXISTS 'ModelTestInfoTable' (");
-                InsertSqlStr.AppendLine("`Id` INTEGER PRIMARY KEY AUTOINCREMENT,");
-                InsertSqlStr.AppendLine("`date_time` DATE NOT NULL,");
-                InsertSqlStr.AppendLine("`MacAddress` VARCHAR(80) NOT NULL,");
-                InsertSqlStr.AppendLine("`FirmwareVersion` VARCHAR(80) NOT NULL,");
-                InsertSqlStr.AppendLine("`License` VARCHAR(80) NOT NULL,");
-                InsertSqlStr.AppendLine("`rssi` VARCHAR(80) NOT NULL,");
-                InsertSqlStr.AppendLine("`ssid` VARCHAR(80) NOT NULL,");
-                InsertSqlStr.AppendLine("`Password` VARCHAR(80) NOT NULL");
-                InsertSqlStr.AppendLine(");");
-                SQLiteHelper.ExecuteNonQuery(InsertSqlStr.ToString());
-                var sqlStr = new StringBuilder();
-                sqlStr.AppendLine("INSERT INTO ModelTestInfoTable (date_time, MacAddress, FirmwareVersion, License, rssi, ssid, Password) VALUES(");
+                createTableSql.AppendLine("CREATE TABLE IF NOT EXISTS 'ModelTestInfoTable' (");
+                createTableSql.AppendLine("`Id` INTEGER PRIMARY KEY AUTOINCREMENT,");
+                createTableSql.AppendLine("`date_time` DATE NOT NULL,");
+                createTableSql.AppendLine("`MacAddress` VARCHAR(80) NOT NULL,");
+                createTableSql.AppendLine("`FirmwareVersion` VARCHAR(80) NOT NULL,");
+                createTableSql.AppendLine("`License` VARCHAR(80) NOT NULL,");
+                createTableSql.AppendLine("`rssi` VARCHAR(80) NOT NULL,");
+                createTableSql.AppendLine("`ssid` VARCHAR(80) NOT NULL,");
+                createTableSql.AppendLine("`Password` VARCHAR(80) NOT NULL");
+                createTableSql.AppendLine(");");
+                SQLiteHelper.ExecuteNonQuery(createTableSql.ToString());
+                var insertSql = new StringBuilder();
+                insertSql.AppendLine("INSERT INTO ModelTestInfoTable (date_time, MacAddress, FirmwareVersion, License, rssi, ssid, Password) VALUES(");
                 // The timestamp is stored as text in a sortable, zero-padded form, for example
                 // '2024-01-05 09:03:07' for that local time.
-                sqlStr.AppendLine($"'{DateTime.Now:yyyy-MM-dd HH:mm:ss}',");
+                insertSql.AppendLine($"'{DateTime.Now:yyyy-MM-dd HH:mm:ss}',");
                 // Configs [1] to [6] of pack 8 are MAC, firmware, license, rssi, ssid and
                 // password. Configs[0], the current status, is not stored. Column order in the
                 // INSERT must match this order.
-                sqlStr.AppendLine("'" + EscapeSqlText(BmsInstance.SystemCfgs[8].Configs[1].SetStrValue) + "',");
-                sqlStr.AppendLine("'" + EscapeSqlText(BmsInstance.SystemCfgs[8].Configs[2].SetStrValue) + "',");
-                sqlStr.AppendLine("'" + EscapeSqlText(BmsInstance.SystemCfgs[8].Configs[3].SetStrValue) + "',");
-                sqlStr.AppendLine("'" + EscapeSqlText(BmsInstance.SystemCfgs[8].Configs[4].SetStrValue) + "',");
-                sqlStr.AppendLine("'" + EscapeSqlText(BmsInstance.SystemCfgs[8].Configs[5].SetStrValue) + "',");
-                sqlStr.AppendLine("'" + EscapeSqlText(BmsInstance.SystemCfgs[8].Configs[6].SetStrValue) + "'");
-                sqlStr.AppendLine(");");
+                insertSql.AppendLine("'" + EscapeSqlText(BmsInstance.SystemCfgs[8].Configs[1].SetStrValue) + "',");
+                insertSql.AppendLine("'" + EscapeSqlText(BmsInstance.SystemCfgs[8].Configs[2].SetStrValue) + "',");
+                insertSql.AppendLine("'" + EscapeSqlText(BmsInstance.SystemCfgs[8].Configs[3].SetStrValue) + "',");
+                insertSql.AppendLine("'" + EscapeSqlText(BmsInstance.SystemCfgs[8].Configs[4].SetStrValue) + "',");
+                insertSql.AppendLine("'" + EscapeSqlText(BmsInstance.SystemCfgs[8].Configs[5].SetStrValue) + "',");
+                insertSql.AppendLine("'" + EscapeSqlText(BmsInstance.SystemCfgs[8].Configs[6].SetStrValue) + "'");
+                insertSql.AppendLine(");");
 
                 // Success is judged by the affected row count. A single insert reports 1, and
                 // anything else shows the fault notice.
-                if (SQLiteHelper.ExecuteNonQuery(sqlStr.ToString()) > 0)
+                if (SQLiteHelper.ExecuteNonQuery(insertSql.ToString()) > 0)
                 {
                     Panuon.UI.Silver.Notice.Show(ResourceManager.Current.GetStringResourceByKey("WriteParameterSuccessful"), ResourceManager.Current.GetStringResourceByKey("WriteParameter"), 3, MessageBoxIcon.Success);
                 }
@@ -711,14 +711,14 @@ namespace LorlaTec.Protocols._232Protocol
             SystemSettingPack B35BTN = new SystemSettingPack(BmsInstance);
             B35BTN.IsHide = true;
             B35BTN.Title = ResourceManager.Current.GetStringResourceByKey("ForBlueToothName");
-            SystemConfig BTN = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("BlueToothName"), 0, BmsInstance);
-            BTN.IsText = true;
-            BTN.IsTextBox = true;
-            B35BTN.Configs.Add(BTN);
-            SystemConfig rssi2 = new SystemConfig("rssi", 0, BmsInstance);
-            rssi2.IsText = true;
-            rssi2.IsTextBox = true;
-            B35BTN.Configs.Add(rssi2);
+            SystemConfig bluetoothName = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("BlueToothName"), 0, BmsInstance);
+            bluetoothName.IsText = true;
+            bluetoothName.IsTextBox = true;
+            B35BTN.Configs.Add(bluetoothName);
+            SystemConfig bluetoothRssi = new SystemConfig("rssi", 0, BmsInstance);
+            bluetoothRssi.IsText = true;
+            bluetoothRssi.IsTextBox = true;
+            B35BTN.Configs.Add(bluetoothRssi);
             B35BTN.HasRead = true;
             B35BTN.Read = new RelayCommand(() =>
             {
@@ -741,27 +741,27 @@ namespace LorlaTec.Protocols._232Protocol
                             return;
                         }
                         if (!taskManager.StopPolling(true)) return;
-                        SendPack send_pack = new SendPack();
+                        SendPack sendPack = new SendPack();
                         byte cmd = 0x67;
                         string fieldValue = bms.SystemCfgs[10].Configs[0].SetStrValue;
                         // Payload is one length byte followed by the ASCII name. For example,
                         // "ABC" becomes [3, 'A', 'B', 'C'], 4 bytes.
-                        byte[] data1 = new byte[fieldValue.Length + 1];
+                        byte[] payload = new byte[fieldValue.Length + 1];
                         // The length is cast to a byte, so only lengths up to 255 are represented
                         // correctly. Longer names wrap the prefix.
-                        data1[0] = (byte)fieldValue.Length;
+                        payload[0] = (byte)fieldValue.Length;
                         // ASCII encoding writes one byte per character, with non-ASCII characters
                         // turned into '?'. The byte count therefore always equals
                         // fieldValue.Length, and the copy fills the buffer exactly.
-                        byte[] field = Encoding.ASCII.GetBytes(fieldValue);
-                        Array.Copy(field, 0, data1, 1, field.Length);
+                        byte[] fieldBytes = Encoding.ASCII.GetBytes(fieldValue);
+                        Array.Copy(fieldBytes, 0, payload, 1, fieldBytes.Length);
                         // The payload is wrapped with sub-code 0x0F04, then framed for the device
                         // address under command 0x67.
-                        var _sendcmd = GenB35CMD(data1, 0x0F04);
-                        var _send = GenCommand(_sendcmd, bms.Adr, cmd);
-                        send_pack.Command = _send;
-                        send_pack.Cmd = cmd;
-                        taskManager.Transfer_Enqueue(send_pack);
+                        var moduleCommand = GenB35CMD(payload, 0x0F04);
+                        var frame = GenCommand(moduleCommand, bms.Adr, cmd);
+                        sendPack.Command = frame;
+                        sendPack.Cmd = cmd;
+                        taskManager.Transfer_Enqueue(sendPack);
                         // Polling stays paused for three seconds after the frame is queued before
                         // normal traffic resumes.
                         Thread.Sleep(3000);
@@ -775,14 +775,14 @@ namespace LorlaTec.Protocols._232Protocol
             SystemSettingPack B35SSID = new SystemSettingPack(BmsInstance);
             B35SSID.IsHide = true;
             B35SSID.Title = ResourceManager.Current.GetStringResourceByKey("ForSSID");
-            SystemConfig ssid2 = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SSID"), 0, BmsInstance);
-            ssid2.IsText = true;
-            ssid2.IsTextBox = true;
-            B35SSID.Configs.Add(ssid2);
-            SystemConfig rssi3 = new SystemConfig("rssi", 0, BmsInstance);
-            rssi3.IsText = true;
-            rssi3.IsTextBox = true;
-            B35SSID.Configs.Add(rssi3);
+            SystemConfig ssidName = new SystemConfig(ResourceManager.Current.GetStringResourceByKey("SSID"), 0, BmsInstance);
+            ssidName.IsText = true;
+            ssidName.IsTextBox = true;
+            B35SSID.Configs.Add(ssidName);
+            SystemConfig ssidRssi = new SystemConfig("rssi", 0, BmsInstance);
+            ssidRssi.IsText = true;
+            ssidRssi.IsTextBox = true;
+            B35SSID.Configs.Add(ssidRssi);
             B35SSID.HasRead = true;
             B35SSID.Read = new RelayCommand(() =>
             {
@@ -805,20 +805,20 @@ namespace LorlaTec.Protocols._232Protocol
                             return;
                         }
                         if (!taskManager.StopPolling(true)) return;
-                        SendPack send_pack = new SendPack();
+                        SendPack sendPack = new SendPack();
                         byte cmd = 0x67;
                         // The SSID uses the same length-prefixed ASCII layout as the Bluetooth
                         // name, but with sub-code 0x0F05.
                         string fieldValue = bms.SystemCfgs[11].Configs[0].SetStrValue;
-                        byte[] data1 = new byte[fieldValue.Length + 1];
-                        data1[0] = (byte)fieldValue.Length;
-                        byte[] field = Encoding.ASCII.GetBytes(fieldValue);
-                        Array.Copy(field, 0, data1, 1, field.Length);
-                        var _sendcmd = GenB35CMD(data1, 0x0F05);
-                        var _send = GenCommand(_sendcmd, bms.Adr, cmd);
-                        send_pack.Command = _send;
-                        send_pack.Cmd = cmd;
-                        taskManager.Transfer_Enqueue(send_pack);
+                        byte[] payload = new byte[fieldValue.Length + 1];
+                        payload[0] = (byte)fieldValue.Length;
+                        byte[] fieldBytes = Encoding.ASCII.GetBytes(fieldValue);
+                        Array.Copy(fieldBytes, 0, payload, 1, fieldBytes.Length);
+                        var moduleCommand = GenB35CMD(payload, 0x0F05);
+                        var frame = GenCommand(moduleCommand, bms.Adr, cmd);
+                        sendPack.Command = frame;
+                        sendPack.Cmd = cmd;
+                        taskManager.Transfer_Enqueue(sendPack);
                         Thread.Sleep(3000);
                         taskManager.ContinuePolling(true);
                     });
@@ -830,14 +830,14 @@ namespace LorlaTec.Protocols._232Protocol
             SystemSettingPack B35Connect = new SystemSettingPack(BmsInstance);
             B35Connect.IsHide = true;
             B35Connect.Title = "Connect Network";
-            SystemConfig ssid3 = new SystemConfig("ssid", 0, BmsInstance);
-            ssid3.IsText = true;
-            ssid3.IsTextBox = true;
-            B35Connect.Configs.Add(ssid3);
-            SystemConfig rssi4 = new SystemConfig("password", 0, BmsInstance);
-            rssi4.IsText = true;
-            rssi4.IsTextBox = true;
-            B35Connect.Configs.Add(rssi4);
+            SystemConfig connectSsid = new SystemConfig("ssid", 0, BmsInstance);
+            connectSsid.IsText = true;
+            connectSsid.IsTextBox = true;
+            B35Connect.Configs.Add(connectSsid);
+            SystemConfig connectPassword = new SystemConfig("password", 0, BmsInstance);
+            connectPassword.IsText = true;
+            connectPassword.IsTextBox = true;
+            B35Connect.Configs.Add(connectPassword);
             B35Connect.HasConnect = true;
             B35Connect.Connect = new RelayCommand(() =>
             {
@@ -868,33 +868,33 @@ namespace LorlaTec.Protocols._232Protocol
                             return;
                         }
                         if (!taskManager.StopPolling(true)) return;
-                        SendPack send_pack = new SendPack();
+                        SendPack sendPack = new SendPack();
                         byte cmd = 0x67;
                         string ssidvalue = bms.SystemCfgs[12].Configs[0].SetStrValue;
                         string passwordvalue = bms.SystemCfgs[12].Configs[1].SetStrValue;
                         // Layout is [ssid length][ssid][password length][password]. For example,
                         // ssid "ab" and password "xyz" give 7 bytes: [2, 'a', 'b', 3, 'x', 'y',
                         // 'z'].
-                        byte[] data1 = new byte[ssidvalue.Length + passwordvalue.Length + 2];//ssid and password
-                        data1[0] = (byte)ssidvalue.Length;
+                        byte[] payload = new byte[ssidvalue.Length + passwordvalue.Length + 2];//ssid and password
+                        payload[0] = (byte)ssidvalue.Length;
 
                         byte[] ssidBytes = Encoding.ASCII.GetBytes(ssidvalue);
-                        Array.Copy(ssidBytes, 0, data1, 1, ssidBytes.Length);
+                        Array.Copy(ssidBytes, 0, payload, 1, ssidBytes.Length);
                         // The password length sits right after the SSID bytes, at index ssid
                         // length + 1 (index 3 in the example), and the password starts one byte
                         // later (index 4).
-                        data1[ssidvalue.Length + 1] = (byte)passwordvalue.Length;
+                        payload[ssidvalue.Length + 1] = (byte)passwordvalue.Length;
                         byte[] passwordBytes = Encoding.ASCII.GetBytes(passwordvalue);
-                        Array.Copy(passwordBytes, 0, data1, ssidvalue.Length + 2, passwordBytes.Length);
+                        Array.Copy(passwordBytes, 0, payload, ssidvalue.Length + 2, passwordBytes.Length);
 
                         // The combined credentials go out under sub-code 0x0F03 in a single frame,
                         // so SSID and password are never sent separately.
-                        var _sendcmd = GenB35CMD(data1, 0x0F03);
-                        var _send = GenCommand(_sendcmd, bms.Adr, cmd);
+                        var moduleCommand = GenB35CMD(payload, 0x0F03);
+                        var frame = GenCommand(moduleCommand, bms.Adr, cmd);
 
-                        send_pack.Command = _send;
-                        send_pack.Cmd = cmd;
-                        taskManager.Transfer_Enqueue(send_pack);
+                        sendPack.Command = frame;
+                        sendPack.Cmd = cmd;
+                        taskManager.Transfer_Enqueue(sendPack);
                         Thread.Sleep(3000);
                         taskManager.ContinuePolling(true);
                     });
