@@ -32,8 +32,7 @@ namespace LorlaTec.Protocols._232Protocol
         /// </summary>
         public override void AnalyseData(RecivePack _rpack)
         {
-            var cmd = _rpack.cmd;
-            switch (cmd)
+            switch (_rpack.cmd)
             {
                 case 0://协议版本
                     if (_rpack.Bytes != null)
@@ -73,10 +72,10 @@ namespace LorlaTec.Protocols._232Protocol
                         if (data != null && data.packs != null && data.packs.Length > packindex && data.packs[packindex] != null)
                         {
                             BmsInstance.CurrentAdr = _rpack.adr;
-                            double ssum = 0;
+                            double cellVoltageSum = 0;
                             foreach (var item in data.packs[packindex].SingleBatteryVoltages)
                             {
-                                ssum += item;
+                                cellVoltageSum += item;
                             }
 
                             // Sanity check before anything is stored. The sum of the cell voltages
@@ -85,7 +84,7 @@ namespace LorlaTec.Protocols._232Protocol
                             // cell sum of 41600 to 62400. A rejected frame returns without calling
                             // RestoreStatus and only bumps errIndex. The previous monitoring
                             // values therefore stay on screen.
-                            if (ssum < data.packs[packindex].PackAllVoltage * 0.8 || ssum > data.packs[packindex].PackAllVoltage * 1.2)
+                            if (cellVoltageSum < data.packs[packindex].PackAllVoltage * 0.8 || cellVoltageSum > data.packs[packindex].PackAllVoltage * 1.2)
                             {
                                 if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log == true)
                                 {
@@ -372,42 +371,42 @@ namespace LorlaTec.Protocols._232Protocol
                         // and by the real byte count. With len 40, each text gets 20 characters.
                         int len = Math.Min(_rpack.InfoLen / 2, _rpack.Bytes.Length);
                         bool IsPackInfo = false;
-                        int LEN = len - 20;
-                        string value = string.Empty;
-                        string value2 = string.Empty;
+                        int packInfoLength = len - 20;
+                        string bmsInfo = string.Empty;
+                        string packInfo = string.Empty;
                         for (int i = 0; i < len; i++)
                         {
                             if (i <= 19)
                             {
                                 // The whole buffer is decoded as ASCII and one character is taken
                                 // at position i. Non-ASCII bytes become '?'.
-                                var values = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                value += values;
+                                var character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                bmsInfo += character;
                             }
                             else
                             {
                                 IsPackInfo = true;
-                                if (i - 20 < LEN)
+                                if (i - 20 < packInfoLength)
                                 {
-                                    var values = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    value2 += values;
+                                    var character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                    packInfo += character;
                                 }
                             }
                         }
 
                         // NUL padding and spaces are stripped from both texts, including spaces
                         // inside the text.
-                        value = value.Replace("\0", "").Replace(" ", "");
+                        bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
                         // PACKInfo is assigned only when the reply is longer than 20 bytes. A
                         // short reply leaves the previous pack info in place while BMSInfo is
                         // always replaced.
                         if (IsPackInfo)
                         {
-                            value2 = value2.Replace("\0", "").Replace(" ", "");
-                            BmsInstance.PACKInfo = value2;
+                            packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                            BmsInstance.PACKInfo = packInfo;
                         }
 
-                        BmsInstance.BMSInfo = value;
+                        BmsInstance.BMSInfo = bmsInfo;
                     }
 
                     break;
@@ -428,7 +427,6 @@ namespace LorlaTec.Protocols._232Protocol
                         // truncated record is never added.
                         try
                         {
-                            byte[] value = _rpack.Bytes;
                             var Data = new SinglePackData();
                             Data.PackNo = 1;
                             int ptr = 0;
@@ -436,17 +434,17 @@ namespace LorlaTec.Protocols._232Protocol
                             // Record layout starts with six bytes: year offset from 2000, then
                             // month, day, hour, minute and second, not zero-padded. For example,
                             // 24,3,5,9,7,0 gives "2024-3-5 9:7:0".
-                            time += value[ptr++] + 2000;
+                            time += _rpack.Bytes[ptr++] + 2000;
                             time += "-";
-                            time += value[ptr++].ToString();
+                            time += _rpack.Bytes[ptr++].ToString();
                             time += "-";
-                            time += value[ptr++].ToString();
+                            time += _rpack.Bytes[ptr++].ToString();
                             time += " ";
-                            time += value[ptr++].ToString();
+                            time += _rpack.Bytes[ptr++].ToString();
                             time += ":";
-                            time += value[ptr++].ToString();
+                            time += _rpack.Bytes[ptr++].ToString();
                             time += ":";
-                            time += value[ptr++].ToString();
+                            time += _rpack.Bytes[ptr++].ToString();
                             Data.DataTime = time;
                             // Index is 1-based from the count at parse time. BoardData.Add is
                             // queued to the UI thread, so records parsed before earlier adds have
@@ -455,50 +453,50 @@ namespace LorlaTec.Protocols._232Protocol
 
                             // A count byte comes first, then that many big-endian 16-bit cell
                             // values. The same pattern follows for the temperature sensors.
-                            int volsCount = value[ptr++];
+                            int volsCount = _rpack.Bytes[ptr++];
                             for (int i = 0; i < volsCount; i++)
                             {
                                 // Values are big-endian: high byte first. For example, 0x0D,0x16
                                 // gives 3350.
-                                Data.SingleBMSVoltages.Add(((value[ptr++] << 8) + (value[ptr++])));
+                                Data.SingleBMSVoltages.Add(((_rpack.Bytes[ptr++] << 8) + (_rpack.Bytes[ptr++])));
                             }
 
-                            int tmpCount = value[ptr++];
+                            int tmpCount = _rpack.Bytes[ptr++];
                             for (int i = 0; i < tmpCount; i++)
                             {
                                 // Temperature here is tenths of a kelvin minus 273.0 K. For
                                 // example, 0x0BA4 (2980) gives 25.0.
-                                var tmp = ((((value[ptr++] << 8) + value[ptr++]) - 2730) / 10.0);
-                                Data.Temperatures.Add((tmp));
+                                var temperature = ((((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]) - 2730) / 10.0);
+                                Data.Temperatures.Add((temperature));
                             }
 
                             // The Int16 cast makes current signed. For example, 0xFC18 is -1000,
                             // which gives -10.0.
-                            Data.Current = (Int16)((value[ptr++] << 8) + (value[ptr++])) / 100.0;
-                            Data.TotalVoltage = ((value[ptr++] << 8) + value[ptr++]) / 1000.0;
+                            Data.Current = (Int16)((_rpack.Bytes[ptr++] << 8) + (_rpack.Bytes[ptr++])) / 100.0;
+                            Data.TotalVoltage = ((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]) / 1000.0;
                             // Capacities are stored as raw × 10. For example, 0x01F4 (500) gives
                             // 5000.
-                            Data.RemainingCapacity = ((value[ptr++] << 8) + value[ptr++]) * 10;
-                            Data.FullCapacity = ((value[ptr++] << 8) + value[ptr++]) * 10;
+                            Data.RemainingCapacity = ((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]) * 10;
+                            Data.FullCapacity = ((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]) * 10;
                             // SOC is recomputed from the two capacities instead of read from the
                             // record, then rounded and clamped to 0..100. Zero full capacity with
                             // non-zero remaining gives infinity, which the clamp turns into 100.
-                            var soc = Math.Round((double)Data.RemainingCapacity / (double)Data.FullCapacity * 100.0, 0);
+                            var soc = Math.Round(Data.RemainingCapacity / Data.FullCapacity * 100.0, 0);
                             if (soc > 100) { soc = 100; }
 
                             if (soc < 0) { soc = 0; }
                             Data.SOC = soc;
-                            byte state1 = value[ptr++];//状态1：充放电状态
-                            byte state2 = value[ptr++];//状态2：保护状态
-                            byte adr = value[ptr++]; //ADDR
-                            byte state4 = value[ptr++];//状态4：告警状态
-                            byte state5 = value[ptr++];//状态5：告警状态
+                            byte state1 = _rpack.Bytes[ptr++];//状态1：充放电状态
+                            byte state2 = _rpack.Bytes[ptr++];//状态2：保护状态
+                            byte adr = _rpack.Bytes[ptr++]; //ADDR
+                            byte state4 = _rpack.Bytes[ptr++];//状态4：告警状态
+                            byte state5 = _rpack.Bytes[ptr++];//状态5：告警状态
                             byte state6 = 0;
                             // The sixth state byte is optional. Older records end before it and
                             // leave it 0.
-                            if (value.Count() >= (ptr + 1))
+                            if (_rpack.Bytes.Count() >= (ptr + 1))
                             {
-                                state6 = value[ptr++];
+                                state6 = _rpack.Bytes[ptr++];
                             }
 
                             // Max and Min throw on an empty voltage list. A record with a cell
@@ -541,26 +539,25 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var value = _rpack.Bytes;
                         // The time reply needs at least six bytes. Unlike 0xA1, fields are
                         // zero-padded with D2. For example, 24,3,5,9,7,0 gives "2024-03-05
                         // 09:07:00".
-                        if (value.Length < 6)
+                        if (_rpack.Bytes.Length < 6)
                         {
                             break;
                         }
                         var timeStr = string.Empty;
-                        timeStr += value[0] + 2000;
+                        timeStr += _rpack.Bytes[0] + 2000;
                         timeStr += "-";
-                        timeStr += value[1].ToString("D2");
+                        timeStr += _rpack.Bytes[1].ToString("D2");
                         timeStr += "-";
-                        timeStr += value[2].ToString("D2");
+                        timeStr += _rpack.Bytes[2].ToString("D2");
                         timeStr += " ";
-                        timeStr += value[3].ToString("D2");
+                        timeStr += _rpack.Bytes[3].ToString("D2");
                         timeStr += ":";
-                        timeStr += value[4].ToString("D2");
+                        timeStr += _rpack.Bytes[4].ToString("D2");
                         timeStr += ":";
-                        timeStr += value[5].ToString("D2");
+                        timeStr += _rpack.Bytes[5].ToString("D2");
                         BmsInstance.BMSTime = timeStr;
                         // Success and error banners are toggled from a pool thread. Success shows
                         // for 1 s and errors for 2 s. A second reply within that window can end
@@ -615,25 +612,24 @@ namespace LorlaTec.Protocols._232Protocol
                         // The progress text is updated even when the reply is too short to parse
                         // or carries an error code.
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
-                        byte[] value = _rpack.Bytes;
                         // Cell threshold scheme layout, exactly 8 bytes. It is an enable byte,
                         // then three big-endian values for warning, protect and recovery in
                         // thousandths, then a delay byte × 100. For example, 0x0E42 (3650) gives
                         // "3.650" and a delay byte of 20 gives "2000".
-                        if (value.Length < 8)
+                        if (_rpack.Bytes.Length < 8)
                         {
                             break;
                         }
                         int ptr = 0;
-                        BmsInstance.FormCfg1[0].IsEnable = value[ptr++] != 0;
-                        ushort data = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(data / 1000.0, 3).ToString("F3"));
-                        ushort data1 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(data1 / 1000.0, 3).ToString("F3"));
-                        ushort data2 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(data2 / 1000.0, 3).ToString("F3"));
-                        byte data3 = value[ptr++];
-                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((data3 * 100).ToString());
+                        BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[ptr++] != 0;
+                        ushort warning = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        ushort protection = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
+                        ushort recovery = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        byte delay = _rpack.Bytes[ptr++];
+                        BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
                     }
 
                     break;
@@ -671,23 +667,22 @@ namespace LorlaTec.Protocols._232Protocol
                         }
  
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
-                        byte[] value = _rpack.Bytes;
-                        if (value.Length < 8)
+                        if (_rpack.Bytes.Length < 8)
                         {
                             break;
                         }
                         int ptr = 0;
                         // FormCfg1 slot 1 holds the group charge scheme. Slot 0 is 0xD1, slot 2 is
                         // 0xD5 and slot 3 is 0xD7.
-                        BmsInstance.FormCfg1[1].IsEnable = value[ptr++] != 0;
-                        ushort data = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(data / 1000.0, 3).ToString("F3"));
-                        ushort data1 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(data1 / 1000.0, 3).ToString("F3"));
-                        ushort data2 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(data2 / 1000.0, 3).ToString("F3"));
-                        byte data3 = value[ptr++];
-                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((data3 * 100).ToString());
+                        BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[ptr++] != 0;
+                        ushort warning = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        ushort protection = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
+                        ushort recovery = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        byte delay = _rpack.Bytes[ptr++];
+                        BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
                     }
 
                     break;
@@ -725,21 +720,20 @@ namespace LorlaTec.Protocols._232Protocol
                         }
 
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
-                        byte[] value = _rpack.Bytes;
-                        if (value.Length < 8)
+                        if (_rpack.Bytes.Length < 8)
                         {
                             break;
                         }
                         int ptr = 0;
-                        BmsInstance.FormCfg1[2].IsEnable = value[ptr++] != 0;
-                        ushort data = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(data / 1000.0, 3).ToString("F3"));
-                        ushort data1 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(data1 / 1000.0, 3).ToString("F3"));
-                        ushort data2 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(data2 / 1000.0, 3).ToString("F3"));
-                        byte data3 = value[ptr++];
-                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((data3 * 100).ToString());
+                        BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[ptr++] != 0;
+                        ushort warning = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        ushort protection = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
+                        ushort recovery = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        byte delay = _rpack.Bytes[ptr++];
+                        BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
                     }
 
                     break;
@@ -777,21 +771,20 @@ namespace LorlaTec.Protocols._232Protocol
                         }
 
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-                        byte[] value = _rpack.Bytes;
-                        if (value.Length < 8)
+                        if (_rpack.Bytes.Length < 8)
                         {
                             break;
                         }
                         int ptr = 0;
-                        BmsInstance.FormCfg1[3].IsEnable = value[ptr++] != 0;
-                        ushort data = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(data / 1000.0, 3).ToString("F3"));
-                        ushort data1 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(data1 / 1000.0, 3).ToString("F3"));
-                        ushort data2 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(data2 / 1000.0, 3).ToString("F3"));
-                        byte data3 = value[ptr++];
-                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((data3 * 100).ToString());
+                        BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[ptr++] != 0;
+                        ushort warning = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        ushort protection = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
+                        ushort recovery = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        byte delay = _rpack.Bytes[ptr++];
+                        BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
                     }
                     break;
                 case 0xD8://均衡方案写
@@ -828,21 +821,20 @@ namespace LorlaTec.Protocols._232Protocol
                         }
 
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-                        byte[] value = _rpack.Bytes;
                         // Balance scheme layout, 6 bytes. It is an enable byte, two raw big-endian
                         // values stored unscaled, then a byte × 100.
-                        if (value.Length < 6)
+                        if (_rpack.Bytes.Length < 6)
                         {
                             break;
                         }
                         int ptr = 0;
-                        BmsInstance.BmsCfgs[0].IsEnable = value[ptr++] != 0;
-                        ushort data = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(data);
-                        ushort data1 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(data1);
-                        byte data2 = value[ptr++];
-                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(data2 * 100);
+                        BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[ptr++] != 0;
+                        ushort warning = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
+                        ushort protection = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(protection);
+                        byte delay = _rpack.Bytes[ptr++];
+                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
                     }
                     break;
                 case 0xDA://充电器电流方案
@@ -879,22 +871,21 @@ namespace LorlaTec.Protocols._232Protocol
                         }
 
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-                        byte[] value = _rpack.Bytes;
-                        if (value.Length < 6)
+                        if (_rpack.Bytes.Length < 6)
                         {
                             break;
                         }
                         int ptr = 0;
-                        BmsInstance.BmsCfgs[2].IsEnable = value[ptr++] != 0;
+                        BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[ptr++] != 0;
                         // Charger current values are read as signed 16-bit and stored as
                         // magnitudes, so direction is dropped. For example, 0xFF38 is -200 and is
                         // stored as 200.
-                        Int16 data = (Int16)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(data));
-                        Int16 data1 = (Int16)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(data1));
-                        byte data2 = value[ptr++];
-                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(data2 * 100);
+                        Int16 warning = (Int16)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
+                        Int16 protection = (Int16)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protection));
+                        byte delay = _rpack.Bytes[ptr++];
+                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
                     }
 
                     break;
@@ -932,33 +923,32 @@ namespace LorlaTec.Protocols._232Protocol
                         }
 
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
-                        byte[] value = _rpack.Bytes;
                         // Temperature threshold reply, 13 bytes. It is one enable byte, then two
                         // groups of three big-endian values: warning, protect and recovery, each
                         // in tenths of a kelvin minus 273. For example, 3230 gives "50.00" and
                         // 2530 gives "-20.00".
-                        if (value.Length < 13)
+                        if (_rpack.Bytes.Length < 13)
                         {
                             break;
                         }
                         int ptr = 0;
-                        BmsInstance.FormCfg2[0].IsEnable = value[ptr++] != 0;//电池高温警告
-                        ushort data = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(data / 10.0, 2) - 273).ToString("F2"));
-                        ushort data1 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(data1 / 10.0, 2) - 273).ToString("F2"));
-                        ushort data2 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(data2 / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[ptr++] != 0;//电池高温警告
+                        ushort warning = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                        ushort protection = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(protection / 10.0, 2) - 273).ToString("F2"));
+                        ushort recovery = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
 
                         // The second group has no enable byte of its own and always mirrors the
                         // first group's enable flag.
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;//电池低温警告
-                        ushort data3 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(data3 / 10.0, 2) - 273).ToString("F2"));
-                        ushort data4 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(data4 / 10.0, 2) - 273).ToString("F2"));
-                        ushort data5 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(data5 / 10.0, 2) - 273).ToString("F2"));
+                        ushort secondWarning = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(secondWarning / 10.0, 2) - 273).ToString("F2"));
+                        ushort secondProtection = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(secondProtection / 10.0, 2) - 273).ToString("F2"));
+                        ushort secondRecovery = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(secondRecovery / 10.0, 2) - 273).ToString("F2"));
                     }
 
                     break;
@@ -996,28 +986,27 @@ namespace LorlaTec.Protocols._232Protocol
                         }
 
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-                        byte[] value = _rpack.Bytes;
-                        if (value.Length < 13)
+                        if (_rpack.Bytes.Length < 13)
                         {
                             break;
                         }
                         int ptr = 0;
-                        BmsInstance.FormCfg2[1].IsEnable = value[ptr++] != 0;//温度充电启动警告
-                        ushort data = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(data / 10.0, 2) - 273).ToString("F2"));
-                        ushort data1 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(data1 / 10.0, 2) - 273).ToString("F2"));
-                        ushort data2 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(data2 / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[ptr++] != 0;//温度充电启动警告
+                        ushort warning = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                        ushort protection = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(protection / 10.0, 2) - 273).ToString("F2"));
+                        ushort recovery = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
 
                         // Same layout as 0xDD. FormCfg2 slots 1 and 3 share one enable flag.
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;//温度充电停止警告
-                        ushort data3 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(data3 / 10.0, 2) - 273).ToString("F2"));
-                        ushort data4 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(data4 / 10.0, 2) - 273).ToString("F2"));
-                        ushort data5 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(data5 / 10.0, 2) - 273).ToString("F2"));
+                        ushort secondWarning = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(secondWarning / 10.0, 2) - 273).ToString("F2"));
+                        ushort secondProtection = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(secondProtection / 10.0, 2) - 273).ToString("F2"));
+                        ushort secondRecovery = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(secondRecovery / 10.0, 2) - 273).ToString("F2"));
                     }
 
                     break;
@@ -1055,18 +1044,17 @@ namespace LorlaTec.Protocols._232Protocol
                         }
 
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-                        byte[] value = _rpack.Bytes;
                         // Line-loss reply, 3 bytes. It is a signed 16-bit value stored as a
                         // magnitude, then a byte × 25. For example, 8 gives 200.
-                        if (value.Length < 3)
+                        if (_rpack.Bytes.Length < 3)
                         {
                             break;
                         }
                         int ptr = 0;
-                        Int16 data = (Int16)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(data));
-                        byte data1 = value[ptr++];
-                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(data1 * 25);
+                        Int16 protection = (Int16)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(protection));
+                        byte delay = _rpack.Bytes[ptr++];
+                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(delay * 25);
                     }
                     break;
                 case 0xE4://电源循环充电充电器电流限制写
@@ -1103,15 +1091,14 @@ namespace LorlaTec.Protocols._232Protocol
                         }
 
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-                        byte[] value = _rpack.Bytes;
-                        if (value.Length < 1)
+                        if (_rpack.Bytes.Length < 1)
                         {
                             break;
                         }
                         int ptr = 0;
                         // A single byte × 25. For example, 40 gives 1000.
-                        byte data = value[ptr++];
-                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(data * 25);
+                        byte shortCircuitDelay = _rpack.Bytes[ptr++];
+                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
                     }
 
                     break;
@@ -1150,18 +1137,17 @@ namespace LorlaTec.Protocols._232Protocol
                         }
 
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
-                        byte[] value = _rpack.Bytes;
-                        if (value.Length < 4)
+                        if (_rpack.Bytes.Length < 4)
                         {
                             break;
                         }
                         int ptr = 0;
                         // Internal resistance reply, 4 bytes. The first value is in thousandths
                         // (1500 gives 1.5) and the second is stored raw.
-                        ushort data = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(data / 1000.0);
-                        ushort data1 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(data1);
+                        ushort sleepVoltage = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.BmsCfgs[3].Configs[2].SetValue(sleepVoltage / 1000.0);
+                        ushort sleepDelay = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
                     }
                     break;
                 case 0xB5://SOH标定写
@@ -1199,18 +1185,17 @@ namespace LorlaTec.Protocols._232Protocol
                         }
 
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-                        byte[] value = _rpack.Bytes;
-                        if (value.Length < 4)
+                        if (_rpack.Bytes.Length < 4)
                         {
                             break;
                         }
                         int ptr = 0;
                         // SOH calibration reply uses the same 4-byte shape as 0xA0. The first
                         // value is in thousandths and the second is raw.
-                        ushort data = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(data / 1000.0);
-                        ushort data1 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(data1);
+                        ushort balanceStartVoltage = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(balanceStartVoltage / 1000.0);
+                        ushort balanceVoltageDiff = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
                     }
                     break;
                 case 0xAE://BMS通用参数写
@@ -1247,20 +1232,19 @@ namespace LorlaTec.Protocols._232Protocol
                         }
 
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-                        byte[] value = _rpack.Bytes;
                         // General parameter reply, 5 bytes. A value in thousandths, a raw 16-bit
                         // value and a raw byte.
-                        if (value.Length < 5)
+                        if (_rpack.Bytes.Length < 5)
                         {
                             break;
                         }
                         int ptr = 0;
-                        ushort data = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(data / 1000.0);
-                        ushort data1 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(data1);
-                        byte data2 = value[ptr++];
-                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(data2);
+                        ushort cutOffVoltage = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / 1000.0);
+                        ushort cutOffCurrent = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
+                        byte lowSocWarning = _rpack.Bytes[ptr++];
+                        BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowSocWarning);
                     }
 
                     break;
@@ -1298,21 +1282,20 @@ namespace LorlaTec.Protocols._232Protocol
                         }
 
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-                        byte[] value = _rpack.Bytes;
                         // Discharge temperature reply, 7 bytes. It is one enable byte and a single
                         // warning, protect and recovery group, scaled as in 0xDD.
-                        if (value.Length < 7)
+                        if (_rpack.Bytes.Length < 7)
                         {
                             break;
                         }
                         int ptr = 0;
-                        BmsInstance.FormCfg2[4].IsEnable = value[ptr++] != 0;//电池低温放电警告
-                        ushort data = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(data / 10.0, 2) - 273).ToString("F2"));
-                        ushort data1 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(data1 / 10.0, 2) - 273).ToString("F2"));
-                        ushort data2 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(data2 / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[ptr++] != 0;//电池低温放电警告
+                        ushort warning = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                        ushort protection = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(protection / 10.0, 2) - 273).ToString("F2"));
+                        ushort recovery = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xE6:
@@ -1352,37 +1335,35 @@ namespace LorlaTec.Protocols._232Protocol
                         }
 
                         BmsInstance.ReadStatu = string.Empty;
-                        byte[] value = _rpack.Bytes;
-                        if (value.Length < 13)
+                        if (_rpack.Bytes.Length < 13)
                         {
                             break;
                         }
                         int ptr = 0;
                         // Environment temperature reply, 13 bytes like 0xDD. Slot 6 is filled
                         // first and slot 5 reuses its enable flag.
-                        BmsInstance.FormCfg2[6].IsEnable = value[ptr++] != 0;//环境温度充电警告
-                        ushort data = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(data / 10.0, 2) - 273).ToString("F2"));
-                        ushort data1 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(data1 / 10.0, 2) - 273).ToString("F2"));
-                        ushort data2 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(data2 / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[ptr++] != 0;//环境温度充电警告
+                        ushort warning = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                        ushort protection = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(protection / 10.0, 2) - 273).ToString("F2"));
+                        ushort recovery = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
 
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                        ushort data3 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(data3 / 10.0, 2) - 273).ToString("F2"));
-                        ushort data4 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(data4 / 10.0, 2) - 273).ToString("F2"));
-                        ushort data5 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(data5 / 10.0, 2) - 273).ToString("F2"));
+                        ushort secondWarning = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(secondWarning / 10.0, 2) - 273).ToString("F2"));
+                        ushort secondProtection = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(secondProtection / 10.0, 2) - 273).ToString("F2"));
+                        ushort secondRecovery = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(secondRecovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xA6://告警阈值方案写
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] value = _rpack.Bytes;
-                        if (value.Length < 6)
+                        if (_rpack.Bytes.Length < 6)
                         {
                             break;
                         }
@@ -1390,12 +1371,12 @@ namespace LorlaTec.Protocols._232Protocol
                         // Alarm threshold reply, three big-endian values each stored × 10. For
                         // example, 0x0064 (100) gives 1000. Success is shown only when all six
                         // bytes are present.
-                        ushort data = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = data * 10;
-                        ushort data1 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = data1 * 10;
-                        ushort data2 = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = data2 * 10;
+                        ushort remainingCapacity = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = remainingCapacity * 10;
+                        ushort fullCapacity = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = fullCapacity * 10;
+                        ushort designCapacity = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = designCapacity * 10;
                         Task.Factory.StartNew(() =>
                             {
                                 BmsInstance.ShowSuccess = true;
@@ -1409,16 +1390,15 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] value = _rpack.Bytes;
-                        if (value.Length < 2)
+                        if (_rpack.Bytes.Length < 2)
                         {
                             break;
                         }
                         int ptr = 0;
                         // A single raw 16-bit value. Success is shown only when both bytes are
                         // present.
-                        ushort data = (ushort)((value[ptr++] << 8) + value[ptr++]);
-                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = data;
+                        ushort startUpCurrent = (ushort)((_rpack.Bytes[ptr++] << 8) + _rpack.Bytes[ptr++]);
+                        BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
                         Task.Factory.StartNew(() =>
                             {
                                 BmsInstance.ShowSuccess = true;
@@ -1432,15 +1412,14 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] value = _rpack.Bytes;
                         int ptr = 0;
                         // Protocol setting reply: a CAN code, an RS485 code and a mode byte, in
                         // that order. Any other length sets all three selections to -1.
-                        if (value.Length == 3)
+                        if (_rpack.Bytes.Length == 3)
                         {
-                            var CanProtocol = value[ptr++];
-                            var RS485Protocol = value[ptr++];
-                            BmsInstance.ProtocolSetting.Mode = value[ptr++];
+                            var CanProtocol = _rpack.Bytes[ptr++];
+                            var RS485Protocol = _rpack.Bytes[ptr++];
+                            BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[ptr++];
                             // Device codes are mapped to list indexes. If a code appears twice,
                             // the last match wins. If a code has no match, the previous selection
                             // is kept rather than reset.
@@ -1477,24 +1456,23 @@ namespace LorlaTec.Protocols._232Protocol
                         // nothing beyond RestoreStatus.
                         if (_rpack.num == 0)
                         {
-                            var value = _rpack.Bytes;
-                            if (value.Length == 0)
+                            if (_rpack.Bytes.Length == 0)
                             {
                                 break;
                             }
                             // The first payload byte selects the reply kind. 0xE5 is a text reply
                             // checked against a fixed prefix, 0xEF is anti-theft state, and
                             // anything else may be a key reply.
-                            switch (value[0])
+                            switch (_rpack.Bytes[0])
                             {
                                 case 0xE5:
-                                    if (value.Length > 25)
+                                    if (_rpack.Bytes.Length > 25)
                                     {
-                                        byte[] str = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A }; //"复位寄存器的值是:"
+                                        byte[] resetReplyPrefix = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A }; //"复位寄存器的值是:"
                                         // Success only when the reply is longer than 25 bytes and
                                         // its first 25 bytes match the prefix exactly. A reply of
                                         // 25 bytes or fewer shows neither banner.
-                                        if (value.Take(25).SequenceEqual(str))
+                                        if (_rpack.Bytes.Take(25).SequenceEqual(resetReplyPrefix))
                                         {
                                             Task.Factory.StartNew(() =>
                                                 {
@@ -1516,23 +1494,23 @@ namespace LorlaTec.Protocols._232Protocol
 
                                     break;
                                 case 0xEF:
-                                    if (value.Length < 5)
+                                    if (_rpack.Bytes.Length < 5)
                                     {
                                         break;
                                     }
                                     // Anti-theft layout, at least 5 bytes after the kind byte: a
                                     // big-endian threshold, an enable byte and a protected byte.
                                     // Only the value 1 counts as Enable.
-                                    CommunicationAntiTheftThreshold = (value[1] << 8) + value[2];
-                                    CommunicationAntiTheftEnableState = value[3] == 1 ? "Enable" : "Disable";
-                                    CommunicationAntiTheftProtectedState = value[4] == 1 ? "Enable" : "Disable";
+                                    CommunicationAntiTheftThreshold = (_rpack.Bytes[1] << 8) + _rpack.Bytes[2];
+                                    CommunicationAntiTheftEnableState = _rpack.Bytes[3] == 1 ? "Enable" : "Disable";
+                                    CommunicationAntiTheftProtectedState = _rpack.Bytes[4] == 1 ? "Enable" : "Disable";
                                     break;
                                 default:
                                     // Only a reply of exactly 6 bytes is taken as the key. It is
                                     // passed through GlobalMaster.Jiami and stored in RandomChar.
-                                    if (value.Length == 6)//随机加密密钥6字节
+                                    if (_rpack.Bytes.Length == 6)//随机加密密钥6字节
                                     {
-                                        RandomChar = GlobalMaster.Jiami(value).ToArray();
+                                        RandomChar = GlobalMaster.Jiami(_rpack.Bytes).ToArray();
                                     }
 
                                     break;
