@@ -54,8 +54,8 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         // The whole body is decoded as ASCII with NULs and spaces stripped before
                         // it is stored.
-                        var _str = (Encoding.ASCII.GetString(_rpack.Bytes, 0, _rpack.Bytes.Length) ?? "").Replace("\0", "").Replace(" ", "");
-                        BmsInstance.OldProtocol = _str;
+                        var protocolVersion = (Encoding.ASCII.GetString(_rpack.Bytes, 0, _rpack.Bytes.Length) ?? "").Replace("\0", "").Replace(" ", "");
+                        BmsInstance.OldProtocol = protocolVersion;
                     }
                     break;
                 case 0x90:
@@ -262,8 +262,8 @@ namespace LorlaTec.Protocols._232Protocol
                             // The two equalisation bytes are turned into one flag per cell for
                             // passive balancing and one per cell for active balancing, indexed by
                             // cell position.
-                            var eqS = BalancedStatus2Array(new byte[2] { _packAlarms.packs[0].EqualisationStates1, _packAlarms.packs[0].EqualisationStates2 });
-                            var eqV = BalancedStatus2Array(new byte[2] { _packAlarms.packs[0].ActiveEqualisationStates1, _packAlarms.packs[0].ActiveEqualisationStates2 });
+                            var balanceFlags = BalancedStatus2Array(new byte[2] { _packAlarms.packs[0].EqualisationStates1, _packAlarms.packs[0].EqualisationStates2 });
+                            var activeBalanceFlags = BalancedStatus2Array(new byte[2] { _packAlarms.packs[0].ActiveEqualisationStates1, _packAlarms.packs[0].ActiveEqualisationStates2 });
                             // Per-cell alarms and balance flags are applied only when the shown
                             // cell count equals the alarm count. A 0x44 reply that arrives before
                             // the cell list has been built from 0x42 is skipped for this part.
@@ -272,8 +272,8 @@ namespace LorlaTec.Protocols._232Protocol
                                 for (int i = 0; i < _packAlarms.packs[0].SingleBatteryAlarms.Length; i++)
                                 {
                                     BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].Alarm = _packAlarms.packs[0].SingleBatteryAlarms[i];
-                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].IsBalanced = eqS[i];
-                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].IsActiveBalanced = eqV[i];
+                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].IsBalanced = balanceFlags[i];
+                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].IsActiveBalanced = activeBalanceFlags[i];
                                 }
                             }
                             // Temperature alarms need the same count match as the cell alarms. The
@@ -339,8 +339,8 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         // The version is a fixed 20-byte ASCII field; NULs and spaces are
                         // stripped.
-                        var _str = (Encoding.ASCII.GetString(_rpack.Bytes, 0, 20) ?? "").Replace("\0", "").Replace(" ", "");
-                        BmsInstance.SoftWareVersion = _str;
+                        var softwareVersion = (Encoding.ASCII.GetString(_rpack.Bytes, 0, 20) ?? "").Replace("\0", "").Replace(" ", "");
+                        BmsInstance.SoftWareVersion = softwareVersion;
                     }
                     break;
                 case 0xC6:
@@ -367,38 +367,38 @@ namespace LorlaTec.Protocols._232Protocol
                         // The byte count is half of InfoLen, capped at the buffer length, so a
                         // short buffer limits the read.
                         int _size = Math.Min(_rpack.InfoLen / 2, _rpack.Bytes.Length);
-                        bool isRead2 = false;
-                        int num2 = _size - 20;
-                        string _str1 = string.Empty;
-                        string _str2 = string.Empty;
+                        bool hasPackInfo = false;
+                        int packInfoLength = _size - 20;
+                        string bmsInfo = string.Empty;
+                        string packInfo = string.Empty;
                         // The first 20 characters form the BMS text and every character after that
                         // forms the PACK text. Example: size 40 gives 20 characters each.
                         for (int i = 0; i < _size; i++)
                         {
                             if (i <= 19)
                             {
-                                string k = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                _str1 += k;
+                                string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                bmsInfo += character;
                             }
                             else
                             {
-                                isRead2 = true;
-                                if (i - 20 < num2)
+                                hasPackInfo = true;
+                                if (i - 20 < packInfoLength)
                                 {
-                                    string k = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    _str2 += k;
+                                    string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                    packInfo += character;
                                 }
                             }
                         }
-                        _str1 = _str1.Replace("\0", "").Replace(" ", "");
+                        bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
                         // PACKInfo is updated only when more than 20 bytes arrived; a shorter
                         // reply leaves it unchanged.
-                        if (isRead2)
+                        if (hasPackInfo)
                         {
-                            _str2 = _str2.Replace("\0", "").Replace(" ", "");
-                            BmsInstance.PACKInfo = _str2;
+                            packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                            BmsInstance.PACKInfo = packInfo;
                         }
-                        BmsInstance.BMSInfo = _str1;
+                        BmsInstance.BMSInfo = bmsInfo;
                     }
                     break;
                 case 0xA1:
@@ -418,25 +418,24 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         try
                         {
-                            byte[] data = _rpack.Bytes;
                             SinglePackData records = new SinglePackData();
                             records.PackNo = 1;
-                            int index1 = 0;
+                            int index = 0;
                             string _time = string.Empty;
                             // The record time is year-2000, month, day, hour, minute, second, one
                             // byte each. Parts are not zero-padded. Example: 24,5,3,7,8,9 gives
                             // "2024-5-3 7:8:9".
-                            _time += (data[index1++] + 2000).ToString();
+                            _time += (_rpack.Bytes[index++] + 2000).ToString();
                             _time += "-";
-                            _time += data[index1++].ToString();
+                            _time += _rpack.Bytes[index++].ToString();
                             _time += "-";
-                            _time += data[index1++].ToString();
+                            _time += _rpack.Bytes[index++].ToString();
                             _time += " ";
-                            _time += data[index1++].ToString();
+                            _time += _rpack.Bytes[index++].ToString();
                             _time += ":";
-                            _time += data[index1++].ToString();
+                            _time += _rpack.Bytes[index++].ToString();
                             _time += ":";
-                            _time += data[index1++].ToString();
+                            _time += _rpack.Bytes[index++].ToString();
                             records.DataTime = _time;
                             // Records are numbered in arrival order, starting at 1 after those
                             // already held.
@@ -444,27 +443,27 @@ namespace LorlaTec.Protocols._232Protocol
 
                             // The record body is a cell count, that many 16-bit big-endian cell
                             // voltages, a sensor count, then that many temperatures.
-                            int count = data[index1++];
-                            for (int i = 0; i < count; i++)
+                            int cellCount = _rpack.Bytes[index++];
+                            for (int i = 0; i < cellCount; i++)
                             {
-                                records.SingleBMSVoltages.Add((ushort)(data[index1++] << 8) + data[index1++]);
+                                records.SingleBMSVoltages.Add((ushort)(_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                             }
-                            int countTemperature = data[index1++];
+                            int countTemperature = _rpack.Bytes[index++];
                             for (int i = 0; i < countTemperature; i++)
                             {
                                 // Record temperatures use the same tenths-of-kelvin scale as the
                                 // live data. Example: 3030 gives (3030 - 2730) / 10 = 30.0.
-                                var temperature = ((ushort)((data[index1++] << 8) + data[index1++]) - 2730) / 10.0;
+                                var temperature = ((ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]) - 2730) / 10.0;
                                 records.Temperatures.Add(temperature);
                             }
                             // Current is a signed 16-bit value in hundredths of an amp. Example:
                             // 0xFF38 gives -200, so -2.00 A.
-                            records.Current = ((short)((data[index1++] << 8) + data[index1++])) / 100.0;
+                            records.Current = ((short)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++])) / 100.0;
                             // Total voltage is in millivolts. Capacities are stored in units of
                             // 10. Example: raw 5000 gives 50000.
-                            records.TotalVoltage = ((ushort)((data[index1++] << 8) + data[index1++])) / 1000.0;
-                            records.RemainingCapacity = ((ushort)((data[index1++] << 8) + data[index1++])) * 10;
-                            records.FullCapacity = ((ushort)((data[index1++] << 8) + data[index1++])) * 10;
+                            records.TotalVoltage = ((ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++])) / 1000.0;
+                            records.RemainingCapacity = ((ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++])) * 10;
+                            records.FullCapacity = ((ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++])) * 10;
                             // SOC is remaining over full capacity, rounded to a whole percent and
                             // clamped to 0..100.
                             var soc = Math.Round((records.RemainingCapacity / records.FullCapacity) * 100, 0);
@@ -474,28 +473,28 @@ namespace LorlaTec.Protocols._232Protocol
                             // Each of these five state bytes is read without a length check. A
                             // record too short for them throws, and the catch below stops record
                             // reading.
-                            byte and = data[index1++];
-                            byte bms = data[index1++];
-                            byte can = data[index1++];
-                            byte chk = data[index1++];
-                            byte cmd = data[index1++];
-                            byte end = 0;
+                            byte protect1 = _rpack.Bytes[index++];
+                            byte protect2 = _rpack.Bytes[index++];
+                            byte fault1 = _rpack.Bytes[index++];
+                            byte alarm1 = _rpack.Bytes[index++];
+                            byte alarm2 = _rpack.Bytes[index++];
+                            byte protect3 = 0;
                             // These trailing bytes are read only when present, so shorter record
                             // layouts still parse, with 0 for the missing fields.
-                            if (data.Count() >= index1 + 1) end = data[index1++];
+                            if (_rpack.Bytes.Count() >= index + 1) protect3 = _rpack.Bytes[index++];
                             // Two bytes after the third protect byte are skipped without being
                             // used.
-                            index1++;
-                            index1++;
-                            byte fan = 0;
-                            if (data.Count() >= index1 + 1) fan = data[index1++];
-                            byte chk2 = 0;
-                            if (data.Count() >= index1 + 1) chk2 = data[index1++];
+                            index++;
+                            index++;
+                            byte fault2 = 0;
+                            if (_rpack.Bytes.Count() >= index + 1) fault2 = _rpack.Bytes[index++];
+                            byte fault3 = 0;
+                            if (_rpack.Bytes.Count() >= index + 1) fault3 = _rpack.Bytes[index++];
 
-                            byte get = 0;
-                            if (data.Count() >= index1 + 1) get = data[index1++];
-                            byte hex = 0;
-                            if (data.Count() >= index1 + 1) hex = data[index1++];
+                            byte status1 = 0;
+                            if (_rpack.Bytes.Count() >= index + 1) status1 = _rpack.Bytes[index++];
+                            byte status2 = 0;
+                            if (_rpack.Bytes.Count() >= index + 1) status2 = _rpack.Bytes[index++];
 
                             records.SingleMaxVoltage = records.SingleBMSVoltages.Max();
                             records.SingleMinVoltage = records.SingleBMSVoltages.Min();
@@ -503,10 +502,10 @@ namespace LorlaTec.Protocols._232Protocol
                             // The state bytes are fed to the same fault, protect and alarm
                             // formatters as the live 0x44 data. Records have no fourth protect
                             // byte, so null is passed.
-                            records.ErrMsg = GetFaultStr(can, fan, chk2);
-                            records.ProtectMsg = GetProtectStr(and, bms, end, null);
-                            records.WarnningMsg = GetAlarmStr(chk, cmd);
-                            records.RecordReason = GetStatusStr(get, hex);
+                            records.ErrMsg = GetFaultStr(fault1, fault2, fault3);
+                            records.ProtectMsg = GetProtectStr(protect1, protect2, protect3, null);
+                            records.WarnningMsg = GetAlarmStr(alarm1, alarm2);
+                            records.RecordReason = GetStatusStr(status1, status2);
                             // The grid columns depend on the cell and sensor counts of this
                             // record. The request is sent only while the columns are not yet
                             // marked as generated.
@@ -533,21 +532,20 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         if (_rpack.Bytes == null) return;
                         GlobalMaster.RestoreStatus();
-                        var data = _rpack.Bytes;
                         var _date = string.Empty;
                         // The device clock uses the record time layout, but month through second
                         // are zero-padded to two digits here.
-                        _date += data[0] + 2000;
+                        _date += _rpack.Bytes[0] + 2000;
                         _date += "-";
-                        _date += data[1].ToString("D2");
+                        _date += _rpack.Bytes[1].ToString("D2");
                         _date += "-";
-                        _date += data[2].ToString("D2");
+                        _date += _rpack.Bytes[2].ToString("D2");
                         _date += " ";
-                        _date += data[3].ToString("D2");
+                        _date += _rpack.Bytes[3].ToString("D2");
                         _date += ":";
-                        _date += data[4].ToString("D2");
+                        _date += _rpack.Bytes[4].ToString("D2");
                         _date += ":";
-                        _date += data[5].ToString("D2");
+                        _date += _rpack.Bytes[5].ToString("D2");
                         BmsInstance.BMSTime = _date;
                         // The success indicator stays on for one second on a pool thread, so this
                         // handler does not block.
@@ -596,20 +594,19 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(1/15)";
-                        byte[] data = _rpack.Bytes;
                         int index = 0;
                         // Threshold replies start with an enable byte, then alarm, protect and
                         // recovery as 16-bit big-endian values, then a delay byte.
-                        BmsInstance.FormCfg1[0].IsEnable = data[index++] != 0;
-                        UInt16 OverVoltageAlarm = (ushort)((data[index++] << 8) + data[index++]);
+                        BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[index++] != 0;
+                        UInt16 OverVoltageAlarm = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         // Voltage thresholds are in millivolts and shown with three decimals.
                         // Example: 3650 gives "3.650".
                         BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round((OverVoltageAlarm / 1000.0), 3).ToString("F3"));
-                        UInt16 OverVoltageProtect = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 OverVoltageProtect = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg1[0].SetProtectValue(Math.Round((OverVoltageProtect / 1000.0), 3).ToString("F3"));
-                        UInt16 OverVoltageProtectRecovery = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 OverVoltageProtectRecovery = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round((OverVoltageProtectRecovery / 1000.0), 3).ToString("F3"));
-                        byte OverVoltageProtectDelay = data[index++];
+                        byte OverVoltageProtectDelay = _rpack.Bytes[index++];
                         // The delay byte counts 100-unit steps. Example: 20 gives "2000".
                         BmsInstance.FormCfg1[0].SetProtectionDelayValue((OverVoltageProtectDelay * 100).ToString());
                     }
@@ -646,16 +643,15 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(2/15)";
-                        byte[] data = _rpack.Bytes;
                         int index = 0;
-                        BmsInstance.FormCfg1[1].IsEnable = data[index++] != 0;
-                        UInt16 UnderVoltageAlarm = (ushort)((data[index++] << 8) + data[index++]);
+                        BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[index++] != 0;
+                        UInt16 UnderVoltageAlarm = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round((UnderVoltageAlarm / 1000.0), 3).ToString("F3"));
-                        UInt16 UnderVoltageProtect = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 UnderVoltageProtect = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg1[1].SetProtectValue(Math.Round((UnderVoltageProtect / 1000.0), 3).ToString("F3"));
-                        UInt16 UnderVoltageProtectRecovery = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 UnderVoltageProtectRecovery = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round((UnderVoltageProtectRecovery / 1000.0), 3).ToString("F3"));
-                        byte UnderVoltageProtectDelay = data[index++];
+                        byte UnderVoltageProtectDelay = _rpack.Bytes[index++];
                         BmsInstance.FormCfg1[1].SetProtectionDelayValue((UnderVoltageProtectDelay * 100).ToString());
                     }
                     break;
@@ -692,16 +688,15 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(4/15)";
-                        byte[] data = _rpack.Bytes;
                         int index = 0;
-                        BmsInstance.FormCfg1[2].IsEnable = data[index++] != 0;
-                        UInt16 UnderCytlPowerVoltageAlarm = (ushort)((data[index++] << 8) + data[index++]);
+                        BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[index++] != 0;
+                        UInt16 UnderCytlPowerVoltageAlarm = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round((UnderCytlPowerVoltageAlarm / 1000.0), 3).ToString("F3"));
-                        UInt16 UnderCytlPowerVoltageProtect = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 UnderCytlPowerVoltageProtect = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg1[2].SetProtectValue(Math.Round((UnderCytlPowerVoltageProtect / 1000.0), 3).ToString("F3"));
-                        UInt16 UnderCytlPowerVoltageProtectRecovery = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 UnderCytlPowerVoltageProtectRecovery = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round((UnderCytlPowerVoltageProtectRecovery / 1000.0), 3).ToString("F3"));
-                        byte UnderCytlPowerVoltageProtectDelay = data[index++];
+                        byte UnderCytlPowerVoltageProtectDelay = _rpack.Bytes[index++];
                         BmsInstance.FormCfg1[2].SetProtectionDelayValue((UnderCytlPowerVoltageProtectDelay * 100).ToString());
                     }
                     break;
@@ -737,16 +732,15 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(3/15)";
-                        byte[] data = _rpack.Bytes;
                         int index = 0;
-                        BmsInstance.FormCfg1[3].IsEnable = data[index++] != 0;
-                        UInt16 UnderCellVoltageAlarm = (ushort)((data[index++] << 8) + data[index++]);
+                        BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[index++] != 0;
+                        UInt16 UnderCellVoltageAlarm = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round((UnderCellVoltageAlarm / 1000.0), 3).ToString("F3"));
-                        UInt16 UnderCellVoltageProtect = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 UnderCellVoltageProtect = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg1[3].SetProtectValue(Math.Round((UnderCellVoltageProtect / 1000.0), 3).ToString("F3"));
-                        UInt16 UnderCellVoltageProtectRecovery = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 UnderCellVoltageProtectRecovery = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round((UnderCellVoltageProtectRecovery / 1000.0), 3).ToString("F3"));
-                        byte UnderCellVoltageProtectDelay = data[index++];
+                        byte UnderCellVoltageProtectDelay = _rpack.Bytes[index++];
                         BmsInstance.FormCfg1[3].SetProtectionDelayValue((UnderCellVoltageProtectDelay * 100).ToString());
                     }
                     break;
@@ -782,15 +776,14 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(5/15)";
-                        byte[] data = _rpack.Bytes;
                         int index = 0;
-                        BmsInstance.BmsCfgs[0].IsEnable = data[index++] != 0;
-                        UInt16 systemMaxVoltage = (ushort)((data[index++] << 8) + data[index++]);
+                        BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[index++] != 0;
+                        UInt16 systemMaxVoltage = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         // These values are passed to SetValue raw, without unit scaling.
                         BmsInstance.BmsCfgs[0].Configs[0].SetValue(systemMaxVoltage);
-                        UInt16 AlarmVerySmallSOCValue = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 AlarmVerySmallSOCValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.BmsCfgs[0].Configs[1].SetValue(AlarmVerySmallSOCValue);
-                        byte AlarmVerySmallSOCAlertTime = data[index++];
+                        byte AlarmVerySmallSOCAlertTime = _rpack.Bytes[index++];
                         // The alert time byte counts 100-unit steps, like the protection delays.
                         BmsInstance.BmsCfgs[0].Configs[2].SetValue(AlarmVerySmallSOCAlertTime * 100);
                     }
@@ -827,16 +820,15 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(6/15)";
-                        byte[] data = _rpack.Bytes;
                         int index = 0;
-                        BmsInstance.BmsCfgs[2].IsEnable = data[index++] != 0;
+                        BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[index++] != 0;
                         // The currents are signed on the wire, but only their magnitude is shown.
                         // Example: 0xFC18 (-1000) shows as 1000.
-                        Int16 systemMaxChargeCurrent = (Int16)((data[index++] << 8) + data[index++]);
+                        Int16 systemMaxChargeCurrent = (Int16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(systemMaxChargeCurrent));
-                        Int16 systemMaxDisChargeCurrent = (Int16)((data[index++] << 8) + data[index++]);
+                        Int16 systemMaxDisChargeCurrent = (Int16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(systemMaxDisChargeCurrent));
-                        byte VerySmallSOCDisChargeCurrentConfigTime = data[index++];
+                        byte VerySmallSOCDisChargeCurrentConfigTime = _rpack.Bytes[index++];
                         BmsInstance.BmsCfgs[2].Configs[2].SetValue(VerySmallSOCDisChargeCurrentConfigTime * 100);
                     }
                     break;
@@ -872,25 +864,24 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(9/15)";
-                        byte[] data = _rpack.Bytes;
                         int index = 0;
-                        BmsInstance.FormCfg2[0].IsEnable = data[index++] != 0;
-                        UInt16 OverTempCell1Alarm = (ushort)((data[index++] << 8) + data[index++]);
+                        BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[index++] != 0;
+                        UInt16 OverTempCell1Alarm = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         // Temperature thresholds are tenths of a kelvin shown in °C with two
                         // decimals, using a 273 offset. Example: 3231 gives 323.1 - 273 = "50.10".
                         BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round((OverTempCell1Alarm / 10.0), 2) - 273).ToString("F2"));
-                        UInt16 OverTempCell1Protect = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 OverTempCell1Protect = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[0].SetProtectValue((Math.Round((OverTempCell1Protect / 10.0), 2) - 273).ToString("F2"));
-                        UInt16 OverTempCell1ProtectRecovery = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 OverTempCell1ProtectRecovery = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round((OverTempCell1ProtectRecovery / 10.0), 2) - 273).ToString("F2"));
                         // The second threshold group in this reply has no enable byte of its own,
                         // so it follows the first group's enable flag.
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                        UInt16 OverTempEnvMinAlarm = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 OverTempEnvMinAlarm = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round((OverTempEnvMinAlarm / 10.0), 2) - 273).ToString("F2"));
-                        UInt16 OverTempEnvMinProtect = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 OverTempEnvMinProtect = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[2].SetProtectValue((Math.Round((OverTempEnvMinProtect / 10.0), 2) - 273).ToString("F2"));
-                        UInt16 OverTempEnvMinProtectRecovery = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 OverTempEnvMinProtectRecovery = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round((OverTempEnvMinProtectRecovery / 10.0), 2) - 273).ToString("F2"));
                     }
                     break;
@@ -926,22 +917,21 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(10/15)";
-                        byte[] data = _rpack.Bytes;
                         int index = 0;
-                        BmsInstance.FormCfg2[1].IsEnable = data[index++] != 0;
-                        UInt16 OverTempCell2Alarm = (ushort)((data[index++] << 8) + data[index++]);
+                        BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[index++] != 0;
+                        UInt16 OverTempCell2Alarm = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round((OverTempCell2Alarm / 10.0), 2) - 273).ToString("F2"));
-                        UInt16 OverTempCell2Protect = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 OverTempCell2Protect = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[1].SetProtectValue((Math.Round((OverTempCell2Protect / 10.0), 2) - 273).ToString("F2"));
-                        UInt16 OverTempCell2ProtectRecovery = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 OverTempCell2ProtectRecovery = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round((OverTempCell2ProtectRecovery / 10.0), 2) - 273).ToString("F2"));
                         // As in 0xDD, the second group shares the enable flag of the first.
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                        UInt16 OverTempBMSAndActuatorAlarm = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 OverTempBMSAndActuatorAlarm = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round((OverTempBMSAndActuatorAlarm / 10.0), 2) - 273).ToString("F2"));
-                        UInt16 OverTempBMSAndActuatorProtect = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 OverTempBMSAndActuatorProtect = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[3].SetProtectValue((Math.Round((OverTempBMSAndActuatorProtect / 10.0), 2) - 273).ToString("F2"));
-                        UInt16 OverTempBMSAndActuatorProtectRecovery = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 OverTempBMSAndActuatorProtectRecovery = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round((OverTempBMSAndActuatorProtectRecovery / 10.0), 2) - 273).ToString("F2"));
                     }
                     break;
@@ -977,12 +967,11 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(7/15)";
-                        byte[] data = _rpack.Bytes;
                         int index = 0;
                         // Signed on the wire; only the magnitude is shown.
-                        Int16 ChargingCurrentLimitReductionThreshold = (Int16)((data[index++] << 8) + data[index++]);
+                        Int16 ChargingCurrentLimitReductionThreshold = (Int16)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(ChargingCurrentLimitReductionThreshold));
-                        byte ThePeakShavingControlCoefficient = data[index++];
+                        byte ThePeakShavingControlCoefficient = _rpack.Bytes[index++];
                         // The coefficient byte counts steps of 25. Example: 4 gives 100.
                         BmsInstance.BmsCfgs[2].Configs[4].SetValue(ThePeakShavingControlCoefficient * 25);
                     }
@@ -1019,9 +1008,8 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(11/15)";
-                        byte[] data = _rpack.Bytes;
                         int index = 0;
-                        byte ParallelEquilibriumConfigTime = data[index];
+                        byte ParallelEquilibriumConfigTime = _rpack.Bytes[index];
                         // The single config byte also counts steps of 25.
                         BmsInstance.BmsCfgs[2].Configs[5].SetValue(ParallelEquilibriumConfigTime * 25);
                     }
@@ -1058,13 +1046,12 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(13/15)";
-                        byte[] data = _rpack.Bytes;
                         int index = 0;
-                        UInt16 MaximumControlnominalVoltage = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 MaximumControlnominalVoltage = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         // Voltage is in millivolts and shown in volts; current is passed through
                         // unscaled.
                         BmsInstance.BmsCfgs[3].Configs[2].SetValue(MaximumControlnominalVoltage / 1000.0);
-                        UInt16 MaximumControlCurrent = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 MaximumControlCurrent = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.BmsCfgs[3].Configs[3].SetValue(MaximumControlCurrent);
                     }
                     break;
@@ -1101,11 +1088,10 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(12/15)";
-                        byte[] data = _rpack.Bytes;
                         int index = 0;
-                        UInt16 MaximumVoltageOfInternalResistance = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 MaximumVoltageOfInternalResistance = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.BmsCfgs[3].Configs[0].SetValue(MaximumVoltageOfInternalResistance / 1000.0);
-                        UInt16 ChargingChannelImpedanceLimitValue = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 ChargingChannelImpedanceLimitValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.BmsCfgs[3].Configs[1].SetValue(ChargingChannelImpedanceLimitValue);
                     }
                     break;
@@ -1141,13 +1127,12 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(8/15)";
-                        byte[] data = _rpack.Bytes;
                         int index = 0;
-                        UInt16 InternalResistanceControlvoltage = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 InternalResistanceControlvoltage = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.BmsCfgs[1].Configs[0].SetValue(InternalResistanceControlvoltage / 1000.0);
-                        UInt16 InternalResistanceControlCurrent = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 InternalResistanceControlCurrent = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.BmsCfgs[1].Configs[1].SetValue(InternalResistanceControlCurrent);
-                        byte CellInternalResistanceControlTime = data[index++];
+                        byte CellInternalResistanceControlTime = _rpack.Bytes[index++];
                         // The control time byte is used as is, without the ×100 scaling used for
                         // the other time bytes.
                         BmsInstance.BmsCfgs[1].Configs[2].SetValue(CellInternalResistanceControlTime);
@@ -1185,14 +1170,13 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = $"{ResourceManager.Current.GetStringResourceByKey("Reading")}(14/15)";
-                        byte[] data = _rpack.Bytes;
                         int index = 0;
-                        BmsInstance.FormCfg2[4].IsEnable = data[index++] != 0;
-                        UInt16 OverTempEnvMaxAlarm = (ushort)((data[index++] << 8) + data[index++]);
+                        BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[index++] != 0;
+                        UInt16 OverTempEnvMaxAlarm = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round((OverTempEnvMaxAlarm / 10.0), 2) - 273).ToString("F2"));
-                        UInt16 OverTempEnvMaxProtect = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 OverTempEnvMaxProtect = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[4].SetProtectValue((Math.Round((OverTempEnvMaxProtect / 10.0), 2) - 273).ToString("F2"));
-                        UInt16 OverTempEnvMaxProtectRecovery = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 OverTempEnvMaxProtectRecovery = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round((OverTempEnvMaxProtectRecovery / 10.0), 2) - 273).ToString("F2"));
                     }
                     break;
@@ -1231,23 +1215,22 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = string.Empty;
-                        byte[] data = _rpack.Bytes;
                         int index = 0;
-                        BmsInstance.FormCfg2[6].IsEnable = data[index++] != 0;
-                        UInt16 UnderTempEnvMaxAlarm = (ushort)((data[index++] << 8) + data[index++]);
+                        BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[index++] != 0;
+                        UInt16 UnderTempEnvMaxAlarm = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round((UnderTempEnvMaxAlarm / 10.0), 2) - 273).ToString("F2"));
-                        UInt16 UnderTempEnvMaxProtect = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 UnderTempEnvMaxProtect = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[6].SetProtectValue((Math.Round((UnderTempEnvMaxProtect / 10.0), 2) - 273).ToString("F2"));
-                        UInt16 UnderTempEnvMaxProtectRecovery = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 UnderTempEnvMaxProtectRecovery = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round((UnderTempEnvMaxProtectRecovery / 10.0), 2) - 273).ToString("F2"));
                         // The minimum group has no enable byte of its own and follows the enable
                         // flag of the maximum group.
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                        UInt16 UnderTempEnvMinAlarm = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 UnderTempEnvMinAlarm = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round((UnderTempEnvMinAlarm / 10.0), 2) - 273).ToString("F2"));
-                        UInt16 UnderTempEnvMinProtect = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 UnderTempEnvMinProtect = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[5].SetProtectValue((Math.Round((UnderTempEnvMinProtect / 10.0), 2) - 273).ToString("F2"));
-                        UInt16 UnderTempEnvMinProtectRecovery = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 UnderTempEnvMinProtectRecovery = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round((UnderTempEnvMinProtectRecovery / 10.0), 2) - 273).ToString("F2"));
                     }
                     break;
@@ -1255,14 +1238,13 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         if (_rpack.Bytes == null) return;
                         GlobalMaster.RestoreStatus();
-                        byte[] data = _rpack.Bytes;
                         int index = 0;
-                        UInt16 EnergyStorageStartupPower = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 EnergyStorageStartupPower = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         // Power values are stored in units of 10. Example: raw 150 gives 1500.
                         BmsInstance.SystemCfgs[5].Configs[0].SetValue = EnergyStorageStartupPower * 10;
-                        UInt16 EnergyStorageStopPower = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 EnergyStorageStopPower = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.SystemCfgs[5].Configs[1].SetValue = EnergyStorageStopPower * 10;
-                        UInt16 PowerLimitValue = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 PowerLimitValue = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.SystemCfgs[5].Configs[2].SetValue = PowerLimitValue * 10;
                         Task.Factory.StartNew(() =>
                         {
@@ -1279,10 +1261,9 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         if (_rpack.Bytes == null) return;
                         GlobalMaster.RestoreStatus();
-                        byte[] data = _rpack.Bytes;
                         int index = 0;
                         //System current limiting protection
-                        UInt16 SystemProtectionCurrent = (ushort)((data[index++] << 8) + data[index++]);
+                        UInt16 SystemProtectionCurrent = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.SystemCfgs[3].Configs[0].SetValue = SystemProtectionCurrent;
                         Task.Factory.StartNew(() =>
                         {
@@ -1296,15 +1277,14 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         if (_rpack.Bytes == null) return;
                         GlobalMaster.RestoreStatus();
-                        byte[] data = _rpack.Bytes;
                         int index = 0;
                         // Exactly three bytes are expected: CAN protocol, RS485 protocol and mode.
                         // Any other length sets all three to -1, the marker for unknown.
-                        if (data.Length == 3)
+                        if (_rpack.Bytes.Length == 3)
                         {
-                            BmsInstance.ProtocolSetting.CanProtocol = data[index++];
-                            BmsInstance.ProtocolSetting.RS485Protocol = data[index++];
-                            BmsInstance.ProtocolSetting.Mode = data[index++];
+                            BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[index++];
+                            BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[index++];
+                            BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[index++];
                         }
                         else
                         {
@@ -1352,31 +1332,30 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         if (_rpack.Bytes == null) return;
                         GlobalMaster.RestoreStatus();
-                        var data = _rpack.Bytes;
                         var index = 0;
                         // Byte 0 is the CAN protocol count; with an empty buffer the reply is
                         // dropped before anything is touched.
-                        if (!FieldFits(data, index, 1)) return;
-                        var num1 = data[index++];
+                        if (!FieldFits(_rpack.Bytes, index, 1)) return;
+                        var canProtocolCount = _rpack.Bytes[index++];
                         // Counts one byte more than the CAN list needs. That extra byte is the
                         // RS485 count read right after the loop, so both reads below are covered
-                        // by this one check. Example: num1 3 needs bytes 1..4, and byte 4 holds
-                        // num2.
-                        if (!FieldFits(data, index, num1 + 1)) return;
-                        BmsInstance.CANProtocolNumber = num1;
+                        // by this one check. Example: canProtocolCount 3 needs bytes 1..4, and byte 4 holds
+                        // rs485ProtocolCount.
+                        if (!FieldFits(_rpack.Bytes, index, canProtocolCount + 1)) return;
+                        BmsInstance.CANProtocolNumber = canProtocolCount;
                         // Entries are added to the existing lists; nothing in this branch empties
                         // them first.
-                        for (int i = 0; i < num1; i++)
+                        for (int i = 0; i < canProtocolCount; i++)
                         {
-                            BmsInstance.CANProtocolList.Add(new ProtocolItem(data[index++]));
+                            BmsInstance.CANProtocolList.Add(new ProtocolItem(_rpack.Bytes[index++]));
                         }
-                        var num2 = data[index++];
+                        var rs485ProtocolCount = _rpack.Bytes[index++];
                         // The RS485 entries are the last field, so no extra byte is reserved here.
-                        if (!FieldFits(data, index, num2)) return;
-                        BmsInstance.RS485ProtocolNumber = num2;
-                        for (int i = 0; i < num2; i++)
+                        if (!FieldFits(_rpack.Bytes, index, rs485ProtocolCount)) return;
+                        BmsInstance.RS485ProtocolNumber = rs485ProtocolCount;
+                        for (int i = 0; i < rs485ProtocolCount; i++)
                         {
-                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(data[index++]));
+                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(_rpack.Bytes[index++]));
                         }
                     }
                     break;
@@ -1384,71 +1363,70 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         if (_rpack.Bytes == null) return;
                         GlobalMaster.RestoreStatus();
-                        var data = _rpack.Bytes;
                         var index = 0;
-                        if (data.Length == 0) return;
-                        var num = data[index++];
+                        if (_rpack.Bytes.Length == 0) return;
+                        var nameCount = _rpack.Bytes[index++];
                         // PACKCOMMAND[0] of 0 means the names are NUL-terminated ASCII; otherwise
                         // each name is NUL-terminated bytes whose encoding is guessed below.
                         var bodyType = _rpack.PACKCOMMAND[0] == 0;
 
                         // Names are applied only when the reply's count equals the count that was
                         // requested in PACKCOMMAND[2]; otherwise the reply is ignored.
-                        if (num == _rpack.PACKCOMMAND[2])
+                        if (nameCount == _rpack.PACKCOMMAND[2])
                         {
                             // PACKCOMMAND[1] of 1 picks the RS485 list; any other value picks the
                             // CAN list.
                             var collection = _rpack.PACKCOMMAND[1] == 1 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
-                            for (int i = 0; i < num; i++)
+                            for (int i = 0; i < nameCount; i++)
                             {
-                                if (index >= data.Length) break;
-                                byte protocolNumber = data[index++];
-                                string asciiStr1 = "";
+                                if (index >= _rpack.Bytes.Length) break;
+                                byte protocolNumber = _rpack.Bytes[index++];
+                                string protocolName = "";
                                 if (bodyType)
                                 {
-                                    while (index < data.Length)
+                                    while (index < _rpack.Bytes.Length)
                                     {
-                                        string i3 = Encoding.ASCII.GetString(data, index++, 1);
-                                        if (i3 == "\0")
+                                        string character = Encoding.ASCII.GetString(_rpack.Bytes, index++, 1);
+                                        if (character == "\0")
                                         {
                                             break;
                                         }
-                                        asciiStr1 += i3;
+                                        protocolName += character;
                                     }
                                 }
                                 else
                                 {
-                                    List<byte> olddata = new List<byte>();
-                                    while (index < data.Length)
+                                    List<byte> nameBytes = new List<byte>();
+                                    while (index < _rpack.Bytes.Length)
                                     {
-                                        byte i6 = data[index++];
-                                        if (i6 == 0)
+                                        byte nameByte = _rpack.Bytes[index++];
+                                        if (nameByte == 0)
                                         {
                                             break;
                                         }
 
-                                        olddata.Add(i6);
+                                        nameBytes.Add(nameByte);
 
                                     }
                                     // If the first hex digit of the name is E, meaning a first
                                     // byte from 0xE0 to 0xEF, the bytes are read as UTF-8, since
                                     // that range starts three-byte sequences. Any other first byte
                                     // is read as GB2312.
-                                    if (BitConverter.ToString(olddata.ToArray()).Replace("-", "").StartsWith("E"))
+                                    if (BitConverter.ToString(nameBytes.ToArray()).Replace("-", "").StartsWith("E"))
                                     {
-                                        asciiStr1 = Encoding.UTF8.GetString(olddata.ToArray());
+                                        protocolName = Encoding.UTF8.GetString(nameBytes.ToArray());
                                     }
                                     else
                                     {
-                                        asciiStr1 = Encoding.GetEncoding("GB2312").GetString(olddata.ToArray());
+                                        protocolName = Encoding.GetEncoding("GB2312").GetString(nameBytes.ToArray());
                                     }
                                 }
                                 // Each name is matched to a list entry by its protocol serial
                                 // number, not by position.
-                                var item1 = collection.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
-                                if (item1 != null)
+                                var protocolItem = collection.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
+                                if (protocolItem != null)
                                 {
-                                    item1.ProtocolName = asciiStr1;
+                                    protocolItem.ProtocolName = protocolName;
                                 }
                             }
                         }
@@ -1458,14 +1436,13 @@ namespace LorlaTec.Protocols._232Protocol
                     {
                         if (_rpack.Bytes == null) return;
                         GlobalMaster.RestoreStatus();
-                        var data = _rpack.Bytes;
                         var index = 0;
                         // Exactly two bytes are expected: the CAN and RS485 serial numbers. Each
                         // is turned into a position in its list. If a serial is not in the list,
                         // that setting keeps its previous value.
-                        if (data.Length == 2)
+                        if (_rpack.Bytes.Length == 2)
                         {
-                            var canProtocol = data[index++];
+                            var canProtocol = _rpack.Bytes[index++];
                             for (int i = 0; i < BmsInstance.CANProtocolList.Count(); i++)
                             {
                                 if (BmsInstance.CANProtocolList[i].ProtocolSerial == canProtocol)
@@ -1474,7 +1451,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     break;
                                 }
                             }
-                            var rs485Protocol = data[index++];
+                            var rs485Protocol = _rpack.Bytes[index++];
                             for (int i = 0; i < BmsInstance.RS485ProtocolList.Count(); i++)
                             {
                                 if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == rs485Protocol)
@@ -1511,18 +1488,17 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        var data = _rpack.Bytes;
                         var index = 0;
                         // The first byte is the support flag: 1 means the device answered with
                         // data, 0 means the function is not supported, and any other value or an
                         // empty body is shown as an error.
-                        if (data.Length > 0 && data[index++] == 1)
+                        if (_rpack.Bytes.Length > 0 && _rpack.Bytes[index++] == 1)
                         {
                             // Eight bytes cover the status byte, the six MAC bytes and the SSID
                             // length byte that follows them.
-                            if (!FieldFits(data, index, 8)) return;
-                            var str = data[index++];
-                            switch (str)
+                            if (!FieldFits(_rpack.Bytes, index, 8)) return;
+                            var connectionStatus = _rpack.Bytes[index++];
+                            switch (connectionStatus)
                             {
                                 case 0x00:
                                     // The status byte maps 0 to 4 to localized connection texts;
@@ -1555,42 +1531,42 @@ namespace LorlaTec.Protocols._232Protocol
                             BmsInstance.SystemCfgs[8].Configs[1].SetStrValue = macAddressStr;
                             index += 6;
                             //SSID Name
-                            var ssnStr = data[index++];
+                            var ssidLength = _rpack.Bytes[index++];
                             // The +1 keeps the Bluetooth name length byte, read next, inside the
                             // buffer.
-                            if (!FieldFits(data, index, ssnStr + 1)) return;
-                            var ssnStrValue = (Encoding.ASCII.GetString(_rpack.Bytes, index, ssnStr) ?? "").Replace("\0", "").Trim();
-                            BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = ssnStrValue;
-                            index += ssnStr;
+                            if (!FieldFits(_rpack.Bytes, index, ssidLength + 1)) return;
+                            var ssid = (Encoding.ASCII.GetString(_rpack.Bytes, index, ssidLength) ?? "").Replace("\0", "").Trim();
+                            BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = ssid;
+                            index += ssidLength;
                             //bt Name
-                            var btnStr = data[index++];
+                            var bluetoothNameLength = _rpack.Bytes[index++];
                             // The +2 covers the RSSI byte and the state length byte that follow
                             // the Bluetooth name.
-                            if (!FieldFits(data, index, btnStr + 2)) return;
-                            var btnStrValue = (Encoding.ASCII.GetString(_rpack.Bytes, index, btnStr) ?? "").Replace("\0", "").Trim();
-                            BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = btnStrValue;
-                            index += btnStr;
-                            var rssi = data[index++];
+                            if (!FieldFits(_rpack.Bytes, index, bluetoothNameLength + 2)) return;
+                            var bluetoothName = (Encoding.ASCII.GetString(_rpack.Bytes, index, bluetoothNameLength) ?? "").Replace("\0", "").Trim();
+                            BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = bluetoothName;
+                            index += bluetoothNameLength;
+                            var rssi = _rpack.Bytes[index++];
                             BmsInstance.SystemCfgs[8].Configs[4].SetStrValue = rssi.ToString();
-                            var state = data[index++];
+                            var stateLength = _rpack.Bytes[index++];
                             // The +1 keeps the version length byte that follows the state text
                             // inside the buffer.
-                            if (!FieldFits(data, index, state + 1)) return;
-                            var stateStr = (Encoding.ASCII.GetString(_rpack.Bytes, index, state) ?? "").Replace("\0", "").Trim();
-                            BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = stateStr;
-                            index += state;
-                            var vStr = data[index++];
+                            if (!FieldFits(_rpack.Bytes, index, stateLength + 1)) return;
+                            var stateText = (Encoding.ASCII.GetString(_rpack.Bytes, index, stateLength) ?? "").Replace("\0", "").Trim();
+                            BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = stateText;
+                            index += stateLength;
+                            var versionLength = _rpack.Bytes[index++];
                             // The version text is the last field, so no further byte is reserved.
-                            if (!FieldFits(data, index, vStr)) return;
-                            var vStrStr = (Encoding.ASCII.GetString(_rpack.Bytes, index, vStr) ?? "").Replace("\0", "").Replace(" ", "");
-                            BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = vStrStr;
+                            if (!FieldFits(_rpack.Bytes, index, versionLength)) return;
+                            var version = (Encoding.ASCII.GetString(_rpack.Bytes, index, versionLength) ?? "").Replace("\0", "").Replace(" ", "");
+                            BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = version;
                             Task.Factory.StartNew(() => {
                                 BmsInstance.ShowSuccess = true;
                                 Thread.Sleep(1000);
                                 BmsInstance.ShowSuccess = false;
                             });
                             return;
-                        } else if (data.Length > 0 && data[0] == 0)
+                        } else if (_rpack.Bytes.Length > 0 && _rpack.Bytes[0] == 0)
                         {
                             Task.Factory.StartNew(() =>
                             {
@@ -1621,26 +1597,25 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        var data = _rpack.Bytes;
                         var index = 0;
                         // Same layout rule as the wireless status reply: 1 means data follows, 0
                         // means unsupported, anything else is an error.
-                        if (data.Length > 0 && data[index++] == 1)
+                        if (_rpack.Bytes.Length > 0 && _rpack.Bytes[index++] == 1)
                         {
-                            if (!FieldFits(data, index, 1)) return;
+                            if (!FieldFits(_rpack.Bytes, index, 1)) return;
                             // A single length byte comes before the name; the name is read only if
                             // all of its bytes are present.
-                            var bnnStr = data[index++];
-                            if (!FieldFits(data, index, bnnStr)) return;
-                            var bnnStrValue = (Encoding.ASCII.GetString(_rpack.Bytes, index, bnnStr) ?? "").Replace("\0", "").Replace(" ", "");
-                            BmsInstance.SystemCfgs[9].Configs[0].SetStrValue = bnnStrValue;
+                            var bluetoothNameLength = _rpack.Bytes[index++];
+                            if (!FieldFits(_rpack.Bytes, index, bluetoothNameLength)) return;
+                            var bluetoothName = (Encoding.ASCII.GetString(_rpack.Bytes, index, bluetoothNameLength) ?? "").Replace("\0", "").Replace(" ", "");
+                            BmsInstance.SystemCfgs[9].Configs[0].SetStrValue = bluetoothName;
                             Task.Factory.StartNew(() => {
                                 BmsInstance.ShowSuccess = true;
                                 Thread.Sleep(1000);
                                 BmsInstance.ShowSuccess = false;
                             });
                             return;
-                        } else if (data.Length > 0 && data[0] == 0)
+                        } else if (_rpack.Bytes.Length > 0 && _rpack.Bytes[0] == 0)
                         {
                             Task.Factory.StartNew(() =>
                             {
@@ -1671,13 +1646,12 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        var data = _rpack.Bytes;
                         // Byte 5 is the result: 0 means success, 1 means unsupported, anything
                         // else is an error. Bytes 3 and 4 form a big-endian subcommand that
                         // selects how the rest is handled.
-                        if (data[5] == 0)
+                        if (_rpack.Bytes[5] == 0)
                         {
-                            switch ((data[3] << 8) + data[4])
+                            switch ((_rpack.Bytes[3] << 8) + _rpack.Bytes[4])
                             {
                                 case 0xF03:
                                     Task.Factory.StartNew(() => {
@@ -1690,9 +1664,9 @@ namespace LorlaTec.Protocols._232Protocol
                                     // Byte 8 is the signal reading, shown as a positive number
                                     // with a marker for negative dBm. A value of 0 is treated as a
                                     // failed scan for that name.
-                                    if (data[8] > 0)
+                                    if (_rpack.Bytes[8] > 0)
                                     {
-                                        BmsInstance.SystemCfgs[10].Configs[1].SetStrValue = $"{data[8]} dbm*(-1)";
+                                        BmsInstance.SystemCfgs[10].Configs[1].SetStrValue = $"{_rpack.Bytes[8]} dbm*(-1)";
                                         Task.Factory.StartNew(() =>
                                         {
                                             BmsInstance.ShowSuccess = true;
@@ -1710,9 +1684,9 @@ namespace LorlaTec.Protocols._232Protocol
                                     }
                                     break;
                                 case 0xF05:
-                                    if (data[8] > 0)
+                                    if (_rpack.Bytes[8] > 0)
                                     {
-                                        BmsInstance.SystemCfgs[11].Configs[1].SetStrValue = $"{data[8]} dbm*(-1)";
+                                        BmsInstance.SystemCfgs[11].Configs[1].SetStrValue = $"{_rpack.Bytes[8]} dbm*(-1)";
                                         Task.Factory.StartNew(() =>
                                         {
                                             BmsInstance.ShowSuccess = true;
@@ -1738,7 +1712,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     });
                                     break;
                             }
-                        } else if (data[5] == 1)
+                        } else if (_rpack.Bytes[5] == 1)
                         {
                             Task.Factory.StartNew(() =>
                             {
@@ -1771,14 +1745,13 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        var data = _rpack.Bytes;
                         var index = 0;
                         // 0 selects the external text and any other value the internal one. The
                         // same rule applies to the normal/abnormal MCU status.
-                        BmsInstance.MCUFreqClockType = data[index++] == 0 ? ResourceManager.Current.GetStringResourceByKey("external") : ResourceManager.Current.GetStringResourceByKey("internal");
-                        BmsInstance.AbnormalStatusOfMCU = data[index++] == 0 ? ResourceManager.Current.GetStringResourceByKey("normal") : ResourceManager.Current.GetStringResourceByKey("abnormal");
+                        BmsInstance.MCUFreqClockType = _rpack.Bytes[index++] == 0 ? ResourceManager.Current.GetStringResourceByKey("external") : ResourceManager.Current.GetStringResourceByKey("internal");
+                        BmsInstance.AbnormalStatusOfMCU = _rpack.Bytes[index++] == 0 ? ResourceManager.Current.GetStringResourceByKey("normal") : ResourceManager.Current.GetStringResourceByKey("abnormal");
                         // Operating time is a 16-bit big-endian count shown as a plain number.
-                        ushort operatingTime = (ushort)((data[index++] << 8) + data[index++]);
+                        ushort operatingTime = (ushort)((_rpack.Bytes[index++] << 8) + _rpack.Bytes[index++]);
                         BmsInstance.InternalMCUOperatingTime = operatingTime.ToString();
                         Task.Factory.StartNew(() => {
                             BmsInstance.ShowSuccess = true;
@@ -1801,9 +1774,8 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                             return;
                         }
-                        var data = _rpack.Bytes;
                         // Any non-zero first byte turns the option on.
-                        if (data[0] == 0)
+                        if (_rpack.Bytes[0] == 0)
                         {
                             BmsInstance.SystemCfgs[13].Configs[0].BValue = false;
                         }
@@ -1826,14 +1798,13 @@ namespace LorlaTec.Protocols._232Protocol
                         // does not start with 0xE5 or is 25 bytes or shorter.
                         if (_rpack.num == 0)
                         {
-                            var data = _rpack.Bytes;
-                            if (data.Length > 25 && data[0] == 0xe5)
+                            if (_rpack.Bytes.Length > 25 && _rpack.Bytes[0] == 0xe5)
                             {
                                 var okData = new byte[] { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf,0x3a };
                                 // Only a body whose first 25 bytes match this fixed prefix counts
                                 // as success; a body that starts the same way but differs in those
                                 // 25 bytes shows the error indicator.
-                                var isMatch = data.Take(25).SequenceEqual(okData);
+                                var isMatch = _rpack.Bytes.Take(25).SequenceEqual(okData);
                                 if (isMatch)
                                 {
                                     Task.Factory.StartNew(() => {
