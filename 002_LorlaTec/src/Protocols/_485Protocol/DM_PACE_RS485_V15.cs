@@ -47,8 +47,8 @@ namespace LorlaTec.Protocols._485Protocol
                             GlobalMaster.RestoreStatus();
                             // Bytes.Length is decoded in full, so trailing NUL padding is removed
                             // after decoding.
-                            var str = Encoding.ASCII.GetString(_rpack.Bytes, 0, _rpack.Bytes.Length).Replace("\0", "").Replace(" ", "");
-                            BmsInstance.OldProtocol = str;
+                            var protocolVersion = Encoding.ASCII.GetString(_rpack.Bytes, 0, _rpack.Bytes.Length).Replace("\0", "").Replace(" ", "");
+                            BmsInstance.OldProtocol = protocolVersion;
                         }
                     }
                     break;
@@ -89,17 +89,17 @@ namespace LorlaTec.Protocols._485Protocol
                             // counted in errIndex.
                             if (packAnalogs != null && packAnalogs.packs[0] != null)
                             {
-                                var sum = 0d;
+                                var cellVoltageSum = 0d;
                                 foreach (var item in packAnalogs.packs[0].SingleBatteryVoltages)
                                 {
-                                    sum += item;
+                                    cellVoltageSum += item;
                                 }
                                 // A frame is dropped unless the sum of its cell voltages lies
                                 // within 80%–120% of the reported pack voltage. For example, with
                                 // a pack total of 52000 the cell sum must fall between 41600 and
                                 // 62400. A dropped frame only increments errIndex, so the timeout
                                 // counters are not reset for it.
-                                if (sum < packAnalogs.packs[0].PackAllVoltage * 0.8 || sum > packAnalogs.packs[0].PackAllVoltage * 1.2)
+                                if (cellVoltageSum < packAnalogs.packs[0].PackAllVoltage * 0.8 || cellVoltageSum > packAnalogs.packs[0].PackAllVoltage * 1.2)
                                 {
                                     //丢弃不正确的数据
                                     if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log == true)
@@ -138,12 +138,12 @@ namespace LorlaTec.Protocols._485Protocol
                                         {
                                             ObservableCollection<PACKData.AlarmEnum> BatteryAlarms = new ObservableCollection<PACKData.AlarmEnum>();
                                             ObservableCollection<bool> BatteryBalanceds = new ObservableCollection<bool>();
-                                            foreach (var one in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries)
+                                            foreach (var battery in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries)
                                             {
                                                 // Flags are captured before Clear, which would
                                                 // otherwise discard them.
-                                                BatteryAlarms.Add(one.Alarm);
-                                                BatteryBalanceds.Add(one.IsBalanced);
+                                                BatteryAlarms.Add(battery.Alarm);
+                                                BatteryBalanceds.Add(battery.IsBalanced);
                                             }
                                             // Clear and re-add happen inside the same UI action.
                                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Clear();
@@ -188,9 +188,9 @@ namespace LorlaTec.Protocols._485Protocol
                                         if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Count > 0)
                                         {
                                             ObservableCollection<PACKData.AlarmEnum> TemperatureAlarms = new ObservableCollection<PACKData.AlarmEnum>();
-                                            foreach (var one in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures)
+                                            foreach (var temperature in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures)
                                             {
-                                                TemperatureAlarms.Add(one.Alarm);
+                                                TemperatureAlarms.Add(temperature.Alarm);
                                             }
                                             // The stored alarms are captured before the clear.
                                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Clear();
@@ -206,17 +206,17 @@ namespace LorlaTec.Protocols._485Protocol
                                                 {
                                                     // Alarm states from the previous list are reapplied
                                                     // by position when available.
-                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1), Math.Round(((double)(packAnalogs.packs[0].Temperatures[i]) - 2730.0) * 0.1, 1), TemperatureAlarms.Count() > i ? TemperatureAlarms[i] : PACKData.AlarmEnum.OK));
+                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1), Math.Round((packAnalogs.packs[0].Temperatures[i] - 2730.0) * 0.1, 1), TemperatureAlarms.Count() > i ? TemperatureAlarms[i] : PACKData.AlarmEnum.OK));
                                                 }
                                                 else if (i == packAnalogs.packs[0].TemperatureNum - 2)
                                                 {
                                                     // The second-to-last slot is the MOS sensor.
-                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round(((double)(packAnalogs.packs[0].Temperatures[i]) - 2730.0) * 0.1, 1), TemperatureAlarms.Count() > i ? TemperatureAlarms[i] : PACKData.AlarmEnum.OK));
+                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((packAnalogs.packs[0].Temperatures[i] - 2730.0) * 0.1, 1), TemperatureAlarms.Count() > i ? TemperatureAlarms[i] : PACKData.AlarmEnum.OK));
                                                 }
                                                 else if (i == packAnalogs.packs[0].TemperatureNum - 1)
                                                 {
                                                     // The last slot is the ambient sensor.
-                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round(((double)(packAnalogs.packs[0].Temperatures[i]) - 2730.0) * 0.1, 1), TemperatureAlarms.Count() > i ? TemperatureAlarms[i] : PACKData.AlarmEnum.OK));
+                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((packAnalogs.packs[0].Temperatures[i] - 2730.0) * 0.1, 1), TemperatureAlarms.Count() > i ? TemperatureAlarms[i] : PACKData.AlarmEnum.OK));
                                                 }
                                             }
                                         }
@@ -229,15 +229,15 @@ namespace LorlaTec.Protocols._485Protocol
                                             {
                                                 if (i < packAnalogs.packs[0].TemperatureNum - 2)
                                                 {
-                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1), Math.Round(((double)(packAnalogs.packs[0].Temperatures[i]) - 2730.0) * 0.1, 1)));
+                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("TemperatureHeader") + (i + 1), Math.Round((packAnalogs.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
                                                 }
                                                 else if (i == packAnalogs.packs[0].TemperatureNum - 2)
                                                 {
-                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round(((double)(packAnalogs.packs[0].Temperatures[i]) - 2730.0) * 0.1, 1)));
+                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("MOSTemperatureHeader"), Math.Round((packAnalogs.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
                                                 }
                                                 else if (i == packAnalogs.packs[0].TemperatureNum - 1)
                                                 {
-                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round(((double)(packAnalogs.packs[0].Temperatures[i]) - 2730.0) * 0.1, 1)));
+                                                    BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Add(new TemperatureInfo(ResourceManager.Current.GetStringResourceByKey("ENVTemperatureHeader"), Math.Round((packAnalogs.packs[0].Temperatures[i] - 2730.0) * 0.1, 1)));
                                                 }
                                             }
                                         }
@@ -418,8 +418,8 @@ namespace LorlaTec.Protocols._485Protocol
                                 // The test passes when the reported signal is at or above the
                                 // configured pass condition, so a signal equal to the threshold
                                 // counts as PASS.
-                                bool flag = packAlarms.packs[0].DMPara.Signal >= BmsInstance.DMParameter.PassCondition;
-                                BmsInstance.DMParameter.Result = flag ? "PASS" : "NG";
+                                bool passed = packAlarms.packs[0].DMPara.Signal >= BmsInstance.DMParameter.PassCondition;
+                                BmsInstance.DMParameter.Result = passed ? "PASS" : "NG";
                                 
                                 // DefaultStatus makes this a one-shot step. Only the first 0x44
                                 // reply after the flag is raised seeds the 0x99_0809 config value,
@@ -459,8 +459,8 @@ namespace LorlaTec.Protocols._485Protocol
                             // Status is restored before the version text is decoded.
                             GlobalMaster.RestoreStatus();
                             // Exactly the first 20 bytes are decoded, so a shorter reply throws.
-                            var str = Encoding.ASCII.GetString(_rpack.Bytes, 0, 20).Replace("\0", "").Replace(" ", "");
-                            BmsInstance.SoftWareVersion = str;
+                            var softwareVersion = Encoding.ASCII.GetString(_rpack.Bytes, 0, 20).Replace("\0", "").Replace(" ", "");
+                            BmsInstance.SoftWareVersion = softwareVersion;
                         }
                     }
                     break;
@@ -471,44 +471,44 @@ namespace LorlaTec.Protocols._485Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            // cnt is half of InfoLen. The first 20 characters are the BMS text,
-                            // and anything beyond that, up to mlen characters, is the pack text.
-                            var cnt = _rpack.InfoLen / 2;
+                            // textLength is half of InfoLen. The first 20 characters are the BMS text,
+                            // and anything beyond that, up to packInfoLength characters, is the pack text.
+                            var textLength = _rpack.InfoLen / 2;
                             var firmwareVer = new byte[20];
-                            bool has = false;
-                            var mlen = cnt - 20;
-                            var fileHw = new byte[Math.Max(mlen, 0)];
-                            string AddStr1 = string.Empty, AddStr2 = string.Empty;
-                            for (var i = 0; i < cnt; i++)
+                            bool hasPackInfo = false;
+                            var packInfoLength = textLength - 20;
+                            var fileHw = new byte[Math.Max(packInfoLength, 0)];
+                            string bmsInfo = string.Empty, packInfo = string.Empty;
+                            for (var i = 0; i < textLength; i++)
                             {
                                 if (i <= 19)
                                 {
                                     // The whole buffer is decoded again for each character; only
                                     // position i is kept.
-                                    string d = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    AddStr1 += d;
+                                    string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                    bmsInfo += character;
                                 }
                                 else
                                 {
-                                    has = true;
-                                    if ((i - 20) < mlen)
+                                    hasPackInfo = true;
+                                    if ((i - 20) < packInfoLength)
                                     {
-                                        string d = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                        AddStr2 += d;
+                                        string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                        packInfo += character;
                                     }
                                 }
                             }
-                            AddStr1 = AddStr1.Replace("\0", "").Replace(" ", "");
+                            bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
                             // PACKInfo is updated only when the reply went past 20 characters, so
                             // a short reply keeps the previous pack text.
-                            if (has)
+                            if (hasPackInfo)
                             {
-                                AddStr2 = AddStr2.Replace("\0", "").Replace(" ", "");
+                                packInfo = packInfo.Replace("\0", "").Replace(" ", "");
                                 // Pack text is assigned only when present.
-                                BmsInstance.PACKInfo = AddStr2;
+                                BmsInstance.PACKInfo = packInfo;
                             }
                             // BMS text is always assigned.
-                            BmsInstance.BMSInfo = AddStr1;
+                            BmsInstance.BMSInfo = bmsInfo;
                         }
                     }
                     break;
@@ -535,7 +535,6 @@ namespace LorlaTec.Protocols._485Protocol
                             // then ends the record-reading sequence.
                             try
                             {
-                                var rdata = _rpack.Bytes;
                                 var data = new SinglePackData();
                                 // The record belongs to the currently selected pack.
                                 data.PackNo = BmsInstance.SelectPack;
@@ -543,72 +542,72 @@ namespace LorlaTec.Protocols._485Protocol
                                 string timeStr = string.Empty;
                                 // The year byte is an offset from 2000. The other fields are not
                                 // zero-padded here, unlike the 0xB1 time string.
-                                timeStr += (rdata[indexs++] + 2000).ToString();
+                                timeStr += (_rpack.Bytes[indexs++] + 2000).ToString();
                                 timeStr += "-";
-                                timeStr += rdata[indexs++].ToString();
+                                timeStr += _rpack.Bytes[indexs++].ToString();
                                 timeStr += "-";
-                                timeStr += rdata[indexs++].ToString();
+                                timeStr += _rpack.Bytes[indexs++].ToString();
                                 timeStr += " ";
-                                timeStr += rdata[indexs++].ToString();
+                                timeStr += _rpack.Bytes[indexs++].ToString();
                                 timeStr += ":";
-                                timeStr += rdata[indexs++].ToString();
+                                timeStr += _rpack.Bytes[indexs++].ToString();
                                 timeStr += ":";
-                                timeStr += rdata[indexs++].ToString();
+                                timeStr += _rpack.Bytes[indexs++].ToString();
                                 data.DataTime = timeStr;
                                 // The index is taken from the BoardData count before the UI-thread
                                 // add runs. Two records parsed before the dispatcher drains can
                                 // therefore get the same index.
                                 data.Index = BmsInstance.BoardData.Count() + 1;
                                 //单体电压长度
-                                var lns = rdata[indexs++];
-                                for (var i = 0; i < lns; i++)
+                                var cellCount = _rpack.Bytes[indexs++];
+                                for (var i = 0; i < cellCount; i++)
                                 {
                                     // Each value is two bytes, high byte first. The left operand
                                     // of + is evaluated first, so the first byte read is the high
                                     // byte.
-                                    data.SingleBMSVoltages.Add((rdata[indexs++] << 8) + rdata[indexs++]);
+                                    data.SingleBMSVoltages.Add((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
                                 }
                                 //温度长度
-                                var leng = rdata[indexs++];
-                                for (var i = 0; i < leng; i++)
+                                var temperatureCount = _rpack.Bytes[indexs++];
+                                for (var i = 0; i < temperatureCount; i++)
                                 {
                                     // A raw temperature is in tenths of a kelvin with a 2730
                                     // offset. For example, 3030 gives 30.0.
-                                    var val = (((rdata[indexs++] << 8) + rdata[indexs++]) - 2730) / 10.0;
-                                    data.Temperatures.Add(val);
+                                    var temperature = (((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]) - 2730) / 10.0;
+                                    data.Temperatures.Add(temperature);
                                 }
                                 // The current is read as signed, so 0xFF9C gives −1.00. The
                                 // voltage and capacities are unsigned. Capacities are multiplied
                                 // by 10.
-                                data.Current = ((short)((rdata[indexs++] << 8) + rdata[indexs++])) / 100.0;
-                                data.TotalVoltage = ((ushort)((rdata[indexs++] << 8) + rdata[indexs++])) / 1000.0;
+                                data.Current = ((short)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++])) / 100.0;
+                                data.TotalVoltage = ((ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++])) / 1000.0;
                                 // Example: raw 5000 gives 50000.
-                                data.RemainingCapacity = ((ushort)((rdata[indexs++] << 8) + rdata[indexs++])) * 10;
-                                data.FullCapacity = ((ushort)((rdata[indexs++] << 8) + rdata[indexs++])) * 10;
+                                data.RemainingCapacity = ((ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++])) * 10;
+                                data.FullCapacity = ((ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++])) * 10;
                                 // The state of charge is clamped to 0–100 after rounding to a
                                 // whole number.
-                                var sop = Math.Round((data.RemainingCapacity / data.FullCapacity * 100.0), 0);
-                                if (sop > 100)
+                                var soc = Math.Round((data.RemainingCapacity / data.FullCapacity * 100.0), 0);
+                                if (soc > 100)
                                 {
-                                    sop = 100;
+                                    soc = 100;
                                 }
-                                if (sop < 0)
+                                if (soc < 0)
                                 {
-                                    sop = 0;
+                                    soc = 0;
                                 }
                                 // The clamped value becomes the record's state of charge.
-                                data.SOC = sop;
-                                var num1 = rdata[indexs++];
-                                var num2 = rdata[indexs++];
-                                var num3 = rdata[indexs++];
-                                var num4 = rdata[indexs++];
-                                var num5 = rdata[indexs++];
-                                byte num6 = 0;
+                                data.SOC = soc;
+                                var protect1 = _rpack.Bytes[indexs++];
+                                var protect2 = _rpack.Bytes[indexs++];
+                                var fault = _rpack.Bytes[indexs++];
+                                var alarm1 = _rpack.Bytes[indexs++];
+                                var alarm2 = _rpack.Bytes[indexs++];
+                                byte protect3 = 0;
                                 // The sixth status byte is optional. When it is absent, 0 is
                                 // passed as the third argument to the protection text.
-                                if (rdata.Count() >= (indexs + 1))
+                                if (_rpack.Bytes.Count() >= (indexs + 1))
                                 {
-                                    num6 = rdata[indexs++];
+                                    protect3 = _rpack.Bytes[indexs++];
                                 }
 
                                 // With a cell count of zero, Max throws, and the record ends the
@@ -618,9 +617,9 @@ namespace LorlaTec.Protocols._485Protocol
                                 data.SingleVoltageDiff = data.SingleMaxVoltage - data.SingleMinVoltage;
                                 // Status byte 3 is fault, bytes 1 and 2 are protection, and bytes
                                 // 4 and 5 are warning.
-                                data.ErrMsg = GetFaultStr(num3);
-                                data.ProtectMsg = GetProtectStr(num1, num2, num6);
-                                data.WarnningMsg = GetAlarmStr(num4, num5);
+                                data.ErrMsg = GetFaultStr(fault);
+                                data.ProtectMsg = GetProtectStr(protect1, protect2, protect3);
+                                data.WarnningMsg = GetAlarmStr(alarm1, alarm2);
                                 // Dynamic grid columns are requested only while the flag is false.
                                 // They are sized from this record's cell and sensor counts.
                                 if (BmsInstance.isGenedSaveRecordsCloumn == false)  //生成动态列;
@@ -657,21 +656,20 @@ namespace LorlaTec.Protocols._485Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            var rdata = _rpack.Bytes;
                             var BMSTimeStr = string.Empty;
-                            BMSTimeStr += (rdata[0] + 2000).ToString();
+                            BMSTimeStr += (_rpack.Bytes[0] + 2000).ToString();
                             BMSTimeStr += "-";
                             // The month, day and time fields are zero-padded to two digits, with
                             // the year again offset from 2000.
-                            BMSTimeStr += rdata[1].ToString("D2");
+                            BMSTimeStr += _rpack.Bytes[1].ToString("D2");
                             BMSTimeStr += "-";
-                            BMSTimeStr += rdata[2].ToString("D2");
+                            BMSTimeStr += _rpack.Bytes[2].ToString("D2");
                             BMSTimeStr += " ";
-                            BMSTimeStr += rdata[3].ToString("D2");
+                            BMSTimeStr += _rpack.Bytes[3].ToString("D2");
                             BMSTimeStr += ":";
-                            BMSTimeStr += rdata[4].ToString("D2");
+                            BMSTimeStr += _rpack.Bytes[4].ToString("D2");
                             BMSTimeStr += ":";
-                            BMSTimeStr += rdata[5].ToString("D2");
+                            BMSTimeStr += _rpack.Bytes[5].ToString("D2");
                             // The time text is stored before the banner is started.
                             BmsInstance.BMSTime = BMSTimeStr;
                             // The success banner is raised and lowered on a pool thread after a
@@ -739,20 +737,19 @@ namespace LorlaTec.Protocols._485Protocol
                             // scaled by 1/1000 and shown to three decimals, then a delay byte
                             // multiplied by 100. Raw 3650 shows as "3.650", and a delay byte of 10
                             // shows as "1000".
-                            var rdata = _rpack.Bytes;
                             int indexs = 0;
                             // Any non-zero byte enables the row.
-                            BmsInstance.FormCfg1[0].IsEnable = rdata[indexs++] != 0;
+                            BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[indexs++] != 0;
 
-                            var warVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg1[0].SetWarnningValue((Math.Round((double)warVal / 1000.0, 3)).ToString("F3"));
-                            var proVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg1[0].SetProtectValue((Math.Round((double)proVal / 1000.0, 3)).ToString("F3"));
-                            var recVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg1[0].SetProtectionRecoveryValue((Math.Round((double)recVal / 1000.0, 3)).ToString("F3"));
-                            var delVal = rdata[indexs++];
+                            var warning = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg1[0].SetWarnningValue((Math.Round(warning / 1000.0, 3)).ToString("F3"));
+                            var protection = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg1[0].SetProtectValue((Math.Round(protection / 1000.0, 3)).ToString("F3"));
+                            var recovery = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg1[0].SetProtectionRecoveryValue((Math.Round(recovery / 1000.0, 3)).ToString("F3"));
+                            var delay = _rpack.Bytes[indexs++];
                             // Example: a delay byte of 5 is shown as "500".
-                            BmsInstance.FormCfg1[0].SetProtectionDelayValue((delVal * 100).ToString());
+                            BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
                         }
                     }
                     break;
@@ -795,19 +792,18 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
-                            var rdata = _rpack.Bytes;
                             int indexs = 0;
-                            BmsInstance.FormCfg1[1].IsEnable = rdata[indexs++] != 0;
+                            BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[indexs++] != 0;
 
-                            var warVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
+                            var warning = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
                             // This uses the same layout as 0xD1, filling form row 1.
-                            BmsInstance.FormCfg1[1].SetWarnningValue((Math.Round((double)warVal / 1000.0, 3)).ToString("F3"));
-                            var proVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg1[1].SetProtectValue((Math.Round((double)proVal / 1000.0, 3)).ToString("F3"));
-                            var recVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg1[1].SetProtectionRecoveryValue((Math.Round((double)recVal / 1000.0, 3)).ToString("F3"));
-                            var delVal = rdata[indexs++];
-                            BmsInstance.FormCfg1[1].SetProtectionDelayValue((delVal * 100).ToString());
+                            BmsInstance.FormCfg1[1].SetWarnningValue((Math.Round(warning / 1000.0, 3)).ToString("F3"));
+                            var protection = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg1[1].SetProtectValue((Math.Round(protection / 1000.0, 3)).ToString("F3"));
+                            var recovery = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg1[1].SetProtectionRecoveryValue((Math.Round(recovery / 1000.0, 3)).ToString("F3"));
+                            var delay = _rpack.Bytes[indexs++];
+                            BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
                         }
                     }
                     break;
@@ -850,19 +846,18 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
-                            var rdata = _rpack.Bytes;
                             int indexs = 0;
-                            BmsInstance.FormCfg1[2].IsEnable = rdata[indexs++] != 0;
+                            BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[indexs++] != 0;
 
-                            var warVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
+                            var warning = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
                             // This uses the same layout as 0xD1, filling form row 2.
-                            BmsInstance.FormCfg1[2].SetWarnningValue((Math.Round((double)warVal / 1000.0, 3)).ToString("F3"));
-                            var proVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg1[2].SetProtectValue((Math.Round((double)proVal / 1000.0, 3)).ToString("F3"));
-                            var recVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg1[2].SetProtectionRecoveryValue((Math.Round((double)recVal / 1000.0, 3)).ToString("F3"));
-                            var delVal = rdata[indexs++];
-                            BmsInstance.FormCfg1[2].SetProtectionDelayValue((delVal * 100).ToString());
+                            BmsInstance.FormCfg1[2].SetWarnningValue((Math.Round(warning / 1000.0, 3)).ToString("F3"));
+                            var protection = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg1[2].SetProtectValue((Math.Round(protection / 1000.0, 3)).ToString("F3"));
+                            var recovery = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg1[2].SetProtectionRecoveryValue((Math.Round(recovery / 1000.0, 3)).ToString("F3"));
+                            var delay = _rpack.Bytes[indexs++];
+                            BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
                         }
 
                     }
@@ -907,19 +902,18 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-                            var rdata = _rpack.Bytes;
                             int indexs = 0;
-                            BmsInstance.FormCfg1[3].IsEnable = rdata[indexs++] != 0;
+                            BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[indexs++] != 0;
 
-                            var warVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
+                            var warning = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
                             // This uses the same layout as 0xD1, filling form row 3.
-                            BmsInstance.FormCfg1[3].SetWarnningValue((Math.Round((double)warVal / 1000.0, 3)).ToString("F3"));
-                            var proVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg1[3].SetProtectValue((Math.Round((double)proVal / 1000.0, 3)).ToString("F3"));
-                            var recVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg1[3].SetProtectionRecoveryValue((Math.Round((double)recVal / 1000.0, 3)).ToString("F3"));
-                            var delVal = rdata[indexs++];
-                            BmsInstance.FormCfg1[3].SetProtectionDelayValue((delVal * 100).ToString());
+                            BmsInstance.FormCfg1[3].SetWarnningValue((Math.Round(warning / 1000.0, 3)).ToString("F3"));
+                            var protection = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg1[3].SetProtectValue((Math.Round(protection / 1000.0, 3)).ToString("F3"));
+                            var recovery = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg1[3].SetProtectionRecoveryValue((Math.Round(recovery / 1000.0, 3)).ToString("F3"));
+                            var delay = _rpack.Bytes[indexs++];
+                            BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
                         }
                     }
                     break;
@@ -961,18 +955,17 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-                            var rdata = _rpack.Bytes;
                             int indexs = 0;
                             // This block stores the raw 16-bit values without scaling. Only the
                             // delay byte is multiplied by 100.
-                            BmsInstance.BmsCfgs[0].IsEnable = rdata[indexs++] != 0;
-                            var varVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.BmsCfgs[0].Configs[0].SetValue(varVal);
-                            var voltVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.BmsCfgs[0].Configs[1].SetValue(voltVal);
-                            var delVal = rdata[indexs++];
+                            BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[indexs++] != 0;
+                            var warning = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
+                            var protection = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.BmsCfgs[0].Configs[1].SetValue(protection);
+                            var delay = _rpack.Bytes[indexs++];
                             // Example: a delay byte of 3 gives 300.
-                            BmsInstance.BmsCfgs[0].Configs[2].SetValue(delVal * 100);
+                            BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
                         }
                     }
                     break;
@@ -1014,18 +1007,17 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-                            var rdata = _rpack.Bytes;
                             int indexs = 0;
-                            BmsInstance.BmsCfgs[2].IsEnable = rdata[indexs++] != 0;
+                            BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[indexs++] != 0;
                             // These values are read as signed and stored as magnitudes. 0xFF38
                             // reads as −200 and is stored as 200.
-                            var varVal = (short)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(varVal));
-                            var voltVal = (short)((rdata[indexs++] << 8) + rdata[indexs++]);
+                            var warning = (short)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
+                            var protection = (short)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
                             // The sign is dropped for both the first and second values.
-                            BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(voltVal));
-                            var delVal = rdata[indexs++];
-                            BmsInstance.BmsCfgs[2].Configs[2].SetValue(delVal * 100);
+                            BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protection));
+                            var delay = _rpack.Bytes[indexs++];
+                            BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
                         }
                     }
                     break;
@@ -1069,27 +1061,26 @@ namespace LorlaTec.Protocols._485Protocol
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
                             // A temperature-row reply has these values in tenths of a kelvin,
                             // shifted by 273 and shown to two decimals. Raw 3230 gives "50.00".
-                            var rdata = _rpack.Bytes;
                             int indexs = 0;
-                            BmsInstance.FormCfg2[0].IsEnable = rdata[indexs++] != 0;
-                            var proVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
+                            BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[indexs++] != 0;
+                            var warning = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
                             // Example: raw 2930 gives "20.00".
-                            BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round((double)proVal / 10.0, 2) - 273).ToString("F2"));
-                            var warVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg2[0].SetProtectValue((Math.Round((double)warVal / 10.0, 2) - 273).ToString("F2"));
-                            var recVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round((double)recVal / 10.0, 2) - 273).ToString("F2"));
+                            BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                            var protection = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(protection / 10.0, 2) - 273).ToString("F2"));
+                            var recovery = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
 
                             // One enable byte controls both rows. The second set of three values
                             // in the same reply fills form row 2, which takes row 0's enable.
                             BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                            var proVal1 = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
+                            var secondWarning = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
                             // Example: raw 2830 gives "10.00".
-                            BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round((double)proVal1 / 10.0, 2) - 273).ToString("F2"));
-                            var warVal1 = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg2[2].SetProtectValue((Math.Round((double)warVal1 / 10.0, 2) - 273).ToString("F2"));
-                            var recVal1 = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round((double)recVal1 / 10.0, 2) - 273).ToString("F2"));
+                            BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(secondWarning / 10.0, 2) - 273).ToString("F2"));
+                            var secondProtection = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(secondProtection / 10.0, 2) - 273).ToString("F2"));
+                            var secondRecovery = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(secondRecovery / 10.0, 2) - 273).ToString("F2"));
                         }
                     }
                     break;
@@ -1131,24 +1122,23 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-                            var rdata = _rpack.Bytes;
                             int indexs = 0;
-                            BmsInstance.FormCfg2[1].IsEnable = rdata[indexs++] != 0;
+                            BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[indexs++] != 0;
                             // This uses the same layout as 0xDD, filling rows 1 and 3.
-                            var proVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round((double)proVal / 10.0, 2) - 273).ToString("F2"));
-                            var warVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg2[1].SetProtectValue((Math.Round((double)warVal / 10.0, 2) - 273).ToString("F2"));
-                            var recVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round((double)recVal / 10.0, 2) - 273).ToString("F2"));
+                            var warning = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                            var protection = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(protection / 10.0, 2) - 273).ToString("F2"));
+                            var recovery = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
                             // Row 3 follows row 1's enable, read from the same reply.
                             BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                            var proVal1 = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round((double)proVal1 / 10.0, 2) - 273).ToString("F2"));
-                            var warVal1 = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg2[3].SetProtectValue((Math.Round((double)warVal1 / 10.0, 2) - 273).ToString("F2"));
-                            var recVal1 = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round((double)recVal1 / 10.0, 2) - 273).ToString("F2"));
+                            var secondWarning = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(secondWarning / 10.0, 2) - 273).ToString("F2"));
+                            var secondProtection = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(secondProtection / 10.0, 2) - 273).ToString("F2"));
+                            var secondRecovery = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(secondRecovery / 10.0, 2) - 273).ToString("F2"));
                         }
                     }
                     break;
@@ -1190,14 +1180,13 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-                            var rdata = _rpack.Bytes;
                             int indexs = 0;
                             // Stored as a magnitude, as with the other signed values. The delay
                             // byte is multiplied by 25, so 4 gives 100.
-                            var obalanceVal = (short)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(obalanceVal));
-                            var obalanceDel = rdata[indexs++];
-                            BmsInstance.BmsCfgs[2].Configs[4].SetValue(obalanceDel * 25);
+                            var protection = (short)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(protection));
+                            var delay = _rpack.Bytes[indexs++];
+                            BmsInstance.BmsCfgs[2].Configs[4].SetValue(delay * 25);
                         }
                     }
                     break;
@@ -1240,12 +1229,11 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-                            var rdata = _rpack.Bytes;
                             int indexs = 0;
                             // Only the first byte is used, multiplied by 25.
-                            var obalanceTime = rdata[indexs];
+                            var shortCircuitDelay = _rpack.Bytes[indexs];
                             // Multiplying by 25 means raw 8 is stored as 200.
-                            BmsInstance.BmsCfgs[2].Configs[5].SetValue(obalanceTime * 25);
+                            BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
                         }
                     }
                     break;
@@ -1289,15 +1277,14 @@ namespace LorlaTec.Protocols._485Protocol
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
                             // The first value is big-endian and scaled by 1/1000; for example, 800
                             // gives 0.8.
-                            var rdata = _rpack.Bytes;
                             int indexs = 0;
-                            var cycleVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
+                            var sleepVoltage = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
                             // The cycle value is scaled by 1/1000, while the SOC value is stored
                             // raw.
-                            BmsInstance.BmsCfgs[3].Configs[2].SetValue(cycleVal / 1000.0);
-                            var socVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
+                            BmsInstance.BmsCfgs[3].Configs[2].SetValue(sleepVoltage / 1000.0);
+                            var sleepDelay = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
                             // Stored as read, with no scaling.
-                            BmsInstance.BmsCfgs[3].Configs[3].SetValue(socVal);
+                            BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
                         }
                     }
                     break;
@@ -1339,14 +1326,13 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-                            var rdata = _rpack.Bytes;
                             int indexs = 0;
-                            var capVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
+                            var balanceStartVoltage = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
                             // The capacity is scaled by 1/1000, so raw 100000 gives 100.
-                            BmsInstance.BmsCfgs[3].Configs[0].SetValue((double)capVal / 1000);
-                            var socVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
+                            BmsInstance.BmsCfgs[3].Configs[0].SetValue((double)balanceStartVoltage / 1000);
+                            var balanceVoltageDiff = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
                             // The SOC value is stored raw.
-                            BmsInstance.BmsCfgs[3].Configs[1].SetValue(socVal);
+                            BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
                         }
                     }
                     break;
@@ -1388,16 +1374,15 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-                            var rdata = _rpack.Bytes;
                             int indexs = 0;
-                            var valVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
+                            var cutOffVoltage = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
                             // Only the first value is scaled. The second and third are stored raw.
-                            BmsInstance.BmsCfgs[1].Configs[0].SetValue(valVal / 1000.0);
-                            var Val1 = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.BmsCfgs[1].Configs[1].SetValue(Val1);
+                            BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / 1000.0);
+                            var cutOffCurrent = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
                             // The single byte is stored without scaling.
-                            var Val2 = rdata[indexs++];
-                            BmsInstance.BmsCfgs[1].Configs[2].SetValue(Val2);
+                            var lowSocWarning = _rpack.Bytes[indexs++];
+                            BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowSocWarning);
                         }
                     }
                     break;
@@ -1439,16 +1424,15 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-                            var rdata = _rpack.Bytes;
                             int indexs = 0;
-                            BmsInstance.FormCfg2[4].IsEnable = rdata[indexs++] != 0;
+                            BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[indexs++] != 0;
                             // Raw 2980 gives "25.00", following the same tenths-of-kelvin rule.
-                            var proVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round((double)proVal / 10.0, 2) - 273).ToString("F2"));
-                            var warVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg2[4].SetProtectValue((Math.Round((double)warVal / 10.0, 2) - 273).ToString("F2"));
-                            var recVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round((double)recVal / 10.0, 2) - 273).ToString("F2"));
+                            var warning = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                            var protection = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(protection / 10.0, 2) - 273).ToString("F2"));
+                            var recovery = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
                         }
                     }
                     break;
@@ -1493,26 +1477,25 @@ namespace LorlaTec.Protocols._485Protocol
                             }
                             // The step text is cleared before the row values are parsed.
                             BmsInstance.ReadStatu = string.Empty;
-                            var rdata = _rpack.Bytes;
                             int indexs = 0;
                             // This reply fills row 6 first and then row 5, which shares row 6's
                             // enable byte.
-                            BmsInstance.FormCfg2[6].IsEnable = rdata[indexs++] != 0;
-                            var proVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
+                            BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[indexs++] != 0;
+                            var warning = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
                             // This uses the same layout as 0xDD, filling rows 6 and 5.
-                            BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round((double)proVal / 10.0, 2) - 273).ToString("F2"));
-                            var warVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg2[6].SetProtectValue((Math.Round((double)warVal / 10.0, 2) - 273).ToString("F2"));
-                            var recVal = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round((double)recVal / 10.0, 2) - 273).ToString("F2"));
+                            BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                            var protection = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(protection / 10.0, 2) - 273).ToString("F2"));
+                            var recovery = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
                             BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                            var proVal1 = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
+                            var secondWarning = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
                             // The same kelvin offset applies to row 5's values.
-                            BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round((double)proVal1 / 10.0, 2) - 273).ToString("F2"));
-                            var warVal1 = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg2[5].SetProtectValue((Math.Round((double)warVal1 / 10.0, 2) - 273).ToString("F2"));
-                            var recVal1 = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round((double)recVal1 / 10.0, 2) - 273).ToString("F2"));
+                            BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(secondWarning / 10.0, 2) - 273).ToString("F2"));
+                            var secondProtection = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(secondProtection / 10.0, 2) - 273).ToString("F2"));
+                            var secondRecovery = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(secondRecovery / 10.0, 2) - 273).ToString("F2"));
                         }
                     }
                     break;
@@ -1524,16 +1507,15 @@ namespace LorlaTec.Protocols._485Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            var rdata = _rpack.Bytes;
                             int indexs = 0;
-                            var t1 = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
+                            var remainingCapacity = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
                             // The three sampling values are stored multiplied by 10.
-                            BmsInstance.SystemCfgs[5].Configs[0].SetValue = t1 * 10;
-                            var t2 = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
+                            BmsInstance.SystemCfgs[5].Configs[0].SetValue = remainingCapacity * 10;
+                            var fullCapacity = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
                             // Example: raw 50 gives 500.
-                            BmsInstance.SystemCfgs[5].Configs[1].SetValue = t2 * 10;
-                            var t3 = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
-                            BmsInstance.SystemCfgs[5].Configs[2].SetValue = t3 * 10;
+                            BmsInstance.SystemCfgs[5].Configs[1].SetValue = fullCapacity * 10;
+                            var designCapacity = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
+                            BmsInstance.SystemCfgs[5].Configs[2].SetValue = designCapacity * 10;
 
                             // The success banner shows for one second.
                             Task.Factory.StartNew(() =>
@@ -1553,13 +1535,12 @@ namespace LorlaTec.Protocols._485Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            var rdata = _rpack.Bytes;
                             int indexs = 0;
                             // A single big-endian value.
-                            var t1 = (ushort)((rdata[indexs++] << 8) + rdata[indexs++]);
+                            var startUpCurrent = (ushort)((_rpack.Bytes[indexs++] << 8) + _rpack.Bytes[indexs++]);
                             // The sampling period is stored unscaled, unlike the ×10 values of
                             // 0xA6.
-                            BmsInstance.SystemCfgs[3].Configs[0].SetValue = t1;
+                            BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
 
                             Task.Factory.StartNew(() =>
                             {
@@ -1580,17 +1561,16 @@ namespace LorlaTec.Protocols._485Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            var rdata = _rpack.Bytes;
                             int indexs = 0;
                             // Exactly three bytes are expected. Any other length sets all three
                             // settings to −1, which marks them as unread.
-                            if (rdata.Length == 3)
+                            if (_rpack.Bytes.Length == 3)
                             {
-                                BmsInstance.ProtocolSetting.CanProtocol = rdata[indexs++];
+                                BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[indexs++];
                                 // The RS485 protocol is the second byte.
-                                BmsInstance.ProtocolSetting.RS485Protocol = rdata[indexs++];
+                                BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[indexs++];
                                 // The mode is the third byte.
-                                BmsInstance.ProtocolSetting.Mode = rdata[indexs++];
+                                BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[indexs++];
                             }
                             else
                             {
@@ -1610,16 +1590,15 @@ namespace LorlaTec.Protocols._485Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            var rdata = _rpack.Bytes;
                             // The reply must be 46 bytes: a 40-byte name followed by a 6-byte
                             // board number, both with NUL padding removed. With an empty name,
                             // neither field is updated, but the success banner is still shown.
-                            if (rdata.Length == 46)
+                            if (_rpack.Bytes.Length == 46)
                             {
                                 // ASCII decoding of the name part.
-                                String producter = System.Text.Encoding.ASCII.GetString(rdata, 0, 40).Replace("\0",""); //名字
+                                String producter = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, 0, 40).Replace("\0",""); //名字
                                 // The board number always comes from bytes 40–45.
-                                String pnumber = System.Text.Encoding.ASCII.GetString(rdata, 40, 6).Replace("\0", ""); //板号
+                                String pnumber = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, 40, 6).Replace("\0", ""); //板号
                                 if (!string.IsNullOrEmpty(producter))
                                 {
                                     // Config group 8 holds the manufacturer details.
@@ -1657,15 +1636,14 @@ namespace LorlaTec.Protocols._485Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            var rdata = _rpack.Bytes;
                             // The reply must be three bytes, and the last byte must be 0 for
                             // success. The first two bytes form a big-endian value.
-                            if (rdata.Length == 3 && rdata[2] == 0)
+                            if (_rpack.Bytes.Length == 3 && _rpack.Bytes[2] == 0)
                             {
                                 // Example: bytes 0x01 0x2C give 300.
-                                var t1 = (ushort)((rdata[0] << 8) + rdata[1]);
+                                var satelliteCount = (ushort)((_rpack.Bytes[0] << 8) + _rpack.Bytes[1]);
                                 // Config group 10 holds one value.
-                                BmsInstance.SystemCfgs[10].Configs[0].SetValue = t1;
+                                BmsInstance.SystemCfgs[10].Configs[0].SetValue = satelliteCount;
                                 Task.Factory.StartNew(() =>
                                 {
                                     // As elsewhere, the banner flag is set and cleared on a
@@ -1693,19 +1671,18 @@ namespace LorlaTec.Protocols._485Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            var rdata = _rpack.Bytes;
                             // The reply must be seven bytes: three big-endian values followed by a
                             // status byte that must be 0.
-                            if (rdata.Length == 7 && rdata[6] == 0)
+                            if (_rpack.Bytes.Length == 7 && _rpack.Bytes[6] == 0)
                             {
                                 // Each pair is big-endian; for example, 0x00 0x64 gives 100.
-                                var t1 = (ushort)((rdata[0] << 8) + rdata[1]);
-                                var t2 = (ushort)((rdata[2] << 8) + rdata[3]);
-                                var t3 = (ushort)((rdata[4] << 8) + rdata[5]);
+                                var sportInterval = (ushort)((_rpack.Bytes[0] << 8) + _rpack.Bytes[1]);
+                                var staticInterval = (ushort)((_rpack.Bytes[2] << 8) + _rpack.Bytes[3]);
+                                var idleInterval = (ushort)((_rpack.Bytes[4] << 8) + _rpack.Bytes[5]);
                                 // Config group 9 holds three values.
-                                BmsInstance.SystemCfgs[9].Configs[0].SetValue = t1;
-                                BmsInstance.SystemCfgs[9].Configs[1].SetValue = t2;
-                                BmsInstance.SystemCfgs[9].Configs[2].SetValue = t3;
+                                BmsInstance.SystemCfgs[9].Configs[0].SetValue = sportInterval;
+                                BmsInstance.SystemCfgs[9].Configs[1].SetValue = staticInterval;
+                                BmsInstance.SystemCfgs[9].Configs[2].SetValue = idleInterval;
 
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1731,12 +1708,11 @@ namespace LorlaTec.Protocols._485Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            var rdata = _rpack.Bytes;
-                            if (rdata.Length == 3 && rdata[2] == 0)
+                            if (_rpack.Bytes.Length == 3 && _rpack.Bytes[2] == 0)
                             {
-                                var t1 = (ushort)((rdata[0] << 8) + rdata[1]);
+                                var mileage = (ushort)((_rpack.Bytes[0] << 8) + _rpack.Bytes[1]);
                                 // Config group 11 holds one value.
-                                BmsInstance.SystemCfgs[11].Configs[0].SetValue = t1;
+                                BmsInstance.SystemCfgs[11].Configs[0].SetValue = mileage;
                                 Task.Factory.StartNew(() =>
                                 {
                                     BmsInstance.ShowSuccess = true;
@@ -1762,15 +1738,14 @@ namespace LorlaTec.Protocols._485Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            var rdata = _rpack.Bytes;
 
                             // This uses the same 46-byte layout as 0xCD.
-                            if (rdata.Length == 46)
+                            if (_rpack.Bytes.Length == 46)
                             {
                                 // The name is the first 40 bytes.
-                                String producter = System.Text.Encoding.ASCII.GetString(rdata, 0, 40).Replace("\0", ""); //名字
+                                String producter = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, 0, 40).Replace("\0", ""); //名字
                                 // The six bytes after the name form the board number.
-                                String pnumber = System.Text.Encoding.ASCII.GetString(rdata, 40, 6).Replace("\0", ""); //板号
+                                String pnumber = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, 40, 6).Replace("\0", ""); //板号
                                 if (!string.IsNullOrEmpty(producter))
                                 {
                                     // The same fields as 0xCD are updated.
@@ -1822,23 +1797,22 @@ namespace LorlaTec.Protocols._485Protocol
                         if (_rpack.Bytes != null && _rpack.num != 0)
                         {
                             GlobalMaster.RestoreStatus();
-                            var rdata = _rpack.Bytes;
                             // Reading starts at the first byte.
                             int indexs = 0;
                             // A first byte of 0xE5 selects the text-reply path. Success requires
                             // more than 25 bytes whose first 25 match the fixed byte sequence
                             // exactly; any mismatch shows the error banner. Shorter text replies
                             // show nothing.
-                            if (rdata[indexs++] == 0xE5)
+                            if (_rpack.Bytes[indexs++] == 0xE5)
                             {
-                                if (rdata.Length > 25)
+                                if (_rpack.Bytes.Length > 25)
                                 {
-                                    var oldB = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
+                                    var resetReplyPrefix = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                     // The leading 25 bytes are compared.
-                                    var newB = rdata.Take(25);
+                                    var replyPrefix = _rpack.Bytes.Take(25);
                                     // The byte-by-byte comparison requires the same length and
                                     // order, and Take(25) supplies exactly 25 bytes.
-                                    if (oldB.SequenceEqual(newB))
+                                    if (resetReplyPrefix.SequenceEqual(replyPrefix))
                                     {
                                         Task.Factory.StartNew(() =>
                                         {
@@ -1863,14 +1837,14 @@ namespace LorlaTec.Protocols._485Protocol
                             {
                                 // Otherwise the reply must be exactly four bytes, holding two
                                 // big-endian values.
-                                if (rdata.Length == 4)
+                                if (_rpack.Bytes.Length == 4)
                                 {
                                     // Example: bytes 0x0E 0x10 give 3600.
-                                    var batHigh = (ushort)((rdata[0] << 8) + rdata[1]);
-                                    var socTime = (ushort)((rdata[2] << 8) + rdata[3]);
+                                    var chargeCurrent = (ushort)((_rpack.Bytes[0] << 8) + _rpack.Bytes[1]);
+                                    var dischargeCurrent = (ushort)((_rpack.Bytes[2] << 8) + _rpack.Bytes[3]);
                                     // Config group 13 holds these two values.
-                                    BmsInstance.SystemCfgs[13].Configs[0].SetValue = batHigh;
-                                    BmsInstance.SystemCfgs[13].Configs[1].SetValue = socTime;
+                                    BmsInstance.SystemCfgs[13].Configs[0].SetValue = chargeCurrent;
+                                    BmsInstance.SystemCfgs[13].Configs[1].SetValue = dischargeCurrent;
                                     Task.Factory.StartNew(() =>
                                     {
                                         BmsInstance.ShowSuccess = true;
