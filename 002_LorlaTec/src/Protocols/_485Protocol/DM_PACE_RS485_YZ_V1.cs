@@ -90,13 +90,13 @@ namespace LorlaTec.Protocols._485Protocol
                                 // BmsInstance.SelectPack is one-based, so the slot is SelectPack -
                                 // 1. Scaling: pack voltage /1000, current /100, and SOH, SOC,
                                 // cycles and capacities as received.
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllVoltage = (double)analog.packs[0].PackAllVoltage / 1000;
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = (double)analog.packs[0].PackCurrent / 100;
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOH = (double)analog.packs[0].SOH;
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOC = (double)analog.packs[0].SOC;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].AllVoltage = analog.packs[0].PackAllVoltage / 1000;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectCurrent = analog.packs[0].PackCurrent / 100;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOH = analog.packs[0].SOH;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SelectSOC = analog.packs[0].SOC;
                                 BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Cycles = analog.packs[0].Cycles;
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].RemainingCapacity = (double)analog.packs[0].PackRemainingCapacity;
-                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].FullCapacity = (double)analog.packs[0].PackFullyCapacity;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].RemainingCapacity = analog.packs[0].PackRemainingCapacity;
+                                BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].FullCapacity = analog.packs[0].PackFullyCapacity;
                                 // The cell list is rebuilt on the UI thread because
                                 // SingleBatteries is bound to the view.
                                 if (analog.packs[0].BatteryNum > 0)
@@ -360,42 +360,42 @@ namespace LorlaTec.Protocols._485Protocol
                             // InfoLen / 2 characters are read. The first 20 are the BMS text and
                             // the rest, if any, is the pack text. For example, InfoLen 80 gives 40
                             // characters: 20 and 20.
-                            var ibmurl = _rpack.InfoLen / 2;
-                            bool nouse = false;
-                            var packinfolen = ibmurl - 20;
+                            var textLength = _rpack.InfoLen / 2;
+                            bool hasPackInfo = false;
+                            var packInfoLength = textLength - 20;
 
-                            string bmsstr = string.Empty;
-                            string packstr = string.Empty;
-                            for (int i = 0; i < ibmurl; i++)
+                            string bmsInfo = string.Empty;
+                            string packInfo = string.Empty;
+                            for (int i = 0; i < textLength; i++)
                             {
                                 // The Length >= 40 guard keeps the first 20 Substring calls in
                                 // range. Indices up to InfoLen / 2 - 1 must also fall inside
                                 // Bytes.
                                 if (i <= 19)
                                 {
-                                    var str = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    bmsstr += str;
+                                    var character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                    bmsInfo += character;
                                 }
                                 else
                                 {
-                                    nouse = true;
-                                    if (i - 20 < packinfolen)
+                                    hasPackInfo = true;
+                                    if (i - 20 < packInfoLength)
                                     {
-                                        var str = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                        packstr += str;
+                                        var character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                        packInfo += character;
                                     }
                                 }
                             }
 
-                            bmsstr = bmsstr.Replace("\0", "").Replace(" ", "");
+                            bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
                             // PACKInfo is overwritten only when the reply goes past 20 characters,
                             // so a short reply keeps the previous pack text.
-                            if (nouse)
+                            if (hasPackInfo)
                             {
-                                packstr = packstr.Replace("\0", "").Replace(" ", "");
-                                BmsInstance.PACKInfo = packstr;
+                                packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                                BmsInstance.PACKInfo = packInfo;
                             }
-                            BmsInstance.BMSInfo = bmsstr;
+                            BmsInstance.BMSInfo = bmsInfo;
                         }
                         break;
                     }
@@ -415,24 +415,23 @@ namespace LorlaTec.Protocols._485Protocol
                             }
                             try
                             {
-                                byte[] data1 = _rpack.Bytes;
                                 SinglePackData data = new SinglePackData();
                                 data.PackNo = BmsInstance.SelectPack;
                                 int i = 0;
                                 string datetime = string.Empty;
                                 // Record layout: the year as an offset from 2000, then month, day,
                                 // hour, minute and second, one byte each and not zero-padded.
-                                datetime += data1[i++] + 2000;
+                                datetime += _rpack.Bytes[i++] + 2000;
                                 datetime += "-";
-                                datetime += data1[i++].ToString();
+                                datetime += _rpack.Bytes[i++].ToString();
                                 datetime += "-";
-                                datetime += data1[i++].ToString();
+                                datetime += _rpack.Bytes[i++].ToString();
                                 datetime += " ";
-                                datetime += data1[i++].ToString();
+                                datetime += _rpack.Bytes[i++].ToString();
                                 datetime += ":";
-                                datetime += data1[i++].ToString();
+                                datetime += _rpack.Bytes[i++].ToString();
                                 datetime += ":";
-                                datetime += data1[i++].ToString();
+                                datetime += _rpack.Bytes[i++].ToString();
                                 data.DataTime = datetime;
                                 // The record number is one-based and equals the number of records
                                 // already collected plus one.
@@ -440,65 +439,65 @@ namespace LorlaTec.Protocols._485Protocol
                                 {
                                     // Cell voltages are preceded by a count byte. Each value is a
                                     // 16-bit big-endian word, high byte first.
-                                    int len = data1[i++];
+                                    int len = _rpack.Bytes[i++];
                                     for (int j = 0; j < len; j++)
                                     {
-                                        data.SingleBMSVoltages.Add((UInt16)((data1[i++] << 8) + data1[i++]));
+                                        data.SingleBMSVoltages.Add((UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]));
                                     }
                                 }
                                 {
-                                    int len = data1[i++];
+                                    int len = _rpack.Bytes[i++];
                                     for (int j = 0; j < len; j++)
                                     {
                                         // Temperatures are likewise preceded by a count and use
                                         // the same tenths-of-kelvin scale: 2980 becomes 25.0.
-                                        double temp = ((UInt16)((data1[i++] << 8) + data1[i++]) - 2730) / 10.0;
-                                        data.Temperatures.Add(temp);
+                                        double temperature = ((UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]) - 2730) / 10.0;
+                                        data.Temperatures.Add(temperature);
                                     }
                                 }
 
                                 // Current is signed, in hundredths: 0xFF38 is -200, which becomes
                                 // -2.00. Total voltage is in thousandths. Capacities are
                                 // multiplied by 10.
-                                data.Current = (Int16)((data1[i++] << 8) + data1[i++]) / 100.0;
-                                data.TotalVoltage = (UInt16)((data1[i++] << 8) + data1[i++]) / 1000.0;
-                                data.RemainingCapacity = ((UInt16)((data1[i++] << 8) + data1[i++])) * 10.0;
-                                data.FullCapacity = ((UInt16)((data1[i++] << 8) + data1[i++])) * 10.0;
+                                data.Current = (Int16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]) / 100.0;
+                                data.TotalVoltage = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]) / 1000.0;
+                                data.RemainingCapacity = ((UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++])) * 10.0;
+                                data.FullCapacity = ((UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++])) * 10.0;
                                 // SOC is derived from the capacity ratio and clamped to 0–100. For
                                 // example, remaining 5000 and full 10000 give 50. A full capacity
                                 // of 0 with remaining above 0 gives infinity, which is clamped to
                                 // 100. If both are 0 the result is NaN, and NaN passes both checks
                                 // unchanged.
-                                var soccc = Math.Round(data.RemainingCapacity / data.FullCapacity * 100, 0);
-                                if (soccc > 100)
+                                var soc = Math.Round(data.RemainingCapacity / data.FullCapacity * 100, 0);
+                                if (soc > 100)
                                 {
-                                    soccc = 100;
+                                    soc = 100;
                                 }
-                                if (soccc < 0)
+                                if (soc < 0)
                                 {
-                                    soccc = 0;
+                                    soc = 0;
                                 }
-                                data.SOC = soccc;
+                                data.SOC = soc;
                                 // Five status bytes always follow. The sixth, a protect byte, is
                                 // read only if present and otherwise stays 0.
-                                byte pf = data1[i++];
-                                byte qi = data1[i++];
-                                byte add = data1[i++];
-                                byte adr = data1[i++];
-                                byte and = data1[i++];
-                                byte bms = 0;
-                                if (data1.Count() >= i + 1)
+                                byte protect1 = _rpack.Bytes[i++];
+                                byte protect2 = _rpack.Bytes[i++];
+                                byte fault = _rpack.Bytes[i++];
+                                byte alarm1 = _rpack.Bytes[i++];
+                                byte alarm2 = _rpack.Bytes[i++];
+                                byte protect3 = 0;
+                                if (_rpack.Bytes.Count() >= i + 1)
                                 {
-                                    bms = data1[i++];
+                                    protect3 = _rpack.Bytes[i++];
                                 }
                                 // Max and Min throw on a record with no cells. The catch below
                                 // then ends the record read.
                                 data.SingleMaxVoltage = data.SingleBMSVoltages.Max();
                                 data.SingleMinVoltage = data.SingleBMSVoltages.Min();
                                 data.SingleVoltageDiff = data.SingleMaxVoltage - data.SingleMinVoltage;
-                                data.ErrMsg = GetFaultStr(add);
-                                data.ProtectMsg = GetProtectStr(pf, qi, bms);
-                                data.WarnningMsg = GetAlarmStr(adr, and);
+                                data.ErrMsg = GetFaultStr(fault);
+                                data.ProtectMsg = GetProtectStr(protect1, protect2, protect3);
+                                data.WarnningMsg = GetAlarmStr(alarm1, alarm2);
                                 // The grid columns are generated from the cell and temperature
                                 // counts of a record, via the "GenBoardColumn" message, while
                                 // isGenedSaveRecordsCloumn is false.
@@ -534,21 +533,20 @@ namespace LorlaTec.Protocols._485Protocol
                             BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                             BootStrapper.Resolve<TaskManager>().Analysed = true;
                             BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                            byte[] bmsdata = _rpack.Bytes;
                             string bmstime = string.Empty;
                             // The BMS clock bytes use the same layout as a record timestamp, but
                             // here each field is zero-padded to two digits.
-                            bmstime += bmsdata[0] + 2000;
+                            bmstime += _rpack.Bytes[0] + 2000;
                             bmstime += "-";
-                            bmstime += bmsdata[1].ToString("D2");
+                            bmstime += _rpack.Bytes[1].ToString("D2");
                             bmstime += "-";
-                            bmstime += bmsdata[2].ToString("D2");
+                            bmstime += _rpack.Bytes[2].ToString("D2");
                             bmstime += " ";
-                            bmstime += bmsdata[3].ToString("D2");
+                            bmstime += _rpack.Bytes[3].ToString("D2");
                             bmstime += ":";
-                            bmstime += bmsdata[4].ToString("D2");
+                            bmstime += _rpack.Bytes[4].ToString("D2");
                             bmstime += ":";
-                            bmstime += bmsdata[5].ToString("D2");
+                            bmstime += _rpack.Bytes[5].ToString("D2");
                             BmsInstance.BMSTime = bmstime;
                             // The success flag is pulsed for 1 s on a pool thread. Overlapping
                             // replies can cut each other's pulse short.
@@ -606,21 +604,20 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
-                            byte[] data = _rpack.Bytes;
                             int i = 0;
                             // Layout: one enable byte, then three big-endian words (warning,
                             // protect, recovery) in thousandths shown to 3 decimals, then a delay
                             // byte in hundreds. For example, 3650 becomes "3.650" and a delay byte
                             // of 5 becomes "500".
-                            BmsInstance.FormCfg1[0].IsEnable = data[i++] != 0;
-                            UInt16 temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[i++] != 0;
+                            UInt16 temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
-                            byte temp2 = data[i++];
-                            BmsInstance.FormCfg1[0].SetProtectionDelayValue((temp2 * 100).ToString());
+                            byte delay = _rpack.Bytes[i++];
+                            BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
                         }
                         break;
                     }
@@ -663,18 +660,17 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
-                            byte[] data = _rpack.Bytes;
                             int i = 0;
                             // Same layout as 0xD1, for the second voltage threshold group.
-                            BmsInstance.FormCfg1[1].IsEnable = data[i++] != 0;
-                            UInt16 temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[i++] != 0;
+                            UInt16 temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
-                            byte temp2 = data[i++];
-                            BmsInstance.FormCfg1[1].SetProtectionDelayValue((temp2 * 100).ToString());
+                            byte delay = _rpack.Bytes[i++];
+                            BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
                         }
                         break;
                     }
@@ -717,18 +713,17 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
-                            byte[] data = _rpack.Bytes;
                             int i = 0;
                             // Same layout as 0xD1, for the third voltage threshold group.
-                            BmsInstance.FormCfg1[2].IsEnable = data[i++] != 0;
-                            UInt16 temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[i++] != 0;
+                            UInt16 temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
-                            byte temp2 = data[i++];
-                            BmsInstance.FormCfg1[2].SetProtectionDelayValue((temp2 * 100).ToString());
+                            byte delay = _rpack.Bytes[i++];
+                            BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
                         }
                         break;
                     }
@@ -771,18 +766,17 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-                            byte[] data = _rpack.Bytes;
                             int i = 0;
                             // Same layout as 0xD1, for the fourth voltage threshold group.
-                            BmsInstance.FormCfg1[3].IsEnable = data[i++] != 0;
-                            UInt16 temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[i++] != 0;
+                            UInt16 temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(temp / 1000.0, 3).ToString("F3"));
-                            byte temp2 = data[i++];
-                            BmsInstance.FormCfg1[3].SetProtectionDelayValue((temp2 * 100).ToString());
+                            byte delay = _rpack.Bytes[i++];
+                            BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
                         }
 
                         break;
@@ -826,17 +820,16 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-                            byte[] data = _rpack.Bytes;
                             int i = 0;
                             // The two words are passed unscaled. The delay byte is multiplied by
                             // 100.
-                            BmsInstance.BmsCfgs[0].IsEnable = data[i++] != 0;
-                            UInt16 temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[i++] != 0;
+                            UInt16 temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.BmsCfgs[0].Configs[0].SetValue(temp);
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.BmsCfgs[0].Configs[1].SetValue(temp);
-                            byte temp2 = data[i++];
-                            BmsInstance.BmsCfgs[0].Configs[2].SetValue((temp2 * 100));
+                            byte delay = _rpack.Bytes[i++];
+                            BmsInstance.BmsCfgs[0].Configs[2].SetValue((delay * 100));
                         }
                         break;
                     }
@@ -879,17 +872,16 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-                            byte[] data = _rpack.Bytes;
                             int i = 0;
-                            BmsInstance.BmsCfgs[2].IsEnable = data[i++] != 0;
+                            BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[i++] != 0;
                             // These words are signed, and only their magnitude is shown. For
                             // example, 0xFF9C is -100, which is shown as 100.
-                            Int16 temp = (Int16)((data[i++] << 8) + data[i++]);
+                            Int16 temp = (Int16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(temp));
-                            temp = (Int16)((data[i++] << 8) + data[i++]);
+                            temp = (Int16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(temp));
-                            byte temp2 = data[i++];
-                            BmsInstance.BmsCfgs[2].Configs[2].SetValue((temp2 * 100));
+                            byte delay = _rpack.Bytes[i++];
+                            BmsInstance.BmsCfgs[2].Configs[2].SetValue((delay * 100));
                         }
                         break;
                     }
@@ -932,26 +924,25 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
-                            byte[] data = _rpack.Bytes;
                             int i = 0;
-                            BmsInstance.FormCfg2[0].IsEnable = data[i++] != 0;
+                            BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[i++] != 0;
                             // Temperature thresholds are tenths of a kelvin minus 273, shown to 2
                             // decimals. For example, 3231 gives 323.1 - 273 = 50.10.
-                            UInt16 temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            UInt16 temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(temp / 10.0, 2) - 273).ToString("F2"));
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(temp / 10.0, 2) - 273).ToString("F2"));
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(temp / 10.0, 2) - 273).ToString("F2"));
 
                             // One enable byte drives two threshold groups. The second group of
                             // three words follows directly after the first.
                             BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(temp / 10.0, 2) - 273).ToString("F2"));
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(temp / 10.0, 2) - 273).ToString("F2"));
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(temp / 10.0, 2) - 273).ToString("F2"));
                         }
                         break;
@@ -995,23 +986,22 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-                            byte[] data = _rpack.Bytes;
                             int i = 0;
-                            BmsInstance.FormCfg2[1].IsEnable = data[i++] != 0;
-                            UInt16 temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[i++] != 0;
+                            UInt16 temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(temp / 10.0, 2) - 273).ToString("F2"));
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(temp / 10.0, 2) - 273).ToString("F2"));
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(temp / 10.0, 2) - 273).ToString("F2"));
 
                             // As in 0xDD, group 3 shares the enable byte read for group 1.
                             BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(temp / 10.0, 2) - 273).ToString("F2"));
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(temp / 10.0, 2) - 273).ToString("F2"));
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(temp / 10.0, 2) - 273).ToString("F2"));
                         }
                         break;
@@ -1055,15 +1045,14 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-                            byte[] data = _rpack.Bytes;
                             int i = 0;
 
                             // Signed and shown as a magnitude, like 0xDB. The step byte that
                             // follows is multiplied by 25.
-                            Int16 temp = (Int16)((data[i++] << 8) + data[i++]);
-                            BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(temp));
-                            byte temp2 = data[i++];
-                            BmsInstance.BmsCfgs[2].Configs[4].SetValue((temp2 * 25));
+                            Int16 protection = (Int16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                            BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(protection));
+                            byte delay = _rpack.Bytes[i++];
+                            BmsInstance.BmsCfgs[2].Configs[4].SetValue((delay * 25));
                         }
                         break;
                     }
@@ -1106,12 +1095,11 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-                            byte[] data = _rpack.Bytes;
                             int i = 0;
 
                             // This reply carries a single byte, scaled by 25.
-                            byte temp2 = data[i];
-                            BmsInstance.BmsCfgs[2].Configs[5].SetValue((temp2 * 25));
+                            byte shortCircuitDelay = _rpack.Bytes[i];
+                            BmsInstance.BmsCfgs[2].Configs[5].SetValue((shortCircuitDelay * 25));
                         }
                         break;
                     }
@@ -1154,12 +1142,11 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
-                            byte[] data = _rpack.Bytes;
                             int i = 0;
                             // The first word is in thousandths and the second is unscaled.
-                            UInt16 temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            UInt16 temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.BmsCfgs[3].Configs[2].SetValue(temp / 1000.0);
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.BmsCfgs[3].Configs[3].SetValue(temp);
                         }
                         break;
@@ -1203,11 +1190,10 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-                            byte[] data = _rpack.Bytes;
                             int i = 0;
-                            UInt16 temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            UInt16 temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.BmsCfgs[3].Configs[0].SetValue(temp / 1000.0);
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.BmsCfgs[3].Configs[1].SetValue(temp);
                         }
                         break;
@@ -1251,15 +1237,14 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-                            byte[] data = _rpack.Bytes;
                             int i = 0;
-                            UInt16 temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            UInt16 temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.BmsCfgs[1].Configs[0].SetValue(temp / 1000.0);
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.BmsCfgs[1].Configs[1].SetValue(temp);
                             // The third value is the raw byte, with no scaling.
-                            byte temp2 = data[i++];
-                            BmsInstance.BmsCfgs[1].Configs[2].SetValue(temp2);
+                            byte lowSocWarning = _rpack.Bytes[i++];
+                            BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowSocWarning);
                         }
                         break;
                     }
@@ -1302,14 +1287,13 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-                            byte[] data = _rpack.Bytes;
                             int i = 0;
-                            BmsInstance.FormCfg2[4].IsEnable = data[i++] != 0;
-                            UInt16 temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[i++] != 0;
+                            UInt16 temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(temp / 10.0, 2) - 273).ToString("F2"));
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(temp / 10.0, 2) - 273).ToString("F2"));
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(temp / 10.0, 2) - 273).ToString("F2"));
                         }
                         break;
@@ -1357,24 +1341,23 @@ namespace LorlaTec.Protocols._485Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = string.Empty;
-                            byte[] data = _rpack.Bytes;
                             int i = 0;
                             // Same temperature layout as 0xDD. Group 6 is read first and group 5
                             // shares its enable byte.
-                            BmsInstance.FormCfg2[6].IsEnable = data[i++] != 0;
-                            UInt16 temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[i++] != 0;
+                            UInt16 temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(temp / 10.0, 2) - 273).ToString("F2"));
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(temp / 10.0, 2) - 273).ToString("F2"));
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(temp / 10.0, 2) - 273).ToString("F2"));
 
                             BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(temp / 10.0, 2) - 273).ToString("F2"));
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(temp / 10.0, 2) - 273).ToString("F2"));
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(temp / 10.0, 2) - 273).ToString("F2"));
                         }
                         break;
@@ -1386,16 +1369,15 @@ namespace LorlaTec.Protocols._485Protocol
                             BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                             BootStrapper.Resolve<TaskManager>().Analysed = true;
                             BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                            byte[] data = _rpack.Bytes;
                             int i = 0;
-                            UInt16 temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            UInt16 temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             // Three big-endian words, each multiplied by 10.
                             BmsInstance.SystemCfgs[5].Configs[0].SetValue = temp * 10;
 
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.SystemCfgs[5].Configs[1].SetValue = temp * 10;
 
-                            temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            temp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.SystemCfgs[5].Configs[2].SetValue = temp * 10;
 
                             Task.Factory.StartNew(() =>
@@ -1414,11 +1396,10 @@ namespace LorlaTec.Protocols._485Protocol
                             BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                             BootStrapper.Resolve<TaskManager>().Analysed = true;
                             BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                            byte[] data = _rpack.Bytes;
                             int i = 0;
-                            UInt16 temp = (UInt16)((data[i++] << 8) + data[i++]);
+                            UInt16 startUpCurrent = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             // One word, stored unscaled.
-                            BmsInstance.SystemCfgs[3].Configs[0].SetValue = temp;
+                            BmsInstance.SystemCfgs[3].Configs[0].SetValue = startUpCurrent;
                             Task.Factory.StartNew(() =>
                             {
                                 BmsInstance.ShowSuccess = true;
@@ -1435,16 +1416,15 @@ namespace LorlaTec.Protocols._485Protocol
                             BootStrapper.Resolve<TaskManager>().communication[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
                             BootStrapper.Resolve<TaskManager>().Analysed = true;
                             BootStrapper.Resolve<TaskManager>().TimeOutTimes[BootStrapper.Resolve<SerialConnectViewModel>().SelectPack] = 0;
-                            byte[] data = _rpack.Bytes;
                             int i = 0;
                             // Exactly three bytes are expected: CAN protocol, RS485 protocol and
                             // mode. Any other length sets all three to -1, which marks them as
                             // unknown.
-                            if (data.Length == 3)
+                            if (_rpack.Bytes.Length == 3)
                             {
-                                BmsInstance.ProtocolSetting.CanProtocol = data[i++];
-                                BmsInstance.ProtocolSetting.RS485Protocol = data[i++];
-                                BmsInstance.ProtocolSetting.Mode = data[i++];
+                                BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[i++];
+                                BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[i++];
+                                BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[i++];
                             }
                             else
                             {
@@ -1465,14 +1445,13 @@ namespace LorlaTec.Protocols._485Protocol
                             GlobalMaster.RestoreStatus();
                             if (_rpack.num == 0)
                             {
-                                byte[] data = _rpack.Bytes;
-                                if (data.Length > 25 && data[0] == 0xE5)
+                                if (_rpack.Bytes.Length > 25 && _rpack.Bytes[0] == 0xE5)
                                 {
-                                    byte[] or_str = { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
+                                    byte[] resetReplyPrefix = { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
                                     // The first 25 bytes must equal the fixed byte sequence above
                                     // for success. Any other content shows the error flag.
-                                    var temp = data.Take(25);
-                                    if (temp.SequenceEqual(or_str))
+                                    var replyPrefix = _rpack.Bytes.Take(25);
+                                    if (replyPrefix.SequenceEqual(resetReplyPrefix))
                                     {
                                         Task.Factory.StartNew(() =>
                                         {
