@@ -70,16 +70,16 @@ namespace LorlaTec.Protocols._485Protocol
                         if (data != null && data.packs[0] != null)
                         {
                             //单体电压之和与总电压相差20%以上时，认为数据异常，丢弃该包数据并记录日志
-                            double sum = 0;
+                            double cellVoltageSum = 0;
                             foreach (double item in data.packs[0].SingleBatteryVoltages)
                             {
-                                sum += item;
+                                cellVoltageSum += item;
                             }
                             // A 0x42 frame is dropped when the cells do not add up to within ±20%
                             // of the pack total. For example, PackAllVoltage 52000 accepts a cell
                             // sum only between 41600 and 62400. The break here skips every later
                             // assignment, so a rejected frame changes nothing on screen.
-                            if (sum < data.packs[0].PackAllVoltage * 0.8 || sum > data.packs[0].PackAllVoltage * 1.2)
+                            if (cellVoltageSum < data.packs[0].PackAllVoltage * 0.8 || cellVoltageSum > data.packs[0].PackAllVoltage * 1.2)
                             {
                                 if (BootStrapper.Resolve<ConfigManager>().SysConfig.Log == true)
                                 {
@@ -442,16 +442,16 @@ namespace LorlaTec.Protocols._485Protocol
                         {
                             if (i <= 19)
                             {
-                                string s1 = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                BMSInfo += s1;
+                                string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                BMSInfo += character;
                             }
                             else
                             {
                                 hasPack = true;
                                 if ((i - 20) < packLength)
                                 {
-                                    string s2 = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    PACKInfo += s2;
+                                    string character = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                    PACKInfo += character;
                                 }
                             }
                         }
@@ -479,7 +479,6 @@ namespace LorlaTec.Protocols._485Protocol
                         }
                         try
                         {
-                            byte[] receivedData = _rpack.Bytes;
                             SinglePackData data = new SinglePackData();
                             data.PackNo = BmsInstance.SelectPack;
                             int i = 0;
@@ -490,40 +489,40 @@ namespace LorlaTec.Protocols._485Protocol
                             // come current, total voltage, remaining and full capacity, and five
                             // status bytes. Unlike 0xB1, the fields are not zero-padded, so
                             // "24-3-5 7:8:9" is possible.
-                            dateTimeString += (receivedData[i++] + 2000).ToString() + "-";
-                            dateTimeString += receivedData[i++].ToString() + "-";
-                            dateTimeString += receivedData[i++].ToString() + " ";
-                            dateTimeString += receivedData[i++].ToString() + ":";
-                            dateTimeString += receivedData[i++].ToString() + ":";
-                            dateTimeString += receivedData[i++].ToString();
+                            dateTimeString += (_rpack.Bytes[i++] + 2000).ToString() + "-";
+                            dateTimeString += _rpack.Bytes[i++].ToString() + "-";
+                            dateTimeString += _rpack.Bytes[i++].ToString() + " ";
+                            dateTimeString += _rpack.Bytes[i++].ToString() + ":";
+                            dateTimeString += _rpack.Bytes[i++].ToString() + ":";
+                            dateTimeString += _rpack.Bytes[i++].ToString();
                             data.DataTime = dateTimeString;
                             // The record number continues from the rows already shown. It is not
                             // taken from the device.
                             data.Index = BmsInstance.BoardData.Count() + 1;
-                            int singleVolLen = receivedData[i++];
+                            int singleVolLen = _rpack.Bytes[i++];
                             for (int j = 0; j < singleVolLen; j++)
                             {
-                                data.SingleBMSVoltages.Add((int)(receivedData[i++] << 8) + receivedData[i++]);
+                                data.SingleBMSVoltages.Add((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             }
 
-                            int tempLen = receivedData[i++];
+                            int tempLen = _rpack.Bytes[i++];
                             for (int j = 0; j < tempLen; j++)
                             {
                                 // Record temperatures use the same 0.1 K and 2730 offset. For
                                 // example, 0x0BA4 = 2980 gives 25.0.
-                                double temp = (double)((receivedData[i++] << 8) + receivedData[i++] - 2730) / 10;
-                                data.Temperatures.Add(temp);
+                                double temperature = (double)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++] - 2730) / 10;
+                                data.Temperatures.Add(temperature);
                             }
 
                             // The current is a signed 16-bit value in hundredths. For example,
                             // 0xFB1E = −1250 gives −12.5.
-                            data.Current = (double)((short)((receivedData[i++] << 8) + receivedData[i++])) / 100;
+                            data.Current = (double)((short)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++])) / 100;
                             // The total voltage is unsigned and in thousandths. For example,
                             // 0xCC74 = 52340 gives 52.34.
-                            data.TotalVoltage = (double)((ushort)((receivedData[i++] << 8) + receivedData[i++])) / 1000;
+                            data.TotalVoltage = (double)((ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++])) / 1000;
                             // Both capacities are scaled ×10, so 1000 becomes 10000.
-                            data.RemainingCapacity = (ushort)((receivedData[i++] << 8) + receivedData[i++]) * 10;
-                            data.FullCapacity = (ushort)((receivedData[i++] << 8) + receivedData[i++]) * 10;
+                            data.RemainingCapacity = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]) * 10;
+                            data.FullCapacity = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]) * 10;
                             double soc = Math.Round((data.RemainingCapacity / data.FullCapacity) * 100, 0);
                             // SOC is clamped to the range 0–100 before it is stored.
                             if (soc > 100)
@@ -537,17 +536,17 @@ namespace LorlaTec.Protocols._485Protocol
                             }
 
                             data.SOC = soc;
-                            byte Result = receivedData[i++];
-                            byte BmsProtectResult = receivedData[i++];
-                            byte ErrorResult = receivedData[i++];    //错误
-                            byte WarnningResult = receivedData[i++];
-                            byte CmdResult = receivedData[i++];
+                            byte protect1 = _rpack.Bytes[i++];
+                            byte protect2 = _rpack.Bytes[i++];
+                            byte fault = _rpack.Bytes[i++];    //错误
+                            byte alarm1 = _rpack.Bytes[i++];
+                            byte alarm2 = _rpack.Bytes[i++];
 
-                            byte LEDResult = 0;
+                            byte protect3 = 0;
                             //带fireex报警的产品，指令状态位字节长度为6
-                            if (receivedData.Count() >= i + 1)
+                            if (_rpack.Bytes.Count() >= i + 1)
                             {
-                                LEDResult = receivedData[i++];
+                                protect3 = _rpack.Bytes[i++];
                             }
 
                             // Max and Min throw on an empty cell list. A record with a cell count
@@ -555,9 +554,9 @@ namespace LorlaTec.Protocols._485Protocol
                             data.SingleMaxVoltage = data.SingleBMSVoltages.Max();
                             data.SingleMinVoltage = data.SingleBMSVoltages.Min();
                             data.SingleVoltageDiff = data.SingleMaxVoltage - data.SingleMinVoltage;
-                            data.ErrMsg = GetFaultStr(ErrorResult);
-                            data.ProtectMsg = GetProtectStr(Result, BmsProtectResult, LEDResult);
-                            data.WarnningMsg = GetAlarmStr(WarnningResult, CmdResult);
+                            data.ErrMsg = GetFaultStr(fault);
+                            data.ProtectMsg = GetProtectStr(protect1, protect2, protect3);
+                            data.WarnningMsg = GetAlarmStr(alarm1, alarm2);
                             // The grid columns must be generated from the first record's cell and
                             // temperature counts before any row is added.
                             if (!BmsInstance.isGenedSaveRecordsCloumn)
@@ -590,16 +589,15 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] receivedData = _rpack.Bytes;
                         string bmsTime = string.Empty;
-                        bmsTime += (receivedData[0] + 2000).ToString() + "-";
+                        bmsTime += (_rpack.Bytes[0] + 2000).ToString() + "-";
                         // D2 padding gives fixed-width time fields. For example, month 3 becomes
                         // "03".
-                        bmsTime += receivedData[1].ToString("D2") + "-";
-                        bmsTime += receivedData[2].ToString("D2") + " ";
-                        bmsTime += receivedData[3].ToString("D2") + ":";
-                        bmsTime += receivedData[4].ToString("D2") + ":";
-                        bmsTime += receivedData[5].ToString("D2");
+                        bmsTime += _rpack.Bytes[1].ToString("D2") + "-";
+                        bmsTime += _rpack.Bytes[2].ToString("D2") + " ";
+                        bmsTime += _rpack.Bytes[3].ToString("D2") + ":";
+                        bmsTime += _rpack.Bytes[4].ToString("D2") + ":";
+                        bmsTime += _rpack.Bytes[5].ToString("D2");
                         BmsInstance.BMSTime = bmsTime;
                         // ShowSuccess is raised for one second on a pool thread. This does not
                         // block the receive path.
@@ -651,19 +649,18 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
-                        byte[] receiveData = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.FormCfg1[0].IsEnable = receiveData[i++] == 0 ? false : true;
+                        BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[i++] == 0 ? false : true;
                         // Cell thresholds are big-endian and in millivolts, shown with three
                         // decimals. For example, 3650 becomes "3.650".
-                        UInt16 WarnValue = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
+                        UInt16 WarnValue = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(WarnValue / 1000d, 3).ToString("F3"));
-                        UInt16 ProtectValue = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
+                        UInt16 ProtectValue = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(ProtectValue / 1000d, 3).ToString("F3"));
-                        UInt16 ProtectRecovery = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
+                        UInt16 ProtectRecovery = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(ProtectRecovery / 1000d, 3).ToString("F3"));
                         // The delay byte counts in units of 100, so 5 becomes 500.
-                        BmsInstance.FormCfg1[0].SetProtectionDelayValue("" + receiveData[i++] * 100);
+                        BmsInstance.FormCfg1[0].SetProtectionDelayValue("" + _rpack.Bytes[i++] * 100);
                     }
                     break;
 
@@ -701,16 +698,15 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
-                        byte[] receiveData = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.FormCfg1[1].IsEnable = receiveData[i++] == 0 ? false : true;
-                        UInt16 WarnValue = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
+                        BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[i++] == 0 ? false : true;
+                        UInt16 WarnValue = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(WarnValue / 1000d, 3).ToString("F3"));
-                        UInt16 ProtectValue = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
+                        UInt16 ProtectValue = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(ProtectValue / 1000d, 3).ToString("F3"));
-                        UInt16 ProtectRecovery = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
+                        UInt16 ProtectRecovery = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(ProtectRecovery / 1000d, 3).ToString("F3"));
-                        BmsInstance.FormCfg1[1].SetProtectionDelayValue("" + receiveData[i++] * 100);
+                        BmsInstance.FormCfg1[1].SetProtectionDelayValue("" + _rpack.Bytes[i++] * 100);
                     }
                     break;
                 case 0XD4:  //短路保护设置
@@ -746,16 +742,15 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
-                        byte[] receiveData = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.FormCfg1[2].IsEnable = receiveData[i++] == 0 ? false : true;
-                        UInt16 WarnValue = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
+                        BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[i++] == 0 ? false : true;
+                        UInt16 WarnValue = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(WarnValue / 1000d, 3).ToString("F3"));
-                        UInt16 ProtectValue = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
+                        UInt16 ProtectValue = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(ProtectValue / 1000d, 3).ToString("F3"));
-                        UInt16 ProtectRecovery = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
+                        UInt16 ProtectRecovery = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(ProtectRecovery / 1000d, 3).ToString("F3"));
-                        BmsInstance.FormCfg1[2].SetProtectionDelayValue("" + receiveData[i++] * 100);
+                        BmsInstance.FormCfg1[2].SetProtectionDelayValue("" + _rpack.Bytes[i++] * 100);
                     }
                     break;
 
@@ -791,16 +786,15 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-                        byte[] receiveData = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.FormCfg1[3].IsEnable = receiveData[i++] == 0 ? false : true;
-                        UInt16 WarnValue = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
+                        BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[i++] == 0 ? false : true;
+                        UInt16 WarnValue = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(WarnValue / 1000d, 3).ToString("F3"));
-                        UInt16 ProtectValue = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
+                        UInt16 ProtectValue = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(ProtectValue / 1000d, 3).ToString("F3"));
-                        UInt16 ProtectRecovery = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
+                        UInt16 ProtectRecovery = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(ProtectRecovery / 1000d, 3).ToString("F3"));
-                        BmsInstance.FormCfg1[3].SetProtectionDelayValue("" + receiveData[i++] * 100);
+                        BmsInstance.FormCfg1[3].SetProtectionDelayValue("" + _rpack.Bytes[i++] * 100);
                     }
                     break;
                 case 0XD8:  //主机过压报警设置
@@ -836,16 +830,15 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-                        byte[] receiveData = _rpack.Bytes;
                         int i = 0;
                         // This is a single threshold group. Warning and protect values go to
                         // BmsCfgs[0] unscaled, and the delay is scaled ×100.
-                        BmsInstance.BmsCfgs[0].IsEnable = receiveData[i++] == 0 ? false : true;
-                        UInt16 WarnValue = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
+                        BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[i++] == 0 ? false : true;
+                        UInt16 WarnValue = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.BmsCfgs[0].Configs[0].SetValue(WarnValue);
-                        UInt16 ProtectValue = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
+                        UInt16 ProtectValue = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.BmsCfgs[0].Configs[1].SetValue(ProtectValue);
-                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(receiveData[i++] * 100);
+                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(_rpack.Bytes[i++] * 100);
                     }
                     break;
                 case 0XDA:  //主机过流保护设置
@@ -881,16 +874,15 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-                        byte[] receiveData = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.BmsCfgs[2].IsEnable = receiveData[i++] == 0 ? false : true;
+                        BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[i++] == 0 ? false : true;
                         // Current thresholds are signed, and only their magnitude is displayed.
                         // For example, 0xEC78 = −5000 shows as 5000.
-                        short WarnValue = (short)((receiveData[i++] << 8) + receiveData[i++]);
+                        short WarnValue = (short)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(WarnValue));
-                        short ProtectValue = (short)((receiveData[i++] << 8) + receiveData[i++]);
+                        short ProtectValue = (short)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(ProtectValue));
-                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(receiveData[i++] * 100);
+                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(_rpack.Bytes[i++] * 100);
                     }
                     break;
 
@@ -926,25 +918,24 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
-                        byte[] receiveData = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.FormCfg2[0].IsEnable = receiveData[i++] == 0 ? false : true;
+                        BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[i++] == 0 ? false : true;
                         // Temperature settings are in 0.1 K and have 273 subtracted after
                         // division. For example, 3231 gives 323.1 − 273 = 50.10.
-                        uint WarnValue = (uint)((receiveData[i++] << 8) + receiveData[i++]);
+                        uint WarnValue = (uint)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(WarnValue / 10.0, 2) - 273).ToString("F2"));
-                        uint ProtectValue = (uint)((receiveData[i++] << 8) + receiveData[i++]);
+                        uint ProtectValue = (uint)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(ProtectValue / 10.0, 2) - 273).ToString("F2"));
-                        uint ProtectRecovery = (uint)((receiveData[i++] << 8) + receiveData[i++]);
+                        uint ProtectRecovery = (uint)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(ProtectRecovery / 10.0, 2) - 273).ToString("F2"));
                         // The second group of three values shares the enable byte of the first, so
                         // both forms switch together.
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                        uint WarnValue1 = (uint)((receiveData[i++] << 8) + receiveData[i++]);
+                        uint WarnValue1 = (uint)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(WarnValue1 / 10.0, 2) - 273).ToString("F2"));
-                        uint ProtectValue1 = (uint)((receiveData[i++] << 8) + receiveData[i++]);
+                        uint ProtectValue1 = (uint)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(ProtectValue1 / 10.0, 2) - 273).ToString("F2"));
-                        uint ProtectRecovery1 = (uint)((receiveData[i++] << 8) + receiveData[i++]);
+                        uint ProtectRecovery1 = (uint)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(ProtectRecovery1 / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
@@ -980,22 +971,21 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-                        byte[] receiveData = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.FormCfg2[1].IsEnable = receiveData[i++] == 0 ? false : true;
-                        uint WarnValue = (uint)((receiveData[i++] << 8) + receiveData[i++]);
+                        BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[i++] == 0 ? false : true;
+                        uint WarnValue = (uint)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(WarnValue / 10.0, 2) - 273).ToString("F2"));
-                        uint ProtectValue = (uint)((receiveData[i++] << 8) + receiveData[i++]);
+                        uint ProtectValue = (uint)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(ProtectValue / 10.0, 2) - 273).ToString("F2"));
-                        uint ProtectRecovery = (uint)((receiveData[i++] << 8) + receiveData[i++]);
+                        uint ProtectRecovery = (uint)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(ProtectRecovery / 10.0, 2) - 273).ToString("F2"));
                         // Same pairing as 0xDD: FormCfg2[3] follows FormCfg2[1].
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                        uint WarnValue1 = (uint)((receiveData[i++] << 8) + receiveData[i++]);
+                        uint WarnValue1 = (uint)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(WarnValue1 / 10.0, 2) - 273).ToString("F2"));
-                        uint ProtectValue1 = (uint)((receiveData[i++] << 8) + receiveData[i++]);
+                        uint ProtectValue1 = (uint)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(ProtectValue1 / 10.0, 2) - 273).ToString("F2"));
-                        uint ProtectRecovery1 = (uint)((receiveData[i++] << 8) + receiveData[i++]);
+                        uint ProtectRecovery1 = (uint)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(ProtectRecovery1 / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
@@ -1032,14 +1022,13 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-                        byte[] receiveData = _rpack.Bytes;
                         int i = 0;
                         // This reply has no enable byte. It starts directly with the signed
                         // protect current.
-                        short ProtectValue = (short)((receiveData[i++] << 8) + receiveData[i++]);
+                        short ProtectValue = (short)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(ProtectValue));
                         // The delay byte here counts in steps of 25, so 4 becomes 100.
-                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(receiveData[i++] * 25);
+                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(_rpack.Bytes[i++] * 25);
                     }
                     break;
 
@@ -1076,9 +1065,8 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-                        byte[] receiveData = _rpack.Bytes;
                         int i = 0;
-                        byte BanlanceStartVoltageRemainRate = receiveData[i];
+                        byte BanlanceStartVoltageRemainRate = _rpack.Bytes[i];
                         // A single byte scaled ×25, so 8 becomes 200.
                         BmsInstance.BmsCfgs[2].Configs[5].SetValue(BanlanceStartVoltageRemainRate * 25);
                     }
@@ -1117,13 +1105,12 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
-                        byte[] receiveData = _rpack.Bytes;
                         int i = 0;
-                        UInt16 BanlanceStartVoltage = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
+                        UInt16 BanlanceStartVoltage = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         // The start voltage is shown in volts (mV / 1000). The difference voltage
                         // is kept as the raw value.
                         BmsInstance.BmsCfgs[3].Configs[2].SetValue(BanlanceStartVoltage / 1000.0);
-                        UInt16 BanlanceStartDiffVoltage = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
+                        UInt16 BanlanceStartDiffVoltage = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.BmsCfgs[3].Configs[3].SetValue(BanlanceStartDiffVoltage);
                     }
                     break;
@@ -1161,11 +1148,10 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-                        byte[] receiveData = _rpack.Bytes;
                         int i = 0;
-                        UInt16 BanlanceOpenThresholdvoltage = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
-                        BmsInstance.BmsCfgs[3].Configs[0].SetValue((double)(BanlanceOpenThresholdvoltage / 1000.0));
-                        UInt16 BanlanceOpenThresholdvoltagePC = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
+                        UInt16 BanlanceOpenThresholdvoltage = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.BmsCfgs[3].Configs[0].SetValue(BanlanceOpenThresholdvoltage / 1000.0);
+                        UInt16 BanlanceOpenThresholdvoltagePC = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.BmsCfgs[3].Configs[1].SetValue(BanlanceOpenThresholdvoltagePC);
                     }
                     break;
@@ -1203,14 +1189,13 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-                        byte[] receiveData = _rpack.Bytes;
                         int i = 0;
-                        UInt16 BanlanceOpenThresholdvoltage = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
-                        BmsInstance.BmsCfgs[1].Configs[0].SetValue((double)(BanlanceOpenThresholdvoltage / 1000.0));
-                        UInt16 BanlanceOpenThresholdvoltagePC = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
+                        UInt16 BanlanceOpenThresholdvoltage = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                        BmsInstance.BmsCfgs[1].Configs[0].SetValue(BanlanceOpenThresholdvoltage / 1000.0);
+                        UInt16 BanlanceOpenThresholdvoltagePC = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.BmsCfgs[1].Configs[1].SetValue(BanlanceOpenThresholdvoltagePC);
                         // The balance mode byte follows the two thresholds and is stored as-is.
-                        byte Mode = receiveData[i++];
+                        byte Mode = _rpack.Bytes[i++];
                         BmsInstance.BmsCfgs[1].Configs[2].SetValue(Mode);
                     }
                     break;
@@ -1248,14 +1233,13 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-                        byte[] receiveData = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.FormCfg2[4].IsEnable = receiveData[i++] == 0 ? false : true;
-                        uint WarnValue = (uint)((receiveData[i++] << 8) + receiveData[i++]);
+                        BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[i++] == 0 ? false : true;
+                        uint WarnValue = (uint)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(WarnValue / 10.0, 2) - 273).ToString("F2"));
-                        uint ProtectValue = (uint)((receiveData[i++] << 8) + receiveData[i++]);
+                        uint ProtectValue = (uint)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(ProtectValue / 10.0, 2) - 273).ToString("F2"));
-                        uint ProtectRecovery = (uint)((receiveData[i++] << 8) + receiveData[i++]);
+                        uint ProtectRecovery = (uint)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(ProtectRecovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
@@ -1296,22 +1280,21 @@ namespace LorlaTec.Protocols._485Protocol
                             });
                         }
                         BmsInstance.ReadStatu = string.Empty;
-                        byte[] receiveData = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.FormCfg2[6].IsEnable = receiveData[i++] == 0 ? false : true;
-                        uint WarnValue = (uint)((receiveData[i++] << 8) + receiveData[i++]);
+                        BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[i++] == 0 ? false : true;
+                        uint WarnValue = (uint)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(WarnValue / 10.0, 2) - 273).ToString("F2"));
-                        uint ProtectValue = (uint)((receiveData[i++] << 8) + receiveData[i++]);
+                        uint ProtectValue = (uint)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(ProtectValue / 10.0, 2) - 273).ToString("F2"));
-                        uint ProtectRecovery = (uint)((receiveData[i++] << 8) + receiveData[i++]);
+                        uint ProtectRecovery = (uint)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(ProtectRecovery / 10.0, 2) - 273).ToString("F2"));
                         // Here FormCfg2[5] follows FormCfg2[6], the reverse of the 0xDD pairing.
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                        uint WarnValue1 = (uint)((receiveData[i++] << 8) + receiveData[i++]);
+                        uint WarnValue1 = (uint)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(WarnValue1 / 10.0, 2) - 273).ToString("F2"));
-                        uint ProtectValue1 = (uint)((receiveData[i++] << 8) + receiveData[i++]);
+                        uint ProtectValue1 = (uint)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(ProtectValue1 / 10.0, 2) - 273).ToString("F2"));
-                        uint ProtectRecovery1 = (uint)((receiveData[i++] << 8) + receiveData[i++]);
+                        uint ProtectRecovery1 = (uint)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(ProtectRecovery1 / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
@@ -1320,16 +1303,15 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] receiveData = _rpack.Bytes;
 
                         int i = 0;
-                        UInt16 Year = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
+                        UInt16 Year = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         // Year, month and day are each stored ×10. For example, a year of 24 is
                         // stored as 240.
                         BmsInstance.SystemCfgs[5].Configs[0].SetValue = Year * 10;
-                        UInt16 Month = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
+                        UInt16 Month = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.SystemCfgs[5].Configs[1].SetValue = Month * 10;
-                        UInt16 Day = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
+                        UInt16 Day = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.SystemCfgs[5].Configs[2].SetValue = Day * 10;
                         Task.Factory.StartNew(() =>
                         {
@@ -1344,9 +1326,8 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] receiveData = _rpack.Bytes;
                         int i = 0;
-                        UInt16 Special485Byte = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
+                        UInt16 Special485Byte = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.SystemCfgs[3].Configs[0].SetValue = Special485Byte;
                         Task.Factory.StartNew(() =>
                         {
@@ -1361,16 +1342,15 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] receiveData = _rpack.Bytes;
                         int i = 0;
                         // Exactly three bytes are expected: CAN protocol, RS485 protocol and mode.
                         // Any other length sets all three to −1, so the view can tell that no
                         // valid answer arrived.
-                        if (receiveData.Length == 3)
+                        if (_rpack.Bytes.Length == 3)
                         {
-                            BmsInstance.ProtocolSetting.CanProtocol = receiveData[i++];
-                            BmsInstance.ProtocolSetting.RS485Protocol = receiveData[i++];
-                            BmsInstance.ProtocolSetting.Mode = receiveData[i++];
+                            BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[i++];
+                            BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[i++];
+                            BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[i++];
                         }
                         else
                         {
@@ -1385,13 +1365,12 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] receiveData = _rpack.Bytes;
                         // A 46-byte reply holds a 40-byte model followed by a 6-byte version. Any
                         // other length shows the error flag.
-                        if (receiveData.Length == 46)
+                        if (_rpack.Bytes.Length == 46)
                         {
-                            string batteryModelStr = Encoding.ASCII.GetString(receiveData, 0, 40).Replace("\0", "");
-                            string softwareVersionNumberStr = Encoding.ASCII.GetString(receiveData, 40, 6).Replace("\0", "");
+                            string batteryModelStr = Encoding.ASCII.GetString(_rpack.Bytes, 0, 40).Replace("\0", "");
+                            string softwareVersionNumberStr = Encoding.ASCII.GetString(_rpack.Bytes, 40, 6).Replace("\0", "");
                             // An empty model after NUL removal leaves both stored strings
                             // unchanged, although success is still flagged.
                             if (!string.IsNullOrEmpty(batteryModelStr))
@@ -1423,13 +1402,12 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] receiveData = _rpack.Bytes;
                         // A 3-byte reply carries one big-endian word plus a status byte, which
                         // must be 0 for success.
-                        if (receiveData.Length == 3 && receiveData[2] == 0)
+                        if (_rpack.Bytes.Length == 3 && _rpack.Bytes[2] == 0)
                         {
                             int i = 0;
-                            UInt16 Special485Byte = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
+                            UInt16 Special485Byte = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                             BmsInstance.SystemCfgs[10].Configs[0].SetValue = Special485Byte;
                             Task.Factory.StartNew(() =>
                             {
@@ -1453,18 +1431,17 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] receiveData = _rpack.Bytes;
                         // A 7-byte reply carries three big-endian words plus a status byte, which
                         // must be 0.
-                        if (receiveData.Length == 7 && receiveData[6] == 0)
+                        if (_rpack.Bytes.Length == 7 && _rpack.Bytes[6] == 0)
                         {
                             int i = 0;
-                            UInt16 V1 = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
-                            UInt16 V2 = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
-                            UInt16 V3 = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
-                            BmsInstance.SystemCfgs[9].Configs[0].SetValue = V1;
-                            BmsInstance.SystemCfgs[9].Configs[1].SetValue = V2;
-                            BmsInstance.SystemCfgs[9].Configs[2].SetValue = V3;
+                            UInt16 sportInterval = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                            UInt16 staticInterval = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                            UInt16 idleInterval = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                            BmsInstance.SystemCfgs[9].Configs[0].SetValue = sportInterval;
+                            BmsInstance.SystemCfgs[9].Configs[1].SetValue = staticInterval;
+                            BmsInstance.SystemCfgs[9].Configs[2].SetValue = idleInterval;
                             Task.Factory.StartNew(() =>
                             {
                                 BmsInstance.ShowSuccess = true;
@@ -1488,13 +1465,12 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] receiveData = _rpack.Bytes;
                         // Same 3-byte layout as 0xF5: one word plus a status byte that must be 0.
-                        if (receiveData.Length == 3 && receiveData[2] == 0)
+                        if (_rpack.Bytes.Length == 3 && _rpack.Bytes[2] == 0)
                         {
                             int i = 0;
-                            UInt16 V = (UInt16)((receiveData[i++] << 8) + receiveData[i++]);
-                            BmsInstance.SystemCfgs[11].Configs[0].SetValue = V;
+                            UInt16 mileage = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
+                            BmsInstance.SystemCfgs[11].Configs[0].SetValue = mileage;
                             Task.Factory.StartNew(() =>
                             {
                                 BmsInstance.ShowSuccess = true;
@@ -1517,11 +1493,10 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] receiveData = _rpack.Bytes;
-                        if (receiveData.Length == 46)
+                        if (_rpack.Bytes.Length == 46)
                         {
-                            string batteryModelStr = Encoding.ASCII.GetString(receiveData, 0, 40).Replace("\0", "");
-                            string softwareVersionNumberStr = Encoding.ASCII.GetString(receiveData, 40, 6).Replace("\0", "");
+                            string batteryModelStr = Encoding.ASCII.GetString(_rpack.Bytes, 0, 40).Replace("\0", "");
+                            string softwareVersionNumberStr = Encoding.ASCII.GetString(_rpack.Bytes, 40, 6).Replace("\0", "");
                             if (!string.IsNullOrEmpty(batteryModelStr))
                             {
                                 BmsInstance.SystemCfgs[8].Configs[1].SetStrValue = batteryModelStr;
@@ -1570,17 +1545,16 @@ namespace LorlaTec.Protocols._485Protocol
                     if (_rpack.Bytes != null && _rpack.num != 0)
                     {
                         GlobalMaster.RestoreStatus();
-                        byte[] receiveData = _rpack.Bytes;
                         int i = 0;
                         // A first byte of 0xE5 selects the text form of the reply. Success
                         // requires more than 25 bytes and the first 25 matching the stored
                         // sequence. If the payload is too short, no flag is shown.
-                        if (receiveData[i++] == 0xE5)
+                        if (_rpack.Bytes[i++] == 0xE5)
                         {
-                            if (receiveData.Length > 25)
+                            if (_rpack.Bytes.Length > 25)
                             {
-                                byte[] value = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
-                                if (receiveData.Take(25).SequenceEqual(value))
+                                byte[] resetReplyPrefix = new byte[] { 0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A };
+                                if (_rpack.Bytes.Take(25).SequenceEqual(resetReplyPrefix))
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1604,12 +1578,12 @@ namespace LorlaTec.Protocols._485Protocol
                         {
                             // Otherwise exactly 4 bytes are expected: two big-endian words for
                             // SystemCfgs[13].
-                            if (receiveData.Length == 4)
+                            if (_rpack.Bytes.Length == 4)
                             {
-                                UInt16 data1 = (UInt16)((receiveData[0] << 8) + receiveData[1]);
-                                UInt16 data2 = (UInt16)((receiveData[2] << 8) + receiveData[3]);
-                                BmsInstance.SystemCfgs[13].Configs[0].SetValue = data1;
-                                BmsInstance.SystemCfgs[13].Configs[1].SetValue = data2;
+                                UInt16 chargeCurrent = (UInt16)((_rpack.Bytes[0] << 8) + _rpack.Bytes[1]);
+                                UInt16 dischargeCurrent = (UInt16)((_rpack.Bytes[2] << 8) + _rpack.Bytes[3]);
+                                BmsInstance.SystemCfgs[13].Configs[0].SetValue = chargeCurrent;
+                                BmsInstance.SystemCfgs[13].Configs[1].SetValue = dischargeCurrent;
                                 Task.Factory.StartNew(() =>
                                 {
                                     BmsInstance.ShowSuccess = true;
