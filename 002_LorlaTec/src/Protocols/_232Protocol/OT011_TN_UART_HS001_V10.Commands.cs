@@ -24,45 +24,30 @@ namespace LorlaTec.Protocols._232Protocol
 
             // Each Set... call builds its request from the current values in BmsInstance, so those
             // values must be filled in before this method runs.
-            var s1 = SetSingleOverChargeParameters(BmsInstance);
-            taskManager.Transfer_Enqueue(s1);
-            var s2 = SetSingleOverDisChargeParameters(BmsInstance);
-            taskManager.Transfer_Enqueue(s2);
+            taskManager.Transfer_Enqueue(SetSingleOverChargeParameters(BmsInstance));
+            taskManager.Transfer_Enqueue(SetSingleOverDisChargeParameters(BmsInstance));
 
-            var s3 = SetTotalOverChargeParameters(BmsInstance);
-            taskManager.Transfer_Enqueue(s3);
-            var s4 = SetTotalOverDisChargeParameters(BmsInstance);
-            taskManager.Transfer_Enqueue(s4);
+            taskManager.Transfer_Enqueue(SetTotalOverChargeParameters(BmsInstance));
+            taskManager.Transfer_Enqueue(SetTotalOverDisChargeParameters(BmsInstance));
 
-            var s5 = SetChargeOverCurrentParameters(BmsInstance);
-            taskManager.Transfer_Enqueue(s5);
-            var s6 = SetDisChargeOverCurrent1Parameters(BmsInstance);
-            taskManager.Transfer_Enqueue(s6);
-            var s7 = SetDisChargeOverCurrent2Parameters(BmsInstance);
-            taskManager.Transfer_Enqueue(s7);
+            taskManager.Transfer_Enqueue(SetChargeOverCurrentParameters(BmsInstance));
+            taskManager.Transfer_Enqueue(SetDisChargeOverCurrent1Parameters(BmsInstance));
+            taskManager.Transfer_Enqueue(SetDisChargeOverCurrent2Parameters(BmsInstance));
 
-            var s8 = SetFullParametersAndBatteryAlarm(BmsInstance);
-            taskManager.Transfer_Enqueue(s8);
+            taskManager.Transfer_Enqueue(SetFullParametersAndBatteryAlarm(BmsInstance));
 
-            var s9 = SetBatteryHighTemperatureParameters(BmsInstance);
-            taskManager.Transfer_Enqueue(s9);
-            var s10 = SetBatteryLowTemperatureParameters(BmsInstance);
-            taskManager.Transfer_Enqueue(s10);
+            taskManager.Transfer_Enqueue(SetBatteryHighTemperatureParameters(BmsInstance));
+            taskManager.Transfer_Enqueue(SetBatteryLowTemperatureParameters(BmsInstance));
 
-            var s11 = SetShortCircuitDelayParameters(BmsInstance);
-            taskManager.Transfer_Enqueue(s11);
+            taskManager.Transfer_Enqueue(SetShortCircuitDelayParameters(BmsInstance));
 
-            var s12 = SetEqualizationParameters(BmsInstance);
-            taskManager.Transfer_Enqueue(s12);
+            taskManager.Transfer_Enqueue(SetEqualizationParameters(BmsInstance));
 
-            var s13 = SetSingleHibernateParameter(BmsInstance);
-            taskManager.Transfer_Enqueue(s13);
+            taskManager.Transfer_Enqueue(SetSingleHibernateParameter(BmsInstance));
 
-            var s14 = SetMOSFETHighTemperatureParameters(BmsInstance);
-            taskManager.Transfer_Enqueue(s14);
+            taskManager.Transfer_Enqueue(SetMOSFETHighTemperatureParameters(BmsInstance));
 
-            var s15 = SetAmbientTemperatureParameters(BmsInstance);
-            taskManager.Transfer_Enqueue(s15);
+            taskManager.Transfer_Enqueue(SetAmbientTemperatureParameters(BmsInstance));
         }
 
     }
@@ -81,48 +66,33 @@ namespace LorlaTec.Protocols._232Protocol
             // group is added or removed.
             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(0/15)";
 
-            var c1 = ReadSingleOverChargeParameters(BmsInstance.Adr);
-            taskManager.Transfer_Enqueue(c1);
-            var c2 = ReadSingleOverDisChargeParameters(BmsInstance.Adr);
-            taskManager.Transfer_Enqueue(c2);
+            taskManager.Transfer_Enqueue(ReadSingleOverChargeParameters(BmsInstance.Adr));
+            taskManager.Transfer_Enqueue(ReadSingleOverDisChargeParameters(BmsInstance.Adr));
 
             // Total over-discharge is queued ahead of total over-charge, the reverse of the write
             // order in SetParamSetting; requests go out in enqueue order, so keep this in mind
             // when matching replies or progress to a parameter group.
-            var c4 = ReadTotalOverDisChargeParameters(BmsInstance.Adr);
-            taskManager.Transfer_Enqueue(c4);
-            var c3 = ReadTotalOverChargeParameters(BmsInstance.Adr);
-            taskManager.Transfer_Enqueue(c3);
+            taskManager.Transfer_Enqueue(ReadTotalOverDisChargeParameters(BmsInstance.Adr));
+            taskManager.Transfer_Enqueue(ReadTotalOverChargeParameters(BmsInstance.Adr));
 
-            var c5 = ReadChargeOverCurrentParameters(BmsInstance.Adr);
-            taskManager.Transfer_Enqueue(c5);
-            var c6 = ReadDisChargeOverCurrent1Parameters(BmsInstance.Adr);
-            taskManager.Transfer_Enqueue(c6);
-            var c7 = ReadDisChargeOverCurrent2Parameters(BmsInstance.Adr);
-            taskManager.Transfer_Enqueue(c7);
+            taskManager.Transfer_Enqueue(ReadChargeOverCurrentParameters(BmsInstance.Adr));
+            taskManager.Transfer_Enqueue(ReadDisChargeOverCurrent1Parameters(BmsInstance.Adr));
+            taskManager.Transfer_Enqueue(ReadDisChargeOverCurrent2Parameters(BmsInstance.Adr));
 
-            var c8 = ReadFullParametersAndBatteryAlarm(BmsInstance.Adr);
-            taskManager.Transfer_Enqueue(c8);
+            taskManager.Transfer_Enqueue(ReadFullParametersAndBatteryAlarm(BmsInstance.Adr));
 
-            var c9 = ReadBatteryHighTemperatureParameters(BmsInstance.Adr);
-            taskManager.Transfer_Enqueue(c9);
-            var c10 = ReadBatteryLowTemperatureParameters(BmsInstance.Adr);
-            taskManager.Transfer_Enqueue(c10);
+            taskManager.Transfer_Enqueue(ReadBatteryHighTemperatureParameters(BmsInstance.Adr));
+            taskManager.Transfer_Enqueue(ReadBatteryLowTemperatureParameters(BmsInstance.Adr));
 
-            var c11 = ReadShortCircuitDelayParameters(BmsInstance.Adr);
-            taskManager.Transfer_Enqueue(c11);
+            taskManager.Transfer_Enqueue(ReadShortCircuitDelayParameters(BmsInstance.Adr));
 
-            var c12 = GetEqualizationParameters(BmsInstance.Adr);
-            taskManager.Transfer_Enqueue(c12);
+            taskManager.Transfer_Enqueue(GetEqualizationParameters(BmsInstance.Adr));
 
-            var c13 = ReadSingleHibernateParameter(BmsInstance.Adr);
-            taskManager.Transfer_Enqueue(c13);
+            taskManager.Transfer_Enqueue(ReadSingleHibernateParameter(BmsInstance.Adr));
 
-            var c14 = ReadMOSFETHighTemperatureParameters(BmsInstance.Adr);
-            taskManager.Transfer_Enqueue(c14);
+            taskManager.Transfer_Enqueue(ReadMOSFETHighTemperatureParameters(BmsInstance.Adr));
 
-            var c15 = ReadAmbientTemperatureParameters(BmsInstance.Adr);
-            taskManager.Transfer_Enqueue(c15);
+            taskManager.Transfer_Enqueue(ReadAmbientTemperatureParameters(BmsInstance.Adr));
         }
     }
 
@@ -144,8 +114,7 @@ namespace LorlaTec.Protocols._232Protocol
             SendPack pack = new SendPack();
             // Serial-number query: an empty payload with command code 0x60.
             byte cmd = 0x60;
-            byte[] c = GenCommand(new byte[] { }, adr, cmd);
-            pack.Command = c;
+            pack.Command = GenCommand(new byte[] { }, adr, cmd);
             pack.Cmd = cmd;
             return pack;
         }
@@ -181,8 +150,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Indata[i + 3] = LProtocols[i].ProtocolSerial;
                 }
-                byte[] data = GenCommand(Indata, adr, cmd);
-                pack.Command = data;
+                pack.Command = GenCommand(Indata, adr, cmd);
                 pack.Cmd = cmd;
                 // PackCommand keeps the payload without the GenCommand framing, alongside the
                 // framed Command.
@@ -204,8 +172,7 @@ namespace LorlaTec.Protocols._232Protocol
                 {
                     Indata[i + 3] = LProtocols[i].ProtocolSerial;
                 }
-                byte[] data = GenCommand(Indata, adr, cmd);
-                pack.Command = data;
+                pack.Command = GenCommand(Indata, adr, cmd);
                 pack.Cmd = cmd;
                 pack.PackCommand = Indata;
                 return pack;
