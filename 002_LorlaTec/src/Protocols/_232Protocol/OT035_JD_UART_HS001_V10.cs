@@ -363,24 +363,24 @@ namespace LorlaTec.Protocols._232Protocol
                         // The length used is half of InfoLen. The first 20 bytes form BMSInfo and
                         // the remainder forms PACKInfo. For example, InfoLen 80 gives 40 bytes: 20
                         // and 20.
-                        int tmpBmsLen = _rpack.InfoLen / 2;
+                        int textLength = _rpack.InfoLen / 2;
                         var bytesForString1 = new byte[20];
                         var isHasInfo = false;
-                        var bytesForString2Length = tmpBmsLen - 20;
+                        var bytesForString2Length = textLength - 20;
                         var bytesForString2 = new byte[Math.Max(bytesForString2Length, 0)];
                         //解析bms
-                        string str1 = string.Empty;
-                        string str2 = string.Empty;
-                        for (int i = 0; i < tmpBmsLen; i++)
+                        string bmsInfo = string.Empty;
+                        string packInfo = string.Empty;
+                        for (int i = 0; i < textLength; i++)
                         {
                             //前20位
                             if (i <= 19)
                             {
                                 // The whole payload is decoded as ASCII again for every character,
                                 // and one character is taken at i. Bytes must therefore cover at
-                                // least tmpBmsLen characters.
+                                // least textLength characters.
                                 string asciiChar = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                str1 += asciiChar;
+                                bmsInfo += asciiChar;
                             }
                             else
                             {
@@ -390,19 +390,19 @@ namespace LorlaTec.Protocols._232Protocol
                                 if ((i - 20) < bytesForString2Length)
                                 {
                                     string asciiChar = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    str2 += asciiChar;
+                                    packInfo += asciiChar;
                                 }
                             }
                         }
                         // Padding NULs and spaces are removed, so the stored text carries no
                         // trailing fill.
-                        str1 = str1.Replace("\0", "").Replace(" ", "");
+                        bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
                         if (isHasInfo)
                         {
-                            str2 = str2.Replace("\0", "").Replace(" ", "");
-                            BmsInstance.PACKInfo = str2;
+                            packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                            BmsInstance.PACKInfo = packInfo;
                         }
-                        BmsInstance.BMSInfo = str1;
+                        BmsInstance.BMSInfo = bmsInfo;
                     }
                     break;
                 //A0 读取板子的某一天记录
@@ -420,106 +420,105 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             else
                             {
-                                var datas = _rpack.Bytes;
-                                var rp = new LorlaTec.Model.SinglePackData();
+                                var record = new LorlaTec.Model.SinglePackData();
                                 // Each record follows this layout: six date and time bytes, a cell
                                 // count and 16-bit cells, a temperature count and 16-bit
                                 // temperatures, then current, voltage, remaining capacity, full
                                 // capacity, five status bytes and an optional sixth.
-                                rp.PackNo = 1;
+                                record.PackNo = 1;
                                 int position = 0;
                                 //添加日期
                                 string finDateTime = "";
                                 // The year byte is an offset from 2000. For example, 24 becomes
                                 // 2024. Month, day and time fields are not zero-padded here, so 5
                                 // prints as "5".
-                                finDateTime += datas[position++] + 2000;
+                                finDateTime += _rpack.Bytes[position++] + 2000;
                                 finDateTime += "-";
-                                finDateTime += datas[position++];
+                                finDateTime += _rpack.Bytes[position++];
                                 finDateTime += "-";
-                                finDateTime += datas[position++];
+                                finDateTime += _rpack.Bytes[position++];
                                 //添加时间
                                 finDateTime += " ";
-                                finDateTime += datas[position++];
+                                finDateTime += _rpack.Bytes[position++];
                                 finDateTime += ":";
-                                finDateTime += datas[position++];
+                                finDateTime += _rpack.Bytes[position++];
                                 finDateTime += ":";
-                                finDateTime += datas[position++];
-                                rp.DataTime = finDateTime;//时间
+                                finDateTime += _rpack.Bytes[position++];
+                                record.DataTime = finDateTime;//时间
                                 // The index runs from 1 in arrival order, based on how many
                                 // records are already in the list.
-                                rp.Index = BmsInstance.BoardData.Count() + 1;//序号
+                                record.Index = BmsInstance.BoardData.Count() + 1;//序号
                                                                              //单体电池个数
-                                int numOfSingleBat = datas[position++];
+                                int numOfSingleBat = _rpack.Bytes[position++];
                                 for (int i = 0; i < numOfSingleBat; i++)
                                 {
                                     // C# evaluates operands left to right, so the first position++
                                     // reads the high byte and the second reads the low byte.
-                                    var v = (ushort)((datas[position++] << 8) + datas[position++]);
-                                    rp.SingleBMSVoltages.Add(v);
+                                    var cellVoltage = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                                    record.SingleBMSVoltages.Add(cellVoltage);
                                 }
                                 //温度个数
-                                int oNum = datas[position++];
-                                for (int i = 0; i < oNum; i++)
+                                int temperatureCount = _rpack.Bytes[position++];
+                                for (int i = 0; i < temperatureCount; i++)
                                 {
-                                    ushort temp = (ushort)((datas[position++] << 8) + datas[position++]);
+                                    ushort rawTemperature = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
                                     // This uses the same kelvin-tenths offset as live
                                     // temperatures. For example, 2730 becomes 0.0 °C.
-                                    var t = (temp - 2730) / 10.0;
-                                    rp.Temperatures.Add(t);
+                                    var temperature = (rawTemperature - 2730) / 10.0;
+                                    record.Temperatures.Add(temperature);
                                 }
                                 //电流
-                                rp.Current = (short)((datas[position++] << 8) + datas[position++]) / 100.0;
+                                record.Current = (short)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]) / 100.0;
                                 //电压 校准
-                                rp.TotalVoltage = ((ushort)((datas[position++] << 8) + datas[position++])) / 1000.0;
+                                record.TotalVoltage = ((ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++])) / 1000.0;
                                 //剩余容量
-                                rp.RemainingCapacity = (ushort)((datas[position++] << 8) + datas[position++]) * 10;
+                                record.RemainingCapacity = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]) * 10;
                                 //总容量
-                                rp.FullCapacity = (ushort)((datas[position++] << 8) + datas[position++]) * 10;
+                                record.FullCapacity = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]) * 10;
                                 //SOC
-                                var soc = Math.Round(rp.RemainingCapacity / rp.FullCapacity * 100, 0);
+                                var soc = Math.Round(record.RemainingCapacity / record.FullCapacity * 100, 0);
                                 if (soc > 100)
                                     soc = 100;
                                 if (soc < 0)
                                     soc = 0;
-                                rp.SOC = soc;
-                                var o1 = datas[position++];
-                                var o2 = datas[position++];
-                                var o3 = datas[position++];
-                                var o4 = datas[position++];
-                                var o5 = datas[position++];
-                                byte cmd = 0;
+                                record.SOC = soc;
+                                var protect1 = _rpack.Bytes[position++];
+                                var protect2 = _rpack.Bytes[position++];
+                                var fault = _rpack.Bytes[position++];
+                                var alarm1 = _rpack.Bytes[position++];
+                                var alarm2 = _rpack.Bytes[position++];
+                                byte instructionState = 0;
                                 // The sixth status byte is read only when the record is long
                                 // enough to contain it. Otherwise 0 is passed as the instruction
                                 // byte.
-                                if (datas.Count() >= (position + 1))
+                                if (_rpack.Bytes.Count() >= (position + 1))
                                 {
                                     //o6
-                                    cmd = datas[position++];
+                                    instructionState = _rpack.Bytes[position++];
                                 }
                                 //计算最大最小值
-                                rp.SingleMaxVoltage = rp.SingleBMSVoltages.Max();
-                                rp.SingleMinVoltage = rp.SingleBMSVoltages.Min();
+                                record.SingleMaxVoltage = record.SingleBMSVoltages.Max();
+                                record.SingleMinVoltage = record.SingleBMSVoltages.Min();
                                 //计算压差
-                                rp.SingleVoltageDiff = rp.SingleMaxVoltage - rp.SingleMinVoltage;
+                                record.SingleVoltageDiff = record.SingleMaxVoltage - record.SingleMinVoltage;
                                 // The third status byte feeds the fault text and the first two
                                 // feed the protection text. This order mirrors the arguments in
                                 // the live 0x44 decode.
-                                rp.ErrMsg = GetFaultStr(o3, 0);
-                                rp.ProtectMsg = GetProtectStr(o1, o2, cmd);
-                                rp.WarnningMsg = GetAlarmStr(o4, o5);
+                                record.ErrMsg = GetFaultStr(fault, 0);
+                                record.ProtectMsg = GetProtectStr(protect1, protect2, instructionState);
+                                record.WarnningMsg = GetAlarmStr(alarm1, alarm2);
                                 // Grid columns depend on the cell and temperature counts, so they
                                 // are generated from the first record while the flag is false.
                                 if (BmsInstance.isGenedSaveRecordsCloumn == false)
                                 {
                                     //根据单体个数和温度个数动态生成温度列
-                                    Messenger.Default.Send<DynamicBMSTEM>(new DynamicBMSTEM(rp.SingleBMSVoltages.Count(), rp.Temperatures.Count()), "GenBoardColumn");
+                                    Messenger.Default.Send<DynamicBMSTEM>(new DynamicBMSTEM(record.SingleBMSVoltages.Count(), record.Temperatures.Count()), "GenBoardColumn");
                                 }
                                 // BoardData is UI-bound, so the add and the scroll-to-last message
                                 // run on the dispatcher.
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
-                                    BmsInstance.BoardData.Add(rp);
+                                    BmsInstance.BoardData.Add(record);
                                     Messenger.Default.Send(new object(), "ScrollLast1");
                                 });
 
@@ -541,23 +540,22 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var datas = _rpack.Bytes;
                         //添加日期
                         string finDateTime = "";
                         // Unlike the stored records, the clock fields are padded to two digits.
                         // For example, month 5 becomes "05".
-                        finDateTime += datas[0] + 2000;
+                        finDateTime += _rpack.Bytes[0] + 2000;
                         finDateTime += "-";
-                        finDateTime += datas[1].ToString("D2");
+                        finDateTime += _rpack.Bytes[1].ToString("D2");
                         finDateTime += "-";
-                        finDateTime += datas[2].ToString("D2");
+                        finDateTime += _rpack.Bytes[2].ToString("D2");
                         //添加时间
                         finDateTime += " ";
-                        finDateTime += datas[3].ToString("D2");
+                        finDateTime += _rpack.Bytes[3].ToString("D2");
                         finDateTime += ":";
-                        finDateTime += datas[4].ToString("D2");
+                        finDateTime += _rpack.Bytes[4].ToString("D2");
                         finDateTime += ":";
-                        finDateTime += datas[5].ToString("D2");
+                        finDateTime += _rpack.Bytes[5].ToString("D2");
                         BmsInstance.BMSTime = finDateTime;
                         Task.Factory.StartNew(new Action(() =>
                         {
@@ -604,19 +602,18 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                      
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
-                        var datas = _rpack.Bytes;
                         int position = 0;
                         // The layout is: an enable byte, then warning, protection and recovery
                         // values as 16-bit millivolts, then a delay byte. For example, 3650
                         // becomes "3.650".
-                        BmsInstance.FormCfg1[0].IsEnable = datas[position++] != 0;
-                        var zero = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(zero / 1000.0, 3).ToString("F3"));
-                        var left = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(left / 1000.0, 3).ToString("F3"));
-                        var right = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(right / 1000.0, 3).ToString("F3"));
-                        var delay = datas[position++];
+                        BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[position++] != 0;
+                        var warning = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        var protection = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
+                        var recovery = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        var delay = _rpack.Bytes[position++];
                         // The delay byte is in units of 100. For example, 5 becomes "500".
                         BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100) + "");
                     }
@@ -652,16 +649,15 @@ namespace LorlaTec.Protocols._232Protocol
                             }));
                         }
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
-                        var datas = _rpack.Bytes;
                         int position = 0;
-                        BmsInstance.FormCfg1[1].IsEnable = datas[position++] != 0;
-                        var zero = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(zero / 1000.0, 3).ToString("F3"));
-                        var left = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(left / 1000.0, 3).ToString("F3"));
-                        var right = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(right / 1000.0, 3).ToString("F3"));
-                        var delay = datas[position++];
+                        BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[position++] != 0;
+                        var warning = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        var protection = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
+                        var recovery = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        var delay = _rpack.Bytes[position++];
                         BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100) + "");
                     }
                     break;
@@ -697,16 +693,15 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                       
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
-                        var datas = _rpack.Bytes;
                         int position = 0;
-                        BmsInstance.FormCfg1[2].IsEnable = datas[position++] != 0;
-                        var zero = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(zero / 1000.0, 3).ToString("F3"));
-                        var left = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(left / 1000.0, 3).ToString("F3"));
-                        var right = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(right / 1000.0, 3).ToString("F3"));
-                        var delay = datas[position++];
+                        BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[position++] != 0;
+                        var warning = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        var protection = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
+                        var recovery = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        var delay = _rpack.Bytes[position++];
                         BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100) + "");
                     }
                     break;
@@ -742,16 +737,15 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                      
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-                        var datas = _rpack.Bytes;
                         int position = 0;
-                        BmsInstance.FormCfg1[3].IsEnable = datas[position++] != 0;
-                        var zero = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(zero / 1000.0, 3).ToString("F3"));
-                        var left = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(left / 1000.0, 3).ToString("F3"));
-                        var right = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(right / 1000.0, 3).ToString("F3"));
-                        var delay = datas[position++];
+                        BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[position++] != 0;
+                        var warning = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                        var protection = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
+                        var recovery = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                        var delay = _rpack.Bytes[position++];
                         BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100) + "");
                     }
                     break;
@@ -787,17 +781,16 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                        
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-                        byte[] datas = _rpack.Bytes;
                         int position = 0;
-                        BmsInstance.BmsCfgs[0].IsEnable = datas[position++] != 0;
+                        BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[position++] != 0;
                         // Charge current and limit values are passed on raw. The delay byte is
                         // scaled by 100.
-                        ushort v1 = (ushort)((datas[position++] << 8) + datas[position++]);//充电电流
-                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(v1);
-                        ushort v2 = (ushort)((datas[position++] << 8) + datas[position++]);//限流值
-                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(v2);
-                        byte v3 = datas[position++];//延时时间
-                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(v3 * 100);
+                        ushort warning = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);//充电电流
+                        BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
+                        ushort protection = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);//限流值
+                        BmsInstance.BmsCfgs[0].Configs[1].SetValue(protection);
+                        byte delay = _rpack.Bytes[position++];//延时时间
+                        BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
                     }
                     break;
                 case 0xDA:
@@ -832,17 +825,16 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                      
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-                        byte[] datas = _rpack.Bytes;
                         int position = 0;
-                        BmsInstance.BmsCfgs[2].IsEnable = datas[position++] != 0;
+                        BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[position++] != 0;
                         // Discharge values are signed on the wire. Only their magnitudes are
                         // stored, so -300 becomes 300.
-                        short v1 = (short)((datas[position++] << 8) + datas[position++]);//放电电流
-                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(v1));
-                        short v2 = (short)((datas[position++] << 8) + datas[position++]);//限流值
-                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(v2));
-                        byte v3 = datas[position++];//延时时间
-                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(v3 * 100);
+                        short warning = (short)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);//放电电流
+                        BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
+                        short protection = (short)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);//限流值
+                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protection));
+                        byte delay = _rpack.Bytes[position++];//延时时间
+                        BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
                     }
                     break;
                 case 0xDC:
@@ -877,26 +869,25 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                       
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
-                        byte[] datas = _rpack.Bytes;
                         int position = 0;
-                        BmsInstance.FormCfg2[0].IsEnable = datas[position++] != 0;
+                        BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[position++] != 0;
                         // Temperature thresholds are in tenths of a kelvin, converted with 273.
                         // For example, 2981 becomes 298.1 - 273 = "25.10".
-                        var valueForTemp = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(valueForTemp / 10.0, 2) - 273).ToString("F2"));
-                        var left = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(left / 10.0, 2) - 273).ToString("F2"));
-                        var right = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(right / 10.0, 2) - 273).ToString("F2"));
+                        var warning = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                        var protection = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(protection / 10.0, 2) - 273).ToString("F2"));
+                        var recovery = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
                         // One reply fills two groups. FormCfg2[2] has no enable byte of its own
                         // and takes the enable of FormCfg2[0].
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
-                        valueForTemp = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(valueForTemp / 10.0, 2) - 273).ToString("F2"));
-                        left = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(left / 10.0, 2) - 273).ToString("F2"));
-                        right = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(right / 10.0, 2) - 273).ToString("F2"));
+                        warning = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                        protection = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(protection / 10.0, 2) - 273).ToString("F2"));
+                        recovery = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xDE:
@@ -931,24 +922,23 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                       
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-                        byte[] datas = _rpack.Bytes;
                         int position = 0;
-                        BmsInstance.FormCfg2[1].IsEnable = datas[position++] != 0;
-                        var valueForTemp = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(valueForTemp / 10.0, 2) - 273).ToString("F2"));
-                        var left = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(left / 10.0, 2) - 273).ToString("F2"));
-                        var right = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(right / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[position++] != 0;
+                        var warning = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                        var protection = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(protection / 10.0, 2) - 273).ToString("F2"));
+                        var recovery = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
                         // In the same way, FormCfg2[3] shares the enable byte read for
                         // FormCfg2[1].
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                        valueForTemp = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(valueForTemp / 10.0, 2) - 273).ToString("F2"));
-                        left = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(left / 10.0, 2) - 273).ToString("F2"));
-                        right = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(right / 10.0, 2) - 273).ToString("F2"));
+                        warning = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                        protection = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(protection / 10.0, 2) - 273).ToString("F2"));
+                        recovery = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xE2:
@@ -983,13 +973,12 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                      
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-                        byte[] datas = _rpack.Bytes;
                         int position = 0;
-                        short v1 = (short)((datas[position++] << 8) + datas[position++]);//充电电流-高温
-                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(v1));
-                        byte v2 = datas[position++];//放电高温降低恢复温度
+                        short protection = (short)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);//充电电流-高温
+                        BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(protection));
+                        byte delay = _rpack.Bytes[position++];//放电高温降低恢复温度
                         // This byte is in steps of 25. For example, 4 becomes 100.
-                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(v2 * 25);
+                        BmsInstance.BmsCfgs[2].Configs[4].SetValue(delay * 25);
                     }
                     break;
                 case 0xE4:
@@ -1024,11 +1013,10 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                      
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-                        byte[] datas = _rpack.Bytes;
                         int position = 0;
                         // The payload is a single byte, scaled by 25.
-                        byte v = datas[position];
-                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(v * 25);
+                        byte shortCircuitDelay = _rpack.Bytes[position];
+                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
                     }
                     break;
                 case 0xA8:
@@ -1063,12 +1051,11 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                      
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
-                        byte[] datas = _rpack.Bytes;
                         int position = 0;
-                        ushort capacityOfRatedValue = (ushort)((datas[position++] << 8) + datas[position++]);
+                        ushort capacityOfRatedValue = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
                         // The first value is divided by 1000 and the second is stored raw.
                         BmsInstance.BmsCfgs[3].Configs[2].SetValue(capacityOfRatedValue / 1000.0);//额定容量
-                        ushort standbyTime = (ushort)((datas[position++] << 8) + datas[position++]);
+                        ushort standbyTime = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
                         BmsInstance.BmsCfgs[3].Configs[3].SetValue(standbyTime);//待机时间
                     }
                     break;
@@ -1104,11 +1091,10 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                       
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-                        byte[] datas = _rpack.Bytes;
                         int position = 0;
-                        ushort chargeCoefficient = (ushort)((datas[position++] << 8) + datas[position++]);
+                        ushort chargeCoefficient = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
                         BmsInstance.BmsCfgs[3].Configs[0].SetValue(chargeCoefficient / 1000.0);//充电系数
-                        ushort capacityOfReal = (ushort)((datas[position++] << 8) + datas[position++]);
+                        ushort capacityOfReal = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
                         BmsInstance.BmsCfgs[3].Configs[1].SetValue(capacityOfReal);//实际容量
                     }
                     break;
@@ -1144,13 +1130,12 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                       
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-                        byte[] datas = _rpack.Bytes;
                         int position = 0;
-                        ushort chargeCoefficient = (ushort)((datas[position++] << 8) + datas[position++]);
+                        ushort chargeCoefficient = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
                         BmsInstance.BmsCfgs[1].Configs[0].SetValue(chargeCoefficient / 1000.0);//充电系数
-                        ushort rise = (ushort)((datas[position++] << 8) + datas[position++]);
+                        ushort rise = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
                         BmsInstance.BmsCfgs[1].Configs[1].SetValue(rise);//升温速度
-                        byte temperature = datas[position++];
+                        byte temperature = _rpack.Bytes[position++];
                         BmsInstance.BmsCfgs[1].Configs[2].SetValue(temperature);//最高恒定容量温度
                     }
                     break;
@@ -1186,15 +1171,14 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                       
                         BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-                        byte[] datas = _rpack.Bytes;
                         int position = 0;
-                        BmsInstance.FormCfg2[4].IsEnable = datas[position++] != 0;
-                        var valueForTemp = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(valueForTemp / 10.0, 2) - 273).ToString("F2"));
-                        var left = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(left / 10.0, 2) - 273).ToString("F2"));
-                        var right = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(right / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[position++] != 0;
+                        var warning = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                        var protection = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(protection / 10.0, 2) - 273).ToString("F2"));
+                        var recovery = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xE6:
@@ -1236,40 +1220,38 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                        
                         BmsInstance.ReadStatu = string.Empty;
-                        byte[] datas = _rpack.Bytes;
                         int position = 0;
                         //放电保护
-                        BmsInstance.FormCfg2[6].IsEnable = datas[position++] != 0;
-                        var valueForTemp = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(valueForTemp / 10.0, 2) - 273).ToString("F2"));
-                        var left = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(left / 10.0, 2) - 273).ToString("F2"));
-                        var right = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(right / 10.0, 2) - 273).ToString("F2"));
+                        BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[position++] != 0;
+                        var warning = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                        var protection = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(protection / 10.0, 2) - 273).ToString("F2"));
+                        var recovery = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
                         //充电保护
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                        valueForTemp = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(valueForTemp / 10.0, 2) - 273).ToString("F2"));
-                        left = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(left / 10.0, 2) - 273).ToString("F2"));
-                        right = (ushort)((datas[position++] << 8) + datas[position++]);
-                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(right / 10.0, 2) - 273).ToString("F2"));
+                        warning = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                        protection = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(protection / 10.0, 2) - 273).ToString("F2"));
+                        recovery = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
+                        BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
                 case 0xA6:
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var datas = _rpack.Bytes;
                         int position = 0;
                         //读取电流
-                        var chargeCurrent = (ushort)((datas[position++] << 8) + datas[position++]);
+                        var chargeCurrent = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
                         // Each of the three values is stored at ten times its raw value.
                         BmsInstance.SystemCfgs[5].Configs[0].SetValue = chargeCurrent * 10;
-                        var dischargeCurrent = (ushort)((datas[position++] << 8) + datas[position++]);
+                        var dischargeCurrent = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
                         BmsInstance.SystemCfgs[5].Configs[1].SetValue = dischargeCurrent * 10;
                         //读取温度
-                        var temp = (ushort)((datas[position++] << 8) + datas[position++]);
+                        var temp = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
                         BmsInstance.SystemCfgs[5].Configs[2].SetValue = temp * 10;
                         Task.Factory.StartNew(new Action(() =>
                         {
@@ -1285,10 +1267,9 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var datas = _rpack.Bytes;
                         int position = 0;
                         //读取跳批数量
-                        var count = (ushort)((datas[position++] << 8) + datas[position++]);
+                        var count = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
                         BmsInstance.SystemCfgs[3].Configs[0].SetValue = count;
                         Task.Factory.StartNew(new Action(() =>
                         {
@@ -1305,15 +1286,14 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var datas = _rpack.Bytes;
                         int position = 0;
                         // Exactly 3 bytes are required. Any other length sets every choice to -1,
                         // which marks them as unavailable.
-                        if (datas.Length == 3)
+                        if (_rpack.Bytes.Length == 3)
                         {
-                            BmsInstance.ProtocolSetting.CanProtocol = datas[position++];
-                            BmsInstance.ProtocolSetting.RS485Protocol = datas[position++];
-                            BmsInstance.ProtocolSetting.Mode = datas[position++];
+                            BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[position++];
+                            BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[position++];
+                            BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[position++];
                         }
                         else
                         {
@@ -1328,21 +1308,20 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var datas = _rpack.Bytes;
                         int position = 0;
                         // Each list is a count byte followed by that many protocol serials, CAN
                         // first and then RS485. Items are appended and never cleared here.
-                        var name1Count = datas[position++];
+                        var name1Count = _rpack.Bytes[position++];
                         BmsInstance.CANProtocolNumber = name1Count;
                         for (int i = 0; i < name1Count; i++)
                         {
-                            BmsInstance.CANProtocolList.Add(new ProtocolItem(datas[position++]));
+                            BmsInstance.CANProtocolList.Add(new ProtocolItem(_rpack.Bytes[position++]));
                         }
-                        var name2Count = datas[position++];
+                        var name2Count = _rpack.Bytes[position++];
                         BmsInstance.RS485ProtocolNumber = name2Count;
                         for (int i = 0; i < name2Count; i++)
                         {
-                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(datas[position++]));
+                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(_rpack.Bytes[position++]));
                         }
                     }
                     break;
@@ -1350,10 +1329,9 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var datas = _rpack.Bytes;
                         int position = 0;
                         var name = string.Empty;
-                        var nameCount = datas[position++];
+                        var nameCount = _rpack.Bytes[position++];
                         // The request header tells how to read the names. PACKCOMMAND[0] set to 0
                         // means ASCII names, PACKCOMMAND[1] set to 1 selects the RS485 list and
                         // any other value the CAN list, and PACKCOMMAND[2] is the expected count.
@@ -1364,29 +1342,29 @@ namespace LorlaTec.Protocols._232Protocol
                             var cprotocol = _rpack.PACKCOMMAND[1] == 0x01 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
                             for (int i = 0; i < nameCount; i++)
                             {
-                                var protocolNumber = datas[position++];
+                                var protocolNumber = _rpack.Bytes[position++];
                                 var protocolName = "";
                                 if (isUseAscll)
                                 {
                                     // Each name runs up to a NUL byte or the end of the payload,
                                     // whichever comes first.
-                                    while (position < datas.Length)
+                                    while (position < _rpack.Bytes.Length)
                                     {
-                                        var temp = System.Text.Encoding.ASCII.GetString(datas, position++, 1);
-                                        if (temp == "\0")
+                                        var character = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, position++, 1);
+                                        if (character == "\0")
                                             break;
-                                        protocolName += temp;
+                                        protocolName += character;
                                     }
                                 }
                                 else
                                 {
                                     var bytes = new List<byte>();
-                                    while (position < datas.Length)
+                                    while (position < _rpack.Bytes.Length)
                                     {
-                                        var temp = datas[position++];
-                                        if (temp == 0x00)
+                                        var nameByte = _rpack.Bytes[position++];
+                                        if (nameByte == 0x00)
                                             break;
-                                        bytes.Add(temp);
+                                        bytes.Add(nameByte);
                                     }
                                     // A hex form starting with "E" means the first byte is
                                     // 0xE0–0xEF, which is read as UTF-8. Any other first byte is
@@ -1412,28 +1390,27 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var datas = _rpack.Bytes;
                         int position = 0;
                         // Exactly 2 bytes are required: the CAN serial and the RS485 serial. Each
                         // serial is turned into its index in the loaded list. Mode -2 marks this
                         // form of reply.
-                        if (datas.Length == 2)//是否都为新适配
+                        if (_rpack.Bytes.Length == 2)//是否都为新适配
                         {
-                            var can = datas[position++];
+                            var canProtocol = _rpack.Bytes[position++];
                             for (int i = 0; i < BmsInstance.CANProtocolList.Count; i++)
                             {
                                 // A serial missing from the list leaves the previous index
                                 // unchanged.
-                                if (BmsInstance.CANProtocolList[i].ProtocolSerial == can)
+                                if (BmsInstance.CANProtocolList[i].ProtocolSerial == canProtocol)
                                 {
                                     BmsInstance.ProtocolSetting.CanProtocol = i;
                                     break;
                                 }
                             }
-                            var dou485 = datas[position++];
+                            var rs485Protocol = _rpack.Bytes[position++];
                             for (int i = 0; i < BmsInstance.RS485ProtocolList.Count; i++)
                             {
-                                if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == dou485)
+                                if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == rs485Protocol)
                                 {
                                     BmsInstance.ProtocolSetting.RS485Protocol = i;
                                     break;
@@ -1472,15 +1449,14 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            var datas = _rpack.Bytes;
                             int position = 0;
                             // The first byte is the support flag. 0x01 means the data follows, and
                             // 0x00 means not supported.
-                            if (datas[position++] == 0x01)
+                            if (_rpack.Bytes[position++] == 0x01)
                             {
                                 // The connection state codes map to localised text, and unknown
                                 // codes show as "Unknown".
-                                var cmdStatus = datas[position++];
+                                var cmdStatus = _rpack.Bytes[position++];
                                 switch (cmdStatus)
                                 {
                                     case 0x00:
@@ -1511,25 +1487,25 @@ namespace LorlaTec.Protocols._232Protocol
                                 BmsInstance.SystemCfgs[8].Configs[1].SetStrValue = macStr;
                                 position += 6;
                                 //解析bms型号
-                                var bmsTypeLen = datas[position++];
+                                var bmsTypeLen = _rpack.Bytes[position++];
                                 var bmsType = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, position, bmsTypeLen).Replace("\0", "").Replace(" ", "");
                                 BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = bmsType;
                                 position += bmsTypeLen;
                                 //解析电芯厂商
-                                var bmsTypeLen2 = datas[position++];
+                                var bmsTypeLen2 = _rpack.Bytes[position++];
                                 var bmsType2 = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, position, bmsTypeLen2).Replace("\0", "").Replace(" ", "");
                                 BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = bmsType2;
                                 position += bmsTypeLen2;
                                 //解析信号强度
-                                var signal = datas[position++];
+                                var signal = _rpack.Bytes[position++];
                                 BmsInstance.SystemCfgs[8].Configs[4].SetStrValue = signal.ToString();
                                 //解析ssid长度
-                                var ssidLen = datas[position++];
+                                var ssidLen = _rpack.Bytes[position++];
                                 var ssid = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, position, ssidLen).Replace("\0", "").Replace(" ", "");
                                 BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = ssid;
                                 position += ssidLen;
                                 //解析密码长度
-                                var passwordCount = datas[position++];
+                                var passwordCount = _rpack.Bytes[position++];
                                 var password = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, position, passwordCount).Replace("\0", "").Replace(" ", "");
                                 BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = password;
                                 Task.Factory.StartNew(new Action(() => {
@@ -1538,7 +1514,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 }));
                             }
-                            else if (datas[position - 1] == 0x00)
+                            else if (_rpack.Bytes[position - 1] == 0x00)
                             {
                                 Task.Factory.StartNew(new Action(() => {
 
@@ -1575,12 +1551,11 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            var datas = _rpack.Bytes;
                             int position = 0;
-                            if (datas[position++] == 0x01)
+                            if (_rpack.Bytes[position++] == 0x01)
                             {
                                 //解析Token
-                                var tokenLen = datas[position++];
+                                var tokenLen = _rpack.Bytes[position++];
                                 var token = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, position, tokenLen).Replace("\0", "").Replace(" ", "");
                                 BmsInstance.SystemCfgs[9].Configs[0].SetStrValue = token;
                                 Task.Factory.StartNew(new Action(() => {
@@ -1589,7 +1564,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 }));
                             }
-                            else if (datas[position - 1] == 0x00)
+                            else if (_rpack.Bytes[position - 1] == 0x00)
                             {
                                 Task.Factory.StartNew(new Action(() => {
 
@@ -1626,12 +1601,11 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            var datas = _rpack.Bytes;
                             // Byte 5 is the result flag: 0x00 means answered and 0x01 means
                             // unsupported. Bytes 3 and 4 form the sub-command code.
-                            if (datas[5] == 0x00)
+                            if (_rpack.Bytes[5] == 0x00)
                             {
-                                var code = (datas[3] << 8) + datas[4];
+                                var code = (_rpack.Bytes[3] << 8) + _rpack.Bytes[4];
                                 switch (code)
                                 {
                                     //正确
@@ -1650,9 +1624,9 @@ namespace LorlaTec.Protocols._232Protocol
                                             // number. The unit text carries the minus sign. For
                                             // example, 60 becomes "60 dbm*(-1)". A value of 0 is
                                             // treated as an error.
-                                            if (datas[8] > 0)
+                                            if (_rpack.Bytes[8] > 0)
                                             {
-                                                BmsInstance.SystemCfgs[10].Configs[1].SetStrValue = datas[8].ToString() + " dbm*(-1)";
+                                                BmsInstance.SystemCfgs[10].Configs[1].SetStrValue = _rpack.Bytes[8].ToString() + " dbm*(-1)";
                                                 Task.Factory.StartNew(new Action(() => {
 
                                                     BmsInstance.ShowSuccess = true;
@@ -1676,9 +1650,9 @@ namespace LorlaTec.Protocols._232Protocol
                                     //解析wifi信号
                                     case 0x0F05:
                                         {
-                                            if (datas[8] > 0)
+                                            if (_rpack.Bytes[8] > 0)
                                             {
-                                                BmsInstance.SystemCfgs[11].Configs[1].SetStrValue = datas[8].ToString() + " dbm*(-1)";
+                                                BmsInstance.SystemCfgs[11].Configs[1].SetStrValue = _rpack.Bytes[8].ToString() + " dbm*(-1)";
                                                 Task.Factory.StartNew(new Action(() => {
 
                                                     BmsInstance.ShowSuccess = true;
@@ -1709,7 +1683,7 @@ namespace LorlaTec.Protocols._232Protocol
                                         break;
                                 }
                             }
-                            else if (datas[5] == 0x01)
+                            else if (_rpack.Bytes[5] == 0x01)
                             {
                                 Task.Factory.StartNew(new Action(() => {
                                     BmsInstance.ShowUnSup = true;
@@ -1744,16 +1718,15 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            var datas = _rpack.Bytes;
                             int position = 0;
                             // 0x00 means an external clock and any other value means internal. For
                             // the status byte, 0x00 means normal.
-                            BmsInstance.MCUFreqClockType = datas[position++] == 0x00 ? ResourceManager.Current.GetStringResourceByKey("external") :
+                            BmsInstance.MCUFreqClockType = _rpack.Bytes[position++] == 0x00 ? ResourceManager.Current.GetStringResourceByKey("external") :
                                 ResourceManager.Current.GetStringResourceByKey("internal");
-                            BmsInstance.AbnormalStatusOfMCU = datas[position++] == 0x00 ? ResourceManager.Current.GetStringResourceByKey("normal") :
+                            BmsInstance.AbnormalStatusOfMCU = _rpack.Bytes[position++] == 0x00 ? ResourceManager.Current.GetStringResourceByKey("normal") :
                                 ResourceManager.Current.GetStringResourceByKey("abnormal");
                             // The operating time is a raw 16-bit count shown without any scaling.
-                            var uintTime = (ushort)((datas[position++] << 8) + datas[position++]);
+                            var uintTime = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
                             BmsInstance.InternalMCUOperatingTime = uintTime.ToString();
                             Task.Factory.StartNew(new Action(() =>
                             {
@@ -1768,13 +1741,12 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var datas = _rpack.Bytes;
                         int position = 0;
                         //读取输出功率限制值
-                        var outPower = (ushort)((datas[position++] << 8) + datas[position++]);
+                        var outPower = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
                         BmsInstance.SystemCfgs[13].Configs[0].SetValue = outPower;
                         //读取功率限制周期
-                        var cycle = (ushort)((datas[position++] << 8) + datas[position++]);
+                        var cycle = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
                         // The period is divided by 1000. For example, 1500 becomes 1.5.
                         BmsInstance.SystemCfgs[13].Configs[1].SetValue = cycle / 1000.0;
                         Task.Factory.StartNew(new Action(() =>
@@ -1789,13 +1761,12 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var datas = _rpack.Bytes;
                         int position = 0;
                         //读取输入功率限制值
-                        var outPower = (ushort)((datas[position++] << 8) + datas[position++]);
+                        var outPower = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
                         BmsInstance.SystemCfgs[14].Configs[0].SetValue = outPower;
                         //读取功率限制周期
-                        var cycle = (ushort)((datas[position++] << 8) + datas[position++]);
+                        var cycle = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
                         BmsInstance.SystemCfgs[14].Configs[1].SetValue = cycle / 1000.0;
                         Task.Factory.StartNew(new Action(() =>
                         {
@@ -1809,13 +1780,12 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var datas = _rpack.Bytes;
                         int position = 0;
                         //读取静态工作电流
-                        var current = (ushort)((datas[position++] << 8) + datas[position++]);
+                        var current = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
                         BmsInstance.SystemCfgs[15].Configs[0].SetValue = current;
                         //读取待机最大时间
-                        var cycle = (ushort)((datas[position++] << 8) + datas[position++]);
+                        var cycle = (ushort)((_rpack.Bytes[position++] << 8) + _rpack.Bytes[position++]);
                         BmsInstance.SystemCfgs[15].Configs[1].SetValue = cycle / 1000.0;
                         Task.Factory.StartNew(new Action(() =>
                         {
@@ -1831,14 +1801,13 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         if (_rpack.num == 0)
                         {
-                            var datas = _rpack.Bytes;
                             // Success is judged by comparing the first 25 bytes with the fixed
                             // table. Only payloads longer than 25 bytes that start with 0xe5 are
                             // checked, and other replies show nothing.
-                            if (datas.Length > 25 && datas[0] == 0xe5)
+                            if (_rpack.Bytes.Length > 25 && _rpack.Bytes[0] == 0xe5)
                             {
-                                var ynInfo = new byte[] { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a };
-                                if (datas.Take(25).SequenceEqual(ynInfo))
+                                var resetReplyPrefix = new byte[] { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a };
+                                if (_rpack.Bytes.Take(25).SequenceEqual(resetReplyPrefix))
                                     Task.Factory.StartNew(new Action(() =>
                                     {
                                         BmsInstance.ShowSuccess = true;
