@@ -38,8 +38,7 @@ namespace LorlaTec.Protocols._232Protocol
 
         public override void AnalyseData(RecivePack _rpack)
         {
-            byte _cmd = _rpack.cmd;
-            switch (_cmd)
+            switch (_rpack.cmd)
             {
                 case 0x63:
                     {
@@ -139,10 +138,10 @@ namespace LorlaTec.Protocols._232Protocol
                                         {
                                             ObservableCollection<PACKData.AlarmEnum> alarmEnums = new ObservableCollection<PACKData.AlarmEnum>();
                                             ObservableCollection<bool> balances = new ObservableCollection<bool>();
-                                            foreach (var itemz in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries)
+                                            foreach (var battery in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries)
                                             {
-                                                alarmEnums.Add(itemz.Alarm);
-                                                balances.Add(itemz.IsBalanced);
+                                                alarmEnums.Add(battery.Alarm);
+                                                balances.Add(battery.IsBalanced);
                                             }
                                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries.Clear();
                                             for (int i = 0; i < _analog.packs[0].BatteryNum; i++)
@@ -179,9 +178,9 @@ namespace LorlaTec.Protocols._232Protocol
                                         if (BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Count > 0)
                                         {
                                             ObservableCollection<PACKData.AlarmEnum> alarmEnums = new ObservableCollection<PACKData.AlarmEnum>();
-                                            foreach (var itemz in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures)
+                                            foreach (var temperature in BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures)
                                             {
-                                                alarmEnums.Add(itemz.Alarm);
+                                                alarmEnums.Add(temperature.Alarm);
                                             }
                                             BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].Temperatures.Clear();
                                             for (int i = 0; i < _analog.packs[0].TemperatureNum; i++)
@@ -360,9 +359,8 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             GlobalMaster.RestoreStatus();
                             // Exactly 20 bytes are read, so a shorter payload throws here.
-                            string str = Encoding.ASCII.GetString(_rpack.Bytes, 0, 20).Replace("\0", "").Replace(" ", "");
-                            var l = str;
-                            BmsInstance.SoftWareVersion = l;
+                            string softwareVersion = Encoding.ASCII.GetString(_rpack.Bytes, 0, 20).Replace("\0", "").Replace(" ", "");
+                            BmsInstance.SoftWareVersion = softwareVersion;
                         }
 
                     }
@@ -391,40 +389,40 @@ namespace LorlaTec.Protocols._232Protocol
                             // InfoLen counts hex characters, so half of it is the byte count. The
                             // first 20 characters are the BMS info. The rest are the pack info,
                             // which is updated only when the reply is longer than 20.
-                            int size = _rpack.InfoLen / 2;
+                            int textLength = _rpack.InfoLen / 2;
                             byte[] data = new byte[20];
-                            bool flag2 = false;
-                            int size2 = size - 20;
-                            byte[] data2 = new byte[Math.Max(size2, 0)];
-                            string result = string.Empty;
-                            string result2 = string.Empty;
-                            for (int i = 0; i < size; i++)
+                            bool hasPackInfo = false;
+                            int packInfoLength = textLength - 20;
+                            byte[] data2 = new byte[Math.Max(packInfoLength, 0)];
+                            string bmsInfo = string.Empty;
+                            string packInfo = string.Empty;
+                            for (int i = 0; i < textLength; i++)
                             {
                                 if (i <= 19)
                                 {
                                     string ch = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                    result += ch;
+                                    bmsInfo += ch;
                                     continue;
                                 }
                                 else
                                 {
-                                    flag2 = true;
-                                    if (i - 20 < size2)
+                                    hasPackInfo = true;
+                                    if (i - 20 < packInfoLength)
                                     {
                                         string ch = Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                        result2 += ch;
+                                        packInfo += ch;
                                         continue;
                                     }
                                 }
                             }
-                            result = result.Replace("\0", "").Replace(" ", "");
-                            if (flag2)
+                            bmsInfo = bmsInfo.Replace("\0", "").Replace(" ", "");
+                            if (hasPackInfo)
                             {
-                                result2 = result2.Replace("\0", "").Replace(" ", "");
-                                BmsInstance.PACKInfo = result2;
+                                packInfo = packInfo.Replace("\0", "").Replace(" ", "");
+                                BmsInstance.PACKInfo = packInfo;
                             }
 
-                            BmsInstance.BMSInfo = result;
+                            BmsInstance.BMSInfo = bmsInfo;
                         }
 
                     }
@@ -443,91 +441,90 @@ namespace LorlaTec.Protocols._232Protocol
                             }
                             try
                             {
-                                byte[] data = _rpack.Bytes;
-                                SinglePackData dt = new SinglePackData();
-                                dt.PackNo = 1;
+                                SinglePackData record = new SinglePackData();
+                                record.PackNo = 1;
                                 int index = 0;
                                 string time = string.Empty;
                                 // The record starts with six bytes: year offset from 2000, month,
                                 // day, hour, minute, second. Unlike the 0xB1 clock, the fields are
                                 // not zero padded, so 2024-03-05 09:07:02 is shown as "2024-3-5
                                 // 9:7:2".
-                                time += (data[index++] + 2000);
+                                time += (_rpack.Bytes[index++] + 2000);
                                 time += "-";
-                                time += data[index++].ToString();
+                                time += _rpack.Bytes[index++].ToString();
                                 time += "-";
-                                time += data[index++].ToString();
+                                time += _rpack.Bytes[index++].ToString();
                                 time += " ";
-                                time += data[index++].ToString();
+                                time += _rpack.Bytes[index++].ToString();
                                 time += ":";
-                                time += data[index++].ToString();
+                                time += _rpack.Bytes[index++].ToString();
                                 time += ":";
-                                time += data[index++].ToString();
-                                dt.DataTime = time;
+                                time += _rpack.Bytes[index++].ToString();
+                                record.DataTime = time;
                                 // The number shown is one more than the records already received,
                                 // so it depends on BoardData being cleared before a new read.
-                                dt.Index = BmsInstance.BoardData.Count(n => true) + 1;
+                                record.Index = BmsInstance.BoardData.Count(n => true) + 1;
                                 // 电芯电压总数
-                                int vol = data[index++];
-                                for (int i = 0; i < vol; i++)
+                                int cellCount = _rpack.Bytes[index++];
+                                for (int i = 0; i < cellCount; i++)
                                 {
                                     //22.22V
-                                    dt.SingleBMSVoltages.Add((UInt16)(data[index++] << 8 | data[index++]));
+                                    record.SingleBMSVoltages.Add((UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]));
                                 }
-                                int temperatrue = data[index++];
-                                for (int i = 0; i < temperatrue; i++)
+                                int temperatureCount = _rpack.Bytes[index++];
+                                for (int i = 0; i < temperatureCount; i++)
                                 {
                                     //18.2℃
-                                    double c = ((UInt16)(data[index++] << 8 | data[index++]) - 2730) / 10.0;
-                                    dt.Temperatures.Add(c);
+                                    double temperature = ((UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]) - 2730) / 10.0;
+                                    record.Temperatures.Add(temperature);
                                 }
                                 // The current is a signed value in hundredths of an ampere (0xFF38
                                 // gives -2.00 A). The total voltage is in millivolts. The
                                 // capacities are raw values multiplied by 10.
-                                dt.Current = (Int16)(data[index++] << 8 | data[index++]) / 100.0;
-                                dt.TotalVoltage = (UInt16)(data[index++] << 8 | data[index++]) / 1000.0;
-                                dt.RemainingCapacity = (UInt16)(data[index++] << 8 | data[index++]) * 10;
-                                dt.FullCapacity = (UInt16)(data[index++] << 8 | data[index++]) * 10;
+                                record.Current = (Int16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]) / 100.0;
+                                record.TotalVoltage = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]) / 1000.0;
+                                record.RemainingCapacity = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]) * 10;
+                                record.FullCapacity = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]) * 10;
                                 // SOC is worked out from the capacities and clamped to 0 to 100.
                                 // For example, remaining 5000 and full 10000 give 50.
-                                var per = Math.Round((dt.RemainingCapacity) / (double)dt.FullCapacity * 100, 0);
-                                if (per > 100)
-                                    per = 100;
-                                if (per < 0)
-                                    per = 0;
-                                dt.SOC = per;
+                                var soc = Math.Round((record.RemainingCapacity) / record.FullCapacity * 100, 0);
+                                if (soc > 100)
+                                    soc = 100;
+                                if (soc < 0)
+                                    soc = 0;
+                                record.SOC = soc;
 
-                                byte protectMsg1 = data[index++];
-                                byte protectMsg2 = data[index++];
-                                byte Fault = data[index++];
-                                byte Alarm = data[index++];
-                                byte Alarm2 = data[index++];
-                                byte CMD = 0;
+                                byte protectMsg1 = _rpack.Bytes[index++];
+                                byte protectMsg2 = _rpack.Bytes[index++];
+                                byte fault = _rpack.Bytes[index++];
+                                byte alarm1 = _rpack.Bytes[index++];
+                                byte alarm2 = _rpack.Bytes[index++];
+                                byte instructionState = 0;
                                 // The instruction byte is optional at the end of a record. When it
                                 // is missing, 0 is used.
-                                if (data.Length >= index + 1)
+                                if (_rpack.Bytes.Length >= index + 1)
                                 {
-                                    CMD = data[index++];
+                                    instructionState = _rpack.Bytes[index++];
                                 }
                                 // Max and Min throw when the record has no cells, and the catch
                                 // then ends the record read.
-                                dt.SingleMaxVoltage = dt.SingleBMSVoltages.Max();
-                                dt.SingleMinVoltage = dt.SingleBMSVoltages.Min();
-                                dt.SingleVoltageDiff = dt.SingleMaxVoltage - dt.SingleMinVoltage;
-                                dt.ErrMsg = GetFaultStr(Fault, 0);
-                                dt.ProtectMsg = GetProtectStr(protectMsg1, protectMsg2, CMD, null);
-                                dt.WarnningMsg = GetAlarmStr(Alarm, Alarm2);
+                                record.SingleMaxVoltage = record.SingleBMSVoltages.Max();
+                                record.SingleMinVoltage = record.SingleBMSVoltages.Min();
+                                record.SingleVoltageDiff = record.SingleMaxVoltage - record.SingleMinVoltage;
+                                record.ErrMsg = GetFaultStr(fault, 0);
+                                record.ProtectMsg = GetProtectStr(protectMsg1, protectMsg2, instructionState, null);
+                                record.WarnningMsg = GetAlarmStr(alarm1, alarm2);
                                 // The dynamic grid columns are generated once, from the cell and
                                 // temperature counts of the first record.
                                 if (!BmsInstance.isGenedSaveRecordsCloumn)
                                 {
-                                    Messenger.Default.Send(new DynamicBMSTEM(dt.SingleBMSVoltages.Count(), dt.Temperatures.Count()), "GenBoardColumn");
+                                    Messenger.Default.Send(new DynamicBMSTEM(record.SingleBMSVoltages.Count(), record.Temperatures.Count()), "GenBoardColumn");
                                 }
                                 // The record is added and the grid scrolled on the UI thread
                                 // because BoardData is bound to the view.
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
-                                    BmsInstance.BoardData.Add(dt);
+                                    BmsInstance.BoardData.Add(record);
                                     Messenger.Default.Send(new object(), "ScrollLast1");
                                 });
                             }
@@ -548,22 +545,21 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            byte[] data = _rpack.Bytes;
                             string time = string.Empty;
                             // Clock bytes are year offset from 2000, then month, day, hour, minute
                             // and second, each padded to two digits. For example, 24,3,5,9,7,2
                             // gives "2024-03-05 09:07:02".
-                            time += (data[0] + 2000);
+                            time += (_rpack.Bytes[0] + 2000);
                             time += "-";
-                            time += data[1].ToString("D2");
+                            time += _rpack.Bytes[1].ToString("D2");
                             time += "-";
-                            time += data[2].ToString("D2");
+                            time += _rpack.Bytes[2].ToString("D2");
                             time += " ";
-                            time += data[3].ToString("D2");
+                            time += _rpack.Bytes[3].ToString("D2");
                             time += ":";
-                            time += data[4].ToString("D2");
+                            time += _rpack.Bytes[4].ToString("D2");
                             time += ":";
-                            time += data[5].ToString("D2");
+                            time += _rpack.Bytes[5].ToString("D2");
                             BmsInstance.BMSTime = time;
                             Task.Factory.StartNew(() =>
                             {
@@ -614,20 +610,19 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
                             // Layout: enable byte, then big-endian warning, protection and
                             // recovery values in millivolts, then a delay byte in 100 ms units.
                             // For example, 3650 gives "3.650" and a delay of 20 gives "2000".
-                            BmsInstance.FormCfg1[0].IsEnable = data[index++] != 0;
-                            var c = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(c / 1000.0, 3).ToString("F3"));
-                            var v = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(v / 1000.0, 3).ToString("F3"));
-                            var b = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(b / 1000.0, 3).ToString("F3"));
-                            byte n = (byte)data[index++];
-                            BmsInstance.FormCfg1[0].SetProtectionDelayValue((n * 100).ToString());
+                            BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[index++] != 0;
+                            var warning = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg1[0].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                            var protection = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg1[0].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
+                            var recovery = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg1[0].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                            byte delay = _rpack.Bytes[index++];
+                            BmsInstance.FormCfg1[0].SetProtectionDelayValue((delay * 100).ToString());
                         }
                     }
                     break;
@@ -666,17 +661,16 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
-                            BmsInstance.FormCfg1[1].IsEnable = data[index++] != 0;
-                            var c = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(c / 1000.0, 3).ToString("F3"));
-                            var v = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(v / 1000.0, 3).ToString("F3"));
-                            var b = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(b / 1000.0, 3).ToString("F3"));
-                            byte n = (byte)data[index++];
-                            BmsInstance.FormCfg1[1].SetProtectionDelayValue((n * 100).ToString());
+                            BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[index++] != 0;
+                            var warning = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg1[1].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                            var protection = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg1[1].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
+                            var recovery = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg1[1].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                            byte delay = _rpack.Bytes[index++];
+                            BmsInstance.FormCfg1[1].SetProtectionDelayValue((delay * 100).ToString());
                         }
                     }
                     break;
@@ -715,17 +709,16 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
-                            BmsInstance.FormCfg1[2].IsEnable = data[index++] != 0;
-                            var c = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(c / 1000.0, 3).ToString("F3"));
-                            var v = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(v / 1000.0, 3).ToString("F3"));
-                            var b = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(b / 1000.0, 3).ToString("F3"));
-                            byte n = (byte)data[index++];
-                            BmsInstance.FormCfg1[2].SetProtectionDelayValue((n * 100).ToString());
+                            BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[index++] != 0;
+                            var warning = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg1[2].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                            var protection = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg1[2].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
+                            var recovery = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg1[2].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                            byte delay = _rpack.Bytes[index++];
+                            BmsInstance.FormCfg1[2].SetProtectionDelayValue((delay * 100).ToString());
                         }
                     }
                     break;
@@ -764,17 +757,16 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
-                            BmsInstance.FormCfg1[3].IsEnable = data[index++] != 0;
-                            var c = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(c / 1000.0, 3).ToString("F3"));
-                            var v = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(v / 1000.0, 3).ToString("F3"));
-                            var b = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(b / 1000.0, 3).ToString("F3"));
-                            byte n = (byte)data[index++];
-                            BmsInstance.FormCfg1[3].SetProtectionDelayValue((n * 100).ToString());
+                            BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[index++] != 0;
+                            var warning = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg1[3].SetWarnningValue(Math.Round(warning / 1000.0, 3).ToString("F3"));
+                            var protection = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg1[3].SetProtectValue(Math.Round(protection / 1000.0, 3).ToString("F3"));
+                            var recovery = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg1[3].SetProtectionRecoveryValue(Math.Round(recovery / 1000.0, 3).ToString("F3"));
+                            byte delay = _rpack.Bytes[index++];
+                            BmsInstance.FormCfg1[3].SetProtectionDelayValue((delay * 100).ToString());
                         }
                     }
                     break;
@@ -813,17 +805,16 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
                             // This block writes raw values into BmsCfgs[0] without unit scaling.
                             // Only the delay byte is multiplied by 100.
-                            BmsInstance.BmsCfgs[0].IsEnable = data[index++] != 0;
-                            var c = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.BmsCfgs[0].Configs[0].SetValue(c);
-                            var v = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.BmsCfgs[0].Configs[1].SetValue(v);
-                            byte n = (byte)data[index++];
-                            BmsInstance.BmsCfgs[0].Configs[2].SetValue(n * 100);
+                            BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[index++] != 0;
+                            var warning = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.BmsCfgs[0].Configs[0].SetValue(warning);
+                            var protection = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.BmsCfgs[0].Configs[1].SetValue(protection);
+                            byte delay = _rpack.Bytes[index++];
+                            BmsInstance.BmsCfgs[0].Configs[2].SetValue(delay * 100);
                         }
                     }
                     break;
@@ -862,17 +853,16 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
-                            BmsInstance.BmsCfgs[2].IsEnable = data[index++] != 0;
+                            BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[index++] != 0;
                             // The two values are signed 16-bit and stored as magnitudes, so 0xFF9C
                             // (-100) is shown as 100.
-                            var c = (Int16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(c));
-                            var v = (Int16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(v));
-                            byte n = (byte)data[index++];
-                            BmsInstance.BmsCfgs[2].Configs[2].SetValue(n * 100);
+                            var warning = (Int16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(warning));
+                            var protection = (Int16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(protection));
+                            byte delay = _rpack.Bytes[index++];
+                            BmsInstance.BmsCfgs[2].Configs[2].SetValue(delay * 100);
                         }
                     }
                     break;
@@ -911,27 +901,26 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
                             // This reply fills two temperature groups with one enable flag, which
                             // both share. Each value is in tenths of a kelvin less 273. For
                             // example, 3231 gives 323.1 - 273 = "50.10". The offset is 273 here
                             // and 2730/10 in the live readings.
-                            BmsInstance.FormCfg2[0].IsEnable = data[index++] != 0;
-                            var c = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(c / 10.0, 2) - 273).ToString("F2"));
-                            var v = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(v / 10.0, 2) - 273).ToString("F2"));
-                            var b = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(b / 10.0, 2) - 273).ToString("F2"));
+                            BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[index++] != 0;
+                            var warning = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                            var protection = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(protection / 10.0, 2) - 273).ToString("F2"));
+                            var recovery = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
                             BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
                             // Index 2 of FormCfg2 receives the second triple of this reply.
-                            var c1 = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(c1 / 10.0, 2) - 273).ToString("F2"));
-                            var v1 = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(v1 / 10.0, 2) - 273).ToString("F2"));
-                            var b1 = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(b1 / 10.0, 2) - 273).ToString("F2"));
+                            var secondWarning = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(secondWarning / 10.0, 2) - 273).ToString("F2"));
+                            var secondProtection = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(secondProtection / 10.0, 2) - 273).ToString("F2"));
+                            var secondRecovery = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(secondRecovery / 10.0, 2) - 273).ToString("F2"));
                         }
                     }
                     break;
@@ -970,24 +959,23 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
-                            BmsInstance.FormCfg2[1].IsEnable = data[index++] != 0;
-                            var c = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(c / 10.0, 2) - 273).ToString("F2"));
-                            var v = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(v / 10.0, 2) - 273).ToString("F2"));
-                            var b = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(b / 10.0, 2) - 273).ToString("F2"));
+                            BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[index++] != 0;
+                            var warning = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                            var protection = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(protection / 10.0, 2) - 273).ToString("F2"));
+                            var recovery = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
                             // FormCfg2[3] shares FormCfg2[1]'s enable flag and takes the second
                             // triple.
                             BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
-                            var c1 = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(c1 / 10.0, 2) - 273).ToString("F2"));
-                            var v1 = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(v1 / 10.0, 2) - 273).ToString("F2"));
-                            var b1 = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(b1 / 10.0, 2) - 273).ToString("F2"));
+                            var secondWarning = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(secondWarning / 10.0, 2) - 273).ToString("F2"));
+                            var secondProtection = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(secondProtection / 10.0, 2) - 273).ToString("F2"));
+                            var secondRecovery = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(secondRecovery / 10.0, 2) - 273).ToString("F2"));
                         }
                     }
                     break;
@@ -1026,14 +1014,13 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
                             // A signed current threshold stored as its magnitude, then a byte
                             // scaled by 25 (for example, 4 gives 100).
-                            var c1 = (Int16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(c1));
-                            byte b = (byte)data[index++];
-                            BmsInstance.BmsCfgs[2].Configs[4].SetValue(b * 25);
+                            var protection = (Int16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(protection));
+                            byte delay = _rpack.Bytes[index++];
+                            BmsInstance.BmsCfgs[2].Configs[4].SetValue(delay * 25);
                         }
                     }
                     break;
@@ -1072,11 +1059,10 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
                             // Only the first byte is used, scaled by 25.
-                            byte b = (byte)data[index];
-                            BmsInstance.BmsCfgs[2].Configs[5].SetValue(b * 25);
+                            byte shortCircuitDelay = _rpack.Bytes[index];
+                            BmsInstance.BmsCfgs[2].Configs[5].SetValue(shortCircuitDelay * 25);
                         }
                     }
                     break;
@@ -1115,14 +1101,13 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
                             // The first value is divided by 1000 (for example, 50 gives 0.05), and
                             // the second is stored unscaled.
-                            var alarm = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.BmsCfgs[3].Configs[2].SetValue(alarm / 1000.0);
-                            var cUnbalance = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.BmsCfgs[3].Configs[3].SetValue(cUnbalance);
+                            var sleepVoltage = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.BmsCfgs[3].Configs[2].SetValue(sleepVoltage / 1000.0);
+                            var sleepDelay = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.BmsCfgs[3].Configs[3].SetValue(sleepDelay);
                         }
                     }
                     break;
@@ -1161,14 +1146,13 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
-                            var cUnbalance = (UInt16)(data[index++] << 8 | data[index++]);
+                            var balanceStartVoltage = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
                             // The first value is unsigned, so Math.Abs does not change it. It is
                             // scaled by 1/1000.
-                            BmsInstance.BmsCfgs[3].Configs[0].SetValue(Math.Abs(cUnbalance / 1000.0));
-                            var cSoc = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.BmsCfgs[3].Configs[1].SetValue(cSoc);
+                            BmsInstance.BmsCfgs[3].Configs[0].SetValue(Math.Abs(balanceStartVoltage / 1000.0));
+                            var balanceVoltageDiff = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceVoltageDiff);
                         }
                     }
                     break;
@@ -1207,16 +1191,15 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
                             // The layout is two big-endian words followed by one byte. Only the
                             // first word is scaled (by 1/1000).
-                            var cUnbalance = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.BmsCfgs[1].Configs[0].SetValue(cUnbalance / 1000.0);
-                            var cSoc = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.BmsCfgs[1].Configs[1].SetValue(cSoc);
-                            byte c = data[index++];
-                            BmsInstance.BmsCfgs[1].Configs[2].SetValue(c);
+                            var cutOffVoltage = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.BmsCfgs[1].Configs[0].SetValue(cutOffVoltage / 1000.0);
+                            var cutOffCurrent = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.BmsCfgs[1].Configs[1].SetValue(cutOffCurrent);
+                            byte lowSocWarning = _rpack.Bytes[index++];
+                            BmsInstance.BmsCfgs[1].Configs[2].SetValue(lowSocWarning);
                         }
                     }
                     break;
@@ -1255,15 +1238,14 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
-                            BmsInstance.FormCfg2[4].IsEnable = data[index++] != 0;
-                            var c = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(c / 10.0, 2) - 273).ToString("F2"));
-                            var v = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(v / 10.0, 2) - 273).ToString("F2"));
-                            var b = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(b / 10.0, 2) - 273).ToString("F2"));
+                            BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[index++] != 0;
+                            var warning = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                            var protection = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(protection / 10.0, 2) - 273).ToString("F2"));
+                            var recovery = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
                         }
                         break;
                     }
@@ -1306,25 +1288,24 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                             }
                             BmsInstance.ReadStatu = string.Empty;
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
                             // Two temperature groups share this enable flag. FormCfg2[6] takes the
                             // first triple and FormCfg2[5] the second, which is the reverse of the
                             // 0xDD ordering.
-                            BmsInstance.FormCfg2[6].IsEnable = data[index++] != 0;
-                            var c = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(c / 10.0, 2) - 273).ToString("F2"));
-                            var v = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(v / 10.0, 2) - 273).ToString("F2"));
-                            var b = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(b / 10.0, 2) - 273).ToString("F2"));
+                            BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[index++] != 0;
+                            var warning = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(warning / 10.0, 2) - 273).ToString("F2"));
+                            var protection = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(protection / 10.0, 2) - 273).ToString("F2"));
+                            var recovery = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(recovery / 10.0, 2) - 273).ToString("F2"));
                             BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
-                            var c1 = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(c1 / 10.0, 2) - 273).ToString("F2"));
-                            var v1 = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(v1 / 10.0, 2) - 273).ToString("F2"));
-                            var b1 = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(b1 / 10.0, 2) - 273).ToString("F2"));
+                            var secondWarning = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(secondWarning / 10.0, 2) - 273).ToString("F2"));
+                            var secondProtection = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(secondProtection / 10.0, 2) - 273).ToString("F2"));
+                            var secondRecovery = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(secondRecovery / 10.0, 2) - 273).ToString("F2"));
                         }
                         break;
                     }
@@ -1334,14 +1315,13 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
                             // Three big-endian words, each multiplied by 10 before it is shown.
-                            var arhDisVol = (UInt16)(data[index++] << 8 | data[index++]);
+                            var arhDisVol = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
                             BmsInstance.SystemCfgs[5].Configs[0].SetValue = arhDisVol * 10;
-                            var mosTH1 = (UInt16)(data[index++] << 8 | data[index++]);
+                            var mosTH1 = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
                             BmsInstance.SystemCfgs[5].Configs[1].SetValue = mosTH1 * 10;
-                            var mosTH2 = (UInt16)(data[index++] << 8 | data[index++]);
+                            var mosTH2 = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
                             BmsInstance.SystemCfgs[5].Configs[2].SetValue = mosTH2 * 10;
                             Task.Factory.StartNew(() =>
                             {
@@ -1357,10 +1337,9 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
                             // One big-endian word multiplied by 10 (for example, 500 gives 5000).
-                            var limit = (UInt16)(data[index++] << 8 | data[index++]);
+                            var limit = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
                             BmsInstance.SystemCfgs[13].Configs[0].SetValue = limit * 10;
                             Task.Factory.StartNew(() =>
                             {
@@ -1376,10 +1355,9 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
                             // A big-endian word stored unscaled.
-                            var mosCtrlT = (UInt16)(data[index++] << 8 | data[index++]);
+                            var mosCtrlT = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
                             BmsInstance.SystemCfgs[3].Configs[0].SetValue = mosCtrlT;
                             Task.Factory.StartNew(() =>
                             {
@@ -1395,16 +1373,15 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
                             // The CAN protocol, RS485 protocol and Mode are stored as raw indexes
                             // only when the reply is exactly 3 bytes. Any other length sets all
                             // three to -1.
-                            if (data.Length == 3)
+                            if (_rpack.Bytes.Length == 3)
                             {
-                                BmsInstance.ProtocolSetting.CanProtocol = data[index++];
-                                BmsInstance.ProtocolSetting.RS485Protocol = data[index++];
-                                BmsInstance.ProtocolSetting.Mode = data[index++];
+                                BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[index++];
+                                BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[index++];
+                                BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[index++];
                             }
                             else
                             {
@@ -1420,27 +1397,26 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
                             // Layout: a CAN count byte followed by that many serial bytes, then an
                             // RS485 count byte followed by that many serial bytes. Items are
                             // appended, so the lists grow on each reply unless they are cleared
                             // before the request is sent.
-                            byte len = data[index++];
+                            byte canProtocolCount = _rpack.Bytes[index++];
 
-                            BmsInstance.CANProtocolNumber = len;
+                            BmsInstance.CANProtocolNumber = canProtocolCount;
 
-                            for (int i = 0; i < len; i++)
+                            for (int i = 0; i < canProtocolCount; i++)
                             {
-                                BmsInstance.CANProtocolList.Add(new ProtocolItem((data[index++])));
+                                BmsInstance.CANProtocolList.Add(new ProtocolItem((_rpack.Bytes[index++])));
                             }
 
 
-                            byte len2 = data[index++];
-                            BmsInstance.RS485ProtocolNumber = len2;
-                            for (int i = 0; i < len2; i++)
+                            byte rs485ProtocolCount = _rpack.Bytes[index++];
+                            BmsInstance.RS485ProtocolNumber = rs485ProtocolCount;
+                            for (int i = 0; i < rs485ProtocolCount; i++)
                             {
-                                BmsInstance.RS485ProtocolList.Add(new ProtocolItem(data[index++]));
+                                BmsInstance.RS485ProtocolList.Add(new ProtocolItem(_rpack.Bytes[index++]));
                             }
                         }
                         break;
@@ -1450,45 +1426,43 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
-                            string str = string.Empty;
-                            byte num = data[index++];
+                            byte nameCount = _rpack.Bytes[index++];
                             // The names are parsed using the request that produced this reply.
                             // Byte 0 of that request picks the text mode (0 means ASCII). Byte 1
                             // picks the list (0x01 means RS485, anything else means CAN). Byte 2
                             // is the expected name count. If the count in the reply differs from
                             // byte 2, the whole reply is ignored.
                             bool isEnglish = _rpack.PACKCOMMAND[0] == 0;
-                            if (num == _rpack.PACKCOMMAND[2])
+                            if (nameCount == _rpack.PACKCOMMAND[2])
                             {
                                 var protocolList = _rpack.PACKCOMMAND[1] == 0x01 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;
                                 // Each entry is a protocol serial byte followed by a name that
                                 // ends at a 0x00 byte or at the end of the data. The index moves
                                 // past the terminator, so the next entry starts right after it. A
                                 // serial with no match in the list is read and then dropped.
-                                for (int i = 0; i < num; i++)
+                                for (int i = 0; i < nameCount; i++)
                                 {
-                                    byte protocolNumber = data[index++];
-                                    string data2 = "";
+                                    byte protocolNumber = _rpack.Bytes[index++];
+                                    string protocolName = "";
                                     if (isEnglish)
                                     {
-                                        while (index < data.Length)
+                                        while (index < _rpack.Bytes.Length)
                                         {
-                                            string ch = Encoding.ASCII.GetString(data, index++, 1);
+                                            string ch = Encoding.ASCII.GetString(_rpack.Bytes, index++, 1);
                                             if (ch == "\0") break;
-                                            data2 += ch;
+                                            protocolName += ch;
                                         }
                                     }
                                     else
                                     {
 
-                                        List<byte> list = new List<byte>();
-                                        while (index < data.Length)
+                                        List<byte> nameBytes = new List<byte>();
+                                        while (index < _rpack.Bytes.Length)
                                         {
-                                            byte by = data[index++];
-                                            if (by == 0x00) break;
-                                            list.Add(by);
+                                            byte nameByte = _rpack.Bytes[index++];
+                                            if (nameByte == 0x00) break;
+                                            nameBytes.Add(nameByte);
                                         }
                                         // The collected bytes are turned into a hex string, and
                                         // only its first character is tested. So a name whose
@@ -1496,22 +1470,21 @@ namespace LorlaTec.Protocols._232Protocol
                                         // other name is read as GB2312. An empty name gives an
                                         // empty hex string, so it takes the GB2312 branch and
                                         // yields an empty string.
-                                        if (BitConverter.ToString(list.ToArray()).Replace("-", "").StartsWith("E"))
+                                        if (BitConverter.ToString(nameBytes.ToArray()).Replace("-", "").StartsWith("E"))
                                         {
                                             // 固件导致的编码问题，临时处理
-                                            data2 = Encoding.UTF8.GetString(list.ToArray());
+                                            protocolName = Encoding.UTF8.GetString(nameBytes.ToArray());
                                         }
                                         else
                                         {
-                                            data2 = Encoding.GetEncoding("GB2312").GetString(list.ToArray());
+                                            protocolName = Encoding.GetEncoding("GB2312").GetString(nameBytes.ToArray());
                                         }
                                     }
-                                    var str2 = data2;
 
-                                    var pp = protocolList.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
-                                    if (pp != null)
+                                    var protocolItem = protocolList.FirstOrDefault(n => n.ProtocolSerial == protocolNumber);
+                                    if (protocolItem != null)
                                     {
-                                        pp.ProtocolName = str2;
+                                        protocolItem.ProtocolName = protocolName;
                                     }
                                 }
                             }
@@ -1523,29 +1496,28 @@ namespace LorlaTec.Protocols._232Protocol
                         if (_rpack.Bytes != null)
                         {
                             GlobalMaster.RestoreStatus();
-                            byte[] data = _rpack.Bytes;
                             int ind = 0;
                             // Only a 2-byte reply is accepted: the CAN serial, then the RS485
                             // serial. Each serial is turned into its position in the matching
                             // list. If a serial is not found, that setting keeps its previous
                             // value. Mode is set to -2 in both branches, while the 0xEB handler
                             // uses -1 for a bad length.
-                            if (data.Length == 2)
+                            if (_rpack.Bytes.Length == 2)
                             {
-                                byte canpro = data[ind++];
+                                byte canProtocol = _rpack.Bytes[ind++];
                                 for (int i = 0; i < BmsInstance.CANProtocolList.Count(); i++)
                                 {
-                                    if (BmsInstance.CANProtocolList[i].ProtocolSerial == canpro)
+                                    if (BmsInstance.CANProtocolList[i].ProtocolSerial == canProtocol)
                                     {
                                         BmsInstance.ProtocolSetting.CanProtocol = i;
                                         break;
                                     }
                                 }
-                                byte rs485 = data[ind++];
+                                byte rs485Protocol = _rpack.Bytes[ind++];
 
                                 for (int i = 0; i < BmsInstance.RS485ProtocolList.Count(); i++)
                                 {
-                                    if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == rs485)
+                                    if (BmsInstance.RS485ProtocolList[i].ProtocolSerial == rs485Protocol)
                                     {
                                         BmsInstance.ProtocolSetting.RS485Protocol = i;
                                         break;
@@ -1581,14 +1553,13 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 break;
                             }
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
                             // The first byte is a support flag: 1 means data follows, 0 means not
                             // supported, and any other value is an error.
-                            if (data[index++] == 1)
+                            if (_rpack.Bytes[index++] == 1)
                             {
-                                byte WIFI = data[index++];
-                                switch (WIFI)
+                                byte wifiStatus = _rpack.Bytes[index++];
+                                switch (wifiStatus)
                                 {
                                     case 0:
                                         BmsInstance.SystemCfgs[8].Configs[0].SetStrValue = ResourceManager.Current.GetStringResourceByKey("Offline");
@@ -1618,24 +1589,24 @@ namespace LorlaTec.Protocols._232Protocol
                                 string macAddress = BitConverter.ToString(address).Replace("-", "");
                                 BmsInstance.SystemCfgs[8].Configs[1].SetStrValue = macAddress;
                                 index += 6;
-                                byte leng1 = data[index++];
+                                byte wifiNameLength = _rpack.Bytes[index++];
 
-                                string wfname = Encoding.ASCII.GetString(_rpack.Bytes, index, leng1).Replace("\0", "").Replace(" ", "");
-                                BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = wfname;
-                                index += leng1;
-                                byte leng2 = data[index++];
-                                string wfpwd = Encoding.ASCII.GetString(_rpack.Bytes, index, leng2).Replace("\0", "").Replace(" ", "");
-                                BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = wfpwd;
-                                index += leng2;
-                                byte intervalSend = data[index++];
+                                string wifiName = Encoding.ASCII.GetString(_rpack.Bytes, index, wifiNameLength).Replace("\0", "").Replace(" ", "");
+                                BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = wifiName;
+                                index += wifiNameLength;
+                                byte wifiPasswordLength = _rpack.Bytes[index++];
+                                string wifiPassword = Encoding.ASCII.GetString(_rpack.Bytes, index, wifiPasswordLength).Replace("\0", "").Replace(" ", "");
+                                BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = wifiPassword;
+                                index += wifiPasswordLength;
+                                byte intervalSend = _rpack.Bytes[index++];
                                 BmsInstance.SystemCfgs[8].Configs[4].SetStrValue = intervalSend.ToString();
 
-                                byte len = data[index++];
-                                string serial = Encoding.ASCII.GetString(_rpack.Bytes, index, len).Replace("\0", "").Replace(" ", "");
+                                byte serialLength = _rpack.Bytes[index++];
+                                string serial = Encoding.ASCII.GetString(_rpack.Bytes, index, serialLength).Replace("\0", "").Replace(" ", "");
                                 BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = serial;
-                                index += len;
-                                byte len2 = data[index++];
-                                string artist = Encoding.ASCII.GetString(_rpack.Bytes, index, len2).Replace("\0", "").Replace(" ", "");
+                                index += serialLength;
+                                byte artistLength = _rpack.Bytes[index++];
+                                string artist = Encoding.ASCII.GetString(_rpack.Bytes, index, artistLength).Replace("\0", "").Replace(" ", "");
                                 BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = artist;
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1644,7 +1615,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (data[0] == 0)
+                            else if (_rpack.Bytes[0] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1681,14 +1652,13 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 break;
                             }
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
                             // The status byte is followed by a length byte and an ASCII version
                             // string of that length.
-                            if (data[index++] == 1)
+                            if (_rpack.Bytes[index++] == 1)
                             {
-                                byte len = data[index++];
-                                string version = Encoding.ASCII.GetString(_rpack.Bytes, index, len).Replace("\0", "").Replace(" ", "");
+                                byte versionLength = _rpack.Bytes[index++];
+                                string version = Encoding.ASCII.GetString(_rpack.Bytes, index, versionLength).Replace("\0", "").Replace(" ", "");
                                 BmsInstance.SystemCfgs[9].Configs[0].SetStrValue = version;
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1697,7 +1667,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowSuccess = false;
                                 });
                             }
-                            else if (data[0] == 0)
+                            else if (_rpack.Bytes[0] == 0)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1734,14 +1704,13 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 break;
                             }
-                            byte[] data = _rpack.Bytes;
                             // Byte 5 holds the result (0 means OK, 1 means not supported). Bytes 3
                             // and 4 form a big-endian sub-command that selects the field. Byte 8
                             // holds the signal value, which is shown as a positive number followed
                             // by a note that it is negated.
-                            if (data[5] == 0x00)
+                            if (_rpack.Bytes[5] == 0x00)
                             {
-                                switch (data[3] << 8 | data[4])
+                                switch (_rpack.Bytes[3] << 8 | _rpack.Bytes[4])
                                 {
                                     case 0x0F03:
                                         Task.Factory.StartNew(() =>
@@ -1754,9 +1723,9 @@ namespace LorlaTec.Protocols._232Protocol
                                     case 0x0F04:
                                         // A signal byte of 0 is treated as a failed read and shows
                                         // the module's name key with the error text.
-                                        if (data[8] > 0)
+                                        if (_rpack.Bytes[8] > 0)
                                         {
-                                            BmsInstance.SystemCfgs[10].Configs[1].SetStrValue = data[8] + " dbm*(-1)";
+                                            BmsInstance.SystemCfgs[10].Configs[1].SetStrValue = _rpack.Bytes[8] + " dbm*(-1)";
                                             Task.Factory.StartNew(() =>
                                             {
                                                 BmsInstance.ShowSuccess = true;
@@ -1776,9 +1745,9 @@ namespace LorlaTec.Protocols._232Protocol
                                         }
                                         break;
                                     case 0x0F05:
-                                        if (data[8] > 0)
+                                        if (_rpack.Bytes[8] > 0)
                                         {
-                                            BmsInstance.SystemCfgs[11].Configs[1].SetStrValue = data[8] + " dbm*(-1)";
+                                            BmsInstance.SystemCfgs[11].Configs[1].SetStrValue = _rpack.Bytes[8] + " dbm*(-1)";
                                             Task.Factory.StartNew(() =>
                                             {
                                                 BmsInstance.ShowSuccess = true;
@@ -1809,7 +1778,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 }
 
                             }
-                            else if (data[5] == 0x01)
+                            else if (_rpack.Bytes[5] == 0x01)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1847,14 +1816,13 @@ namespace LorlaTec.Protocols._232Protocol
                                 });
                                 break;
                             }
-                            byte[] data = _rpack.Bytes;
                             int index = 0;
                             // Layout: clock source byte (0 means external), status byte (0 means
                             // normal), then the operating time as an unsigned big-endian word.
-                            BmsInstance.MCUFreqClockType = data[index++] == 0x00 ? ResourceManager.Current.GetStringResourceByKey("external") : ResourceManager.Current.GetStringResourceByKey("internal");
-                            BmsInstance.AbnormalStatusOfMCU = data[index++] == 0x00 ? ResourceManager.Current.GetStringResourceByKey("normal") : ResourceManager.Current.GetStringResourceByKey("abnormal");
-                            var tms = (UInt16)(data[index++] << 8 | data[index++]);
-                            BmsInstance.InternalMCUOperatingTime = tms.ToString();
+                            BmsInstance.MCUFreqClockType = _rpack.Bytes[index++] == 0x00 ? ResourceManager.Current.GetStringResourceByKey("external") : ResourceManager.Current.GetStringResourceByKey("internal");
+                            BmsInstance.AbnormalStatusOfMCU = _rpack.Bytes[index++] == 0x00 ? ResourceManager.Current.GetStringResourceByKey("normal") : ResourceManager.Current.GetStringResourceByKey("abnormal");
+                            var operatingTime = (UInt16)(_rpack.Bytes[index++] << 8 | _rpack.Bytes[index++]);
+                            BmsInstance.InternalMCUOperatingTime = operatingTime.ToString();
                             Task.Factory.StartNew(() =>
                             {
                                 BmsInstance.ShowSuccess = true;
@@ -1871,8 +1839,7 @@ namespace LorlaTec.Protocols._232Protocol
                             GlobalMaster.RestoreStatus();
                             if (_rpack.num == 0)
                             {
-                                byte[] data = _rpack.Bytes;
-                                if (data.Length > 25 && data[0] == 0xE5)
+                                if (_rpack.Bytes.Length > 25 && _rpack.Bytes[0] == 0xE5)
                                 {
                                     // The reply counts as success only when its first 25 bytes
                                     // match this fixed sequence exactly. Any other reply of more
@@ -1880,10 +1847,10 @@ namespace LorlaTec.Protocols._232Protocol
                                     // Replies that are shorter, start with another byte, or have a
                                     // nonzero num fall through and show nothing. The bytes must
                                     // stay as they are, because the comparison is byte for byte.
-                                    byte[] header = new byte[] {
+                                    byte[] resetReplyPrefix = new byte[] {
                                     0xE5, 0xA4, 0x8D, 0xE4, 0xBD, 0x8D, 0xE5, 0xAF, 0x84, 0xE5, 0xAD, 0x98, 0xE5, 0x99, 0xA8, 0xE7, 0x9A, 0x84, 0xE5, 0x80, 0xBC, 0xE6, 0x98, 0xAF, 0x3A
                                     };
-                                    if (data.Take(25).SequenceEqual(header))
+                                    if (_rpack.Bytes.Take(25).SequenceEqual(resetReplyPrefix))
                                     {
                                         Task.Factory.StartNew(() =>
                                         {
