@@ -294,7 +294,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 BmsInstance.VAlarm = alarms.packs[0].PACKAllVoltage;
                                 // The two balance bytes become per-cell flags, indexed in the same
                                 // order as the cell alarms.
-                                var isCiritical = BalancedStatus2Array(new byte[] { alarms.packs[0].EqualisationStates1, alarms.packs[0].EqualisationStates2 });
+                                var balanceFlags = BalancedStatus2Array(new byte[] { alarms.packs[0].EqualisationStates1, alarms.packs[0].EqualisationStates2 });
                                 // Alarms are applied only when the cell count matches the
                                 // displayed list. A reply that arrives before the cell list is
                                 // rebuilt leaves the old alarms in place.
@@ -303,7 +303,7 @@ namespace LorlaTec.Protocols._232Protocol
                                     for (int i = 0; i < alarms.packs[0].SingleBatteryAlarms.Length; i++)
                                     {
                                         BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].Alarm = alarms.packs[0].SingleBatteryAlarms[i];
-                                        BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].IsBalanced = isCiritical[i];
+                                        BmsInstance.MonitoringData[BmsInstance.SelectPack - 1].SingleBatteries[i].IsBalanced = balanceFlags[i];
                                     }
                                 }
 
@@ -427,16 +427,16 @@ namespace LorlaTec.Protocols._232Protocol
                         {
                             if (i <= 19)
                             {
-                                var modelstr2 = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
-                                modelstr += modelstr2;
+                                var character = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1);
+                                modelstr += character;
                             }
                             else
                             {
                                 isex = true;
                                 if (i - 20 < exlen)
                                 {
-                                    var exmodelstr2 = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1); ;
-                                    exmodelstr += exmodelstr2;
+                                    var character = System.Text.Encoding.ASCII.GetString(_rpack.Bytes).Substring(i, 1); ;
+                                    exmodelstr += character;
                                 }
                             }
                         }
@@ -465,7 +465,6 @@ namespace LorlaTec.Protocols._232Protocol
                         try
                         {
 
-                            var buf = _rpack.Bytes;
                             var data = new SinglePackData();
                             // A single unit reports no pack id, so every record is filed as pack
                             // 1.
@@ -474,40 +473,40 @@ namespace LorlaTec.Protocols._232Protocol
                             data.DataTime = "";
                             // The year is stored as an offset from 2000, and the other fields are
                             // not zero-padded: 24, 3, 5, 9, 7, 2 → "2024-3-5 9:7:2".
-                            data.DataTime += (buf[offset++] + 2000).ToString();
+                            data.DataTime += (_rpack.Bytes[offset++] + 2000).ToString();
                             data.DataTime += "-";
-                            data.DataTime += (buf[offset++]).ToString();
+                            data.DataTime += (_rpack.Bytes[offset++]).ToString();
                             data.DataTime += "-";
-                            data.DataTime += (buf[offset++]).ToString();
+                            data.DataTime += (_rpack.Bytes[offset++]).ToString();
                             data.DataTime += " ";
-                            data.DataTime += (buf[offset++]).ToString();
+                            data.DataTime += (_rpack.Bytes[offset++]).ToString();
                             data.DataTime += ":";
-                            data.DataTime += (buf[offset++]).ToString();
+                            data.DataTime += (_rpack.Bytes[offset++]).ToString();
                             data.DataTime += ":";
-                            data.DataTime += (buf[offset++]).ToString();
+                            data.DataTime += (_rpack.Bytes[offset++]).ToString();
                             data.Index = BmsInstance.BoardData.Count() + 1;
 
-                            var singleCnt = buf[offset++];
+                            var singleCnt = _rpack.Bytes[offset++];
                             for (int i = 0; i < singleCnt; i++)
                             {
-                                data.SingleBMSVoltages.Add(Convert.ToUInt16((buf[offset++] << 8) + buf[offset++]));
+                                data.SingleBMSVoltages.Add(Convert.ToUInt16((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]));
                             }
 
-                            var tempCnt = buf[offset++];
+                            var tempCnt = _rpack.Bytes[offset++];
                             for (int i = 0; i < tempCnt; i++)
                             {
                                 // Same 0.1 K encoding as the live readings: 2980 → 25.0 °C.
-                                double temperature = (Convert.ToUInt16((buf[offset++] << 8) + buf[offset++]) - 2730) / 10.0;
+                                double temperature = (Convert.ToUInt16((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) - 2730) / 10.0;
                                 data.Temperatures.Add(temperature);
                             }
 
-                            data.Current = (Int16)((buf[offset++] << 8) + buf[offset++]) / 100.0;
-                            data.TotalVoltage = Convert.ToUInt16((buf[offset++] << 8) + buf[offset++]) / 1000.0;
+                            data.Current = (Int16)((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) / 100.0;
+                            data.TotalVoltage = Convert.ToUInt16((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) / 1000.0;
                             // Two-byte capacities are in units of 10. They are overwritten by the
                             // four-byte fields further down, but the SOC here is computed from
                             // these two-byte values.
-                            data.RemainingCapacity = Convert.ToUInt16((buf[offset++] << 8) + buf[offset++]) * 10;
-                            data.FullCapacity = Convert.ToUInt16((buf[offset++] << 8) + buf[offset++]) * 10;
+                            data.RemainingCapacity = Convert.ToUInt16((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) * 10;
+                            data.FullCapacity = Convert.ToUInt16((_rpack.Bytes[offset++] << 8) + _rpack.Bytes[offset++]) * 10;
                             // SOC is remaining over full, as a percentage clamped to 0–100.
                             // Example: 5000 / 10000 → 50.
                             var soc = Math.Round(data.RemainingCapacity / data.FullCapacity * 100, 0);
@@ -523,29 +522,29 @@ namespace LorlaTec.Protocols._232Protocol
                             // Eight status bytes in fixed order. Their roles follow from the calls
                             // below: bytes 1, 2 and 6 feed the protection text, byte 3 the fault
                             // text, and bytes 4–5 the alarm text.
-                            var adr = buf[offset++];
-                            var can = buf[offset++];
-                            var bms = buf[offset++];
-                            var can2 = buf[offset++];
-                            var chk = buf[offset++];
-                            var cmd = buf[offset++];
-                            var reserve = buf[offset++];
-                            var status = buf[offset++];
+                            var protect1 = _rpack.Bytes[offset++];
+                            var protect2 = _rpack.Bytes[offset++];
+                            var fault = _rpack.Bytes[offset++];
+                            var alarm1 = _rpack.Bytes[offset++];
+                            var alarm2 = _rpack.Bytes[offset++];
+                            var instructionState = _rpack.Bytes[offset++];
+                            var reserve = _rpack.Bytes[offset++];
+                            var status = _rpack.Bytes[offset++];
 
                             // Four-byte capacities follow the status bytes, are also scaled by 10,
                             // and replace the two-byte values read earlier.
-                            data.RemainingCapacity = GlobalMaster.ByteArray2Double(new byte[] { buf[offset++], buf[offset++], buf[offset++], buf[offset++] }) * 10;
-                            data.FullCapacity = GlobalMaster.ByteArray2Double(new byte[] { buf[offset++], buf[offset++], buf[offset++], buf[offset++] }) * 10;
-                            data.DesignCapacity = GlobalMaster.ByteArray2Double(new byte[] { buf[offset++], buf[offset++], buf[offset++], buf[offset++] }) * 10;
+                            data.RemainingCapacity = GlobalMaster.ByteArray2Double(new byte[] { _rpack.Bytes[offset++], _rpack.Bytes[offset++], _rpack.Bytes[offset++], _rpack.Bytes[offset++] }) * 10;
+                            data.FullCapacity = GlobalMaster.ByteArray2Double(new byte[] { _rpack.Bytes[offset++], _rpack.Bytes[offset++], _rpack.Bytes[offset++], _rpack.Bytes[offset++] }) * 10;
+                            data.DesignCapacity = GlobalMaster.ByteArray2Double(new byte[] { _rpack.Bytes[offset++], _rpack.Bytes[offset++], _rpack.Bytes[offset++], _rpack.Bytes[offset++] }) * 10;
 
                             // Max and Min need at least one cell. With a count of 0 they throw,
                             // and the catch below ends the record reading.
                             data.SingleMaxVoltage = data.SingleBMSVoltages.Max();
                             data.SingleMinVoltage = data.SingleBMSVoltages.Min();
                             data.SingleVoltageDiff = Math.Abs(data.SingleMaxVoltage - data.SingleMinVoltage);
-                            data.ErrMsg = GetFaultStr(bms, 0x00);
-                            data.ProtectMsg = GetProtectStr(adr, can, cmd);
-                            data.WarnningMsg = GetAlarmStr(can2, chk);
+                            data.ErrMsg = GetFaultStr(fault, 0x00);
+                            data.ProtectMsg = GetProtectStr(protect1, protect2, instructionState);
+                            data.WarnningMsg = GetAlarmStr(alarm1, alarm2);
                             // The record grid's columns are sized once, from the cell and sensor
                             // counts of the first record.
                             if (BmsInstance.isGenedSaveRecordsCloumn == false)
@@ -576,21 +575,20 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var hex = _rpack.Bytes;
                         var time = "";
-                        time += (hex[0] + 2000).ToString();
+                        time += (_rpack.Bytes[0] + 2000).ToString();
                         time += "-";
                         // Unlike stored records, the device clock is zero-padded to two digits: 3
                         // → "03".
-                        time += (hex[1].ToString("D2"));
+                        time += (_rpack.Bytes[1].ToString("D2"));
                         time += "-";
-                        time += (hex[2].ToString("D2"));
+                        time += (_rpack.Bytes[2].ToString("D2"));
                         time += " ";
-                        time += (hex[3].ToString("D2"));
+                        time += (_rpack.Bytes[3].ToString("D2"));
                         time += ":";
-                        time += (hex[4].ToString("D2"));
+                        time += (_rpack.Bytes[4].ToString("D2"));
                         time += ":";
-                        time += (hex[5].ToString("D2"));
+                        time += (_rpack.Bytes[5].ToString("D2"));
                         BmsInstance.BMSTime = time;
 
                         Task.Factory.StartNew(() =>
@@ -638,23 +636,22 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(1/15)";
-                        var alarms = _rpack.Bytes;
                         int i = 0;
                         // Body layout: [enable][warning mV, 2 bytes][protection mV, 2
                         // bytes][recovery mV, 2 bytes][delay]. All two-byte values are big-endian.
-                        BmsInstance.FormCfg1[0].IsEnable = alarms[i++] == 0 ? false : true;
+                        BmsInstance.FormCfg1[0].IsEnable = _rpack.Bytes[i++] == 0 ? false : true;
 
-                        var volWarn = (ushort)((alarms[i++] << 8) + alarms[i++]);
+                        var volWarn = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         // mV to V with three decimals: 3650 → "3.650".
                         BmsInstance.FormCfg1[0].SetWarnningValue((Math.Round(volWarn / 1000.0, 3)).ToString("F3"));
 
-                        var volProtection = (ushort)((alarms[i++] << 8) + alarms[i++]);
+                        var volProtection = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg1[0].SetProtectValue((Math.Round(volProtection / 1000.0, 3)).ToString("F3"));
 
-                        var volProtectionRecovery = (ushort)((alarms[i++] << 8) + alarms[i++]);
+                        var volProtectionRecovery = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg1[0].SetProtectionRecoveryValue((Math.Round(volProtectionRecovery / 1000.0, 3)).ToString("F3"));
 
-                        var volProtectionDelay = alarms[i++];
+                        var volProtectionDelay = _rpack.Bytes[i++];
                         // The delay byte is in 100 ms units: 30 → "3000".
                         BmsInstance.FormCfg1[0].SetProtectionDelayValue((volProtectionDelay * 100).ToString());
                     }
@@ -691,20 +688,19 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(2/15)";
-                        var alarms = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.FormCfg1[1].IsEnable = alarms[i++] == 0 ? false : true;
+                        BmsInstance.FormCfg1[1].IsEnable = _rpack.Bytes[i++] == 0 ? false : true;
 
-                        var volWarn = (ushort)((alarms[i++] << 8) + alarms[i++]);
+                        var volWarn = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg1[1].SetWarnningValue((Math.Round(volWarn / 1000.0, 3)).ToString("F3"));
 
-                        var volProtection = (ushort)((alarms[i++] << 8) + alarms[i++]);
+                        var volProtection = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg1[1].SetProtectValue((Math.Round(volProtection / 1000.0, 3)).ToString("F3"));
 
-                        var volProtectionRecovery = (ushort)((alarms[i++] << 8) + alarms[i++]);
+                        var volProtectionRecovery = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg1[1].SetProtectionRecoveryValue((Math.Round(volProtectionRecovery / 1000.0, 3)).ToString("F3"));
 
-                        var volProtectionDelay = alarms[i++];
+                        var volProtectionDelay = _rpack.Bytes[i++];
                         BmsInstance.FormCfg1[1].SetProtectionDelayValue((volProtectionDelay * 100).ToString());
 
                     }
@@ -741,20 +737,19 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(4/15)";
-                        var alarms = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.FormCfg1[2].IsEnable = alarms[i++] == 0 ? false : true;
+                        BmsInstance.FormCfg1[2].IsEnable = _rpack.Bytes[i++] == 0 ? false : true;
 
-                        var volWarn = (ushort)((alarms[i++] << 8) + alarms[i++]);
+                        var volWarn = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg1[2].SetWarnningValue((Math.Round(volWarn / 1000.0, 3)).ToString("F3"));
 
-                        var volProtection = (ushort)((alarms[i++] << 8) + alarms[i++]);
+                        var volProtection = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg1[2].SetProtectValue((Math.Round(volProtection / 1000.0, 3)).ToString("F3"));
 
-                        var volProtectionRecovery = (ushort)((alarms[i++] << 8) + alarms[i++]);
+                        var volProtectionRecovery = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg1[2].SetProtectionRecoveryValue((Math.Round(volProtectionRecovery / 1000.0, 3)).ToString("F3"));
 
-                        var volProtectionDelay = alarms[i++];
+                        var volProtectionDelay = _rpack.Bytes[i++];
                         BmsInstance.FormCfg1[2].SetProtectionDelayValue((volProtectionDelay * 100).ToString());
 
                     }
@@ -791,20 +786,19 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(3/15)";
-                        var alarms = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.FormCfg1[3].IsEnable = alarms[i++] == 0 ? false : true;
+                        BmsInstance.FormCfg1[3].IsEnable = _rpack.Bytes[i++] == 0 ? false : true;
 
-                        var volWarn = (ushort)((alarms[i++] << 8) + alarms[i++]);
+                        var volWarn = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg1[3].SetWarnningValue((Math.Round(volWarn / 1000.0, 3)).ToString("F3"));
 
-                        var volProtection = (ushort)((alarms[i++] << 8) + alarms[i++]);
+                        var volProtection = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg1[3].SetProtectValue((Math.Round(volProtection / 1000.0, 3)).ToString("F3"));
 
-                        var volProtectionRecovery = (ushort)((alarms[i++] << 8) + alarms[i++]);
+                        var volProtectionRecovery = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg1[3].SetProtectionRecoveryValue((Math.Round(volProtectionRecovery / 1000.0, 3)).ToString("F3"));
 
-                        var volProtectionDelay = alarms[i++];
+                        var volProtectionDelay = _rpack.Bytes[i++];
                         BmsInstance.FormCfg1[3].SetProtectionDelayValue((volProtectionDelay * 100).ToString());
                     }
                     break;
@@ -840,19 +834,18 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(5/15)";
-                        var cfgs = _rpack.Bytes;
                         int i = 0;
                         // Layout: [enable][warning, 2 bytes][protection, 2 bytes][delay in 100
                         // ms].
-                        BmsInstance.BmsCfgs[0].IsEnable = cfgs[i++] == 0 ? false : true;
+                        BmsInstance.BmsCfgs[0].IsEnable = _rpack.Bytes[i++] == 0 ? false : true;
 
-                        var currentWarnning = (ushort)((cfgs[i++] << 8) + cfgs[i++]);
+                        var currentWarnning = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.BmsCfgs[0].Configs[0].SetValue(currentWarnning);
 
-                        var currentProtection = (ushort)((cfgs[i++] << 8) + cfgs[i++]);
+                        var currentProtection = (ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.BmsCfgs[0].Configs[1].SetValue(currentProtection);
 
-                        var currentDelay = cfgs[i++];
+                        var currentDelay = _rpack.Bytes[i++];
                         BmsInstance.BmsCfgs[0].Configs[2].SetValue(currentDelay * 100);
 
                     }
@@ -889,19 +882,18 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(6/15)";
-                        var cfgs = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.BmsCfgs[2].IsEnable = cfgs[i++] == 0 ? false : true;
+                        BmsInstance.BmsCfgs[2].IsEnable = _rpack.Bytes[i++] == 0 ? false : true;
 
                         // Read as signed, then shown as a magnitude, so a negative threshold such
                         // as 0xFF38 (-200) is shown as 200.
-                        var currentWarnning = (Int16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var currentWarnning = (Int16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.BmsCfgs[2].Configs[0].SetValue(Math.Abs(currentWarnning));
 
-                        var currentProtection = (Int16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var currentProtection = (Int16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.BmsCfgs[2].Configs[1].SetValue(Math.Abs(currentProtection));
 
-                        var currentDelay = cfgs[i++];
+                        var currentDelay = _rpack.Bytes[i++];
                         BmsInstance.BmsCfgs[2].Configs[2].SetValue(currentDelay * 100);
 
                     }
@@ -939,30 +931,29 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(9/15)";
-                        var cfgs = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.FormCfg2[0].IsEnable = cfgs[i++] == 0 ? false : true;
-                        var disTempWarnning = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        BmsInstance.FormCfg2[0].IsEnable = _rpack.Bytes[i++] == 0 ? false : true;
+                        var disTempWarnning = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         // Temperature thresholds are in 0.1 K: 3231 → 323.1 - 273 = 50.00. The
                         // offset here is 273, not the 273.0 implied by 2730 in the live readings.
                         BmsInstance.FormCfg2[0].SetWarnningValue((Math.Round(disTempWarnning / 10.0, 2) - 273).ToString("F2"));
 
-                        var disTempProtection = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var disTempProtection = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[0].SetProtectValue((Math.Round(disTempProtection / 10.0, 2) - 273).ToString("F2"));
 
-                        var disTempRecover = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var disTempRecover = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[0].SetProtectionRecoveryValue((Math.Round(disTempRecover / 10.0, 2) - 273).ToString("F2"));
                         // The second threshold set in this reply has no enable byte of its own and
                         // shares the first set's flag.
                         BmsInstance.FormCfg2[2].IsEnable = BmsInstance.FormCfg2[0].IsEnable;
                         //充电
-                        var chargeTempWarnning = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var chargeTempWarnning = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[2].SetWarnningValue((Math.Round(chargeTempWarnning / 10.0, 2) - 273).ToString("F2"));
 
-                        var chargeTempProtection = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var chargeTempProtection = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[2].SetProtectValue((Math.Round(chargeTempProtection / 10.0, 2) - 273).ToString("F2"));
 
-                        var chargeTempRecover = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var chargeTempRecover = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[2].SetProtectionRecoveryValue((Math.Round(chargeTempRecover / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
@@ -998,27 +989,26 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/15)";
-                        var cfgs = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.FormCfg2[1].IsEnable = cfgs[i++] == 0 ? false : true;
-                        var disTempWarnning = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        BmsInstance.FormCfg2[1].IsEnable = _rpack.Bytes[i++] == 0 ? false : true;
+                        var disTempWarnning = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[1].SetWarnningValue((Math.Round(disTempWarnning / 10.0, 2) - 273).ToString("F2"));
 
-                        var disTempProtection = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var disTempProtection = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[1].SetProtectValue((Math.Round(disTempProtection / 10.0, 2) - 273).ToString("F2"));
 
-                        var disTempRecover = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var disTempRecover = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[1].SetProtectionRecoveryValue((Math.Round(disTempRecover / 10.0, 2) - 273).ToString("F2"));
                         // Same sharing as above: FormCfg2[3] follows FormCfg2[1].
                         BmsInstance.FormCfg2[3].IsEnable = BmsInstance.FormCfg2[1].IsEnable;
                         //充电
-                        var chargeTempWarnning = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var chargeTempWarnning = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[3].SetWarnningValue((Math.Round(chargeTempWarnning / 10.0, 2) - 273).ToString("F2"));
 
-                        var chargeTempProtection = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var chargeTempProtection = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[3].SetProtectValue((Math.Round(chargeTempProtection / 10.0, 2) - 273).ToString("F2"));
 
-                        var chargeTempRecover = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var chargeTempRecover = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[3].SetProtectionRecoveryValue((Math.Round(chargeTempRecover / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
@@ -1054,13 +1044,12 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(7/15)";
-                        var cfgs = _rpack.Bytes;
                         int i = 0;
 
-                        var disCurrentWarnning = (Int16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var disCurrentWarnning = (Int16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.BmsCfgs[2].Configs[3].SetValue(Math.Abs(disCurrentWarnning));
 
-                        var disCurrentDelay = cfgs[i++];
+                        var disCurrentDelay = _rpack.Bytes[i++];
                         // The delay byte here is in 25 ms units: 8 → 200.
                         BmsInstance.BmsCfgs[2].Configs[4].SetValue((disCurrentDelay * 25));
 
@@ -1098,11 +1087,10 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(11/15)";
-                        var cfgs = _rpack.Bytes;
                         int i = 0;
-                        var cft5_5 = cfgs[i];
+                        var shortCircuitDelay = _rpack.Bytes[i];
                         // Single byte in 25 ms units.
-                        BmsInstance.BmsCfgs[2].Configs[5].SetValue((cft5_5) * 25);
+                        BmsInstance.BmsCfgs[2].Configs[5].SetValue((shortCircuitDelay) * 25);
 
                     }
                     break;
@@ -1138,14 +1126,13 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(13/15)";
-                        var cfgs = _rpack.Bytes;
                         int i = 0;
 
                         // Balance start voltage in mV, shown in V: 3400 → 3.4.
-                        var balanceStartVol = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var balanceStartVol = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.BmsCfgs[3].Configs[2].SetValue(balanceStartVol / 1000.0);
 
-                        var balanceMaxTemp = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var balanceMaxTemp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.BmsCfgs[3].Configs[3].SetValue(balanceMaxTemp);
 
                     }
@@ -1182,14 +1169,13 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(12/15)";
-                        var cfgs = _rpack.Bytes;
                         int i = 0;
 
-                        var balanceStartPressureDiff = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var balanceStartPressureDiff = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         // Differences in mV are shown in V: 30 → 0.03.
                         BmsInstance.BmsCfgs[3].Configs[0].SetValue(balanceStartPressureDiff / 1000.0);
 
-                        var balanceMaxPressureDiff = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var balanceMaxPressureDiff = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.BmsCfgs[3].Configs[1].SetValue(balanceMaxPressureDiff);
 
                     }
@@ -1227,16 +1213,15 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(8/15)";
-                        var cfgs = _rpack.Bytes;
                         int i = 0;
 
-                        var endBalanceOffPressureDiff = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var endBalanceOffPressureDiff = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.BmsCfgs[1].Configs[0].SetValue(endBalanceOffPressureDiff / 1000.0);
 
-                        var endBalanceMaxOffTemp = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var endBalanceMaxOffTemp = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.BmsCfgs[1].Configs[1].SetValue(endBalanceMaxOffTemp);
 
-                        var chargeBalanceMaxOffTime = cfgs[i++];
+                        var chargeBalanceMaxOffTime = _rpack.Bytes[i++];
                         // Single byte, stored unscaled.
                         BmsInstance.BmsCfgs[1].Configs[2].SetValue(chargeBalanceMaxOffTime);
                     }
@@ -1274,17 +1259,16 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = Model.ResourceManager.Current.GetStringResourceByKey("Reading") + "(14/15)";
-                        var cfgs = _rpack.Bytes;
                         int i = 0;
 
-                        BmsInstance.FormCfg2[4].IsEnable = cfgs[i++] == 0 ? false : true;
-                        var chargeTempWarnning = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        BmsInstance.FormCfg2[4].IsEnable = _rpack.Bytes[i++] == 0 ? false : true;
+                        var chargeTempWarnning = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[4].SetWarnningValue((Math.Round(chargeTempWarnning / 10.0, 2) - 273).ToString("F2"));
 
-                        var chargeTempProtection = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var chargeTempProtection = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[4].SetProtectValue((Math.Round(chargeTempProtection / 10.0, 2) - 273).ToString("F2"));
 
-                        var chargeTempRecover = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var chargeTempRecover = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[4].SetProtectionRecoveryValue((Math.Round(chargeTempRecover / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
@@ -1323,28 +1307,27 @@ namespace LorlaTec.Protocols._232Protocol
                             });
                         }
                         BmsInstance.ReadStatu = "";
-                        var cfgs = _rpack.Bytes;
                         int i = 0;
-                        BmsInstance.FormCfg2[6].IsEnable = cfgs[i++] == 0 ? false : true;
-                        var disTempWarnning = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        BmsInstance.FormCfg2[6].IsEnable = _rpack.Bytes[i++] == 0 ? false : true;
+                        var disTempWarnning = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[6].SetWarnningValue((Math.Round(disTempWarnning / 10.0, 2) - 273).ToString("F2"));
 
-                        var disTempProtection = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var disTempProtection = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[6].SetProtectValue((Math.Round(disTempProtection / 10.0, 2) - 273).ToString("F2"));
 
-                        var disTempRecover = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var disTempRecover = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[6].SetProtectionRecoveryValue((Math.Round(disTempRecover / 10.0, 2) - 273).ToString("F2"));
                         // Here the order is reversed: the first set fills FormCfg2[6], and
                         // FormCfg2[5] takes its enable flag.
                         BmsInstance.FormCfg2[5].IsEnable = BmsInstance.FormCfg2[6].IsEnable;
                         //充电
-                        var chargeTempWarnning = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var chargeTempWarnning = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[5].SetWarnningValue((Math.Round(chargeTempWarnning / 10.0, 2) - 273).ToString("F2"));
 
-                        var chargeTempProtection = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var chargeTempProtection = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[5].SetProtectValue((Math.Round(chargeTempProtection / 10.0, 2) - 273).ToString("F2"));
 
-                        var chargeTempRecover = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var chargeTempRecover = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.FormCfg2[5].SetProtectionRecoveryValue((Math.Round(chargeTempRecover / 10.0, 2) - 273).ToString("F2"));
                     }
                     break;
@@ -1352,24 +1335,23 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var cfgs = _rpack.Bytes;
                         int i = 0;
 
-                        var volProtection = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var volProtection = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         // Two-byte values in units of 10 are set first. The four-byte values that
                         // follow replace them.
                         BmsInstance.SystemCfgs[5].Configs[0].SetValue = volProtection * 10;
 
-                        var volRecover = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var volRecover = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.SystemCfgs[5].Configs[1].SetValue = volRecover * 10;
 
-                        var volUnder = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var volUnder = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.SystemCfgs[5].Configs[2].SetValue = volUnder * 10;
 
                         // Each four-byte value is also scaled by 10.
-                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = GlobalMaster.ByteArray2Double(new byte[] { cfgs[i++], cfgs[i++], cfgs[i++], cfgs[i++] }) * 10;
-                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = GlobalMaster.ByteArray2Double(new byte[] { cfgs[i++], cfgs[i++], cfgs[i++], cfgs[i++] }) * 10;
-                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = GlobalMaster.ByteArray2Double(new byte[] { cfgs[i++], cfgs[i++], cfgs[i++], cfgs[i++] }) * 10;
+                        BmsInstance.SystemCfgs[5].Configs[0].SetValue = GlobalMaster.ByteArray2Double(new byte[] { _rpack.Bytes[i++], _rpack.Bytes[i++], _rpack.Bytes[i++], _rpack.Bytes[i++] }) * 10;
+                        BmsInstance.SystemCfgs[5].Configs[1].SetValue = GlobalMaster.ByteArray2Double(new byte[] { _rpack.Bytes[i++], _rpack.Bytes[i++], _rpack.Bytes[i++], _rpack.Bytes[i++] }) * 10;
+                        BmsInstance.SystemCfgs[5].Configs[2].SetValue = GlobalMaster.ByteArray2Double(new byte[] { _rpack.Bytes[i++], _rpack.Bytes[i++], _rpack.Bytes[i++], _rpack.Bytes[i++] }) * 10;
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1382,12 +1364,11 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var cfgs = _rpack.Bytes;
                         int i = 0;
-                        var volProtection = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var volProtection = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         // The two-byte value is replaced by the four-byte value on the next line.
                         BmsInstance.SystemCfgs[13].Configs[0].SetValue = volProtection * 10;
-                        BmsInstance.SystemCfgs[13].Configs[0].SetValue = GlobalMaster.ByteArray2Double(new byte[] { cfgs[i++], cfgs[i++], cfgs[i++], cfgs[i++] }) * 10;
+                        BmsInstance.SystemCfgs[13].Configs[0].SetValue = GlobalMaster.ByteArray2Double(new byte[] { _rpack.Bytes[i++], _rpack.Bytes[i++], _rpack.Bytes[i++], _rpack.Bytes[i++] }) * 10;
                         Task.Factory.StartNew(() =>
                         {
                             BmsInstance.ShowSuccess = true;
@@ -1400,9 +1381,8 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var cfgs = _rpack.Bytes;
                         int i = 0;
-                        var acin = (UInt16)((cfgs[i++] << 8) + cfgs[i++]);
+                        var acin = (UInt16)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]);
                         BmsInstance.SystemCfgs[3].Configs[0].SetValue = acin;
                         Task.Factory.StartNew(() =>
                         {
@@ -1416,15 +1396,14 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var cfgs = _rpack.Bytes;
                         int i = 0;
                         // Exactly three bytes are expected: CAN protocol, RS485 protocol and mode.
                         // Any other length sets all three to -1.
-                        if (cfgs.Length == 3)
+                        if (_rpack.Bytes.Length == 3)
                         {
-                            BmsInstance.ProtocolSetting.CanProtocol = cfgs[i++];
-                            BmsInstance.ProtocolSetting.RS485Protocol = cfgs[i++];
-                            BmsInstance.ProtocolSetting.Mode = cfgs[i++];
+                            BmsInstance.ProtocolSetting.CanProtocol = _rpack.Bytes[i++];
+                            BmsInstance.ProtocolSetting.RS485Protocol = _rpack.Bytes[i++];
+                            BmsInstance.ProtocolSetting.Mode = _rpack.Bytes[i++];
                         }
                         else
                         {
@@ -1439,27 +1418,26 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var cfgs = _rpack.Bytes;
                         int i = 0;
                         // Layout is [CAN count][CAN serials…][RS485 count][RS485 serials…]. The
                         // RS485 count sits at index cfgs[0] + 1. Example: with cfgs[0] = 2 the
                         // RS485 count is cfgs[3], and the reply needs more than 3 bytes and at
                         // least 4 + cfgs[3] bytes. Shorter replies are ignored.
-                        if (cfgs.Length == 0 || cfgs.Length <= cfgs[0] + 1 || cfgs.Length < cfgs[0] + 2 + cfgs[cfgs[0] + 1])
+                        if (_rpack.Bytes.Length == 0 || _rpack.Bytes.Length <= _rpack.Bytes[0] + 1 || _rpack.Bytes.Length < _rpack.Bytes[0] + 2 + _rpack.Bytes[_rpack.Bytes[0] + 1])
                         {
                             break;
                         }
-                        var canNumber = cfgs[i++];//can支持的协议数量
+                        var canNumber = _rpack.Bytes[i++];//can支持的协议数量
                         BmsInstance.CANProtocolNumber = canNumber;
                         for (int j = 0; j < canNumber; j++)
                         {
-                            BmsInstance.CANProtocolList.Add(new ProtocolItem(cfgs[i++]));
+                            BmsInstance.CANProtocolList.Add(new ProtocolItem(_rpack.Bytes[i++]));
                         }
-                        var rs485Number = cfgs[i++];//rs485支持的协议数量
+                        var rs485Number = _rpack.Bytes[i++];//rs485支持的协议数量
                         BmsInstance.RS485ProtocolNumber = rs485Number;
                         for (int j = 0; j < rs485Number; j++)
                         {
-                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(cfgs[i++]));
+                            BmsInstance.RS485ProtocolList.Add(new ProtocolItem(_rpack.Bytes[i++]));
                         }
                     }
                     break;
@@ -1467,68 +1445,66 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var cfgs = _rpack.Bytes;
                         int i = 0;
-                        string protocolName = string.Empty;
-                        byte protocolNumber = cfgs[i++];
+                        byte nameCount = _rpack.Bytes[i++];
                         // PACKCOMMAND holds the parameters of the request this reply answers. [0]
                         // = 0 selects ASCII names, [1] is the mode (RS485 or CAN), and [2] is the
                         // protocol count that was asked for.
                         bool isASCII = _rpack.PACKCOMMAND[0] == 0 ? true : false;
                         // Names are applied only when the reply's count matches the requested
                         // count, so a reply meant for another request is dropped.
-                        if (protocolNumber == _rpack.PACKCOMMAND[2])
+                        if (nameCount == _rpack.PACKCOMMAND[2])
                         {
-                            var l = _rpack.PACKCOMMAND[1] == (byte)ProtocolMode.RS485 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;//根据mode选择list
-                            for (int j = 0; j < protocolNumber; j++)
+                            var protocolList = _rpack.PACKCOMMAND[1] == (byte)ProtocolMode.RS485 ? BmsInstance.RS485ProtocolList : BmsInstance.CANProtocolList;//根据mode选择list
+                            for (int j = 0; j < nameCount; j++)
                             {
-                                byte protocolSerial = cfgs[i++];
-                                string protocolNameTemp = "";
+                                byte protocolSerial = _rpack.Bytes[i++];
+                                string protocolName = "";
                                 if (isASCII)
                                 {
                                     // Each name is read up to a 0 terminator or the end of the
                                     // data, and the serial byte of the next entry follows the
                                     // terminator.
-                                    while (i < cfgs.Length)
+                                    while (i < _rpack.Bytes.Length)
                                     {
-                                        string cStr = System.Text.Encoding.ASCII.GetString(cfgs, i++, 1);
-                                        if (cStr == "\0")
+                                        string character = System.Text.Encoding.ASCII.GetString(_rpack.Bytes, i++, 1);
+                                        if (character == "\0")
                                         {
                                             break;
                                         }
-                                        protocolNameTemp += cStr;
+                                        protocolName += character;
                                     }
                                 }
                                 else
                                 {
-                                    List<byte> tempBytes = new List<byte>();
-                                    while (i < cfgs.Length)
+                                    List<byte> nameBytes = new List<byte>();
+                                    while (i < _rpack.Bytes.Length)
                                     {
-                                        byte tempByte = cfgs[i++];
-                                        if (tempByte == 0)
+                                        byte nameByte = _rpack.Bytes[i++];
+                                        if (nameByte == 0)
                                         {
                                             break;
                                         }
-                                        tempBytes.Add(tempByte);
+                                        nameBytes.Add(nameByte);
                                     }
                                     // The bytes are turned into a hex string so the first nibble
                                     // can be tested. A leading "E" means the first byte is
                                     // 0xE0–0xEF, which is a three-byte UTF-8 lead byte. Anything
                                     // else is decoded as GB2312.
-                                    var str = BitConverter.ToString(tempBytes.ToArray()).Replace("-", "");
-                                    if (str.StartsWith("E"))
+                                    var nameHex = BitConverter.ToString(nameBytes.ToArray()).Replace("-", "");
+                                    if (nameHex.StartsWith("E"))
                                     {
-                                        protocolNameTemp = Encoding.UTF8.GetString(tempBytes.ToArray());
+                                        protocolName = Encoding.UTF8.GetString(nameBytes.ToArray());
                                     }
                                     else
                                     {
-                                        protocolNameTemp = Encoding.GetEncoding("GB2312").GetString(tempBytes.ToArray());
+                                        protocolName = Encoding.GetEncoding("GB2312").GetString(nameBytes.ToArray());
                                     }
                                 }
-                                var currentItem = l.FirstOrDefault(n => n.ProtocolSerial == protocolSerial);
+                                var currentItem = protocolList.FirstOrDefault(n => n.ProtocolSerial == protocolSerial);
                                 if (currentItem != null)
                                 {
-                                    currentItem.ProtocolName = protocolNameTemp;
+                                    currentItem.ProtocolName = protocolName;
                                 }
                             }
                         }
@@ -1538,11 +1514,10 @@ namespace LorlaTec.Protocols._232Protocol
                     if (_rpack.Bytes != null)
                     {
                         GlobalMaster.RestoreStatus();
-                        var cfgs = _rpack.Bytes;
                         int i = 0;
-                        if (cfgs.Length == 2)
+                        if (_rpack.Bytes.Length == 2)
                         {
-                            var protocolSerialCan = cfgs[i++];//获取设置的can协议序列号
+                            var protocolSerialCan = _rpack.Bytes[i++];//获取设置的can协议序列号
 
                             for (int j = 0; j < BmsInstance.CANProtocolList.Count(); j++)//根据序列号获取序列表中的序列号，以获取当前值的下标
                             {
@@ -1556,7 +1531,7 @@ namespace LorlaTec.Protocols._232Protocol
                                 }
                             }
 
-                            var protocolSerial485 = cfgs[i++];//获取设置的rs485协议序列号
+                            var protocolSerial485 = _rpack.Bytes[i++];//获取设置的rs485协议序列号
 
                             for (int j = 0; j < BmsInstance.RS485ProtocolList.Count(); j++)//根据序列号获取序列表中的序列号，以获取当前值的下标
                             {
@@ -1597,12 +1572,11 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            var cfgs = _rpack.Bytes;
                             int i = 0;
                             // The reply is validated in full before any field is read. Each string
                             // field is then sliced by its own length byte, so a short reply would
                             // otherwise read past the end.
-                            if (!IsNetworkStatusComplete(cfgs))
+                            if (!IsNetworkStatusComplete(_rpack.Bytes))
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1611,10 +1585,10 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowErr = false;
                                 });
                             }
-                            else if (cfgs[i++] == 1)
+                            else if (_rpack.Bytes[i++] == 1)
                             {
-                                byte 云状态 = cfgs[i++];
-                                switch (云状态)
+                                byte cloudStatus = _rpack.Bytes[i++];
+                                switch (cloudStatus)
                                 {
                                     case 0:
                                         BmsInstance.SystemCfgs[8].Configs[0].SetStrValue = Model.ResourceManager.Current.GetStringResourceByKey("Offline");
@@ -1645,29 +1619,29 @@ namespace LorlaTec.Protocols._232Protocol
 
                                 // Moves past the MAC to the product-ID length byte.
                                 i = i + 6;
-                                var productIDlen = cfgs[i++];
+                                var productIDlen = _rpack.Bytes[i++];
                                 string productID = (System.Text.Encoding.ASCII.GetString(_rpack.Bytes, i, productIDlen) ?? "").Replace("\0", "")
                                   .Replace(" ", "");
                                 BmsInstance.SystemCfgs[8].Configs[2].SetStrValue = productID;
                                 i = i + productIDlen;
-                                var deviceNamelen = cfgs[i++];
+                                var deviceNamelen = _rpack.Bytes[i++];
                                 string deviceName = (System.Text.Encoding.ASCII.GetString(_rpack.Bytes, i, deviceNamelen) ?? "").Replace("\0", "")
                                  .Replace(" ", "");
                                 BmsInstance.SystemCfgs[8].Configs[3].SetStrValue = deviceName;
 
                                 i = i + deviceNamelen;
 
-                                var netState = cfgs[i++];
+                                var netState = _rpack.Bytes[i++];
                                 BmsInstance.SystemCfgs[8].Configs[4].SetStrValue = netState.ToString();
 
-                                var regcodelen = cfgs[i++];
+                                var regcodelen = _rpack.Bytes[i++];
                                 string regcode = (System.Text.Encoding.ASCII.GetString(_rpack.Bytes, i, regcodelen) ?? "").Replace("\0", "")
                                  .Replace(" ", "");
                                 BmsInstance.SystemCfgs[8].Configs[5].SetStrValue = regcode;
 
                                 i = i + regcodelen;
 
-                                var ipAddresslen = cfgs[i++];
+                                var ipAddresslen = _rpack.Bytes[i++];
                                 string ipAddress = (System.Text.Encoding.ASCII.GetString(_rpack.Bytes, i, ipAddresslen) ?? "").Replace("\0", "")
                                  .Replace(" ", "");
                                 BmsInstance.SystemCfgs[8].Configs[6].SetStrValue = ipAddress;
@@ -1683,7 +1657,7 @@ namespace LorlaTec.Protocols._232Protocol
                             {
                                 // A first byte other than 1 is a refusal. First byte 0 means
                                 // unsupported, anything else is an error.
-                                if (cfgs[0] == 0x00)
+                                if (_rpack.Bytes[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1721,11 +1695,10 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            var cfgs = _rpack.Bytes;
                             int i = 0;
                             // After the leading 1, cfgs[1] is the product-ID length, and the ID
                             // must fit in the bytes that follow.
-                            if (cfgs.Length < 2 || (cfgs[0] == 1 && cfgs.Length - 2 < cfgs[1]))
+                            if (_rpack.Bytes.Length < 2 || (_rpack.Bytes[0] == 1 && _rpack.Bytes.Length - 2 < _rpack.Bytes[1]))
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1734,10 +1707,10 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowErr = false;
                                 });
                             }
-                            else if (cfgs[i++] == 1)
+                            else if (_rpack.Bytes[i++] == 1)
                             {
 
-                                var productIDlen = cfgs[i++];
+                                var productIDlen = _rpack.Bytes[i++];
                                 string productID = (System.Text.Encoding.ASCII.GetString(_rpack.Bytes, i, productIDlen) ?? "").Replace("\0", "")
                                   .Replace(" ", "");
                                 BmsInstance.SystemCfgs[9].Configs[0].SetStrValue = productID;
@@ -1753,7 +1726,7 @@ namespace LorlaTec.Protocols._232Protocol
                             {
                                 // When the first byte is not 1, the same byte tells why: 0 means
                                 // the function is not supported, and anything else is an error.
-                                if (cfgs[0] == 0x00)
+                                if (_rpack.Bytes[0] == 0x00)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1791,8 +1764,7 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            var cfgs = _rpack.Bytes;
-                            if (cfgs.Length < 6)
+                            if (_rpack.Bytes.Length < 6)
                             {
                                 Task.Factory.StartNew(() =>
                                 {
@@ -1801,11 +1773,11 @@ namespace LorlaTec.Protocols._232Protocol
                                     BmsInstance.ShowErr = false;
                                 });
                             }
-                            else if (cfgs[5] == 0x00)
+                            else if (_rpack.Bytes[5] == 0x00)
                             {
                                 // Bytes 3–4 hold a big-endian sub-command, and byte 5 is its
                                 // result code: 0 for success, 1 for unsupported.
-                                switch (cfgs[3] << 8 | cfgs[4])
+                                switch (_rpack.Bytes[3] << 8 | _rpack.Bytes[4])
                                 {
                                     case 0x0F03:
                                         Task.Factory.StartNew(() =>
@@ -1817,13 +1789,13 @@ namespace LorlaTec.Protocols._232Protocol
                                         break;
                                     case 0x0F04:
                                         //获取上次蓝牙信号值
-                                        if (cfgs.Length > 8 && cfgs[8] > 0)
+                                        if (_rpack.Bytes.Length > 8 && _rpack.Bytes[8] > 0)
                                         {
                                             // The signal byte is shown as a positive magnitude
                                             // with a "*(-1)" suffix, so 65 displays as "65
                                             // dbm*(-1)". A byte of 0, or a reply of eight bytes or
                                             // fewer, counts as failure.
-                                            BmsInstance.SystemCfgs[10].Configs[1].SetStrValue = cfgs[8].ToString() + " dbm*(-1)";
+                                            BmsInstance.SystemCfgs[10].Configs[1].SetStrValue = _rpack.Bytes[8].ToString() + " dbm*(-1)";
                                             Task.Factory.StartNew(() =>
                                             {
                                                 BmsInstance.ShowSuccess = true;
@@ -1844,9 +1816,9 @@ namespace LorlaTec.Protocols._232Protocol
                                         break;
                                     case 0x0F05:
                                         //获取wifi信号值
-                                        if (cfgs.Length > 8 && cfgs[8] > 0)
+                                        if (_rpack.Bytes.Length > 8 && _rpack.Bytes[8] > 0)
                                         {
-                                            BmsInstance.SystemCfgs[11].Configs[1].SetStrValue = cfgs[8].ToString() + " dbm*(-1)";
+                                            BmsInstance.SystemCfgs[11].Configs[1].SetStrValue = _rpack.Bytes[8].ToString() + " dbm*(-1)";
                                             Task.Factory.StartNew(() =>
                                             {
                                                 BmsInstance.ShowSuccess = true;
@@ -1879,7 +1851,7 @@ namespace LorlaTec.Protocols._232Protocol
                             {
                                 // Result code 1 means unsupported, and any other non-zero code
                                 // means error.
-                                if (cfgs[5] == 0x01)
+                                if (_rpack.Bytes[5] == 0x01)
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -1917,13 +1889,12 @@ namespace LorlaTec.Protocols._232Protocol
                         }
                         else
                         {
-                            var cfgs = _rpack.Bytes;
                             int i = 0;
-                            BmsInstance.MCUFreqClockType = cfgs[i++] == 0x00 ? Model.ResourceManager.Current.GetStringResourceByKey("external") : Model.ResourceManager.Current.GetStringResourceByKey("internal");
-                            BmsInstance.AbnormalStatusOfMCU = cfgs[i++] == 0x00 ? Model.ResourceManager.Current.GetStringResourceByKey("normal") : Model.ResourceManager.Current.GetStringResourceByKey("abnormal");
+                            BmsInstance.MCUFreqClockType = _rpack.Bytes[i++] == 0x00 ? Model.ResourceManager.Current.GetStringResourceByKey("external") : Model.ResourceManager.Current.GetStringResourceByKey("internal");
+                            BmsInstance.AbnormalStatusOfMCU = _rpack.Bytes[i++] == 0x00 ? Model.ResourceManager.Current.GetStringResourceByKey("normal") : Model.ResourceManager.Current.GetStringResourceByKey("abnormal");
                             // Big-endian operating-time counter, shown unscaled.
-                            ushort mcu = ((ushort)((cfgs[i++] << 8) + cfgs[i++]));
-                            BmsInstance.InternalMCUOperatingTime = mcu.ToString();
+                            ushort operatingTime = ((ushort)((_rpack.Bytes[i++] << 8) + _rpack.Bytes[i++]));
+                            BmsInstance.InternalMCUOperatingTime = operatingTime.ToString();
                             Task.Factory.StartNew(() =>
                             {
                                 BmsInstance.ShowSuccess = true;
@@ -1939,18 +1910,17 @@ namespace LorlaTec.Protocols._232Protocol
                         GlobalMaster.RestoreStatus();
                         if (_rpack.num == 0)
                         {
-                            var cfgs = _rpack.Bytes;
                             // A valid reply starts with a fixed 25-byte prefix and must be longer
                             // than the prefix. Replies that do not start with the prefix's first
                             // byte get no feedback at all.
-                            if (cfgs.Length > 25 && cfgs[0] == 0xe5)
+                            if (_rpack.Bytes.Length > 25 && _rpack.Bytes[0] == 0xe5)
                             {
-                                byte[] respones = new byte[] { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a };
+                                byte[] resetReplyPrefix = new byte[] { 0xe5, 0xa4, 0x8d, 0xe4, 0xbd, 0x8d, 0xe5, 0xaf, 0x84, 0xe5, 0xad, 0x98, 0xe5, 0x99, 0xa8, 0xe7, 0x9a, 0x84, 0xe5, 0x80, 0xbc, 0xe6, 0x98, 0xaf, 0x3a };
 
-                                var cfgsBegin = cfgs.Take(25);
+                                var replyPrefix = _rpack.Bytes.Take(25);
                                 // Only the first 25 bytes are compared, and whatever follows the
                                 // prefix is not read.
-                                if (cfgsBegin.SequenceEqual(respones))
+                                if (replyPrefix.SequenceEqual(resetReplyPrefix))
                                 {
                                     Task.Factory.StartNew(() =>
                                     {
@@ -2018,22 +1988,21 @@ namespace LorlaTec.Protocols._232Protocol
             // Payload is each of the three capacities divided by 10 as a big-endian 16-bit value
             // (6 bytes), followed by the same three values as four-byte fields. Example: 100000 →
             // 10000 → 0x27 0x10.
-            Interface.SendPack pd = new Interface.SendPack();
-            var data2 = new byte[6];
+            Interface.SendPack pack = new Interface.SendPack();
+            var payload = new byte[6];
             // A value above 655350 does not fit the two-byte field, and only its low 16 bits are
             // sent.
-            data2[0] = (byte)((int)Instance.SystemCfgs[5].Configs[0].SetValue / 10 >> 8);
-            data2[1] = (byte)((int)Instance.SystemCfgs[5].Configs[0].SetValue / 10);
-            data2[2] = (byte)((int)Instance.SystemCfgs[5].Configs[1].SetValue / 10 >> 8);
-            data2[3] = (byte)((int)Instance.SystemCfgs[5].Configs[1].SetValue / 10);
-            data2[4] = (byte)((int)Instance.SystemCfgs[5].Configs[2].SetValue / 10 >> 8);
-            data2[5] = (byte)((int)Instance.SystemCfgs[5].Configs[2].SetValue / 10);
-            data2 = data2.Concat(GlobalMaster.Double2ByteArray(Instance.SystemCfgs[5].Configs[0].SetValue/10)).Concat(GlobalMaster.Double2ByteArray(Instance.SystemCfgs[5].Configs[1].SetValue/10)).Concat(GlobalMaster.Double2ByteArray(Instance.SystemCfgs[5].Configs[2].SetValue/10)).ToArray();
+            payload[0] = (byte)((int)Instance.SystemCfgs[5].Configs[0].SetValue / 10 >> 8);
+            payload[1] = (byte)((int)Instance.SystemCfgs[5].Configs[0].SetValue / 10);
+            payload[2] = (byte)((int)Instance.SystemCfgs[5].Configs[1].SetValue / 10 >> 8);
+            payload[3] = (byte)((int)Instance.SystemCfgs[5].Configs[1].SetValue / 10);
+            payload[4] = (byte)((int)Instance.SystemCfgs[5].Configs[2].SetValue / 10 >> 8);
+            payload[5] = (byte)((int)Instance.SystemCfgs[5].Configs[2].SetValue / 10);
+            payload = payload.Concat(GlobalMaster.Double2ByteArray(Instance.SystemCfgs[5].Configs[0].SetValue/10)).Concat(GlobalMaster.Double2ByteArray(Instance.SystemCfgs[5].Configs[1].SetValue/10)).Concat(GlobalMaster.Double2ByteArray(Instance.SystemCfgs[5].Configs[2].SetValue/10)).ToArray();
             byte cmdcode = 0xA7;
-            var cmd = GenCommand(data2, Instance.Adr, cmdcode);
-            pd.Command = cmd;
-            pd.Cmd = cmdcode;
-            return pd;
+            pack.Command = GenCommand(payload, Instance.Adr, cmdcode);
+            pack.Cmd = cmdcode;
+            return pack;
         }
         #endregion
 
@@ -2046,23 +2015,22 @@ namespace LorlaTec.Protocols._232Protocol
         /// <returns></returns>
         public override object C_0xF1H(object data)
         {
-            Interface.SendPack pd = new Interface.SendPack();
+            Interface.SendPack pack = new Interface.SendPack();
 
             byte cmdcode = 0xF1;
 
 
             // Payload is the voltage divided by 10, first as the integer byte form and then as the
             // four-byte form. The 0xF0 reply reads it back scaled by 10.
-            var data2 = GlobalMaster.Int2ByteArray((int)BmsInstance.SystemCfgs[13].Configs[0].SetValue / 10);
+            var payload = GlobalMaster.Int2ByteArray((int)BmsInstance.SystemCfgs[13].Configs[0].SetValue / 10);
 
 
-            data2 = data2.Concat(GlobalMaster.Double2ByteArray((int)BmsInstance.SystemCfgs[13].Configs[0].SetValue/10)).ToArray();
+            payload = payload.Concat(GlobalMaster.Double2ByteArray((int)BmsInstance.SystemCfgs[13].Configs[0].SetValue/10)).ToArray();
 
-            var cmd = GenCommand(data2, BmsInstance.Adr, cmdcode);
-            pd.Command = cmd;
-            pd.Cmd = cmdcode;
+            pack.Command = GenCommand(payload, BmsInstance.Adr, cmdcode);
+            pack.Cmd = cmdcode;
 
-            return pd;
+            return pack;
         }
         #endregion
 
@@ -2091,7 +2059,7 @@ namespace LorlaTec.Protocols._232Protocol
                 int offset = 0;
                 for (int i = 0; i < result.pkCount; i++)
                 {
-                    int j = adr == (byte)0xFF ? i : 0;
+                    int j = adr == 0xFF ? i : 0;
                     if (infoLen > 4)
                     {
                         try
