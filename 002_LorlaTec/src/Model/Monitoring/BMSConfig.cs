@@ -37,14 +37,12 @@ namespace LorlaTec.Model.Monitoring
 
 
         /// <summary>
-        /// Sets NewValue before minValue, maxValue and CheckRange are assigned, so the initial
-        /// value is checked with CheckRange still true and both bounds at 0; any nonzero start
-        /// value fails that check, shows a notice and leaves NewValue null.
+        /// The start value is taken as it is, without the range check.
         /// </summary>
         public BMSConfig(bool ischaeck, string title, double writeValue, double minValue, double maxValue)
         {
             this.Title = title;
-            NewValue = writeValue.ToString();
+            SetValue(writeValue);
             this.minValue = minValue;
             this.maxValue = maxValue;
             CheckRange = ischaeck;
@@ -69,12 +67,10 @@ namespace LorlaTec.Model.Monitoring
         public BMSConfig(bool ischaeck, string title, double writeValue, double minValue, double maxValue, bool _isInt)
         {
             this.Title = title;
-            NewValue = writeValue.ToString();
+            IsInt = _isInt;
+            SetValue(writeValue);
             this.minValue = minValue;
             this.maxValue = maxValue;
-            // IsInt is assigned after NewValue when true, so the setter's SetValue(0) replaces the
-            // initial writeValue with 0.
-            IsInt = _isInt;
             CheckRange = ischaeck;
         }
         /// <summary>
