@@ -914,11 +914,10 @@ namespace LorlaTec.Protocols._232Protocol
                 str += $"{ResourceManager.Current.GetStringResourceByKey("DSGOC")},";
             }
 
-            // Bits 4 and 2 both look up "UVW", so a byte with both set (0x14) shows that text
-            // twice.
+            // Bit 4 looks up the low-temperature key "UTW", bit 2 the under-voltage key "UVW".
             if ((v & (1 << 4)) == (1 << 4))
             {
-                str += $"{ResourceManager.Current.GetStringResourceByKey("UVW")},";
+                str += $"{ResourceManager.Current.GetStringResourceByKey("UTW")},";
             }
 
             if ((v & (1 << 3)) == (1 << 3))

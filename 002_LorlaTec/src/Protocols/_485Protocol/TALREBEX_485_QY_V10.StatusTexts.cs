@@ -57,7 +57,7 @@ namespace LorlaTec.Protocols._485Protocol
 
             if ((v & 0x10) == 0x10)
             {
-                result += ResourceManager.Current.GetStringResourceByKey("UVW") + ",";
+                result += ResourceManager.Current.GetStringResourceByKey("UTW") + ",";
             }
 
             if ((v & 0x08) == 0x08)
@@ -65,8 +65,6 @@ namespace LorlaTec.Protocols._485Protocol
                 result += ResourceManager.Current.GetStringResourceByKey("OTW") + ",";
             }
 
-            // Bit 0x04 uses the same key as bit 0x10, so a byte with both set, e.g. 0x14, shows
-            // that text twice.
             if ((v & 0x04) == 0x04)
             {
                 result += ResourceManager.Current.GetStringResourceByKey("UVW") + ",";

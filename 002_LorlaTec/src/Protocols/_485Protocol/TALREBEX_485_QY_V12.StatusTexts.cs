@@ -65,7 +65,7 @@ namespace LorlaTec.Protocols._485Protocol
             }
             if ((v & 0X10) == 0X10)
             {
-                re += ResourceManager.Current.GetStringResourceByKey("UVW") + ",";
+                re += ResourceManager.Current.GetStringResourceByKey("UTW") + ",";
             }
             if ((v & 0X08) == 0X08)
             {

@@ -48,7 +48,7 @@ namespace LorlaTec.Protocols._485Protocol
 
 		  if ((v & 0x10) == 0x10)
 		  {
-			 re += Model.ResourceManager.Current.GetStringResourceByKey("UVW") + ",";
+			 re += Model.ResourceManager.Current.GetStringResourceByKey("UTW") + ",";
 		  }
 
 		  if ((v & 0x08) == 0x08)

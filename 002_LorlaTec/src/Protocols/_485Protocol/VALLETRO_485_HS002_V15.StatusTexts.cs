@@ -44,15 +44,14 @@ namespace LorlaTec.Protocols._485Protocol
 		private string GetWarning1Str(byte v)
 		{
 			string result = "";
-			// Bits 4 and 2 both map to the "UVW" key, so a value such as 0x14 lists that name
-			// twice; bits 6, 5 and 0 are not read.
+			// Bits 6, 5 and 0 are not read.
 			if ((v & 128) == 128)
 			{
 				result += (ResourceManager.Current.GetStringResourceByKey("DSGOC") + ",");
 			}
 			if ((v & 16) == 16)
 			{
-				result += (ResourceManager.Current.GetStringResourceByKey("UVW") + ",");
+				result += (ResourceManager.Current.GetStringResourceByKey("UTW") + ",");
 			}
 			if ((v & 8) == 8)
 			{

@@ -50,7 +50,7 @@ namespace LorlaTec.Protocols._485Protocol
             }
             if ((v & 0x10) == 0x10)
             {
-                result += ResourceManager.Current.GetStringResourceByKey("UVW") + ",";//电芯警告
+                result += ResourceManager.Current.GetStringResourceByKey("UTW") + ",";//低温告警
             }
             if ((v & 0x08) == 0x08)
             {
