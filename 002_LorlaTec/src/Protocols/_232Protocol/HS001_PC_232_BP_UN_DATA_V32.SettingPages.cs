@@ -1002,7 +1002,7 @@ namespace LorlaTec.Protocols._232Protocol
 
             if ((v & (1 << 4)) == 1 << 4)
             {
-                str += $"{ResourceManager.Current.GetStringResourceByKey("UVP")},";
+                str += $"{ResourceManager.Current.GetStringResourceByKey("UTP")},";
             }
 
             if ((v & (1 << 3)) == 1 << 3)

@@ -141,7 +141,7 @@ namespace LorlaTec.Protocols._485Protocol
 
             if ((v & 0x10) == 0x10)
             {
-                result += ResourceManager.Current.GetStringResourceByKey("UVP") + ",";
+                result += ResourceManager.Current.GetStringResourceByKey("UTP") + ",";
             }
 
             if ((v & 0x08) == 0x08)
@@ -149,7 +149,6 @@ namespace LorlaTec.Protocols._485Protocol
                 result += ResourceManager.Current.GetStringResourceByKey("OTP") + ",";
             }
 
-            // Like 0x10 above, this reads the "UVP" key, so 0x14 lists it twice.
             if ((v & 0x04) == 0x04)
             {
                 result += ResourceManager.Current.GetStringResourceByKey("UVP") + ",";

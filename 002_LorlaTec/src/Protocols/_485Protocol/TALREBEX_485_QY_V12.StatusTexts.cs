@@ -148,7 +148,7 @@ namespace LorlaTec.Protocols._485Protocol
             }
             if ((v & 0X10) == 0X10)
             {
-                re += ResourceManager.Current.GetStringResourceByKey("UVP") + ",";
+                re += ResourceManager.Current.GetStringResourceByKey("UTP") + ",";
             }
             if ((v & 0X08) == 0X08)
             {

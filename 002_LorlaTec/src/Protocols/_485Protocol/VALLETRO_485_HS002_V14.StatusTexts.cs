@@ -114,7 +114,7 @@ namespace LorlaTec.Protocols._485Protocol
 
 		  if ((v & 0x10) == 0x10)
 		  {
-			 re += Model.ResourceManager.Current.GetStringResourceByKey("UVP") + ",";
+			 re += Model.ResourceManager.Current.GetStringResourceByKey("UTP") + ",";
 		  }
 
 		  if ((v & 0x08) == 0x08)

@@ -107,15 +107,15 @@ namespace LorlaTec.Protocols._485Protocol
 		private string GetProtect1Str(byte v)
 		{
 			string result = "";
-			// Bits 4 and 2 both map to "UVP", mirroring the warning byte layout; e.g. 0x82 yields
-			// the DSGOC and OVP texts.
+			// Same bit layout as the warning byte, with the protection keys; e.g. 0x82 yields the
+			// DSGOC and OVP texts.
 			if ((v & 128) == 128)
 			{
 				result += (ResourceManager.Current.GetStringResourceByKey("DSGOC") + ",");
 			}
 			if ((v & 16) == 16)
 			{
-				result += (ResourceManager.Current.GetStringResourceByKey("UVP") + ",");
+				result += (ResourceManager.Current.GetStringResourceByKey("UTP") + ",");
 			}
 			if ((v & 8) == 8)
 			{

@@ -120,7 +120,7 @@ namespace LorlaTec.Protocols._485Protocol
             }
             if ((v & 0x10) == 0x10)
             {
-                result += ResourceManager.Current.GetStringResourceByKey("UVP") + ",";// 电芯欠压保护；
+                result += ResourceManager.Current.GetStringResourceByKey("UTP") + ",";// 低温保护；
             }
             if ((v & 0x08) == 0x08)
             {
