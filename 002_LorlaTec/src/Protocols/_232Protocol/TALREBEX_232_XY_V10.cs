@@ -46,11 +46,11 @@ namespace LorlaTec.Protocols._232Protocol
         }
 
         /// <summary>
-        /// 读、写全部参数按应答报的 14 步（ReadXYParamSetting、WriteXYParamSetting）；0xE4 写 0xE5 应答所填的 BmsCfgs[2] 的 1 项。
+        /// 读、写全部参数按应答报的 14 步（ReadXYParamSetting、WriteXYParamSetting）；0xE4 写 0xE5 应答所填的 BmsCfgs[2] 的 5 项。
         /// </summary>
         public override void GetParamSetting() { ReadXYParamSetting(); }
         public override void SetParamSetting() { WriteXYParamSetting(); }
-        public override SendPack SetShortCircuitDelayParameters(BMS bms) { return GenSendPack(0xE4, bms.Adr, (byte)(bms.BmsCfgs[2].Configs[1].DoubleValue / 25)); }
+        public override SendPack SetShortCircuitDelayParameters(BMS bms) { return GenSendPack(0xE4, bms.Adr, (byte)(bms.BmsCfgs[2].Configs[5].DoubleValue / 25)); }
 
         #region Private Methods
 
@@ -1123,7 +1123,7 @@ namespace LorlaTec.Protocols._232Protocol
                         var index = 0;
                         // This reads only the first byte and does not advance the index.
                         var ttime = bytes[index];
-                        BmsInstance.BmsCfgs[2].Configs[1].SetValue(ttime * 25);
+                        BmsInstance.BmsCfgs[2].Configs[5].SetValue(ttime * 25);
                     }
                     break;
 

@@ -22,11 +22,11 @@ namespace LorlaTec.Protocols._232Protocol
         }
 
         /// <summary>
-        /// 读、写全部参数按应答报的 14 步（ReadXYParamSetting、WriteXYParamSetting）；0xE4 写 0xE5 应答所填的 BmsCfgs[2] 的 1 项。
+        /// 读、写全部参数按应答报的 14 步（ReadXYParamSetting、WriteXYParamSetting）；0xE4 写 0xE5 应答所填的 BmsCfgs[2] 的 5 项。
         /// </summary>
         public override void GetParamSetting() { ReadXYParamSetting(); }
         public override void SetParamSetting() { WriteXYParamSetting(); }
-        public override SendPack SetShortCircuitDelayParameters(BMS bms) { return GenSendPack(0xE4, bms.Adr, (byte)(bms.BmsCfgs[2].Configs[1].DoubleValue / 25)); }
+        public override SendPack SetShortCircuitDelayParameters(BMS bms) { return GenSendPack(0xE4, bms.Adr, (byte)(bms.BmsCfgs[2].Configs[5].DoubleValue / 25)); }
 
         /// <summary>
         /// Builds the settings groups in a fixed order. The handlers below read values back by

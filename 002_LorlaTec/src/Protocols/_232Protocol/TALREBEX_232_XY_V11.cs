@@ -1113,10 +1113,9 @@ namespace LorlaTec.Protocols._232Protocol
 						BmsInstance.ReadStatu = ResourceManager.Current.GetStringResourceByKey("Reading") + "(10/14)";
 						var referto = _rpack.Bytes;
 						var idx = 0;
-						// Only the first byte is read. It goes to the same setting that 0x73
-						// writes, but with a factor of 25 instead of 100.
+						// Only the first byte is read, in steps of 25, into the short-circuit delay.
 						var temp1 = referto[idx];
-						BmsInstance.BmsCfgs[2].Configs[1].SetValue(temp1 * 25);
+						BmsInstance.BmsCfgs[2].Configs[5].SetValue(temp1 * 25);
 					}
 					break;
 
