@@ -571,6 +571,7 @@ namespace BMS_Upgrade
                             this.My_UiMethod.SetListBoxAdd(this.lstbxMsg, msg);
                             this.My_UiMethod.MessageBox(this, msg);
                             this.UpdateType_File = fileType;
+                            this.RuningType = RuningType.Exit;
                             return;
                         }
                         if (!this.Analysis(ref msg)) //只要返回成功退出循环
@@ -590,6 +591,7 @@ namespace BMS_Upgrade
                                 this.My_UiMethod.SetListBoxAdd(this.lstbxMsg, msg);
                                 this.My_UiMethod.MessageBox(this, msg);
                                 this.UpdateType_File = fileType;
+                                this.RuningType = RuningType.Exit;
                                 return;
                             }
                         }

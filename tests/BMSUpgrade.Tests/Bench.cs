@@ -151,13 +151,19 @@ namespace BMSUpgrade.Tests
             }
         }
 
+        /// <summary>Ends the device, as if its cable were pulled.</summary>
+        public void Unplug()
+        {
+            kill(this.socat.Id, 15);
+            this.socat.WaitForExit(5000);
+        }
+
         public void Dispose()
         {
             this.answerer.Dispose();
             this.Form.Hide();
             this.Form.Dispose();
-            kill(this.socat.Id, 15);
-            this.socat.WaitForExit(5000);
+            if (!this.socat.HasExited) this.Unplug();
             Directory.Delete(this.Folder, true);
         }
     }

@@ -102,6 +102,27 @@ namespace BMSUpgrade.Tests
             });
         }
 
+        /// <summary>
+        /// With the device gone the pack query fails; Check ends, so it can run again and the form can close.
+        /// </summary>
+        [Fact]
+        public void Check_without_a_device_ends()
+        {
+            UiThread.Run(() =>
+            {
+                using (var bench = new Bench())
+                {
+                    bench.Click("btnOpen");
+                    bench.Unplug();
+                    bench.PumpUntil(() => bench.Messages.Count > 0, 60);
+                    bench.Pump(500);
+
+                    Assert.Equal(new[] { "Upgrade Failure: Check Slave Failure." }, bench.Messages);
+                    Assert.Equal(RuningType.Exit, bench.Get<RuningType>("RuningType"));
+                }
+            });
+        }
+
         [Fact]
         public void Flash_light_sends_zero_bytes_until_it_is_stopped()
         {
