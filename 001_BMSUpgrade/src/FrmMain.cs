@@ -2879,8 +2879,9 @@ namespace BMS_Upgrade
         }
 
         /// <summary>
-        /// Toggles the flashing-light writer. The port is opened directly, not through Open_byBtn,
-        /// so the combo boxes stay enabled and IsBtnOpened stays false.
+        /// Toggles the flashing-light writer. A port that Open_byBtn holds (Check leaves it open) is
+        /// let go first; the port is then opened directly, not through Open_byBtn, so the combo
+        /// boxes stay enabled and IsBtnOpened stays false.
         /// </summary>
         private void BtnFind_Click(object sender, EventArgs e)
         {
@@ -2890,6 +2891,7 @@ namespace BMS_Upgrade
                 try
                 {
                     this.IsFinding = true;
+                    if (this.IsBtnOpened) this.Close_byBtn();
                     this.serialPort1.PortName = this.cmbxPort.SelectedItem?.ToString() ?? "";
                     this.serialPort1.BaudRate = Convert.ToInt32(this.cmbxBaudRate.SelectedItem);
                     this.serialPort1.Open();

@@ -98,6 +98,15 @@ namespace BMSUpgrade.Tests
                     Assert.Equal(new[] { "2", "SN0000000002", "V1.00", "Upgrade completed" }, Row(rows[1]));
                     Assert.Empty(bench.Messages);
                     Assert.Equal(UpdateType.P, bench.Get<UpdateType>("UpdateType_File"));
+
+                    // Flash light takes over the port Check left open; Upgrade then opens it again.
+                    bench.Click("btnFind");
+                    Assert.Equal("Stop", bench.Get<Button>("btnFind").Text);
+                    bench.Click("btnFind");
+                    bench.PumpUntil(() => bench.Get<Button>("btnFind").Text == "Flash light", 5);
+                    bench.Click("btnUpdate");
+                    bench.PumpUntil(() => bench.Finished, 30);
+                    Assert.Equal(new[] { Ask, "Successful upgrade" }, bench.Messages);
                 }
             });
         }
