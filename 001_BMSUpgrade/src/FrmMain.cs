@@ -1056,7 +1056,7 @@ namespace BMS_Upgrade
                             {
                                 baoText = My_UiMethod.IsEnglish ? "Download Failed" : "下载失败";
                                 baoText = baoText + "," + this.pbar.Value.ToString() + "%";
-                                this.dataGridView1.Rows[0].Cells[3].Value = baoText;
+                                UpdateDataGridViewCell(0, 3, baoText);
                             }
                             return false;
                         }
@@ -1222,7 +1222,7 @@ namespace BMS_Upgrade
                                         // because the bar is updated after Analysis returns.
                                         var baotext = My_UiMethod.IsEnglish ? "Downloading" : "下载中";
                                         baotext = baotext + "," + this.pbar.Value.ToString() + "%";
-                                        this.dataGridView1.Rows[0].Cells[3].Value = baotext;
+                                        UpdateDataGridViewCell(0, 3, baotext);
                                     }
                                     errorMsg = this.My_UiMethod.IsEnglish ? "Correct response." : "正确响应。";
                                     break;

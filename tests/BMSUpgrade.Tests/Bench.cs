@@ -163,6 +163,7 @@ namespace BMSUpgrade.Tests
             this.answerer.Dispose();
             this.Form.Hide();
             this.Form.Dispose();
+            Control.CheckForIllegalCrossThreadCalls = false;
             if (!this.socat.HasExited) this.Unplug();
             Directory.Delete(this.Folder, true);
         }

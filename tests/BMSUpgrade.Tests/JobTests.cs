@@ -78,6 +78,28 @@ namespace BMSUpgrade.Tests
         }
 
         /// <summary>
+        /// HAS content replies reach the grid through Invoke: with the cross-thread check on, the whole
+        /// file still reaches the board (Dispose turns the check off).
+        /// </summary>
+        [Fact]
+        public void HAS_content_replies_mark_the_grid_on_its_own_thread()
+        {
+            UiThread.Run(() =>
+            {
+                using (var bench = new Bench())
+                {
+                    Control.CheckForIllegalCrossThreadCalls = true;
+                    byte[] file = bench.WriteFile("HASCC60ABCDE.bin", 1000);
+                    bench.Drop("HASCC60ABCDE.bin");
+                    bench.Click("btnUpdate");
+                    bench.PumpUntil(() => bench.Finished, 60);
+
+                    Assert.Equal(file, File.ReadAllBytes(bench.ImagePath));
+                }
+            });
+        }
+
+        /// <summary>
         /// Check talks HAS framing; the file imported before it keeps its own type for Upgrade.
         /// </summary>
         [Fact]
