@@ -571,6 +571,7 @@ namespace BMS_Upgrade
                             this.My_UiMethod.SetListBoxAdd(this.lstbxMsg, msg);
                             this.My_UiMethod.MessageBox(this, msg);
                             this.UpdateType_File = fileType;
+                            this.RuningType = RuningType.Exit;
                             return;
                         }
                         if (!this.Analysis(ref msg)) //只要返回成功退出循环
@@ -590,6 +591,7 @@ namespace BMS_Upgrade
                                 this.My_UiMethod.SetListBoxAdd(this.lstbxMsg, msg);
                                 this.My_UiMethod.MessageBox(this, msg);
                                 this.UpdateType_File = fileType;
+                                this.RuningType = RuningType.Exit;
                                 return;
                             }
                         }
@@ -1054,7 +1056,7 @@ namespace BMS_Upgrade
                             {
                                 baoText = My_UiMethod.IsEnglish ? "Download Failed" : "下载失败";
                                 baoText = baoText + "," + this.pbar.Value.ToString() + "%";
-                                this.dataGridView1.Rows[0].Cells[3].Value = baoText;
+                                UpdateDataGridViewCell(0, 3, baoText);
                             }
                             return false;
                         }
@@ -1220,7 +1222,7 @@ namespace BMS_Upgrade
                                         // because the bar is updated after Analysis returns.
                                         var baotext = My_UiMethod.IsEnglish ? "Downloading" : "下载中";
                                         baotext = baotext + "," + this.pbar.Value.ToString() + "%";
-                                        this.dataGridView1.Rows[0].Cells[3].Value = baotext;
+                                        UpdateDataGridViewCell(0, 3, baotext);
                                     }
                                     errorMsg = this.My_UiMethod.IsEnglish ? "Correct response." : "正确响应。";
                                     break;
@@ -2877,8 +2879,9 @@ namespace BMS_Upgrade
         }
 
         /// <summary>
-        /// Toggles the flashing-light writer. The port is opened directly, not through Open_byBtn,
-        /// so the combo boxes stay enabled and IsBtnOpened stays false.
+        /// Toggles the flashing-light writer. A port that Open_byBtn holds (Check leaves it open) is
+        /// let go first; the port is then opened directly, not through Open_byBtn, so the combo
+        /// boxes stay enabled and IsBtnOpened stays false.
         /// </summary>
         private void BtnFind_Click(object sender, EventArgs e)
         {
@@ -2888,6 +2891,7 @@ namespace BMS_Upgrade
                 try
                 {
                     this.IsFinding = true;
+                    if (this.IsBtnOpened) this.Close_byBtn();
                     this.serialPort1.PortName = this.cmbxPort.SelectedItem?.ToString() ?? "";
                     this.serialPort1.BaudRate = Convert.ToInt32(this.cmbxBaudRate.SelectedItem);
                     this.serialPort1.Open();

@@ -78,6 +78,28 @@ namespace BMSUpgrade.Tests
         }
 
         /// <summary>
+        /// HAS content replies reach the grid through Invoke: with the cross-thread check on, the whole
+        /// file still reaches the board (Dispose turns the check off).
+        /// </summary>
+        [Fact]
+        public void HAS_content_replies_mark_the_grid_on_its_own_thread()
+        {
+            UiThread.Run(() =>
+            {
+                using (var bench = new Bench())
+                {
+                    Control.CheckForIllegalCrossThreadCalls = true;
+                    byte[] file = bench.WriteFile("HASCC60ABCDE.bin", 1000);
+                    bench.Drop("HASCC60ABCDE.bin");
+                    bench.Click("btnUpdate");
+                    bench.PumpUntil(() => bench.Finished, 60);
+
+                    Assert.Equal(file, File.ReadAllBytes(bench.ImagePath));
+                }
+            });
+        }
+
+        /// <summary>
         /// Check talks HAS framing; the file imported before it keeps its own type for Upgrade.
         /// </summary>
         [Fact]
@@ -98,6 +120,36 @@ namespace BMSUpgrade.Tests
                     Assert.Equal(new[] { "2", "SN0000000002", "V1.00", "Upgrade completed" }, Row(rows[1]));
                     Assert.Empty(bench.Messages);
                     Assert.Equal(UpdateType.P, bench.Get<UpdateType>("UpdateType_File"));
+
+                    // Flash light takes over the port Check left open; Upgrade then opens it again.
+                    bench.Click("btnFind");
+                    Assert.Equal("Stop", bench.Get<Button>("btnFind").Text);
+                    bench.Click("btnFind");
+                    bench.PumpUntil(() => bench.Get<Button>("btnFind").Text == "Flash light", 5);
+                    bench.Click("btnUpdate");
+                    bench.PumpUntil(() => bench.Finished, 30);
+                    Assert.Equal(new[] { Ask, "Successful upgrade" }, bench.Messages);
+                }
+            });
+        }
+
+        /// <summary>
+        /// With the device gone the pack query fails; Check ends, so it can run again and the form can close.
+        /// </summary>
+        [Fact]
+        public void Check_without_a_device_ends()
+        {
+            UiThread.Run(() =>
+            {
+                using (var bench = new Bench())
+                {
+                    bench.Click("btnOpen");
+                    bench.Unplug();
+                    bench.PumpUntil(() => bench.Messages.Count > 0, 60);
+                    bench.Pump(500);
+
+                    Assert.Equal(new[] { "Upgrade Failure: Check Slave Failure." }, bench.Messages);
+                    Assert.Equal(RuningType.Exit, bench.Get<RuningType>("RuningType"));
                 }
             });
         }
